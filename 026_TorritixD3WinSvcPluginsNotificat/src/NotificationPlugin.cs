@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Threading.Tasks;
+using Torritix.Client.Framework.Common;
+using Torritix.D3.Core.Common;
+using Torritix.D3.Repository;
+using Torritix.D3.Core.Models;
+
+namespace Torritix.D3.WinSvc.Plugins.NotificationPlugin
+{
+    [Export(typeof(Plugin))]
+    public sealed class NotificationPlugin : Plugin
+    {
+        [ImportingConstructor]
+        public NotificationPlugin(IClientDataRepository repository, ILog log) : base(repository, log)
+        {
+            // The constructor builds the task by hand instead of having it composed, and gives it
+            // the same repository and log.
+            Tasks = new List<PluginTask>
+            {
+                new NotificationPluginTask(repository, log)
+            };
+        }
+    }
+
+    public sealed class NotificationPluginTask : PluginTask
+    {
+        [ImportingConstructor]
+        public NotificationPluginTask(IClientDataRepository repository, ILog log) : base(repository, log)
+        {
+        }
+
+        protected override async Task<RulesetResult> ExecuteTask(PluginContext context = null)
+        {
+            // This is always Pass because the result of ArchiveNotifications is ignored. That
+            // result is also always Pass.
+            var result = new RulesetResult { Outcome = RuleOutcomes.Pass };
+
+            //Perform Notification Archive
+            await ArchiveNotifications();
+
+            return result;
+        }
+
+        public async Task<RulesetResult> ArchiveNotifications()
+        {
+            var result = new RulesetResult { Outcome = RuleOutcomes.Pass };
+            // The empty catch swallows any failure, so one failed update stops the remaining
+            // records and the method still returns Pass.
+            try
+            {
+                Log?.Info("NotificationPluginTask - ExecuteTask - Notification Plugin Starting ArchiveNotifications");
+
+                //Get all displayed notifications
+                var localNotificationsList = (await Repository.SelectAsync<Notification>()).Where(n => n.DisplayedOn != null).AsEnumerable();
+
+                // Records with a null DisplayedOn are never touched here. Records already archived
+                // are selected again on every run, because the filter does not check IsDeleted,
+                // and each run gives them a new DeleteDate.
+                foreach (var record in localNotificationsList)
+                {
+                    //update notification so that it will be archived
+                    record.DeleteDate = DateTime.Now;
+                    record.IsDeleted = true;
+
+                    //Update the database
+                    await Repository.UpdateAsync<Notification>(record).ConfigureAwait(false);
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            return result;
+        }
+    }
+}

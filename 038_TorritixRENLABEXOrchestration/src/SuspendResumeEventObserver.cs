@@ -1,0 +1,48 @@
+using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+
+namespace Torritix.RENLABEX.Orchestration
+{
+    /// <summary>
+    /// Passes each suspend or resume event on to the callback and ignores completion and error
+    /// signals.
+    /// </summary>
+    internal class SuspendResumeEventObserver : IObserver<DatatypeStreamingArg>
+    {
+        private Action<DatatypeStreamingArg> _action;
+        private IDtpLog? _log = DtpLog.Create("SuspendResumeEventObserver");
+
+        public SuspendResumeEventObserver(Action<DatatypeStreamingArg> action)
+        {
+            _action = action;
+        }
+
+        /// <summary>
+        /// Not implemented.
+        /// </summary>
+        public void OnCompleted()
+        {
+        }
+
+        /// <summary>
+        /// Not implemented.
+        /// </summary>
+        public void OnError(Exception error)
+        {
+        }
+
+        public void OnNext(DatatypeStreamingArg value)
+        {
+            try
+            {
+                // Exceptions from the callback are logged and swallowed so that one failure does
+                // not propagate back into the event source.
+                _action.Invoke(value);
+            }
+            catch (Exception ex)
+            {
+                _log?.Error(ex, "Received an exception while invoking the action.");
+            }
+        }
+    }
+}

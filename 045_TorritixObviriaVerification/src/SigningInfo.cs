@@ -1,0 +1,25 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Torritix.Obviria.Verification
+{
+    /// <summary>
+    /// One signer of a file; Timestamp is default(DateTime) when no separate verification time was
+    /// found.
+    /// </summary>
+    internal class SigningInfo
+    {
+        public X509Certificate2 Certificate { get; }
+
+        public DateTime Timestamp { get; }
+
+        public string HashAlgorithm { get; }
+
+        public SigningInfo(X509Certificate2 certificate, DateTime timestamp, string hashAlgorithm)
+        {
+            Certificate = certificate;
+            Timestamp = timestamp;
+            HashAlgorithm = hashAlgorithm;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Torritix.Obviria.Configuration.Transform
+{
+    public enum ScopeOccurence
+    {
+        Beginning,
+        Ending,
+    }
+}

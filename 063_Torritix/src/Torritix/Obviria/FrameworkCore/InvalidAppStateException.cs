@@ -1,0 +1,26 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torritix.Obviria.FrameworkCore
+{
+    /// <summary>
+    /// Signals that the application reached a state its logic does not allow.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public class InvalidAppStateException : Exception
+    {
+        public InvalidAppStateException()
+        {
+        }
+
+        public InvalidAppStateException(string message)
+            : base(message)
+        {
+        }
+
+        public InvalidAppStateException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Torritix.Obviria.FrameworkCore.ObjectExtension;
+using Torritix.Obviria.FrameworkCore.Serialization;
+
+namespace Torritix.Obviria.FrameworkCore.Security
+{
+    /// <summary>
+    /// Reads settings protected with the private key of the given certificate, using its public key
+    /// to recover them.
+    /// </summary>
+    public sealed class SecuredConfiguration
+    {
+        private readonly X509Certificate2 _Certificate;
+
+        #region CONSTRUCTORS
+
+        public SecuredConfiguration(X509Certificate2 certificate)
+        {
+            if (certificate == null)
+            {
+                throw new ArgumentNullException("certificate");
+            }
+
+            _Certificate = certificate;
+        }
+
+        #endregion CONSTRUCTORS
+
+        #region PUBLIC METHODS
+
+        public T Decrypt<T>(Byte[] signature)
+        {
+            // Only CSP-backed RSA keys qualify; CNG-backed keys return another RSA type, so the
+            // cast yields null and the else branch throws.
+            var provider = _Certificate.GetRSAPublicKey() as RSACryptoServiceProvider;
+            if (provider != null)
+            {
+                // Recovers the content by applying the public key to the signature block; the
+                // result is read as UTF-8 JSON text.
+                var content = provider.DecryptSignature(signature);
+                return Json.Deserialize<T>(Encoding.UTF8.GetString(content));
+            }
+            else
+            {
+                throw new CryptographicException("Certificate's public key does not implement RSA provider");
+            }
+        }
+
+        #endregion PUBLIC METHODS
+    }
+}

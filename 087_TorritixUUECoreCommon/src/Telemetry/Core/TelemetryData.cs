@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Torritix.UUE.CoreCommon.Telemetry.Core
+{
+    [ExcludeFromCodeCoverage]
+    public class TelemetryData
+    {
+        /// <summary>
+        /// The client name and version are fixed here, not read from the assembly.
+        /// </summary>
+        public TelemetryData(string pluginName, string propertyName, object valueFrom, object valueTo, string result)
+        {
+            ClientName = "RalveZa";
+            ClientVersion = "3.3.0";
+            PropertyName = propertyName;
+            PluginName = pluginName;
+            ValueFrom = valueFrom;
+            ValueTo = valueTo;
+            Result = result;
+        }
+
+        public string ClientName { get;}
+        public string ClientVersion { get; }
+        public string PropertyName { get; }
+        public string PluginName { get; }
+        public object ValueFrom { get; }
+        public object ValueTo { get; }
+        public string Result { get; }
+
+        /// <summary>
+        /// The direct (string) casts throw InvalidCastException when ValueFrom or ValueTo holds a
+        /// non-string, such as a boxed bool; null passes through as null.
+        /// </summary>
+        public static implicit operator Dictionary<string, string>(TelemetryData data) => new Dictionary<string, string>()
+        {
+            {"PluginName", data.PluginName},
+            {"PropertyName", data.PropertyName},
+            {"ValueFrom", (string)data.ValueFrom},
+            {"ValueTo", (string)data.ValueTo},
+            {"ClientName", data.ClientName},
+            {"ClientVersion", data.ClientVersion},
+            {"Result", data.Result},
+        };
+    }
+}

@@ -1,0 +1,12 @@
+using Intel.Cst.Client;
+
+namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.ICSTLibrary
+{
+    public interface IFeatureEvents
+    {
+        /// <summary>
+        /// Reads the current setting of one feature through the given link manager.
+        /// </summary>
+        FeatureSetting GetOptions(ClientBackendLinkManager clientCallBack, FeatureType featureType);
+    }
+}

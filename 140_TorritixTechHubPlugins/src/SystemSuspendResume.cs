@@ -1,0 +1,16 @@
+using Torritix.Client.Framework.Interfaces;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.Attributes;
+using Torritix.TechHub.Common.Utilities.BaseClasses;
+using Torritix.TechHub.Common.Utilities.Helpers;
+using Torritix.TechHub.Datatypes;
+using Torritix.TechHub.Exceptions;
+using Torritix.TechHub.Plugins.SystemNotification.ETW.Events;
+using Torritix.TechHub.Plugins.SystemNotification.Events;
+using Torritix.TechHub.Sdk.ClientCoreExtensions;
+using Google.Protobuf.WellKnownTypes;
+using Newtonsoft.Json;
+
+namespace Torritix.TechHub.Plugins
+{
+}
