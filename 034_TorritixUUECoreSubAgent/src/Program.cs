@@ -7,6 +7,7 @@ using System.Runtime.Versioning;
 using System.ServiceProcess;
 using Torritix.Client.Framework.Agent;
 using Torritix.Client.Framework.Common;
+using LogFile = Torritix.Client.Framework.Common.LogFile;
 using Torritix.UUE.CoreSubAgent.Video;
 using Torritix.UnifiedAgent.Common;
 

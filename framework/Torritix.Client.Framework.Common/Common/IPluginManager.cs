@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Torritix.Client.Framework.Common
+{
+    /// <summary>
+    /// Finds the plugins of an agent by the interfaces they publish, by type or by id, and tells when plugins
+    /// start and stop.
+    /// </summary>
+    public interface IPluginManager
+    {
+        /// <summary>
+        /// Raised after a set of plugins has started; <see cref="PluginStateChangedEventArgs.ChangedPlugins"/> holds them.
+        /// </summary>
+        event EventHandler<PluginsStartedEventArgs> PluginsStarted;
+
+        /// <summary>
+        /// Raised after a set of plugins has stopped.
+        /// </summary>
+        event EventHandler<PluginsStoppedEventArgs> PluginsStopped;
+
+        IFrameworkPlugin FindPluginByType(Type type, PluginResolution resolution = PluginResolution.Default);
+
+        T FindPluginByType<T>(PluginResolution resolution = PluginResolution.Default);
+
+        List<IFrameworkPlugin> FindPluginsByType(Type type, PluginResolution resolution = PluginResolution.Default);
+
+        Task<T> FindPluginByTypeAsync<T>(PluginResolution resolution = PluginResolution.Default);
+
+        Task<List<IFrameworkPlugin>> FindPluginsByTypeAsync(Type type, PluginResolution resolution = PluginResolution.Default);
+
+        IFrameworkPlugin FindPluginByGuid(Guid id);
+
+        AgentPluginInfo GetPluginInfo(IFrameworkPlugin plugin);
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using Torritix.Client.Framework.Common;
+
+namespace Torritix.Client.Framework.Interfaces
+{
+    /// <summary>
+    /// The agent as its plugins see it.
+    /// </summary>
+    public interface IAgent : ILogFactory, IPluginManagerExposer
+    {
+        IAgentConfig AgentConfig { get; }
+
+        /// <summary>
+        /// Starts the plugins and blocks until the agent is stopped.
+        /// </summary>
+        void RunAndBlock();
+
+        /// <summary>
+        /// Asks the agent to stop its plugins; <see cref="RunAndBlock"/> returns once they have stopped.
+        /// </summary>
+        void StopAgent();
+
+        void RegisterForEvent(string eventId, EventHandler<EventManagerArgs> handler);
+
+        void UnregisterForEvent(string eventId, EventHandler<EventManagerArgs> handler);
+
+        /// <summary>
+        /// Calls the handlers registered for <paramref name="eventId"/>, on this thread when
+        /// <paramref name="synchronous"/>, else on the thread pool.
+        /// </summary>
+        void RaiseEvent(string eventId, object sender, EventManagerArgs args, bool synchronous = true);
+
+        /// <summary>
+        /// Keeps a named value for the plugins of this agent (the start arguments, for one).
+        /// </summary>
+        void DynamicValueSet(string name, object value);
+    }
+
+    /// <summary>
+    /// Gives the plugin manager of an agent or console.
+    /// </summary>
+    public interface IPluginManagerExposer
+    {
+        IPluginManager PluginManager { get; }
+    }
+}
