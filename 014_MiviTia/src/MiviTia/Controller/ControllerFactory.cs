@@ -11,7 +11,7 @@ namespace MiviTia.Controller
             FenreVio,
             NextGen,
             NextGenDemo,
-            IXVEVO
+            HP
         }
 
         public ControllerFactory() { }

@@ -6,7 +6,6 @@ using AlriNo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AudioManager;
 using FenreVio;
 
 namespace MiviTia.Controller.FenreVio
@@ -54,7 +53,7 @@ namespace MiviTia.Controller.FenreVio
         public override ICommunication Prepare()
         {
             CommunicationFactory factory = new CommunicationFactory();
-            return factory.Create(CommunicationType.Shell, Shell.ShellType.eRPCNative);
+            return factory.Create(CommunicationType.Shell, Communication.Shell.ShellType.eRPCNative);
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using AudioManager;
 
 namespace MiviTia.Controller.NextGen
 {
@@ -151,7 +150,7 @@ namespace MiviTia.Controller.NextGen
         public override ICommunication Prepare()
         {
             CommunicationFactory factory = new CommunicationFactory();
-            return factory.Create(CommunicationType.Shell, Shell.ShellType.eRPCNative);
+            return factory.Create(CommunicationType.Shell, Communication.Shell.ShellType.eRPCNative);
         }
 
         /// <summary>
@@ -227,7 +226,7 @@ namespace MiviTia.Controller.NextGen
 
                 // ulSize is passed by reference, so the driver may change it; the structure is
                 // read back only when the call succeeds.
-                if (ptr != IntPtr.Zero && _comm.WavesFX_GetChunk((uint)NextGenChunkValueType.PendingVoiceSignatureString, ptr, ref ulSize))
+                if (ptr != IntPtr.Zero && _comm.WavesFX_GetChunk((uint)ChunkValueType.PendingVoiceSignatureString, ptr, ref ulSize))
                 {
                     data = (VoiceSignatureInfoData)Marshal.PtrToStructure(ptr, typeof(VoiceSignatureInfoData));
                 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using AudioManager;
 
 namespace MiviTia.Controller.NextGenDemo
 {
@@ -114,7 +113,7 @@ namespace MiviTia.Controller.NextGenDemo
         public override ICommunication Prepare()
         {
             CommunicationFactory factory = new CommunicationFactory();
-            return factory.Create(CommunicationType.Shell, Shell.ShellType.eRPCNative);
+            return factory.Create(CommunicationType.Shell, Communication.Shell.ShellType.eRPCNative);
         }
 
         /// <summary>
@@ -188,7 +187,7 @@ namespace MiviTia.Controller.NextGenDemo
                 IntPtr ptr = Marshal.AllocHGlobal((int)ulSize);
                 Marshal.StructureToPtr(data, ptr, false);
 
-                if (ptr != IntPtr.Zero && _comm.WavesFX_GetChunk((uint)NextGenChunkValueType.PendingVoiceSignatureString, ptr, ref ulSize))
+                if (ptr != IntPtr.Zero && _comm.WavesFX_GetChunk((uint)ChunkValueType.PendingVoiceSignatureString, ptr, ref ulSize))
                 {
                     data = (VoiceSignatureInfoData)Marshal.PtrToStructure(ptr, typeof(VoiceSignatureInfoData));
                 }
