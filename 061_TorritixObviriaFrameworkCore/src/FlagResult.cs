@@ -1,4 +1,5 @@
 using System;
+using Torritix.Obviria.FrameworkCore.ObjectExtension;
 
 namespace Torritix.Obviria.FrameworkCore
 {

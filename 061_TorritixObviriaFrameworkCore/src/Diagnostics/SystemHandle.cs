@@ -1,6 +1,6 @@
 using Torritix.Obviria.FrameworkCore.Unmanaged;
 using Torritix.Obviria.Interop;
-using Torritix.Obviria.Interop.Global;
+using static Torritix.Obviria.Interop.Global;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,6 @@
 using Torritix.Obviria.FrameworkCore.Unmanaged;
 using Torritix.Obviria.Interop;
-using Torritix.Obviria.Interop.Global;
+using static Torritix.Obviria.Interop.Global;
 using System;
 using System.Collections.Generic;
 
@@ -71,7 +71,7 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                         // between two calls, e.g. 100000 becomes 110000.
                         length = length + length / 10;
                         queryBuffer.Dispose();
-                        queryBuffer = new HGlobalStructureBuffer<SYSTEM_HANDLE_INFO, SYSTEM_HANDLE>((Int32)length, isForSystemResource: true);
+                        queryBuffer = new HGlobalStructureBuffer<SYSTEM_HANDLE_INFO, SYSTEM_HANDLE>((Int32)length, freeBuffer: true);
                     }
                     else if (status == NTSTATUS.SUCCESS)
                     {
@@ -94,7 +94,7 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                         return null;
                     }
 
-                    queryBuffer = new HGlobalStructureBuffer<SYSTEM_HANDLE_INFO, SYSTEM_HANDLE>((Int32)length, isForSystemResource: true);
+                    queryBuffer = new HGlobalStructureBuffer<SYSTEM_HANDLE_INFO, SYSTEM_HANDLE>((Int32)length, freeBuffer: true);
                 }
             }
         }

@@ -146,7 +146,7 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
         public ICollection<T> ReadCollection<T>(string strName, string strItemName, Func<ICollection<T>> fnCreateInstance)
             where T : ISelfSerializable
         {
-            return ReadCollection(strName, strItemName, fnCreateInstance, Entry.ReadValue);
+            return ReadCollection(strName, strItemName, fnCreateInstance, Entry.ReadValue<T>);
         }
 
         public ICollection<T> ReadCollection<T>(string strName, Func<ICollection<T>> fnCreateInstance, ReadEntry<T> fnReadEntry)

@@ -8,8 +8,8 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
     /// block.
     /// </summary>
     public sealed class HGlobalStructureBuffer<TMain, TItem> : UnmanagedBuffer
-        where TMain : struct
-        where TItem : struct
+        where TMain : unmanaged
+        where TItem : unmanaged
     {
 
         #region Fields -----------------------------------------------------------

@@ -59,7 +59,7 @@ namespace Torritix.Obviria.FrameworkCore.IO
       }
 
       // A DirectoryInfo source creates a directory link; anything else creates a file link.
-      SymbolicLink symbolicLinkType = (_FileInfo is DirectoryInfo) ? SymbolicLink.Directory : SymbolicLink.None;
+      SymbolicLink symbolicLinkType = (_FileInfo is DirectoryInfo) ? SymbolicLink.Directory : SymbolicLink.File;
       // The argument order is link target first and then link path, which follows this helper's
       // parameter order.
       return CreateSymbolicLink(target.FullName, _FileInfo.FullName, symbolicLinkType);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Torritix.Obviria.FrameworkCore.Attributes;
 
 namespace Torritix.Obviria.FrameworkCore.ObjectExtension
 {
