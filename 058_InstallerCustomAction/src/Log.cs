@@ -78,7 +78,7 @@ namespace InstallerCustomAction
 
                 // The stream is only needed to create the file with that access list, so it is
                 // closed at once for the appender to reopen.
-                using (File.Create(logFileName, 4096, FileOptions.None, fileStorageFileSecurity)) { }
+                using (new FileInfo(logFileName).Create(FileMode.Create, FileSystemRights.FullControl, FileShare.None, 4096, FileOptions.None, fileStorageFileSecurity)) { }
             }
             catch
             {
