@@ -133,7 +133,7 @@ namespace ModularDeploymentValidator
                 fileSecurity.AddAccessRule(new FileSystemAccessRule(identityUsers, FileSystemRights.ReadAndExecute, AccessControlType.Allow));
                 // The stream is only needed to create the file with its security descriptor, so it
                 // is disposed at once and the appender reopens the file by path.
-                File.Create(logFileName, 4096, FileOptions.None, fileSecurity).Dispose();
+                new FileInfo(logFileName).Create(FileMode.Create, FileSystemRights.FullControl, FileShare.None, 4096, FileOptions.None, fileSecurity).Dispose();
             }
             catch
             {
