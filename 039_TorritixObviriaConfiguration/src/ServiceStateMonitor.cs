@@ -1438,7 +1438,7 @@ namespace Torritix.Obviria.Configuration
                         new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
                         MutexRights.Modify | MutexRights.Synchronize, AccessControlType.Allow));
                 bool createdNew;
-                _AccessLock = new Mutex(false, MUTEX_NAME, out createdNew, mutexSecurity);
+                _AccessLock = MutexAcl.Create(false, MUTEX_NAME, out createdNew, mutexSecurity);
 
                 if (_IsServiceSide)
                 {
@@ -1903,7 +1903,11 @@ namespace Torritix.Obviria.Configuration
                     // earlier instance instead of failing.
                     _MemoryMap = MemoryMappedFile.CreateOrOpen(MAP_NAME, MAP_SIZE,
                             _IsServiceSide ? MemoryMappedFileAccess.ReadWrite : MemoryMappedFileAccess.Read,
-                            MemoryMappedFileOptions.None, mapSecurity, HandleInheritability.None);
+                            MemoryMappedFileOptions.None, HandleInheritability.None);
+                    if (_IsServiceSide)
+                    {
+                        mapSecurity.Persist(_MemoryMap.SafeMemoryMappedFileHandle);
+                    }
                     _MapExists = _MemoryMap != null;
                     return _MapExists;
                 }
@@ -2000,6 +2004,48 @@ namespace Torritix.Obviria.Configuration
             {
                 Write(value, offset);
                 UpdateProgressSequence();
+            }
+            finally
+            {
+                CloseSynchronizedView();
+            }
+        }
+
+        /// <summary>
+        /// Writes one slot in the layout the readers below expect: a bool as one byte, numbers in
+        /// binary, a string as a non-zero marker byte and the text ending in a newline (null or empty
+        /// leaves a zero byte, the empty slot).
+        /// </summary>
+        private void Write<T>(T value, int offset)
+        {
+            if (!CanWrite())
+            {
+                return;
+            }
+
+            CreateSynchronizedView();
+            try
+            {
+                _View.Position = offset;
+                switch (value)
+                {
+                    case bool boolValue: _Bw.Write((byte)(boolValue ? 1 : 0)); break;
+                    case int intValue: _Bw.Write(intValue); break;
+                    case long longValue: _Bw.Write(longValue); break;
+                    case float floatValue: _Bw.Write(floatValue); break;
+                    case string stringValue when stringValue.Length > 0:
+                        _Bw.Write((byte)1);
+                        _Bw.Flush();
+                        _Sw.WriteLine(stringValue);
+                        _Sw.Flush();
+                        break;
+                    default: _Bw.Write((byte)0); break;
+                }
+                _Bw.Flush();
+            }
+            catch (Exception exc)
+            {
+                DisableMonitoring(exc);
             }
             finally
             {

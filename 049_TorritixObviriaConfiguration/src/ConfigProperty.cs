@@ -84,7 +84,7 @@ namespace Torritix.Obviria.Configuration
                     int i = 0;
                     foreach (object obj in array)
                     {
-                        converted.SetValue(obj.ChangeType(psysicalType), i++);
+                        converted.SetValue(ConvertEx.ChangeType(obj, psysicalType), i++);
                     }
 
                     return setter(new((T) (object) converted, false));
@@ -103,7 +103,7 @@ namespace Torritix.Obviria.Configuration
                 
             }
 
-            return setter(new((T) value.ChangeType(elementType), false));
+            return setter(new((T) ConvertEx.ChangeType(value, elementType), false));
         }
 
         object? IConfigProperty.ResetValue()

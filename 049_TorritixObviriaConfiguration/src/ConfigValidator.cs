@@ -51,7 +51,14 @@ namespace Torritix.Obviria.Configuration
         /// validate always returns null, and null equals the null success value, so every value
         /// passes.
         /// </summary>
-        public ConfigValidator() : this(null, _ => null)
+        public ConfigValidator() : this((object?)null, _ => null)
+        {
+        }
+
+        /// <summary>
+        /// Wraps a lambda validator whose null result is success; a null lambda lets every value pass.
+        /// </summary>
+        public ConfigValidator(Func<TValue, object?> validate) : this((object?)null, validate ?? (_ => null))
         {
         }
 

@@ -531,7 +531,7 @@ namespace Torritix.Obviria.Configuration.Storage
             {
                 using (BinaryWriter memoryWriter = new BinaryWriter(memoryStream))
                 {
-                    String metadataAssemblyQualifiedName = ObjectExtension.System_Type.GetAssemblyQualifiedNameCached(metadata.GetType());
+                    String metadataAssemblyQualifiedName = FrameworkCore.ObjectExtension.System_Type.GetAssemblyQualifiedNameCached(metadata.GetType());
                     memoryWriter.Write(metadataAssemblyQualifiedName);
                     // The writer is flushed before the serializer shares the stream, so the type
                     // name comes first.
