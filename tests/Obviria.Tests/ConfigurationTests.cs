@@ -1,0 +1,39 @@
+using System.IO;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Selector;
+using Torritix.Obviria.Configuration.Storage;
+using Xunit;
+
+namespace Obviria.Tests
+{
+    internal sealed class TestSettings : Config<TestSettings>
+    {
+        public static ConfigValue<int> Count
+        {
+            get { return Get(7, nameof(Count)); }
+            set { Set(value, nameof(Count)); }
+        }
+    }
+
+    public class ConfigurationTests
+    {
+        private static void Configure(string file)
+            => ConfigManager.Configure(typeof(TestSettings), new FirstReadLastWriteSelector(new XmlFileStorage(file)), true);
+
+        [Fact]
+        public void XmlFileStorageKeepsValueAcrossReload()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Configuration.cfg");
+            Configure(file);
+            Assert.Equal(7, (int)TestSettings.Count);
+
+            TestSettings.Count = 42;
+            ConfigManager.Flush(typeof(TestSettings));
+            // Flush starts the delayed save at once; it runs on a timer thread.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(file), 5000));
+
+            Configure(file);
+            Assert.Equal(42, (int)TestSettings.Count);
+        }
+    }
+}
