@@ -33,7 +33,7 @@ internal sealed class ValidatedNamedPipeChannelManager
         using var sha256 = System.Security.Cryptography.SHA256.Create();
         var encodedBytes = sha256.ComputeHash(
             System.Text.Encoding.UTF8.GetBytes(listenUri.AbsolutePath));
-        return encodedBytes.HexStringEncode();
+        return ConvertEx.HexStringEncode(encodedBytes);
     }
 
     private MessageEncoderFactory CreateMessageEncoderFactory(BindingContext bindingContext)
