@@ -75,7 +75,6 @@ namespace BELVEDOR.ThickClient.HomepagePlugin
                 }
             }
 
-            // The panel is a fresh collection on every call, so the inserted tile is not kept.
             panel.Insert(index, new TilePositionModel(position, tileModel, region));
         }
 
@@ -152,10 +151,18 @@ namespace BELVEDOR.ThickClient.HomepagePlugin
         [Obsolete("This class is deprecated and will be removed in a future release. Please use IBasicTilePlugin")]
         private ObservableCollection<TilePositionModel> GetRegionPanel(Guid? guid)
         {
-            // Always returns a new empty collection, so tile lookups find nothing and HasTiles is
-            // always false.
-            return new ObservableCollection<TilePositionModel>();
+            // One collection per region, kept for the life of the plugin.
+            var region = guid ?? Guid.Empty;
+            if (!_regionPanels.TryGetValue(region, out var panel))
+            {
+                panel = new ObservableCollection<TilePositionModel>();
+                _regionPanels[region] = panel;
+            }
+
+            return panel;
         }
+
+        private readonly Dictionary<Guid, ObservableCollection<TilePositionModel>> _regionPanels = new();
 
         [Obsolete("This class is deprecated and will be removed in a future release. Please use IBasicTilePlugin")]
         private int GetTileCount() => GetRegionPanel(Guid.Empty).Count + GetRegionPanel(Constants.HomePageRecommendationsRegionId).Count;

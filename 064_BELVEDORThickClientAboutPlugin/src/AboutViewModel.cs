@@ -2,6 +2,7 @@ using System.Data;
 using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Microsoft;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.UX.WPF;
 using System.Windows;

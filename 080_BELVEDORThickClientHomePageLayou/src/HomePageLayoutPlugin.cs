@@ -99,19 +99,19 @@ namespace BELVEDOR.ThickClient.HomePageLayoutPlugin
             Requires.NotNull(layoutCoordinatorContent, nameof(layoutCoordinatorContent));
             // Adding content for a slot that is already filled replaces the previous element
             // rather than failing.
-            if (layoutCoordinatorContent.ContentId == this._systemOverviewPluginId)
+            if (layoutCoordinatorContent.Owner == this._systemOverviewPluginId)
             {
                 _log.Info("HomePageLayoutPlugin AddContentAsync - SystemOverviewContent added");
                 _homePageLayoutViewModel.SystemOverviewContent = layoutCoordinatorContent.Content;
                 
             }
-            else if (layoutCoordinatorContent.ContentId == this._tilePluginId)
+            else if (layoutCoordinatorContent.Owner == this._tilePluginId)
             {
                 _log.Info("HomePageLayoutPlugin AddContentAsync - TilesContent added");
                 _homePageLayoutViewModel.TilesContent = layoutCoordinatorContent.Content;
                 
             }
-            else if (layoutCoordinatorContent.ContentId == this._suggestionPluginId)
+            else if (layoutCoordinatorContent.Owner == this._suggestionPluginId)
             {
                 _log.Info("HomePageLayoutPlugin AddContentAsync - SuggestionsContent added");
                 _homePageLayoutViewModel.SuggestionsContent = layoutCoordinatorContent.Content;
@@ -120,7 +120,7 @@ namespace BELVEDOR.ThickClient.HomePageLayoutPlugin
             {
                 // An unknown identifier is logged and reported as false so the caller can offer
                 // the content to another coordinator.
-                _log.Info("HomePageLayoutPlugin AddContentAsync - ContentId did not match - " + layoutCoordinatorContent.ContentId.ToString());
+                _log.Info("HomePageLayoutPlugin AddContentAsync - ContentId did not match - " + layoutCoordinatorContent.Owner.ToString());
                 return Task.FromResult(false);
             }
             return Task.FromResult(true);

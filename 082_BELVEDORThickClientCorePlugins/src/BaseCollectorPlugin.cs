@@ -144,7 +144,7 @@ namespace BELVEDOR.ThickClient.CorePlugins
 
                 if (pluginAttribute != null)
                 {
-                    id = pluginAttribute.Id;
+                    id = pluginAttribute.Id.ToString();
                 }
 
                 if (!string.IsNullOrWhiteSpace(id))

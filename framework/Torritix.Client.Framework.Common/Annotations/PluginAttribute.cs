@@ -26,6 +26,8 @@ namespace Torritix.Client.Framework.Common.Annotations
         public string Version { get; set; }
 
         public string Description { get; set; }
+
+        public Category Category { get; set; }
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Torritix.Client.Framework.Common
@@ -20,11 +21,19 @@ namespace Torritix.Client.Framework.Common
         /// </summary>
         event EventHandler<PluginsStoppedEventArgs> PluginsStopped;
 
+        /// <summary>
+        /// Raised after a set of plugins has been created, before they start (hosts with a load stage, the console).
+        /// </summary>
+        event EventHandler<PluginsLoadedEventArgs> PluginsLoaded { add { } remove { } }
+
         IFrameworkPlugin FindPluginByType(Type type, PluginResolution resolution = PluginResolution.Default);
 
         T FindPluginByType<T>(PluginResolution resolution = PluginResolution.Default);
 
         List<IFrameworkPlugin> FindPluginsByType(Type type, PluginResolution resolution = PluginResolution.Default);
+
+        List<T> FindPluginsByType<T>(PluginResolution resolution = PluginResolution.Default)
+            => FindPluginsByType(typeof(T), resolution)?.OfType<T>().ToList();
 
         Task<T> FindPluginByTypeAsync<T>(PluginResolution resolution = PluginResolution.Default);
 

@@ -34,4 +34,12 @@ namespace Torritix.Client.Framework.Common
         {
         }
     }
+
+    public class PluginsLoadedEventArgs : PluginStateChangedEventArgs
+    {
+        public PluginsLoadedEventArgs(IPluginManager pluginManager, IReadOnlyList<IFrameworkPlugin> changedPlugins)
+            : base(pluginManager, changedPlugins)
+        {
+        }
+    }
 }

@@ -1,0 +1,54 @@
+using System;
+using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.Interfaces;
+
+namespace Torritix.Client.Framework.UX.WPF
+{
+    /// <summary>
+    /// The thick-client console as its plugins see it: logs, the plugin manager, console events and page navigation.
+    /// </summary>
+    public interface IConsole : ILogFactory, IPluginManagerExposer
+    {
+        IConsoleConfig ConsoleConfig { get; }
+
+        /// <summary>
+        /// The folder the console keeps its per-user data in.
+        /// </summary>
+        string ConsoleDataDirectory { get; }
+
+        void RegisterForEvent(string eventId, EventHandler<EventManagerArgs> handler);
+
+        void UnregisterForEvent(string eventId, EventHandler<EventManagerArgs> handler);
+
+        void RaiseEvent(string eventId, object sender, EventManagerArgs args);
+
+        void ShowHomePage();
+
+        void ShowPage(Type pageType);
+
+        /// <summary>
+        /// Shows the page of the page plugin with the given plugin id.
+        /// </summary>
+        void ShowPluginById(string pluginId);
+    }
+
+    /// <summary>
+    /// The console's configuration.
+    /// </summary>
+    public interface IConsoleConfig
+    {
+        Guid ConsoleUniqueGuid { get; }
+
+        string ProductName { get; }
+    }
+
+    /// <summary>
+    /// The console's configuration as the console program sets it.
+    /// </summary>
+    public class ConsoleConfig : IConsoleConfig
+    {
+        public Guid ConsoleUniqueGuid { get; set; }
+
+        public string ProductName { get; set; }
+    }
+}

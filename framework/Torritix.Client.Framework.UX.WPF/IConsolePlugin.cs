@@ -1,0 +1,96 @@
+using System;
+using Torritix.Client.Framework.Common;
+
+namespace Torritix.Client.Framework.UX.WPF
+{
+    /// <summary>
+    /// A plugin the console creates ([Plugin] class of a console plugin assembly).
+    /// </summary>
+    public interface IConsolePlugin : IFrameworkPlugin
+    {
+    }
+
+    /// <summary>
+    /// A console plugin the console starts after creating its plugins and stops when it closes.
+    /// </summary>
+    public interface IConsoleStartStopPlugin : IConsolePlugin
+    {
+        void OnStartPlugin();
+
+        void OnStopPlugin();
+    }
+
+    /// <summary>
+    /// A console plugin that is activated and deactivated as the console navigates to and away from it.
+    /// </summary>
+    public interface IConsolePluginSupportsActivations : IConsolePlugin
+    {
+        void OnActivated();
+
+        void OnDeactivated();
+    }
+
+    /// <summary>
+    /// A console plugin that shows a page: the console creates <see cref="PageType"/> and shows it under <see cref="HeaderText"/>.
+    /// </summary>
+    public interface IConsolePagePlugin : IConsolePluginSupportsActivations
+    {
+        string HeaderText { get; }
+
+        Type PageType { get; }
+
+        /// <summary>
+        /// Called after <see cref="IConsolePluginSupportsActivations.OnActivated"/>, when the page is shown.
+        /// </summary>
+        void OnShown();
+    }
+
+    /// <summary>
+    /// A page plugin whose page takes over the whole console window.
+    /// </summary>
+    public interface IConsoleTakeoverPagePlugin : IConsolePagePlugin
+    {
+    }
+
+    /// <summary>
+    /// Shows page plugins and goes back to the page shown before.
+    /// </summary>
+    public interface IShowPluginManager
+    {
+        void ShowPluginById(string pluginId);
+
+        void GoBack();
+    }
+
+    /// <summary>
+    /// Queues pages to show over the home page, the highest priority first.
+    /// </summary>
+    public interface IHomePagePluginPrioritization
+    {
+        void Enqueue(PrioritizedShowPlugin plugin, int priority);
+    }
+
+    /// <summary>
+    /// A page plugin queued to show over the home page.
+    /// </summary>
+    public class PrioritizedShowPlugin
+    {
+        public PrioritizedShowPlugin(IConsolePagePlugin plugin, string reason)
+        {
+            Plugin = plugin;
+            Reason = reason;
+        }
+
+        public IConsolePagePlugin Plugin { get; }
+
+        public string Reason { get; }
+    }
+
+    /// <summary>
+    /// The console application: tells when the console has loaded its plugins.
+    /// </summary>
+    public interface IFormApplication
+    {
+        event EventHandler PluginsLoadedEvent;
+    }
+}
