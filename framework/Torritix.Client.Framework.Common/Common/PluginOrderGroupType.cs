@@ -15,6 +15,7 @@ namespace Torritix.Client.Framework.Common
         VendorQuery,
         AfterDefaultOrderGroup,
         IndependentPluginNoReportServ,
-        Tray
+        Tray,
+        LayerMiddle100
     }
 }
