@@ -244,9 +244,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
                     "Check for TelemetryConsentAsked registry key whether TelemetryConsent is already set or not");
                 var privacyNoticeAccepted = false;
 
-                // The doubled backslashes are literal, so the key path passed on holds two
-                // backslashes between segments.
-                var telemetryRegistryPath = "SOFTWARE\\\\Torritix\\\\DCFShared\\\\Telemetry";
+                var telemetryRegistryPath = "SOFTWARE\\Torritix\\DCFShared\\Telemetry";
                 if (RegistryWrapper.LocalMachine.SubKeyExists(telemetryRegistryPath))
                 {
                     _log.Info($"Telemetry reg key found");

@@ -67,6 +67,8 @@ namespace BELVEDOR.Manager.Interfaces
 
     public interface ITelemetryConsentUpdateUnelevated : IFrameworkPlugin
     {
+        event EventHandler TelemetryConsentChanged;
+
         Task<bool> GetTelemetryConsentAsync();
 
         Task UpdateTelemetryConsentUnelevatedAsync(bool customerConsent, CancellationToken cancellationToken);

@@ -3,6 +3,7 @@ using System.Resources;
 using System.Threading.Tasks;
 using System.Windows;
 using Torritix.Client.Framework.UX.WPF;
+using Torritix.Client.Framework.UX.WPF.ResourceManager.Enums;
 
 namespace BELVEDOR.ThickClient.Interfaces
 {
@@ -73,6 +74,10 @@ namespace BELVEDOR.ThickClient.Interfaces
     /// </summary>
     public interface IThickClientTheme
     {
+        /// <summary>
+        /// The chosen theme; null follows the system's.
+        /// </summary>
+        ColorThemeType? SelectedTheme { get; set; }
     }
 
     /// <summary>
@@ -80,5 +85,9 @@ namespace BELVEDOR.ThickClient.Interfaces
     /// </summary>
     public interface ISystrayDetails
     {
+        /// <summary>
+        /// The id the systray's notification preferences are kept under.
+        /// </summary>
+        Guid SystrayId { get; }
     }
 }

@@ -81,5 +81,14 @@ namespace Torritix.Client.Framework.Common
     /// </summary>
     public interface IFilesystem
     {
+        bool DirectoryExists(string path);
+
+        void DirectoryCreate(string path);
+
+        bool FileExists(string path);
+
+        void FileDelete(string path);
+
+        System.IO.Stream FileStreamCreate(string path, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share);
     }
 }
