@@ -41,6 +41,8 @@ namespace Torritix.Client.Framework.Common
 
         IFrameworkPlugin FindPluginByGuid(Guid id);
 
+        IFrameworkPlugin FindPluginById(string id) => FindPluginByGuid(new Guid(id));
+
         AgentPluginInfo GetPluginInfo(IFrameworkPlugin plugin);
     }
 }
