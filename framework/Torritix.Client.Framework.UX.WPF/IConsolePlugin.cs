@@ -53,6 +53,47 @@ namespace Torritix.Client.Framework.UX.WPF
     }
 
     /// <summary>
+    /// A console plugin the console asks before it navigates or closes; it may cancel the operation.
+    /// </summary>
+    public interface IConsolePluginCanCancel : IConsolePlugin
+    {
+        /// <summary>
+        /// True cancels <paramref name="cancelOperation"/>.
+        /// </summary>
+        bool ShouldCancelOperation(CancelOperationBase cancelOperation);
+    }
+
+    /// <summary>
+    /// An operation of the console that plugins may cancel.
+    /// </summary>
+    public abstract class CancelOperationBase
+    {
+    }
+
+    /// <summary>
+    /// Navigation from the active page plugin to a target page plugin.
+    /// </summary>
+    public class CancelOperationNavigation : CancelOperationBase
+    {
+        public CancelOperationNavigation(IConsolePlugin activePlugin, IConsolePlugin targetPlugin)
+        {
+            ActivePlugin = activePlugin;
+            TargetPlugin = targetPlugin;
+        }
+
+        public IConsolePlugin ActivePlugin { get; }
+
+        public IConsolePlugin TargetPlugin { get; }
+    }
+
+    /// <summary>
+    /// The console application closing.
+    /// </summary>
+    public class CancelOperationApplicationClose : CancelOperationBase
+    {
+    }
+
+    /// <summary>
     /// Shows page plugins and goes back to the page shown before.
     /// </summary>
     public interface IShowPluginManager

@@ -1,4 +1,5 @@
 using System.Windows;
+using Torritix.Client.Framework.UX.WPF.Controls;
 
 namespace Torritix.Client.Framework.UX.WPF
 {
@@ -10,7 +11,7 @@ namespace Torritix.Client.Framework.UX.WPF
         /// <summary>
         /// The header bar at the top of the window.
         /// </summary>
-        FrameworkElement Masthead { get; }
+        UXMasthead Masthead { get; }
 
         /// <summary>
         /// The frame the pages are shown in.

@@ -32,6 +32,81 @@ namespace Torritix.Client.Framework.UX.WPF.Controls
     }
 
     /// <summary>
+    /// The console's button.
+    /// </summary>
+    public class UXButton : Button
+    {
+    }
+
+    /// <summary>
+    /// The console's check box.
+    /// </summary>
+    public class UXCheckBox : CheckBox
+    {
+    }
+
+    /// <summary>
+    /// The console's on/off switch.
+    /// </summary>
+    public class UXToggleSwitch : ToggleButton
+    {
+    }
+
+    /// <summary>
+    /// The console's slider.
+    /// </summary>
+    public class UXSlider : Slider
+    {
+    }
+
+    /// <summary>
+    /// A slider that picks a range (its selection start and end).
+    /// </summary>
+    public class UXDoubleSlider : Slider
+    {
+        public UXDoubleSlider()
+        {
+            IsSelectionRangeEnabled = true;
+        }
+    }
+
+    /// <summary>
+    /// The console's scroll viewer.
+    /// </summary>
+    public class UXScrollViewer : ScrollViewer
+    {
+    }
+
+    /// <summary>
+    /// The console's combo box.
+    /// </summary>
+    public class UXComboBox : ComboBox
+    {
+    }
+
+    /// <summary>
+    /// The console's border.
+    /// </summary>
+    public class UXBorder : Border
+    {
+    }
+
+    /// <summary>
+    /// The console's progress bar.
+    /// </summary>
+    public class UXProgressBar : ProgressBar
+    {
+    }
+
+    /// <summary>
+    /// The console window's header bar, with a custom content area on its right that pages can hide.
+    /// </summary>
+    public class UXMasthead : ContentControl
+    {
+        public bool CustomContentAreaRightVisible { get; set; } = true;
+    }
+
+    /// <summary>
     /// Where a <see cref="UXFlyout"/> opens against its placement target.
     /// </summary>
     public enum PlacementArea
