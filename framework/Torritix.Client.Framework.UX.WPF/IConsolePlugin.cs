@@ -133,5 +133,10 @@ namespace Torritix.Client.Framework.UX.WPF
     public interface IFormApplication
     {
         event EventHandler PluginsLoadedEvent;
+
+        /// <summary>
+        /// The product's registry key (under the current user's and the machine's software keys).
+        /// </summary>
+        string ProductRegKey { get; }
     }
 }

@@ -19,6 +19,16 @@ namespace Torritix.Client.Framework.UX.WPF.ResourceManager.Enums
     }
 
     /// <summary>
+    /// The theme a user picks for the console (kept as an int under the product's UITheme registry value).
+    /// </summary>
+    public enum ClientTheme
+    {
+        Default = 0,
+        Light = 1,
+        Dark = 2
+    }
+
+    /// <summary>
     /// The colour sets a plugin can declare resource dictionaries for.
     /// </summary>
     public enum PreDefinedColorType
@@ -29,13 +39,49 @@ namespace Torritix.Client.Framework.UX.WPF.ResourceManager.Enums
     }
 }
 
+namespace Torritix.Client.Framework.UX.WPF.ResourceManager.Interfaces
+{
+    /// <summary>
+    /// Chooses the console's colour theme and commits the resources of it.
+    /// </summary>
+    public interface IResourceManager
+    {
+        IResourceManager UseLightTheme();
+
+        IResourceManager UseDarkTheme();
+
+        /// <summary>
+        /// Follows the app mode (light or dark) Windows is set to.
+        /// </summary>
+        IResourceManager UseAppTheme();
+
+        IResourceManager DeclareExtraPreDefinedColorUIResourceDictionaries(PreDefinedColorType colorType, params ResourceDictionary[] dictionaries);
+
+        void StageAndCommitResources();
+    }
+
+    /// <summary>
+    /// The user's theme choice of a client (console or systray).
+    /// </summary>
+    public interface IClientTheme
+    {
+        ClientTheme CurrentTheme { get; }
+
+        void Load();
+
+        void Save(ClientTheme theme);
+    }
+}
+
 namespace Torritix.Client.Framework.UX.WPF.ResourceManager
 {
+    using Torritix.Client.Framework.UX.WPF.ResourceManager.Interfaces;
+
     /// <summary>
     /// Keeps the resource dictionaries plugins declare per colour set and merges those of the installed colour theme
     /// into the application's resources.
     /// </summary>
-    public class ResourceManager
+    public class ResourceManager : IResourceManager
     {
         private static ColorThemeType? _currentlyInstalledColorUIThemeType;
         private readonly Dictionary<PreDefinedColorType, List<ResourceDictionary>> _declared = new Dictionary<PreDefinedColorType, List<ResourceDictionary>>();
@@ -60,6 +106,35 @@ namespace Torritix.Client.Framework.UX.WPF.ResourceManager
                 ColorThemeChanged?.Invoke(null, value);
             }
         }
+
+        public IResourceManager UseLightTheme()
+        {
+            CurrentlyInstalledColorUIThemeType = ColorThemeType.LightTheme;
+            return this;
+        }
+
+        public IResourceManager UseDarkTheme()
+        {
+            CurrentlyInstalledColorUIThemeType = ColorThemeType.DarkTheme;
+            return this;
+        }
+
+        public IResourceManager UseAppTheme()
+        {
+            object appsUseLightTheme = null;
+            try
+            {
+                appsUseLightTheme = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Themes\Personalize", "AppsUseLightTheme", 1);
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
+
+            return appsUseLightTheme is int light && light == 0 ? UseDarkTheme() : UseLightTheme();
+        }
+
+        IResourceManager IResourceManager.DeclareExtraPreDefinedColorUIResourceDictionaries(PreDefinedColorType colorType, params ResourceDictionary[] dictionaries)
+            => DeclareExtraPreDefinedColorUIResourceDictionaries(colorType, dictionaries);
 
         public ResourceManager DeclareExtraPreDefinedColorUIResourceDictionaries(PreDefinedColorType colorType, params ResourceDictionary[] dictionaries)
         {
