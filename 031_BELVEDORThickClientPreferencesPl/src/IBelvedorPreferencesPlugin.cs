@@ -11,7 +11,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
     /// <summary>
     /// Interface for BELVEDOR Preferences plugin.
     /// </summary>		
-    public interface IBelvedorPreferencesPlugin : IFrameworkPlugin, IConsolePagePlugin, IConsoleStartStopPlugin
+    public interface IBelvedorPreferencesPlugin : IFrameworkPlugin, IConsolePagePlugin, IConsolePluginSupportsActivations, IConsoleStartStopPlugin
     {
         /// <summary>
         /// Gets an instance of the IPrivacyHtmlStorage.

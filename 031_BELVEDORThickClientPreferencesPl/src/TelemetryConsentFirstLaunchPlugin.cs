@@ -19,7 +19,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
     [Publisher(Name = "SytaNix",
                Support = "Contact BELVEDOR Team")]
     [PluginRequires(Id = "{858910c4-72ca-4dec-8d73-bee7bd2b3346}")]
-    class TelemetryConsentFirstLaunchPlugin : IConsoleTakeoverPagePlugin, IThickClientPlugin
+    class TelemetryConsentFirstLaunchPlugin : IConsoleTakeoverPagePlugin, IConsolePluginSupportsActivations, IThickClientPlugin
     {
         private const string PluginId = "{9C0454AA-6B66-49A8-9AEE-33E8869923A2}";
         private const string PluginName = "Privacy notice first launch plugin";

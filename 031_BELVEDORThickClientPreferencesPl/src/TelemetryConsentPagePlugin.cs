@@ -20,7 +20,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
                Support = "Contact BELVEDOR Team")]
     [PluginRequires(Id = "{858910c4-72ca-4dec-8d73-bee7bd2b3346}")]
 
-    public class TelemetryConsentPagePlugin : IConsolePagePlugin, IThickClientPlugin, IDisposable
+    public class TelemetryConsentPagePlugin : IConsolePagePlugin, IConsolePluginSupportsActivations, IThickClientPlugin, IDisposable
     {
         private const string PluginId = "{80B32010-684C-46AF-98B4-2AC5C1FED3C1}";
         private const string PluginName = "Privacy notice page plugin";

@@ -17,7 +17,7 @@ namespace BELVEDOR.ThickClient.Interfaces
     /// <summary>
     /// The console's home page: shows one element other plugins hand it, and keeps the older tile list.
     /// </summary>
-    public interface IThickClientHomePagePlugin : IThickClientPlugin, IConsolePagePlugin
+    public interface IThickClientHomePagePlugin : IThickClientPlugin, IConsolePagePlugin, IConsolePluginSupportsActivations
     {
         Task<bool> AddContentAsync(FrameworkElement content);
 

@@ -21,11 +21,16 @@ namespace Torritix.Client.Framework.UX.WPF
     }
 
     /// <summary>
-    /// A console plugin that is activated and deactivated as the console navigates to and away from it.
+    /// A page plugin the console tells as it navigates to it (activated, then shown) and away from it (deactivated).
     /// </summary>
     public interface IConsolePluginSupportsActivations : IConsolePlugin
     {
         void OnActivated();
+
+        /// <summary>
+        /// Called after <see cref="OnActivated"/>, when the page is shown.
+        /// </summary>
+        void OnShown();
 
         void OnDeactivated();
     }
@@ -33,16 +38,11 @@ namespace Torritix.Client.Framework.UX.WPF
     /// <summary>
     /// A console plugin that shows a page: the console creates <see cref="PageType"/> and shows it under <see cref="HeaderText"/>.
     /// </summary>
-    public interface IConsolePagePlugin : IConsolePluginSupportsActivations
+    public interface IConsolePagePlugin : IConsolePlugin
     {
         string HeaderText { get; }
 
         Type PageType { get; }
-
-        /// <summary>
-        /// Called after <see cref="IConsolePluginSupportsActivations.OnActivated"/>, when the page is shown.
-        /// </summary>
-        void OnShown();
     }
 
     /// <summary>
