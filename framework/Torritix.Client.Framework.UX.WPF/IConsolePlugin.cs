@@ -100,6 +100,13 @@ namespace Torritix.Client.Framework.UX.WPF
     {
         void ShowPluginById(string pluginId);
 
+        void ShowHomePage();
+
+        /// <summary>
+        /// Closes the takeover page shown and returns to the page under it.
+        /// </summary>
+        void HideTakeoverPlugin();
+
         void GoBack();
     }
 

@@ -99,11 +99,15 @@ namespace Torritix.Client.Framework.UX.WPF.Controls
     }
 
     /// <summary>
-    /// The console window's header bar, with a custom content area on its right that pages can hide.
+    /// The console window's header bar, with a custom content area on its right and close/minimize buttons that pages can hide.
     /// </summary>
     public class UXMasthead : ContentControl
     {
         public bool CustomContentAreaRightVisible { get; set; } = true;
+
+        public bool CloseButtonVisible { get; set; } = true;
+
+        public bool MinimizeButtonVisible { get; set; } = true;
     }
 
     /// <summary>
