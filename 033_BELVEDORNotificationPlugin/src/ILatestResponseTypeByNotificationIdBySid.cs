@@ -1,6 +1,5 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Plugin.SecureStorage.Interfaces;
-using Torritix.UCA.Common;
 using BELVEDOR.Manager.Interfaces;
 using Newtonsoft.Json;
 using System;

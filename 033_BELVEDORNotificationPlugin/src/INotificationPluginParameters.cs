@@ -31,6 +31,7 @@ namespace BELVEDOR.NotificationPlugin
         ISystrayLauncher SystrayLauncher { get; }
         Func<INotificationProtocolURI> GetNotificationProtocolUriPluginFunc { get; }
         Func<IAsyncDataAccessor<ICallerContext>> GetCallerContextFunc { get; }
+        NotificationDetails NotificationDetails { get; }
     }
 
 }

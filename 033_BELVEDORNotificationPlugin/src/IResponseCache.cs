@@ -1,4 +1,3 @@
-using Torritix.UCA.Common.Eai;
 using System;
 using System.Threading.Tasks;
 using BELVEDOR.Manager.Common;

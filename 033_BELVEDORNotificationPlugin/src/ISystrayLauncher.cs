@@ -1,4 +1,3 @@
-using Torritix.UCA.Common.Eai;
 using Torritix.UnifiedAgent.SubAgentControl.Interfaces;
 using BELVEDOR.Manager.Interfaces;
 using System;

@@ -28,6 +28,30 @@ namespace BELVEDOR.NotificationPlugin
         public ISystrayLauncher SystrayLauncher { get; }
         public Func<INotificationProtocolURI?> GetNotificationProtocolUriPluginFunc { get; }
         public Func<IAsyncDataAccessor<ICallerContext>>? GetCallerContextFunc { get; }
+        public NotificationDetails NotificationDetails { get; }
+
+        /// <summary>
+        /// Builds the manager's caches and stores over the agent's plugins; a session's user is the SID of its
+        /// shell unless <paramref name="getSidForSessionIdFunc"/> says otherwise.
+        /// </summary>
+        public NotificationPluginParameters(IAgent agent, string logId, Func<uint, string>? getSidForSessionIdFunc = null)
+        {
+            Log = ((ILogFactory)agent).CreateLogger(logId, typeof(NotificationPluginParameters));
+            GetSidForSessionIdFunc = getSidForSessionIdFunc ?? LogonUtil.GetSidForSessionId;
+            GetStoragePluginFunc = () => agent.PluginManager.FindPluginByType<ISecureDataStorageAsync>();
+            GetPreferencePluginFunc = () => agent.PluginManager.FindPluginByType(typeof(IPreference)) as IPreference;
+            GetNotificationProtocolUriPluginFunc = () => agent.PluginManager.FindPluginByType(typeof(INotificationProtocolURI)) as INotificationProtocolURI;
+            GetPluginFunc = pluginId => agent.PluginManager.FindPluginByGuid(pluginId) as INotificationResponse;
+            GetCallerContextFunc = () => AsyncDataAccessor<ICallerContext>.Instance;
+            NotificationDetails = new NotificationDetails(new NotificationDetailStorage(GetStoragePluginFunc, Log));
+            OperationQueueBySid = new OperationQueueBySid(NotificationDetails.Get);
+            OperationCache = new OperationCache(Log,
+                new OperationHistoryByNotificationId(new OperationHistoryStorage(GetStoragePluginFunc, Log)),
+                new LatestResponseTypeByNotificationIdBySid(new LatestResponseTypeStorage(GetStoragePluginFunc, Log)),
+                NotificationDetails);
+            ResponseCache = new ResponseCache(Log, GetPluginFunc, new OperationResultStorage(GetStoragePluginFunc, Log), new UserActionStorage(GetStoragePluginFunc, Log));
+            SystrayLauncher = new SystrayLauncher(agent, Log, OperationCache);
+        }
 
         public void Dispose()
         {
