@@ -72,3 +72,14 @@ namespace BELVEDOR.Manager.Interfaces
         Task UpdateTelemetryConsentUnelevatedAsync(bool customerConsent, CancellationToken cancellationToken);
     }
 }
+
+namespace BELVEDOR.Manager.Interfaces
+{
+    /// <summary>
+    /// The telemetry preference document (id {E458696A-...}) created at a user's first logon.
+    /// </summary>
+    public class TelemetryPreference
+    {
+        public bool CustomerExperienceImprovement { get; set; }
+    }
+}
