@@ -44,14 +44,17 @@ namespace Torritix.Client.Framework.Plugin.Preference
 
         public void OnStopPlugin() => _log.Info($"{nameof(PreferencePlugin)} stopped");
 
-        public Task<string?> GetUserPreferenceAsync(string sid, Guid preferenceId)
-            => Storage(sid).GetAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D"));
+        /// <summary>
+        /// A preference the user has not set reads as an empty document.
+        /// </summary>
+        public async Task<string?> GetUserPreferenceAsync(string sid, Guid preferenceId)
+            => await Storage(sid).GetAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D")) ?? string.Empty;
 
         public Task SetUserPreferenceAsync(string sid, Guid preferenceId, string preferenceData)
             => Storage(sid).SetAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D"), preferenceData);
 
         public async Task<bool> UserPreferenceExistAsync(string sid, Guid preferenceId)
-            => await GetUserPreferenceAsync(sid, preferenceId) != null;
+            => await Storage(sid).GetAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D")) != null;
 
         private ISecureDataStorageAsync Storage(string sid)
         {
