@@ -8,7 +8,8 @@ namespace BELVEDOR.Manager.Interfaces
     /// <summary>
     /// The notification manager's requests for service plugins: new, update and remove notifications, progress
     /// bars, custom notifications and popups, for one user (SID) or all, shown by the systray of
-    /// <c>systrayAppId</c>. A new request returns the id of the notification.
+    /// <c>systrayAppId</c>. A new request returns the id of the notification. Custom notifications, popups and
+    /// removals default to the normal priority.
     /// </summary>
     public interface ISystraySpecificNotificationRequest : IFrameworkPlugin
     {
@@ -34,7 +35,7 @@ namespace BELVEDOR.Manager.Interfaces
 
         Task RemoveNotificationForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, NotificationPriority priority, CancellationToken cancellationToken);
 
-        Task RemoveNotificationAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, string sid, NotificationPriority priority, CancellationToken cancellationToken);
+        Task RemoveNotificationAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, string sid, NotificationPriority priority = NotificationPriority.Normal, CancellationToken cancellationToken = default);
 
         Task<Guid> NewNotificationFromMetaDataForAllSidsAsync(Guid pluginId, Guid systrayAppId, LocaleNewNotificationFromMetaData localeNewNotificationFromMetaData, NotificationDuration notificationDuration, NotificationPriority priority, CancellationToken cancellationToken);
 
@@ -46,7 +47,7 @@ namespace BELVEDOR.Manager.Interfaces
 
         Task<Guid> NewCustomNotificationForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, NotificationPriority priority, CancellationToken cancellationToken);
 
-        Task<Guid> NewCustomNotificationAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, string sid, NotificationPriority priority, CancellationToken cancellationToken);
+        Task<Guid> NewCustomNotificationAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, string sid, NotificationPriority priority = NotificationPriority.Normal, CancellationToken cancellationToken = default);
 
         Task UpdateCustomNotificationForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, Guid sysTrayPluginId, string customNotification, NotificationPriority priority, CancellationToken cancellationToken);
 
@@ -54,7 +55,7 @@ namespace BELVEDOR.Manager.Interfaces
 
         Task<Guid> NewCustomPopupForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, NotificationPriority priority, CancellationToken cancellationToken);
 
-        Task<Guid> NewCustomPopupAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, string sid, NotificationPriority priority, CancellationToken cancellationToken);
+        Task<Guid> NewCustomPopupAsync(Guid pluginId, Guid systrayAppId, Guid sysTrayPluginId, string customNotification, NotificationDuration notificationDuration, string sid, NotificationPriority priority = NotificationPriority.Normal, CancellationToken cancellationToken = default);
 
         Task UpdateCustomPopupForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, Guid sysTrayPluginId, string customNotification, NotificationPriority priority, CancellationToken cancellationToken);
 
@@ -62,6 +63,6 @@ namespace BELVEDOR.Manager.Interfaces
 
         Task RemoveCustomPopupForAllSidsAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, NotificationPriority priority, CancellationToken cancellationToken);
 
-        Task RemoveCustomPopupAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, string sid, NotificationPriority priority, CancellationToken cancellationToken);
+        Task RemoveCustomPopupAsync(Guid pluginId, Guid systrayAppId, Guid notificationId, string sid, NotificationPriority priority = NotificationPriority.Normal, CancellationToken cancellationToken = default);
     }
 }
