@@ -45,7 +45,7 @@ namespace Agent.Tests
             Assert.True(process.WaitForExit(20000));
 
             Assert.Equal(0, process.ExitCode);
-            Assert.Contains("Agent started: 9 of 9 plugins running", output);
+            Assert.Contains("Agent started: 10 of 10 plugins running", output);
             foreach (string plugin in Plugins)
             {
                 Assert.Contains($"Started plugin {plugin}", output);

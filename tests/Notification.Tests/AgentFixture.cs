@@ -27,7 +27,7 @@ namespace Notification.Tests
                 ProductName = "UUE Components",
                 AgentDataDirectory = Folder,
                 LogPrefixName = "Test",
-                PluginWildcards = new[] { "Torritix.Client.Framework.Plugin.*.dll", "Notification.Tests.dll" },
+                PluginWildcards = new[] { "Torritix.Client.Framework.Plugin.*.dll", "Torritix.UnifiedAgent.SubAgentControl.dll", "Notification.Tests.dll" },
             });
             using ManualResetEventSlim started = new ManualResetEventSlim();
             Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
