@@ -21,7 +21,7 @@ namespace BELVEDOR.NotificationPlugin
     [PublishedInterface(typeof(ISystraySpecificNotificationRequest))]
     [PublishedUnelevatedInterface(typeof(INotificationSystray))]
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    public class NotificationManagerPlugin : IAgentPlugin, ISystraySpecificNotificationRequest, INotificationSystray, IStopSession, IRestoreFromStorage, IDrainResponseCache, IDisposable
+    public class NotificationManagerPlugin : BaseAgentPlugin, ISystraySpecificNotificationRequest, INotificationSystray, IStopSession, IRestoreFromStorage, IDrainResponseCache
     {
         private const string LogId = "NtfMgrPgn";
         private const string PluginId = "{796becec-fd5a-450e-87e7-fad20cf2ea12}";
@@ -31,7 +31,6 @@ namespace BELVEDOR.NotificationPlugin
         private const string SessionChangeEventId = "{B1F1608F-D309-4190-BDC0-80EBF85FD4BD}";
         private static readonly NotificationPriority[] PriorityOrder = { NotificationPriority.High, NotificationPriority.Normal, NotificationPriority.Low };
 
-        private readonly IAgent _agent;
         private readonly INotificationPluginParameters _param;
         private readonly ILog _log;
         private readonly SessionChangeEventHandler _sessionChangeEventHandler;
@@ -45,8 +44,8 @@ namespace BELVEDOR.NotificationPlugin
         }
 
         internal NotificationManagerPlugin(IAgent agent, INotificationPluginParameters param)
+            : base(agent, LogId)
         {
-            _agent = agent;
             _param = param;
             _log = param.Log;
             _sessionChangeEventHandler = new SessionChangeEventHandler(this, _log, param.GetSidForSessionIdFunc);
@@ -54,20 +53,14 @@ namespace BELVEDOR.NotificationPlugin
 
         public event EventHandler<NewNotificationOperationEventArgs> NewNotificationOperation;
 
-        public AgentPluginInfo GetAgentPluginInfo() => new AgentPluginInfo
-        {
-            PluginName = PluginName,
-            PluginGuid = new Guid(PluginId),
-            PluginVersion = PluginVersion,
-            PluginApiVersion = PluginVersion,
-            PluginDescription = PluginDescription,
-        };
-
-        public void OnStartPlugin()
+        /// <summary>
+        /// The service plugins use the manager while it reports running.
+        /// </summary>
+        protected override void OnPluginStarting()
         {
             _log.Info($"{nameof(NotificationManagerPlugin)} - {nameof(OnStartPlugin)} started");
-            _agent.RegisterForEvent(SessionChangeEventId, _sessionChangeEventHandler.OnSessionChangeEvent);
-            _agent.PluginManager.PluginsStarted += PluginManager_PluginsStarted;
+            Agent.RegisterForEvent(SessionChangeEventId, _sessionChangeEventHandler.OnSessionChangeEvent);
+            Agent.PluginManager.PluginsStarted += PluginManager_PluginsStarted;
             _ = Task.Run(async () =>
             {
                 try
@@ -81,17 +74,21 @@ namespace BELVEDOR.NotificationPlugin
             });
         }
 
-        public void OnStopPlugin()
+        protected override void OnPluginStopping()
         {
             _log.Info($"{nameof(NotificationManagerPlugin)} - {nameof(OnStopPlugin)} started");
-            _agent.UnregisterForEvent(SessionChangeEventId, _sessionChangeEventHandler.OnSessionChangeEvent);
-            _agent.PluginManager.PluginsStarted -= PluginManager_PluginsStarted;
+            Agent.UnregisterForEvent(SessionChangeEventId, _sessionChangeEventHandler.OnSessionChangeEvent);
+            Agent.PluginManager.PluginsStarted -= PluginManager_PluginsStarted;
         }
 
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
-            _param.Dispose();
-            GC.SuppressFinalize(this);
+            if (disposing)
+            {
+                _param.Dispose();
+            }
+
+            base.Dispose(disposing);
         }
 
         #region ISystraySpecificNotificationRequest

@@ -27,7 +27,7 @@ namespace Notification.Tests
                 ProductName = "UUE Components",
                 AgentDataDirectory = Folder,
                 LogPrefixName = "Test",
-                PluginWildcards = new[] { "Torritix.Client.Framework.Plugin.*.dll", "Torritix.UnifiedAgent.SubAgentControl.dll", "Notification.Tests.dll" },
+                PluginWildcards = new[] { "Torritix.Client.Framework.Plugin.*.dll", "Torritix.UnifiedAgent.SubAgentControl.dll", "Torritix.UUE.CoreSubAgent.dll", "Notification.Tests.dll" },
             });
             using ManualResetEventSlim started = new ManualResetEventSlim();
             Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
@@ -43,12 +43,13 @@ namespace Notification.Tests
 
         public static async Task WaitUntil(Func<Task<bool>> condition)
         {
-            for (int i = 0; i < 100 && !await condition(); i++)
+            bool met = false;
+            for (int i = 0; i < 100 && !(met = await condition()); i++)
             {
                 await Task.Delay(100);
             }
 
-            Assert.True(await condition());
+            Assert.True(met);
         }
     }
 

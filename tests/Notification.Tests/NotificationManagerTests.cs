@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using BELVEDOR.Manager.Interfaces;
 using BELVEDOR.NotificationPlugin;
 using Torritix.Client.Framework.Common.Interfaces;
+using Torritix.UUE.CoreInterfaces;
 using Xunit;
 
 namespace Notification.Tests
@@ -29,7 +30,7 @@ namespace Notification.Tests
         private static ButtonParameters Button(string text) => new ButtonParameters { Text = text, Name = text, Arguments = new Dictionary<string, string> { ["action"] = text } };
 
         [Fact]
-        public async Task ButtonNotificationReachesTheSystrayInItsLanguageAndTheUserActionGoesBackToThePlugin()
+        public async Task AServicePluginsButtonNotificationReachesTheSystrayInItsLanguageAndTheUserActionGoesBackToThePlugin()
         {
             using TestAgent agent = new TestAgent();
             NotificationManagerPlugin manager = Manager(agent);
@@ -37,8 +38,13 @@ namespace Notification.Tests
             var english = new NewNotificationWithButtonsParameters { BodyParameters = new BodyParameters { Title = "Update", Body = "Ready" }, Button1Parameters = Button("Install"), Button2Parameters = Button("Later") };
             var french = new NewNotificationWithButtonsParameters { BodyParameters = new BodyParameters { Title = "Mise à jour", Body = "Prête" }, Button1Parameters = Button("Installer"), Button2Parameters = Button("Plus tard") };
 
-            Guid id = await manager.NewNotificationWithButtonsAsync(PluginId, SystrayId,
-                new LocaleNewNotificationWithButtonsParameters(english, new() { [new CultureInfo("fr")] = french }), Duration, Sid, NotificationPriority.Normal, CancellationToken.None);
+            var locale = new LocaleNewNotificationWithButtonsParameters(english, new() { [new CultureInfo("fr")] = french });
+
+            // The service plugin (034) hands the request to the agent's manager, which stores it; the systray's
+            // manager reads it from storage.
+            ITitanNotification titan = agent.Agent.PluginManager.FindPluginByType<ITitanNotification>();
+            Guid id = Guid.Empty;
+            await TestAgent.WaitUntil(async () => (id = await titan.NewNotificationWithButtons(PluginId, locale, Duration, Sid, CancellationToken.None)) != Guid.Empty);
 
             INotificationOperation operation = await manager.GetNextNotificationOperationAsync(new CultureInfo("fr-CA"), CancellationToken.None);
             Assert.Equal(id, operation.NotificationParameters.NotificationId);
