@@ -81,6 +81,9 @@ namespace Notification.Tests
             Assert.Equal(0.5, update.Progress);
             Assert.Null(await restarted.GetNextNotificationOperationAsync(CultureInfo.InvariantCulture, CancellationToken.None));
 
+            await restarted.RemoveNotificationForAllSidsAsync(PluginId, SystrayId, id, NotificationPriority.High, CancellationToken.None);
+            Assert.Equal(NotificationSourceType.RemoveNotificationSource, (await restarted.GetNextNotificationOperationAsync(CultureInfo.InvariantCulture, CancellationToken.None)).NotificationSourceType);
+
             await Assert.ThrowsAsync<NotificationPluginException>(() => restarted.RemoveNotificationForAllSidsAsync(PluginId, SystrayId, Guid.NewGuid(), NotificationPriority.High, CancellationToken.None));
         }
 
