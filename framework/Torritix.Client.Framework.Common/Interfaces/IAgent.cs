@@ -34,6 +34,12 @@ namespace Torritix.Client.Framework.Interfaces
         /// Keeps a named value for the plugins of this agent (the start arguments, for one).
         /// </summary>
         void DynamicValueSet(string name, object value);
+
+        /// <summary>
+        /// The product's registry key, HKLM\SOFTWARE\&lt;company&gt;\&lt;product&gt; (Windows only).
+        /// </summary>
+        Microsoft.Win32.RegistryKey RegKeyAppProduct =>
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey($@"SOFTWARE\{AgentConfig.CompanyName}\{AgentConfig.ProductName}");
     }
 
     /// <summary>

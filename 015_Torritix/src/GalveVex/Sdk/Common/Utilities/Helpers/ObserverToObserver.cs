@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
-namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 /// <summary>
 /// Maps each wrapper handed out back to the observer it wraps, so the same original always gets the

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.GalveVex.Sdk.Common.Utilities.Extensions;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
-using Torritix.GalveVex.Sdk.Exceptions;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Exceptions;
 
-namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 /// <summary>
 /// Stores values through the agent's secure storage under "namespace:key" names and keeps the set

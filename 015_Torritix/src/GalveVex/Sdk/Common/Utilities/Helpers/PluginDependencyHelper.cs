@@ -1,13 +1,13 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.GalveVex.Sdk.Common.PluginInterfaces;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers
 {
     /// <summary>
     /// Watches the host's plugin starts and raises onInitialized once every dependency type has an

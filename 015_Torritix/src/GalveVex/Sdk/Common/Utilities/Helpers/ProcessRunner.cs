@@ -6,9 +6,9 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.GalveVex.Sdk.Exceptions;
+using Torritix.TechHub.Sdk.Exceptions;
 
-namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 /// <summary>
 /// ProcessRunner can be used to call actions on process like running it, stopping it, etc.

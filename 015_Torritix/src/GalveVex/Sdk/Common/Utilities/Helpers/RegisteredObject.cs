@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 /// <summary>
 /// Class that is used to mark an object is being registered to an agent.

@@ -149,9 +149,9 @@ public abstract class BaseClientRequestHandler<TDataManager> : DebugExProperty, 
             _log.Trace($"Known applications: {JsonConvert.SerializeObject(knownApplications, Formatting.Indented)}");
             using var registrationGuard = await _registerUnregisterSem.DisposableWaitAsync(ct);
 
-            var application = knownApplications.FirstOrDefault(x => x.ClientAppId == clientAppId);
+            var application = knownApplications.FirstOrDefault(x => x.Id == clientAppId);
 
-            if ((application is { ClientAppId: null, Name: null }))
+            if ((application is { Id: null, Name: null }))
             {
                 throw new DtpException($"Could not register unknown client app {clientAppId}");
             }
@@ -162,7 +162,7 @@ public abstract class BaseClientRequestHandler<TDataManager> : DebugExProperty, 
 
             if(AppRegistered != null)
             {
-                await AppRegistered.SafeInvokeAsync(this, new AppRegistrationStateEventArgs(application.ClientAppId, application.Name));
+                await AppRegistered.SafeInvokeAsync(this, new AppRegistrationStateEventArgs(application.Id, application.Name));
             }
 
             _log.Info($"Registered client app {clientAppId}");
@@ -201,9 +201,9 @@ public abstract class BaseClientRequestHandler<TDataManager> : DebugExProperty, 
 
             using var registrationGuard = await _registerUnregisterSem.DisposableWaitAsync(ct);
 
-            var application = knownApplications.FirstOrDefault(x => x.ClientAppId == clientAppId);
+            var application = knownApplications.FirstOrDefault(x => x.Id == clientAppId);
 
-            if ((application is { ClientAppId: null, Name: null }))
+            if ((application is { Id: null, Name: null }))
             {
                 throw new DtpException($"Could not register unknown client app {clientAppId}");
             }
@@ -214,7 +214,7 @@ public abstract class BaseClientRequestHandler<TDataManager> : DebugExProperty, 
 
             if(AppUnregistered != null)
             
-                await AppUnregistered.SafeInvokeAsync(this, new AppRegistrationStateEventArgs(application.ClientAppId, application.Name));
+                await AppUnregistered.SafeInvokeAsync(this, new AppRegistrationStateEventArgs(application.Id, application.Name));
 
             _log.Info($"Unregistered client app {clientAppId}");
             return true;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Torritix.Client.Framework.Agent;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
+using PluginConditions = Torritix.Client.Framework.Common.PluginConditions;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;

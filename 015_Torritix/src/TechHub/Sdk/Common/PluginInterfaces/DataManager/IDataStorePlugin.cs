@@ -1,0 +1,37 @@
+using System.Data;
+using Torritix.Client.Framework.Common;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+
+namespace Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+
+/// <summary>
+/// The data store plugin: tables known by reference, records written and read through parameters.
+/// </summary>
+public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificationSupport
+{
+    ValueTask<IDbDataParameter> CreateParameterAsync(string name, object? value, DbType dbType, CancellationToken ct);
+
+    ValueTask<DateTimeOffset> ParseDateTimeDbFormatAsync(string value, CancellationToken ct);
+
+    Task<RegisteredObject> CreateTableReferenceAsync(string tableName, VersionInfo tableVersion, IEnumerable<ColumnInfo> tableSchema, CreationDisposition creationDisposition, CancellationToken ct);
+
+    Task DeleteTableReferenceAsync(RegisteredObject tableRef, CancellationToken ct);
+
+    Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);
+
+    Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken ct);
+
+    Task<DataSet> ReadRecordInnerJoinByReferenceAsync(RegisteredObject left, RegisteredObject right, IEnumerable<(IDbDataParameter Left, IDbDataParameter Right)> joinParameters,
+        IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken cancellationToken);
+
+    Task<int> UpdateRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, IEnumerable<IDbDataParameter> updateParameters, CancellationToken ct);
+
+    Task<int> UpdateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> indexParameters, IEnumerable<IDbDataParameter> updateParameters, CancellationToken ct);
+
+    Task<int> DeleteRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, string operation, IEnumerable<IDbDataParameter> conditionParameters,
+        string conditionOperation, string conjunctiveOperator, CancellationToken ct);
+
+    Task AddUniqueIndexByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, bool ignoreThrow, CancellationToken ct);
+
+    Task AddIndexByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, UniqueIndexBehavior uniqueIndexBehavior, CancellationToken ct);
+}

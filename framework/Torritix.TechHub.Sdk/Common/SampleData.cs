@@ -1,0 +1,17 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+
+namespace Torritix.TechHub.Sdk.Common;
+
+/// <summary>How a dependency's samples were picked from storage.</summary>
+public enum RetrievalOptions
+{
+    /// <summary>Every sample in the time range.</summary>
+    Range,
+    /// <summary>The newest sample.</summary>
+    Newest,
+    /// <summary>The newest sample before the range and the next ones.</summary>
+    NewestAndNext
+}
+
+/// <summary>A stored item handed to an analysis or alert method as input.</summary>
+public record SampleData(IDatatypeItem Data, RetrievalOptions Flag);

@@ -1,0 +1,51 @@
+using Torritix.TechHub.Sdk.Common.Identifiers;
+
+namespace Torritix.TechHub.Sdk.Metadata;
+
+/// <summary>
+/// The state a datatype is in (or is configured to start in).
+/// </summary>
+public enum DatatypeState
+{
+    Active,
+    Enabled,
+    Disabled,
+    Dormant
+}
+
+/// <summary>
+/// What every datatype's metadata tells: its identity, name, version and default state.
+/// </summary>
+public interface IDatatypeMetadata
+{
+    DatatypeId DatatypeId { get; }
+
+    string Name { get; }
+
+    Version Version { get; }
+
+    string Description { get; }
+
+    DatatypeState DefaultState { get; }
+
+    Guid PluginId { get; set; }
+
+    Version PluginVersion { get; set; }
+}
+
+/// <summary>
+/// A datatype class carries its metadata. Covariant: a provider of a concrete metadata class is a provider
+/// of its interfaces.
+/// </summary>
+public interface IMetadataProvider<out T>
+{
+    T Metadata { get; }
+}
+
+/// <summary>
+/// A plugin produces the metadata of the datatypes it supports.
+/// </summary>
+public interface IMetadataProducer<out T>
+{
+    IEnumerable<T> GetDatatypeMetadata();
+}
