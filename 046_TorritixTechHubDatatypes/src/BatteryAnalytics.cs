@@ -2,6 +2,7 @@ using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Metadata;
 
 namespace Torritix.TechHub.AnalyticsDatatypes;
@@ -13,7 +14,7 @@ public sealed partial class BatteryAnalysis : IMetadataProvider<AnalysisDatatype
         "BatteryAnalysis",
         CommonValues.Version1,
         DatatypeState.Active,
-        new BatteryStaticData().Metadata.DatatypeId) {
+        new DependencyRule(typeof(BatteryStaticData), RetrievalOptions.Newest)) {
         Description = "Battery health analysis"
     };
 
@@ -29,7 +30,7 @@ public sealed partial class BatteryLargeDropCapacityAlert : IMetadataProvider<Al
         DatatypeState.Active,
         AlertType.Realtime,
         null,
-        new BatteryAnalysis().Metadata.DatatypeId) {
+        new DependencyRule(typeof(BatteryAnalysis), RetrievalOptions.Newest)) {
         Description = "Battery full charge capacity dropped sharply"
     };
 

@@ -114,27 +114,27 @@ public class CollectionDatatypeMetadata : DatatypeMetadata, ICollectionDatatypeM
 /// <summary>Metadata of an analysis datatype.</summary>
 public class AnalysisDatatypeMetadata : DatatypeMetadata, IAnalysisDatatypeMetadata
 {
-    public AnalysisDatatypeMetadata(DatatypeId datatypeId, string name, Version version, DatatypeState defaultState, params DatatypeId[] dependencies)
+    public AnalysisDatatypeMetadata(DatatypeId datatypeId, string name, Version version, DatatypeState defaultState, params DependencyRule[] dependencyRules)
         : base(datatypeId, name, version, defaultState)
-        => Dependencies = dependencies;
+        => DependencyRules = dependencyRules;
 
-    public IReadOnlyList<DatatypeId> Dependencies { get; }
+    public IReadOnlyList<DependencyRule> DependencyRules { get; }
 }
 
 /// <summary>Metadata of an alert datatype.</summary>
 public class AlertDatatypeMetadata : DatatypeMetadata, IAlertDatatypeMetadata
 {
-    public AlertDatatypeMetadata(DatatypeId datatypeId, string name, Version version, DatatypeState defaultState, AlertType alertType, Type alertParametersType, params DatatypeId[] dependencies)
+    public AlertDatatypeMetadata(DatatypeId datatypeId, string name, Version version, DatatypeState defaultState, AlertType alertType, Type alertParametersType, params DependencyRule[] dependencyRules)
         : base(datatypeId, name, version, defaultState)
     {
         AlertType = alertType;
         AlertParametersType = alertParametersType;
-        Dependencies = dependencies;
+        DependencyRules = dependencyRules;
     }
 
     public AlertType AlertType { get; }
 
-    public IReadOnlyList<DatatypeId> Dependencies { get; }
+    public IReadOnlyList<DependencyRule> DependencyRules { get; }
 
     public Type AlertParametersType { get; }
 }

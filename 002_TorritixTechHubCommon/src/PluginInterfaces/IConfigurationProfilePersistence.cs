@@ -1,3 +1,4 @@
+using Torritix.TechHub.Configuration;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 

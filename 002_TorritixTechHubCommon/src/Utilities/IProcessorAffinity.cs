@@ -1,6 +1,4 @@
 using Torritix.TechHub.Common.Utilities.Logging;
-using Torritix.TechHub.Common.Utilities.Tracing;
-using Torritix.TechHub.Sdk.Common.Logging;
 using Windows.Win32.System.SystemInformation;
 
 namespace Torritix.TechHub.Common.Utilities

@@ -1,3 +1,4 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Metadata;
 
@@ -25,18 +26,32 @@ public record CollectionInfo(CollectionId CollectionId, DateTimeOffset Timestamp
 /// <summary>An analysis that an alert was made from.</summary>
 public record AnalysisInfo(AnalysisId AnalysisId, DateTimeOffset FromTime, DateTimeOffset ToTime);
 
-/// <summary>Metadata of an analysis datatype: the datatypes it is computed from.</summary>
-public interface IAnalysisDatatypeMetadata : IDatatypeMetadata
+/// <summary>One datatype an analysis or alert is computed from, and how its samples are picked.</summary>
+public record DependencyRule(Type DatatypeType, RetrievalOptions RetrievalOptions);
+
+/// <summary>Metadata that names the datatypes its datatype is computed from.</summary>
+public interface IDependencyRules
 {
-    IReadOnlyList<DatatypeId> Dependencies { get; }
+    IReadOnlyList<DependencyRule> DependencyRules { get; }
 }
 
-/// <summary>Metadata of an alert datatype: the datatypes it is raised from and its parameters' type.</summary>
-public interface IAlertDatatypeMetadata : IDatatypeMetadata
+/// <summary>Metadata of an analysis datatype.</summary>
+public interface IAnalysisDatatypeMetadata : IDatatypeMetadata, IDependencyRules
+{
+}
+
+/// <summary>Metadata of an alert datatype: its kind and its parameters' type.</summary>
+public interface IAlertDatatypeMetadata : IDatatypeMetadata, IDependencyRules
 {
     AlertType AlertType { get; }
 
-    IReadOnlyList<DatatypeId> Dependencies { get; }
-
     Type AlertParametersType { get; }
 }
+
+/// <summary>
+/// Parameters a client gives an alert.
+/// </summary>
+public interface IAlertParameters
+{
+}
+

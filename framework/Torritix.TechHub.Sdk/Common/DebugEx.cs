@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
-using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
-namespace Torritix.TechHub.Sdk.Common;
+namespace Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
 /// <summary>
 /// Debug helpers over a DTP log: traces entry to and exit from a scope.

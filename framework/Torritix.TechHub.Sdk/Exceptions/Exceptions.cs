@@ -12,6 +12,8 @@ namespace Torritix.TechHub.Sdk.Exceptions
         public DtpException(string message) : base(message) { }
 
         public DtpException(string message, Exception innerException) : base(message, innerException) { }
+
+        protected DtpException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
     }
 
     /// <summary>A plugin that this one needs is not there (yet).</summary>

@@ -42,10 +42,20 @@ public interface IMetadataProvider<out T>
     T Metadata { get; }
 }
 
+
 /// <summary>
-/// A plugin produces the metadata of the datatypes it supports.
+/// A datatype's state changed.
 /// </summary>
-public interface IMetadataProducer<out T>
+public class DatatypeStateChangedEventArgs : EventArgs
 {
-    IEnumerable<T> GetDatatypeMetadata();
+    public DatatypeStateChangedEventArgs(DatatypeId datatypeId, DatatypeState state)
+    {
+        DatatypeId = datatypeId;
+        State = state;
+    }
+
+    public DatatypeId DatatypeId { get; }
+
+    public DatatypeState State { get; }
 }
+

@@ -29,7 +29,7 @@ public class BaseCollectorPlugin : BaseCollector, IAgentPlugin, IFrameworkPlugin
         this.AgentPluginInfo = new AgentPluginInfo
         {
             PluginName = pluginAttribute.Name,
-            PluginGuid = new Guid(pluginAttribute.Id),
+            PluginGuid = pluginAttribute.Id,
             PluginVersion = pluginAttribute.Version,
             PluginDescription = pluginAttribute.Description,
             PluginEnabled = true,

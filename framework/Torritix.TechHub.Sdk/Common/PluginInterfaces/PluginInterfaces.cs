@@ -22,13 +22,6 @@ public interface IDatatypeItem
 }
 
 /// <summary>
-/// Parameters a client gives an alert.
-/// </summary>
-public interface IAlertParameters
-{
-}
-
-/// <summary>
 /// A datatype's value changed: the collection manager should collect it.
 /// </summary>
 public class DatatypeValueChangedArg : EventArgs
@@ -45,22 +38,6 @@ public class DatatypeValueChangedArg : EventArgs
     public DatatypeId DatatypeId { get; }
 
     public ItemId ItemId { get; }
-}
-
-/// <summary>
-/// A datatype's state changed.
-/// </summary>
-public class DatatypeStateChangedEventArgs : EventArgs
-{
-    public DatatypeStateChangedEventArgs(DatatypeId datatypeId, DatatypeState state)
-    {
-        DatatypeId = datatypeId;
-        State = state;
-    }
-
-    public DatatypeId DatatypeId { get; }
-
-    public DatatypeState State { get; }
 }
 
 /// <summary>

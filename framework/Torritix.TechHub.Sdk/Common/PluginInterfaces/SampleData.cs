@@ -1,6 +1,4 @@
-using Torritix.TechHub.Sdk.Common.PluginInterfaces;
-
-namespace Torritix.TechHub.Sdk.Common;
+namespace Torritix.TechHub.Sdk.Common.PluginInterfaces;
 
 /// <summary>How a dependency's samples were picked from storage.</summary>
 public enum RetrievalOptions
@@ -15,3 +13,11 @@ public enum RetrievalOptions
 
 /// <summary>A stored item handed to an analysis or alert method as input.</summary>
 public record SampleData(IDatatypeItem Data, RetrievalOptions Flag);
+
+/// <summary>
+/// A plugin produces the metadata of the datatypes it supports.
+/// </summary>
+public interface IMetadataProducer<out T>
+{
+    IEnumerable<T> GetDatatypeMetadata();
+}

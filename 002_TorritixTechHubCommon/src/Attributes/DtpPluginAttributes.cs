@@ -1,0 +1,37 @@
+using Torritix.Client.Framework.Common.Annotations;
+
+namespace Torritix.TechHub.Common.Attributes;
+
+/// <summary>
+/// Marks a DTP plugin; the Unified Agent hosts it like any [Plugin].
+/// </summary>
+[AttributeUsage(AttributeTargets.Class, Inherited = false)]
+public class DtpPluginAttribute : PluginAttribute
+{
+    public DtpPluginAttribute(string id, string name = null, string description = null)
+        : base(id, name)
+        => Description = description;
+}
+
+/// <summary>
+/// Names the DTP platform as the plugin's publisher.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class, Inherited = false)]
+public class DtpPublisherAttribute : PublisherAttribute
+{
+    public DtpPublisherAttribute()
+    {
+        Name = "TechHub";
+    }
+}
+
+/// <summary>
+/// Names the interface a plugin class serves to the other plugins.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface, AllowMultiple = true, Inherited = false)]
+public class InterfaceAttribute : Attribute
+{
+    public InterfaceAttribute(Type interfaceType) => InterfaceType = interfaceType;
+
+    public Type InterfaceType { get; }
+}

@@ -1,0 +1,31 @@
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Exceptions;
+
+namespace Torritix.TechHub.Configuration;
+
+/// <summary>Whether a configuration profile applies.</summary>
+public enum ProfileState
+{
+    Disabled,
+    Enabled
+}
+
+/// <summary>A configuration profile: the datatypes it collects for the applications it serves.</summary>
+public interface IConfigurationProfile
+{
+    ProfileId ProfileId { get; }
+
+    string Name { get; }
+
+    ProfileState State { get; }
+
+    IEnumerable<DatatypeId> DatatypeIds { get; }
+
+    IEnumerable<ClientAppId> AssociatedClientApplications { get; }
+}
+
+/// <summary>The datatype cannot be collected on this computer.</summary>
+public class DatatypeNotApplicableException : DtpException
+{
+    public DatatypeNotApplicableException(string message) : base(message) { }
+}
