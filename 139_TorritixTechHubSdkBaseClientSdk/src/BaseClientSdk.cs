@@ -117,7 +117,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
         _agentPluginInfo = new AgentPluginInfo()
         {
             PluginName = pluginAttribute.Name,
-            PluginGuid = new Guid(pluginAttribute.Id),
+            PluginGuid = pluginAttribute.Id,
             PluginVersion = pluginAttribute.Version,
             PluginDescription = pluginAttribute.Description,
             PluginEnabled = true,
@@ -200,7 +200,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
             {
                 try
                 {
-                    bool isPluginStarted = RequestHandler != null && await RequestHandler.GetCurrentInitializationStateAsync() == InitializationState.Successful;
+                    bool isPluginStarted = RequestHandler != null && await RequestHandler.GetCurrentInitializationStateAsync() == InitializationState.Initialized;
                     return isPluginStarted;
                 }
                 catch (InvalidOperationException)
@@ -449,7 +449,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
             return condition switch
             {
                 PluginErrorCondition => DtpStatus.Unavailable,
-                PluginRunningCondition => initializationState == InitializationState.Successful ? DtpStatus.Available : DtpStatus.Unavailable,
+                PluginRunningCondition => initializationState == InitializationState.Initialized ? DtpStatus.Available : DtpStatus.Unavailable,
                 _ => DtpStatus.Unknown,
             };
         }
@@ -535,7 +535,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
                 return RequestHandler != null;
             },
             timeoutTs)
-           || await RequestHandler.GetCurrentInitializationStateAsync() != InitializationState.Successful)
+           || await RequestHandler.GetCurrentInitializationStateAsync() != InitializationState.Initialized)
         {
             throw new UnavailablePluginDependencyException("Timing out while waiting to establish connection with DTP (Client Request Handler).");
         }

@@ -20,6 +20,8 @@ public sealed class ItemId : IEquatable<ItemId>
 
     public bool IsAll => Value == AllValue;
 
+    public bool IsSpecific => !IsAll;
+
     public bool Equals(ItemId? other) => other is not null && string.Equals(other.Value, Value, StringComparison.Ordinal);
 
     public override bool Equals(object? obj) => obj is ItemId other && Equals(other);
