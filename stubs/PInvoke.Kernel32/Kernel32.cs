@@ -27,5 +27,12 @@ namespace PInvoke
         [DllImport("kernel32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool GetSystemPowerStatus([In, Out] SystemPowerStatus lpSystemPowerStatus);
+
+        /// <summary>GetModuleHandleW with a module name pointer (IntPtr.Zero: the process's own module).</summary>
+        [DllImport("kernel32.dll", EntryPoint = "GetModuleHandleW", SetLastError = true)]
+        public static extern System.IntPtr GetModuleHandleByPtr(System.IntPtr lpModuleName);
+
+        [DllImport("kernel32.dll")]
+        public static extern uint GetCurrentThreadId();
     }
 }

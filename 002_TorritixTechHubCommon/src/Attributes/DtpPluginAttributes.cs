@@ -24,14 +24,3 @@ public class DtpPublisherAttribute : PublisherAttribute
         Name = "TechHub";
     }
 }
-
-/// <summary>
-/// Names the interface a plugin class serves to the other plugins.
-/// </summary>
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface, AllowMultiple = true, Inherited = false)]
-public class InterfaceAttribute : Attribute
-{
-    public InterfaceAttribute(Type interfaceType) => InterfaceType = interfaceType;
-
-    public Type InterfaceType { get; }
-}

@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading;
-using Torritix.TechHub.Common.PInvoke;
 using Torritix.TechHub.Plugins.SystemNotification.Events;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Utilities;
