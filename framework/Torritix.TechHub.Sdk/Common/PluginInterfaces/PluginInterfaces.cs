@@ -63,7 +63,7 @@ public class DatatypeStreamingArg : EventArgs
 /// A disposable that can cross a JSON-RPC connection: disposing it on the client ends the subscription on the server.
 /// </summary>
 [RpcMarshalable]
-public interface IMarshalableDisposable : IDisposable
+public partial interface IMarshalableDisposable : IDisposable
 {
 }
 
