@@ -19,6 +19,9 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);
 
+    /// <summary>Creates the records in one transaction; the new rows' ids, or none when any failed.</summary>
+    Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
+
     Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken ct);
 
     Task<DataSet> ReadRecordInnerJoinByReferenceAsync(RegisteredObject left, RegisteredObject right, IEnumerable<(IDbDataParameter Left, IDbDataParameter Right)> joinParameters,
