@@ -54,3 +54,18 @@ public class DatatypeTests
         Assert.Null(DatatypeMetadataVault.GetDatatypeId("NoSuchDatatype"));
     }
 }
+
+public class ClientInformationTests
+{
+    [Fact]
+    public void ClientInformationRoundTripsThroughJson()
+    {
+        var sent = new ClientInformation(new Torritix.TechHub.Sdk.Common.Identifiers.ClientAppId("{675f1370-b7ce-4113-8d6e-a128ee3bb74b}"), "Sample App", "1.2.3");
+
+        var received = Newtonsoft.Json.JsonConvert.DeserializeObject<ClientInformation>(Newtonsoft.Json.JsonConvert.SerializeObject(sent));
+
+        Assert.Equal(sent.ClientAppId, received.ClientAppId);
+        Assert.Equal("Sample App", received.ApplicationName);
+        Assert.Equal("1.2.3", received.ApplicationVersion);
+    }
+}
