@@ -3,6 +3,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Plugins.SystemNotification;
 using Torritix.TechHub.Sdk.BaseClientSdk;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
@@ -18,7 +19,7 @@ namespace TechHub.Tests;
 public class ClientSdkTests
 {
     [Fact]
-    public async Task ClientSdkRegistersItsAppThroughTheRequestHandlerOnceDtpIsReady()
+    public async Task AgentHostsDtpPluginsAndAClientSdkRegistersItsAppThroughTheRequestHandler()
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
         using var started = new ManualResetEventSlim();
@@ -26,7 +27,7 @@ public class ClientSdkTests
         {
             ProductName = "TechHub Tests",
             AgentDataDirectory = folder,
-            PluginWildcards = ["TechHub.Tests.dll"],
+            PluginWildcards = ["TechHub.Tests.dll", "Torritix.TechHub.Plugins.SystemNotification.dll"],
         });
         agent.PluginManager.PluginsStarted += (_, _) => started.Set();
         agent.StartThread();
@@ -36,6 +37,7 @@ public class ClientSdkTests
             var sdk = agent.PluginManager.FindPluginByType<TestClientSdk>();
             var dataManager = agent.PluginManager.FindPluginByType<TestDataManager>();
             Assert.IsType<PowerTestCollector>(agent.PluginManager.FindPluginByType<ICollector>());
+            Assert.IsType<SystemNotificationSupport>(agent.PluginManager.FindPluginByType<ISystemNotificationSupport>());
 
             await Assert.ThrowsAsync<UnsupportedAppException>(() => sdk.InitializeAsync(ClientAppId.New(), TimeSpan.FromSeconds(10), CancellationToken.None));
             await sdk.InitializeAsync(TestDataManager.KnownApp, TimeSpan.FromSeconds(10), CancellationToken.None);
