@@ -8,6 +8,8 @@ namespace Torritix.Client.Framework.Plugin.Update.Contract.Common
         Undefined = 0,
         NotRequired = 1,
         YesNo = 2,
-        YesNoPostpone = 3
+        YesNoPostpone = 3,
+        Approved = 4,
+        Unknown = 5
     }
 }

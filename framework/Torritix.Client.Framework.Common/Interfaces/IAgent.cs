@@ -10,6 +10,10 @@ namespace Torritix.Client.Framework.Interfaces
     {
         IAgentConfig AgentConfig { get; }
 
+        string CompanyName => AgentConfig?.CompanyName;
+
+        string ProductName => AgentConfig?.ProductName;
+
         /// <summary>
         /// Starts the plugins and blocks until the agent is stopped.
         /// </summary>
