@@ -1,5 +1,6 @@
 using Torritix.Obviria.FrameworkCore.Threading;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Common.PluginConditions;
@@ -250,7 +251,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin
                         _Logger.Info("_WaitForRENLABEXInRunningCondition status is Set. Triggering the telemetry event");
                         // All events are logged with the public data classification regardless of
                         // their content.
-                        TransmissionId transmissionId = await _platinumClientSdk.LogEventAsync(telemetryEvent.EventTag, telemetryEvent.EventInfo, TechHub.Common.DataClassificationId.PublicData);
+                        TransmissionId transmissionId = await _platinumClientSdk.LogEventAsync(telemetryEvent.EventTag, telemetryEvent.EventInfo, TechHub.Common.DataClassificationId.Public);
                         _Logger.Info($"Transmission ID {transmissionId}");
                         TransmissionStatus status = await _platinumClientSdk.GetTransmissionStatusAsync(transmissionId);
                         // Subscribing makes later state changes for this transmission arrive
