@@ -489,13 +489,13 @@ namespace Torritix.Client.Framework.Plugin.Update
 		}
 
 		/// <summary>
-		/// Updates the matching entry, or adds a new entry when no id matches. Nothing happens if
-		/// the consent array is null.
+		/// Updates the matching entry, or adds a new entry when no id matches (a null consent array
+		/// counts as empty).
 		/// </summary>
 		public Task SetConsent(string componentId, UpdateUserConsent consent)
 		{
-			if(configuration != null && configuration.ComponentConsent != null){
-				var componentConsents = this.configuration.ComponentConsent;
+			if(configuration != null){
+				var componentConsents = this.configuration.ComponentConsent ?? new ComponentConsent[0];
 				var selectedComponent = componentConsents.Where(x => x.ComponentId == componentId).FirstOrDefault();
 				if(selectedComponent != null){
 					selectedComponent.Consent = consent;

@@ -4,7 +4,6 @@ namespace Torritix.Client.Framework.Plugin.Update.Configurations
     using System.Diagnostics.CodeAnalysis;
     using System.Text.Json;
     using Torritix.Client.Framework.Plugin.Update.Contract.Configurations;
-    using Torritix.Client.Framework.Plugin.Update.Service;
 
     /// <summary>
     /// Exposes the update settings as typed values, with the consent and postpone lists kept as

@@ -1,7 +1,6 @@
 namespace Torritix.Client.Framework.Plugin.Update.Configurations
 {
     using System;
-    using Torritix.Client.Framework.Plugin.Update.Service;
 
     /// <summary>
     /// Update settings; the array properties may return null when nothing is stored.

@@ -18,7 +18,7 @@ namespace Torritix.Client.Framework.Plugin.Update.Configurations
         public static ConfigValue<DateTime?> EnableAt
         {
             // Null by default, meaning no enable time is set.
-            get { return Get<DateTime?>(null, nameof(EnableAt)); }
+            get { return Get<DateTime?>(default(DateTime?), nameof(EnableAt)); }
             set { Set(value, nameof(EnableAt)); }
         }
 
@@ -32,7 +32,7 @@ namespace Torritix.Client.Framework.Plugin.Update.Configurations
 
         public static ConfigValue<string[]> ComponentIDs
         {
-            get { return Get<string[]>(null, nameof(ComponentIDs)); }
+            get { return Get<string[]>(default(string[]), nameof(ComponentIDs)); }
             set { Set(value, nameof(ComponentIDs)); }
         }
 

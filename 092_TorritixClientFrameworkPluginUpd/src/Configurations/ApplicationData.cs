@@ -18,6 +18,12 @@ namespace Torritix.Client.Framework.Plugin.Update.Contract.Configurations
         private static IApplicationData _applicationData = null!;
 
         /// <summary>
+        /// The Update plugin's configuration file name, in the config folder and in the install
+        /// folder's Config folder.
+        /// </summary>
+        public const string PlugInConfigFile = "UpdatePlugin.cfg";
+
+        /// <summary>
         /// Returns the config folder
         /// Throws when not initialized
         /// </summary>
