@@ -45,7 +45,8 @@ namespace Agent.Tests
             Assert.True(process.WaitForExit(20000));
 
             Assert.Equal(0, process.ExitCode);
-            Assert.Contains("Agent started: 3 of 3 plugins running", output);
+            // BradburyAPIPlugin loads but waits for the Platinum client request handler, which is not in this build.
+            Assert.Contains("Agent started: 4 of 5 plugins running", output);
             foreach (string plugin in Plugins)
             {
                 Assert.Contains($"Started plugin {plugin}", output);
