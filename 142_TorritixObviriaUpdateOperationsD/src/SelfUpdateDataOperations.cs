@@ -31,7 +31,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             ConfigValue<string> serializedObject = ServiceCfg.Eventing.SelfUpdateInfo;
             if (!string.IsNullOrEmpty(serializedObject))
             {
-                return Json.DeserializeJSON<SelfUpdateInfoList>(serializedObject);
+                return Json.Deserialize<SelfUpdateInfoList>(serializedObject);
             }
             return null;
         }
@@ -43,7 +43,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 throw new ArgumentNullException("selfUpdatePackages");
             }
             // Overwrites any stored list, even with an empty list.
-            ServiceCfg.Eventing.SelfUpdateInfo = Json.SerializeJSON<SelfUpdateInfoList>(new SelfUpdateInfoList(selfUpdatePackages));
+            ServiceCfg.Eventing.SelfUpdateInfo = Json.Serialize<SelfUpdateInfoList>(new SelfUpdateInfoList(selfUpdatePackages));
         }
 
         public static void Update(List<SelfUpdateInfo> selfUpdatePackages)
@@ -67,7 +67,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 // Packages are appended without checking for duplicates, so one release ID can
                 // appear more than once.
                 data.SelfUpdatePackages.AddRange(selfUpdatePackages);
-                ServiceCfg.Eventing.SelfUpdateInfo = Json.SerializeJSON<SelfUpdateInfoList>(new SelfUpdateInfoList(data.SelfUpdatePackages));
+                ServiceCfg.Eventing.SelfUpdateInfo = Json.Serialize<SelfUpdateInfoList>(new SelfUpdateInfoList(data.SelfUpdatePackages));
             }
         }
 
@@ -93,7 +93,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     // There are more SelfUpdatePackages, Update.
                     if (data.SelfUpdatePackages.Count > 0)
                     {
-                        ServiceCfg.Eventing.SelfUpdateInfo = Json.SerializeJSON<SelfUpdateInfoList>(new SelfUpdateInfoList(data.SelfUpdatePackages));
+                        ServiceCfg.Eventing.SelfUpdateInfo = Json.Serialize<SelfUpdateInfoList>(new SelfUpdateInfoList(data.SelfUpdatePackages));
                     }
 
                     // No more SelfUpdatePackages, Clear.
