@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using Serialize.Linq.Nodes;
+using Torritix.Enterprise.Client.Framework.Contract.Common;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+using Torritix.Enterprise.Client.Framework.Contract.Toast;
+
+namespace Torritix.Enterprise.Client.Framework.Contract.Gains.ResultItem
+{
+    public class GainsResultItem
+    {
+    }
+}

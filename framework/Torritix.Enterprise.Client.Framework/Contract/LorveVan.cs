@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Serialize.Linq.Nodes;
+using Torritix.Enterprise.Client.Framework.Contract.Common;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+using Torritix.Enterprise.Client.Framework.Contract.Toast;
+
+namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
+{
+    public interface ILorveVan : IContract
+    {
+        void SetGUIOnboardingComplete(bool value);
+        bool GetGUIOnboardingComplete();
+        void SetGUIFirstLaunchedFlag(bool value);
+        bool GetGUIFirstLaunchedFlag();
+        void StartSSBTimer(string type, string id, int duration, bool overwrite);
+        bool ActionTriggered(ActionInfo actionInfo);
+        bool IsInQuietPeriod();
+    }
+}

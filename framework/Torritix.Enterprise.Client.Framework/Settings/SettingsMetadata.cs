@@ -1,0 +1,15 @@
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+
+namespace Torritix.Enterprise.Client.Framework.Settings
+{
+    /// <summary>
+    /// The metadata a plugin declares for one of its settings.
+    /// </summary>
+    public class SettingsMetadata : SettingsBaseItemMetadata
+    {
+        public SettingsMetadata(string friendlyName, string[] possibleValues, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+            : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
+        {
+        }
+    }
+}
