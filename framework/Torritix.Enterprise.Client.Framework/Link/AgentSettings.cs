@@ -23,10 +23,15 @@ namespace Torritix.Enterprise.Client.Framework.Link
             _Router = router;
         }
 
+        /// <summary>
+        /// The settings holding <paramref name="name"/>; their plugin is activated first, so its handlers hear the call.
+        /// </summary>
         private Settings.PluginSettings Find(SettingsName name)
         {
-            return _Router.StartedPlugins.Select(plugin => plugin.Settings)
-                .FirstOrDefault(settings => settings != null && string.Equals(settings.ContractName, name.FirstPart, StringComparison.OrdinalIgnoreCase) && settings.Contains(name));
+            IPluginHost owner = _Router.StartedPlugins
+                .FirstOrDefault(plugin => plugin.Settings != null && string.Equals(plugin.Settings.ContractName, name.FirstPart, StringComparison.OrdinalIgnoreCase) && plugin.Settings.Contains(name));
+            owner?.Activate();
+            return owner?.Settings;
         }
 
         public Result SetValue(SettingsName name, object value) => Find(name)?.SetValue(name, value) ?? new FailResult(FailCode.SettingNotFound, new DisplayableValue<string>(name.Invariant));

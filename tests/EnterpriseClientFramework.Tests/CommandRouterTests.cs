@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Torritix.Client.Framework.Interfaces;
+using Torritix.Enterprise.Client.Framework;
+using Torritix.Enterprise.Client.Framework.Client;
+using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.DiscreteGraphics;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+using Torritix.Enterprise.Client.Framework.Contract.Toast;
+using Torritix.Enterprise.Client.Framework.Link;
+using Torritix.Enterprise.Client.Framework.Settings;
+using Torritix.UnifiedAgent.Common;
+using Xunit;
+
+namespace EnterpriseClientFramework.Tests
+{
+    public sealed class TestRouterId : CommandRouterId<TestRouterId>
+    {
+        private TestRouterId(Guid id) : base(id)
+        {
+        }
+
+        public static TestRouterId New() => new TestRouterId(Guid.NewGuid());
+    }
+
+    [PluginInfo("5C0E3F7A-8D4B-4B8E-9A51-3F0C2E7D6A10", "GraphicsTestPlugin", Version = "1.0")]
+    public sealed class GraphicsTestPlugin : Plugin<GraphicsTestPlugin>, IDiscreteGraphics
+    {
+        public static readonly List<string> Changes = new List<string>();
+        private int _Level = 1;
+
+        public GraphicsTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        public bool Activated { get; private set; }
+
+        protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
+        {
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("Level"), value => { _Level = Convert.ToInt32(value); return SettingsChangeResult.Success(); }, () => _Level, new SettingsMetadata("Level", new[] { "1", "2", "3" })),
+                new ProxySettingsItem(new SettingsName("Vendor"), value => SettingsChangeResult.Success(), () => "none", new SettingsMetadata("Vendor", null, readOnly: true)),
+            }),
+        };
+
+        protected override void OnActivate()
+        {
+            Activated = true;
+            PluginSettings.ValueChanging += (_, e) =>
+            {
+                if (Convert.ToInt32(e.ValueTo) > 3)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(e.ValueTo), "Level goes up to 3");
+                }
+            };
+            PluginSettings.ValueChanged += (_, e) => Changes.Add($"{e.Name}: {e.ValueFrom} => {e.ValueTo}");
+        }
+    }
+
+    public class CommandRouterTests : IDisposable
+    {
+        private static readonly ClientInfo Client = new ClientInfo("Tests", new Version(1, 0));
+        private readonly Torritix.Client.Framework.Agent.Agent _Agent;
+        private readonly CommandRouterServer _Server;
+        private readonly TestRouterId _Id = TestRouterId.New();
+
+        public CommandRouterTests()
+        {
+            _Agent = new Torritix.Client.Framework.Agent.Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+            {
+                ProductName = "EcfTests",
+                AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+                PluginWildcards = new[] { "EnterpriseClientFramework.Tests.dll" },
+            });
+            using var started = new ManualResetEventSlim();
+            _Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+            _Agent.StartThread();
+            Assert.True(started.Wait(10000));
+            _Server = new CommandRouterServer(_Id, ServiceCommandRouter.For(_Agent));
+            _Server.Start();
+        }
+
+        public void Dispose()
+        {
+            _Server.Dispose();
+            _Agent.StopThread();
+            _Agent.Dispose();
+        }
+
+        [Fact]
+        public void ClientReadsAndSetsASettingOverThePipeAndThePluginHearsTheChange()
+        {
+            ISettings settings = new CommandRouterClient(_Id).Create<ISettings>(Client);
+
+            Assert.Equal(1L, settings.GetValue(new SettingsName("IDiscreteGraphics.Level")));
+            Assert.IsType<SuccessChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Level"), 2));
+
+            SettingsItem item = settings.GetItem(new SettingsName("IDiscreteGraphics.Level"));
+            Assert.Equal(2L, item.Value.Invariant);
+            Assert.Equal("Level", item.Metadata.FriendlyName);
+            Assert.Contains(settings.GetItemList("IDiscreteGraphics.*"), listed => listed.Name.LastPart == "Vendor");
+            Assert.True(GraphicsTestPlugin.Instance.Activated);
+            Assert.Contains("IDiscreteGraphics.Level: 1 => 2", GraphicsTestPlugin.Changes);
+        }
+
+        [Fact]
+        public void RejectedReadOnlyAndUnknownSettingsComeBackAsResults()
+        {
+            ISettings settings = new CommandRouterClient(_Id).Create<ISettings>(Client);
+
+            var rejected = Assert.IsType<FailChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Level"), 7));
+            Assert.Equal(FailCode.ValidationFailed, rejected.FailCode);
+            Assert.IsType<ReadOnlyChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Vendor"), "other"));
+            Assert.Equal(FailCode.SettingNotFound, Assert.IsType<FailResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Missing"), 1)).FailCode);
+        }
+
+        [Fact]
+        public void CallToAContractWithoutARunningPluginFailsAtOnce()
+        {
+            IToast toast = new CommandRouterClient(_Id, AutoActivate.None).Create<IToast>(Client);
+            Stopwatch watch = Stopwatch.StartNew();
+
+            var error = Assert.Throws<CommandRouterException>(() => toast.GetList());
+
+            Assert.Contains("IToast", error.Message);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5));
+            Assert.Throws<TimeoutException>(() => new CommandRouterClient(TestRouterId.New()) { ConnectTimeout = TimeSpan.FromMilliseconds(200) }.Create<ISettings>(Client).GetItemList());
+        }
+    }
+}
