@@ -4,6 +4,7 @@ using System.Reflection;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
+using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
 using Torritix.Enterprise.Client.Framework.Contract.Notification;
@@ -55,6 +56,8 @@ namespace Torritix.Enterprise.Client.Framework
 
         public PluginSettings PluginSettings { get; private set; }
 
+        public IConfigurationHandler ConfigurationHandler { get; private set; }
+
         /// <summary>
         /// The contract the plugin publishes (its first IContract interface).
         /// </summary>
@@ -94,6 +97,7 @@ namespace Torritix.Enterprise.Client.Framework
         void IAgentPlugin.OnStartPlugin()
         {
             PluginSettings = new PluginSettings(ContractType?.Name ?? GetType().Name, CreateSettingsHandler());
+            ConfigurationHandler = CreateConfigurationHandler();
             OnStart();
             if (_NotifyingActivationMode == NotifyingActivationMode.ActivatedAlways)
             {
@@ -168,6 +172,8 @@ namespace Torritix.Enterprise.Client.Framework
         void IContract.OnUserAction(ActionInfo actionInfo) => OnUserAction(actionInfo);
 
         protected virtual SettingsRequestHandler[] CreateSettingsHandler() => Array.Empty<SettingsRequestHandler>();
+
+        protected virtual IConfigurationHandler CreateConfigurationHandler() => null;
 
         protected virtual void OnStart()
         {

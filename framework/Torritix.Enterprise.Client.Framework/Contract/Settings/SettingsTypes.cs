@@ -63,7 +63,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
     /// <summary>
     /// What a client sees of a setting: friendly name, the values it may take and its flags.
     /// </summary>
-    public class SettingsBaseItemMetadata
+    public class SettingsBaseItemMetadata : Torritix.Obviria.Configuration.ConfigMetadata
     {
         public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
         {
