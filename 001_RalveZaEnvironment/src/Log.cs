@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using DCF.Common;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Logger.Appender;
 using Torritix.Obviria.Logger.Layout;
