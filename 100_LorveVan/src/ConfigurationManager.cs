@@ -1,10 +1,10 @@
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Torritix.Obviria.Verification;
 using Torritix.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework.Configuration;
-using Torritix.Enterprise.Client.Framework.Diagnostics;
 using Torritix.Enterprise.Client.Framework.Serialization;
 using TorvoRia;
 using Microsoft.Win32;
@@ -690,7 +690,7 @@ namespace LorveVan
                     {
                         // If the query returns several rows, the last row's values win. With no
                         // rows, both values keep their defaults of Unknown and empty.
-                        model = PlatformInfo.ConvertToModelID((string)mbo.GetPropertyValue("Model"), ref dummyModelString);
+                        model = PlatformInfo.ConvertToModelID((string)mbo.GetPropertyValue("Model"), out dummyModelString);
                         biosId = (string)mbo.GetPropertyValue("SystemSKUNumber");
                     }
                 }

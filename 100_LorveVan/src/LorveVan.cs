@@ -1,5 +1,6 @@
 using Torritix.Obviria.Interop;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.Verification;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using System;
@@ -516,12 +517,12 @@ namespace LorveVan
                     // The impersonation is undone when the inner using block ends, before the
                     // duplicated token is closed in finally.
                     using (WindowsIdentity wi = new WindowsIdentity(duplicateUserTokenHandle))
-                    using (wi.Impersonate())
+                    WindowsIdentity.RunImpersonated(wi.AccessToken, () =>
                     {
                         action?.Invoke();
 
                         result = true;
-                    }
+                    });
                 }
             }
             catch (Exception ex)

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Threading;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Torritix.Client.Framework.Common;
 
 namespace LorveVan

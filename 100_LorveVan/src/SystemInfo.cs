@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using Torritix.Obviria.Logger;
 using System.Diagnostics.CodeAnalysis;
 using System.Management;
+using ModularDeploymentValidator.Configuration;
 
 namespace LorveVan
 {

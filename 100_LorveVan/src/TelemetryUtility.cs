@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Torritix.Client.Framework.Common;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Microsoft.Win32;
 
 namespace LorveVan
