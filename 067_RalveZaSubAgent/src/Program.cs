@@ -11,6 +11,7 @@ using Torritix.Obviria.FrameworkCore.Shell;
 using Torritix.Obviria.FrameworkCore.Storage;
 using Torritix.Obviria.FrameworkCore.WMI;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Torritix.Client.Framework.Agent;
 using Torritix.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework.Link;
@@ -22,7 +23,7 @@ using RalveZa.Endpoint;
 using System.Diagnostics;
 using Microsoft.Diagnostics.Runtime;
 using System.Text.RegularExpressions;
-using RalveZa.Configuration;
+using LorveVan;
 
 namespace RalveZa.SubAgent
 {
@@ -234,7 +235,7 @@ namespace RalveZa.SubAgent
                 SingleInstance instance = new(SINGLE_INSTANCE_MUTEX_ID.ToString(), SESSION_AWARE_ID.ToString());
 
                 StartupResult result = instance.Startup(args);
-                if (result == StartupResult.FirstInstance)
+                if (result == StartupResult.ContinueStartup)
                 {
                     if (args.Length == 1 && Guid.TryParse(args[0], out Guid id) && (STOP_ID == id))
                     {

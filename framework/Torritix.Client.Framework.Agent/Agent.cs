@@ -49,6 +49,11 @@ namespace Torritix.Client.Framework.Agent
 
         public bool IsThreadAlive => _thread?.IsAlive == true;
 
+        /// <summary>
+        /// Raised when the agent begins to stop its plugins and when it has stopped them.
+        /// </summary>
+        public event EventHandler<AgentNotification> AgentNotificationsEventHandler;
+
         public ILog CreateLogger(string logId, Type type) => new AgentLog(_logWriter, logId ?? type?.Name);
 
         public ILog CreateLog(string logId, Type type = null) => CreateLogger(logId, type);
@@ -197,6 +202,7 @@ namespace Torritix.Client.Framework.Agent
         private void Stop()
         {
             _log.Info("Agent stopping");
+            AgentNotificationsEventHandler?.Invoke(this, AgentNotification.Stopping);
             List<IFrameworkPlugin> stopped = new List<IFrameworkPlugin>();
             foreach (PluginEntry entry in Enumerable.Reverse(_entries).Where(e => e.Started))
             {
@@ -219,6 +225,7 @@ namespace Torritix.Client.Framework.Agent
 
             _pluginManager.RaisePluginsStopped(stopped);
             _log.Info("Agent stopped");
+            AgentNotificationsEventHandler?.Invoke(this, AgentNotification.Stopped);
         }
 
         private IEnumerable<Assembly> LoadAssemblies()

@@ -59,6 +59,8 @@ namespace Torritix.UnifiedAgent.Common
 
         public byte[][] ValidCertificateHashes { get; set; }
 
+        public PluginValidationSchema PluginValidationSchema { get; set; }
+
         public string ServiceName { get; set; }
 
         public ServiceStartMode StartMode { get; set; } = ServiceStartMode.Manual;
