@@ -32,7 +32,7 @@ namespace Torritix.Enterprise.Client.Framework
     /// Base of a plugin that publishes a contract: the agent starts it (OnStart), the command router activates it
     /// on its first call (OnActivate), its settings are published under its contract's name.
     /// </summary>
-    public abstract class Plugin<T> : IAgentPlugin, IContract, IPluginHost where T : Plugin<T>
+    public abstract partial class Plugin<T> : IAgentPlugin, IContract, IPluginHost where T : Plugin<T>
     {
         private readonly object _Lock = new object();
         private PluginStateInfo _PluginStateInfo = PluginStateInfo.Active;
