@@ -19,16 +19,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad
     {
         Activated,
         Deactivated,
-        ExecutionStateManagement,
         NoMeeting,
-        None,
         NotAvailable,
         OFF,
-        State1,
-        State2,
         Swipe_off,
         Tablet,
         TabletMode_off,
-        Value,
     }
 }

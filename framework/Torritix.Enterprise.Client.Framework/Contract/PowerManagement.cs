@@ -64,7 +64,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
 
     public enum ErrorEnum
     {
-        BIOSError,
         Err_Denied,
         Err_GenericFailure,
         Err_InvalidInput,
@@ -115,10 +114,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
         Cool,
         NotApplicableMode,
         NotSupported,
-        OSControl,
         Optimized,
         PerfOptimized,
-        Performance,
         Quiet,
         UltraPerformance,
     }

@@ -37,7 +37,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         NA,
         PCAI,
         PO,
-        RPL,
         SKU_20,
         SystemDataOnly,
         TGL,
@@ -45,7 +44,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         UNKNOWN_RYZEN,
         Unknown,
         Unsupported,
-        Value,
         Vostro,
         WHL,
     }
@@ -65,7 +63,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         Onlooker,
         TOF,
         Unknown,
-        ValueChange,
     }
 
     public enum SensorType
@@ -75,7 +72,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         Cst,
         DigitalMic,
         Disabled,
-        External,
         External_Camera,
         FIDAORLookAwayDetection,
         HPDApi,
@@ -88,7 +84,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         NetworkSensorPlugin,
         None,
         Onboard_Camera,
-        RealSense,
         TOF,
         TOF_VISION,
         ToF,
@@ -104,9 +99,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
     public enum ServiceType
     {
         CHS,
-        CS,
         HDDService,
-        HP,
         HSA,
         ICSS,
         ICST,
@@ -117,7 +110,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         LP,
         LookService,
         NA,
-        Value,
     }
 
     public class SystemInfo

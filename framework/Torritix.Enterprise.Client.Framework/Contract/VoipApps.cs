@@ -22,10 +22,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
 
     public enum ButtonID
     {
-        CTP_BUTTON_CAMERA_ON,
-        CTP_BUTTON_CHAT,
-        CTP_BUTTON_MIC_MUTE,
-        CTP_BUTTON_SHARE,
         Camera,
         Chat,
         Microphone,
