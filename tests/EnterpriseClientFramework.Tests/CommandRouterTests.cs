@@ -12,6 +12,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Link;
 using Torritix.Enterprise.Client.Framework.Settings;
+using Torritix.Obviria.Configuration;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
 
@@ -24,6 +25,12 @@ namespace EnterpriseClientFramework.Tests
         }
 
         public static TestRouterId New() => new TestRouterId(Guid.NewGuid());
+    }
+
+    public sealed class GraphicsSettings : Config<GraphicsSettings>
+    {
+        public static ConfigItem<int> Boost => Get(0, new SettingsMetadata("Boost", new[] { "0", "1", "2" }),
+            new ConfigValidator<ConfigValue<int>>(typeof(SuccessChangeResult), value => (int)value > 2 ? SettingsChangeResult.Fail(FailCode.InvalidValue) : SettingsChangeResult.Success()));
     }
 
     [PluginInfo("5C0E3F7A-8D4B-4B8E-9A51-3F0C2E7D6A10", "GraphicsTestPlugin", Version = "1.0")]
@@ -40,6 +47,7 @@ namespace EnterpriseClientFramework.Tests
 
         protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
         {
+            new StaticSettingsHandler<GraphicsSettings>(true),
             new ProxySettingsHandler(new[]
             {
                 new ProxySettingsItem(new SettingsName("Level"), value => { _Level = Convert.ToInt32(value); return SettingsChangeResult.Success(); }, () => _Level, new SettingsMetadata("Level", new[] { "1", "2", "3" })),
@@ -116,6 +124,19 @@ namespace EnterpriseClientFramework.Tests
             Assert.Equal(FailCode.ValidationFailed, rejected.FailCode);
             Assert.IsType<ReadOnlyChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Vendor"), "other"));
             Assert.Equal(FailCode.SettingNotFound, Assert.IsType<FailResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Missing"), 1)).FailCode);
+        }
+
+        [Fact]
+        public void ConfigItemSettingsAreSetThroughTheirValidator()
+        {
+            ISettings settings = new CommandRouterClient(_Id).Create<ISettings>(Client);
+
+            Assert.IsType<SuccessChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Boost"), "2"));
+            Assert.Equal(FailCode.InvalidValue, Assert.IsType<FailChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Boost"), "3")).FailCode);
+
+            SettingsItem item = settings.GetItem(new SettingsName("IDiscreteGraphics.Boost"));
+            Assert.Equal(2L, item.Value.Invariant);
+            Assert.Equal(new[] { "0", "1", "2" }, item.Metadata.SupportedValues);
         }
 
         [Fact]

@@ -7,6 +7,10 @@ namespace Torritix.Enterprise.Client.Framework.Settings
     /// </summary>
     public class SettingsMetadata : SettingsBaseItemMetadata
     {
+        public SettingsMetadata()
+        {
+        }
+
         public SettingsMetadata(string friendlyName, string[] possibleValues, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
             : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
         {

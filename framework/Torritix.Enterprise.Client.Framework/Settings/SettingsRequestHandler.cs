@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
+using Torritix.Obviria.Configuration;
 
 namespace Torritix.Enterprise.Client.Framework.Settings
 {
@@ -87,57 +88,67 @@ namespace Torritix.Enterprise.Client.Framework.Settings
     }
 
     /// <summary>
-    /// Publishes the static config items of <typeparamref name="T"/> (properties with a Value and a Metadata), named
-    /// after their property, under the class name unless <c>flat</c>.
+    /// Publishes the static config items (ConfigItem) of <typeparamref name="T"/>, named after their property, under
+    /// the class name unless <c>flat</c>. A change goes through the item's validator: its result (a
+    /// SettingsChangeResult) is the answer.
     /// </summary>
     public class StaticSettingsHandler<T> : SettingsRequestHandler
     {
+        private static readonly MethodInfo _Get = typeof(StaticSettingsHandler<T>).GetMethod(nameof(GetItemValue), BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly MethodInfo _Set = typeof(StaticSettingsHandler<T>).GetMethod(nameof(SetItemValue), BindingFlags.NonPublic | BindingFlags.Static);
+
         private readonly Dictionary<SettingsName, PropertyInfo> _Properties;
 
         public StaticSettingsHandler(bool flat = false)
         {
             _Properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Static)
-                .Where(property => property.PropertyType.GetProperty("Value") != null && property.PropertyType.GetProperty("Metadata") != null)
+                .Where(property => property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(ConfigItem<>))
                 .ToDictionary(property => SettingsName.Combine(flat ? null : new SettingsName(typeof(T).Name), property.Name));
         }
 
         public override IEnumerable<SettingsName> Names => _Properties.Keys;
 
-        private object Item(SettingsName name) => _Properties[name].GetValue(null);
-
-        public override object GetValue(SettingsName name)
+        private object Item(SettingsName name, MethodInfo method, params object[] args)
         {
-            object item = Item(name);
-            return item.GetType().GetProperty("Value").GetValue(item);
+            PropertyInfo property = _Properties[name];
+            return method.MakeGenericMethod(property.PropertyType.GetGenericArguments()[0]).Invoke(null, new[] { property.GetValue(null) }.Concat(args).ToArray());
         }
 
-        public override SettingsChangeResult SetValue(SettingsName name, object value)
+        public override object GetValue(SettingsName name) => Item(name, _Get);
+
+        public override SettingsChangeResult SetValue(SettingsName name, object value) => ToChangeResult(Item(name, _Set, value));
+
+        public override SettingsBaseItemMetadata GetMetadata(SettingsName name) => Item(name, _GetMetadata) as SettingsBaseItemMetadata;
+
+        public override SettingsChangeResult SetMetadata(SettingsName name, SettingsBaseItemMetadata metadata) => ToChangeResult(Item(name, _SetMetadata, metadata));
+
+        private static readonly MethodInfo _GetMetadata = typeof(StaticSettingsHandler<T>).GetMethod(nameof(GetItemMetadata), BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly MethodInfo _SetMetadata = typeof(StaticSettingsHandler<T>).GetMethod(nameof(SetItemMetadata), BindingFlags.NonPublic | BindingFlags.Static);
+
+        private static object GetItemValue<TValue>(ConfigItem<TValue> item) => (TValue)item.GetValue();
+
+        private static object SetItemValue<TValue>(ConfigItem<TValue> item, object value) => item.SetValue((TValue)ConvertValue(value, typeof(TValue)));
+
+        private static object GetItemMetadata<TValue>(ConfigItem<TValue> item) => item.GetMetadata();
+
+        private static object SetItemMetadata<TValue>(ConfigItem<TValue> item, SettingsBaseItemMetadata metadata) => item.SetMetadata(metadata);
+
+        /// <summary>
+        /// No validator result (null) is a success; a read-only item answers ReadOnly.
+        /// </summary>
+        private static SettingsChangeResult ToChangeResult(object result)
         {
-            object item = Item(name);
-            PropertyInfo property = item.GetType().GetProperty("Value");
-            try
+            switch (result)
             {
-                property.SetValue(item, ConvertValue(value, property.PropertyType));
+                case SettingsChangeResult changeResult:
+                    return changeResult;
+                case null:
+                    return SettingsChangeResult.Success();
+                case ReadOnlyPropertyResult _:
+                    return SettingsChangeResult.ReadOnly();
+                default:
+                    return SettingsChangeResult.Fail(FailCode.ValidationFailed, new DisplayableValue<string>(result.ToString()));
             }
-            catch (TargetInvocationException ex)
-            {
-                return SettingsChangeResult.Fail(FailCode.ValidationFailed, new DisplayableValue<string>(ex.InnerException?.Message));
-            }
-
-            return SettingsChangeResult.Success();
-        }
-
-        public override SettingsBaseItemMetadata GetMetadata(SettingsName name)
-        {
-            object item = Item(name);
-            return item.GetType().GetProperty("Metadata").GetValue(item) as SettingsBaseItemMetadata;
-        }
-
-        public override SettingsChangeResult SetMetadata(SettingsName name, SettingsBaseItemMetadata metadata)
-        {
-            object item = Item(name);
-            item.GetType().GetProperty("Metadata").SetValue(item, metadata);
-            return SettingsChangeResult.Success();
         }
     }
 }

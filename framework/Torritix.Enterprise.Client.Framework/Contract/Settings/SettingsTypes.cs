@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Torritix.Obviria.FrameworkCore.Serialization;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 {
@@ -65,6 +67,13 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
     /// </summary>
     public class SettingsBaseItemMetadata : Torritix.Obviria.Configuration.ConfigMetadata
     {
+        /// <summary>
+        /// For the config storage, which makes metadata with no arguments and then deserializes it.
+        /// </summary>
+        public SettingsBaseItemMetadata()
+        {
+        }
+
         public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
         {
             FriendlyName = friendlyName;
@@ -95,6 +104,31 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
         public bool IsLocked { get; set; }
 
         public bool IsHidden { get; set; }
+
+        public override void Serialize(ISelfSerializer objWriter)
+        {
+            objWriter.Write(nameof(FriendlyName), FriendlyName ?? string.Empty);
+            objWriter.Write(nameof(IsInvariant), IsInvariant);
+            objWriter.Write(nameof(Refresh), Refresh);
+            objWriter.Write(nameof(IsReadOnly), IsReadOnly);
+            objWriter.Write(nameof(IsLocked), IsLocked);
+            objWriter.Write(nameof(IsHidden), IsHidden);
+            objWriter.Write(nameof(SupportedValues) + "Given", SupportedValues != null);
+            objWriter.Write(nameof(SupportedValues), SupportedValues ?? Array.Empty<string>(), (writer, name, value) => writer.Write(name, value));
+        }
+
+        public override void Deserialize(ISelfDeserializer objReader)
+        {
+            FriendlyName = objReader.ReadString(nameof(FriendlyName));
+            IsInvariant = objReader.ReadBoolean(nameof(IsInvariant));
+            Refresh = objReader.ReadBoolean(nameof(Refresh));
+            IsReadOnly = objReader.ReadBoolean(nameof(IsReadOnly));
+            IsLocked = objReader.ReadBoolean(nameof(IsLocked));
+            IsHidden = objReader.ReadBoolean(nameof(IsHidden));
+            SupportedValues = objReader.ReadBoolean(nameof(SupportedValues) + "Given")
+                ? objReader.ReadCollection(nameof(SupportedValues), () => new List<string>(), (reader, name) => reader.ReadString(name)).ToArray()
+                : null;
+        }
     }
 
     public class SettingsItem
