@@ -1,30 +1,30 @@
-namespace LorveVan
+namespace LorveVan.ConfigPolicy
 {
     /// <summary>
-    /// Install-time policies (registry ConfigPolicy key) and the values they take.
+    /// Install-time policies (registry ConfigPolicy key).
     /// </summary>
-    public static class ConfigPolicy
+    public enum ConfigPolicyType
     {
-        public enum ConfigPolicyType
-        {
-            HeadlessMode,
-            TelemetryConsent,
-            GlobalNotification,
-        }
-
-        public enum ConfigPolicyValue
-        {
-            NotFound,
-            NotConfigured,
-            True,
-            False,
-            Enable,
-            Enabled,
-            Disable,
-            Silent,
-        }
+        HeadlessMode,
+        TelemetryConsent,
+        GlobalNotification,
     }
 
+    public enum ConfigPolicyValue
+    {
+        NotFound,
+        NotConfigured,
+        True,
+        False,
+        Enable,
+        Enabled,
+        Disable,
+        Silent,
+    }
+}
+
+namespace LorveVan
+{
     /// <summary>
     /// Features chosen at install (registry Features key).
     /// </summary>
