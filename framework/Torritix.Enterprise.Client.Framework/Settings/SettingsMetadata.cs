@@ -1,0 +1,19 @@
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+
+namespace Torritix.Enterprise.Client.Framework.Settings
+{
+    /// <summary>
+    /// The metadata a plugin declares for one of its settings.
+    /// </summary>
+    public class SettingsMetadata : SettingsBaseItemMetadata
+    {
+        public SettingsMetadata()
+        {
+        }
+
+        public SettingsMetadata(string friendlyName, string[] possibleValues, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+            : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
+        {
+        }
+    }
+}
