@@ -469,7 +469,7 @@ public sealed partial class DataStorePlugin
 
                 var parameter = CreateParameter(RefTableNameColumn, tableName);
                 await ReferenceTable.DeleteRecordAsync(parameter, "=", ct);
-                var version   = $"{ti.Major}.{ti.Minor}.{ti.Release}.{ti.Build}";
+                var version   = $"{ti.Major}.{ti.Minor}.{ti.Build}.{ti.Revision}";
                 var parameters = new[] {
                     CreateParameter(RefTableNameColumn, tableName),
                     CreateParameter(RefTableVersionColumn, version)
@@ -519,10 +519,10 @@ public sealed partial class DataStorePlugin
                                 throw new DataStoreException("Version present in database shouldn't be null");
                             }
 
-                            versionInfo = new(uint.Parse(versions[0]),
-                                              uint.Parse(versions[1]),
-                                              uint.Parse(versions[2]),
-                                              uint.Parse(versions[3]));
+                            versionInfo = new(int.Parse(versions[0]),
+                                              int.Parse(versions[1]),
+                                              int.Parse(versions[2]),
+                                              int.Parse(versions[3]));
                             _log.Trace($@"Table {tableName} already exists with version: {versionString}");
                             return new DataTable(tableName, versionInfo, _connectionString, _log);
                         }
@@ -1073,17 +1073,17 @@ public sealed partial class DataStorePlugin
         /// registered object at a later time.
         /// </returns>
         public RegisteredObject RegisterTable(IDataTable table)
-            => _cache.Register(table);
+            => _cache.Register(table, CancellationToken.None);
 
         public void DeregisterTable(RegisteredObject tableRef)
         {
-            if (!_cache.TryRevoke(tableRef))
+            if (!_cache.TryRevoke(tableRef, CancellationToken.None))
                 _log.Error("attempt to revoke non-existent table reference");
         }
 
         public IDataTable GetTable(RegisteredObject tableRef, string? errMessage = null)
         {
-            var (f, table) = _cache.TryGetObject<IDataTable>(tableRef);
+            var (f, table) = _cache.TryGetObject<IDataTable>(tableRef, CancellationToken.None);
             if (!f)
                 throw new ArgumentException(errMessage ?? $"{nameof(tableRef)}: the given reference is invalid");
             return table;

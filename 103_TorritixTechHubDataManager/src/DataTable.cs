@@ -197,12 +197,12 @@ namespace Torritix.TechHub.DataManager
                 if (TableName == "SchemaVersion" && ex is SQLiteException && ex.Message.Contains("column Name is not unique"))
                 {
                     string msg = "Failed to create the data";
-                    Log.Warn(msg).Debug(ex, msg);
+                    Log.Warning(msg).Debug(ex, msg);
                     throw;
                 }
 
                 string mcgMsg = $"Failed to insert the data into {TableName}";
-                Log.Warn(mcgMsg)
+                Log.Warning(mcgMsg)
                     .Debug(ex, mcgMsg);
                 throw;
             }

@@ -15,6 +15,8 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<RegisteredObject> CreateTableReferenceAsync(string tableName, VersionInfo tableVersion, IEnumerable<ColumnInfo> tableSchema, CreationDisposition creationDisposition, CancellationToken ct);
 
+    Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
+
     Task DeleteTableReferenceAsync(RegisteredObject tableRef, CancellationToken ct);
 
     Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);

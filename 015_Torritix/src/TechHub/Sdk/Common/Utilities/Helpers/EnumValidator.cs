@@ -1,0 +1,13 @@
+namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+
+/// <summary>Throws for values that are not members of their enum.</summary>
+public static class EnumValidator
+{
+    public static void Validate<T>(T value) where T : struct, Enum
+    {
+        if (!Enum.IsDefined(value))
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), value, $"Not a valid {typeof(T).Name}");
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Diagnostics;
+
+namespace Torritix.TechHub.Sdk.Common.Utilities;
+
+/// <summary>Measures how long an operation runs.</summary>
+public sealed class Performance
+{
+    public TimeSpan ExecutionTimeSpan { get; private set; }
+
+    public async Task MeasureExecution(Func<Task> action)
+    {
+        var watch = Stopwatch.StartNew();
+        try
+        {
+            await action();
+        }
+        finally
+        {
+            ExecutionTimeSpan = watch.Elapsed;
+        }
+    }
+}
