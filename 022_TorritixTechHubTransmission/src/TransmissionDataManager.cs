@@ -27,6 +27,7 @@ using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager.FileData;
 using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Concurrency;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Exceptions.DataManager;
@@ -126,7 +127,7 @@ namespace Torritix.TechHub.Transmission
                 };
 
                 var state = await base.GetCurrentInitializationStateAsync();
-                if (state == InitializationState.Ready)
+                if (state == InitializationState.Initialized)
                 {
                     OnBaseInitialized(state);
                 }
@@ -820,12 +821,12 @@ namespace Torritix.TechHub.Transmission
         {
             // Non-ready states are ignored, so a later Ready notification can still finish
             // initialization.
-            if (state != InitializationState.Ready)
+            if (state != InitializationState.Initialized)
             {
                 return;
             }
 
-            _baseInitialized = state == InitializationState.Ready;
+            _baseInitialized = state == InitializationState.Initialized;
 
             try
             {
@@ -1205,8 +1206,8 @@ namespace Torritix.TechHub.Transmission
                     }
                 }
 
-                // A Subscribed value that cannot be parsed yields false.
-                bool.TryParse(rows["Subscribed"].ToString(), out var subscribed);
+                // Subscribed is stored as the integer SqliteType.True/False; a value that cannot be parsed yields false.
+                var subscribed = int.TryParse(rows["Subscribed"].ToString(), out var subscribedValue) && subscribedValue == (int)SqliteExtensions.SqliteType.True;
 
                 return (transmissionId, clientAppId, notifiedState, subscribed);
             }

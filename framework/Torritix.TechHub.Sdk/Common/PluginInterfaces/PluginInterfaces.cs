@@ -127,6 +127,12 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
         _conditions = conditions.ToList();
     }
 
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(-1)]
+    public InitializationNotificationSupport(object owner, IDtpLog? log, IEnumerable<Func<bool>> conditions)
+        : this(owner, log, conditions.Select((c, i) => new InitializationNotificationCondition($"condition {i}", c)).ToList())
+    {
+    }
+
     public InitializationNotificationSupport(object owner, IDtpLog? log, Func<bool> condition)
         : this(owner, log, [new InitializationNotificationCondition(owner?.GetType().Name ?? "plugin", condition)])
     {

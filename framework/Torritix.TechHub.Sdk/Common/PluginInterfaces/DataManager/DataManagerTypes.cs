@@ -9,7 +9,9 @@ public enum SupportFlags
 {
     None = 0,
     Streaming = 1,
-    Registration = 2
+    Registration = 2,
+    Data = 4,
+    File = 8
 }
 
 /// <summary>A known client application's registration state, as stored.</summary>
@@ -45,7 +47,9 @@ public enum CreationDisposition
     /// <summary>Create the table only when it does not exist.</summary>
     IfNotExists,
     /// <summary>Recreate the database file before creating the table.</summary>
-    AlwaysForceDbCreation
+    AlwaysForceDbCreation,
+    /// <summary>Keep the table and its rows: open it when it exists, create it when missing.</summary>
+    Preserve
 }
 
 /// <summary>How an index treats duplicate values.</summary>
@@ -55,7 +59,8 @@ public enum UniqueIndexBehavior
     Throw,
     ThrowOnDuplicates,
     IgnoreDuplicates,
-    ReturnCurrentIndexingValue
+    ReturnCurrentIndexingValue,
+    FailOnDuplicate
 }
 
 /// <summary>A table column: name, CLR type and constraints.</summary>

@@ -21,7 +21,7 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);
 
-    Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken ct);
+    Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters = null, string conjunctionParameter = null, CancellationToken cancellationToken = default);
 
     Task<DataSet> ReadRecordInnerJoinByReferenceAsync(RegisteredObject left, RegisteredObject right, IEnumerable<(IDbDataParameter Left, IDbDataParameter Right)> joinParameters,
         IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken cancellationToken);
@@ -30,8 +30,8 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<int> UpdateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> indexParameters, IEnumerable<IDbDataParameter> updateParameters, CancellationToken ct);
 
-    Task<int> DeleteRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, string operation, IEnumerable<IDbDataParameter> conditionParameters,
-        string conditionOperation, string conjunctiveOperator, CancellationToken ct);
+    Task<int> DeleteRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, string operation = "=", IEnumerable<IDbDataParameter> conditionParameters = null,
+        string conditionOperation = null, string conjunctiveOperator = null, CancellationToken cancellationToken = default);
 
     Task AddUniqueIndexByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, bool ignoreThrow, CancellationToken ct);
 
