@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 
 namespace Torritix.TechHub.Sdk.Common;
 

@@ -11,7 +11,11 @@ public enum SupportFlags
     Streaming = 1,
     Registration = 2,
     Data = 4,
-    File = 8
+    File = 8,
+    TableCleanup = 16,
+    CollectionRequestSupport = 32,
+    StreamingSupport = Streaming,
+    Datatype = 64
 }
 
 /// <summary>A known client application's registration state, as stored.</summary>
@@ -80,26 +84,6 @@ public sealed record VersionInfo(int Major, int Minor, int Build, int Revision) 
     }
 
     public override string ToString() => $"{Major}.{Minor}.{Build}.{Revision}";
-}
-
-/// <summary>A client application DTP knows.</summary>
-public readonly record struct ClientApplication(ClientAppId Id, string Name)
-{
-    public ClientAppId ClientAppId => Id;
-
-    /// <summary>Throws when the id or the name is missing.</summary>
-    public void Validate()
-    {
-        if (Id is null)
-        {
-            throw new ArgumentException("A client application needs an id", nameof(Id));
-        }
-
-        if (string.IsNullOrWhiteSpace(Name))
-        {
-            throw new ArgumentException("A client application needs a name", nameof(Name));
-        }
-    }
 }
 
 /// <summary>Raised when a client application is registered or unregistered.</summary>
