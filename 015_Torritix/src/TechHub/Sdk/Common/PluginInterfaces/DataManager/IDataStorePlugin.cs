@@ -15,11 +15,12 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<RegisteredObject> CreateTableReferenceAsync(string tableName, VersionInfo tableVersion, IEnumerable<ColumnInfo> tableSchema, CreationDisposition creationDisposition, CancellationToken ct);
 
-    Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
-
     Task DeleteTableReferenceAsync(RegisteredObject tableRef, CancellationToken ct);
 
     Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);
+
+    /// <summary>Creates the records in one transaction; the new rows' ids, or none when any failed.</summary>
+    Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
 
     Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters = null, string conjunctionParameter = null, CancellationToken cancellationToken = default);
 
