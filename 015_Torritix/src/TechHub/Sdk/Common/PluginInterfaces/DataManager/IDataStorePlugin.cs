@@ -7,7 +7,7 @@ namespace Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
 /// <summary>
 /// The data store plugin: tables known by reference, records written and read through parameters.
 /// </summary>
-public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificationSupport
+public interface IDataStorePlugin : IAgentPlugin, IInitializationNotificationSupport
 {
     ValueTask<IDbDataParameter> CreateParameterAsync(string name, object? value, DbType dbType, CancellationToken ct);
 
