@@ -123,7 +123,7 @@ public interface IRegistrationSupport
 }
 
 /// <summary>The secure file store: files kept for a while and handed to clients as copies.</summary>
-public interface ISecureFileStorePlugin : IAgentPlugin
+public interface ISecureFileStorePlugin : IAgentPlugin, IInitializationNotificationSupport
 {
     Task StoreFileAsync(SecureFileId fileId, string path, TimeSpan retention, CancellationToken ct);
 
