@@ -10,7 +10,7 @@ using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Commodity;
 using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Common.Utilities.BaseClasses.BaseCommoditySupport;
+using static Torritix.TechHub.Common.Utilities.BaseClasses.BaseCommoditySupport;
 using Torritix.TechHub.Commodity.Test;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 
@@ -21,7 +21,7 @@ namespace Torritix.TechHub.Plugins;
 /// state only.
 /// </summary>
 [AllevexPlugin("{2468d2d8-539b-45dc-880a-4e69a317e9fa}", "Torritix Audio Commodity", "Handle audio commodities core properties and events.")]
-public class AudioCommodity : BaseCommoditySupportPlugin
+public class AudioCommodity : BaseCommoditySupport
 {
     private const string Id = "{2468d2d8-539b-45dc-880a-4e69a317e9fa}";
     private const string Name = "Torritix Audio Commodity";
@@ -68,7 +68,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
     /// For an unknown item this throws at the call itself, while GetMutedAsync returns a faulted
     /// task instead.
     /// </summary>
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, "Volume", AllowConcurrentCalls = true)]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, "Volume", AllowConcurrentCalls = true)]
     public Task<int> GetVolumeAsync(ItemId item, CancellationToken cancellationToken)
     {
         return item != FakeItem
@@ -76,7 +76,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
         : Task.FromResult(Volume);
     }
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, "Volume")]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, "Volume")]
     public async Task SetVolumeAsync(ItemId item, int newValue, CancellationToken cancellationToken)
     {
         // Because the method is async, this exception reaches the caller as a faulted task rather
@@ -101,7 +101,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
         }
     }
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, nameof(Muted))]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, nameof(Muted))]
     public Task<bool> GetMutedAsync(ItemId item, CancellationToken cancellationToken)
     {
         return item != FakeItem
@@ -109,7 +109,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
         : Task.FromResult(Muted);
     }
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, nameof(Muted))]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, nameof(Muted))]
     public async Task SetMutedAsync(ItemId item, bool newValue, CancellationToken cancellationToken)
     {
         if (item != FakeItem)
@@ -153,7 +153,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
     public Task RemoveTestEventAsync(CommodityEventSubscriptionId subscription, CancellationToken cancellationToken) => 
         !_eventHandlers.Remove(subscription) ? Task.FromException(new ArgumentException("Invalid Event Subscription identifier")) : Task.CompletedTask;
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, nameof(NoiseSuppressionTransmitEnabled), AllowConcurrentCalls = true)]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, nameof(NoiseSuppressionTransmitEnabled), AllowConcurrentCalls = true)]
     public Task<OnOff> GetNoiseSuppressionTransmitEnabledAsync(ItemId item, CancellationToken ct)
     {
         return item != FakeItem
@@ -161,7 +161,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
         : Task.FromResult(NoiseSuppressionTransmitEnabled);
     }
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, nameof(NoiseSuppressionTransmitEnabled))]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, nameof(NoiseSuppressionTransmitEnabled))]
     public async Task SetNoiseSuppressionTransmitEnabledAsync(ItemId item, OnOff newValue, CancellationToken ct)
     {
         var task = Task.CompletedTask;
@@ -178,10 +178,10 @@ public class AudioCommodity : BaseCommoditySupportPlugin
         await task;
     }
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, "TestTimeSpan", AllowConcurrentCalls = true)]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, "TestTimeSpan", AllowConcurrentCalls = true)]
     public Task<TimeSpan> GetTestTimeSpanAsync(ItemId item, CancellationToken ct) => Task.FromResult(MyTimeSpan);
 
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, "TestTimeSpan")]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, "TestTimeSpan")]
     public async Task SetTestTimeSpanAsync(ItemId item, TimeSpan newValue, CancellationToken ct)
     {
         var task = Task.CompletedTask;
@@ -197,11 +197,11 @@ public class AudioCommodity : BaseCommoditySupportPlugin
     }
 
     /// <inheritdoc/>
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, "TestTimeSpanNull", AllowConcurrentCalls = true)]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, "TestTimeSpanNull", AllowConcurrentCalls = true)]
     public Task<TimeSpan?> GetTestTimeSpanNullAsync(ItemId item, CancellationToken ct) => Task.FromResult(MyTimeSpanNull);
 
     /// <inheritdoc/>
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, "TestTimeSpanNull")]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, "TestTimeSpanNull")]
     public async Task SetTestTimeSpanNullAsync(ItemId item, TimeSpan? newValue, CancellationToken ct)
     {
         var task = Task.CompletedTask;
@@ -218,11 +218,11 @@ public class AudioCommodity : BaseCommoditySupportPlugin
     }
 
     /// <inheritdoc/>
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Get, nameof(AudioName), AllowConcurrentCalls = true)]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.GetProperty, nameof(AudioName), AllowConcurrentCalls = true)]
     public Task<string> GetAudioNameAsync(ItemId item, CancellationToken ct) => Task.FromResult(AudioName);
 
     /// <inheritdoc/>
-    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.Set, nameof(AudioName))]
+    [CommoditySupport(typeof(IAudioCommodity), CommodityOperation.SetProperty, nameof(AudioName))]
     public async Task SetAudioNameAsync(ItemId item, string newValue, CancellationToken ct)
     {
         var task = Task.CompletedTask;
