@@ -21,7 +21,7 @@ namespace Torritix.TechHub.Plugins;
 /// state only.
 /// </summary>
 [AllevexPlugin("{2468d2d8-539b-45dc-880a-4e69a317e9fa}", "Torritix Audio Commodity", "Handle audio commodities core properties and events.")]
-public class AudioCommodity : BaseCommoditySupport
+public class AudioCommodity : BaseCommoditySupportPlugin
 {
     private const string Id = "{2468d2d8-539b-45dc-880a-4e69a317e9fa}";
     private const string Name = "Torritix Audio Commodity";
