@@ -7,7 +7,7 @@ namespace Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
 /// <summary>
 /// The data store plugin: tables known by reference, records written and read through parameters.
 /// </summary>
-public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificationSupport
+public interface IDataStorePlugin : IAgentPlugin, IInitializationNotificationSupport
 {
     ValueTask<IDbDataParameter> CreateParameterAsync(string name, object? value, DbType dbType, CancellationToken ct);
 
@@ -22,7 +22,7 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
     /// <summary>Creates the records in one transaction; the new rows' ids, or none when any failed.</summary>
     Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
 
-    Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken ct);
+    Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters = null, string conjunctionParameter = null, CancellationToken cancellationToken = default);
 
     Task<DataSet> ReadRecordInnerJoinByReferenceAsync(RegisteredObject left, RegisteredObject right, IEnumerable<(IDbDataParameter Left, IDbDataParameter Right)> joinParameters,
         IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters, string conjunctionParameter, CancellationToken cancellationToken);
@@ -31,8 +31,8 @@ public interface IDataStorePlugin : IFrameworkPlugin, IInitializationNotificatio
 
     Task<int> UpdateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> indexParameters, IEnumerable<IDbDataParameter> updateParameters, CancellationToken ct);
 
-    Task<int> DeleteRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, string operation, IEnumerable<IDbDataParameter> conditionParameters,
-        string conditionOperation, string conjunctiveOperator, CancellationToken ct);
+    Task<int> DeleteRecordByReferenceAsync(RegisteredObject tableRef, IDbDataParameter id, string operation = "=", IEnumerable<IDbDataParameter> conditionParameters = null,
+        string conditionOperation = null, string conjunctiveOperator = null, CancellationToken cancellationToken = default);
 
     Task AddUniqueIndexByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, bool ignoreThrow, CancellationToken ct);
 
