@@ -34,8 +34,26 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         public TokenData tokenData;
     }
 
+    public struct PrivacyDevices
+    {
+        public byte Camera;
+        public byte Microphone;
+        public byte PrivacyScreen;
+        public byte SetPrivacyScreen;
+    }
+
+    public struct MarshalDeviceState
+    {
+        public PrivacyDevices DevicesSupported;
+        public PrivacyDevices CurrentState;
+    }
+
     public static class BiosIntfAgent
     {
+        public static BiosIntfStatus GetDeviceState(ref MarshalDeviceState deviceState) => BiosIntfStatus.Failure_UnSupportedCall;
+
+        public static BiosIntfStatus SetPrivacyScreen(bool enabled) => BiosIntfStatus.Failure_UnSupportedCall;
+
         public static BiosIntfStatus ExecuteDACI(ushort cbClass, ushort cbSelector, ref MarshalBiosData biosData, string password, PwdType passwordType)
             => BiosIntfStatus.Failure_UnSupportedCall;
 

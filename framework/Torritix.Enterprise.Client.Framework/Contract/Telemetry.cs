@@ -14,16 +14,4 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry
         bool SendHeartbeatEvent();
     }
 
-    public enum Event
-    {
-        AGRequestListener,
-        Click,
-        CloseDown,
-        LandMark,
-        StartUp,
-        State1,
-        State1ToState2,
-        State2,
-        State2ToState1,
-    }
 }

@@ -45,5 +45,12 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 
     public class ToastNotificationModel
     {
+        public Guid Id { get; set; } = Guid.NewGuid();
+
+        public string FriendlyName { get; set; }
+
+        public string Contract { get; set; }
+
+        public string NotificationId { get; set; }
     }
 }

@@ -27,7 +27,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public string LastPart => Parts[Parts.Length - 1];
 
-        public static explicit operator SettingsName(string name) => new SettingsName(name);
+        public static implicit operator SettingsName(string name) => new SettingsName(name);
 
         public static implicit operator string(SettingsName name) => name?.Invariant;
 
