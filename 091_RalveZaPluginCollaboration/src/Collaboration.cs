@@ -6,7 +6,6 @@ using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.Collaboration;
 using Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
-using Torritix.Enterprise.Client.Framework.Exceptions;
 using Torritix.Enterprise.Client.Framework.Contract.Privacy;
 using Torritix.Enterprise.Client.Framework.Settings;
 using System;
@@ -128,13 +127,13 @@ namespace RalveZa.Plugin.Collaboration
             bool newValue = (bool)touchpadSettingsFromTouchPad.Value.Invariant;
             // Nothing is written when the lock flags and values already match, so later
             // activations leave aligned settings alone.
-            if (Settings.State.GetMetadata().IsLocked != touchpadSettingsFromTouchPad.Metadata.IsLocked
+            if (((SettingsBaseItemMetadata)Settings.State.GetMetadata()).IsLocked != touchpadSettingsFromTouchPad.Metadata.IsLocked
                 || (bool)Settings.State.Value != newValue)
             {
                 // && binds tighter than ||, so the result is locked when State is locked and off,
                 // or when the touchpad item is locked. For example, State locked and on with
                 // touchpad unlocked gives false.
-                bool isLock = Settings.State.GetMetadata().IsLocked && (bool)Settings.State.Value == false || touchpadSettingsFromTouchPad.Metadata.IsLocked;
+                bool isLock = ((SettingsBaseItemMetadata)Settings.State.GetMetadata()).IsLocked && (bool)Settings.State.Value == false || touchpadSettingsFromTouchPad.Metadata.IsLocked;
 
                 // Decoupled between ICollaboration and ICollaborationTouchpad, is adding metadata enable/disable from ICollaborationTouchpad
                 if (newValue != (bool)Settings.State.Value)

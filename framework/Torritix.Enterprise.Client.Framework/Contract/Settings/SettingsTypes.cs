@@ -65,8 +65,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
     /// </summary>
     public class SettingsBaseItemMetadata : Torritix.Obviria.Configuration.ConfigMetadata
     {
-        public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+        public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false, bool isLocked = false, bool isAccessible = true)
         {
+            IsLocked = isLocked;
+            IsAccessible = isAccessible;
             FriendlyName = friendlyName;
             SupportedValues = possibleValues;
             IsInvariant = invariant;
@@ -95,6 +97,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
         public bool IsLocked { get; set; }
 
         public bool IsHidden { get; set; }
+
+        /// <summary>
+        /// Whether a client may reach the setting (a setting its hardware can't serve is not).
+        /// </summary>
+        public bool IsAccessible { get; set; }
     }
 
     public class SettingsItem
