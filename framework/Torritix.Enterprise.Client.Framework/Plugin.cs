@@ -12,7 +12,6 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Link;
 using Torritix.Enterprise.Client.Framework.Notification;
-using Torritix.Enterprise.Client.Framework.Scheduler;
 using Torritix.Enterprise.Client.Framework.Settings;
 using PluginStateChangedEventArgs = Torritix.Enterprise.Client.Framework.Contract.Common.PluginStateChangedEventArgs;
 
@@ -54,8 +53,6 @@ namespace Torritix.Enterprise.Client.Framework
         public IAgent Agent { get; }
 
         public PluginCommandRouter CommandRouter { get; }
-
-        public IPluginScheduler Scheduler { get; } = new PluginScheduler();
 
         public PluginSettings PluginSettings { get; private set; }
 
