@@ -26,6 +26,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Registry = Torritix.Obviria.FrameworkCore.Storage.Registry;
+using ILog = Torritix.Obviria.Logger.ILog;
+using LogonUser = LorveVan.LogonUser;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.Toast
 {
@@ -238,7 +240,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Toast
         private ToastAddRemoveResult AwakeAdapterPlugin()
         {
             Guid pluginGuid = new Guid(_AdapterPluginId);
-            IToastAdapter toastAdapter = _Agent.FindPluginByGuid(pluginGuid) as IToastAdapter;
+            IToastAdapter toastAdapter = _Agent.PluginManager.FindPluginByGuid(pluginGuid) as IToastAdapter;
             if (toastAdapter == null)
             {
                 _Logger.Error("Cannot get adapter plugin");
@@ -883,10 +885,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Toast
                 // Persistent settings are read from and written to the file under local
                 // application data.
                 ConfigManager.Configure(
-                    selector: new FirstReadLastWriteSelector(
+                    typeof(PersistentSetting),
+                    new FirstReadLastWriteSelector(
                         new XmlFileStorage(_PersistentSettingsConfigurationFile.FullName)),
-                    settingsGroupsTypes: typeof(PersistentSetting),
-                    useLogging: true);
+                    true);
 
                 Xml.ConfigureInMemoryStorage<ToastSettings>(_ToastSettingsConfigurationFile.FullName);
 

@@ -207,7 +207,7 @@ namespace Torritix.Enterprise.Client.Framework
     /// <summary>
     /// A plugin's way to other plugins' contracts (through the service proxies, as its contract) and to notify them.
     /// </summary>
-    public sealed class PluginCommandRouter
+    public sealed class PluginCommandRouter : IPluginCommandRouter
     {
         private readonly ServiceCommandRouter _Router;
         private readonly Type _CallerContractType;

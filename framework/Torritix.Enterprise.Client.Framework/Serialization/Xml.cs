@@ -1,4 +1,7 @@
 using System.IO;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Selector;
+using Torritix.Obviria.Configuration.Storage;
 using System.Xml.Serialization;
 
 namespace Torritix.Enterprise.Client.Framework.Serialization
@@ -31,6 +34,14 @@ namespace Torritix.Enterprise.Client.Framework.Serialization
             {
                 new XmlSerializer(value.GetType()).Serialize(stream, value);
             }
+        }
+
+        /// <summary>
+        /// Config&lt;T&gt; reads the values in <paramref name="filePath"/>; what is set is kept in memory.
+        /// </summary>
+        public static void ConfigureInMemoryStorage<T>(string filePath)
+        {
+            ConfigManager.Configure(typeof(T), new FirstReadLastWriteSelector(new XmlFileStorage(filePath), new InMemoryStorage()));
         }
     }
 }
