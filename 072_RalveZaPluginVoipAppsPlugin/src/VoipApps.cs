@@ -8,7 +8,6 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Selector;
 using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.Logger.Configuration;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Contract;

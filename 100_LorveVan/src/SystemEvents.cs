@@ -27,6 +27,9 @@ namespace LorveVan
         SessionDisconnect,
         SessionReconnect,
         PostShell,
+        Unlock,
+        UserRegistered,
+        LocalLogin,
     }
 
     public static class PowerManager

@@ -193,7 +193,7 @@ namespace RalveZa.Plugin.VoipAppsPlugin.Zoom
 
         public ReadOnlyDictionary<ButtonID, ButtonState> GetButtonsState()
         {
-            return _ButtonsStatesMap.AsReadOnly();
+            return System_Collections_Generic_IDictionary.AsReadOnly(_ButtonsStatesMap);
         }
 
         public bool SyncUpState()

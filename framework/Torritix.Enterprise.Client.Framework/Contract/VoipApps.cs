@@ -32,8 +32,20 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
         Screenshare,
     }
 
+    /// <summary>
+    /// A meeting button as the VoIP app shows it.
+    /// </summary>
     public class ButtonState
     {
+        public bool On { get; set; }
+
+        public bool Visible { get; set; }
+
+        public void Reset()
+        {
+            On = false;
+            Visible = false;
+        }
     }
 
     public enum MeetingState

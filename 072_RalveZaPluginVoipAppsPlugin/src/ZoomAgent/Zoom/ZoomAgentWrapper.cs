@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security.Authentication;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.Verification;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract.VoipApps;
 using RalveZa.Plugin.VoipAppsPlugin.Zoom;
