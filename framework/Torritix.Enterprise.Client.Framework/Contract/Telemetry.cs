@@ -14,7 +14,4 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry
         bool SendHeartbeatEvent();
     }
 
-    public class Event
-    {
-    }
 }

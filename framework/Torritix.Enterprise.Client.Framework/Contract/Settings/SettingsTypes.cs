@@ -72,10 +72,13 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
         /// </summary>
         public SettingsBaseItemMetadata()
         {
+            IsAccessible = true;
         }
 
-        public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+        public SettingsBaseItemMetadata(string friendlyName = null, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false, bool isLocked = false, bool isAccessible = true)
         {
+            IsLocked = isLocked;
+            IsAccessible = isAccessible;
             FriendlyName = friendlyName;
             SupportedValues = possibleValues;
             IsInvariant = invariant;
@@ -104,6 +107,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
         public bool IsLocked { get; set; }
 
         public bool IsHidden { get; set; }
+
+        /// <summary>
+        /// Whether a client may reach the setting (a setting its hardware can't serve is not).
+        /// </summary>
+        public bool IsAccessible { get; set; }
 
         public override void Serialize(ISelfSerializer objWriter)
         {
