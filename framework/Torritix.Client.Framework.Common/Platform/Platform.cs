@@ -29,6 +29,11 @@ namespace Torritix.Client.Framework.Common
             return process?.Id ?? throw new InvalidOperationException($"{processName} not running in session {sessionId}");
         }
 
+        /// <summary>
+        /// The SID of the user logged on to the session: the owner of its shell.
+        /// </summary>
+        public string GetSidFromSessionId(uint sessionId) => GetTokenSIDForProcess(GetUserProcessIDForSessionId(sessionId, "explorer.exe"));
+
         public string GetTokenSIDForProcess(int processId)
         {
             IntPtr process = OpenProcess(ProcessQueryLimitedInformation, false, (uint)processId);
