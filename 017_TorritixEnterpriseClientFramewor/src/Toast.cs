@@ -28,8 +28,8 @@ using System.Threading.Tasks;
 using Registry = Torritix.Obviria.FrameworkCore.Storage.Registry;
 using ILog = Torritix.Obviria.Logger.ILog;
 using LogonUser = LorveVan.LogonUser;
-using IRegistryLocalMachine = Torritix.Client.Framework.Common.IRegistryLocalMachine;
-using RegistryWrapper = Torritix.Client.Framework.Common.RegistryWrapper;
+using IRegistryLocalMachine = Torritix.Enterprise.Client.Framework.Storage.IRegistryLocalMachine;
+using RegistryWrapper = Torritix.Enterprise.Client.Framework.Storage.RegistryWrapper;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.Toast
 {
