@@ -93,11 +93,11 @@ namespace BELVEDOR.SystrayCore
                 return newMenuItem;
             }
 
-            // Number of separators to pass, scanning from the bottom, before inserting: AppSection
-            // skips one, Section4 none, other sections two. The item goes right after the
+            // Number of separators to pass, scanning from the bottom, before inserting: BaseSection
+            // skips one, CloseSection none, other sections two. The item goes right after the
             // separator that ends the scan.
-            var SeperatorCount = menuSection is ConsoleTrayMenuSection.AppSection ? 1 :
-                menuSection is ConsoleTrayMenuSection.Section4 ? 0 : 2;
+            var SeperatorCount = menuSection is ConsoleTrayMenuSection.BaseSection ? 1 :
+                menuSection is ConsoleTrayMenuSection.CloseSection ? 0 : 2;
             var currSepCount = SeperatorCount;
             var ilastSelectedSepCount = ContextMenuStripControl.Items.Count - 1;
             for (; ilastSelectedSepCount >= 0; ilastSelectedSepCount--)
@@ -166,7 +166,7 @@ namespace BELVEDOR.SystrayCore
             }
 
             return AddTrayMenuItem(string.Format(BELVEDOR.Resources.Resources.OPEN_SYTANIX_THICKCLIENT, _applicationName),
-                ConsoleTrayMenuSection.AppSection, OnOpenThickClientClick);
+                ConsoleTrayMenuSection.BaseSection, OnOpenThickClientClick);
         }
 
         public bool AddShowThickClientOnDoubleClick()
@@ -177,7 +177,7 @@ namespace BELVEDOR.SystrayCore
 
         public ToolStripMenuItem AddExitMenuItem()
         {
-            return AddTrayMenuItem(BELVEDOR.Resources.Resources.EXIT, ConsoleTrayMenuSection.Section4, OnExitClick);
+            return AddTrayMenuItem(BELVEDOR.Resources.Resources.EXIT, ConsoleTrayMenuSection.CloseSection, OnExitClick);
         }
 
         public void Dispose()

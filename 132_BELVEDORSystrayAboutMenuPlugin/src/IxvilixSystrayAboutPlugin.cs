@@ -114,7 +114,7 @@ namespace BELVEDOR.Systray.AboutMenuPlugin
         private void AddAboutMenuItem()
         {
             _log.Info($"{nameof(AddAboutMenuItem)} - started");
-            _sysTrayConsole?.AddTrayMenuItem(Resources.Resources.OPEN_SYTANIX_THICKCLIENT_ABOUT, ConsoleTrayMenuSection.SectionOne, OnOpenAboutMenuItemClick);
+            _sysTrayConsole?.AddTrayMenuItem(Resources.Resources.OPEN_SYTANIX_THICKCLIENT_ABOUT, ConsoleTrayMenuSection.PluginSection, OnOpenAboutMenuItemClick);
             _isMenuItemAdded = true;
             _log.Info($"{nameof(AddAboutMenuItem)} - added");
         }

@@ -31,9 +31,19 @@ namespace Torritix.Client.Framework.Common
     }
 
     /// <summary>
+    /// Reads and writes under HKEY_CURRENT_USER; key paths are relative to the hive.
+    /// </summary>
+    public interface IRegistryCurrentUser
+    {
+        string Hive { get; }
+        int GetRegKeyInt(string subKey, string name, int defaultValue = 0);
+        void SetRegKeyInt(string subKey, string name, int value);
+    }
+
+    /// <summary>
     /// The Windows registry (64-bit view). A boolean is a DWORD 0 or 1.
     /// </summary>
-    public class RegistryWrapper : IRegistryLocalMachine
+    public class RegistryWrapper : IRegistryLocalMachine, IRegistryCurrentUser
     {
         private readonly RegistryHive _hive;
 
@@ -44,7 +54,9 @@ namespace Torritix.Client.Framework.Common
 
         public static IRegistryLocalMachine LocalMachine { get; } = new RegistryWrapper(RegistryHive.LocalMachine);
 
-        public string Hive => "HKEY_LOCAL_MACHINE";
+        public static IRegistryCurrentUser CurrentUser { get; } = new RegistryWrapper(RegistryHive.CurrentUser);
+
+        public string Hive => _hive == RegistryHive.CurrentUser ? "HKEY_CURRENT_USER" : "HKEY_LOCAL_MACHINE";
 
         private RegistryKey Open(string subKey, bool writable = false)
         {
@@ -87,6 +99,13 @@ namespace Torritix.Client.Framework.Common
         {
             using RegistryKey key = Open(subKey, true) ?? throw new InvalidOperationException($"{subKey} not found");
             key.SetValue(name, value ? 1 : 0, RegistryValueKind.DWord);
+        }
+
+        public void SetRegKeyInt(string subKey, string name, int value)
+        {
+            using RegistryKey root = RegistryKey.OpenBaseKey(_hive, RegistryView.Registry64);
+            using RegistryKey key = root.CreateSubKey(subKey);
+            key.SetValue(name, value, RegistryValueKind.DWord);
         }
 
         public void CreateSubKey(string subKey)
