@@ -288,10 +288,10 @@ namespace BELVEDOR.Systray.NotificationPlugin
         {
             _log.Info("AddPopupOperation started");
 
-            string msgBody = customPopupMetaData.CustomContent!;
-            // Any location other than Right, including unset values, puts the popup at the bottom
-            // left.
-            PopupMode popupMode = customPopupMetaData.PopupLocation == PopupLocation.Right ? PopupMode.BottomRight : PopupMode.BottomLeft;
+            var msgBody = customPopupMetaData.CustomContent!;
+            // Center puts the popup in the middle of the screen; any other location, including unset
+            // values, at the bottom left.
+            PopupMode popupMode = customPopupMetaData.PopupLocation == PopupLocation.Center ? PopupMode.Center : PopupMode.BottomLeft;
 
             // May return null; the caller then reports CustomTextPopupFailure and nothing is
             // tracked.

@@ -30,6 +30,11 @@ namespace Torritix.Client.Framework.UX.WPF
         /// Shows the page of the page plugin with the given plugin id.
         /// </summary>
         void ShowPluginById(string pluginId);
+
+        /// <summary>
+        /// Windows setup (OOBE) state of the session, where the console tracks it.
+        /// </summary>
+        Torritix.Client.Framework.Common.Sessions.IOobeDetection OobeDetection => null;
     }
 
     /// <summary>

@@ -21,5 +21,12 @@ namespace Torritix.Client.Framework.Common
         /// A disabled plugin is created but not started.
         /// </summary>
         public bool PluginEnabled { get; set; } = true;
+
+        /// <summary>
+        /// The plugin id as its [Plugin] attribute writes it.
+        /// </summary>
+        public string Id => PluginGuid.ToString("B");
+
+        public string Name => PluginName;
     }
 }
