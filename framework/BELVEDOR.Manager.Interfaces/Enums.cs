@@ -31,11 +31,11 @@ namespace BELVEDOR.Manager.Interfaces
         CustomNotificationSource = 8,
         UpdateCustomNotificationSource = 9,
         AddCustomPopup = 10,
+        PopupWithButtonNotificationSource = AddCustomPopup,
         UpdateCustomPopup = 11,
+        PopupConsentWithButtonNotificationSource = UpdateCustomPopup,
         RemoveCustomPopup = 12,
-        PopupWithButtonNotificationSource = 13,
-        PopupConsentWithButtonNotificationSource = 14,
-        ModalConsentWithButtonNotificationSource = 15,
+        ModalConsentWithButtonNotificationSource = RemoveCustomPopup,
     }
 
     /// <summary>
