@@ -32,7 +32,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
     using Microsoft.VisualStudio.Threading;
     using IConsole = Torritix.Client.Framework.UX.WPF.IConsole;
     using OnScreenDisplayType = Torritix.UUE.CoreCommon.Notification.NotificationEnums.OnScreenDisplayType;
-    using Torritix.UUE.CoreCommon.Notification.NotificationEnums;
+    using static Torritix.UUE.CoreCommon.Notification.NotificationEnums;
 
     /// <summary>
     /// SystrayPopupPlugin implementation.
@@ -40,7 +40,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
     [Plugin(PluginId, PluginName, Version = PluginVersion, Category = Category.Utility)]
     [Descriptor(Description = PluginDescription)]
     [Publisher(Name = Name, Support = Support)]
-    public class SystrayPopupPlugin : ISystrayPopupPlugin
+    public class SystrayPopupPlugin : ISystrayPopupPlugin, ICustomPopupPlugin
     {
         /// <summary>
         /// Plugin id.
@@ -288,7 +288,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
                 GetTitanNotificationPlugin()?.RemoveCustomPopup(new Guid(PluginId), notificationId, string.Empty, CancellationToken);
             }
             _log.Info($"SystrayPopupPlugin - NewPopup - Exit");
-            return new CustomPopupMetaData("Torritix Optimizer", new System.Windows.Controls.UserControl()) { PopupLocation = PopupLocation.CenterScreen };
+            return new CustomPopupMetaData("Torritix Optimizer", new System.Windows.Controls.UserControl()) { PopupLocation = PopupLocation.Center };
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
             genericAudioOsdViewModel.PopupInteractionData += GenericOSDViewModel_PopupInteractionData;
             genericAudioOsView = new Audio.Views.GenericAudioOsdView(genericAudioOsdViewModel, _log);
             CustomPopupMetaData customPopupMetaData = new CustomPopupMetaData("Torritix Optimizer", genericAudioOsView);
-            customPopupMetaData.PopupLocation = PopupLocation.CenterScreen;
+            customPopupMetaData.PopupLocation = PopupLocation.Center;
             _log.Info($"{nameof(SystrayPopupPlugin)} - {nameof(GetGenericCustomMetaData)} - Exit - NotificationId={notificationId}");
             return customPopupMetaData;
         }
@@ -583,7 +583,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
             // key. Without it, every later notification would try to update a view that is gone.
             genericOsdView.ClosingCustomPopupNotificationId += GenericOsdView_ClosingUpdCustomPopupNotificationId;
             CustomPopupMetaData resultupdCustomPopupMetaData = new CustomPopupMetaData(Languages.Resources.Popup_Title, genericOsdView);
-            resultupdCustomPopupMetaData.PopupLocation = PopupLocation.CenterScreen;
+            resultupdCustomPopupMetaData.PopupLocation = PopupLocation.Center;
             _log.Info($"{nameof(SystrayPopupPlugin)} - {nameof(GetUPDCustomPopupMetaData)} - Exit - NotificationId={systrayPopupViewModel.NotificationId}");
             return resultupdCustomPopupMetaData;
         }
@@ -916,7 +916,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
                 var genericOsdView = new SystrayPopupView(_systrayPopupViewModel, this, _log);
                 genericOsdView.ClosingCustomPopupNotificationId += GenericOsdView_ClosingUpdCustomPopupNotificationId;
                 CustomPopupMetaData resultupdCustomPopupMetaData = new CustomPopupMetaData(Languages.Resources.Popup_Title, genericOsdView);
-                resultupdCustomPopupMetaData.PopupLocation = PopupLocation.CenterScreen;
+                resultupdCustomPopupMetaData.PopupLocation = PopupLocation.Center;
                 _log.Info($"{nameof(SystrayPopupPlugin)} - {nameof(GetPrivacyCustomPopupMetaData)} - Exit - NotificationId={systrayPopupViewModel.NotificationId}");
                 return resultupdCustomPopupMetaData;
             }

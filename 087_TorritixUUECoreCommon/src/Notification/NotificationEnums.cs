@@ -20,7 +20,15 @@ public class NotificationEnums
         OdFrequent,
         OdPrompt,
         OdNotification,
-        OdSnooze
+        OdSnooze,
+        Unknown,
+        PrivacyAlert,
+        PopupPrompt,
+        Panel,
+        TrackSnooze,
+        GenericReminderToaster,
+        GenericReminderFrequentToaster,
+        CriticalReminderFrequentToaster
     }
 
     /// <summary>
@@ -32,5 +40,9 @@ public class NotificationEnums
         ScreenEffectOnly = 1,
         OSDOnly = 2,
         BothOSDandScreenEffect = 3,
+        ScreenEffect = ScreenEffectOnly,
+        OSD = OSDOnly,
+        Both = BothOSDandScreenEffect,
+        Unknown = -1,
     }
 }

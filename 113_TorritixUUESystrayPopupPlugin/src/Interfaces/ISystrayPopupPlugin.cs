@@ -4,7 +4,7 @@ using BELVEDOR.Systray.Interfaces;
 using System;
 using Torritix.UUE.CoreCommon.Common.Configuration;
 using Torritix.UUE.CoreCommon.Notification.Models;
-using Torritix.UUE.CoreCommon.Notification.NotificationEnums;
+using static Torritix.UUE.CoreCommon.Notification.NotificationEnums;
 using Torritix.UUE.SystrayPlugin.Core.Interfaces;
 
 namespace Torritix.UUE.SystrayPopupPlugin.Interfaces
