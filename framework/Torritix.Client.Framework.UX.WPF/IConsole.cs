@@ -45,6 +45,11 @@ namespace Torritix.Client.Framework.UX.WPF
         Guid ConsoleUniqueGuid { get; }
 
         string ProductName { get; }
+
+        /// <summary>
+        /// The product's key under HKEY_CURRENT_USER.
+        /// </summary>
+        string HkcuRegistryPath { get; }
     }
 
     /// <summary>
@@ -55,5 +60,7 @@ namespace Torritix.Client.Framework.UX.WPF
         public Guid ConsoleUniqueGuid { get; set; }
 
         public string ProductName { get; set; }
+
+        public string HkcuRegistryPath { get; set; }
     }
 }

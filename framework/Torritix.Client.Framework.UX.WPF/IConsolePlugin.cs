@@ -145,5 +145,35 @@ namespace Torritix.Client.Framework.UX.WPF
         /// The product's registry key (under the current user's and the machine's software keys).
         /// </summary>
         string ProductRegKey { get; }
+
+        /// <summary>
+        /// The dispatcher of the application's UI thread.
+        /// </summary>
+        System.Windows.Threading.Dispatcher Dispatcher { get; }
+
+        /// <summary>
+        /// The window shown when the application runs.
+        /// </summary>
+        System.Windows.Window StartupForm { get; set; }
+
+        /// <summary>
+        /// Runs the application until it shuts down.
+        /// </summary>
+        void Run();
+
+        void Stop();
+    }
+
+    /// <summary>
+    /// Builds a client's subsystems (tray console, theme, resource manager ...) and its form application.
+    /// </summary>
+    public interface IFormBuilderBase : IDisposable
+    {
+        /// <summary>
+        /// The subsystem registered under <typeparamref name="T"/>; null when there is none.
+        /// </summary>
+        T GetSubsystem<T>() where T : class;
+
+        IFormApplication StartFormApplication();
     }
 }

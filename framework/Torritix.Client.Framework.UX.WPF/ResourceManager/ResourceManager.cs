@@ -59,18 +59,6 @@ namespace Torritix.Client.Framework.UX.WPF.ResourceManager.Interfaces
 
         void StageAndCommitResources();
     }
-
-    /// <summary>
-    /// The user's theme choice of a client (console or systray).
-    /// </summary>
-    public interface IClientTheme
-    {
-        ClientTheme CurrentTheme { get; }
-
-        void Load();
-
-        void Save(ClientTheme theme);
-    }
 }
 
 namespace Torritix.Client.Framework.UX.WPF.ResourceManager
@@ -187,5 +175,41 @@ namespace Torritix.Client.Framework.UX.WPF.ResourceManager
                 }
             });
         }
+    }
+}
+
+namespace Torritix.Client.Framework.UX.WPF.ResourceManager
+{
+    using Torritix.Client.Framework.UX.WPF.ResourceManager.Interfaces;
+
+    /// <summary>
+    /// The user's theme choice of a client (console or systray).
+    /// </summary>
+    public interface IClientTheme
+    {
+        ClientTheme CurrentTheme { get; }
+
+        void Load();
+
+        void Save(ClientTheme theme);
+    }
+
+    /// <summary>
+    /// The resource manager subsystem of a client: the resource manager its windows take their theme from.
+    /// </summary>
+    public interface IResourceManagerSubsystem
+    {
+        IResourceManager ResourceManager { get; }
+    }
+
+    /// <inheritdoc cref="IResourceManagerSubsystem"/>
+    public class ResourceManagerSubsystem : IResourceManagerSubsystem
+    {
+        public IResourceManager ResourceManager { get; set; }
+
+        /// <summary>
+        /// True applies the app theme to the windows' content only, not to their frames.
+        /// </summary>
+        public bool AppThemeOnContentOnly { get; set; }
     }
 }
