@@ -30,6 +30,11 @@ namespace Torritix.Client.Framework.UX.WPF
         /// Shows the page of the page plugin with the given plugin id.
         /// </summary>
         void ShowPluginById(string pluginId);
+
+        /// <summary>
+        /// Windows setup (OOBE) state of the session, where the console tracks it.
+        /// </summary>
+        Torritix.Client.Framework.Common.Sessions.IOobeDetection OobeDetection => null;
     }
 
     /// <summary>
@@ -40,6 +45,11 @@ namespace Torritix.Client.Framework.UX.WPF
         Guid ConsoleUniqueGuid { get; }
 
         string ProductName { get; }
+
+        /// <summary>
+        /// The product's key under HKEY_CURRENT_USER.
+        /// </summary>
+        string HkcuRegistryPath { get; }
     }
 
     /// <summary>
@@ -50,5 +60,7 @@ namespace Torritix.Client.Framework.UX.WPF
         public Guid ConsoleUniqueGuid { get; set; }
 
         public string ProductName { get; set; }
+
+        public string HkcuRegistryPath { get; set; }
     }
 }
