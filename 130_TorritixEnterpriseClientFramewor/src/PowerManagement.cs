@@ -26,7 +26,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
         /// <summary>
         /// Accessor for DSIS.
         /// </summary>
-        private Bios.DSIS DSIS
+        private DSIS DSIS
         {
             get
             {
@@ -37,7 +37,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
         /// <summary>
         /// Backing field of the accessor for DSIS.
         /// </summary>
-        private readonly Lazy<Bios.DSIS> _DSIS = new Lazy<Bios.DSIS>();
+        private readonly Lazy<DSIS> _DSIS = new Lazy<DSIS>();
 
         /// <summary>
         /// lock while validating the system serial number
@@ -91,7 +91,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
 
                 // The Lazy wrapper creates the DSIS instance on first use, so the first call into
                 // it pays the creation cost.
-                Bios.DSIS localDsis = DSIS;
+                DSIS localDsis = DSIS;
                 IList<BatteryInformation> batteries = localDsis.GetAllBatteryInformation();
 
                 //
@@ -423,7 +423,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 {
                     _dsisToSystemMap.Clear();
 
-                    Bios.DSIS localDsis = DSIS;
+                    DSIS localDsis = DSIS;
                     IList<BatteryInformation> batteries = localDsis.GetAllBatteryInformation();
                     IList<string> systemSerialNumbers = PlatformAPI.GetAllBatteriesSerialNumbers();
 

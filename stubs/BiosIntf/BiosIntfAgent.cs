@@ -6,17 +6,30 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
     {
         Success = 0,
         Failure_Generic,
-        Failure_UnSupportedCall
+        Failure_UnSupportedCall,
+        Failure_InvalidPayload,
+        Failure_UnableRetrieveAdmPwd,
+        Failure_SmiTransportFailure,
+        Failure_BufferOverflow,
+        Failure_ParsingError,
+        Failure_PasswordNotSet,
+        Failure_NullArgument,
+        Failure_InvalidClass,
+        Failure_InvalidSelect,
+        Failure_InvalidPassword
     }
 
     public enum BiosDataType
     {
-        TOKEN_DATA
+        TOKEN_DATA,
+        BATTERY_CONFIGURATION_DATA,
+        PEAK_SHIFT_CONFIGURATION_DATA
     }
 
     public enum PwdType
     {
-        NONE
+        NONE,
+        UEFI
     }
 
     public struct TokenData
@@ -24,14 +37,61 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         public uint cbArg1;
         public uint cbArg2;
         public int cbRes1;
-        public int cbRes2;
-        public int cbRes3;
+        public uint cbRes2;
+        public uint cbRes3;
+        public uint cbRes4;
+    }
+
+    /// <summary>
+    /// Advanced battery configuration buffer (class 8, select 0x12): command, battery, charge mode and limits,
+    /// version and the packed work hours of each day.
+    /// </summary>
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
+    public struct AdvanceBatteryConfig
+    {
+        public byte m_nBatteryCommand;
+        public byte m_nBatteryNumber;
+        public byte m_nChargingMode;
+        public byte m_nStartChrgLimit;
+        public byte m_nStopChrgLimit;
+        public uint Version;
+        public uint SunWorkingHours;
+        public uint MonWorkingHours;
+        public uint TueWorkingHours;
+        public uint WedWorkingHours;
+        public uint ThuWorkingHours;
+        public uint FriWorkingHours;
+        public uint SatWorkingHours;
+    }
+
+    /// <summary>
+    /// Peak shift configuration buffer: command, battery, enable flag, thresholds, version and the packed hours of each day.
+    /// </summary>
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
+    public struct PeakShiftConfig
+    {
+        public byte m_nBatteryCommand;
+        public byte m_nBatteryNumber;
+        public byte m_bIsPSEnabled;
+        public byte m_nPSThreshold;
+        public byte m_nMaxPSThreshold;
+        public byte m_nMinPSThreshold;
+        public uint Version;
+        public uint SunPeakShiftHours;
+        public uint MonPeakShiftHours;
+        public uint TuePeakShiftHours;
+        public uint WedPeakShiftHours;
+        public uint ThuPeakShiftHours;
+        public uint FriPeakShiftHours;
+        public uint SatPeakShiftHours;
     }
 
     public struct MarshalBiosData
     {
         public BiosDataType biosDataType;
         public TokenData tokenData;
+        public AdvanceBatteryConfig advanceBatteryConfig;
+        public PeakShiftConfig peakShiftConfig;
     }
 
     public static class BiosIntfAgent

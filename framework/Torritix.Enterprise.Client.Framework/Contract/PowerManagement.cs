@@ -27,103 +27,103 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
         KeyboardIlluminationCurrentState GetKeyboardIlluminationCurrentState();
     }
 
-    public class AdvancedChargeMode
+    public partial class AdvancedChargeMode
     {
     }
 
     public enum BatteryChargeModeEnum
     {
-        AdvancedCharge,
-        Auto,
-        BIOSLockedDueToAdvancedChargingMode,
-        Custom,
-        Express,
-        ExpressCharge,
-        PrimAC,
-        PrimAC_BatBaseOnly,
-        PrimAC_RemainingCapacity,
-        Standard,
-        WarrantyLocked,
+        AdvancedCharge = 7,
+        Auto = 4,
+        BIOSLockedDueToAdvancedChargingMode = 9,
+        Custom = 5,
+        Express = ExpressCharge,
+        ExpressCharge = 2,
+        PrimAC = PrimAC_BatBaseOnly,
+        PrimAC_BatBaseOnly = 3,
+        PrimAC_RemainingCapacity = 6,
+        Standard = 1,
+        WarrantyLocked = 8,
     }
 
-    public class BatteryHealth
+    public partial class BatteryHealth
     {
     }
 
-    public class BatteryInformation
+    public partial class BatteryInformation
     {
     }
 
-    public class BatteryProperty
+    public partial class BatteryProperty
     {
     }
 
-    public class BatteryReport
+    public partial class BatteryReport
     {
     }
 
     public enum ErrorEnum
     {
-        BIOSError,
-        Err_Denied,
-        Err_GenericFailure,
-        Err_InvalidInput,
-        Err_InvalidMode,
-        Err_NoResult,
-        Err_NotSupported,
-        Err_NullInput,
-        Err_Success,
-        Err_Unknown,
-        Err_UnsupportedClass,
-        Err_UnsupportedEntry,
-        Err_UnsupportedFunction,
-        InternalError,
-        NOERROR,
-        NoError,
-        Success,
-        TorritixSmbiosError,
+        BIOSError = -10,
+        Err_Denied = -8,
+        Err_GenericFailure = -1,
+        Err_InvalidInput = -4,
+        Err_InvalidMode = -11,
+        Err_NoResult = -3,
+        Err_NotSupported = -12,
+        Err_NullInput = -7,
+        Err_Success = 0,
+        Err_Unknown = -9,
+        Err_UnsupportedClass = -2,
+        Err_UnsupportedEntry = -5,
+        Err_UnsupportedFunction = -6,
+        InternalError = -13,
+        NOERROR = 0,
+        NoError = 0,
+        Success = 0,
+        TorritixSmbiosError = -14,
     }
 
     public enum FanFailureModesEnum
     {
-        Disabled,
-        Inactive,
-        NoFailure,
-        Normal,
+        Disabled = 3,
+        Inactive = 0,
+        NoFailure = 2,
+        Normal = 1,
     }
 
-    public class KeyboardIlluminationCurrentState
+    public partial class KeyboardIlluminationCurrentState
     {
     }
 
-    public class KeyboardIlluminationFeatureInformation
+    public partial class KeyboardIlluminationFeatureInformation
     {
     }
 
-    public class PeakShift
+    public partial class PeakShift
     {
     }
 
-    public class ScreenTimeStatistic
+    public partial class ScreenTimeStatistic
     {
     }
 
     public enum ThermalModeEnum
     {
-        Balanced,
-        Comfort,
-        Cool,
-        NotApplicableMode,
-        NotSupported,
-        OSControl,
-        Optimized,
-        PerfOptimized,
-        Performance,
-        Quiet,
-        UltraPerformance,
+        Balanced = Optimized,
+        Comfort = 0x20,
+        Cool = 0x02,
+        NotApplicableMode = 0xFF,
+        NotSupported = 0,
+        OSControl = 0x10,
+        Optimized = 0x01,
+        PerfOptimized = 0x40,
+        Performance = UltraPerformance,
+        Quiet = 0x04,
+        UltraPerformance = 0x08,
     }
 
-    public class ThermalTables
+    public partial class ThermalTables
     {
     }
 }
