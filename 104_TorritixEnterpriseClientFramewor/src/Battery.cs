@@ -52,8 +52,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     {
       // The result is ignored here; a failed check reports itself only through PluginStateInfo.
       this.CheckDependencies();
-      this.PluginSettings.ValueChanging += new ValueChangingEventHandler(this.PluginSettings_ValueChanging);
-      this.PluginSettings.ValueChanged += new ValueChangedEventHandler(this.PluginSettings_ValueChanged);
+      this.PluginSettings.ValueChanging += new EventHandler<ValueChangingEventArgs>(this.PluginSettings_ValueChanging);
+      this.PluginSettings.ValueChanged += new EventHandler<ValueChangedEventArgs>(this.PluginSettings_ValueChanged);
     }
 
     protected override void OnDeactivate()
@@ -61,8 +61,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       // Releases the BIOS interface held by the shared controller singleton, so every user of that
       // controller loses it until the next initialization.
       this._BatteryController.Uninitialize();
-      this.PluginSettings.ValueChanging -= new ValueChangingEventHandler(this.PluginSettings_ValueChanging);
-      this.PluginSettings.ValueChanged -= new ValueChangedEventHandler(this.PluginSettings_ValueChanged);
+      this.PluginSettings.ValueChanging -= new EventHandler<ValueChangingEventArgs>(this.PluginSettings_ValueChanging);
+      this.PluginSettings.ValueChanged -= new EventHandler<ValueChangedEventArgs>(this.PluginSettings_ValueChanged);
     }
 
     protected override IConfigurationHandler CreateConfigurationHandler()

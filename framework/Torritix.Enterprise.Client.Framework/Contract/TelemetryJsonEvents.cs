@@ -7,7 +7,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Toast;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry.JsonEvents
 {
-    public class ErrorData
+    public partial class ErrorData
     {
     }
 }

@@ -52,6 +52,19 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             Metadata = metadata;
         }
 
+        /// <summary>
+        /// A setter that answers with a contract Result: a FailResult becomes a failed change, any other success.
+        /// </summary>
+        public ProxySettingsItem(SettingsName name, Func<object, Result> setValue, Func<object> getValue, SettingsMetadata metadata)
+            : this(name, value => setValue(value) switch
+            {
+                SettingsChangeResult change => change,
+                FailResult fail => SettingsChangeResult.Fail(fail.FailCode, fail.Reason),
+                _ => SettingsChangeResult.Success(),
+            }, getValue, metadata)
+        {
+        }
+
         public SettingsName Name { get; }
 
         public Func<object, SettingsChangeResult> SetValue { get; }
