@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Torritix.Obviria.FrameworkCore.Factories;
 using Torritix.Obviria.FrameworkCore.Storage;
 using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework.Configuration;

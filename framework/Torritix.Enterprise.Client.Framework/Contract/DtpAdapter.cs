@@ -27,7 +27,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.DtpAdapter
         bool Unsubscribe(Guid appId, List<Type> datatypeTypes);
     }
 
-    public class StampedDatatypeItem
+    public partial class StampedDatatypeItem
     {
     }
 }

@@ -43,7 +43,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         UiNotReadyDuringFIDA,
     }
 
-    public class ToastNotificationModel
+    public partial class ToastNotificationModel
     {
     }
 }
