@@ -292,7 +292,7 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
                         IsTorritix = !(batteryHealth.FailureInformation == BatteryFailureCodeEnum.TorritixNonSupport),
                         SerialNumber = battery.SerialNumber,
                         PiecePartId = battery.PiecePartId,
-                        CurrentChargeMode = batteryProperty.CurrentChargeMode,
+                        CurrentChargeMode = (BatteryChargeMode)batteryProperty.CurrentChargeMode,
                     };
 
                     this.GetChargeModes(batteryProperty, batteryInfo);
@@ -745,8 +745,8 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
 
                     break;
                 case ChargingModeSettingName:
-                    // Reads the value held by the setting item while the change is still pending.
-                    var newThermalMode = base.PluginSettings.GetItem(new SettingsName(ChargingModeSettingName))?.Value.Invariant;
+                    // The value the change is about to set.
+                    var newThermalMode = e.ValueTo;
                     var newThermalModeEnum = (BatteryChargeMode?)newThermalMode ?? BatteryChargeMode.Unknown;
                     if (newThermalModeEnum == BatteryChargeMode.WarrantyLocked)
                     {
@@ -879,12 +879,12 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
             }
         }
 
-        private void PowerSaver_EventOccurred(object sender, EffectivePowerMode powerMode)
+        private void PowerSaver_EventOccurred(object sender, PowerManager.EffectivePowerMode powerMode)
         {
             _Logger.Info($"{nameof(this.PowerSaver_EventOccurred)} {powerMode}");
             this.IsInternalRequest();
             if (UsttEppMappingUtility.CanSync)
-                UsttEppMappingUtility.ApplyEppToUsttAsync(powerMode);
+                UsttEppMappingUtility.ApplyEppToUsttAsync((EffectivePowerMode)powerMode);
         }
 
         private bool IsDynamicChargeEnabledAndLocked()

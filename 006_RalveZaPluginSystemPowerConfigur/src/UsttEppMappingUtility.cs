@@ -166,7 +166,7 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
                 // When the firmware lacks UltraPerformance, Max_Performance falls back to
                 // Optimized, so the comparison below is made against the mode that would actually
                 // be set.
-                if (thermalMode == ThermalModeEnum.UltraPerformance && (usttData.SupportedThermalModes & SupportedThermalModeEnum.UltraPerformance) == 0)
+                if (thermalMode == ThermalModeEnum.UltraPerformance && ((SupportedThermalModeEnum)usttData.SupportedThermalModes & SupportedThermalModeEnum.UltraPerformance) == 0)
                 {
                     thermalMode = ThermalModeEnum.Optimized;
                 }

@@ -23,7 +23,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator
     {
     }
 
-    public class Message
+    public partial class Message
     {
     }
 

@@ -19,7 +19,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
         ErrorEnum SetBatteryChargingMode(BatteryChargeModeEnum mode, System.Int32 systemIndex);
         ErrorEnum SetBatteryCustomChargingMode(System.Int32 systemIndex, System.Int32 startChargingLimit, System.Int32 stopChargingLimit);
         ThermalTables GetUsttInformation();
-        ErrorEnum SetUsttInformation(ThermalModeEnum newValue, ThermalModeEnum aacValue);
+        ErrorEnum SetUsttInformation(ThermalModeEnum newValue, ThermalModeEnum aacValue = ThermalModeEnum.NotApplicableMode);
         PeakShift GetPeakShiftInformation();
         ErrorEnum SetPeakShiftInformation(PeakShift newValue);
         System.Collections.Generic.IList<ScreenTimeStatistic> GetScreenTimeStatistics(System.Int32 durationInDays);

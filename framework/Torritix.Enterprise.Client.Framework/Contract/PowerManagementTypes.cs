@@ -131,16 +131,19 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
 
     public enum BatteryFailureCodeEnum
     {
-        None = 0,
-        Other = 1,
+        Healthy = 0,
+        TorritixNonSupport = 1,
+        UnauthenticOrSpoofedBabyUnit = 2,
+        Other = 3,
     }
 
     public enum BatteryHealthEnum
     {
-        Good = 0,
-        Fair = 1,
-        Poor = 2,
-        RequiresFurtherDiagnostic = 3,
+        Excellent = 0,
+        Degraded = 1,
+        BadButCanCharge = 2,
+        ReplaceNow = 3,
+        RequiresFurtherDiagnostic = 4,
         UnexpectedError = 0xFF,
     }
 

@@ -45,3 +45,26 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManager
         AdvancedChargeMode = 0x40,
     }
 }
+
+namespace Torritix.Enterprise.Client.Framework.Contract.PowerManager
+{
+    /// <summary>
+    /// Windows effective power mode (EFFECTIVE_POWER_MODE of powersetting.h: the power slider overlay), under the names its users give it.
+    /// </summary>
+    public enum EffectivePowerMode
+    {
+        BatterySaver = 0,
+        BetterBattery = 1,
+        Balanced = 2,
+        HighPerformance = 3,
+        MaxPerformance = 4,
+        GameMode = 5,
+        MixedReality = 6,
+        BestBattery = BatterySaver,
+        PowerSavings = BetterBattery,
+        Better_Battery = BetterBattery,
+        BalancePower = Balanced,
+        BestPerformance = MaxPerformance,
+        Max_Performance = MaxPerformance,
+    }
+}

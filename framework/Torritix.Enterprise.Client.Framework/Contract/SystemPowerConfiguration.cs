@@ -22,15 +22,15 @@ namespace Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration
         System.Collections.Generic.List<string> GetAllDisabledBIOSAlerts();
     }
 
-    public class AdvancedCharge
+    public partial class AdvancedCharge
     {
     }
 
-    public class BatteryInfo
+    public partial class BatteryInfo
     {
     }
 
-    public class CustomChargeModeSettings
+    public partial class CustomChargeModeSettings
     {
     }
 }

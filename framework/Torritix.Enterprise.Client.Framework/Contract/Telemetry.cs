@@ -14,16 +14,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry
         bool SendHeartbeatEvent();
     }
 
-    public enum Event
+    /// <summary>
+    /// A telemetry event (ComplexEvent carries its tag and key/value pairs).
+    /// </summary>
+    public class Event
     {
-        AGRequestListener,
-        Click,
-        CloseDown,
-        LandMark,
-        StartUp,
-        State1,
-        State1ToState2,
-        State2,
-        State2ToState1,
     }
 }

@@ -11,5 +11,10 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
         {
         }
+
+        public SettingsMetadata(string friendlyName)
+            : base(friendlyName)
+        {
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public string LastPart => Parts[Parts.Length - 1];
 
-        public static explicit operator SettingsName(string name) => new SettingsName(name);
+        public static implicit operator SettingsName(string name) => new SettingsName(name);
 
         public static implicit operator string(SettingsName name) => name?.Invariant;
 
@@ -73,6 +73,23 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
             Refresh = refresh;
             IsReadOnly = readOnly;
             IsHidden = isHidden;
+        }
+
+        /// <summary>
+        /// Metadata that offers these options (supported values), locked or not.
+        /// </summary>
+        public SettingsBaseItemMetadata(string[] options, bool isLocked = false)
+        {
+            SupportedValues = options;
+            IsLocked = isLocked;
+        }
+
+        /// <summary>
+        /// Metadata that only says whether the setting is locked.
+        /// </summary>
+        public SettingsBaseItemMetadata(bool isLocked)
+        {
+            IsLocked = isLocked;
         }
 
         public string FriendlyName { get; set; }
