@@ -14,9 +14,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry
         bool SendHeartbeatEvent();
     }
 
-    /// <summary>
-    /// A telemetry event (ComplexEvent carries its tag and key/value pairs).
-    /// </summary>
     public class Event
     {
     }
