@@ -6,7 +6,6 @@ using System.IO;
 
 using Torritix.Obviria.Scheduler;
 using Torritix.Obviria.Configuration;
-using Torritix.Obviria.Configuration.Queries;
 using Torritix.Obviria.Configuration.Selector;
 using Torritix.Obviria.Configuration.Storage;
 
@@ -24,12 +23,10 @@ using Torritix.Enterprise.Client.Framework.Scheduler;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Request;
 using Torritix.Enterprise.Client.Framework.Settings;
-using Torritix.Enterprise.Client.Framework.SmartDashboard;
 using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
 using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using LorveVan;
 
-using BatteryStatus = RalveZa.Environment.BatteryStatus;
 
 namespace RalveZa.Plugin.DynamicCharge
 {
@@ -45,7 +42,7 @@ namespace RalveZa.Plugin.DynamicCharge
         /// <summary>
         /// Replaceable so the logon check can be controlled without a real user session.
         /// </summary>
-        private static Func<bool> _HasActiveUserConsole = new Func<bool>(LogonUser.HasActiveUserConsole);//overridable for testing
+        private static Func<bool> _HasActiveUserConsole = new Func<bool>(LorveVan.LogonUser.HasActiveUserConsole);//overridable for testing
 
         public DynamicCharge(IAgent agent)
             : this(agent, (IDynamicChargeController)DynamicChargeController.Instance)
@@ -449,17 +446,17 @@ namespace RalveZa.Plugin.DynamicCharge
             if (PluginStateInfo.State == PluginState.Failed)
                 return;
 
-            InitializeSchedulerForRetry(_SchedulerEventID);
+            InitializeSchedulerForRetry(_SchedulerRetryEventID);
         }
 
         private void TryStartDynamicChargeControllerOnUserLogon(object sender, LogonEventArgs args)
         {
-            if(args.Type == LogonEventType.ReconnectToTerminal
-                || args.Type == LogonEventType.ConnectToConsole)
+            if(args.Type == LogonEventType.SessionReconnect
+                || args.Type == LogonEventType.Logon)
             {
                 // The handler removes itself before starting, so one logon triggers at most one
                 // start attempt.
-                LogonUser.EventOccurred -= TryStartDynamicChargeControllerOnUserLogon;
+                LorveVan.LogonUser.EventOccurred -= TryStartDynamicChargeControllerOnUserLogon;
                 _Logger.Info("User logon. Try to start DynamicChargeController again.");
                 Task.Run(StartDynamicChargeController);
             }
@@ -492,8 +489,8 @@ namespace RalveZa.Plugin.DynamicCharge
                         if (!_HasActiveUserConsole())
                         {
                             _Logger.Warn("Failed to start DynamicChargeController since no user logon currently.");
-                            LogonUser.EventOccurred -= TryStartDynamicChargeControllerOnUserLogon;
-                            LogonUser.EventOccurred += TryStartDynamicChargeControllerOnUserLogon;
+                            LorveVan.LogonUser.EventOccurred -= TryStartDynamicChargeControllerOnUserLogon;
+                            LorveVan.LogonUser.EventOccurred += TryStartDynamicChargeControllerOnUserLogon;
                             return false;
                         }
 

@@ -14,6 +14,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Telemetry;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using RalveZa.Environment.Extension;
 using System.Security.Authentication;
+using Torritix.Obviria.Verification;
 
 namespace RalveZa.Plugin.DynamicCharge
 {

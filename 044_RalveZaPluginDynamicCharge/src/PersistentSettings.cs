@@ -8,7 +8,7 @@ namespace RalveZa.Plugin.DynamicCharge
     /// Each property below is stored under its own name, so renaming one changes the key and loses
     /// the saved value.
     /// </summary>
-    public sealed class PersistentSettings : Obviria.Configuration.Config<PersistentSettings>
+    public sealed class PersistentSettings : Torritix.Obviria.Configuration.Config<PersistentSettings>
     {
         static PersistentSettings()
         {

@@ -1,10 +1,10 @@
 namespace RalveZa.Plugin.DynamicCharge
 {
-    public sealed class Settings : Obviria.Configuration.Config<Settings>
+    public sealed class Settings : Torritix.Obviria.Configuration.Config<Settings>
     {
         /// <summary>
         /// Defaults to true, so the feature counts as on until the setting is written.
         /// </summary>
-        public static Obviria.Configuration.ConfigItem<bool> State => Get(defaultValue: true, metadata: new Torritix.Enterprise.Client.Framework.Settings.SettingsMetadata(description: "State of DynamicCharge", options: new string[] { "True", "False" }), key: "State");
+        public static Torritix.Obviria.Configuration.ConfigItem<bool> State => Get(defaultValue: true, defaultMetadata: new Torritix.Enterprise.Client.Framework.Settings.SettingsMetadata(description: "State of DynamicCharge", options: new string[] { "True", "False" }), propertyName: "State");
     }
 }

@@ -9,6 +9,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         SoftDependencyFailure,
         HardDependencyFailure,
         Disabled,
+        Failed = HardDependencyFailure,
+        ResetNeeded = ResetRequested,
     }
 
     public enum DependencyFailCode

@@ -59,6 +59,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract
 
         public FailCode FailCode { get; }
 
+        public FailCode Code => FailCode;
+
         public DisplayableValue<string> Reason { get; }
     }
 

@@ -18,6 +18,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration
         PrimAC = 3,
         Auto = 4,
         Custom = 5,
+        Advanced = 7,
         WarrantyLocked = 8,
         Adaptive = 10,
     }

@@ -7,8 +7,8 @@ namespace Torritix.Enterprise.Client.Framework.Settings
     /// </summary>
     public class SettingsMetadata : SettingsBaseItemMetadata
     {
-        public SettingsMetadata(string friendlyName, string[] possibleValues, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
-            : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
+        public SettingsMetadata(string description, string[] options, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+            : base(description, options, invariant, refresh, readOnly, isHidden)
         {
         }
 
