@@ -379,7 +379,7 @@ namespace RalveZa.Plugin.BatteryExtender
         {
             // Only resume matters here, since the power source or charge may have changed while
             // the machine was asleep.
-            if (status == HibernateStatus.AfterResume)
+            if (status == HibernateStatus.Resume)
             {
                 _Logger.Info($"Hibernate event occurs, {status}");
                 CheckPowerChange();
@@ -555,7 +555,7 @@ namespace RalveZa.Plugin.BatteryExtender
                         {
                             // The feed is sent once per change of applied persona, not on every
                             // unplug.
-                            if (PersistentSettings.lastPersonaSet != PersistentSettings.personaDetected)
+                            if ((Persona)PersistentSettings.lastPersonaSet != (Persona)PersistentSettings.personaDetected)
                             {
                                 PersistentSettings.lastPersonaSet = PersistentSettings.personaDetected;
                                 _Logger.Info("Sending Performance feed about changed system settings to extend battery run-time.");

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security.Authentication;
 using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework;
+using Torritix.Obviria.Verification;
 
 namespace RalveZa.Plugin.BatteryExtender
 {

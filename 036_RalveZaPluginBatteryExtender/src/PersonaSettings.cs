@@ -5,6 +5,7 @@ using Torritix.Enterprise.Client.Framework.Contract.PowerManager;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Settings;
 using LorveVan;
+using ConfigPolicy = LorveVan.ConfigPolicy;
 using System;
 
 namespace RalveZa.Plugin.BatteryExtender
@@ -219,7 +220,7 @@ namespace RalveZa.Plugin.BatteryExtender
             {
                 // Silent headless policy suppresses the toast, yet callers still mark the user as
                 // notified.
-                ConfigPolicy.ConfigPolicyValue autoValue = LorveVan.ConfigurationManager.GetConfigPolicy(ConfigPolicy.ConfigPolicyType.Headless);
+                ConfigPolicy.ConfigPolicyValue autoValue = LorveVan.ConfigurationManager.GetConfigPolicy(ConfigPolicy.ConfigPolicyType.HeadlessMode);
                 if (autoValue == ConfigPolicy.ConfigPolicyValue.Silent)
                 {
                     _Logger.Info("PersonaSettings:In Headless Mode - Not sending Toast notification for BatteryExtenderChangeNotice.");

@@ -22,6 +22,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManager
     }
 
     /// <summary>
+    /// Windows battery saver: whether it is on now, enabled, and the charge level (percent) that turns it on.
+    /// </summary>
+    public class BatterySaverState
+    {
+        public bool Active { get; set; }
+
+        public bool Enabled { get; set; }
+
+        public uint BatteryChargeTrigger { get; set; }
+    }
+
+    /// <summary>
     /// Charge mode values that are no BIOS mode.
     /// </summary>
     public enum Behaviour

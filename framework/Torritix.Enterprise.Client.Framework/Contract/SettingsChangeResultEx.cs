@@ -1,6 +1,4 @@
-using Torritix.Enterprise.Client.Framework.Contract.Settings;
-
-namespace Torritix.Enterprise.Client.Framework.Contract
+namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 {
     /// <summary>
     /// Whether a contract or settings result failed.

@@ -45,25 +45,20 @@ namespace Torritix.Enterprise.Client.Framework.Settings
     /// </summary>
     public class ProxySettingsItem
     {
-        public ProxySettingsItem(SettingsName name, Func<object, SettingsChangeResult> setValue, Func<object> getValue, SettingsMetadata metadata)
+        /// <summary>
+        /// The setter answers with a contract Result: a FailResult becomes a failed change, any other success.
+        /// </summary>
+        public ProxySettingsItem(SettingsName name, Func<object, Result> setValue, Func<object> getValue, SettingsMetadata meta)
         {
             Name = name;
-            SetValue = setValue;
-            GetValue = getValue;
-            Metadata = metadata;
-        }
-
-        /// <summary>
-        /// A setter that answers with a contract Result: a FailResult becomes a failed change, any other success.
-        /// </summary>
-        public ProxySettingsItem(SettingsName name, Func<object, Result> setValue, Func<object> getValue, SettingsMetadata metadata)
-            : this(name, value => setValue(value) switch
+            SetValue = setValue == null ? null : value => setValue(value) switch
             {
                 SettingsChangeResult change => change,
                 FailResult fail => SettingsChangeResult.Fail(fail.FailCode, fail.Reason),
                 _ => SettingsChangeResult.Success(),
-            }, getValue, metadata)
-        {
+            };
+            GetValue = getValue;
+            Metadata = meta;
         }
 
         public SettingsName Name { get; }
