@@ -24,6 +24,7 @@ namespace RalveZaPower.Tests
         public static PowerRouterId New() => new PowerRouterId(Guid.NewGuid());
     }
 
+    [Collection("Agent")]
     public class PowerManagementTests
     {
         private static readonly List<(ushort Class, ushort Select, MarshalBiosData Data)> BiosCalls = new();

@@ -73,6 +73,7 @@ namespace RalveZaPower.Tests
         public Guid GetPowerPlanGuidByName(string powerPlanName) => throw new NotSupportedException();
     }
 
+    [Collection("Agent")]
     public class SystemPowerConfigurationAgentTests
     {
         [Fact]
