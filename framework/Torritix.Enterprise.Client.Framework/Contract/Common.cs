@@ -9,6 +9,9 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         SoftDependencyFailure,
         HardDependencyFailure,
         Disabled,
+        Failed = HardDependencyFailure,
+        Error = HardDependencyFailure,
+        ResetNeeded = ResetRequested,
     }
 
     public enum DependencyFailCode

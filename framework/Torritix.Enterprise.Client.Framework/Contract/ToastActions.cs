@@ -9,6 +9,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         RebootLater,
         Close,
         TOAST,
+        TOAST_USER_CONSENT,
     }
 
     public delegate void GenericToastActionHandler(IToast toast, ActionInfo actionInfo);

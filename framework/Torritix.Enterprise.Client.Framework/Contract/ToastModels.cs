@@ -19,6 +19,26 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public Dictionary<string, string> WordingTokenDictionary { get; set; } = new Dictionary<string, string>();
 
         public Dictionary<string, string> NotificationData { get; set; } = new Dictionary<string, string>();
+
+        public List<ToastButton> Buttons { get; set; } = new List<ToastButton>();
+    }
+
+    public enum ToastButtonType
+    {
+        Normal,
+        Primary,
+    }
+
+    /// <summary>
+    /// A toast button: its text key and the action it hands back.
+    /// </summary>
+    public class ToastButton
+    {
+        public string Content { get; set; }
+
+        public string Action { get; set; }
+
+        public ToastButtonType Type { get; set; }
     }
 
     /// <summary>
@@ -91,6 +111,9 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         {
             _Model = new ActionCenterNotificationModel { FriendlyName = friendlyName, Contract = contract, TitleKey = titleKey, DescriptionKey = descriptionKey };
         }
+
+        public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
+            => _Model.Buttons.Add(new ToastButton { Content = content, Action = action, Type = type });
 
         public ActionCenterNotificationModel ToToast() => _Model;
     }

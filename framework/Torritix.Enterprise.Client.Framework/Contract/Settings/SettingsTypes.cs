@@ -87,6 +87,23 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
             IsHidden = isHidden;
         }
 
+        /// <summary>
+        /// Metadata that offers these options (supported values), locked or not.
+        /// </summary>
+        public SettingsBaseItemMetadata(string[] options, bool isLocked = false)
+        {
+            SupportedValues = options;
+            IsLocked = isLocked;
+        }
+
+        /// <summary>
+        /// Metadata that only says whether the setting is locked.
+        /// </summary>
+        public SettingsBaseItemMetadata(bool isLocked)
+        {
+            IsLocked = isLocked;
+        }
+
         public string FriendlyName { get; set; }
 
         public string Description => FriendlyName;
