@@ -1,0 +1,19 @@
+using Torritix.TechHub.Metadata;
+using Torritix.TechHub.Sdk.Metadata;
+
+namespace Torritix.TechHub.Datatypes;
+
+// Metadata of the datatypes the TechHub collectors (010, 013, 029, 066, 069, 110, 140 ...) produce.
+internal static class CollectedDatatype
+{
+    internal static CollectionDatatypeMetadata Create(string id, string name, CommodityType commodity, string schemaFile,
+        CollectionTrigger trigger, Volatility volatility = Volatility.Low)
+        => new(new(id), name, new Version(1, 0, 0, 0), commodity, schemaFile, DatatypeState.Active, trigger, volatility,
+               TimeSpan.FromHours(24), TimeSpan.FromSeconds(15));
+}
+
+public sealed partial class KeyboardData : IMetadataProvider<CollectionDatatypeMetadata>
+{
+    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{0c2d1e7a-5b9f-4e2a-9a61-2f4d8b3c7e10}",
+        nameof(KeyboardData), CommodityType.System, "KeyboardDataSchema.proto", CollectionTrigger.Startup);
+}
