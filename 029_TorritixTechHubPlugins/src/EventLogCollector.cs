@@ -18,7 +18,7 @@ using Torritix.TechHub.Plugins.SystemNotification;
 using Torritix.TechHub.Plugins.SystemNotification.Events;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
-using Torritix.TechHub.Sdk.ClientCoreExtensions;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Torritix.TechHub.Sdk.Metadata;
 using Google.Protobuf.WellKnownTypes;
 using Microsoft.Win32;

@@ -17,3 +17,9 @@ public sealed partial class KeyboardData : IMetadataProvider<CollectionDatatypeM
     public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{0c2d1e7a-5b9f-4e2a-9a61-2f4d8b3c7e10}",
         nameof(KeyboardData), CommodityType.System, "KeyboardDataSchema.proto", CollectionTrigger.Startup);
 }
+
+public sealed partial class EpsaLog : IMetadataProvider<CollectionDatatypeMetadata>
+{
+    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{7e4b2c91-3d5a-4f68-b0c2-9a1e6d3f5b27}",
+        nameof(EpsaLog), CommodityType.System, "EpsaLogSchema.proto", CollectionTrigger.Startup);
+}

@@ -1,4 +1,3 @@
-using Torritix.TechHub.Common.Utilities.Interfaces;
 using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;

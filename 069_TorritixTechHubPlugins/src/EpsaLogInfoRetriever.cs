@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Torritix.TechHub.Common.Utilities.Interfaces;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;

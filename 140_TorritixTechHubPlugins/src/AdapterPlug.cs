@@ -5,7 +5,7 @@ using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Plugins.SystemNotification;
 using Torritix.TechHub.Plugins.SystemNotification.Events;
-using Torritix.TechHub.Sdk.ClientCoreExtensions;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Google.Protobuf.WellKnownTypes;
 
 namespace Torritix.TechHub.Plugins

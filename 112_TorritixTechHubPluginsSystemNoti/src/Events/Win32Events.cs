@@ -36,7 +36,9 @@ public class SuspendResumeNotificationEvent : BaseEvent
     {
         Suspend = (int)RESUME_NOTIFICATION.PBT_APMSUSPEND,
         ResumeSuspend = (int)RESUME_NOTIFICATION.PBT_APMRESUMESUSPEND,
-        ResumeAutomatic = (int)RESUME_NOTIFICATION.PBT_APMRESUMEAUTOMATIC
+        ResumeAutomatic = (int)RESUME_NOTIFICATION.PBT_APMRESUMEAUTOMATIC,
+        // The resume every wake-up sends (with or without a user), as 029 and 069 wait for it.
+        Resume = ResumeAutomatic
     }
 
     public SuspendResumeNotificationEvent(SuspendResumeType type, DateTime occurrenceTime)
