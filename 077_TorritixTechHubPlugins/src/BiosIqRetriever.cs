@@ -15,6 +15,7 @@ using Newtonsoft.Json.Serialization;
 using System.Reflection;
 using System.Globalization;
 using Google.Protobuf;
+using Type = System.Type;
 
 namespace Torritix.TechHub.Plugins;
 
