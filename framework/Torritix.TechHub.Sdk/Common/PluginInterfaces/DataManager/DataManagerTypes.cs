@@ -9,7 +9,13 @@ public enum SupportFlags
 {
     None = 0,
     Streaming = 1,
-    Registration = 2
+    Registration = 2,
+    Data = 4,
+    File = 8,
+    TableCleanup = 16,
+    CollectionRequestSupport = 32,
+    StreamingSupport = Streaming,
+    Datatype = 64
 }
 
 /// <summary>A known client application's registration state, as stored.</summary>
@@ -45,7 +51,9 @@ public enum CreationDisposition
     /// <summary>Create the table only when it does not exist.</summary>
     IfNotExists,
     /// <summary>Recreate the database file before creating the table.</summary>
-    AlwaysForceDbCreation
+    AlwaysForceDbCreation,
+    /// <summary>Keep the table and its rows: open it when it exists, create it when missing.</summary>
+    Preserve
 }
 
 /// <summary>How an index treats duplicate values.</summary>
@@ -55,7 +63,8 @@ public enum UniqueIndexBehavior
     Throw,
     ThrowOnDuplicates,
     IgnoreDuplicates,
-    ReturnCurrentIndexingValue
+    ReturnCurrentIndexingValue,
+    FailOnDuplicate
 }
 
 /// <summary>A table column: name, CLR type and constraints.</summary>
@@ -75,26 +84,6 @@ public sealed record VersionInfo(int Major, int Minor, int Build, int Revision) 
     }
 
     public override string ToString() => $"{Major}.{Minor}.{Build}.{Revision}";
-}
-
-/// <summary>A client application DTP knows.</summary>
-public readonly record struct ClientApplication(ClientAppId Id, string Name)
-{
-    public ClientAppId ClientAppId => Id;
-
-    /// <summary>Throws when the id or the name is missing.</summary>
-    public void Validate()
-    {
-        if (Id is null)
-        {
-            throw new ArgumentException("A client application needs an id", nameof(Id));
-        }
-
-        if (string.IsNullOrWhiteSpace(Name))
-        {
-            throw new ArgumentException("A client application needs a name", nameof(Name));
-        }
-    }
 }
 
 /// <summary>Raised when a client application is registered or unregistered.</summary>
@@ -134,7 +123,7 @@ public interface IRegistrationSupport
 }
 
 /// <summary>The secure file store: files kept for a while and handed to clients as copies.</summary>
-public interface ISecureFileStorePlugin : IFrameworkPlugin
+public interface ISecureFileStorePlugin : IAgentPlugin, IInitializationNotificationSupport
 {
     Task StoreFileAsync(SecureFileId fileId, string path, TimeSpan retention, CancellationToken ct);
 
