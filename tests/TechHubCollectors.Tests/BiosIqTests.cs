@@ -1,6 +1,5 @@
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Plugins;
-using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Xunit;
 
@@ -8,23 +7,16 @@ namespace TechHubCollectors.Tests;
 
 public class BiosIqTests
 {
-    private sealed class Ec(byte[] raw) : ICommonPlatformServices
-    {
-        public (byte, byte) Asked;
-        public ISEeprom SEepromInstance => null!;
-        public List<IPrebootBiosIqSource> EnumeratePrebootBiosIqSources() => [];
-        public byte[] GetMmioBiosIqEvents(byte commandClass, byte subCommand) { Asked = (commandClass, subCommand); return raw; }
-    }
-
     [Fact]
     public void EcMmioBitsBecomeTheScenarioFields()
     {
         // Bit 0: BPCC supported; bit 17: IPCC triggered; bytes 4-5: 258 triggers.
-        var ec = new Ec([0x01, 0, 0x02, 0, 0x02, 0x01]);
+        (byte, byte) asked = default;
+        var ec = new Platform { Mmio = (group, index) => { asked = (group, index); return [0x01, 0, 0x02, 0, 0x02, 0x01]; } };
         var reading = Assert.Single(new BiosIqRetriever(DtpLog.Create("Test"), ec).GetEcMmioBiosIq(typeof(BiosIqMmioEcProchotStatus)));
 
         var status = Assert.IsType<BiosIqMmioEcProchotStatus>(reading.Data);
-        Assert.Equal(((byte)0, (byte)0), ec.Asked);
+        Assert.Equal(((byte)0, (byte)0), asked);
         Assert.Equal(nameof(BiosIqMmioEcProchotStatus), reading.InstanceId);
         Assert.True(status.BpccSupported);
         Assert.False(status.BpccTriggered);

@@ -9,14 +9,11 @@ namespace TechHubCollectors.Tests;
 public class EpsaLogTests
 {
     // A SEEPROM of two 32-byte pages holding one record: passed, version 5, error 0x20000123, validation code and description.
-    private sealed class Seeprom(byte[] block) : ISEeprom, ICommonPlatformServices
+    private sealed class Seeprom(byte[] block) : ISEeprom
     {
         public ushort GetSEepromReservedBlockSize() => (ushort)block.Length;
         public ushort GetSEepromPageSize() => 32;
         public byte[] ReadSEepromPage(ushort page) => block[(page * 32)..((page + 1) * 32)];
-        public ISEeprom SEepromInstance => this;
-        public List<IPrebootBiosIqSource> EnumeratePrebootBiosIqSources() => [];
-        public byte[] GetMmioBiosIqEvents(byte commandClass, byte subCommand) => [];
     }
 
     [Fact]
@@ -32,7 +29,7 @@ public class EpsaLogTests
         BitConverter.GetBytes(0x20000123u).CopyTo(block, 12);
         strings.CopyTo(block, 19);
 
-        var log = Assert.Single(new EpsaLogInfoRetriever(DtpLog.Create("Test"), new Seeprom(block)).GetAllEpsaLogInfo());
+        var log = Assert.Single(new EpsaLogInfoRetriever(DtpLog.Create("Test"), new Platform { SEepromInstance = new Seeprom(block) }).GetAllEpsaLogInfo());
         Assert.Equal("ePSALog_0", log.InstanceId);
         Assert.True(log.Info.TestPass);
         Assert.Equal(5u, log.Info.DiagnosticVersion);
