@@ -72,8 +72,6 @@ namespace Torritix.TechHub.Plugins
             {
                 try
                 {
-                    var tempSupport = _agent.PluginManager.FindPlugin<ISystemNotificationSupport>();
-                    tempSupport?.GetEventListener<DeviceStateChangedEvent>(OnDeviceStateChangeEventHandler);
                     // Throws when OnStart never assigned a listener, which the catch below turns
                     // into a log entry.
                     _eventListener!.Dispose();

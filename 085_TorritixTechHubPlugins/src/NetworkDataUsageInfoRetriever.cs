@@ -48,7 +48,7 @@ namespace Torritix.TechHub.Plugins
         // ETW data processing
         private readonly AsyncAutoResetEvent _waitQueueSync = new(false);
         private readonly Queue<NetworkTraceEvent> _eventQueue = new();
-        private readonly CancellationTokenSource _cts = new();
+        private CancellationTokenSource _cts = new();
 
         // Reset in 'GetAllNetworkDataUsage'
         private readonly HashSet<(string, int)> _knownErrorOccurrences = new();
@@ -76,6 +76,7 @@ namespace Torritix.TechHub.Plugins
                 _sns.RegisterEvent<NetworkTraceEvent>(OnProcessNetworkDataEvent);
                 _log.Debug("NetworkDataUsageInfoRetriever: event handler is added to ETW session");
                 _activated = true;
+                _cts = new CancellationTokenSource();
 
                 // An async lambda makes StartNew return a Task<Task>. LongRunning gives a
                 // dedicated thread only up to the first await that actually yields.

@@ -77,7 +77,7 @@ namespace Torritix.TechHub.Plugins
             catch (Exception e)
             {
                 _log.Error(
-                    $"{nameof(PowerManagementCollector)}: failed to register {typeof(PowerSettingEvent)}"
+                    $"{nameof(PowerManagementCollector)}: failed to register {typeof(AcDcPowerSourceEvent)}"
                 ).Debug(e);
             }
         }
@@ -469,6 +469,7 @@ namespace Torritix.TechHub.Plugins
 
         private readonly Queue<SuspendResumeEvent> _cachedSuspendResumeEvents = new();
 
+        private const int MaxCachedScenarios = 10;
         private Dictionary<ulong, ScenarioInstance> _scenariosCacheMap = new();
 
         private IEventListener _powerModeChangedEventListener;
@@ -532,10 +533,10 @@ namespace Torritix.TechHub.Plugins
                 if (!_scenariosCacheMap.TryGetValue(scenarioInstanceId, out scenario))
                 {
                     // Before a new scenario is added, the map is trimmed by oldest creation time
-                    // until it holds at most MaxCachedEpmEvents (10) entries. The eleventh
+                    // until it holds at most MaxCachedScenarios (10) entries. The eleventh
                     // distinct scenario therefore fits, and the map can reach 11 before the next
                     // trim.
-                    while (_scenariosCacheMap.Count > MaxCachedEpmEvents)
+                    while (_scenariosCacheMap.Count > MaxCachedScenarios)
                     {
                         var oldest = _scenariosCacheMap.OrderBy(kvp => kvp.Value.Timestamp).First();
                         _scenariosCacheMap.Remove(oldest.Key);
