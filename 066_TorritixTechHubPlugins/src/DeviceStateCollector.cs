@@ -11,7 +11,7 @@ using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Plugins.SystemNotification;
 using Torritix.TechHub.Plugins.SystemNotification.Events;
-using Torritix.TechHub.Sdk.ClientCoreExtensions;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Exceptions;
 using Google.Protobuf.WellKnownTypes;
@@ -72,8 +72,6 @@ namespace Torritix.TechHub.Plugins
             {
                 try
                 {
-                    var tempSupport = _agent.PluginManager.FindPlugin<ISystemNotificationSupport>();
-                    tempSupport?.GetEventListener<DeviceStateChangedEvent>(OnDeviceStateChangeEventHandler);
                     // Throws when OnStart never assigned a listener, which the catch below turns
                     // into a log entry.
                     _eventListener!.Dispose();
