@@ -1,0 +1,14 @@
+using System;
+using System.IO;
+
+namespace Torritix.D3.Core
+{
+    public static class Constants
+    {
+        public static class File
+        {
+            /// <summary>The D3 data folder (%ProgramData%\Torritix\D3).</summary>
+            public static string D3Path { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "D3");
+        }
+    }
+}
