@@ -1,14 +1,11 @@
 using System;
 using System.IO;
 
-namespace Torritix.D3.Core
+namespace Torritix.D3.Core.Constants
 {
-    public static class Constants
+    public static class File
     {
-        public static class File
-        {
-            /// <summary>The D3 data folder (%ProgramData%\Torritix\D3).</summary>
-            public static string D3Path { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "D3");
-        }
+        /// <summary>The D3 data folder (%ProgramData%\Torritix\D3).</summary>
+        public static string D3Path { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "D3");
     }
 }

@@ -25,6 +25,7 @@ namespace Torritix.Client.Framework.Common
         string GetRegKeyString(string subKey, string name, string defaultValue = null);
         bool GetRegKeyBoolean(string subKey, string name, bool defaultValue = false);
         void SetRegKeyBoolean(string subKey, string name, bool value);
+        void SetRegKeyInt(string subKey, string name, int value);
         void CreateSubKey(string subKey);
         void DeleteValue(string subKey, string name);
         IReadOnlyDictionary<string, object> GetEnumeratedValues(string subKey, ExceptionCheckBehavior behavior, ILog log);
@@ -87,6 +88,12 @@ namespace Torritix.Client.Framework.Common
         {
             using RegistryKey key = Open(subKey, true) ?? throw new InvalidOperationException($"{subKey} not found");
             key.SetValue(name, value ? 1 : 0, RegistryValueKind.DWord);
+        }
+
+        public void SetRegKeyInt(string subKey, string name, int value)
+        {
+            using RegistryKey key = Open(subKey, true) ?? throw new InvalidOperationException($"{subKey} not found");
+            key.SetValue(name, value, RegistryValueKind.DWord);
         }
 
         public void CreateSubKey(string subKey)
