@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
-using Torritix.Digital.Delivery.Core.ApplicationConstants;
+using static Torritix.Digital.Delivery.Core.ApplicationConstants;
 using Torritix.Digital.Delivery.Core.D3MessageData;
 using BELVEDOR.Manager.Interfaces;
 

@@ -1,4 +1,4 @@
-using Torritix.Digital.Delivery.Core.ApplicationConstants;
+using static Torritix.Digital.Delivery.Core.ApplicationConstants;
 using Torritix.Digital.Delivery.Core.D3MessageData;
 using Torritix.Digital.Delivery.Core.Interfaces;
 using System.Threading.Tasks;
