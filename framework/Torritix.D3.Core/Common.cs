@@ -3,7 +3,12 @@ using System.Collections.Generic;
 namespace Torritix.D3.Core.Common
 {
     /// <summary>The outcome of a rule or of a plugin task's run.</summary>
-    public enum RuleOutcomes { RuleSucceeded, RuleFailed, Pass, Fail }
+    /// <remarks>The parts name the same two outcomes several ways; the names are aliases.</remarks>
+    public enum RuleOutcomes
+    {
+        RuleSucceeded = 0, Passed = RuleSucceeded, Pass = RuleSucceeded,
+        RuleFailed = 1, Failed = RuleFailed, Fail = RuleFailed
+    }
 
     public class RulesetResult
     {
@@ -13,6 +18,6 @@ namespace Torritix.D3.Core.Common
     /// <summary>What the host hands a plugin task when it runs it.</summary>
     public class PluginContext
     {
-        public Dictionary<string, object> Values { get; set; } = new Dictionary<string, object>();
+        public Dictionary<string, object> Parameters { get; set; } = new Dictionary<string, object>();
     }
 }

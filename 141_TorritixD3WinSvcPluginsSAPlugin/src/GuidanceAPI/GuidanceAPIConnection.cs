@@ -49,7 +49,13 @@ namespace Torritix.D3.WinSvc.Plugins.SAPlugin.GuidanceAPI
         /// </summary>
         public string GetConnectionString()
         {
-            var url = GuidanceConstants.SWABaseUrl;
+            var url = AppConfigurationHelper.GetAppSetting(GuidanceConstants.ConfigKey.Debug_UseSWAServerEnv) switch
+            {
+                "Test" => GuidanceConstants.SWABaseUrlTest,
+                "Dev" => GuidanceConstants.SWABaseUrlDev,
+                "LocalMock" => GuidanceConstants.SWABaseUrlLocalMock,
+                _ => GuidanceConstants.SWABaseUrl
+            };
 
             _log?.Info($"GuidanceAPIConnection - GetConnectionString - Connecting to Service URL");
             return url;

@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 
+namespace Torritix.D3.Core
+{
+    public enum PluginState { Enabled, Disabled }
+    public enum PluginTaskState { Enabled, Disabled }
+}
+
 namespace Torritix.D3.Core.Models
 {
     /// <summary>A row of the D3 client database: Id is its key, the dates and flag its bookkeeping.</summary>
@@ -117,6 +123,8 @@ namespace Torritix.D3.Core.Models
     {
         public MessageTemplate? MessageTemplate { get; set; }
         public int? UiTemplate { get; set; }
+        public double ExecutingInterval { get; set; }
+        public double? MinimumMessageSyncInterval { get; set; }
         [ForeignKey(nameof(NeonField.PluginTaskConfigurationId))]
         public List<NeonField> PluginTaskConfigurationMetadata { get; set; }
     }
@@ -191,11 +199,9 @@ namespace Torritix.D3.Core.Models
     }
 
     public enum ServerMessageStatus { Unknown, MessageReceived, MessageContentProcessed }
-    public enum MessageTemplate { Unknown, EntitlementMsg }
-    public enum PluginState { Enabled, Disabled }
-    public enum PluginTaskState { Enabled, Disabled }
-    public enum ErrorType { Job, ContentManagementError }
-    public enum ErrorSeverity { Error, Fatal }
-    public enum ClientApplicationStatus { Unknown, DownloadCompleted }
+    public enum MessageTemplate { None, EntitlementMsg }
+    public enum ErrorType { Job, ContentManagementError, System }
+    public enum ErrorSeverity { Error, Major, Fatal }
+    public enum ClientApplicationStatus { Unknown, DownloadCompleted, GuidanceUnavailable }
     public enum ClientApplicationAutoDownloadStatus { Unknown }
 }
