@@ -8,6 +8,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.LogFile;
 using Torritix.D3.Core;
 using Torritix.D3.Core.Helpers;
+using Constants = Torritix.D3.Core.Constants;
 using Torritix.UnifiedAgent.Common;
 
 namespace Torritix.Digital.Delivery.Service.SubAgent
