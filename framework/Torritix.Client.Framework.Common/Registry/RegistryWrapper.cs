@@ -25,6 +25,7 @@ namespace Torritix.Client.Framework.Common
         string GetRegKeyString(string subKey, string name, string defaultValue = null);
         bool GetRegKeyBoolean(string subKey, string name, bool defaultValue = false);
         void SetRegKeyBoolean(string subKey, string name, bool value);
+        void SetRegKeyInt(string subKey, string name, int value);
         void CreateSubKey(string subKey);
         void DeleteValue(string subKey, string name);
         IReadOnlyDictionary<string, object> GetEnumeratedValues(string subKey, ExceptionCheckBehavior behavior, ILog log);
