@@ -42,9 +42,9 @@ namespace RalveZa.Cli
                 // The name mapping runs before the "." check and the duplicate check, so both of
                 // them see the mapped text.
                 string pArg = CliContractMapping.PreProcessNameMapping(arg);
-                // A piece starting with "." is glued onto the previous argument. If it is the very
-                // first argument, Count - 1 is -1 and the indexer throws.
-                if (pArg.StartsWith("."))
+                // A piece starting with "." is glued onto the previous argument; as the very first
+                // argument it stands alone and is rejected below as not starting with '/'.
+                if (pArg.StartsWith(".") && arguments.Count > 0)
                 {
                     arguments[arguments.Count - 1] += pArg;
                 }

@@ -236,7 +236,7 @@ namespace RalveZa.Cli
         /// <param name="parameterArray">parameter list</param>
         /// <returns></returns>
         [ExcludeFromCodeCoverage]
-        protected static object InvokeContractMethod(string contractName, string methodName, object[] parameterArray)
+        protected static object InvokeContractMethod(string contractName, string methodName, params object[] parameterArray)
         {
             // Point to router
             var router = new CommandRouterClient(RalveZaCommandRouterId.System, AutoActivate.None);

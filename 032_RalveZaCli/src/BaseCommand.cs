@@ -33,7 +33,7 @@ namespace RalveZa.Cli
         /// </summary>
         /// <param name="commandName">command's name</param>
         /// <param name="commandActions">commands's options and their descriptor</param>
-        protected BaseCommand(string commandName, Dictionary<string, ICommandAction> commandActions)
+        protected BaseCommand(string commandName, Dictionary<string, ICommandAction> commandActions = null)
         {
             // These are stored by reference; derived commands pass in a new dictionary for each
             // instance.
@@ -46,7 +46,7 @@ namespace RalveZa.Cli
         /// </summary>
         /// <param name="optionName">option such asa push-rate, peak-shift and settings</param>
         /// <returns></returns>
-        public string Help(string optionName)
+        public string Help(string optionName = null)
         {
             StringBuilder builder = new StringBuilder();
             builder.Append(Environment.NewLine).Append("Usage:").Append(Environment.NewLine);

@@ -46,6 +46,10 @@ namespace RalveZa.Cli
                     return new GetImportExportDirectoryCommand();
                 case "systempowerconfiguration":
                     return new SystemPowerConfigurationCommand();
+                case PowerAdvancedChargeCommand.COMMAND_NAME:
+                    return new PowerAdvancedChargeCommand();
+                case PowerPeakShiftCommand.COMMAND_NAME:
+                    return new PowerPeakShiftCommand();
 
                 default:
                     // The usage listing below does not include every command handled above, for

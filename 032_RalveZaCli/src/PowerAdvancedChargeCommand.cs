@@ -106,9 +106,9 @@ namespace RalveZa.Cli
                     // AdvancedCharge builds them.
                     ac.DailySettings[dailySet.DayOfWeek] = dailySet;
 
-                    // Any result other than NOERROR from the service counts as failure; no detail
+                    // Any result other than Success from the service counts as failure; no detail
                     // is passed on.
-                    if ((ErrorEnum)InvokeContractMethod("ISystemPowerConfiguration", "SetAdvancedChargeInformation", ac) != ErrorEnum.NOERROR)
+                    if ((ErrorEnum)InvokeContractMethod("ISystemPowerConfiguration", "SetAdvancedChargeInformation", ac) != ErrorEnum.Success)
                     {
                         return ReturnCodes.Failure;
                     }

@@ -225,7 +225,7 @@ namespace RalveZa.Cli
                 // When SupportedValues is null, any string is passed through unchanged.
                 if (supportedValues != null)
                 {
-                    var supportedValueList = supportedValues.Select(v => v.Invariant).ToList();
+                    var supportedValueList = supportedValues.ToList();
                     var index = supportedValueList.FindIndex(x => x.Equals(stringValue, StringComparison.OrdinalIgnoreCase));
                     if (index == -1)
                     {

@@ -39,9 +39,9 @@ namespace RalveZa.Cli.RalveZaReport
 
                 if (_IsHelp)
                 {
-                    setting.Description = item.Metadata.Description.Invariant;
+                    setting.Description = item.Metadata.Description;
                     // SupportedValues stays null when the metadata has none.
-                    setting.SupportedValues = item.Metadata.SupportedValues?.Select(v => v.Invariant).ToList();
+                    setting.SupportedValues = item.Metadata.SupportedValues?.ToList();
                 }
 
                 _Report.Settings.Add(setting);

@@ -63,6 +63,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         Onlooker,
         TOF,
         Unknown,
+        ValueChange,
     }
 
     public enum SensorType
