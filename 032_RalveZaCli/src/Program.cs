@@ -9,7 +9,7 @@ namespace RalveZa.Cli
         /// Parses the command line, runs the command's action (which prints its output) and exits with its return code;
         /// an error prints its message (with the usage where the error carries it) and exits with Failure.
         /// </summary>
-        private static int Main(string[] args)
+        internal static int Main(string[] args)
         {
             try
             {
