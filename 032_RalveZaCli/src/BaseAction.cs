@@ -178,6 +178,7 @@ namespace RalveZa.Cli
                 // success.
                 case false:
                 case FailResult _:
+                case FailChangeResult _:
                 case CancelChangeResult _:
                     return ReturnCodes.Failure;
 

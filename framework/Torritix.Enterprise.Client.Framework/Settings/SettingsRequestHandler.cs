@@ -87,7 +87,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
 
         public override IEnumerable<SettingsName> Names => _Items.Keys;
 
-        public override object GetValue(SettingsName name) => _Items[name].GetValue();
+        public override object GetValue(SettingsName name) => _Items[name].GetValue?.Invoke();
 
         public override SettingsChangeResult SetValue(SettingsName name, object value) => _Items[name].SetValue(value);
 
