@@ -8,6 +8,7 @@ using RalveZa.Endpoint;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.Audio;
 using Torritix.Enterprise.Client.Framework.Contract.Network;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
@@ -92,6 +93,33 @@ namespace RalveZaCli.Tests
     }
 
     /// <summary>
+    /// The audio service: which server data was synced.
+    /// </summary>
+    [PluginInfo("2C7E5B93-9A14-4F6D-B038-7D2E1F5A9C84", "AudioForCliTests")]
+    public sealed class AudioForCliTests : Plugin<AudioForCliTests>, IAudio
+    {
+        public readonly List<string> Synced = new List<string>();
+
+        public AudioForCliTests(IAgent agent) : base(agent)
+        {
+        }
+
+        public bool SyncServerData(string syncType) { Synced.Add(syncType); return true; }
+        public string[] GetAudioSupportedFeaturesList() => throw new NotSupportedException();
+        public bool IsAudioDriverCurrent() => throw new NotSupportedException();
+        public Version GetMAVersion() => throw new NotSupportedException();
+        public List<VoiceSignatureInfoData> EnrolledDeviceInfoList() => throw new NotSupportedException();
+        public List<VoiceSignatureInfoData> UnEnrolledDeviceInfoList() => throw new NotSupportedException();
+        public bool DeleteEnrollmentDeviceInfo(VoiceSignatureInfoData data) => throw new NotSupportedException();
+        public EnrollmentResult GetEnrollmentFinalResult() => throw new NotSupportedException();
+        public bool SetEnrollmentDeviceInfo(VoiceSignatureInfoData data) => throw new NotSupportedException();
+        public bool StartSoloModeRecording(EnrollmentStep step, TimeSpan duration) => throw new NotSupportedException();
+        public bool StopSoloModeRecording(EnrollmentStep step) => throw new NotSupportedException();
+        public bool IsSoloModeRecording() => throw new NotSupportedException();
+        public EnrollmentResult GetSoloModeRecordingResult() => throw new NotSupportedException();
+    }
+
+    /// <summary>
     /// The RalveZa agent with the SystemPowerConfiguration and PowerManagement plugins behind the RalveZa command
     /// router, which the CLI calls.
     /// </summary>
@@ -155,7 +183,7 @@ namespace RalveZaCli.Tests
         }
 
         [Fact]
-        public void NetworkAndNotificationSettingsReachTheirContracts()
+        public void NetworkNotificationSettingsAndAudioReachTheirContracts()
         {
             var (code, output) = Cli.Run("/network", "-connectedssid");
             Assert.Equal((int)ReturnCodes.Success, code);
@@ -166,6 +194,9 @@ namespace RalveZaCli.Tests
             Assert.Equal("0: BatteryAlert", Cli.Run("/notificationsettings", "-getdisabled").Output.Trim());
             Assert.Equal((int)ReturnCodes.Success, Cli.Run("/notificationsettings", "-restoretodefault").Code);
             Assert.Empty(ToastForCliTests.Instance.Disabled);
+
+            Assert.Equal((int)ReturnCodes.Success, Cli.Run("/audio", "-syncserverdata", "-type=voice").Code);
+            Assert.Equal(new[] { "voice" }, AudioForCliTests.Instance.Synced);
         }
 
         [Fact]
