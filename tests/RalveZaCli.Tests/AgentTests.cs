@@ -8,6 +8,7 @@ using RalveZa.Endpoint;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.AppPerformance;
 using Torritix.Enterprise.Client.Framework.Contract.Audio;
 using Torritix.Enterprise.Client.Framework.Contract.Network;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
@@ -119,6 +120,18 @@ namespace RalveZaCli.Tests
         public EnrollmentResult GetSoloModeRecordingResult() => throw new NotSupportedException();
     }
 
+    [PluginInfo("9B4D1F62-5E8A-4C37-A2D9-3F6C8E1B7A05", "AppPerformanceForCliTests")]
+    public sealed class AppPerformanceForCliTests : Plugin<AppPerformanceForCliTests>, IAppPerformance
+    {
+        public int Restored;
+
+        public AppPerformanceForCliTests(IAgent agent) : base(agent)
+        {
+        }
+
+        public bool RestoreToDefault() => ++Restored > 0;
+    }
+
     /// <summary>
     /// The RalveZa agent with the SystemPowerConfiguration and PowerManagement plugins behind the RalveZa command
     /// router, which the CLI calls.
@@ -183,7 +196,7 @@ namespace RalveZaCli.Tests
         }
 
         [Fact]
-        public void NetworkNotificationSettingsAndAudioReachTheirContracts()
+        public void NetworkNotificationSettingsAudioAndAppPerformanceReachTheirContracts()
         {
             var (code, output) = Cli.Run("/network", "-connectedssid");
             Assert.Equal((int)ReturnCodes.Success, code);
@@ -197,6 +210,8 @@ namespace RalveZaCli.Tests
 
             Assert.Equal((int)ReturnCodes.Success, Cli.Run("/audio", "-syncserverdata", "-type=voice").Code);
             Assert.Equal(new[] { "voice" }, AudioForCliTests.Instance.Synced);
+            Assert.Equal((int)ReturnCodes.Success, Cli.Run("/appperformance", "-restoretodefault").Code);
+            Assert.Equal(1, AppPerformanceForCliTests.Instance.Restored);
         }
 
         [Fact]
