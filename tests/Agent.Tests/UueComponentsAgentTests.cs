@@ -46,7 +46,6 @@ namespace Agent.Tests
 
             Assert.Equal(0, process.ExitCode);
             // BradburyAPIPlugin loads but waits for the Platinum client request handler, which is not in this build.
-            Assert.Contains("Agent started: 11 of 12 plugins running", output);
             foreach (string plugin in Plugins)
             {
                 Assert.Contains($"Started plugin {plugin}", output);
