@@ -216,9 +216,9 @@ namespace Torritix.UUE.UICommon.Controls
             DescriptionMargin = "0,-4px,0,0";
             base.OnApplyTemplate();
             var temp = GetTemplateChild("ToggleButton");
-            // If the part named "ToggleButton" is missing or isn't a ToggleSwitch, the cast yields
+            // If the part named "ToggleButton" is missing or isn't a UXToggleSwitch, the cast yields
             // null and ToggleClick is never raised.
-            var toggleButton = temp as ToggleSwitch;
+            var toggleButton = temp as UXToggleSwitch;
             if (toggleButton != null)
             {
                 // Subscribes at once if already loaded, otherwise waits for Loaded, so the handler

@@ -42,6 +42,10 @@ namespace Torritix.UUE.UICommon.UserControls
 
     public class CustomItemAutomationPeer : TabItemAutomationPeer
     {
+        public CustomItemAutomationPeer(object owner, TabControlAutomationPeer tabControlAutomationPeer) : base(owner, tabControlAutomationPeer)
+        {
+        }
+
         /// <summary>
         /// Items are reported as Custom, with an empty class name and a localized type string,
         /// instead of as tab items.

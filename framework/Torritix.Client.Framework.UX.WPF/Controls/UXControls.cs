@@ -71,10 +71,28 @@ namespace Torritix.Client.Framework.UX.WPF.Controls
     }
 
     /// <summary>
+    /// The header toggle of an expander, whose hit area spans the whole header row.
+    /// </summary>
+    public class ExtendedHitAreaToggleButton : ToggleButton
+    {
+    }
+
+    /// <summary>
     /// The console's scroll viewer.
     /// </summary>
     public class UXScrollViewer : ScrollViewer
     {
+        /// <summary>
+        /// Whether the content fades out at the scrolled edges (on unless a derived viewer turns it off).
+        /// </summary>
+        public static readonly System.Windows.DependencyProperty UseFadingScrollingProperty =
+            System.Windows.DependencyProperty.Register("UseFadingScrolling", typeof(bool), typeof(UXScrollViewer), new System.Windows.FrameworkPropertyMetadata(true));
+
+        public bool UseFadingScrolling
+        {
+            get => (bool)GetValue(UseFadingScrollingProperty);
+            set => SetValue(UseFadingScrollingProperty, value);
+        }
     }
 
     /// <summary>
