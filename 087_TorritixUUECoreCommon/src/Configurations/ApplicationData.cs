@@ -1,5 +1,4 @@
 using System;
-using Torritix.Obviria.Psi.Environment;
 
 namespace Torritix.UUE.CoreCommon.Configurations
 {

@@ -339,11 +339,11 @@ public class Repository : IRepository
             throw new GetMetadataException($"Could not obtain settings metada from core: {settingName}.");
         }
 
-        // Returns only the invariant form of each supported value.
-        return Array.ConvertAll(metaData.SupportedValues, x => x.Invariant);
+        // The metadata holds the invariant form of each supported value.
+        return metaData.SupportedValues;
     }
 
-    private SettingsItemMetadata GetSettingsItemMetaData(string settingName)
+    private SettingsBaseItemMetadata GetSettingsItemMetaData(string settingName)
     {
         if (string.IsNullOrWhiteSpace(settingName))
         {
