@@ -136,11 +136,11 @@ public class Repository : IRepository
 
             if (result is FailResult failResult)
             {
-                this._log?.Error($"Set Settings [{settingName}] failed with code <{failResult?.Code}> and reason <{failResult?.Reason}>.");
+                this._log?.Error($"Set Settings [{settingName}] failed with code <{failResult?.FailCode}> and reason <{failResult?.Reason}>.");
 
                 // A FailResult throws; Execute rethrows ServiceResultException unchanged so the
                 // code reaches the caller.
-                throw new ServiceResultException(failResult.Code);
+                throw new ServiceResultException(failResult.FailCode);
             }
 
             // Read-only and cancelled results, and any unrecognised result type, return false.

@@ -556,7 +556,6 @@ namespace Torritix.UUE.CoreCommon.Toasts
                 ToastAdaptiveTextStyle.BaseSubtle => AdaptiveTextStyle.BaseSubtle,
                 ToastAdaptiveTextStyle.SubtitleSubtle => AdaptiveTextStyle.SubtitleSubtle,
                 ToastAdaptiveTextStyle.TitleSubtle => AdaptiveTextStyle.TitleSubtle,
-                ToastAdaptiveTextStyle.TitleNumeralSubtle => AdaptiveTextStyle.TitleNumeralSubtle,
                 ToastAdaptiveTextStyle.SubheaderSubtle => AdaptiveTextStyle.SubheaderSubtle,
                 _ => AdaptiveTextStyle.Default,
             };

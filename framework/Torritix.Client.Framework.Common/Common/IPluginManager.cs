@@ -43,6 +43,8 @@ namespace Torritix.Client.Framework.Common
 
         IFrameworkPlugin FindPluginById(string id) => FindPluginByGuid(new Guid(id));
 
+        Task<IFrameworkPlugin> FindPluginByIdAsync(string id) => Task.FromResult(FindPluginById(id));
+
         AgentPluginInfo GetPluginInfo(IFrameworkPlugin plugin);
     }
 }

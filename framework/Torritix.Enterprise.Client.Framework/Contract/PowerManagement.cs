@@ -99,7 +99,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
     {
     }
 
-    public class PeakShift
+    public partial class PeakShift
     {
     }
 

@@ -112,7 +112,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         NA,
     }
 
-    public class SystemInfo
+    public partial class SystemInfo
     {
     }
 }

@@ -26,11 +26,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration
     {
     }
 
-    public class BatteryInfo
+    public partial class BatteryInfo
     {
     }
 
-    public class CustomChargeModeSettings
+    public partial class CustomChargeModeSettings
     {
     }
 }

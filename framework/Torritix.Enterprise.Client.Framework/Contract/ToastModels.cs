@@ -87,7 +87,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     {
         public string Status { get; set; }
         public string Title { get; set; }
-        public double Value { get; set; }
+        public string Value { get; set; }
         public string ValueStringOverride { get; set; }
     }
 

@@ -79,7 +79,7 @@ public class BatteryRepository : IBatteryRepository
 
     public void RestoreBiosAlerts()
     {
-        _systemPowerConfiguration.RestoreBIOSAlerts();
+        _systemPowerConfiguration.RestoreBIOSAlerts(new List<string>());
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ public class PeakShiftRepository : IPeakShiftRepository
 
         if (peakShit.Error != ErrorEnum.Success)
         {
-            _log.Warning($"PeakShift: GetPeakShift returned an error:", peakShit.Error);
+            _log.Warning($"PeakShift: GetPeakShift returned an error: {peakShit.Error}");
         }
 
         return new PeakShiftModel(peakShit);
@@ -57,7 +57,7 @@ public class PeakShiftRepository : IPeakShiftRepository
 
         if (peakShit != ErrorEnum.Success)
         {
-            _log.Warning($"PeakShift: {nameof(SetPeakShift)} returned an error:", peakShit);
+            _log.Warning($"PeakShift: {nameof(SetPeakShift)} returned an error: {peakShit}");
         }
 
         // The mapping matches by member name, so an ErrorEnum value with no same-named Error
