@@ -307,7 +307,7 @@ namespace Torritix.UUE.CollaborationPlugin.Core.Services
 
                 try
                 {
-                    brightnessLevel = _repository.GetSettingsValue<LedBrightnessLevel>(CollaborationSettingConst.CollaborationTouchpadBrightnessLevel);
+                    brightnessLevel = _repository.GetSettingsValue<LedBrightnessLevel>(CollaborationSettingConst.CollaborationTouchpad_BrightnessLevel);
                 }
                 catch (Exception ex)
                 {
@@ -325,7 +325,7 @@ namespace Torritix.UUE.CollaborationPlugin.Core.Services
                     // The level is stored as the enum member's name, while the getter reads it
                     // back as the enum type. An integer with no matching member turns into a digit
                     // string by ToString rather than a name.
-                    _repository.SetSettingsValue<string>(CollaborationSettingConst.CollaborationTouchpadBrightnessLevel, ((LedBrightnessLevel)value).ToString());
+                    _repository.SetSettingsValue<string>(CollaborationSettingConst.CollaborationTouchpad_BrightnessLevel, ((LedBrightnessLevel)value).ToString());
                 }
                 catch (Exception ex)
                 {
@@ -480,8 +480,7 @@ namespace Torritix.UUE.CollaborationPlugin.Core.Services
         public const string CollaborationTouchpadDoubleTap = "ICollaboration.TouchpadDoubleTap";
         public const string CollaborationTouchpadHWMuteNotification = "ICollaboration.TouchpadHWMuteNotification";
         /// <summary>
-        /// This key follows a different naming pattern from CollaborationTouchpadBrightnessLevel,
-        /// and the service above does not use it.
+        /// The touchpad plugin publishes its brightness under this key; the service above reads and writes it.
         /// </summary>
         public const string CollaborationTouchpad_BrightnessLevel = "ICollaborationTouchpad.BrightnessLevel";
     }

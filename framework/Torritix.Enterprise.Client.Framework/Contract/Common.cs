@@ -9,6 +9,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         SoftDependencyFailure,
         HardDependencyFailure,
         Disabled,
+        Error,
     }
 
     public enum DependencyFailCode
