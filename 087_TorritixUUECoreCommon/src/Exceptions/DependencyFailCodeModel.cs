@@ -115,4 +115,9 @@ public enum DependencyFailCodeModel
     /// </summary>
     SystemPowerConfigurationDPMGPOLocked = 62,
     PresenceDetectionICSTSupportServiceChangeStartupFailed = 63,
+
+    // Dynamic Charge soft dependency failures
+    SoftDependencyFailureLclBattery = 64,
+    CustomChargeModeSet = 65,
+    AdvancedChargeModeSet = 66,
 }
