@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.Interfaces;
+using Torritix.Enterprise.Client.Framework;
+using Torritix.Enterprise.Client.Framework.Client;
+using Torritix.Enterprise.Client.Framework.Contract;
+using Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad;
+using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
+using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
+using Torritix.Enterprise.Client.Framework.Link;
+using Torritix.Enterprise.Client.Framework.Settings;
+using Torritix.UnifiedAgent.Common;
+using Torritix.UUE.CollaborationPlugin.Core.Services;
+using Torritix.UUE.CoreCommon.Repositories;
+using Torritix.UUE.CoreInterfaces.Settings;
+using Torritix.UUE.PowerPlugin.Core.Implementations;
+using Xunit;
+
+namespace UueCore.Tests
+{
+    // Agent-side plugins holding the settings the UUE repositories read (as the RalveZa plugins publish them).
+    [PluginInfo("0B8B8C4E-5D7A-4E59-9F0A-1B2C3D4E5F60", "PowerTestPlugin", Version = "1.0")]
+    public sealed class PowerTestPlugin : Plugin<PowerTestPlugin>, ISystemPowerConfiguration
+    {
+        public bool PeakShiftState;
+
+        public PowerTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
+        {
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("PeakShiftState"), value => { PeakShiftState = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => PeakShiftState, new SettingsMetadata("Peak shift", new[] { "True", "False" })),
+                new ProxySettingsItem(new SettingsName("BatteryType"), value => SettingsChangeResult.Success(), () => "Standard", new SettingsMetadata("Battery type", null, readOnly: true)),
+            }),
+        };
+
+        public PeakShift GetPeakShiftInformation() => throw new NotSupportedException();
+        public ErrorEnum SetPeakShiftInformation(PeakShift peakshift) => throw new NotSupportedException();
+        public BatteryInfo GetBatteryInfo() => throw new NotSupportedException();
+        public IList<BatteryInfo> GetAllBatteryInfo() => throw new NotSupportedException();
+        public ErrorEnum SetBatteryCustomChargeMode(CustomChargeModeSettings customSetting) => throw new NotSupportedException();
+        public FanFailureModesEnum GetFanFailureMode() => throw new NotSupportedException();
+        public AdvancedCharge GetAdvancedChargeInformation() => throw new NotSupportedException();
+        public ErrorEnum SetAdvancedChargeInformation(AdvancedCharge advancedCharge) => throw new NotSupportedException();
+        public bool RestoreBIOSAlerts(List<string> exceptionFriendlyNames) => throw new NotSupportedException();
+        public bool HideBIOSAlert(string friendlyName) => throw new NotSupportedException();
+        public List<string> GetAllDisabledBIOSAlerts() => throw new NotSupportedException();
+    }
+
+    [PluginInfo("1C9D9D5F-6E8B-4F6A-8A1B-2C3D4E5F6071", "TouchpadTestPlugin", Version = "1.0")]
+    public sealed class TouchpadTestPlugin : Plugin<TouchpadTestPlugin>, ICollaborationTouchpad
+    {
+        public object Brightness = "Med";
+
+        public TouchpadTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
+        {
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("BrightnessLevel"), value => { Brightness = value; return SettingsChangeResult.Success(); }, () => Brightness, new SettingsMetadata("Brightness", null)),
+            }),
+        };
+
+        public State GetCurrentState() => State.NotAvailable;
+        public bool IsSupportBiDirectionSwipe() => false;
+        public bool IsCTPPresent() => false;
+        public void SetCtpGuiPageLaunched() { }
+    }
+
+    public sealed class AgentFixture : IDisposable
+    {
+        public readonly Torritix.Client.Framework.Agent.Agent Agent;
+        private readonly CommandRouterServer _Server;
+
+        public AgentFixture()
+        {
+            Agent = new Torritix.Client.Framework.Agent.Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+            {
+                ProductName = "UueCoreTests",
+                AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+                PluginWildcards = new[] { "UueCore.Tests.dll" },
+            });
+            using var started = new ManualResetEventSlim();
+            Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+            Agent.StartThread();
+            Assert.True(started.Wait(10000));
+            _Server = new CommandRouterServer(PluginCommandRouterId.System, ServiceCommandRouter.For(Agent));
+            _Server.Start();
+        }
+
+        public ILog Log => Agent.CreateLogger("UueCoreTests", typeof(AgentFixture));
+
+        public void Dispose()
+        {
+            _Server.Dispose();
+            Agent.StopThread();
+            Agent.Dispose();
+        }
+    }
+
+    // The UUE repositories talk to the agent through the command router the way the console does (PluginCommandRouterId.System).
+    public class AgentSettingsTests : IClassFixture<AgentFixture>
+    {
+        private readonly AgentFixture _Fixture;
+
+        public AgentSettingsTests(AgentFixture fixture)
+        {
+            _Fixture = fixture;
+        }
+
+        [Fact]
+        public void RepositoryGetsSetsAndDescribesAgentSettings()
+        {
+            var repository = new Repository(_Fixture.Log);
+
+            Assert.NotNull(repository.GetConfiguration<ISystemPowerConfiguration>());
+            Assert.True(repository.SetSettingsValue("ISystemPowerConfiguration.PeakShiftState", true));
+            Assert.True(repository.GetSettingsValue<bool>("ISystemPowerConfiguration.PeakShiftState"));
+            Assert.Equal(new[] { "True", "False" }, repository.GetSettingsAvailableValues("ISystemPowerConfiguration.PeakShiftState"));
+            Assert.False(repository.IsSettingsLocked("ISystemPowerConfiguration.PeakShiftState"));
+            Assert.True(repository.IsSettingsReadOnly("ISystemPowerConfiguration.BatteryType"));
+            Assert.False(repository.SetSettingsValue("ISystemPowerConfiguration.BatteryType", "Enhanced"));
+            Assert.Throws<Torritix.UUE.CoreCommon.Exceptions.SettingsNotFoundException>(() => repository.GetSettingsValue<bool>("ISystemPowerConfiguration.Missing"));
+        }
+
+        [Fact]
+        public void PeakShiftIsEnabledOnlyThroughTheSupportedAgentSetting()
+        {
+            var repository = new Repository(_Fixture.Log);
+            var settings = new PeakShiftSettings(repository, null, _Fixture.Log);
+
+            settings.PeakShiftEnabled = false;
+            Assert.False(PowerTestPlugin.Instance.PeakShiftState);
+            settings.PeakShiftEnabled = true;
+
+            Assert.True(settings.IsPeakShiftSupported);
+            Assert.True(PowerTestPlugin.Instance.PeakShiftState);
+            Assert.True(new PeakShiftSettings(repository, null, _Fixture.Log).PeakShiftEnabled);
+        }
+
+        [Fact]
+        public void TouchpadBrightnessSetByTheCoreIsWhatTheTouchpadPluginHolds()
+        {
+            var service = new CollaborationTouchpadService(new Repository(_Fixture.Log), _Fixture.Log);
+
+            service.BrightnessLevel = (int)LedBrightnessLevel.High;
+
+            Assert.Equal("High", TouchpadTestPlugin.Instance.Brightness);
+        }
+    }
+}
