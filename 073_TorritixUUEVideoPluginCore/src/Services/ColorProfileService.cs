@@ -17,8 +17,8 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using static Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32;
-using FEATURE = Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE;
+using static Torritix.UUE.VideoPlugin.Core.ColorProfileWin32;
+using FEATURE = Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE;
 
 #endregion using
 
@@ -893,37 +893,37 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                 {
                     switch (feature)
                     {
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.MODES:
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.LBL_SCHEDULE:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.MODES:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.LBL_SCHEDULE:
                             continue;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.HDR:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.HDR:
                             continue;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.CALIBRATION:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.CALIBRATION:
                             continue;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.GAMMA:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.GAMMA:
                             availableVCPs.Add(ColorProfileWin32.VCP.GAMMA);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.WHITEPOINT:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.WHITEPOINT:
                             availableVCPs.Add(ColorProfileWin32.VCP.WHITE_POINT);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.BRIGHTNESS:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.BRIGHTNESS:
                             availableVCPs.Add(ColorProfileWin32.VCP.BRIGHTNESS);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.CONTRAST:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.CONTRAST:
                             availableVCPs.Add(ColorProfileWin32.VCP.CONTRAST);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.RGB:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.RGB:
                             availableVCPs.Add(ColorProfileWin32.VCP.RED_GAIN);
                             availableVCPs.Add(ColorProfileWin32.VCP.GREEN_GAIN);
                             availableVCPs.Add(ColorProfileWin32.VCP.BLUE_GAIN);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.SATURATION:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.SATURATION:
                             availableVCPs.Add(ColorProfileWin32.VCP.SATURATION);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.BLACK_LEVEL:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.BLACK_LEVEL:
                             availableVCPs.Add(ColorProfileWin32.VCP.BLACK_LEVEL);
                             break;
-                        case global::Torritix.UUE.VideoPlugin.Core.Services.ColorProfileWin32.FEATURE.LUT_CLIENT:
+                        case global::Torritix.UUE.VideoPlugin.Core.ColorProfileWin32.FEATURE.LUT_CLIENT:
                             continue;
                     }
                 }
