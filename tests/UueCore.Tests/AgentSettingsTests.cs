@@ -9,6 +9,9 @@ using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad;
 using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
+using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
+using Torritix.UUE.CoreCommon.PresenceDetection.Implementation;
+using Torritix.UUE.PresenceDetectionPlugin.Core.Implementations;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using Torritix.Enterprise.Client.Framework.Link;
@@ -75,6 +78,37 @@ namespace UueCore.Tests
         public bool IsSupportBiDirectionSwipe() => false;
         public bool IsCTPPresent() => false;
         public void SetCtpGuiPageLaunched() { }
+    }
+
+    [PluginInfo("2DAEAE60-7F9C-4A7B-9B2C-3D4E5F607182", "ProximityTestPlugin", Version = "1.0")]
+    public sealed class ProximityTestPlugin : Plugin<ProximityTestPlugin>, IProximitySensor
+    {
+        public bool OnlookerDetection;
+        public bool Snoozed;
+
+        public ProximityTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
+        {
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("OnlookerDetection"), value => { OnlookerDetection = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => OnlookerDetection, new SettingsMetadata("Onlooker detection", null)),
+            }),
+        };
+
+        public void SetOnboardingCompletionStatus(bool value) { }
+        public SensorType GetSensorType() => SensorType.Onboard_Camera;
+        public PlatformType GetPlatform() => PlatformType.ADL;
+        public ServiceType GetService() => default;
+        public SensorCategory GetSensorCategory() => SensorCategory.None;
+        public bool IsDPeMInstalled() => false;
+        public string GetDPeMPath() => null;
+        public bool IsODSnoozeEnabled() => Snoozed;
+        public System.Threading.Tasks.Task StopODSnooze() { Snoozed = false; return System.Threading.Tasks.Task.CompletedTask; }
+        public bool StartODSnooze() => Snoozed = true;
+        public SystemInfo GetSystemInfo() => new SystemInfo();
     }
 
     public sealed class AgentFixture : IDisposable
@@ -156,6 +190,19 @@ namespace UueCore.Tests
             service.BrightnessLevel = (int)LedBrightnessLevel.High;
 
             Assert.Equal("High", TouchpadTestPlugin.Instance.Brightness);
+        }
+    
+        [Fact]
+        public void OnlookerDetectionAndItsSnoozeStartGoToTheSensor()
+        {
+            var repository = new Repository(_Fixture.Log);
+            var settings = new OnLookerDetectionSettings(repository, new PresenceDetectionRepository(repository, _Fixture.Log), new OnLookerDetectionRepository(repository, _Fixture.Log));
+
+            settings.OnlookerDetect = true;
+            Assert.True(settings.StartOdSnooze());
+
+            Assert.True(ProximityTestPlugin.Instance.OnlookerDetection);
+            Assert.True(ProximityTestPlugin.Instance.Snoozed);
         }
     }
 }
