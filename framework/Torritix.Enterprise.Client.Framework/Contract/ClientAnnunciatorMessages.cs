@@ -5,7 +5,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 namespace Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator
 {
     /// <summary>
-    /// One setting that changed, from and to.
+    /// One setting that changed: its name, the value before and after.
     /// </summary>
     public class ChangedSettings
     {
@@ -16,26 +16,49 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator
             ValueTo = valueTo;
         }
 
-        public SettingsName Name { get; set; }
+        public SettingsName Name { get; }
 
-        public object ValueFrom { get; set; }
+        public object ValueFrom { get; }
 
-        public object ValueTo { get; set; }
+        public object ValueTo { get; }
     }
 
     /// <summary>
-    /// Tells the clients that settings of a contract changed.
+    /// Announces settings of a contract (the source) that changed.
     /// </summary>
     public class SettingsChangedMessage : Message
     {
-        public SettingsChangedMessage(Type contract, List<ChangedSettings> changedSettings)
+        public SettingsChangedMessage(Type source, List<ChangedSettings> changedSettingsList)
         {
-            Contract = contract?.Name;
-            ChangedSettings = changedSettings;
+            Source = source;
+            ChangedSettingsList = changedSettingsList;
         }
 
-        public string Contract { get; set; }
+        public Type Source { get; }
 
-        public List<ChangedSettings> ChangedSettings { get; set; }
+        public List<ChangedSettings> ChangedSettingsList { get; }
+    }
+
+    /// <summary>
+    /// Asks the clients to read the data of a contract (the source) again.
+    /// </summary>
+    public class RefreshMessage : Message
+    {
+        public RefreshMessage(Type source)
+        {
+            Source = source;
+        }
+
+        public Type Source { get; }
+    }
+
+    /// <summary>
+    /// The client-side plugin that receives the annunciator's messages and raises them as events.
+    /// </summary>
+    public interface IClientAnnunciatorDispatcher
+    {
+        event EventHandler<SettingsChangedMessage> SettingsChangedReceived;
+
+        event EventHandler<RefreshMessage> RefreshReceived;
     }
 }

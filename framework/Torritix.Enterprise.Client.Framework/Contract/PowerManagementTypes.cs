@@ -23,6 +23,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
         {
         }
 
+        public TimeSetting(byte value)
+        {
+            FromByte(value);
+        }
+
         public TimeSetting(int hours, MinutesEnum minutes)
         {
             Hours = hours;

@@ -86,6 +86,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration
         public int Minimum { get; set; }
         public int Maximum { get; set; }
         public int Granularity { get; set; }
+
+        /// <summary>
+        /// The least distance between start and stop.
+        /// </summary>
+        public int DeadBand { get; set; }
     }
 
     public partial class BatteryInfo
