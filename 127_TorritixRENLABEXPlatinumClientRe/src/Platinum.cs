@@ -1,14 +1,11 @@
 using Torritix.Client.Framework.Common;
 using Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces;
 using Torritix.TechHub.Transmission;
-using Torritix.TechHub.Transmission.ClientRequestHandler.Interfaces;
-using DCF.Common.Trace;
-using DCF.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Common.Logging;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
-using Torritix.TechHub.Transmission.TransmissionManager.Interfaces;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.TransmissionDatatypes;
 using Google.Protobuf;
 using IClientRequestHandler = Torritix.TechHub.Transmission.IClientRequestHandler;

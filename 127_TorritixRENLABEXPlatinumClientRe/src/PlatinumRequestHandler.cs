@@ -15,7 +15,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Transmission;
-using DCF.Interfaces;
 using IFrameworkPlugin = Torritix.Client.Framework.Common.IFrameworkPlugin;
 
 
@@ -44,7 +43,7 @@ public class PlatinumRequestHandler
     private const string Name = "Platinum Transmission Client Request Handler Plugin";
     private const string Description = "Routes Platinum transmission requests from clients";
     private const string LogId = "PlatinumTxCRH";
-    private const string Id = "{946d728f-5f4a-46f5-b932-20b9ea5206fc}";
+    private const string Id = "{42634013-56b7-49ee-a4d6-15f8b83185bb}";
     private readonly PluginDependencyHelper _pluginHelper;
     private readonly InitializationNotificationSupport _notificationSupport;
     /// <summary>

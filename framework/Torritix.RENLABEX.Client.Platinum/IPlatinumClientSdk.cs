@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Common;
@@ -43,5 +44,51 @@ namespace Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces
     /// </summary>
     public interface IPlatinumClientRequestHandler : IFrameworkPlugin
     {
+        Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, bool eventState, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, double eventValue, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, string eventValue, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, IEnumerable<KeyValuePair<string, string>> eventValue, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> OneTimePingAsync(PlatinumConfiguration platinumConfiguration, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> HeartbeatAsync(PlatinumConfiguration platinumConfiguration, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task<TransmissionId> UploadTextLogFileAsync(PlatinumConfiguration platinumConfiguration, string logFilePath, IEnumerable<KeyValuePair<string, string>> customMetadata, DataClassificationId dataClassificationId, CancellationToken ct = default);
+
+        Task RegisterObserverAsync(ClientAppId clientAppId, IObserver<TransmissionStatus> observer, CancellationToken ct);
+
+        Task SubscribeToTransmissionUpdatesAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct = default);
+
+        Task UnsubscribeFromTransmissionUpdatesAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct = default);
+
+        Task UnregisterObserverAsync(ClientAppId clientAppId, CancellationToken ct = default);
+
+        Task<IEnumerable<TransmissionStatus>> GetCurrentTransmissionStatusAsync(ClientAppId clientAppId, CancellationToken ct = default);
+
+        Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct = default);
+
+        Task<string> GetApplicationNameAsync(ClientAppId clientAppId, CancellationToken ct);
+    }
+
+    /// <summary>Who sends a Platinum event: the client app and the plugin (id, version) the items are stamped with.</summary>
+    public class PlatinumConfiguration
+    {
+        public PlatinumConfiguration(ClientInformation clientInfo, Guid pluginId, string pluginVersion)
+        {
+            ClientInfo = clientInfo;
+            PluginId = pluginId;
+            PluginVersion = pluginVersion;
+        }
+
+        public ClientInformation ClientInfo { get; }
+
+        public Guid PluginId { get; }
+
+        public string PluginVersion { get; }
     }
 }
