@@ -46,7 +46,7 @@ public class Privacy : DebugExProperty, IPrivacy
     /// each name must match the message descriptor's spelling exactly. Only datatypes listed here
     /// are rebuilt and hashed.
     /// </summary>
-    private Dictionary<TechHub.Sdk.Common.Identifiers.DatatypeId, List<string>> _piiDictionary = new Dictionary<TechHub.Sdk.Common.Identifiers.DatatypeId, List<string>>
+    private Dictionary<TechHub.Sdk.Common.Identifiers.DatatypeId, List<string>> _piiDictionary = new PiiFieldDictionary
     {
         { DatatypeMetadataVault.GetDatatypeId("BluetoothStaticInfo"), new List<string> { "MacAddress" } },
         { DatatypeMetadataVault.GetDatatypeId("WiFiConnectEvent"), new List<string> { "Ssid" } },
@@ -135,7 +135,7 @@ public class Privacy : DebugExProperty, IPrivacy
         // Id, CreationTime, ClientInfo and Configuration are carried over, so only the payload
         // units differ from the input.
         return Task.FromResult(new TransmissionDataUnit(new TransmissionData(transmissionDataUnit.ClientInfo, transmissionDataUnit.Configuration, payloadUnits), transmissionDataUnit.Id,
-            transmissionDataUnit.CreationTime));
+            transmissionDataUnit.QueuedTime));
     }
 
     private IEnumerable<DatatypeItem> AnonymizePayloadUnit(PayloadUnit payloadUnit)
@@ -144,7 +144,7 @@ public class Privacy : DebugExProperty, IPrivacy
 
         try
         {
-            _log?.Trace($"Anonymizing Payload Unit. Count: {payloadUnit.Content.Count}");
+            _log?.Trace($"Anonymizing Payload Unit. Count: {payloadUnit.Content.Count()}");
 
             foreach (IDatatypeItem item in payloadUnit.Content)
             {

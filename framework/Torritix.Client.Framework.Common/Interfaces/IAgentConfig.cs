@@ -17,6 +17,8 @@ namespace Torritix.Client.Framework.Interfaces
 
         string ProductVersion { get; }
 
+        string ServiceName { get; }
+
         /// <summary>
         /// The agent's data folder; its log goes to <see cref="LogRootFolder"/>, else to "Logs" under it.
         /// </summary>
