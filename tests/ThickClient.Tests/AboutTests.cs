@@ -3,6 +3,7 @@ using BELVEDOR.ThickClient.Interfaces;
 
 namespace ThickClient.Tests;
 
+[Collection("LocalizationManager")]
 public class AboutTests
 {
     [Fact]

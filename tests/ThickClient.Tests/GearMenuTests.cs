@@ -5,6 +5,7 @@ using Torritix.Client.Framework.UX.WPF;
 
 namespace ThickClient.Tests;
 
+[Collection("LocalizationManager")]
 public class GearMenuTests
 {
     private sealed class GearMenu : IGearMenu

@@ -12,7 +12,11 @@ using Torritix.Client.Framework.Plugin.Update.Contract.Common;
 using Torritix.DCF.UA.Bradbury.API.Interfaces;
 using Torritix.DCF.UA.Bradbury.API.Models;
 using Torritix.DCF.UA.Bradbury.API.Plugin.Proxy;
+using Torritix.RENLABEX.Client.Platinum;
 using Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.PluginInterfaces.Transmission;
+using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.UnifiedAgent.Common;
 using UpdateCatalogServer;
 using Xunit;
@@ -162,10 +166,26 @@ namespace Update.Tests
     }
 
     /// <summary>
-    /// The Platinum client request handler the Bradbury API plugin requires (its plugin is not in this build).
+    /// The Platinum client request handler the Bradbury API plugin requires: the real one (127) needs the transmission
+    /// manager, which is not in this build.
     /// </summary>
     [Plugin("{42634013-56b7-49ee-a4d6-15f8b83185bb}", "PlatinumClientRequestHandler")]
     public class PlatinumClientRequestHandler : IPlatinumClientRequestHandler
     {
+        Task<TransmissionId> IPlatinumClientRequestHandler.LogEventAsync(PlatinumConfiguration c, string tag, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.LogEventAsync(PlatinumConfiguration c, string tag, bool v, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.LogEventAsync(PlatinumConfiguration c, string tag, double v, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.LogEventAsync(PlatinumConfiguration c, string tag, string v, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.LogEventAsync(PlatinumConfiguration c, string tag, IEnumerable<KeyValuePair<string, string>> v, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.OneTimePingAsync(PlatinumConfiguration c, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.HeartbeatAsync(PlatinumConfiguration c, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionId> IPlatinumClientRequestHandler.UploadTextLogFileAsync(PlatinumConfiguration c, string path, IEnumerable<KeyValuePair<string, string>> m, DataClassificationId d, CancellationToken ct) => throw new NotSupportedException();
+        Task IPlatinumClientRequestHandler.RegisterObserverAsync(ClientAppId app, IObserver<TransmissionStatus> o, CancellationToken ct) => throw new NotSupportedException();
+        Task IPlatinumClientRequestHandler.SubscribeToTransmissionUpdatesAsync(ClientAppId app, TransmissionId t, CancellationToken ct) => throw new NotSupportedException();
+        Task IPlatinumClientRequestHandler.UnsubscribeFromTransmissionUpdatesAsync(ClientAppId app, TransmissionId t, CancellationToken ct) => throw new NotSupportedException();
+        Task IPlatinumClientRequestHandler.UnregisterObserverAsync(ClientAppId app, CancellationToken ct) => throw new NotSupportedException();
+        Task<IEnumerable<TransmissionStatus>> IPlatinumClientRequestHandler.GetCurrentTransmissionStatusAsync(ClientAppId app, CancellationToken ct) => throw new NotSupportedException();
+        Task<TransmissionStatus> IPlatinumClientRequestHandler.QueryCurrentTransmissionStatusAsync(ClientAppId app, TransmissionId t, CancellationToken ct) => throw new NotSupportedException();
+        Task<string> IPlatinumClientRequestHandler.GetApplicationNameAsync(ClientAppId app, CancellationToken ct) => throw new NotSupportedException();
     }
 }
