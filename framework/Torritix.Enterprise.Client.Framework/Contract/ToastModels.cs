@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 {
@@ -142,6 +143,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     /// </summary>
     public class DialogNotificationModel : ToastContentNotificationModel
     {
+        public Dictionary<string, string> Keys { get; set; } = new Dictionary<string, string>();
     }
 
     /// <summary>
@@ -186,6 +188,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 
         public Dictionary<string, string> NotificationData => _Model.NotificationData;
 
+        /// <summary>
+        /// A key the dialog answers to, with the string key of its label.
+        /// </summary>
+        public void AddKey(string labelKey, string key) => _Model.Keys[labelKey] = key;
+
         public DialogNotificationModel ToToast() => _Model;
     }
 
@@ -204,6 +211,30 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
             => _Model.Buttons.Add(new ToastButtonModel { Id = action, Text = content, Type = type });
 
+        public void AddDropdown(string titleId, string id, string defaultItemId, (string ItemId, string Text)[] items)
+            => (_Model.Dropdowns ??= new List<ToastDropdownModel>()).Add(new ToastDropdownModel { DropdownTitleId = titleId, DropdownId = id, DropdownDefaultSelectionBoxItemId = defaultItemId, DropdownItems = items.Select(i => new ToastDropdownItemModel { ItemId = i.ItemId, Text = i.Text }).ToList() });
+
+        public TimeSpan Expiry { get => _Model.Expiry; set => _Model.Expiry = value; }
+
+        public bool ExpiresOnReboot { get => _Model.ExpiresOnReboot; set => _Model.ExpiresOnReboot = value; }
+
+        public string Url { get => _Model.Url; set => _Model.Url = value; }
+
         public ActionCenterNotificationModel ToToast() => _Model;
+    }
+
+    /// <summary>
+    /// A plugin's own action center toast, built on a generic one.
+    /// </summary>
+    public abstract class ActionCenterTemplate
+    {
+        protected ActionCenterTemplate(GenericActionCenterTemplate genericToastTemplate)
+        {
+            GenericToastTemplate = genericToastTemplate;
+        }
+
+        protected GenericActionCenterTemplate GenericToastTemplate { get; }
+
+        public ActionCenterNotificationModel ToToast() => GenericToastTemplate.ToToast();
     }
 }

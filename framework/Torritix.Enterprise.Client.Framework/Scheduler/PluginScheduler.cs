@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Obviria.Scheduler;
 
@@ -32,7 +33,21 @@ namespace Torritix.Enterprise.Client.Framework.Scheduler
 
         bool UnregisterEvent(EventID eventID);
 
-        IReadOnlyList<IScheduledEvent> GetEvents();
+        IReadOnlyList<IPluginScheduledEvent> GetEvents();
+    }
+
+    /// <summary>
+    /// One of a plugin's events on the scheduler.
+    /// </summary>
+    public interface IPluginScheduledEvent
+    {
+        EventID EventID { get; }
+
+        DateTime? ExactTime { get; }
+
+        int? DayInterval { get; }
+
+        DateTime CreatedTime { get; }
     }
 
     internal sealed class PluginScheduler : IPluginScheduler
@@ -66,6 +81,8 @@ namespace Torritix.Enterprise.Client.Framework.Scheduler
 
         public bool UnregisterEvent(EventID eventID) => _Scheduler.Value.UnregisterEvent(_AppID, eventID);
 
-        public IReadOnlyList<IScheduledEvent> GetEvents() => _Scheduler.Value.GetEvents(_AppID);
+        public IReadOnlyList<IPluginScheduledEvent> GetEvents() => _Scheduler.Value.GetEvents(_AppID).Select(e => new PluginScheduledEvent(e.EventID, e.ExactTime, e.DayInterval, e.CreatedTime)).ToList();
+
+        private sealed record PluginScheduledEvent(EventID EventID, DateTime? ExactTime, int? DayInterval, DateTime CreatedTime) : IPluginScheduledEvent;
     }
 }
