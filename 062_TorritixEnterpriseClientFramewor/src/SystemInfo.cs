@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Management;
 
 using Torritix.Obviria.Logger;
+using ModularDeploymentValidator.Configuration;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManager
 {

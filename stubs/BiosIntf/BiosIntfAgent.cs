@@ -16,14 +16,18 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         Failure_NullArgument,
         Failure_InvalidClass,
         Failure_InvalidSelect,
-        Failure_InvalidPassword
+        Failure_InvalidPassword,
+        // The names another version of the interface gives the same values.
+        BIOSINTF_SUCCESS = Success
     }
 
     public enum BiosDataType
     {
         TOKEN_DATA,
         BATTERY_CONFIGURATION_DATA,
-        PEAK_SHIFT_CONFIGURATION_DATA
+        PEAK_SHIFT_CONFIGURATION_DATA,
+        Token = TOKEN_DATA,
+        AdvanceBatteryConfig = BATTERY_CONFIGURATION_DATA
     }
 
     public enum PwdType
@@ -92,6 +96,8 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         public TokenData tokenData;
         public AdvanceBatteryConfig advanceBatteryConfig;
         public PeakShiftConfig peakShiftConfig;
+        /// <summary>The status the BIOS writes back with the data (0: success).</summary>
+        public int Status;
     }
 
     public struct PrivacyDevices

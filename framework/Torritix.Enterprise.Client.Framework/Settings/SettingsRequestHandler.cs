@@ -61,6 +61,14 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             Metadata = meta;
         }
 
+        /// <summary>
+        /// A setter that answers nothing: the change succeeds unless it throws.
+        /// </summary>
+        public ProxySettingsItem(SettingsName name, Action<object> setValue, Func<object> getValue, SettingsMetadata meta)
+            : this(name, value => { setValue(value); return new SuccessResult(); }, getValue, meta)
+        {
+        }
+
         public SettingsName Name { get; }
 
         public Func<object, SettingsChangeResult> SetValue { get; }
