@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Client;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.DiscreteGraphics;
+using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Link;
@@ -69,6 +71,33 @@ namespace EnterpriseClientFramework.Tests
         }
     }
 
+    [PluginInfo("6D1F4A8B-9E5C-4C9F-8B62-4A1D3F8E7B21", "SensorTestPlugin", Version = "1.0")]
+    public sealed class SensorTestPlugin : Plugin<SensorTestPlugin>, IProximitySensor
+    {
+        public SensorTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        public bool Stopped { get; private set; }
+
+        public void SetOnboardingCompletionStatus(bool value) { }
+        public SensorType GetSensorType() => default;
+        public PlatformType GetPlatform() => PlatformType.TGL;
+        public ServiceType GetService() => default;
+        public SensorCategory GetSensorCategory() => default;
+        public bool IsDPeMInstalled() => false;
+        public string GetDPeMPath() => null;
+        public bool IsODSnoozeEnabled() => false;
+        public bool StartODSnooze() => true;
+        public SystemInfo GetSystemInfo() => null;
+
+        public async Task StopODSnooze()
+        {
+            await Task.Delay(100);
+            Stopped = true;
+        }
+    }
+
     public class CommandRouterTests : IDisposable
     {
         private static readonly ClientInfo Client = new ClientInfo("Tests", new Version(1, 0));
@@ -104,11 +133,11 @@ namespace EnterpriseClientFramework.Tests
         {
             ISettings settings = new CommandRouterClient(_Id).Create<ISettings>(Client);
 
-            Assert.Equal(1L, settings.GetValue(new SettingsName("IDiscreteGraphics.Level")));
+            Assert.Equal(1, settings.GetValue(new SettingsName("IDiscreteGraphics.Level")));
             Assert.IsType<SuccessChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Level"), 2));
 
             SettingsItem item = settings.GetItem(new SettingsName("IDiscreteGraphics.Level"));
-            Assert.Equal(2L, item.Value.Invariant);
+            Assert.Equal(2, item.Value.Invariant);
             Assert.Equal("Level", item.Metadata.FriendlyName);
             Assert.Contains(settings.GetItemList("IDiscreteGraphics.*"), listed => listed.Name.LastPart == "Vendor");
             Assert.True(GraphicsTestPlugin.Instance.Activated);
@@ -135,8 +164,18 @@ namespace EnterpriseClientFramework.Tests
             Assert.Equal(FailCode.InvalidValue, Assert.IsType<FailChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Boost"), "3")).FailCode);
 
             SettingsItem item = settings.GetItem(new SettingsName("IDiscreteGraphics.Boost"));
-            Assert.Equal(2L, item.Value.Invariant);
+            Assert.Equal(2, item.Value.Invariant);
             Assert.Equal(new[] { "0", "1", "2" }, item.Metadata.SupportedValues);
+        }
+
+        [Fact]
+        public void EnumsAndTasksComeBackAsTheContractDeclaresThem()
+        {
+            IProximitySensor sensor = new CommandRouterClient(_Id).Create<IProximitySensor>(Client);
+
+            Assert.Equal(PlatformType.TGL, sensor.GetPlatform());
+            Assert.True(sensor.StopODSnooze().Wait(5000));
+            Assert.True(SensorTestPlugin.Instance.Stopped);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
+using System.Threading.Tasks;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Link;
 
@@ -73,6 +74,12 @@ namespace Torritix.Enterprise.Client.Framework.Client
                 if (reply.ErrorType != null)
                 {
                     throw new CommandRouterException(reply.ErrorType, reply.Error);
+                }
+
+                if (reply.TaskType != null)
+                {
+                    Type taskType = Type.GetType(reply.TaskType, true);
+                    return taskType.IsGenericType ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(taskType.GetGenericArguments()).Invoke(null, new[] { reply.Result }) : Task.CompletedTask;
                 }
 
                 return reply.Result;

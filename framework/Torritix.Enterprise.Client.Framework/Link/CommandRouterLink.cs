@@ -33,6 +33,34 @@ namespace Torritix.Enterprise.Client.Framework.Link
         public string ErrorType { get; set; }
 
         public string Error { get; set; }
+
+        /// <summary>
+        /// The Task type the contract method declares; Result then holds what the task gave.
+        /// </summary>
+        public string TaskType { get; set; }
+    }
+
+    /// <summary>
+    /// JSON has one kind of number: ints, enums and the like travel with their type so they come back as themselves.
+    /// </summary>
+    internal sealed class TypedValueConverter : JsonConverter
+    {
+        public override bool CanRead => false;
+
+        public override bool CanConvert(Type type) => type.IsEnum || (type.IsPrimitive && type != typeof(long) && type != typeof(double) && type != typeof(bool))
+            || type == typeof(decimal) || type == typeof(Guid) || type == typeof(TimeSpan);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteStartObject();
+            writer.WritePropertyName("$type");
+            writer.WriteValue($"{value.GetType().FullName}, {value.GetType().Assembly.GetName().Name}");
+            writer.WritePropertyName("$value");
+            writer.WriteValue(value is Enum ? Convert.ToInt64(value) : value);
+            writer.WriteEndObject();
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => throw new NotSupportedException();
     }
 
     /// <summary>
@@ -43,6 +71,7 @@ namespace Torritix.Enterprise.Client.Framework.Link
         private static readonly JsonSerializerSettings _Settings = new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.All,
+            Converters = { new TypedValueConverter() },
         };
 
         public static void Write(Stream stream, object message)
@@ -118,7 +147,13 @@ namespace Torritix.Enterprise.Client.Framework.Link
                     var reply = new CommandReply();
                     try
                     {
-                        reply.Result = _Router.Execute(request.ClientInfo, request.ContractName, request.MethodName, request.Args ?? Array.Empty<object>(), request.AutoActivate);
+                        reply.Result = _Router.Execute(request.ClientInfo, request.ContractName, request.MethodName, request.Args ?? Array.Empty<object>(), request.AutoActivate, out Type returnType);
+                        if (reply.Result is Task task)
+                        {
+                            task.GetAwaiter().GetResult();
+                            reply.TaskType = $"{returnType.FullName}, {returnType.Assembly.GetName().Name}";
+                            reply.Result = returnType.IsGenericType ? returnType.GetProperty(nameof(Task<object>.Result)).GetValue(task) : null;
+                        }
                     }
                     catch (Exception ex)
                     {

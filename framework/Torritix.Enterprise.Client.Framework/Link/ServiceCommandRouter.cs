@@ -72,6 +72,12 @@ namespace Torritix.Enterprise.Client.Framework.Link
         }
 
         public object Execute(ClientInfo clientInfo, string contractName, string methodName, object[] args, AutoActivate autoActivate = AutoActivate.Plugin)
+            => Execute(clientInfo, contractName, methodName, args, autoActivate, out _);
+
+        /// <summary>
+        /// As Execute, telling the return type the contract method declares.
+        /// </summary>
+        public object Execute(ClientInfo clientInfo, string contractName, string methodName, object[] args, AutoActivate autoActivate, out Type returnType)
         {
             Type contractType = ContractManager.GetContract(contractName) ?? throw new KeyNotFoundException($"Unknown contract \"{contractName}\"");
             IContract proxy = Get(contractType, null, autoActivate != AutoActivate.None)
@@ -82,6 +88,7 @@ namespace Torritix.Enterprise.Client.Framework.Link
                 .FirstOrDefault(item => item.Name == methodName && item.GetParameters().Length == args.Length && Fits(item.GetParameters(), args))
                 ?? throw new MissingMethodException(contractName, methodName);
 
+            returnType = method.ReturnType;
             ParameterInfo[] parameters = method.GetParameters();
             object[] arguments = args.Select((arg, i) => ConvertArgument(arg, parameters[i].ParameterType)).ToArray();
             using (RequestContext.CreateExternal(clientInfo))
@@ -123,7 +130,7 @@ namespace Torritix.Enterprise.Client.Framework.Link
         }
 
         /// <summary>
-        /// Numbers and enums cross the pipe as their JSON kinds (long, double): give them their parameter's type.
+        /// An argument of another kind than its parameter (a long or a string for an int): give it its parameter's type.
         /// </summary>
         private static object ConvertArgument(object arg, Type type)
         {
