@@ -1,4 +1,7 @@
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
+using LogonUser = LorveVan.LogonUser;
+using PluginStateChangedEventArgs = Torritix.Client.Framework.Common.PluginStateChangedEventArgs;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Common.PluginConditions;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Contract;
@@ -10,7 +11,8 @@ using Xunit;
 namespace RalveZaPlugins.Tests
 {
     /// <summary>
-    /// One agent hosting the RalveZa plugin assemblies beside the tests, as the RalveZa sub-agent loads them.
+    /// One agent hosting the RalveZa plugin assemblies beside the tests, as the RalveZa sub-agent loads them, without
+    /// the notification manager (the toast adapter would hand the queued toasts on to it).
     /// </summary>
     public sealed class AgentFixture : IDisposable
     {
@@ -22,13 +24,16 @@ namespace RalveZaPlugins.Tests
             {
                 ProductName = "RalveZaPluginsTests",
                 AgentDataDirectory = DataFolder,
-                PluginWildcards = new[] { "Torritix.Client.Framework.Plugin.*.dll" },
+                PluginWildcards = Plugins,
             });
             using var started = new ManualResetEventSlim();
             Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
             Agent.StartThread();
             Assert.True(started.Wait(20000));
         }
+
+        public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps" }
+            .Select(name => $"Torritix.Client.Framework.Plugin.{name}.dll").ToArray();
 
         public string DataFolder { get; }
 

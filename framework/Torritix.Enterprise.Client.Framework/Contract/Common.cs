@@ -9,6 +9,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         SoftDependencyFailure,
         HardDependencyFailure,
         Disabled,
+        NotInstalled,
         Failed = HardDependencyFailure,
         Error = HardDependencyFailure,
         ResetNeeded = ResetRequested,

@@ -28,6 +28,23 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
 
     public class NotificationData
     {
+        public string Name { get; set; }
+        public int Number { get; set; }
+        public bool Enabled { get; set; }
+        public bool Displayed { get; set; }
+        public string ClickOn { get; set; }
+        public string Event { get; set; }
+        public string OpenTo { get; set; }
+        public DateTime DisplayedTime { get; set; }
+        public DateTime EventTime { get; set; }
+    }
+
+    /// <summary>
+    /// The notifications the monitor plugin sends to the other plugins.
+    /// </summary>
+    public static class MonitorEvent
+    {
+        public static readonly Guid Heartbeat = new Guid("ADCAA006-180E-4828-9429-62E71086C731");
     }
 
     public class SettingData

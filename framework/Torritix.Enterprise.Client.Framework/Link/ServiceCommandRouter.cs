@@ -113,6 +113,8 @@ namespace Torritix.Enterprise.Client.Framework.Link
             {
                 plugin.Notify(eventId, source, eventType, args);
             }
+
+            new Agent.AgentPluginStorage(_Agent).GetEventManager().Notify(eventId, source, eventType, args);
         }
 
         private static bool Fits(ParameterInfo[] parameters, object[] args)

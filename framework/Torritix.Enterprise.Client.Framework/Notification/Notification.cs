@@ -42,7 +42,34 @@ namespace Torritix.Enterprise.Client.Framework.Notification
             _EventIds = new HashSet<Guid>(eventIds ?? Enumerable.Empty<Guid>());
         }
 
+        public IEnumerable<Guid> EventIdList => _EventIds;
+
         public override bool Accepts(Guid eventId) => _EventIds.Contains(eventId);
+    }
+
+    /// <summary>
+    /// Takes every notification.
+    /// </summary>
+    public class NotifyAlways : NotifyingMode
+    {
+        public override bool Accepts(Guid eventId) => true;
+    }
+
+    /// <summary>
+    /// Takes every notification but the listed ones.
+    /// </summary>
+    public class NotifyExcluding : NotifyingMode
+    {
+        private readonly HashSet<Guid> _EventIds;
+
+        public NotifyExcluding(params Guid[] eventIds)
+        {
+            _EventIds = new HashSet<Guid>(eventIds ?? Array.Empty<Guid>());
+        }
+
+        public IEnumerable<Guid> EventIdList => _EventIds;
+
+        public override bool Accepts(Guid eventId) => !_EventIds.Contains(eventId);
     }
 }
 
