@@ -203,6 +203,7 @@ public static class ColorProfileWin32
         LBL_SCHEDULE = 0x00000200,
         HDR = 0x00000400,
         CALIBRATION = 0x00000800,
+        LUT_CLIENT = 0x00001000,
     }
 
     /// <summary>
@@ -307,6 +308,44 @@ public static class ColorProfileWin32
         EXTERNALMONITOR_CUSTOM1 = 66,
         EXTERNALMONITOR_PAPER = 67,
         EXTERNALMONITOR_NATIVE = 68,
+    }
+
+    /// <summary>
+    /// Advanced colour mode ids the display DLL lists for the application presets. The DLL's own numbers are in no
+    /// file here; these only keep the names apart, above the MODE range.
+    /// </summary>
+    [SuppressMessage("SonarLint", "S101", Justification = "This is a naming convention inherited from the original OSD DDC.")]
+    public enum DEFAULTMODE
+    {
+        ARM_DEFAULT_MODE = 100,
+        ARM_TRUE_COLOR,
+        ARM_ADOBE_RGB,
+        ARM_UHD_THX,
+        ARM_COLORVIVID,
+        ARM_OLED_VIVID,
+    }
+
+    /// <summary>
+    /// Internal panel advanced mode ids (see DEFAULTMODE).
+    /// </summary>
+    [SuppressMessage("SonarLint", "S101", Justification = "This is a naming convention inherited from the original OSD DDC.")]
+    public enum PANELMODE
+    {
+        ARM_INTERNALPANEL_DEFAULT_MODE = 120,
+        ARM_INTERNALPANEL_TEXT,
+        ARM_INTERNALPANEL_COLORACCURACY,
+        ARM_INTERNALPANEL_CINEMA,
+        ARM_INTERNALPANEL_MOVIE,
+    }
+
+    /// <summary>
+    /// The 8-bit SDR and 10-bit HDR mode ids of monitors with both (see DEFAULTMODE).
+    /// </summary>
+    [SuppressMessage("SonarLint", "S101", Justification = "This is a naming convention inherited from the original OSD DDC.")]
+    public enum DELLMODE
+    {
+        ARM_8BIT_SDR = 140,
+        ARM_10BIT_HDR,
     }
 
     /// <summary>

@@ -500,7 +500,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             var maxValue = 0;
             var modeId = 0;
 
-            if (GetVCPValue(CurrentSelectedDisplay.Id, (int)VCP.MODE, ref currentValue, ref maxValue, ref modeId) && modeId != (int)MODE.UNACTIVATED)
+            if (GetVCPValue(CurrentSelectedDisplay.Id, (int)VCP.MODE, ref currentValue, ref maxValue, ref modeId) && modeId != (int)MODE.OFF)
             {
                 var item = new ColorProfileMode { Id = modeId, Name = Enum.GetName(typeof(MODE), modeId), Selected = true };
                 if (retrieveFeatures)
@@ -711,14 +711,14 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                 foreach (var id in modes.Distinct())
                 {
                     // unactivated is mode 10 we should exclude it
-                    if (id != (int)MODE.UNACTIVATED)
+                    if (id != (int)MODE.OFF)
                     {
                         var mode = new ColorProfileMode
                         {
                             Id = id,
                             Name = Enum.GetName(typeof(MODE), id),
                             Features = new List<ColorProfileFeature>(),
-                            Selected = modeId != (int)MODE.UNACTIVATED && id == modeId
+                            Selected = modeId != (int)MODE.OFF && id == modeId
                         };
 
                         if (mode.Selected)

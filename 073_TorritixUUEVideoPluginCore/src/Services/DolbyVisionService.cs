@@ -51,7 +51,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             // count as unlicensed, so any other status, including unknown ones, is treated as
             // licensed.
             var dvLicenseStatus = (DolbyVisionWin32.DVStatus)DolbyVisionWin32.GetMonitorLicense("");
-            if ((dvLicenseStatus == DolbyVisionWin32.DVStatus.DV_LICENSE_OFF)
+            if ((dvLicenseStatus == DolbyVisionWin32.DVStatus.DV_LICENSE_NONE)
                 || (dvLicenseStatus == DolbyVisionWin32.DVStatus.DV_LICENSE_NOT_MATCH))
             {
                 _log.Warning($"Dolby Vision is not supported in this platform. Status: {dvLicenseStatus}");
