@@ -33,7 +33,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Network
     {
     }
 
-    public class TrafficType
+    /// <summary>A kind of network traffic; the priority list orders them (087 parses the names back).</summary>
+    public enum TrafficType
     {
     }
 }
