@@ -30,6 +30,9 @@ namespace UueCore.Tests
     public sealed class PowerTestPlugin : Plugin<PowerTestPlugin>, ISystemPowerConfiguration
     {
         public bool PeakShiftState;
+        public object ChargingMode = "Standard";
+        public object ThermalMode = "Optimized";
+        public FanFailureModesEnum FanFailure = FanFailureModesEnum.Normal;
 
         public PowerTestPlugin(IAgent agent) : base(agent)
         {
@@ -40,6 +43,8 @@ namespace UueCore.Tests
             new ProxySettingsHandler(new[]
             {
                 new ProxySettingsItem(new SettingsName("PeakShiftState"), value => { PeakShiftState = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => PeakShiftState, new SettingsMetadata("Peak shift", new[] { "True", "False" })),
+                new ProxySettingsItem(new SettingsName("ChargingMode"), value => { ChargingMode = value; return SettingsChangeResult.Success(); }, () => ChargingMode, new SettingsMetadata("Charging mode", null)),
+                new ProxySettingsItem(new SettingsName("ThermalMode"), value => { ThermalMode = value; return SettingsChangeResult.Success(); }, () => ThermalMode, new SettingsMetadata("Thermal mode", new[] { "Optimized", "Cool", "Quiet", "UltraPerformance" })),
                 new ProxySettingsItem(new SettingsName("BatteryType"), value => SettingsChangeResult.Success(), () => "Standard", new SettingsMetadata("Battery type", null, readOnly: true)),
             }),
         };
@@ -49,12 +54,31 @@ namespace UueCore.Tests
         public BatteryInfo GetBatteryInfo() => throw new NotSupportedException();
         public IList<BatteryInfo> GetAllBatteryInfo() => throw new NotSupportedException();
         public ErrorEnum SetBatteryCustomChargeMode(CustomChargeModeSettings customSetting) => throw new NotSupportedException();
-        public FanFailureModesEnum GetFanFailureMode() => throw new NotSupportedException();
+        public FanFailureModesEnum GetFanFailureMode() => FanFailure;
         public AdvancedCharge GetAdvancedChargeInformation() => throw new NotSupportedException();
         public ErrorEnum SetAdvancedChargeInformation(AdvancedCharge advancedCharge) => throw new NotSupportedException();
         public bool RestoreBIOSAlerts(List<string> exceptionFriendlyNames) => throw new NotSupportedException();
         public bool HideBIOSAlert(string friendlyName) => throw new NotSupportedException();
         public List<string> GetAllDisabledBIOSAlerts() => throw new NotSupportedException();
+    }
+
+    [PluginInfo("3EBFBF71-8A0D-4B8C-8C3D-4E5F60718293", "DynamicChargeTestPlugin", Version = "1.0")]
+    public sealed class DynamicChargeTestPlugin : Plugin<DynamicChargeTestPlugin>, Torritix.Enterprise.Client.Framework.Contract.DynamicCharge.IDynamicCharge
+    {
+        public bool State = true;
+
+        public DynamicChargeTestPlugin(IAgent agent) : base(agent)
+        {
+        }
+
+        // Locked by policy, as an administrator locks it.
+        protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
+        {
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("State"), value => { State = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => State, new SettingsMetadata("Dynamic charge", null) { IsLocked = true }),
+            }),
+        };
     }
 
     [PluginInfo("1C9D9D5F-6E8B-4F6A-8A1B-2C3D4E5F6071", "TouchpadTestPlugin", Version = "1.0")]
@@ -180,6 +204,40 @@ namespace UueCore.Tests
             Assert.True(settings.IsPeakShiftSupported);
             Assert.True(PowerTestPlugin.Instance.PeakShiftState);
             Assert.True(new PeakShiftSettings(repository, null, _Fixture.Log).PeakShiftEnabled);
+        }
+
+        [Fact]
+        public void BatterySettingsKeepALockedDynamicChargeOffAndWriteTheChargingModeByName()
+        {
+            var repository = new Repository(_Fixture.Log);
+            var settings = new BatterySettings(repository, new Torritix.UUE.CoreCommon.Power.Implementations.BatteryRepository(repository, _Fixture.Log), _Fixture.Log);
+
+            Assert.True(settings.IsDynamicChargeLocked);
+            settings.DynamicChargeEnabled = false;
+            Assert.True(DynamicChargeTestPlugin.Instance.State);
+            Assert.False(settings.DynamicChargeEnabled);
+
+            settings.ChargingMode = Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel.ExpressCharge;
+            Assert.Equal("ExpressCharge", PowerTestPlugin.Instance.ChargingMode);
+            Assert.Equal(Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel.ExpressCharge, settings.ChargingMode);
+            PowerTestPlugin.Instance.ChargingMode = "Turbo";
+            Assert.Equal((Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel)255, settings.ChargingMode);
+        }
+
+        [Fact]
+        public void ThermalManagementOffersTheAgentsModesAndReportsAFanFailure()
+        {
+            var repository = new Repository(_Fixture.Log);
+            var settings = new ThermalManagementSettings(repository, new Torritix.UUE.CoreCommon.Power.Implementations.ThermalManagementRepository(repository, _Fixture.Log), _Fixture.Log);
+
+            Assert.True(settings.IsUSTTSupported());
+            Assert.Contains("Quiet", settings.SupportedThermalMode);
+            settings.ThermalMode = "Cool";
+            Assert.Equal("Cool", PowerTestPlugin.Instance.ThermalMode);
+            Assert.False(settings.SyncThermalModeAndPowerSlider);
+            Assert.True(settings.IsFanFailure());
+            PowerTestPlugin.Instance.FanFailure = FanFailureModesEnum.Disabled;
+            Assert.False(settings.IsFanFailure());
         }
 
         [Fact]

@@ -75,6 +75,11 @@ namespace Torritix.Enterprise.Client.Framework.Client
                     throw new CommandRouterException(reply.ErrorType, reply.Error);
                 }
 
+                if (reply.Result is IConvertible && reply.ResultType != null && reply.Result.GetType() != reply.ResultType)
+                {
+                    return reply.ResultType.IsEnum ? Enum.ToObject(reply.ResultType, reply.Result) : Convert.ChangeType(reply.Result, reply.ResultType);
+                }
+
                 return reply.Result;
             }
         }

@@ -30,6 +30,9 @@ namespace Torritix.Enterprise.Client.Framework.Link
     {
         public object Result { get; set; }
 
+        /// <summary>The result's own type: JSON gives numbers and enums back as Int64, which the proxies cannot cast.</summary>
+        public Type ResultType { get; set; }
+
         public string ErrorType { get; set; }
 
         public string Error { get; set; }
@@ -119,6 +122,7 @@ namespace Torritix.Enterprise.Client.Framework.Link
                     try
                     {
                         reply.Result = _Router.Execute(request.ClientInfo, request.ContractName, request.MethodName, request.Args ?? Array.Empty<object>(), request.AutoActivate);
+                        reply.ResultType = reply.Result?.GetType();
                     }
                     catch (Exception ex)
                     {
