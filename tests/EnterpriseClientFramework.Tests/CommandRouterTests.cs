@@ -104,7 +104,7 @@ namespace EnterpriseClientFramework.Tests
         {
             ISettings settings = new CommandRouterClient(_Id).Create<ISettings>(Client);
 
-            Assert.Equal(1L, settings.GetValue(new SettingsName("IDiscreteGraphics.Level")));
+            Assert.Equal(1, settings.GetValue(new SettingsName("IDiscreteGraphics.Level")));
             Assert.IsType<SuccessChangeResult>(settings.SetValue(new SettingsName("IDiscreteGraphics.Level"), 2));
 
             SettingsItem item = settings.GetItem(new SettingsName("IDiscreteGraphics.Level"));
