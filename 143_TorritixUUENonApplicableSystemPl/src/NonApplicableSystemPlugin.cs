@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.UX.WPF;
-using Torritix.Client.Framework.UX.WPF.Generic;
 using Torritix.UUE.NonApplicableSystemPlugin.UI.Interfaces;
 using Torritix.UUE.NonApplicableSystemPlugin.UI.ViewModel;
 using Torritix.UUE.NonApplicableSystemPlugin.UI.Views;

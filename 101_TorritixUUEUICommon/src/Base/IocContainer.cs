@@ -19,6 +19,23 @@ namespace Torritix.UUE.UICommon.Base
 
         public static Ioc GetIoC(string pluginId) => _containers.TryGetValue(pluginId, out var ioc) ? ioc : null;
 
+        /// <summary>
+        /// The service <typeparamref name="T"/> from the first added container that registers it (a view resolves its
+        /// view model by its interface); null when none does.
+        /// </summary>
+        public static T GetService<T>() where T : class
+        {
+            foreach (var ioc in _containers.Values)
+            {
+                if (ioc.GetService<T>() is T service)
+                {
+                    return service;
+                }
+            }
+
+            return null;
+        }
+
         public static void AddTitanNotificationDependencies(Ioc ioc) => _titanNotificationDependencies ??= ioc;
 
         public static Ioc GetTitanNotificationDependencies() => _titanNotificationDependencies;

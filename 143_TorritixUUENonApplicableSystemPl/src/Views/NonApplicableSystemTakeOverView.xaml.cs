@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Torritix.UUE.NonApplicableSystemPlugin.UI.Interfaces;
+using Torritix.UUE.UICommon.Base;
 
 namespace Torritix.UUE.NonApplicableSystemPlugin.UI.Views
 {
@@ -9,12 +11,12 @@ namespace Torritix.UUE.NonApplicableSystemPlugin.UI.Views
     public partial class NonApplicableSystemTakeOverView : UserControl
     {
         /// <summary>
-        /// The markup declares no content of its own, so the UI comes entirely from styling or
-        /// templates applied to this type.
+        /// The markup binds the Close and Uninstall buttons to the view model the plugin registered.
         /// </summary>
         public NonApplicableSystemTakeOverView()
         {
             InitializeComponent();
+            DataContext = IocContainer.GetService<INonApplicableSystemTakeOverViewModel>();
         }
     }
 }
