@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Torritix.UUE.HeadlessModePlugin.UI.Interfaces;
+using Torritix.UUE.UICommon.Base;
 
 namespace Torritix.UUE.HeadlessModePlugin.UI.Views
 {
@@ -14,8 +16,9 @@ namespace Torritix.UUE.HeadlessModePlugin.UI.Views
         /// </summary>
         public HeadlessModeTakeOverView()
         {
-            // Loads the XAML, which defines no content of its own.
+            // Loads the XAML: its Close button binds to the view model the plugin registered.
             InitializeComponent();
+            DataContext = IocContainer.GetService<IHeadlessModeTakeOverViewModel>();
         }
         #endregion Constructor
     }
