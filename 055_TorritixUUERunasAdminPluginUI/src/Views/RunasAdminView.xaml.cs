@@ -4,6 +4,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Torritix.UUE.RunasAdminPlugin.UI.Interfaces;
+using Torritix.UUE.UICommon.Base;
 
 /// <summary>
 /// Interaction logic for RunasAdminView.xaml
@@ -14,6 +16,7 @@ public partial class RunasAdminView : UserControl
     public RunasAdminView()
     {
         InitializeComponent();
+        DataContext = IocContainer.GetService<IRunasAdminViewModel>();
 
         // Set the focus on parent window, when windows loads,
         // So that we clear the focus from last view when applicaiton is loaded.
@@ -25,4 +28,6 @@ public partial class RunasAdminView : UserControl
             Keyboard.ClearFocus();
         };
     }
+
+    private void CloseButton_Click(object sender, RoutedEventArgs e) => (DataContext as IRunasAdminViewModel)?.Close();
 }
