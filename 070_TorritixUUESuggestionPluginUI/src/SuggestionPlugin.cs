@@ -77,10 +77,9 @@ namespace Torritix.UUE.SuggestionPlugin.UI
             }
 
             _log.Info($"Found Suggestion Plugin");
-            // The helper is resolved from the shared Ioc.Default, not from this plugin's private
-            // container. If it is null, no Ready subscription is made and no suggestions are ever
-            // added.
-            _subAgentStatusCheckSvc = Ioc.Default.GetService<SubAgentStatusCheckHelper>();
+            // The helper is resolved from this plugin's container. If it is null, no Ready
+            // subscription is made and no suggestions are ever added.
+            _subAgentStatusCheckSvc = _ioc.GetService<SubAgentStatusCheckHelper>();
             if (_subAgentStatusCheckSvc != null)
             {
                 // Removing before adding keeps a single subscription when PluginsLoaded fires more
@@ -99,7 +98,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
         }
 
         /// <summary>
-        /// Returns true if any reported battery has a board type other than NotAvailable, and false
+        /// Returns true if any reported battery has a known type (not UnknownTypeBattery), and false
         /// for an empty list. Returns null when the repository or its list is null, or when the
         /// lookup throws.
         /// </summary>
@@ -108,7 +107,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
             var batteryResource = _ioc.GetService<IBatteryRepository>();
             try
             {
-                return batteryResource?.GetAllBatteryInfo()?.Any(b => b.Type != BatteryBoards.NotAvailable);
+                return batteryResource?.GetAllBatteryInfo()?.Any(b => b.Type != BatteryTypeModel.UnknownTypeBattery);
             }
             catch (Exception ex)
             {
@@ -131,6 +130,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
                 .AddSingleton<IRepository, Repository>()
                 .AddSingleton<IBatteryRepository, BatteryRepository>()
                 .AddSingleton<IMonitorRepository, MonitorRepository>()
+                .AddSingleton<SubAgentStatusCheckHelper>()
                 .BuildServiceProvider());
             // Registers this container under PluginId so shared UI code can resolve the
             // repositories registered above.
@@ -146,18 +146,9 @@ namespace Torritix.UUE.SuggestionPlugin.UI
             // observed by anyone.
             Task.Run(async () =>
             {
-                // Tiles are tried in a fixed order: purchase, battery, display, thermal. Each one
-                // is only attempted while fewer than MaxSuggestionCount (3) have been counted.
-                // Counting stops at 3, so with all four eligible, thermal is the one left out.
+                // Tiles are tried in a fixed order: battery, display, thermal. Each one is only
+                // attempted while fewer than MaxSuggestionCount (3) have been added.
                 int suggestionAdded = 0;
-                var purchasePluginAvailable = pluginFinder.IsPurchaseAppPluginAvailable();
-
-                // add purchase suggestion
-                if ((suggestionAdded < MaxSuggestionCount) && purchasePluginAvailable)
-                {
-                    suggestionAdded++;
-                    _log.Info($"PurchasedApp Suggestion has been added. SuggestionAdded: {suggestionAdded}");
-                }
 
                 // add power battery suggestion
                 bool powerAvailable = await pluginFinder.IsPowerPluginAvailableAsync();

@@ -34,7 +34,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
     {
     }
 
-    public class UiEventData
+    public partial class UiEventData
     {
     }
 }
