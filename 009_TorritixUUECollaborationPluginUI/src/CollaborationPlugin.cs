@@ -284,16 +284,16 @@ namespace Torritix.UUE.CollaborationPlugin.UI
                 var ret = monitor?.PushUiEventData(new UiEventData()
                 {
                     ClickOn =clickOn,
-                    Event = UiEventAction.OnClick,
+                    Event = UiEventAction.Click,
                     Count = 1,
                     FirstTime = now,
                     LastTime = now
                 });
-                _log.Info($"SendUiEvent [{UiEventAction.OnClick} {clickOn}]: {ret}");
+                _log.Info($"SendUiEvent [{UiEventAction.Click} {clickOn}]: {ret}");
             }
             catch (Exception ex)
             {
-                _log.Error(ex, $"SendUiEvent [{UiEventAction.OnClick} {clickOn}]: failed");
+                _log.Error(ex, $"SendUiEvent [{UiEventAction.Click} {clickOn}]: failed");
             }
         }
     }

@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using Torritix.Obviria.Common.Annotations;
-using Torritix.Obviria.GuardClauses;
 using Torritix.Client.Framework.Common;
-using Torritix.Client.Framework.Configuration;
 using Torritix.Client.Framework.UX.WPF;
 using Torritix.UUE.CollaborationPlugin.Core.Interfaces;
 using Torritix.UUE.CoreCommon.Collaboration.Models;

@@ -49,7 +49,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         /// Replaced wholesale by the service's dictionary on construction and on every VoIP
         /// refresh, so the banner getters read whatever map the service last handed out.
         /// </summary>
-        private Dictionary<VoipAppProvider, VoipAppState> _voipAppsState = new Dictionary<VoipAppProvider, VoipAppState>();
+        private IReadOnlyDictionary<VoipAppProvider, VoipAppState> _voipAppsState = new Dictionary<VoipAppProvider, VoipAppState>();
         private Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad.State _deviceState;
         private bool _hWMuteNotificationAvailable;
         private bool _isSupportBiDirectionSwipe;
@@ -178,7 +178,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
             }
         }
 
-        public Dictionary<VoipAppProvider, VoipAppState> VoipAppsState => _voipAppsState;
+        public IReadOnlyDictionary<VoipAppProvider, VoipAppState> VoipAppsState => _voipAppsState;
 
         public Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad.State DeviceState => _deviceState;
         public bool HWMuteNotificationAvailable => _hWMuteNotificationAvailable;
@@ -187,41 +187,41 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         /// <summary>
         /// Banner getters index the dictionary directly, so a map without a Zoom or Teams key
         /// throws KeyNotFoundException when the binding evaluates. A banner shows only while its
-        /// stored status is Enabled and the app state matches.
+        /// stored status is Active and the app state matches.
         /// </summary>
         public bool IsZoomOutOfDateVisible => 
-            GetStickyBannerStatus(StickyBannerId.ZoomOutOfDate) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationZoomOutOfDate) == StickyBannerStatus.Active &&
             VoipAppsState[VoipAppProvider.Zoom] == VoipAppState.PairedOutDated;
 
         /// <summary>
         /// The Teams pairing banner covers two states: Pairing and Logout.
         /// </summary>
         public bool IsTeamsParingVisible => 
-            GetStickyBannerStatus(StickyBannerId.TeamsPairing) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationTeamsPairing) == StickyBannerStatus.Active &&
             (VoipAppsState[VoipAppProvider.Teams] == VoipAppState.Pairing || VoipAppsState[VoipAppProvider.Teams] == VoipAppState.Logout);
 
         public bool IsTeamsPairedBlockVisible => 
-            GetStickyBannerStatus(StickyBannerId.TeamsPairedBlock) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationTeamsPairBlock) == StickyBannerStatus.Active &&
             VoipAppsState[VoipAppProvider.Teams] == VoipAppState.PairedBlock;
 
         public bool IsTeamsDisconnectVisible => 
-            GetStickyBannerStatus(StickyBannerId.TeamsDisconnect) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationTeamsDisconnect) == StickyBannerStatus.Active &&
             VoipAppsState[VoipAppProvider.Teams] == VoipAppState.Paired;
 
         /// <summary>
         /// Shown only when both Zoom and Teams report Normal.
         /// </summary>
         public bool IsZoomAndTeamsNotOnSystemVisible => 
-            GetStickyBannerStatus(StickyBannerId.ZoomAndTeamsNotOnSystem) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationMissingOrIncompatibleZoomClient) == StickyBannerStatus.Active &&
             VoipAppsState[VoipAppProvider.Zoom] == VoipAppState.Normal &&
             VoipAppsState[VoipAppProvider.Teams] == VoipAppState.Normal;
 
         public bool IsDeviceSwipeOffVisible => 
-            GetStickyBannerStatus(StickyBannerId.DeviceSwipeOff) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationTemporaryOff) == StickyBannerStatus.Active &&
             DeviceState == Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad.State.OFF;
 
         public bool IsDeviceTabletModeVisible => 
-            GetStickyBannerStatus(StickyBannerId.DeviceTabletMode) == StickyBannerStatus.Enabled &&
+            GetStickyBannerStatus(StickyBannerId.CollaborationTabletMode) == StickyBannerStatus.Active &&
             DeviceState == Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad.State.Tablet;
 
         /// <summary>
@@ -295,24 +295,24 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         }
 
         /// <summary>
-        /// Seeds each VoIP banner as Enabled the first time it is seen. A banner the user already
-        /// closed stays Disabled, because only NotSet is overwritten. When the repository reports
-        /// sticky banners off, the status reads as NotSet, so this still writes Enabled.
+        /// Seeds each VoIP banner as Active while it reads Inactive. A banner the user already
+        /// closed stays Disabled, because only Inactive is overwritten. When the repository reports
+        /// sticky banners off, the status reads as Inactive, so this still writes Active.
         /// </summary>
         private void InitializeVoipBannersStatus()
         {
             new List<StickyBannerId>() {
-                StickyBannerId.ZoomAndTeamsNotOnSystem,
-                StickyBannerId.ZoomOutOfDate,
-                StickyBannerId.TeamsDisconnect,
-                StickyBannerId.TeamsPairing,
-                StickyBannerId.TeamsPairedBlock
+                StickyBannerId.CollaborationMissingOrIncompatibleZoomClient,
+                StickyBannerId.CollaborationZoomOutOfDate,
+                StickyBannerId.CollaborationTeamsDisconnect,
+                StickyBannerId.CollaborationTeamsPairing,
+                StickyBannerId.CollaborationTeamsPairBlock
             }.ForEach(x =>
             {
                 var status = GetStickyBannerStatus(x);
-                if (status == StickyBannerStatus.NotSet)
+                if (status == StickyBannerStatus.Inactive)
                 {
-                    _stickyBannerRepository.SetStatus(x, StickyBannerStatus.Enabled);
+                    _stickyBannerRepository.SetStatus(x, StickyBannerStatus.Active);
                 }
             });
         }
@@ -334,14 +334,14 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         private void InitializeDeviceBannersStatus()
         {
             new List<StickyBannerId>() {
-                StickyBannerId.DeviceSwipeOff,
-                StickyBannerId.DeviceTabletMode
+                StickyBannerId.CollaborationTemporaryOff,
+                StickyBannerId.CollaborationTabletMode
             }.ForEach(x =>
             {
                 var status = GetStickyBannerStatus(x);
-                if (status == StickyBannerStatus.NotSet)
+                if (status == StickyBannerStatus.Inactive)
                 {
-                    _stickyBannerRepository.SetStatus(x, StickyBannerStatus.Enabled);
+                    _stickyBannerRepository.SetStatus(x, StickyBannerStatus.Active);
                 }
             });
         }
@@ -451,7 +451,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         }
 
         /// <summary>
-        /// When sticky banners are switched off in the repository, every banner reads as NotSet and
+        /// When sticky banners are switched off in the repository, every banner reads as Inactive and
         /// is therefore hidden. The stored statuses are left untouched.
         /// </summary>
         private StickyBannerStatus GetStickyBannerStatus(StickyBannerId id)
@@ -462,12 +462,12 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
             }
             else
             {
-                return StickyBannerStatus.NotSet;
+                return StickyBannerStatus.Inactive;
             }
         }
 
         /// <summary>
-        /// Closing a banner writes Disabled. The seeding methods only overwrite NotSet, so a closed
+        /// Closing a banner writes Disabled. The seeding methods only overwrite Inactive, so a closed
         /// banner stays hidden across later runs as long as the repository keeps the status.
         /// </summary>
         public void DisableStickyBanner(StickyBannerId id)
@@ -482,7 +482,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
             // handlers below.
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.ZoomOutOfDate);
+                DisableStickyBanner(StickyBannerId.CollaborationZoomOutOfDate);
                 OnPropertyChanged("IsZoomOutOfDateVisible");
             });
         }
@@ -490,7 +490,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.ZoomAndTeamsNotOnSystem);
+                DisableStickyBanner(StickyBannerId.CollaborationMissingOrIncompatibleZoomClient);
                 OnPropertyChanged("IsZoomAndTeamsNotOnSystemVisible");
             });
         }
@@ -498,7 +498,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.TeamsPairing);
+                DisableStickyBanner(StickyBannerId.CollaborationTeamsPairing);
                 OnPropertyChanged("IsTeamsParingVisible");
             });
         }
@@ -506,7 +506,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.TeamsPairedBlock);
+                DisableStickyBanner(StickyBannerId.CollaborationTeamsPairBlock);
                 OnPropertyChanged("IsTeamsPairedBlockVisible");
             });
         }
@@ -514,7 +514,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.TeamsDisconnect);
+                DisableStickyBanner(StickyBannerId.CollaborationTeamsDisconnect);
                 OnPropertyChanged("IsTeamsDisconnectVisible");
             });
         }
@@ -522,7 +522,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.DeviceSwipeOff);
+                DisableStickyBanner(StickyBannerId.CollaborationTemporaryOff);
                 OnPropertyChanged("IsDeviceSwipeOffVisible");
             });
         }
@@ -530,7 +530,7 @@ namespace Torritix.UUE.CollaborationPlugin.UI.ViewModel
         {
             Task.Run(() =>
             {
-                DisableStickyBanner(StickyBannerId.DeviceTabletMode);
+                DisableStickyBanner(StickyBannerId.CollaborationTabletMode);
                 OnPropertyChanged("IsDeviceTabletModeVisible");
             });
         }

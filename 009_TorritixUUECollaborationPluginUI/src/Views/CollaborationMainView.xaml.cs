@@ -2,14 +2,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using Torritix.UUE.UICommon.Utilities;
-using Torritix.UUE.CollaborationPlugin.UI.Helpers.Monitoring;
 using Torritix.UUE.CollaborationPlugin.UI.Languages;
 using System.Diagnostics.CodeAnalysis;
 using Torritix.Client.Framework.UX.WPF.Controls;
 using Torritix.UUE.CollaborationPlugin.UI.ViewModel;
 using Microsoft.Extensions.DependencyInjection;
-using CommonResource = Torritix.UUE.CoreCommon.Languages.Resources;
 
 
 namespace Torritix.UUE.CollaborationPlugin.UI.Views

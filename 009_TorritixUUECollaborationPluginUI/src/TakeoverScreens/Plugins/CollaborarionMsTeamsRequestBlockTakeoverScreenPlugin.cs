@@ -1,11 +1,6 @@
-using Torritix.Obviria.Annotations;
-using Torritix.Obviria.Common.Annotations;
-using Torritix.Obviria.Common.Generic;
-using Torritix.Obviria.GuardClauses;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.UX.WPF;
-using Torritix.UUE.CollaborationPlugin.Core.Plugins.TakeoverScreens.Interfaces;
 using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Views;
 using BELVEDOR.ThickClient.Interfaces;
 using System.Diagnostics.CodeAnalysis;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Torritix.Client.Framework.UX.WPF;
-using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Configurations;
 using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Interfaces;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Torritix.Client.Framework.UX.WPF;
-using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Configurations;
 using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Interfaces;
 
 namespace Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.ViewModels

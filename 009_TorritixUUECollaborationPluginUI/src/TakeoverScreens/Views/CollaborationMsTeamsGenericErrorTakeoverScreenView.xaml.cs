@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
+using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Interfaces;
 
 namespace Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Views
 {
@@ -16,6 +17,12 @@ namespace Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Views
         public CollaborationMsTeamsGenericErrorTakeoverScreenView()
         {
             InitializeComponent();
+            var viewModel = CollaborationPlugin.Ioc.GetService<ICollaborationMsTeamsGenericErrorTakeoverScreenViewModel>();
+            DataContext = viewModel;
+            if (viewModel is not null)
+            {
+                OkButton.Click += viewModel.Button_Click;
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Interfaces;
 using System.Windows.Controls;
 
 namespace Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Views
@@ -15,6 +16,12 @@ namespace Torritix.UUE.CollaborationPlugin.UI.TakeoverScreens.Views
         public CollaborationMsTeamsRequestBlockTakeoverScreenView()
         {
             InitializeComponent();
+            var viewModel = CollaborationPlugin.Ioc.GetService<ICollaborationMsTeamsRequestBlockTakeoverScreenViewModel>();
+            DataContext = viewModel;
+            if (viewModel is not null)
+            {
+                OkButton.Click += viewModel.Button_Click;
+            }
         }
     }
 }
