@@ -51,7 +51,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
     {
     }
 
-    public class UiEventData
+    public partial class UiEventData
     {
     }
 }
