@@ -230,7 +230,7 @@ namespace Torritix.TechHub.DataManager
                     sqlCommand += $" where {conditionParameters.FormatParametersAndValues(conjunctionParameter)}";
                 }
 
-                return await GetDataSetAsync(sqlCommand, cancellationToken);
+                return await GetDataSetAsync(sqlCommand, conditionParameters, conjunctionParameter, cancellationToken);
             }
             catch (Exception ex)
             {
@@ -263,7 +263,7 @@ namespace Torritix.TechHub.DataManager
                     sqlCommand += $" where {conditionParameters.FormatParametersAndValues(conjunctionParameter)}";
                 }
 
-                return await GetDataSetAsync(sqlCommand, cancellationToken);
+                return await GetDataSetAsync(sqlCommand, conditionParameters, conjunctionParameter, cancellationToken);
             }
             catch (Exception ex)
             {
@@ -274,10 +274,11 @@ namespace Torritix.TechHub.DataManager
             }
         }
 
-        private async Task<System.Data.DataSet> GetDataSetAsync(string sqlCommand, CancellationToken ct)
+        private async Task<System.Data.DataSet> GetDataSetAsync(string sqlCommand, IEnumerable<(IDbDataParameter, string)> conditionParameters, string conjunctionParameter, CancellationToken ct)
         {
             using var connection = await GetConnectionAsync(ct);
             using var command = (SQLiteCommand)CreateCommand(connection, sqlCommand);
+            command.AddParameterValues(conditionParameters, conjunctionParameter);
 
             var dataSet = new DataSet();
             using var dataAdapter = new SQLiteDataAdapter(command);
@@ -376,6 +377,7 @@ namespace Torritix.TechHub.DataManager
 
             var connection = await GetConnectionAsync(cancellationToken);
             var command = (SQLiteCommand)CreateCommand(connection, sqlCommand);
+            command.AddParameterValues(conditionParameters, conjunctionParameter);
 
             var dbReader = new DataReader(connection, command);
             return await dbReader.ExecuteReaderAsync(cancellationToken);
@@ -454,6 +456,7 @@ namespace Torritix.TechHub.DataManager
                 commandString = $"update \"{TableName}\" set {updateValues} where {id.ParameterName} = @idValue";
                 using var command = (SQLiteCommand)CreateCommand(connection, commandString);
                 command.Parameters.AddWithValue("@idValue", id.Value?.ToString() ?? string.Empty);
+                command.AddParameterValues(updateParameters, ",");
                 return await command.ExecuteNonQueryAsync(cancellationToken);
             }
             catch (Exception ex)
@@ -480,6 +483,8 @@ namespace Torritix.TechHub.DataManager
                 using SQLiteConnection connection = await GetConnectionAsync(cancellationToken).ConfigureAwait(false);
                 commandText = $"update \"{TableName}\" set {updateValues} where {indexValues}";
                 using var command = (SQLiteCommand)CreateCommand(connection, commandText);
+                command.AddParameterValues(indexParameters, "AND");
+                command.AddParameterValues(updateParameters, ",");
                 return await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex) 
@@ -560,6 +565,7 @@ namespace Torritix.TechHub.DataManager
                 {
                     command.Parameters.AddWithValue("@idValue", idValue);
                 }
+                command.AddParameterValues(conditionParameters, conjunctiveOperator);
                 return await command.ExecuteNonQueryAsync(cancellationToken);
             }
             catch (Exception ex)

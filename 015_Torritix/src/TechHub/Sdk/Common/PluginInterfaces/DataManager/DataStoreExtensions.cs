@@ -27,7 +27,7 @@ public static class DataStoreExtensions
         }
     }
 
-    /// <summary><c>name op value</c> for each condition, joined by the conjunction.</summary>
+    /// <summary><c>name op @placeholder</c> for each condition, joined by the conjunction; <see cref="AddParameterValues"/> gives the values.</summary>
     public static string FormatParametersAndValues(this IEnumerable<(IDbDataParameter Param, string Op)> conditions, string conjunction)
     {
         var list = conditions.ToList();
@@ -38,38 +38,44 @@ public static class DataStoreExtensions
             op.ValidateLogicalOperator();
         }
 
-        return string.Join($" {conjunction.Trim()} ", list.Select(c => $"\"{c.Param.ParameterName.Canonicalize()}\" {c.Op.Trim()} {ToLiteral(c.Param)}"));
+        return string.Join($" {conjunction.Trim()} ", list.Select((c, i) => $"\"{c.Param.ParameterName.Canonicalize()}\" {c.Op.Trim()} {Placeholder(conjunction, i)}"));
     }
 
-    /// <summary><c>name = value</c> for each parameter, joined by the conjunction (",", "AND", "OR").</summary>
+    /// <summary><c>name = @placeholder</c> for each parameter, joined by the conjunction (",", "AND", "OR").</summary>
     public static string FormatParametersAndValues(this IEnumerable<IDbDataParameter> parameters, string conjunction)
         => parameters.Select(p => (p, "=")).FormatParametersAndValues(conjunction);
+
+    /// <summary>Adds the values of the conditions that <see cref="FormatParametersAndValues(IEnumerable{ValueTuple{IDbDataParameter, string}}, string)"/> wrote as placeholders.</summary>
+    public static void AddParameterValues(this IDbCommand command, IEnumerable<(IDbDataParameter Param, string Op)> conditions, string conjunction)
+    {
+        conjunction = string.IsNullOrWhiteSpace(conjunction) ? "AND" : conjunction;
+        foreach (var (c, i) in (conditions ?? []).Select((c, i) => (c, i)))
+        {
+            var p = command.CreateParameter();
+            p.ParameterName = Placeholder(conjunction, i);
+            p.Value = ToDbValue(c.Param.Value);
+            command.Parameters.Add(p);
+        }
+    }
+
+    public static void AddParameterValues(this IDbCommand command, IEnumerable<IDbDataParameter> parameters, string conjunction)
+        => command.AddParameterValues(parameters?.Select(p => (p, "=")), conjunction);
 
     public static string FormatJoinParameters(this string table, string other, IEnumerable<(IDbDataParameter Left, IDbDataParameter Right)> joinParameters)
         => string.Join(" AND ", joinParameters.Select(j =>
             $"\"{table}\".\"{j.Left.ParameterName.Canonicalize()}\" = \"{other}\".\"{j.Right.ParameterName.Canonicalize()}\""));
 
-    /// <summary>A parameter's value as an SQL literal: numbers as they are, text quoted with its quotes doubled.</summary>
-    private static string ToLiteral(IDbDataParameter p)
+    /// <summary>Set values (",") and conditions take placeholders of their own, so one command can hold both.</summary>
+    private static string Placeholder(string conjunction, int index) => (conjunction.Trim() == "," ? "@set" : "@where") + index;
+
+    /// <summary>A value as the data store keeps it: times in its text format, enums as numbers.</summary>
+    private static object ToDbValue(object value) => value switch
     {
-        var value = p.Value;
-        if (value is null || value == DBNull.Value)
-        {
-            return "NULL";
-        }
-
-        return value switch
-        {
-            bool b => b ? "1" : "0",
-            sbyte or byte or short or ushort or int or uint or long or ulong or float or double or decimal
-                when p.DbType is not (DbType.String or DbType.AnsiString) => Convert.ToString(value, CultureInfo.InvariantCulture),
-            DateTimeOffset d => Quote(d.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)),
-            Enum e => Convert.ToInt64(e).ToString(CultureInfo.InvariantCulture),
-            _ => Quote(Convert.ToString(value, CultureInfo.InvariantCulture))
-        };
-
-        static string Quote(string s) => "'" + s.Replace("'", "''") + "'";
-    }
+        null => DBNull.Value,
+        DateTimeOffset d => d.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
+        Enum e => Convert.ToInt64(e),
+        _ => value
+    };
 
     /// <summary>Parses a stored or given time; a time without offset is taken as UTC.</summary>
     public static DateTimeOffset ParseToUtcTime(this string value)
