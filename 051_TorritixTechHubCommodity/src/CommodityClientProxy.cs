@@ -6,7 +6,6 @@ using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Commodity;
 using Torritix.TechHub.Common.Utilities.Helpers;
-using Torritix.TechHub.Commodity.ClientRequestHandler.Interfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
@@ -239,7 +238,7 @@ internal class CommodityClientProxy<T> : DispatchProxy,
     await this.RequestHandler.IsOperationSupportedAsync(this.ClientAppId,
       this.CommodityInterfaceId,
       this.ItemId,
-      CommodityOperation.Property,
+      CommodityOperation.GetProperty,
       name,
       this.CancellationToken);
 
@@ -247,7 +246,7 @@ internal class CommodityClientProxy<T> : DispatchProxy,
     await this.RequestHandler.IsOperationSupportedAsync(this.ClientAppId,
       this.CommodityInterfaceId,
       this.ItemId,
-      CommodityOperation.Event,
+      CommodityOperation.AddEvent,
       @event,
       this.CancellationToken);
 

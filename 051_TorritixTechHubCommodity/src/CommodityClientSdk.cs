@@ -5,7 +5,6 @@ using System.Threading;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Commodity.ClientRequestHandler.Interfaces;
 using Torritix.TechHub.Sdk.BaseClientSdk;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities;

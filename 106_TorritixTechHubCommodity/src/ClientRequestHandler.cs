@@ -7,17 +7,17 @@ using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.PluginInformation;
+using DtpPlugins = Torritix.TechHub.Common.PluginInformation;
 using Torritix.TechHub.Common.PluginInterfaces.Commodity;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
-using Torritix.TechHub.Instrumentation.Interfaces;
 
 namespace Torritix.TechHub.Commodity;
 
@@ -83,18 +83,18 @@ public class ClientRequestHandler : BaseClientRequestHandler<IDataManager>, ICli
 
             // Checked here in case the base finished before the handler above was attached.
             var state=await base.GetCurrentInitializationStateAsync();
-            if (state == InitializationState.InitializationFinished)
+            if (state == InitializationState.Initialized)
             {
-                OnBaseInitialized(InitializationState.InitializationFinished);
+                OnBaseInitialized(InitializationState.Initialized);
             }
         }, _tokenSource.Token);
     }
 
     private void OnBaseInitialized(InitializationState state)
     {
-        // Any state other than InitializationFinished clears the flag, so a later base
+        // Any state other than Initialized clears the flag, so a later base
         // notification can withdraw readiness for future checks.
-        _baseInitialized = (state == InitializationState.InitializationFinished);
+        _baseInitialized = (state == InitializationState.Initialized);
         if (_notificationSupport.InitializationConditionsMet())
         {
             _notificationSupport.SignalInitialization();

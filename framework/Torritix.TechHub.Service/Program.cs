@@ -20,6 +20,7 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.*.DataManager.dll",
             "Torritix.TechHub.*.ClientRequestHandler.dll",
             "Torritix.TechHub.Instrumentation.CollectionManager.dll",
+            "Torritix.TechHub.Commodity.Manager.dll",
             "Torritix.TechHub.Plugins.*.dll"
         ];
 

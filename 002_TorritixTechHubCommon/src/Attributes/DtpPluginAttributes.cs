@@ -10,7 +10,11 @@ public class DtpPluginAttribute : PluginAttribute
 {
     public DtpPluginAttribute(string id, string name = null, string description = null)
         : base(id, name)
-        => Description = description;
+    {
+        Description = description;
+        // The DTP plugins report the platform's version (a plugin may name its own).
+        Version = "3.1.3.8174";
+    }
 }
 
 /// <summary>

@@ -3,17 +3,18 @@ using Torritix.TechHub.Sdk.Common.Identifiers;
 
 namespace Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
 
-/// <summary>What a data manager supports beside its own data.</summary>
+/// <summary>What a data manager supports beside its own data. The data managers that serve client apps (Data, TableCleanup,
+/// CollectionRequestSupport) register them: they add the known apps and their request handlers register clients.</summary>
 [Flags]
 public enum SupportFlags
 {
     None = 0,
     Streaming = 1,
     Registration = 2,
-    Data = 4,
+    Data = 4 | Registration,
     File = 8,
-    TableCleanup = 16,
-    CollectionRequestSupport = 32,
+    TableCleanup = 16 | Registration,
+    CollectionRequestSupport = 32 | Registration,
     StreamingSupport = Streaming,
     Datatype = 64
 }
