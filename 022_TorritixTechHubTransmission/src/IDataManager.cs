@@ -1,3 +1,4 @@
+using Torritix.Client.Framework.Common;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.PluginInterfaces.Transmission;
 using Torritix.TechHub.Sdk.Common.Identifiers;
@@ -8,7 +9,7 @@ using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager.FileData;
 namespace Torritix.TechHub.Transmission;
 
 /// <summary>The transmission data manager: the persisted queue, the subscribers and the notification states.</summary>
-public interface IDataManager : IRegistrationSupport, IStreamingSupport, IInitializationNotificationSupport
+public interface IDataManager : IAgentPlugin, IRegistrationSupport, IStreamingSupport, IInitializationNotificationSupport
 {
     Task PersistQueueItemAsync(DateTimeOffset actionTime, TransmissionDataUnit dataUnit, CancellationToken cancellationToken);
 

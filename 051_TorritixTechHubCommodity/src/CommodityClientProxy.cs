@@ -354,14 +354,14 @@ internal class CommodityClientProxy<T> : DispatchProxy,
     {
         throw new NotSupportedException($"{this.InterfaceName}.{member.Name} must be added a single valid delegate");
     }
-      // The stored callback passes null as sender and converts the event args to the member's
-      // interface type before calling the user's delegate.
+      // The stored callback passes null as sender and converts the event args to the handler's
+      // event args type before calling the user's delegate.
       var eventHandler = args[0] as Delegate;
       var observer = new CommodityObserver((ICommodity)this,
         member.Name,
         (sender, args) =>
         {
-        eventHandler.SafeInvoke<object>(null, Convert.ChangeType(args, member.InterfaceType));
+        eventHandler.SafeInvoke<object>(null, Convert.ChangeType(args, member.ParameterOrReturnType.GenericTypeArguments[0]));
         });
 
       // The service call comes first and the lock is taken only to record the returned id, so the

@@ -1,6 +1,8 @@
 using Torritix.Client.Framework.Agent;
+using Torritix.TechHub.Commodity;
 using Torritix.TechHub.Commodity.Test;
 using Torritix.TechHub.Common.PluginInterfaces.Commodity;
+using Torritix.TechHub.Sdk.Common;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
 
@@ -48,6 +50,49 @@ public class CommodityTests
             await audio.SetPropertyAsync(id, item, nameof(IAudioCommodity.Muted), false, ct);
             Assert.Equal(false, await audio.GetPropertyAsync(id, item, nameof(IAudioCommodity.Muted), ct));
             await audio.UnsubscribeAsync(id, item, subscription, ct);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
+    public async Task ClientSdkListsAudioCommodityGetsAndSetsVolumeAndMutedAndReceivesVolumeChanged()
+    {
+        // The commodity data manager checks its sub-agent registration key (HKLM) before it is ready: Windows only.
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+
+        using var started = new ManualResetEventSlim();
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll"],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var ct = CancellationToken.None;
+#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
+            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
+#pragma warning restore CS0618
+            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
+
+            var audio = Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
+            var changed = new TaskCompletionSource<int>();
+            audio.VolumeChanged += (_, e) => changed.TrySetResult(e.Volume);
+            audio.Volume = 7;
+            Assert.Equal(7, await changed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(7, audio.Volume);
+
+            audio.Muted = true;
+            Assert.True(audio.Muted);
         }
         finally
         {
