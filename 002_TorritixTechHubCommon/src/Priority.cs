@@ -10,5 +10,13 @@ public enum Priority
     High = 20,
 
     /// <summary>Realtime priority.</summary>
-    Realtime = 30
+    Realtime = 30,
+
+    PriorityRetry = 5,
+
+    PriorityNormal = Normal,
+
+    PriorityHigh = High,
+
+    PriorityRealtime = Realtime
 }

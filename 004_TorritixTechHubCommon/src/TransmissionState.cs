@@ -9,5 +9,8 @@ namespace Torritix.TechHub.Common
         Successful              =  2,
         FailedAndIgnored        =  3,
         FailedAndEnqueued       =  4,
+        Transmitted             =  Successful,
+        Ignored                 =  FailedAndIgnored,
+        Requeued                =  FailedAndEnqueued,
     }
 }

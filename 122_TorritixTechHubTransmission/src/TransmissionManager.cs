@@ -22,15 +22,16 @@ using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Common.Utilities.Observability;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
-using Torritix.TechHub.Sdk.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Metadata;
 using Google.Protobuf;
 using Microsoft.VisualStudio.Threading;
 using BELVEDOR.Manager.Interfaces;
 using TransmissionTaskMethod = System.Func<System.Threading.Tasks.Task<Torritix.TechHub.Common.PluginInterfaces.Transmission.ITransmissionResultAction>>;
-using Torritix.TechHub.Sdk.ClientCoreExtensions;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 
 
 [assembly: PluginAssembly("{f92f513c-78cd-46ca-88a3-8dca12e24ae0}")]

@@ -8,6 +8,7 @@ using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+using Torritix.TechHub.Sdk.Common.Utilities.Observability;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
 namespace Torritix.TechHub.Transmission
@@ -188,12 +189,12 @@ namespace Torritix.TechHub.Transmission
         /// <summary>
         /// Each of the 24 characters is one hour from 0 to 23; any character other than '0' allows
         /// that hour. Example: "000000001111111111000000" gives hours 8 through 17. This reads
-        /// _defaultValues, so it requires Initialize to have run.
+        /// the registry value, else the default, so it requires Initialize to have run.
         /// </summary>
         [ConfigurationProperty(
              DefaultValue = "111111111111111111111111")]
         public int[] AllowedUploadHours
-            => (_defaultValues["AllowedUploadHours"] as string)!
+            => GetValueByName<string>(nameof(AllowedUploadHours))
                .Select((c, idx) => ((c == '0') ? 0 : 1, idx))
                .Where(x => x.Item1 == 1)
                .Select(x => x.Item2)
@@ -291,7 +292,7 @@ namespace Torritix.TechHub.Transmission
                                                       // value: the handle is dropped from the table,
                                                       // though not disposed here. With several subscribers
                                                       // only the last handler's result counts.
-                                                      if (RuntimeConfigurationChanged?.SafeInvoke<bool>(valueName) == true)
+                                                      if (RuntimeConfigurationChanged?.Invoke(valueName) == true)
                                                       {
                                                           _registryWatchHandles.Remove(valueName);
                                                       }

@@ -51,5 +51,15 @@ namespace Torritix.TechHub.Transmission
 		/// Enables transmission of all data.
 		/// </summary>
 		Enabled = 1,
+
+		/// <summary>
+		/// Privacy mode on: data is anonymized before it is transmitted.
+		/// </summary>
+		AnonymizeAtTransmission = 1,
+
+		/// <summary>
+		/// Privacy mode on (<see cref="AnonymizeAtTransmission"/>).
+		/// </summary>
+		On = AnonymizeAtTransmission,
 	}
 }

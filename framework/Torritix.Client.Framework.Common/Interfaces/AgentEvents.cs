@@ -17,6 +17,10 @@ namespace Torritix.Client.Framework.Interfaces.AgentEvents
         SessionUnlock = 8,
         Login = 10,
         Logoff = 11,
+        ConsoleConnect = Connect,
+        ConsoleDisconnect = Disconnect,
+        SessionLogoff = SessionLogout,
+        SessionRemoteControl = 9,
     }
 
     public class SessionChangeInfo

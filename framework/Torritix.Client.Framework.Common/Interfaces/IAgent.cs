@@ -40,6 +40,15 @@ namespace Torritix.Client.Framework.Interfaces
         void DynamicValueSet(string name, object value);
 
         /// <summary>
+        /// Loads, saves and deletes a value the agent keeps for its plugins across restarts.
+        /// </summary>
+        object SecureDataLoad(Type type, string key) => SecureDataFiles.Load(this, type, key);
+
+        bool SecureDataSave(object value, string key) => SecureDataFiles.Save(this, value, key);
+
+        void SecureDataDelete(string key) => SecureDataFiles.Delete(this, key);
+
+        /// <summary>
         /// The product's registry key, HKLM\SOFTWARE\&lt;company&gt;\&lt;product&gt; (Windows only).
         /// </summary>
         Microsoft.Win32.RegistryKey RegKeyAppProduct =>

@@ -1,3 +1,5 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+
 namespace Torritix.TechHub.Common.PluginInterfaces.Transmission;
 
 /// <summary>An interface a class that implements ITransmitter will be called from the Trasmission Manager.</summary>

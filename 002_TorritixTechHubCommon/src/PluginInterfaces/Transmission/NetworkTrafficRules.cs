@@ -14,5 +14,17 @@ public enum NetworkTrafficRules
     Heartbeat = 0x04, // 00000100
 
     /// <summary>Send one time ping data.</summary>
-    OnetimePing = 0x08 //00001000
+    OnetimePing = 0x08, //00001000
+
+    /// <summary>Send heartbeat data.</summary>
+    HeartBeat = Heartbeat,
+
+    /// <summary>Send telemetry data.</summary>
+    Telemetry = 0x10, // 00010000
+
+    /// <summary>The traffic allowed without telemetry consent: heartbeat and one time ping.</summary>
+    Critical = Heartbeat | OnetimePing,
+
+    /// <summary>The traffic allowed with telemetry consent: the critical traffic and telemetry.</summary>
+    NonCritical = Critical | Telemetry
 }

@@ -68,7 +68,7 @@ public class TransmissionData
         ClientInfo = clientInfo;
         Configuration = configuration;
         PayloadUnits = payloadUnits;
-        CustomPayloadMetadata = customPayloadMetadata;
+        CustomPayloadMetadata = customPayloadMetadata?.ToDictionary(p => p.Key, p => p.Value);
     }
 
     public ClientInformation ClientInfo { get; }
@@ -77,7 +77,7 @@ public class TransmissionData
 
     public IEnumerable<PayloadUnit> PayloadUnits { get; }
 
-    public IEnumerable<KeyValuePair<string, string>> CustomPayloadMetadata { get; }
+    public Dictionary<string, string> CustomPayloadMetadata { get; }
 }
 
 /// <summary>Transmission data once queued: its transmission id and when it was queued.</summary>

@@ -19,4 +19,17 @@ public sealed class Performance
             ExecutionTimeSpan = watch.Elapsed;
         }
     }
+
+    public async Task<T> MeasureExecutionAsync<T>(Func<Task<T>> action)
+    {
+        var watch = Stopwatch.StartNew();
+        try
+        {
+            return await action();
+        }
+        finally
+        {
+            ExecutionTimeSpan = watch.Elapsed;
+        }
+    }
 }

@@ -12,7 +12,7 @@ namespace Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 /// Stores values through the agent's secure storage under "namespace:key" names and keeps the set
 /// of used keys in its own secure entry, so only keys in _keys are ever read, written or deleted.
 /// </summary>
-public sealed class PersistentStore : DebugExProperty, IPersistentStore
+public sealed partial class PersistentStore : DebugExProperty, IPersistentStore
 {
     private readonly IAgent _agent;
     private readonly IDtpLog _log;

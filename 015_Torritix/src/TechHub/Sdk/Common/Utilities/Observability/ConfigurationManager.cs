@@ -13,7 +13,9 @@ public interface IConfigurationManager
 
     string[] GetValueNames(string keyName);
 
-    object? GetValue(string keyName, string valueName, object? defaultValue);
+    object? GetValue(string keyName, string valueName, object? defaultValue = null);
+
+    void SetValue(string keyName, string valueName, object value);
 
     void DeleteValue(string keyName, string valueName);
 
@@ -70,6 +72,12 @@ public class ConfigurationManager : IConfigurationManager
     {
         using var key = OpenKey(keyName, false);
         return key == null ? defaultValue : key.GetValue(valueName, defaultValue);
+    }
+
+    public void SetValue(string keyName, string valueName, object value)
+    {
+        using var key = OpenKey(keyName, true);
+        key.SetValue(valueName, value);
     }
 
     public void DeleteValue(string keyName, string valueName)
