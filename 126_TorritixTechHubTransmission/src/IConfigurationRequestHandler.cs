@@ -48,6 +48,11 @@ namespace Torritix.TechHub.Transmission
 		Disabled = 0,
 
 		/// <summary>
+		/// The mode when none is set (<see cref="Disabled"/>).
+		/// </summary>
+		Default = Disabled,
+
+		/// <summary>
 		/// Enables transmission of all data.
 		/// </summary>
 		Enabled = 1,

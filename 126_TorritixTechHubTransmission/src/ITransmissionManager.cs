@@ -24,4 +24,14 @@ public interface ITransmissionManager : IFrameworkPlugin
 	Task<IEnumerable<TransmissionStatus>> GetCurrentTransmissionStatusAsync(ClientAppId clientAppId, CancellationToken ct);
 
 	Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct);
+
+	/// <summary>
+	/// Applies the user's proxy settings to the transmissions.
+	/// </summary>
+	Task ApplyProxySettingsAsync(NetworkProxySettings proxySettings, CancellationToken ct);
+
+	/// <summary>
+	/// Drops the user's proxy settings; the transmissions use the system proxy again.
+	/// </summary>
+	Task ResetProxySettingsAsync(CancellationToken ct);
 }

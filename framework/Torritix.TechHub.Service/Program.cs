@@ -20,7 +20,10 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.*.DataManager.dll",
             "Torritix.TechHub.*.ClientRequestHandler.dll",
             "Torritix.TechHub.Instrumentation.CollectionManager.dll",
-            "Torritix.TechHub.Plugins.*.dll"
+            "Torritix.TechHub.Plugins.*.dll",
+            "Torritix.TechHub.Transmission.dll",
+            "Torritix.RENLABEX.PrivacyPlugin.dll",
+            "Torritix.RENLABEX.PlatinumClient.dll"
         ];
 
         private static void Main(string[] args)

@@ -1,11 +1,12 @@
-using Torritix.GalveVex.Common;
-using Torritix.GalveVex.Sdk.Common.Identifiers;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
-using Torritix.GalveVex.Transmission.ClientRequestHandler;
-using Torritix.GalveVex.Transmission.TransmissionManager.Interfaces;
-using Torritix.GalveVex.TransmissionDatatypes;
+using Google.Protobuf;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.TransmissionDatatypes;
 
-namespace Torritix.GalveVex.Transmission;
+namespace Torritix.TechHub.Transmission;
 
 /// <summary>
 /// FileUploadApi handles uploading files to the Transmission Service API.

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 namespace Torritix.TechHub.Transmission
 {
@@ -96,7 +97,7 @@ namespace Torritix.TechHub.Transmission
             return Convert.ToHexString(sha256.Hash).ToLowerInvariant();
         }
 
-        internal async Task FileDeleteAsync(string path, CancellationToken ct)
+        internal async Task FileDeleteAsync(string path, CancellationToken ct = default)
         {
             ct.ThrowIfCancellationRequested();
             var retryCount = 0;
