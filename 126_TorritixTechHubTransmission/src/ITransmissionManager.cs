@@ -9,7 +9,7 @@ namespace Torritix.TechHub.Transmission;
 /// The transmission manager plugin: queues the data units its clients hand over, has them transmitted
 /// and tells each client's observer how its transmissions stand.
 /// </summary>
-public interface ITransmissionManager : IFrameworkPlugin
+public interface ITransmissionManager : IAgentPlugin, IInitializationNotificationSupport
 {
 	Task<TransmissionId> TransmitDataAsync(TransmissionData data, CancellationToken ct);
 
