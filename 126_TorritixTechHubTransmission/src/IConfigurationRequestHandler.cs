@@ -48,8 +48,23 @@ namespace Torritix.TechHub.Transmission
 		Disabled = 0,
 
 		/// <summary>
+		/// The mode when none is set (<see cref="Disabled"/>).
+		/// </summary>
+		Default = Disabled,
+
+		/// <summary>
 		/// Enables transmission of all data.
 		/// </summary>
 		Enabled = 1,
+
+		/// <summary>
+		/// Privacy mode on: data is anonymized before it is transmitted.
+		/// </summary>
+		AnonymizeAtTransmission = 1,
+
+		/// <summary>
+		/// Privacy mode on (<see cref="AnonymizeAtTransmission"/>).
+		/// </summary>
+		On = AnonymizeAtTransmission,
 	}
 }
