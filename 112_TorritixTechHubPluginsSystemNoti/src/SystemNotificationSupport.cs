@@ -21,6 +21,7 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
     private const uint WM_POWERBROADCAST = 0x0218;
     private const uint WM_DEVICECHANGE = 0x0219;
     private const uint PBT_POWERSETTINGCHANGE = 0x8013;
+    private const uint PBT_APMPOWERSTATUSCHANGE = 0xA;
     private static readonly Guid GUID_ACDC_POWER_SOURCE = new("5d3e9a59-e9d5-4b00-a6bd-ff34ff516548");
 
     private readonly Dictionary<Delegate, IEventListener> _registered = [];
@@ -51,6 +52,21 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
             return Listen(() => devices.ForEach(d => core.RegisterDeviceNotification(d.ClassId)),
                           () => devices.ForEach(d => core.DeregisterDeviceNotification(d.ClassId)),
                           m => ToDeviceChangeEvent(m, devices));
+        }
+
+        if (typeof(TEvent) == typeof(PowerModeChangedEvent))
+        {
+            return Listen(core.RegisterSuspendResumeNotification, core.DeregisterSuspendResumeNotification, ToPowerModeChangedEvent);
+        }
+
+        if (typeof(TEvent) == typeof(DeviceStateChangedEvent))
+        {
+            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchPnpEntities(e => deliver((TEvent)(BaseEvent)e)));
+        }
+
+        if (typeof(TEvent) == typeof(EffectivePowerModeEvent))
+        {
+            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchEffectivePowerMode(e => deliver((TEvent)(BaseEvent)e)));
         }
 
         throw new NotSupportedException($"{typeof(TEvent).Name} is not delivered by this plugin");
@@ -95,6 +111,15 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
         => m.Message == WM_POWERBROADCAST && Enum.IsDefined(typeof(SuspendResumeNotificationEvent.SuspendResumeType), (int)m.WParam)
             ? new SuspendResumeNotificationEvent((SuspendResumeNotificationEvent.SuspendResumeType)(int)m.WParam, m.Timestamp)
             : null;
+
+    private static BaseEvent? ToPowerModeChangedEvent(Win32MessageArgument m)
+        => m.Message != WM_POWERBROADCAST ? null : (uint)m.WParam switch
+        {
+            (uint)RESUME_NOTIFICATION.PBT_APMSUSPEND => new PowerModeChangedEvent(PowerModeChangedEvent.PowerMode.Suspend, m.Timestamp),
+            (uint)RESUME_NOTIFICATION.PBT_APMRESUMEAUTOMATIC => new PowerModeChangedEvent(PowerModeChangedEvent.PowerMode.Resume, m.Timestamp),
+            PBT_APMPOWERSTATUSCHANGE => new PowerModeChangedEvent(PowerModeChangedEvent.PowerMode.StatusChange, m.Timestamp),
+            _ => null
+        };
 
     private static BaseEvent? ToDeviceChangeEvent(Win32MessageArgument m, List<(Guid ClassId, Func<string, bool> NameFilter)> devices)
     {

@@ -1,0 +1,107 @@
+using System.Management;
+using System.Runtime.InteropServices;
+using Torritix.TechHub.Plugins.SystemNotification.Events;
+
+namespace Torritix.TechHub.Plugins.SystemNotification.Providers;
+
+/// <summary>
+/// Delivers the events of a source other than the hidden window (WMI, powrprof callbacks) to one callback while it
+/// runs: the source is opened on Run and closed on Stop.
+/// </summary>
+internal sealed class SourceEventListener<TEvent>(ISystemNotificationSupport.EventReceiveCallback<TEvent> callback, Func<Action<TEvent>, IDisposable> open)
+    : IEventListener where TEvent : BaseEvent
+{
+    private IDisposable? _source;
+
+    public void Run()
+    {
+        lock (this)
+        {
+            _source ??= open(Deliver);
+        }
+    }
+
+    public Task RunAsync() => Task.Run(Run);
+
+    public void Stop()
+    {
+        lock (this)
+        {
+            _source?.Dispose();
+            _source = null;
+        }
+    }
+
+    public void SetMaximumNumberOfCachedEvent(uint maxNumber)
+    {
+    }
+
+    public void SetDelayInterval(TimeSpan delayInterval)
+    {
+    }
+
+    public void Dispose() => Stop();
+
+    private void Deliver(TEvent e)
+    {
+        try
+        {
+            callback(e);
+        }
+        catch (Exception ex)
+        {
+            Shared.Log.Error(ex, $"A {typeof(TEvent).Name} subscriber failed");
+        }
+    }
+}
+
+/// <summary>The event sources other than the hidden window.</summary>
+internal static class EventSources
+{
+    /// <summary>Watches Win32_PnPEntity instances being created, modified and deleted.</summary>
+    internal static IDisposable WatchPnpEntities(Action<DeviceStateChangedEvent> deliver)
+    {
+        var watcher = new ManagementEventWatcher(new WqlEventQuery("__InstanceOperationEvent", TimeSpan.FromSeconds(2), "TargetInstance ISA 'Win32_PnPEntity'"));
+        watcher.EventArrived += (_, e) =>
+        {
+            DeviceStateChangedEvent.DeviceState? state = e.NewEvent.ClassPath.ClassName switch
+            {
+                "__InstanceCreationEvent" => DeviceStateChangedEvent.DeviceState.Added,
+                "__InstanceModificationEvent" => DeviceStateChangedEvent.DeviceState.Changed,
+                "__InstanceDeletionEvent" => DeviceStateChangedEvent.DeviceState.Removed,
+                _ => null
+            };
+            if (state != null && e.NewEvent["TargetInstance"] is ManagementBaseObject device)
+            {
+                deliver(new DeviceStateChangedEvent(state.Value, device.Properties, DateTime.UtcNow));
+            }
+        };
+        watcher.Start();
+        return watcher;
+    }
+
+    private delegate void EffectivePowerModeCallback(EFFECTIVE_POWER_MODE mode, nint context);
+
+    [DllImport("powrprof.dll")]
+    private static extern int PowerRegisterForEffectivePowerModeNotifications(uint version, EffectivePowerModeCallback callback, nint context, out nint registrationHandle);
+
+    [DllImport("powrprof.dll")]
+    private static extern int PowerUnregisterFromEffectivePowerModeNotifications(nint registrationHandle);
+
+    /// <summary>Registers for effective power mode notifications (EFFECTIVE_POWER_MODE_V2); Windows calls back at once with the current mode.</summary>
+    internal static IDisposable WatchEffectivePowerMode(Action<EffectivePowerModeEvent> deliver)
+    {
+        EffectivePowerModeCallback onMode = (mode, _) => deliver(new EffectivePowerModeEvent(mode, DateTime.UtcNow));
+        Marshal.ThrowExceptionForHR(PowerRegisterForEffectivePowerModeNotifications(2, onMode, 0, out var handle));
+        return new Registration(() =>
+        {
+            PowerUnregisterFromEffectivePowerModeNotifications(handle);
+            GC.KeepAlive(onMode);
+        });
+    }
+
+    private sealed class Registration(Action close) : IDisposable
+    {
+        public void Dispose() => close();
+    }
+}
