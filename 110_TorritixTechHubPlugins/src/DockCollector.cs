@@ -9,14 +9,9 @@ using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Datatypes;
-using Torritix.TechHub.PluginLoader.Datatypes;
-using Torritix.TechHub.Sdk.Client.ServiceProxyExtensions;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Exceptions;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Notifications;
-using Torritix.TechHub.Sdk.Proto.RenoirCommonServices.V1;
-using DockState = Torritix.TechHub.Datatypes.DockState;
 using IAgent = Torritix.Client.Framework.Interfaces.IAgent;
 using static Torritix.TechHub.Common.Utilities.BaseClasses.BaseCollector;
 
@@ -91,8 +86,8 @@ public class DockCollector : BaseCollectorPlugin
         var items = (_dataRetriever.GetAllDockData() 
                      ?? throw new InvalidOperationException(nameof(IDockDataRetriever) 
                                                             + " must not return null"))
-            .Where(i => itemId.IsAll || i.Id == itemId)
-            .Select(i => new CollectionDatatypeItem<DockInfo>(i.Data, i.Id, i.TimeStamp)).ToList();
+            .Where(i => itemId.IsAll || i.id == itemId)
+            .Select(i => new CollectionDatatypeItem<DockInfo>(i.info, i.id, i.now)).ToList();
         
         // We did not find the specific itemId if we're only getting 1 item and items is empty.
         if (itemId.IsSpecific && !items.Any())
