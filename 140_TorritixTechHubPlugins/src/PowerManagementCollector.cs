@@ -110,7 +110,7 @@ namespace Torritix.TechHub.Plugins
 
             // Until the first AC/DC notification arrives the state is Unknown, and an empty list
             // is returned instead of a guess.
-            if (_powerStatus != PowerStatus.Unknown)
+            if (_powerStatus != PowerStatus.UnknownErrorOrStatus)
             {
                 return
                 [
@@ -155,7 +155,7 @@ namespace Torritix.TechHub.Plugins
 
         #region private vars
 
-        private PowerStatus _powerStatus = PowerStatus.Unknown;
+        private PowerStatus _powerStatus = PowerStatus.UnknownErrorOrStatus;
 
         private IEventListener _powerSourceEventListener;
 
@@ -219,13 +219,13 @@ namespace Torritix.TechHub.Plugins
         {
             var epm = @event.EffectivePowerMode switch
             {
-                EFFECTIVE_POWER_MODE.BatterySaver => EffectivePowerMode.BatterySaver,
-                EFFECTIVE_POWER_MODE.BetterBattery => EffectivePowerMode.BetterBattery,
-                EFFECTIVE_POWER_MODE.Balanced => EffectivePowerMode.Balanced,
-                EFFECTIVE_POWER_MODE.HighPerformance => EffectivePowerMode.HighPerformance,
-                EFFECTIVE_POWER_MODE.MaxPerformance => EffectivePowerMode.MaxPerformance,
-                EFFECTIVE_POWER_MODE.GameMode => EffectivePowerMode.GameMode,
-                EFFECTIVE_POWER_MODE.MixedReality => EffectivePowerMode.MixedReality,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeBatterySaver => EffectivePowerMode.BatterySaver,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeBetterBattery => EffectivePowerMode.BetterBattery,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeBalanced => EffectivePowerMode.Balanced,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeHighPerformance => EffectivePowerMode.HighPerformance,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeMaxPerformance => EffectivePowerMode.MaxPerformance,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeGameMode => EffectivePowerMode.GameMode,
+                EFFECTIVE_POWER_MODE.EffectivePowerModeMixedReality => EffectivePowerMode.MixedReality,
                 _ => throw new ArgumentException(
                     $"invalid value of {nameof(@event.EffectivePowerMode)}: {@event.EffectivePowerMode}"),
             };
