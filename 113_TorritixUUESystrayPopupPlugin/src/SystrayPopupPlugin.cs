@@ -411,7 +411,7 @@ namespace Torritix.UUE.SystrayPopupPlugin
                     break;
 
                 default:
-                    genericAudioOsdViewModel = new GenericAudioOsdViewModel(_console, _log, this, actionCenterNotificationModel, descriptionContent: GetDescriptionText(actionCenterNotificationModel));
+                    genericAudioOsdViewModel = new GenericAudioOsdViewModel(_console, _log, this, actionCenterNotificationModel, description: GetDescriptionText(actionCenterNotificationModel));
                     break;
             }
 

@@ -42,7 +42,7 @@ namespace BELVEDOR.Manager.Interfaces
 
         public Guid StartingPlugin { get; }
 
-        public string? PluginParamter { get; }
+        public string? PluginParamter { get; set; }
 
         public int PluginPriority { get; }
     }

@@ -11,7 +11,9 @@ public class NotificationEnums
     public enum OnlookerEventType
     {
         Single,
-        Frequent
+        Frequent,
+        OnlookerDetectedSub,
+        OnlookerDetectedFrequentSub
     }
 
     public enum OnScreenDisplayType

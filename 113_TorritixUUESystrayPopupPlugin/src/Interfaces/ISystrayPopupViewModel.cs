@@ -3,7 +3,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.Interfaces
     using System;
     using System.Windows;
     using System.Windows.Input;
-    using global::Torritix.UUE.CoreCommon.Notification.NotificationEnums;
+    using static global::Torritix.UUE.CoreCommon.Notification.NotificationEnums;
     using global::Torritix.UUE.SystrayPopupPlugin.Model;
     using BELVEDOR.Systray.Interfaces;
 

@@ -328,9 +328,9 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
         private void OnCloseButtonClick(string? param)
         {
             this._log?.Info($"{LoggerConstants.SystrayPopupPluginName} - {LoggerConstants.SystrayPopupViewModelName} - OnCloseButtonClick - Enter - {param}");
-            // Only a close from the Panel layout on Windows closes the noise form; other layouts
+            // Only a close from the Panel layout of a presence-detection popup closes the noise form; other layouts
             // and OSD types just report the click.
-            if (param == "OdNotificationPanel" && this.OSDType == OSDType.Windows)
+            if (param == "OdNotificationPanel" && this.OSDType == OSDType.PresenceDetection)
             {
                 this._systrayPopupPlugin?.CloseNoiseForm(true);
             }
@@ -359,9 +359,9 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
         private void OnSnoozeButtonClick(string? param)
         {
             this._log?.Info($"{LoggerConstants.SystrayPopupPluginName} - {LoggerConstants.SystrayPopupViewModelName} - OnSnoozeButtonClick - Enter - {param}");
-            // Snooze has effect only on the Windows OSD type; elsewhere the click is logged and
+            // Snooze has effect only on the presence-detection OSD type; elsewhere the click is logged and
             // nothing else happens.
-            if (this.OSDType == OSDType.Windows)
+            if (this.OSDType == OSDType.PresenceDetection)
             {
                 // Snooze closes the noise form with false, while close and body clicks pass true.
                 this._systrayPopupPlugin?.CloseNoiseForm(false);
@@ -431,7 +431,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
         {
             this._log?.Info($"{LoggerConstants.SystrayPopupPluginName} - {LoggerConstants.SystrayPopupViewModelName} - OnEnableButtonClick - Enter - {param}");
             // On other OSD types an enable click only logs and reports nothing to the host.
-            if (this.OSDType == OSDType.Windows)
+            if (this.OSDType == OSDType.PresenceDetection)
             {
                 // When screen effects are off, or ScreenEffect matches neither name, this data is
                 // sent as built here.
@@ -499,7 +499,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
         private void OnBodyClick(string? param)
         {
             this._log?.Info($"{LoggerConstants.SystrayPopupPluginName} - {LoggerConstants.SystrayPopupViewModelName} - OnBodyClick - Enter - {param}");
-            if (this.OSDType == OSDType.Windows)
+            if (this.OSDType == OSDType.PresenceDetection)
             {
                 var protocolParameters = new ProtocolParameters(NotificationConstants.PresenceDetectionPluginId);
                 string? protocolString = this._systrayPopupPlugin?.BuildProtocolString(protocolParameters);
@@ -520,7 +520,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
                 this._systrayPopupPlugin?.CloseNoiseForm(true);
             }
 
-            // The body click is reported for every OSD type, not only Windows.
+            // The body click is reported for every OSD type, not only presence detection.
             var bodyClickData = new PopupInteractionData(this.NotificationId)
             {
                 ActivationData = new Dictionary<string, string>(),

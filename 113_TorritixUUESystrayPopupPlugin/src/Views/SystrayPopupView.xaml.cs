@@ -1,4 +1,5 @@
 using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.UX.WPF;
 using Torritix.Client.Framework.UX.WPF.Dialogs.WPF;
 using Torritix.UUE.CoreCommon.Common;
 using Torritix.UUE.SystrayPlugin.Core.Helpers;
@@ -66,7 +67,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.Views
 
                 if (_window != null)
                 {
-                    if (_window is UXPopup popup)
+                    if (_window is UxPopup popup)
                     {
                         popup.HeaderIcon = (System.Windows.Media.Geometry)this.FindResource("PopupHeaderIcon");
                         popup.Title = string.Empty;
@@ -74,7 +75,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.Views
                         // form; programmatic closes and other types leave it.
                         popup.Closing += (object? s, CancelEventArgs x) =>
                         {
-                            if (popup.UserClosed && _viewModel.OSDType == Torritix.UUE.CoreCommon.Notification.NotificationEnums.OnScreenDisplayType.GenericReminderToaster)
+                            if (popup.UserClosed && _viewModel.ScreenDisplayType == Torritix.UUE.CoreCommon.Notification.NotificationEnums.OnScreenDisplayType.GenericReminderToaster)
                             {
                                 _log?.Info($"OSD Popup Closed by (X) button");
                                 _systrayPopupPlugin?.CloseNoiseForm(false);
@@ -82,7 +83,7 @@ namespace Torritix.UUE.SystrayPopupPlugin.Views
                         };
                     }
 
-                    if (_viewModel.ScreenDisplayType != null && _viewModel.OSDType == Torritix.UUE.CoreCommon.Notification.NotificationEnums.OnScreenDisplayType.GenericReminderToaster)
+                    if (_viewModel.ScreenDisplayType != null && _viewModel.ScreenDisplayType == Torritix.UUE.CoreCommon.Notification.NotificationEnums.OnScreenDisplayType.GenericReminderToaster)
                     {
                         AutomationProperties.SetName(_window, _viewModel.ScreenDisplayType.ToString());
                     }
@@ -120,6 +121,25 @@ namespace Torritix.UUE.SystrayPopupPlugin.Views
             }
             catch (Exception)
             {
+            }
+        }
+
+        /// <summary>
+        /// Counts the seconds the popup is shown; as the audio popup does, it times out after 5 seconds untouched or
+        /// 30 seconds under the mouse, and a mouse leave starts the count again.
+        /// </summary>
+        private void _genericOSDTimer_Tick(object? sender, EventArgs e)
+        {
+            _viewModel.GenericOSDTimerValue++;
+            if (_isMouseLeave && !_isMouseEnter)
+            {
+                _viewModel.GenericOSDTimerValue = 0;
+                _isMouseLeave = false;
+            }
+            else if ((!_isMouseEnter && !_isKeyboardFocus && _viewModel.GenericOSDTimerValue >= 5) || (_isMouseEnter && _viewModel.GenericOSDTimerValue >= 30))
+            {
+                _genericOSDTimer?.Stop();
+                _viewModel.OSDTimoutCommand?.Execute(_viewModel.ScreenDisplayType?.ToString());
             }
         }
 

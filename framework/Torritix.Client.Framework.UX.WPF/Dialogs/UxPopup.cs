@@ -85,6 +85,15 @@ namespace Torritix.Client.Framework.UX.WPF.Dialogs.WPF
 
         public bool UserClosed { get; private set; }
 
+        /// <summary>
+        /// The header icon, drawn as the window's icon.
+        /// </summary>
+        public System.Windows.Media.Geometry HeaderIcon
+        {
+            get => (Icon as System.Windows.Media.DrawingImage)?.Drawing is System.Windows.Media.GeometryDrawing d ? d.Geometry : null;
+            set => Icon = value == null ? null : new System.Windows.Media.DrawingImage(new System.Windows.Media.GeometryDrawing(System.Windows.Media.Brushes.Black, null, value));
+        }
+
         void IUXPopup.Close()
         {
             _closingByCode = true;

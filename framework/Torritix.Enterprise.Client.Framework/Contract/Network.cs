@@ -33,7 +33,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Network
     {
     }
 
-    public class TrafficType
+    public enum TrafficType
     {
     }
 }

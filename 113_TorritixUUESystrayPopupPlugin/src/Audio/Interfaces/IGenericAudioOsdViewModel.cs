@@ -1,7 +1,7 @@
 namespace Torritix.UUE.SystrayPopupPlugin.Audio.Interfaces
 {
     using global::Torritix.UUE.CoreCommon.Notification.Models;
-    using global::Torritix.UUE.CoreCommon.Notification.NotificationEnums;
+    using static global::Torritix.UUE.CoreCommon.Notification.NotificationEnums;
     using global::Torritix.UUE.SystrayPopupPlugin.Model;
     using BELVEDOR.Systray.Interfaces;
 

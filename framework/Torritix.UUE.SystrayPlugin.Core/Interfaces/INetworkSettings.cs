@@ -1,0 +1,6 @@
+namespace Torritix.UUE.SystrayPlugin.Core.Interfaces
+{
+    public interface INetworkSettings
+    {
+    }
+}
