@@ -240,7 +240,7 @@ namespace Torritix.Digital.Delivery.Core
             AutoDownloadPaused,
             AutoDownloadSuccessful,
             AutoDownloadFailed,
-            AutoFailedSecurityCheck
+            AutoFailedSecurityCheck, Error, Finished
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Torritix.Digital.Delivery.Core
             ThirdEntitlementNotification,
             AutoDownloadStarted,
             AutoDownloadCompleted,
-            AutoDownloadFailed
+            AutoDownloadFailed, AutoDownloadEntitlementsError, AutoDownloadEntitlementsFinished, DownloadCompleted, DownloadPending, DownloadStarted, InstallationDeferred, InstallationMandatory, InstallationPending
         }
     }
 }

@@ -19,6 +19,8 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Torritix.Digital.Delivery.Core.D3MessageData;
+using ITimer = Torritix.Digital.Delivery.SvcPlugin.Interfaces.ITimer;
 using D3MessageData = Torritix.Digital.Delivery.Core.D3MessageData;
 
 namespace Torritix.Digital.Delivery.SvcPlugin
@@ -329,7 +331,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin
                 }
                 catch (OperationCanceledException e)
                 {
-                    _log?.Debug($"{nameof(DeliveryAgentPlugin)} - {nameof(GetEntitlementsAsync)} {nameof(ID3Service.IsD3ServiceAvailableAsync)} Task Canceled: {e.Message}.");
+                    _log?.Debug($"{nameof(DeliveryAgentPlugin)} - {nameof(GetEntitlementsAsync)} {nameof(IDownloadAndInstallMngr.GetEntitlementsAsync)} Task Canceled: {e.Message}.");
                 }
                 _log?.Info($"{nameof(DeliveryAgentPlugin)} - {nameof(GetEntitlementsAsync)} Exit.");
                 return entitlements;

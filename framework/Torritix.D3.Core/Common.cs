@@ -13,6 +13,7 @@ namespace Torritix.D3.Core.Common
     public class RulesetResult
     {
         public RuleOutcomes Outcome { get; set; }
+        public bool Passed => Outcome == RuleOutcomes.Passed;
     }
 
     /// <summary>What the host hands a plugin task when it runs it.</summary>

@@ -14,6 +14,26 @@ namespace Torritix.D3.Core.Constants
         /// <summary>Where downloads and icons go; callers append file names directly, so it ends with a separator.</summary>
         public static string DownloadsPath { get; } = Path.Combine(D3Path, "Downloads") + Path.DirectorySeparatorChar;
 
+        /// <summary>The client database's folder and file type: the database is SqlitePath + name + SqliteFileType.</summary>
+        public static string SqlitePath { get; } = D3Path + Path.DirectorySeparatorChar;
+        public const string SqliteFileType = ".sqlite";
+
         public static string DefaultCirrusIcon { get; } = Path.Combine(AppContext.BaseDirectory, "default.png");
+    }
+
+    public static class DownloadSettings
+    {
+        public const int MaxDownloadRetries = 3;
+    }
+
+    public static class LocalSettings
+    {
+        public const string WindowsServiceName = "TorritixD3Service";
+    }
+
+    public static class MessageSync
+    {
+        /// <summary>The message field naming the D3 version an update message brings.</summary>
+        public const string UpdateD3ApplicationVersionAttributeKey = "UpdateD3ApplicationVersion";
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using Torritix.Client.Framework.Common;
 
 namespace Torritix.D3.Core.Helpers
 {
@@ -19,6 +20,17 @@ namespace Torritix.D3.Core.Helpers
                 security.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(sid, null), FileSystemRights.FullControl,
                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
             info.SetAccessControl(security);
+        }
+
+        public const string TranslatedTextFileName = "TranslatedText.txt";
+
+        /// <summary>Records, in the D3 data folder, the UI language the service's texts are given in.</summary>
+        public static void CreateTranslatedTextFile(ILog log)
+        {
+            CreateSecureDirectory(Constants.File.D3Path);
+            var path = Path.Combine(Constants.File.D3Path, TranslatedTextFileName);
+            System.IO.File.WriteAllText(path, System.Globalization.CultureInfo.CurrentUICulture.Name);
+            log?.Debug($"FileUtils - CreateTranslatedTextFile - {path}");
         }
     }
 }

@@ -18,7 +18,9 @@ namespace Torritix.D3.Core.Helpers
         DateTime GetOobeCompleteDateInUtc();
         T GetSetting<T>(string name, T defaultValue);
         void SaveSetting(string name, object value);
+        void SaveSetting<T>(string name, T value);
         void DeleteSetting(string name);
+        bool SettingExists(string name);
     }
 
     /// <summary>The D3 settings under HKLM\SOFTWARE\Torritix\D3.</summary>
@@ -40,6 +42,14 @@ namespace Torritix.D3.Core.Helpers
         {
             using var key = Registry.LocalMachine.CreateSubKey(SettingsKey);
             key.SetValue(name, value);
+        }
+
+        public void SaveSetting<T>(string name, T value) => SaveSetting(name, (object)value);
+
+        public bool SettingExists(string name)
+        {
+            using var key = Registry.LocalMachine.OpenSubKey(SettingsKey);
+            return key?.GetValue(name) != null;
         }
 
         public void DeleteSetting(string name)
@@ -68,6 +78,7 @@ namespace Torritix.D3.Core.Helpers
     {
         bool IsInternetAvailable();
         bool IsConnectionMetered();
+        event EventHandler<DdaNetworkAvailabilityEventArgs> NetworkAvailabilityChanged;
     }
 
     public static class AppConfigurationHelper
@@ -91,6 +102,16 @@ namespace Torritix.D3.Core.Helpers
     public static class SecurePathHelper
     {
         public static void SafeCreateDirectory(string path) => FileUtils.CreateSecureDirectory(path);
+
+        /// <summary>Deletes the folder and its content unless it is a link (reparse point), which is refused.</summary>
+        public static void SafeDeleteDirectory(string path)
+        {
+            if (!Directory.Exists(path))
+                return;
+            if (File.GetAttributes(path).HasFlag(FileAttributes.ReparsePoint))
+                throw new System.Security.SecurityException($"{path} is a link");
+            Directory.Delete(path, true);
+        }
 
         /// <summary>Deletes the file unless it is a link (reparse point), which is refused.</summary>
         public static void SafeDeleteFile(string path)

@@ -6,5 +6,9 @@ namespace Torritix.D3.Core
         public const string SWAForceEntitlementCheck = "SWAForceEntitlementCheck";
         public const string SWAGuidanceCheckComplete = "SWAGuidanceCheckComplete";
         public const string OobeCompleteDate = "OobeCompleteDate";
+        public const string EntitlementCheckComplete = "EntitlementCheckComplete";
+        public const string DatabaseUpgrade = "DatabaseUpgrade";
+        public const string D3HasEntitlementsToShow = "D3HasEntitlementsToShow";
+        public const string D3AutoDownloadStatus = "D3AutoDownloadStatus";
     }
 }

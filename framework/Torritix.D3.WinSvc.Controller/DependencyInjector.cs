@@ -31,6 +31,8 @@ namespace Torritix.D3.WinSvc.Controller
             container.ComposeExportedValue<IRegistryHelper>(new RegistryHelper());
             container.ComposeExportedValue<IServiceTagHelper>(new ServiceTagHelper());
             container.ComposeExportedValue<IServerValidator>(new ServerValidator());
+            container.ComposeExportedValue<INetworkInterfaceWrapper>(new NetworkInterfaceWrapper());
+            container.ComposeExportedValue<ILaunchProcessAsUserHelper>(new LaunchProcessAsUserHelper());
             _container = container;
         }
 

@@ -49,7 +49,9 @@ namespace DigitalDelivery.Tests
         public DateTime GetOobeCompleteDateInUtc() => OobeDate;
         public T GetSetting<T>(string name, T defaultValue) => Values.TryGetValue(name, out var v) ? (T)Convert.ChangeType(v, typeof(T)) : defaultValue;
         public void SaveSetting(string name, object value) => Values[name] = value;
+        public void SaveSetting<T>(string name, T value) => Values[name] = value;
         public void DeleteSetting(string name) => Values.Remove(name);
+        public bool SettingExists(string name) => Values.ContainsKey(name);
     }
 
     public sealed class Network : INetworkInterfaceWrapper, IServiceTagHelper
@@ -58,5 +60,6 @@ namespace DigitalDelivery.Tests
         public bool IsInternetAvailable() => Online;
         public bool IsConnectionMetered() => Metered;
         public string GetServiceTag() => "TAG0001";
+        public event EventHandler<DdaNetworkAvailabilityEventArgs> NetworkAvailabilityChanged;
     }
 }

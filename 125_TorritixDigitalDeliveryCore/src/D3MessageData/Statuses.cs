@@ -18,7 +18,7 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         FailedSecurityCheck,
         DownloadPausing,
         DownloadCanceling,
-        DownloadCanceled
+        DownloadCanceled, Pending, InProgress, Pausing, Paused, Canceling, Canceled, Completed, NotFound, Error, NotStarted, Downloading, Done, Failure
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         InstallPaused,
         InstallSuccessful,
         InstallFailed,
-        FailedSecurityCheck
+        FailedSecurityCheck, Pending, InstallInitiated, Installing, InstallInProgress, Finalizing, Completed, InstallComplete, DownloadComplete, ApplicationUpdating, Canceled, Error
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         [Description("DownloadCanceled")]
         DownloadCanceled = 11,
         [Description("Failure")]
-        Failure = 20
+        Failure = 20, Canceled, Downloaded, Downloading, Error, Finalizing, Installing, Paused, Pausing, Unknown
     }
 
     /// <summary>
@@ -112,6 +112,6 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         [Description("DownloadCanceled")]
         DownloadCanceled = 17,
         [Description("General Failure")]
-        GeneralFailure = 20
+        GeneralFailure = 20, Available, AwaitingInstall, Canceling, DetailResend, DownloadCompleted, DownloadCompletedNotValidated, DownloadFailed, DownloadQueued, Downloaded, Downloading, Finalizing, Hidden, InProgress, InstallStartedAvDetected, InstallStartedCanRun, InstallStartedQuarantine, InstallSucceeded, Installing, NotStarted, Paused, Pausing, UserInteractionDownloadPaused, Entitled, InstallFailed, NotInstalled
     }
 }

@@ -24,6 +24,6 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// <summary>
         /// When client hit refresh, we need to show the UI for the first time. 
         /// </summary>
-        UserRequestedRefresh,
+        UserRequestedRefresh, DisplayEmptyListMessage, DisplayListWithInstallButtons, DisplayListWithoutInstallButtons, DisplayRefreshMessage
     }
 }

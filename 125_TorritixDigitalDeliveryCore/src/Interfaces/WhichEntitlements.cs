@@ -24,6 +24,6 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// Unlike the other values, All returns every entitlement and leaves DisplayedOn unset.
         /// </summary>
         [Description("Get All Entitlements without setting the DisplayedOn")]
-        All,
+        All, ALL, DevelopersMostlyWant, New, NotifiedOnly, OnlyPendingAndPausedDownloads, REFRESH, ViewersWantToSeeDefault
     }
 }

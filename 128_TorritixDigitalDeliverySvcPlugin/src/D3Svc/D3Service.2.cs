@@ -7,14 +7,14 @@ using Torritix.D3.Core;
 using Torritix.D3.Core.Constants;
 using Torritix.D3.Core.Helpers;
 using Torritix.D3.Core.Models;
-using Torritix.D3.Core.Providers;
 using Torritix.D3.Repository;
 using Torritix.D3.WinSvc.PluginManager;
 using Torritix.Digital.Delivery.Core;
 using Torritix.Digital.Delivery.Core.D3MessageData;
 using Torritix.Digital.Delivery.Core.Interfaces;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
-using Torritix.UCA.Manager.Interfaces;
+using DownloadStatus = Torritix.D3.Core.DownloadStatus;
+using InstallStatus = Torritix.D3.Core.InstallStatus;
 
 namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc;
 

@@ -13,7 +13,6 @@ using Torritix.D3.Repository;
 using Torritix.D3.WinSvc.Controller;
 using Torritix.D3.WinSvc.MetadataManager;
 using Torritix.D3.WinSvc.PluginManager;
-using Torritix.D3.WinSvc.Security;
 using Torritix.Digital.Delivery.Resource;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
 
@@ -28,7 +27,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             {
                 try
                 {
-                    var downloadRecord = _repository.Where<Core.Models.Download>(t => t.MessageId == id.ToString()).FirstOrDefault();
+                    var downloadRecord = _repository.Where<D3.Core.Models.Download>(t => t.MessageId == id.ToString()).FirstOrDefault();
                     if (downloadRecord != null)
                     {
                         _log?.Debug($"{ClassName} - {nameof(StartDownloadAsync)} - Found existing Download record for Entitlement ID: {id}");
@@ -64,7 +63,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                             }
                             else
                             {
-                                downloadRecord.Status = Core.DownloadStatus.Error;
+                                downloadRecord.Status = D3.Core.DownloadStatus.Error;
                                 downloadRecord.DownloadProgress = 0;
                                 await _repository.UpdateAsync(downloadRecord);
                                 _log?.Error($"{ClassName} - {nameof(StartDownloadAsync)} - Didn't get new downloadRecord auth GUID for Entitlement ID: {id}. Setting Download record status to {downloadRecord.Status}.");
@@ -82,7 +81,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
                         _log?.Debug($"{ClassName} - {nameof(StartDownloadAsync)} - Restarting Download for Entitlement ID: {id}");
                         await DownloadFileAsync(id, Loader, _repository);
-                        var newDownloadRecord = _repository.Where<Core.Models.Download>(t => t.MessageId == id.ToString()).FirstOrDefault();
+                        var newDownloadRecord = _repository.Where<D3.Core.Models.Download>(t => t.MessageId == id.ToString()).FirstOrDefault();
                         if (newDownloadRecord != null)
                         {
                             newDownloadRecord.DownloadProgress = 0;
@@ -105,7 +104,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 catch (Exception ex)
                 {
                     _log?.Error(ex, $"{ClassName} - {nameof(StartDownloadAsync)} - UICommandError {ex.Message} ErrCode: UICMD-107");
-                    await _repository?.InsertAsync(new Core.Models.Error
+                    await _repository?.InsertAsync(new D3.Core.Models.Error
                     {
                         Type = ErrorType.AppDeveloperError,
                         Severity = ErrorSeverity.MinorOrPopup,
@@ -139,7 +138,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 catch (Exception ex)
                 {
                     _log?.Error(ex, $"{ClassName} - {nameof(GetNewAuthGuidAsync)} - UICommandError {ex.Message} ErrCode: UICMD-109");
-                    await _repository?.InsertAsync(new Core.Models.Error
+                    await _repository?.InsertAsync(new D3.Core.Models.Error
                     {
                         Type = ErrorType.AppDeveloperError,
                         Severity = ErrorSeverity.MinorOrPopup,
@@ -151,7 +150,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 }
 
                 _log?.Debug($"{ClassName} - {nameof(GetNewAuthGuidAsync)} - Wait for the CirrusPluginTask to get the new downloadRecord auth GUID for Entitlement ID: {id}");
-                var download = (await clientDataRepository.SelectAsync<Core.Models.Download>()).FirstOrDefault(t => t.MessageId == id.ToString());
+                var download = (await clientDataRepository.SelectAsync<D3.Core.Models.Download>()).FirstOrDefault(t => t.MessageId == id.ToString());
 
                 if (download != null)
                 {
@@ -197,7 +196,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             catch (Exception ex)
             {
                 _log?.Error(ex, $"{ClassName} - {nameof(GetNewAuthGuidAsync)} - UICommandError {ex.Message} ErrCode: UICMD-110");
-                await _repository?.InsertAsync(new Core.Models.Error
+                await _repository?.InsertAsync(new D3.Core.Models.Error
                 {
                     Type = ErrorType.AppDeveloperError,
                     Severity = ErrorSeverity.MinorOrPopup,
@@ -234,7 +233,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
                     try
                     {
-                        localLocation = Path.Combine(Constants.File.DownloadsPath, appToDownload.Name, fileName);
+                        localLocation = Path.Combine(D3.Core.Constants.File.DownloadsPath, appToDownload.Name, fileName);
                     }
                     catch(Exception ex)
                     { }
@@ -260,7 +259,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     catch (Exception ex)
                     {
                         _log?.Error(ex, $"{ClassName} - {nameof(DownloadFileAsync)} - UICommandError {ex.Message} ErrCode: UICMD-108");
-                        await _repository?.InsertAsync(new Core.Models.Error
+                        await _repository?.InsertAsync(new D3.Core.Models.Error
                         {
                             Type = ErrorType.AppDeveloperError,
                             Severity = ErrorSeverity.MinorOrPopup,
@@ -285,7 +284,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             catch (Exception ex)
             {
                 _log?.Error(ex, $"{ClassName} - {nameof(DownloadFileAsync)} - UICommandError {ex.Message} ErrCode: UICMD-111");
-                await _repository?.InsertAsync(new Core.Models.Error
+                await _repository?.InsertAsync(new D3.Core.Models.Error
                 {
                     Type = ErrorType.AppDeveloperError,
                     Severity = ErrorSeverity.MinorOrPopup,
@@ -319,7 +318,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         };
                         _log?.Debug($"{ClassName} - {nameof(PauseDownloadAsync)} - Starting DownloadPluginPauseDownload for Entitlement ID: {id}");
                         Loader.SyncExecute("Torritix.D3.WinSvc.Plugins.DownloadPlugin.DownloadPlugin", "Torritix.D3.WinSvc.Plugins.DownloadPlugin.DownloadPluginPauseDownloadsTask", pluginContext, false);
-                        var download = _repository.Select<Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
+                        var download = _repository.Select<D3.Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
                         if(download != null)
                         _log?.Debug($"{ClassName} - {nameof(PauseDownloadAsync)} - Download status in download record for Entitlement ID: {id}, Status: {download.Status}, Progress: {download.DownloadProgress}");
                         else
@@ -339,7 +338,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 catch (Exception ex)
                 {
                     _log?.Error(ex, $"{ClassName} - {nameof(PauseDownloadAsync)} - UICommandError {ex.Message} ErrCode: UICMD-106");
-                    _repository?.Insert(new Core.Models.Error
+                    _repository?.Insert(new D3.Core.Models.Error
                     {
                         Type = ErrorType.AppDeveloperError,
                         Severity = ErrorSeverity.MinorOrPopup,
@@ -352,6 +351,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
         }
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResumeDownloadAsync; the fuller one in D3Service.5.cs is built
         public async Task ResumeDownloadAsync(Guid id)
         {
             _log?.Debug($"{ClassName} - {nameof(ResumeDownloadAsync)} - Entitlement ID: {id} Enter");
@@ -372,7 +372,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         };
                         _log?.Debug($"{ClassName} - {nameof(ResumeDownloadAsync)} - Starting DownloadPluginResumeDownload for Entitlement ID: {id}");
                         Loader.SyncExecute(PluginConstants.PluginNames.DownloadPlugin, PluginConstants.TaskNames.ResumeTask, pluginContext, false);
-                        var download = _repository.Select<Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
+                        var download = _repository.Select<D3.Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
                         if (download != null)
                             _log?.Debug($"{ClassName} - {nameof(ResumeDownloadAsync)} - Download status in download record for Entitlement ID: {id}, Status: {download.Status}, Progress: {download.DownloadProgress}");
                         else
@@ -394,7 +394,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     _log?.Error(ex, $"{ClassName} - {nameof(ResumeDownloadAsync)} - UICommandError {ex.Message} ErrCode: UICMD-103");
 #pragma warning disable 4014
                     // Fire and forget insert
-                    _repository?.InsertAsync(new Core.Models.Error
+                    _repository?.InsertAsync(new D3.Core.Models.Error
                     {
                         Type = ErrorType.AppDeveloperError,
                         Severity = ErrorSeverity.MinorOrPopup,
@@ -408,7 +408,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
             _log?.Debug($"{ClassName} - {nameof(ResumeDownloadAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of CancelDownloadAsync; the fuller one in D3Service.5.cs is built
         public async Task CancelDownloadAsync(Guid id)
         {
             _log?.Debug($"{ClassName} - {nameof(CancelDownloadAsync)} - Entitlement ID: {id} Enter");
@@ -430,7 +432,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
                         _log?.Debug($"{ClassName} - {nameof(CancelDownloadAsync)} - Starting DownloadPluginCancelDownload for Entitlement ID: {id}");
                         Loader.SyncExecute(PluginConstants.PluginNames.DownloadPlugin, PluginConstants.TaskNames.CancelTask, pluginContext, false);
-                        var download = _repository.Select<Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
+                        var download = _repository.Select<D3.Core.Models.Download>().FirstOrDefault(x => x.MessageId == appToDownload.MessageId.ToString());
                         if (download != null)
                             _log?.Debug($"{ClassName} - {nameof(CancelDownloadAsync)} - Download status in download record for Entitlement ID: {id}, Status: {download.Status}, Progress: {download.DownloadProgress}");
                         else
@@ -452,7 +454,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     _log?.Error(ex, $"{ClassName} - {nameof(CancelDownloadAsync)} - UICommandError {ex.Message} ErrCode: UICMD-104");
 #pragma warning disable 4014
                     // Fire and forget insert
-                    _repository?.InsertAsync(new Core.Models.Error
+                    _repository?.InsertAsync(new D3.Core.Models.Error
                     {
                         Type = ErrorType.AppDeveloperError,
                         Severity = ErrorSeverity.MinorOrPopup,
@@ -466,5 +468,6 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
             _log?.Debug($"{ClassName} - {nameof(CancelDownloadAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
     }
 }

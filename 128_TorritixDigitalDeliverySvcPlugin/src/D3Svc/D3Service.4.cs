@@ -1,8 +1,8 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Security;
 using Torritix.D3.WinSvc.Controller;
+using Torritix.D3.Core.Helpers;
 using Torritix.D3.WinSvc.MetadataManager.Loaders;
-using Torritix.D3.WinSvc.Security;
 using Torritix.Digital.Delivery.Core;
 using Torritix.Digital.Delivery.Core.D3MessageData;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
@@ -14,7 +14,6 @@ using System.Security;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using DInstaller = Torritix.Digital.Delivery.SvcPlugin.D3Installer;
 
 namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 {
@@ -201,6 +200,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
         }
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of StartInstallAsync; the fuller one in D3Service.5.cs is built
         /// <summary>
         /// trigger an installation of a downloaded file.
         /// </summary>
@@ -255,7 +255,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
             _log?.Debug($"{nameof(D3Service)} - {nameof(StartInstallAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetInstallStatusToPendingAsync; the fuller one in D3Service.6.cs is built
         /// <summary>
         /// trigger a reset of the install status to Pending so the install can be re-run 
         /// if it is currently stuck in progress
@@ -281,7 +283,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
             _log?.Debug($"{nameof(D3Service)} - {nameof(ResetInstallStatusToPendingAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetDownloadAndInstallStatusToPendingAsync; the fuller one in D3Service.6.cs is built
         /// <summary>
         /// A method to trigger a reset of  the Download and Install Status records to pending 
         /// if ReinstallApp was triggered in the UI.
@@ -317,6 +321,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
             _log?.Debug($"{nameof(D3Service)} - {nameof(ResetDownloadAndInstallStatusToPendingAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
 
         /// <summary>
         /// The download goes back to Downloading rather than NotStarted, with retries and progress
@@ -344,6 +349,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             return id;
         }
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync; the fuller one in D3Service.6.cs is built
         /// <summary>
         /// Sets the install status to pending if an install is detected and the status was set to complete.
         /// Allows the install to be triggered.
@@ -393,7 +399,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 return installStateOutput;
             }, _cancellationToken);
         }
+#endif
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of GetInstallProgressAsync; the fuller one in D3Service.7.cs is built
         /// <summary>
         /// A method retrieving the install progress at a given moment in time. 
         /// </summary>
@@ -456,6 +464,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
             }, _cancellationToken);
         }
+#endif
 
         /// <summary>
         /// A method retrieving Guidance information associated with the app at a given moment in time. 
@@ -609,9 +618,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         _log?.Debug($"{nameof(D3Service)} - {nameof(ResetAsync)} - Setting registry entries to force SWA sync");
                         // These three values force an entitlement check and mark the guidance
                         // check as not yet done, so the sync that follows runs again.
-                        RegistryHelper.SaveSetting<int>(D3.Core.Constants.RegistrySettings.SWAForceEntitlementCheck, 1);
-                        RegistryHelper.SaveSetting<int>(D3.Core.Constants.RegistrySettings.SWAGuidanceCheckComplete, 0);
-                        RegistryHelper?.SaveSetting<int>(D3.Core.Constants.RegistrySettings.EntitlementCheckComplete, 1);
+                        RegistryHelper.SaveSetting<int>(D3.Core.RegistrySettings.SWAForceEntitlementCheck, 1);
+                        RegistryHelper.SaveSetting<int>(D3.Core.RegistrySettings.SWAGuidanceCheckComplete, 0);
+                        RegistryHelper?.SaveSetting<int>(D3.Core.RegistrySettings.EntitlementCheckComplete, 1);
 
                         _log?.Debug($"{nameof(D3Service)} - {nameof(ResetAsync)} - Running Entitlement Queries");
                         RunEntitlementQueryTasks();
@@ -802,6 +811,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             return Task.FromResult<bool>(_serviceInitialized);
         }
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of SetInstallStatusToInstallPausedAsync; the fuller one in D3Service.7.cs is built
         /// <summary>
         /// Sets the install status to install paused
         /// </summary>
@@ -826,7 +836,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 
             _log?.Debug($"{nameof(D3Service)} - {nameof(SetInstallStatusToInstallPausedAsync)} - Entitlement ID: {id} Exit");
         }
+#endif
 
+#if D3SERVICE_REPEATED_MEMBERS // a second version of SendNotificationETelemetryventAsync; the fuller one in D3Service.7.cs is built
         /// <summary>
         /// Sends notification e-telemetry
         /// </summary>
@@ -840,5 +852,6 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 D3.Telemetry.ETelemetry.SendSWAUXNotificationActionEvt(notificationType, action, 0);
             });
         }
+#endif
     }
 }

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Torritix.D3.SchedulerBase;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
 using global::Torritix.D3.Core.Common;
-using global::Torritix.D3.WinSvc.MetadataManager.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc

@@ -180,7 +180,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         /// Cancellation, and any error after logging and recording code UICMD-129, also return
         /// false.
         /// </summary>
-        private async Task<bool> DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync(Guid id)
+        public async Task<bool> DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync(Guid id)
         {
             _log?.Debug($"{nameof(D3Service)} - {nameof(DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync)} - Entitlement ID: {id} Thread Enter");
             try

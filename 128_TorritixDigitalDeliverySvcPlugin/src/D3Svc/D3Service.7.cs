@@ -1,43 +1,20 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Torritix.Client.Framework.Common;
 using Torritix.D3.Core;
-using Torritix.D3.Core.Common.Rules;
 using Torritix.D3.Core.Models;
 using Torritix.Digital.Delivery.Core;
-using Torritix.Digital.Delivery.Core.Abstractions;
-using Torritix.Digital.Delivery.Core.Command;
-using Torritix.Digital.Delivery.Core.Command.Parameters;
-using Torritix.Digital.Delivery.Core.D3Commands;
-using Torritix.Digital.Delivery.Core.Helpers;
-using Torritix.Digital.Delivery.Core.Models;
-using Torritix.Digital.Delivery.Core.Models.Messages;
-using Torritix.Digital.Delivery.Core.Request;
-using Torritix.Digital.Delivery.Core.Utility;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
-using DeviceLicensing;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 using System.Threading;
 using Windows.Data.Json;
-using Torritix.D3.WinSvc.Controller.API.Interface;
 using Torritix.Digital.Delivery.Resource;
 using Torritix.D3.Core.Common;
-using DCF.Common.Util;
-using DCF.Common.Event;
-using Torritix.Digital.Delivery.Core.Helpers.Validator;
-using Torritix.Digital.Delivery.Core.Telemetry.Model.Event.Click;
-using Torritix.Digital.Delivery.Core.Warranty;
-using Torritix.Digital.Delivery.Core.Command.UUE.Error;
-using Torritix.Digital.Delivery.Core.Command.UUE;
 using System.Diagnostics.Eventing;
-using Torritix.Digital.Delivery.Core.Command.UUE.FRS;
-using DCF.Common.Util.UCAAdapterIPCUtilities;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Collections.Generic;
-using VendorsDriversConstants;
-using Torritix.Digital.Delivery.Core.DeviceDriver;
 using Models = Torritix.D3.Core.Models;
 using InstallProgress = Torritix.Digital.Delivery.Core.D3MessageData.InstallProgress;
 using InstallStatus = Torritix.Digital.Delivery.Core.D3MessageData.InstallStatus;
@@ -46,6 +23,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 {
     public partial class D3Service : ID3Service, IFrameworkPlugin
     {
+#if D3SERVICE_REPEATED_MEMBERS // a second version of WaitForDownloadRecordReadyAsync; the fuller one in D3Service.4.cs is built
         /// <summary>
         /// Polls the repository for the download record whose MessageId matches the id, until it
         /// carries a transfer job id. Returns null if none appears within the attempt limit.
@@ -81,6 +59,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             _log?.Debug($"{nameof(D3Service)} - {nameof(WaitForDownloadRecordReadyAsync)} - download record not found");
             return null;
         }
+#endif
 
         /// <summary>
         /// This task is used to determine the install progress of an application.

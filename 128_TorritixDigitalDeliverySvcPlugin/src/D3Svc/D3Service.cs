@@ -18,7 +18,6 @@ using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
 using Microsoft.Win32;
 using Torritix.D3.WinSvc.Controller;
 using Torritix.D3.WinSvc.MetadataManager;
-using Torritix.D3.WinSvc.Security;
 
 using Torritix.D3.WinSvc.PluginManager;
 
@@ -665,7 +664,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     }
 
                     // Update registry
-                    var belveDorPluginNotification = DependencyInjector.GetDependency<BELVEDORPluginControl.INGAPluginNotification>();
+                    var belveDorPluginNotification = DependencyInjector.GetDependency<D3.WinSvc.Controller.BELVEDORPluginControl.INGAPluginNotification>();
                     // The registry notification is sent whenever a matching entitlement exists,
                     // even if its status was left unchanged.
                     belveDorPluginNotification.BELVEDORPluginRegistryNotification();
@@ -706,7 +705,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                                                      .ConfigureAwait(false);
 
             var versionField = versionNeonFields?
-                                    .OrderByDescending(nf => nf.NeonRefId)
+                                    .OrderByDescending(nf => nf.MessageRefId)
                                     .FirstOrDefault();
 
             if (versionField == null)
@@ -714,7 +713,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 return;
             }
 
-            var UpdateMessage = (await _repository.WhereAsync<Message>(m => m.Id == versionField.NeonRefId)
+            var UpdateMessage = (await _repository.WhereAsync<Message>(m => m.Id == versionField.MessageRefId)
                                                     .ConfigureAwait(false)
                                                     ).FirstOrDefault();
             if (UpdateMessage != null)

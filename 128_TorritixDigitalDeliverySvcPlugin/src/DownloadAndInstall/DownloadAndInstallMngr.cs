@@ -17,6 +17,8 @@ using Torritix.Digital.Delivery.Core.D3MessageData;
 using Torritix.Digital.Delivery.Core.Helper;
 using Torritix.Digital.Delivery.Core.Interfaces;
 using Torritix.Digital.Delivery.SvcPlugin.Interfaces;
+using DownloadStatus = Torritix.Digital.Delivery.Core.D3MessageData.DownloadStatus;
+using InstallStatus = Torritix.Digital.Delivery.Core.D3MessageData.InstallStatus;
 
 namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
 {

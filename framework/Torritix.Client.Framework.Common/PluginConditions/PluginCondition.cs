@@ -5,6 +5,9 @@ namespace Torritix.Client.Framework.Common.PluginConditions
     /// </summary>
     public abstract class PluginCondition
     {
+        /// <summary>What the reporting plugin says about the condition, if anything.</summary>
+        public string Message { get; set; }
+
         public override string ToString() => GetType().Name;
     }
 

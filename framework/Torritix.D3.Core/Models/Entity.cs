@@ -6,6 +6,26 @@ namespace Torritix.D3.Core
 {
     public enum PluginState { Enabled, Disabled }
     public enum PluginTaskState { Enabled, Disabled }
+    public enum ErrorType { Job, ContentManagementError, System, Error, Execution, InitializationError, UICommandError, AppDeveloperError, Application, D3Error }
+    public enum ErrorSeverity { Error, Major, Fatal, Critical, CRITICAL, MinorOrPopup, Severity1 }
+    /// <summary>An entitlement's life: pending, download, install, then the end states; failures come last (callers compare with &gt;=).</summary>
+    public enum ClientApplicationStatus
+    {
+        Unknown, Hidden, NotDownloaded, DownloadPending, DownloadQueued, Ready_For_Download, Started, DownloadStarted, Downloading,
+        IN_PROGRESS, DownloadPaused, DownloadComplete, DownloadCompleted, DownloadSuccessful, HashValidated, ReadyToInstall,
+        READY_TO_INSTALL, WaitingForOSCritical, WaitingForSystemIdle, WaitingForOSCriticalAndSystemIdle, InstallStarted, Installing,
+        InstallPaused, CanRun, AppAvDetected, Quarantine, Installed, InstallSucceeded, AddedToBelvedor, ApplicableUpdateExists,
+        NotWarrantied, GuidanceUnavailable, Removed, Failed, DownloadFailed, HashFailedValidation, InvalidInstaller, InstallFailed,
+        FAILED_TO_START, FAILED_TO_INSTALL, NoCredentials, MissingAdapter, ConflictingAdapter, AdapterFailure
+    }
+    public enum ClientApplicationAutoDownloadStatus { Unknown, Pending, Installed, InstallFailed }
+    public enum DownloadStatus { NotStarted, Started, Downloading, InProgress, Paused, Cancelled, Completed, Done, Error, AuthError, Failure }
+    public enum InstallStatus
+    {
+        None, NotStarted, Queued, Downloaded, ReadyToInstall, InProgress, InstallInProgress, InstallPaused, Updating, RebootRequired,
+        RebootSuccess, RebootFailure, Completed, InstallComplete, Installed, InstallInterrupted, InstallFailed, Error
+    }
+    public enum HashAlgorithm { SHA256 }
 }
 
 namespace Torritix.D3.Core.Models
@@ -22,6 +42,9 @@ namespace Torritix.D3.Core.Models
 
     public class Application : Entity
     {
+        public string Version { get; set; }
+        public DateTime? InstallDate { get; set; }
+        public int UILauncherCount { get; set; }
         public string Name { get; set; }
         public long? ClientConfigurationId { get; set; }
         public ClientConfiguration ClientConfiguration { get; set; }
@@ -29,6 +52,11 @@ namespace Torritix.D3.Core.Models
 
     public class ClientConfiguration : Entity
     {
+        public DateTime? FirstRunDate { get; set; }
+        public bool IsDeviceRegistered { get; set; }
+        public string SharedSecret { get; set; }
+        public int DataCenterId { get; set; }
+        public string ClientId { get; set; }
         public string Name { get; set; }
         public string Value { get; set; }
     }
@@ -152,6 +180,7 @@ namespace Torritix.D3.Core.Models
 
     public class ClientApplication : Entity
     {
+        public string LicenseKey { get; set; }
         public string Name { get; set; }
         public Guid MessageId { get; set; }
         public string InstallVersion { get; set; }
@@ -198,10 +227,6 @@ namespace Torritix.D3.Core.Models
         public string Text { get; set; }
     }
 
-    public enum ServerMessageStatus { Unknown, MessageReceived, MessageContentProcessed }
+    public enum ServerMessageStatus { Unknown, MessageReceived, MessageContentProcessed, COMPLETE }
     public enum MessageTemplate { None, EntitlementMsg }
-    public enum ErrorType { Job, ContentManagementError, System }
-    public enum ErrorSeverity { Error, Major, Fatal }
-    public enum ClientApplicationStatus { Unknown, DownloadCompleted, GuidanceUnavailable }
-    public enum ClientApplicationAutoDownloadStatus { Unknown }
 }

@@ -1,0 +1,7 @@
+namespace Torritix.Digital.Delivery.SvcPlugin.Interfaces
+{
+    public interface INotificationScheduler
+    {
+        double IntervalInMinutes { get; }
+    }
+}
