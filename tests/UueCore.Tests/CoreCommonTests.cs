@@ -7,6 +7,7 @@ using Torritix.UUE.CoreCommon.Common.Configuration;
 using Torritix.UUE.CoreCommon.Configurations;
 using Torritix.UUE.CoreCommon.Notification;
 using Torritix.UUE.CoreCommon.Toasts;
+using ToastConverter = Torritix.UUE.CoreCommon.Toasts.ToastConverter;
 using Xunit;
 
 namespace UueCore.Tests
