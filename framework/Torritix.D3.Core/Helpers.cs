@@ -23,7 +23,7 @@ namespace Torritix.D3.Core.Helpers
         bool SettingExists(string name);
     }
 
-    /// <summary>The D3 settings under HKLM\SOFTWARE\Torritix\D3.</summary>
+    /// <summary>The D3 settings under HKLM\SOFTWARE\Torritix\D3; without a registry (not Windows) they read as their defaults and are not kept.</summary>
     public class RegistryHelper : IRegistryHelper
     {
         const string SettingsKey = @"SOFTWARE\" + Constants.File.ManufacturerName + @"\" + Constants.File.AppName;
@@ -33,28 +33,28 @@ namespace Torritix.D3.Core.Helpers
 
         public T GetSetting<T>(string name, T defaultValue)
         {
-            using var key = Registry.LocalMachine.OpenSubKey(SettingsKey);
+            using var key = Registry.LocalMachine?.OpenSubKey(SettingsKey);
             var value = key?.GetValue(name);
             return value == null ? defaultValue : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
         }
 
         public void SaveSetting(string name, object value)
         {
-            using var key = Registry.LocalMachine.CreateSubKey(SettingsKey);
-            key.SetValue(name, value);
+            using var key = Registry.LocalMachine?.CreateSubKey(SettingsKey);
+            key?.SetValue(name, value);
         }
 
         public void SaveSetting<T>(string name, T value) => SaveSetting(name, (object)value);
 
         public bool SettingExists(string name)
         {
-            using var key = Registry.LocalMachine.OpenSubKey(SettingsKey);
+            using var key = Registry.LocalMachine?.OpenSubKey(SettingsKey);
             return key?.GetValue(name) != null;
         }
 
         public void DeleteSetting(string name)
         {
-            using var key = Registry.LocalMachine.OpenSubKey(SettingsKey, true);
+            using var key = Registry.LocalMachine?.OpenSubKey(SettingsKey, true);
             key?.DeleteValue(name, false);
         }
     }

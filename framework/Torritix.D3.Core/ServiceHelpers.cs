@@ -34,7 +34,7 @@ namespace Torritix.D3.Core.Helpers
                 NetworkInterfaceType.Wwanpp or NetworkInterfaceType.Wwanpp2 => "4G",
                 _ => "Ethernet"
             };
-            using var key = Registry.LocalMachine.OpenSubKey(MediaCostKey);
+            using var key = Registry.LocalMachine?.OpenSubKey(MediaCostKey);
             return Convert.ToInt32(key?.GetValue(media) ?? 1, CultureInfo.InvariantCulture) == 2;
         }
 

@@ -14,15 +14,8 @@ namespace Torritix.D3.Rules
 
         public Task<RulesetResult> Execute(PluginContext context)
         {
-            var inProgress = false;
-            try
-            {
-                using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\Setup");
-                inProgress = Convert.ToInt32(key?.GetValue(_valueName) ?? 0) == 1;
-            }
-            catch (PlatformNotSupportedException)
-            {
-            }
+            using var key = Registry.LocalMachine?.OpenSubKey(@"SYSTEM\Setup");
+            var inProgress = Convert.ToInt32(key?.GetValue(_valueName) ?? 0) == 1;
             return Task.FromResult(new RulesetResult { Outcome = inProgress ? RuleOutcomes.Passed : RuleOutcomes.Failed });
         }
     }
