@@ -240,7 +240,8 @@ namespace Torritix.Digital.Delivery.Core
             AutoDownloadPaused,
             AutoDownloadSuccessful,
             AutoDownloadFailed,
-            AutoFailedSecurityCheck, Error, Finished
+            AutoFailedSecurityCheck,
+            Error = AutoDownloadFailed, Finished = AutoDownloadSuccessful
         }
 
         /// <summary>
@@ -254,7 +255,9 @@ namespace Torritix.Digital.Delivery.Core
             ThirdEntitlementNotification,
             AutoDownloadStarted,
             AutoDownloadCompleted,
-            AutoDownloadFailed, AutoDownloadEntitlementsError, AutoDownloadEntitlementsFinished, DownloadCompleted, DownloadPending, DownloadStarted, InstallationDeferred, InstallationMandatory, InstallationPending
+            AutoDownloadFailed,
+            AutoDownloadEntitlementsError = AutoDownloadFailed, AutoDownloadEntitlementsFinished = AutoDownloadCompleted,
+            DownloadStarted, DownloadPending, DownloadCompleted, InstallationPending, InstallationDeferred, InstallationMandatory
         }
     }
 }

@@ -18,7 +18,11 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         FailedSecurityCheck,
         DownloadPausing,
         DownloadCanceling,
-        DownloadCanceled, Pending, InProgress, Pausing, Paused, Canceling, Canceled, Completed, NotFound, Error, NotStarted, Downloading, Done, Failure
+        DownloadCanceled,
+        // The names the D3 service plugin (128) uses for the same states.
+        Pending = DownloadPending, NotStarted = DownloadPending, InProgress = DownloadStarted, Downloading = DownloadStarted,
+        Pausing = DownloadPausing, Paused = DownloadPaused, Canceling = DownloadCanceling, Canceled = DownloadCanceled,
+        Completed = DownloadSuccessful, Done = DownloadSuccessful, Error = DownloadFailed, Failure = DownloadFailed, NotFound
     }
 
     /// <summary>
@@ -34,7 +38,10 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         InstallPaused,
         InstallSuccessful,
         InstallFailed,
-        FailedSecurityCheck, Pending, InstallInitiated, Installing, InstallInProgress, Finalizing, Completed, InstallComplete, DownloadComplete, ApplicationUpdating, Canceled, Error
+        FailedSecurityCheck,
+        // The names the D3 service plugin (128) uses for the same states, then its own.
+        Pending = InstallPending, InstallInitiated = InstallPending, Installing = InstallStarted, InstallInProgress = InstallStarted,
+        Completed = InstallSuccessful, InstallComplete = InstallSuccessful, Error = InstallFailed, Finalizing, DownloadComplete, ApplicationUpdating, Canceled
     }
 
     /// <summary>
@@ -67,7 +74,10 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         [Description("DownloadCanceled")]
         DownloadCanceled = 11,
         [Description("Failure")]
-        Failure = 20, Canceled, Downloaded, Downloading, Error, Finalizing, Installing, Paused, Pausing, Unknown
+        Failure = 20,
+        // The names the D3 service plugin (128) uses for the same states, then its own.
+        Unknown = None, Downloading = DownloadStarted, Downloaded = DownloadSuccessful, Installing = InstallStarted, Pausing = DownloadPausing,
+        Paused = DownloadPaused, Canceled = DownloadCanceled, Error = Failure, Finalizing = 21
     }
 
     /// <summary>
@@ -112,6 +122,12 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         [Description("DownloadCanceled")]
         DownloadCanceled = 17,
         [Description("General Failure")]
-        GeneralFailure = 20, Available, AwaitingInstall, Canceling, DetailResend, DownloadCompleted, DownloadCompletedNotValidated, DownloadFailed, DownloadQueued, Downloaded, Downloading, Finalizing, Hidden, InProgress, InstallStartedAvDetected, InstallStartedCanRun, InstallStartedQuarantine, InstallSucceeded, Installing, NotStarted, Paused, Pausing, UserInteractionDownloadPaused, Entitled, InstallFailed, NotInstalled
+        GeneralFailure = 20,
+        // The names the D3 service plugin (128) uses for the same states, then its own.
+        Downloading = DownloadStarted, InProgress = DownloadStarted, Downloaded = DownloadSuccessful, DownloadCompleted = DownloadSuccessful,
+        Installing = InstallStarted, InstallSucceeded = Installed, Pausing = DownloadPausing, Paused = DownloadPaused,
+        UserInteractionDownloadPaused = DownloadPaused, Canceling = DownloadCanceling,
+        Available = 21, NotStarted, DownloadQueued, DownloadFailed, DownloadCompletedNotValidated, AwaitingInstall, Finalizing, Hidden,
+        InstallStartedAvDetected, InstallStartedCanRun, InstallStartedQuarantine, DetailResend, Entitled, InstallFailed, NotInstalled
     }
 }

@@ -24,6 +24,9 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// <summary>
         /// When client hit refresh, we need to show the UI for the first time. 
         /// </summary>
-        UserRequestedRefresh, DisplayEmptyListMessage, DisplayListWithInstallButtons, DisplayListWithoutInstallButtons, DisplayRefreshMessage
+        UserRequestedRefresh,
+        // The names the D3 service plugin (128) uses for the same modes.
+        DisplayEmptyListMessage = NoEntitlements, DisplayListWithoutInstallButtons = HasEntitlements,
+        DisplayListWithInstallButtons = HasEntitlementsThatNeedAction, DisplayRefreshMessage = UserRequestedRefresh
     }
 }

@@ -24,6 +24,9 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// Unlike the other values, All returns every entitlement and leaves DisplayedOn unset.
         /// </summary>
         [Description("Get All Entitlements without setting the DisplayedOn")]
-        All, ALL, DevelopersMostlyWant, New, NotifiedOnly, OnlyPendingAndPausedDownloads, REFRESH, ViewersWantToSeeDefault
+        All,
+        // The names the D3 service plugin (128) uses for the same four lists.
+        ViewersWantToSeeDefault = ToView, NotifiedOnly = ToNotify, REFRESH = ToNotify, OnlyPendingAndPausedDownloads = ToAutoDownload,
+        DevelopersMostlyWant = All, ALL = All, New = All
     }
 }
