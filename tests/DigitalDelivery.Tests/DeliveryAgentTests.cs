@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Torritix.Client.Framework.Agent;
+using Torritix.D3.Core.Models;
+using Torritix.D3.Repository;
+using Torritix.D3.WinSvc.Controller;
+using Torritix.D3.WinSvc.Plugins.SAPlugin.GuidanceAPI;
+using Torritix.D3.WinSvc.Plugins.SAPlugin.Repository;
+using Torritix.Digital.Delivery.Core.Interfaces;
+using Torritix.UnifiedAgent.Common;
+using Xunit;
+
+namespace DigitalDelivery.Tests
+{
+    /// <summary>The D3 agent with the service plugin (128), started as 090 starts it; its database is the one in the D3 data folder.</summary>
+    public sealed class D3AgentFixture : IDisposable
+    {
+        public Agent Agent { get; }
+        public IDeliveryAgentPlugin Plugin { get; }
+        public ClientDataRepository Repository { get; } = new ClientDataRepository(Path.Combine(Torritix.D3.Core.Constants.File.D3Path, DependencyInjector.DatabaseFileName));
+
+        public D3AgentFixture()
+        {
+            Agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+            { ProductName = "D3AgentTests", AgentDataDirectory = Path.GetTempPath(), PluginWildcards = new[] { "Torritix.Digital.Delivery.SvcPlugin.dll" } });
+            var started = new ManualResetEventSlim();
+            Agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+            Agent.StartThread();
+            started.Wait(TimeSpan.FromSeconds(30));
+            Plugin = Agent.PluginManager.FindPluginByType<IDeliveryAgentPlugin>();
+            for (var i = 0; i < 300 && !Plugin.GetIsServiceInitializedAsync().Result; i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>An entitlement with guidance, written as the SA plugin writes what the guidance service sends.</summary>
+        public async Task<Guid> AddGuidanceEntitlementAsync(string name)
+        {
+            var update = new RepositoryUpdate(Repository, D3Host.Log, new PlatinumEventSender());
+            await update.AddNewRecords(new GuidanceListJson { guidanceInstances = new[] { new GuidanceJson { name = name, header = "Get " + name, subHeader = "Steps",
+                goToUrl = "https://app.example/" + name, stepGroups = new[] { new StepGroupJson { title = "Install", steps = new[] { "one", "two" } } } } } }, "en");
+            return Repository.Select<ClientApplication>().Single(a => a.Name == name).MessageId;
+        }
+
+        public void Dispose() => Agent.StopThread();
+    }
+
+    public class DeliveryAgentTests : IClassFixture<D3AgentFixture>
+    {
+        readonly D3AgentFixture _d3;
+        public DeliveryAgentTests(D3AgentFixture d3) => _d3 = d3;
+
+        [Fact]
+        public async Task EntitlementsAndTheirGuidanceComeFromTheDatabase()
+        {
+            var id = await _d3.AddGuidanceEntitlementAsync("App " + Guid.NewGuid());
+
+            var entitlements = await _d3.Plugin.GetEntitlementsAsync(WhichEntitlements.All);
+            var guidance = await _d3.Plugin.GetGuidanceAsync(id);
+
+            Assert.Contains(entitlements, e => e.Id == id);
+            Assert.Equal(new[] { "one", "two" }, guidance.StepGroups.Single().Steps.Select(s => s.Text));
+            Assert.NotEqual(PurchasedAppsViewMode.NoEntitlements, await _d3.Plugin.GetPurchasedAppsViewModeAsync());
+        }
+
+        [Fact]
+        public async Task SnoozeIsKeptOnTheNotifications()
+        {
+            var id = await _d3.AddGuidanceEntitlementAsync("App " + Guid.NewGuid());
+
+            await _d3.Plugin.SetSnoozeDeltaAsync(240);
+
+            Assert.Equal(2, await _d3.Plugin.GetSnoozeSelectedIndex());
+            var next = _d3.Repository.Select<Notification>().Single(n => n.MessageId == id).NextDisplayTime.Value;
+            Assert.InRange(next, DateTime.UtcNow.AddHours(3.9), DateTime.UtcNow.AddHours(4.1));
+        }
+    }
+}
