@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -9,6 +10,7 @@ using Torritix.D3.Repository;
 using Torritix.D3.WinSvc.Controller;
 using Torritix.D3.WinSvc.Plugins.SAPlugin.GuidanceAPI;
 using Torritix.D3.WinSvc.Plugins.SAPlugin.Repository;
+using Torritix.Digital.Delivery.Core.D3MessageData;
 using Torritix.Digital.Delivery.Core.Interfaces;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
@@ -24,6 +26,8 @@ namespace DigitalDelivery.Tests
 
         public D3AgentFixture()
         {
+            // A fresh client database, so no download left from an earlier run is queued again at start.
+            File.Delete(Repository.DbName);
             Agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
             { ProductName = "D3AgentTests", AgentDataDirectory = Path.GetTempPath(), PluginWildcards = new[] { "Torritix.Digital.Delivery.SvcPlugin.dll" } });
             var started = new ManualResetEventSlim();
@@ -75,6 +79,34 @@ namespace DigitalDelivery.Tests
             Assert.Equal(2, await _d3.Plugin.GetSnoozeSelectedIndex());
             var next = _d3.Repository.Select<Notification>().Single(n => n.MessageId == id).NextDisplayTime.Value;
             Assert.InRange(next, DateTime.UtcNow.AddHours(3.9), DateTime.UtcNow.AddHours(4.1));
+        }
+
+        [Fact]
+        public async Task DownloadAndInstallIsQueuedPausedResumedAndCancelledWithStatusEvents()
+        {
+            var id = await _d3.AddGuidanceEntitlementAsync("App " + Guid.NewGuid());
+            var statuses = new BlockingCollection<DownloadAndInstallStatus>();
+            EventHandler<DownloadAndInstallStatusArgs> onStatus = (_, e) => { if (e.Id == id) statuses.Add(e.Status); };
+            _d3.Plugin.DownloadAndInstallStatusChangeEvent += onStatus;
+
+            await _d3.Plugin.StartDownloadAndInstallAsync(id);
+            Next(statuses, DownloadAndInstallStatus.DownloadStarted);
+            await _d3.Plugin.PauseDownloadAndInstallAsync(id);
+            Next(statuses, DownloadAndInstallStatus.DownloadPausing);
+            await _d3.Plugin.ResumeDownloadAndInstallAsync(id);
+            Next(statuses, DownloadAndInstallStatus.DownloadStarted);
+            await _d3.Plugin.CancelDownload(id);
+            Next(statuses, DownloadAndInstallStatus.DownloadCanceled);
+
+            _d3.Plugin.DownloadAndInstallStatusChangeEvent -= onStatus;
+        }
+
+        static void Next(BlockingCollection<DownloadAndInstallStatus> statuses, DownloadAndInstallStatus expected)
+        {
+            while (statuses.TryTake(out var status, 10000))
+                if (status == expected)
+                    return;
+            Assert.Fail($"no {expected} event");
         }
     }
 }
