@@ -14,10 +14,7 @@ using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Common.PluginConditions;
 using Torritix.Client.Framework.UX.WPF;
 using Torritix.Client.Framework.UX.WPF.Controls;
-using Torritix.Client.Framework.UX.WPF.Messaging;
-using Torritix.Client.Framework.UX.WPF.Models;
 using Torritix.Digital.Delivery.Core.Helper;
-using Torritix.Digital.Delivery.Core.Telemetry;
 using Torritix.Digital.Delivery.Resource;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Interfaces;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Services;
@@ -25,7 +22,6 @@ using Torritix.Digital.Delivery.ThickClient.Plugin.ViewModels;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Views;
 using Microsoft.Extensions.DependencyInjection;
 using BELVEDOR.ThickClient.Interfaces;
-using BELVEDOR.ThickClient.Telemetry;
 
 namespace Torritix.Digital.Delivery.ThickClient.Plugin.ViewPlugins;
 
@@ -435,9 +431,9 @@ public class ApplicationsPlugin : ObservableRecipient, IConsolePagePlugin, ICons
 
         // Pages are matched by their namespace string, so moving views to another namespace
         // silently stops the tile from being re-added.
-        if (cancelNavigationOperation?.ActivePlugin?.PageType?.Namespace == "Torritix.Digital.Delivery.ThickClient.Plugin.Views")
+        if ((cancelNavigationOperation?.ActivePlugin as IConsolePagePlugin)?.PageType?.Namespace == "Torritix.Digital.Delivery.ThickClient.Plugin.Views")
         {
-            if (cancelNavigationOperation?.TargetPlugin?.PageType?.Namespace == "BELVEDOR.ThickClient.HomepagePlugin")
+            if ((cancelNavigationOperation?.TargetPlugin as IConsolePagePlugin)?.PageType?.Namespace == "BELVEDOR.ThickClient.HomepagePlugin")
             {
                 Task.Run(() =>
                 {

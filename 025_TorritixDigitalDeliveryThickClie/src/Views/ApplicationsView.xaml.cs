@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Torritix.Digital.Delivery.Core.Helper;
-using Torritix.Client.Plugin.Interfaces;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Interfaces;
 
 namespace Torritix.Digital.Delivery.ThickClient.Plugin.Views

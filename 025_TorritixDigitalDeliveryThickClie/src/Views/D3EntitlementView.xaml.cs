@@ -1,16 +1,11 @@
-using Torritix.Client.Framework.UX.Infrastructure;
-using Torritix.Digital.Delivery.Core.Constants;
 using Torritix.Digital.Delivery.Core.Helper;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Constants;
-using Torritix.Digital.Delivery.ThickClient.Plugin.Entities;
 using Torritix.Digital.Delivery.ThickClient.Plugin.Interfaces;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Torritix.Digital.Delivery.ThickClient.Plugin.Entities.EntitlementAppEntity;
-using static Torritix.Digital.Delivery.ThickClient.Plugin.Entities.GuidanceEntity;
 
 namespace Torritix.Digital.Delivery.ThickClient.Plugin.Views
 {

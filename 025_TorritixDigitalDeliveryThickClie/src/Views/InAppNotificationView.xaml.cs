@@ -1,5 +1,4 @@
 using Torritix.Client.Framework.UX.WPF.Controls;
-using Torritix.Client.Plugin.Interfaces;
 using Torritix.Digital.Delivery.Core.Helper;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;

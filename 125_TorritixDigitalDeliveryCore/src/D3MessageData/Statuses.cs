@@ -22,7 +22,7 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         // The names the D3 service plugin (128) uses for the same states.
         Pending = DownloadPending, NotStarted = DownloadPending, InProgress = DownloadStarted, Downloading = DownloadStarted,
         Pausing = DownloadPausing, Paused = DownloadPaused, Canceling = DownloadCanceling, Canceled = DownloadCanceled,
-        Completed = DownloadSuccessful, Done = DownloadSuccessful, Error = DownloadFailed, Failure = DownloadFailed, NotFound
+        Completed = DownloadSuccessful, Done = DownloadSuccessful, Error = DownloadFailed, Failure = DownloadFailed, NotFound = 20
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         FailedSecurityCheck,
         // The names the D3 service plugin (128) uses for the same states, then its own.
         Pending = InstallPending, InstallInitiated = InstallPending, Installing = InstallStarted, InstallInProgress = InstallStarted,
-        Completed = InstallSuccessful, InstallComplete = InstallSuccessful, Error = InstallFailed, Finalizing, DownloadComplete, ApplicationUpdating, Canceled
+        Completed = InstallSuccessful, InstallComplete = InstallSuccessful, Error = InstallFailed, Finalizing = 20, DownloadComplete, ApplicationUpdating, Canceled
     }
 
     /// <summary>
@@ -77,7 +77,9 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         Failure = 20,
         // The names the D3 service plugin (128) uses for the same states, then its own.
         Unknown = None, Downloading = DownloadStarted, Downloaded = DownloadSuccessful, Installing = InstallStarted, Pausing = DownloadPausing,
-        Paused = DownloadPaused, Canceled = DownloadCanceled, Error = Failure, Finalizing = 21
+        Paused = DownloadPaused, Canceled = DownloadCanceled, Error = Failure, Finalizing = 21,
+        // The names the thick-client pages (025) use.
+        DownloadCancelling = DownloadCanceling, InstallFailed = 22
     }
 
     /// <summary>
@@ -128,6 +130,10 @@ namespace Torritix.Digital.Delivery.Core.D3MessageData
         Installing = InstallStarted, InstallSucceeded = Installed, Pausing = DownloadPausing, Paused = DownloadPaused,
         UserInteractionDownloadPaused = DownloadPaused, Canceling = DownloadCanceling,
         Available = 21, NotStarted, DownloadQueued, DownloadFailed, DownloadCompletedNotValidated, AwaitingInstall, Finalizing, Hidden,
-        InstallStartedAvDetected, InstallStartedCanRun, InstallStartedQuarantine, DetailResend, Entitled, InstallFailed, NotInstalled
+        InstallStartedAvDetected, InstallStartedCanRun, InstallStartedQuarantine, DetailResend, Entitled, InstallFailed, NotInstalled,
+        // The names the thick-client pages (025) use for the same states, then their own.
+        Pending = DownloadPending, DownloadSuccess = DownloadSuccessful,
+        InstallPausing = 40, Paussed, InstallCompleted, InstallingPendingDownload, Reinstall, RedemptionAvailableNew, RedemptionAvailableUpdate, WakeUpSuccess,
+        Guidance, GuidanceRefresh, GuidanceRedeemed, GuidanceInstalled, GuidanceAvailableForNewStore, GuidanceAvailableForUpdatedApp
     }
 }

@@ -27,6 +27,8 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         UserRequestedRefresh,
         // The names the D3 service plugin (128) uses for the same modes.
         DisplayEmptyListMessage = NoEntitlements, DisplayListWithoutInstallButtons = HasEntitlements,
-        DisplayListWithInstallButtons = HasEntitlementsThatNeedAction, DisplayRefreshMessage = UserRequestedRefresh
+        DisplayListWithInstallButtons = HasEntitlementsThatNeedAction, DisplayRefreshMessage = UserRequestedRefresh,
+        // The thick-client pages' (025) mode before any is known.
+        None
     }
 }
