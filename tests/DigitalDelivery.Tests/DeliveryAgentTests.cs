@@ -70,15 +70,20 @@ namespace DigitalDelivery.Tests
         }
 
         [Fact]
-        public async Task SnoozeIsKeptOnTheNotifications()
+        public async Task TheToastsSnoozeIsKeptOnTheNotifications()
         {
             var id = await _d3.AddGuidanceEntitlementAsync("App " + Guid.NewGuid());
+            var response = _d3.Agent.PluginManager.FindPluginByType<BELVEDOR.Manager.Interfaces.INotificationResponse>();
 
-            await _d3.Plugin.SetSnoozeDeltaAsync(240);
+            await response.NotificationActivated(new BELVEDOR.Manager.Interfaces.UserAction(Guid.Empty, Guid.NewGuid(), "S-1-5-21",
+                new() { ["Snooze"] = "240", ["notificationType"] = "FirstEntitlementNotification" }), CancellationToken.None);
 
+            for (var i = 0; i < 50 && await _d3.Plugin.GetSnoozeSelectedIndex() != 2; i++)
+                await Task.Delay(100);
             Assert.Equal(2, await _d3.Plugin.GetSnoozeSelectedIndex());
-            var next = _d3.Repository.Select<Notification>().Single(n => n.MessageId == id).NextDisplayTime.Value;
-            Assert.InRange(next, DateTime.UtcNow.AddHours(3.9), DateTime.UtcNow.AddHours(4.1));
+            for (var i = 0; i < 50 && _d3.Repository.Select<Notification>().Single(n => n.MessageId == id).NextDisplayTime < DateTime.UtcNow.AddHours(3.9); i++)
+                await Task.Delay(100);
+            Assert.InRange(_d3.Repository.Select<Notification>().Single(n => n.MessageId == id).NextDisplayTime.Value, DateTime.UtcNow.AddHours(3.9), DateTime.UtcNow.AddHours(4.1));
         }
 
         [Fact]
