@@ -19,6 +19,24 @@ namespace BELVEDOR.Manager.Interfaces
     }
 
     /// <summary>
+    /// The preference documents as the console reaches them: the user's by SID, and the machine's.
+    /// </summary>
+    public interface IPreferenceUnelevated : IFrameworkPlugin
+    {
+        Task<string?> GetUserPreferenceAsync(string sid, Guid preferenceId);
+
+        Task SetUserPreferenceAsync(string sid, Guid preferenceId, string preferenceData);
+
+        Task DeleteUserPreferenceAsync(string sid, Guid preferenceId);
+
+        Task<bool> UserPreferenceExistAsync(string sid, Guid preferenceId);
+
+        Task<string?> GetSystemPreferenceAsync(Guid preferenceId);
+
+        Task<bool> SystemPreferenceExistAsync(Guid preferenceId);
+    }
+
+    /// <summary>
     /// Whether a user allows the notifications of a systray at a priority.
     /// </summary>
     public interface INotificationPreference : IFrameworkPlugin

@@ -15,8 +15,9 @@ namespace Torritix.Client.Framework.Plugin.Preference
     [Descriptor(Description = "User preferences")]
     [Publisher(Name = "Torritix Inc", Website = "https://torritix.example", Support = "Contact DCF Team.")]
     [PublishedInterface(typeof(IPreference))]
+    [PublishedUnelevatedInterface(typeof(IPreferenceUnelevated))]
     [PluginRequires(Id = "{5C3E1A7B-2F64-4C8E-9B1D-6A0F3E8D2C41}", Version = "1.0.0")]
-    public class PreferencePlugin : IAgentPlugin, IPreference
+    public class PreferencePlugin : IAgentPlugin, IPreference, IPreferenceUnelevated
     {
         private const string PluginId = "{9DD6DE48-F652-4D1F-8B0D-964C5978B089}";
         private const string PluginName = "Preference Plugin";
@@ -56,6 +57,18 @@ namespace Torritix.Client.Framework.Plugin.Preference
         public async Task<bool> UserPreferenceExistAsync(string sid, Guid preferenceId)
             => await Storage(sid).GetAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D")) != null;
 
+        public async Task DeleteUserPreferenceAsync(string sid, Guid preferenceId)
+            => await Storage(sid).RemoveAsync(sid, PreferencesDictionaryId, preferenceId.ToString("D"));
+
+        /// <summary>
+        /// The machine's preferences stand in the storage's machine scope (no SID); one never set reads as null.
+        /// </summary>
+        public Task<string?> GetSystemPreferenceAsync(Guid preferenceId)
+            => SecureStorage().GetAsync(null, PreferencesDictionaryId, preferenceId.ToString("D"));
+
+        public async Task<bool> SystemPreferenceExistAsync(Guid preferenceId)
+            => await GetSystemPreferenceAsync(preferenceId) != null;
+
         private ISecureDataStorageAsync Storage(string sid)
         {
             if (string.IsNullOrWhiteSpace(sid))
@@ -63,8 +76,11 @@ namespace Torritix.Client.Framework.Plugin.Preference
                 throw new ArgumentException("A user SID is needed", nameof(sid));
             }
 
-            return _agent.PluginManager.FindPluginByType<ISecureDataStorageAsync>()
-                   ?? throw new InvalidOperationException("Secure storage plugin not found");
+            return SecureStorage();
         }
+
+        private ISecureDataStorageAsync SecureStorage()
+            => _agent.PluginManager.FindPluginByType<ISecureDataStorageAsync>()
+               ?? throw new InvalidOperationException("Secure storage plugin not found");
     }
 }
