@@ -114,6 +114,14 @@ namespace Torritix.Client.Framework.Agent
 
         public void DynamicValueSet(string name, object value) => _dynamicValues[name] = value;
 
+        /// <summary>
+        /// Raises the session change event ({B1F1608F-D309-4190-BDC0-80EBF85FD4BD}) for a session switch of the
+        /// agent's session; the switch reasons carry the WTS codes the event's type names.
+        /// </summary>
+        private void OnSessionSwitch(object sender, Microsoft.Win32.SessionSwitchEventArgs e)
+            => RaiseEvent("{B1F1608F-D309-4190-BDC0-80EBF85FD4BD}", this, new Interfaces.AgentEvents.SessionChangeEventArgs(
+                new Interfaces.AgentEvents.SessionChangeInfo((Interfaces.AgentEvents.SessionChangeEventType)(int)e.Reason, System.Diagnostics.Process.GetCurrentProcess().SessionId)), false);
+
         private void OnStopSignal(PosixSignalContext context)
         {
             context.Cancel = true;
@@ -196,12 +204,22 @@ namespace Torritix.Client.Framework.Agent
             Publish();
             List<IFrameworkPlugin> started = _entries.Where(e => e.Started).Select(e => e.Instance).OfType<IFrameworkPlugin>().ToList();
             _pluginManager.RaisePluginsStarted(started);
+            if (OperatingSystem.IsWindows())
+            {
+                Microsoft.Win32.SystemEvents.SessionSwitch += OnSessionSwitch;
+            }
+
             _log.Info($"Agent started: {_entries.Count(e => e.Started)} of {created.Count} plugins running");
         }
 
         private void Stop()
         {
             _log.Info("Agent stopping");
+            if (OperatingSystem.IsWindows())
+            {
+                Microsoft.Win32.SystemEvents.SessionSwitch -= OnSessionSwitch;
+            }
+
             AgentNotificationsEventHandler?.Invoke(this, AgentNotification.Stopping);
             List<IFrameworkPlugin> stopped = new List<IFrameworkPlugin>();
             foreach (PluginEntry entry in Enumerable.Reverse(_entries).Where(e => e.Started))
