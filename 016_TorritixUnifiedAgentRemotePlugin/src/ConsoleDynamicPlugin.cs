@@ -3,7 +3,7 @@ using Torritix.Client.Framework.UX.WPF;
 using System;
 using Torritix.UnifiedAgent.Common;
 using Torritix.Client.Framework.Interfaces;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace Torritix.UnifiedAgent.RemotePlugin.Client.Console
 {

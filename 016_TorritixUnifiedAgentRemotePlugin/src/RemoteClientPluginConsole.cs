@@ -8,7 +8,7 @@ using System.Diagnostics;
 using Torritix.UnifiedAgent.Common;
 using System.Runtime.Versioning;
 using Torritix.UnifiedAgent.RemotePlugin.Interfaces;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace Torritix.UnifiedAgent.RemotePlugin.Client.Console
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
 
@@ -32,6 +33,11 @@ namespace Torritix.Client.Framework.UX.WPF
         void ShowPluginById(string pluginId);
 
         /// <summary>
+        /// The product's registry key (the console config's registry path).
+        /// </summary>
+        string ProductRegKey => ConsoleConfig?.HkcuRegistryPath;
+
+        /// <summary>
         /// Windows setup (OOBE) state of the session, where the console tracks it.
         /// </summary>
         Torritix.Client.Framework.Common.Sessions.IOobeDetection OobeDetection => null;
@@ -57,10 +63,30 @@ namespace Torritix.Client.Framework.UX.WPF
     /// </summary>
     public class ConsoleConfig : IConsoleConfig
     {
+        public ConsoleConfig()
+        {
+        }
+
+        public ConsoleConfig(Guid consoleUniqueGuid, string productName, string companyName)
+        {
+            ConsoleUniqueGuid = consoleUniqueGuid;
+            ProductName = productName;
+            CompanyName = companyName;
+        }
+
         public Guid ConsoleUniqueGuid { get; set; }
 
         public string ProductName { get; set; }
 
+        public string CompanyName { get; set; }
+
         public string HkcuRegistryPath { get; set; }
+
+        public Console.PluginLoaderType ConsolePluginLoaderType { get; set; }
+
+        /// <summary>
+        /// Plugin sources the console loads beside its own.
+        /// </summary>
+        public virtual List<Torritix.Client.Framework.Common.PluginSource.IPluginSource> CustomPluginSources { get; set; }
     }
 }

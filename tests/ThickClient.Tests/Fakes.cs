@@ -24,7 +24,7 @@ internal sealed class FakeConsole : IConsole, IPluginManager
     public List<object> Plugins { get; } = new();
     public List<string> RaisedEvents { get; } = new();
     public IPluginManager PluginManager => this;
-    public IConsoleConfig ConsoleConfig { get; } = new ConsoleConfig();
+    public IConsoleConfig ConsoleConfig { get; set; } = new ConsoleConfig();
     public string ConsoleDataDirectory => Path.GetTempPath();
     public event EventHandler<PluginsStartedEventArgs> PluginsStarted;
     public event EventHandler<PluginsStoppedEventArgs> PluginsStopped;

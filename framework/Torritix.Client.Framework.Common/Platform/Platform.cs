@@ -20,6 +20,11 @@ namespace Torritix.Client.Framework.Common
         public uint GetActiveUserSessionId() => WTSGetActiveConsoleSessionId();
 
         /// <summary>
+        /// Whether this process runs elevated (an administrator's token on Windows, root elsewhere).
+        /// </summary>
+        public bool IsRunningPrivileged() => Environment.IsPrivilegedProcess;
+
+        /// <summary>
         /// The id of the process <paramref name="processName"/> (e.g. explorer.exe) running in the session.
         /// </summary>
         public int GetUserProcessIDForSessionId(uint sessionId, string processName)
