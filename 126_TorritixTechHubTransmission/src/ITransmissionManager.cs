@@ -9,7 +9,7 @@ namespace Torritix.TechHub.Transmission;
 /// The transmission manager plugin: queues the data units its clients hand over, has them transmitted
 /// and tells each client's observer how its transmissions stand.
 /// </summary>
-public interface ITransmissionManager : IFrameworkPlugin
+public interface ITransmissionManager : IAgentPlugin, IInitializationNotificationSupport
 {
 	Task<TransmissionId> TransmitDataAsync(TransmissionData data, CancellationToken ct);
 
@@ -24,4 +24,14 @@ public interface ITransmissionManager : IFrameworkPlugin
 	Task<IEnumerable<TransmissionStatus>> GetCurrentTransmissionStatusAsync(ClientAppId clientAppId, CancellationToken ct);
 
 	Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct);
+
+	/// <summary>
+	/// Applies the user's proxy settings to the transmissions.
+	/// </summary>
+	Task ApplyProxySettingsAsync(NetworkProxySettings proxySettings, CancellationToken ct);
+
+	/// <summary>
+	/// Drops the user's proxy settings; the transmissions use the system proxy again.
+	/// </summary>
+	Task ResetProxySettingsAsync(CancellationToken ct);
 }

@@ -33,6 +33,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Network
     {
     }
 
+    /// <summary>A kind of network traffic; the priority list orders them (087 parses the names back).</summary>
     public enum TrafficType
     {
     }
