@@ -2,6 +2,7 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Selector;
 using Torritix.Obviria.Configuration.Storage;
 using Torritix.Obviria.Logger;
+using ILog = Torritix.Obviria.Logger.ILog;
 using Torritix.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.BiosIntf;
@@ -37,7 +38,7 @@ using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
 using Torritix.Enterprise.Client.Framework.Contract.Privacy;
 using ChangedSettings = Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator.ChangedSettings;
 using Torritix.Enterprise.Client.Framework.Plugin.BiosAlert;
-using Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message.StatusChange;
+using static Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message.StatusChange;
 
 namespace RalveZa.Plugin.CollaborationTouchpadPlugin
 {
@@ -180,7 +181,7 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
         private Task CTPButtonPressCallbackIInternal(ButtonID button, bool on)
         {
             var curSvr = this;
-            _IVoipApps.SetButtonOn(button, on, broadcast: true);
+            _IVoipApps.SetButtonOn(button, on, onlyActiveApp: false);
 
             if (_IVoipApps.GetMeetingState() == MeetingState.Active)
             {

@@ -2,6 +2,7 @@ using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.CollaborationTouchpad;
 using Torritix.Enterprise.Client.Framework.Settings;
+using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using RalveZa.Plugin.CollaborationTouchpadPlugin.CollaborationTouchpadAgent;
 using System;
 using System.Diagnostics.CodeAnalysis;

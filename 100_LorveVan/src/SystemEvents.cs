@@ -6,18 +6,23 @@ namespace LorveVan
     public enum SystemEventType
     {
         SleepEvent,
+        SleepResume = SleepEvent,
     }
 
     public enum SleepStatus
     {
         InPowerSavingMode,
         OutOfPowerSavingMode,
+        Active = OutOfPowerSavingMode,
+        Resume = OutOfPowerSavingMode,
     }
 
     public enum HibernateStatus
     {
         Suspend,
         Resume,
+        Hibernating = Suspend,
+        Active = Resume,
     }
 
     public enum LogonEventType

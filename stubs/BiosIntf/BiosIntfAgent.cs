@@ -16,7 +16,9 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         Failure_NullArgument,
         Failure_InvalidClass,
         Failure_InvalidSelect,
-        Failure_InvalidPassword
+        Failure_InvalidPassword,
+        BIOS_STATUS_OK = Success,
+        BIOS_STATUS_FAILED = Failure_Generic,
     }
 
     public enum BiosDataType

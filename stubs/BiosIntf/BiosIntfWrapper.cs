@@ -7,5 +7,7 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         public static BiosIntfStatus GetPerformanceDischargeCapabilityStatus(ref uint capabilities) => BiosIntfStatus.Failure_UnSupportedCall;
 
         public static BiosIntfStatus SetPerformanceDischargeMode(uint enable) => BiosIntfStatus.Failure_UnSupportedCall;
+
+        public static BiosIntfStatus EnableDKLEvents(bool enable) => BiosIntfStatus.Failure_UnSupportedCall;
     }
 }

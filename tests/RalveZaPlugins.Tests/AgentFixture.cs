@@ -32,7 +32,7 @@ namespace RalveZaPlugins.Tests
             Assert.True(started.Wait(20000));
         }
 
-        public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps" }
+        public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps", "CollaborationTouchpad" }
             .Select(name => $"Torritix.Client.Framework.Plugin.{name}.dll").ToArray();
 
         public string DataFolder { get; }

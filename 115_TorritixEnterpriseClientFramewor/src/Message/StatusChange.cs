@@ -29,6 +29,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
             KB_ILLUMINATION_50P = 747,
             KB_ILLUMINATION_75P = 748,
             KB_ILLUMINATION_100P = 758,
+            LuxbelowThreshold_6B4 = 0x6B4,
+            LuxbelowThreshold_0LUXDisableALSPLS_6BE = 0x6BE,
         }
 
         /// <summary>

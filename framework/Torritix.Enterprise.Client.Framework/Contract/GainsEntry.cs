@@ -11,3 +11,17 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Gains.Entry
     {
     }
 }
+
+namespace Torritix.Enterprise.Client.Framework.Contract.Gains.Entry
+{
+    /// <summary>
+    /// The collaboration touchpad's gains: how often each button was tapped.
+    /// </summary>
+    public class CollaborationEntry : GainsDataEntry
+    {
+        public int CameraTapCount { get; set; }
+        public int ChatTapCount { get; set; }
+        public int MicphoneTapCount { get; set; }
+        public int ScreenShareTapCount { get; set; }
+    }
+}

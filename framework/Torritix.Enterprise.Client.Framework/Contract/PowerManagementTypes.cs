@@ -323,3 +323,16 @@ namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
         public int LightLevel { get; set; }
     }
 }
+
+namespace Torritix.Enterprise.Client.Framework.Contract.PowerManagement
+{
+    /// <summary>
+    /// The keyboard backlight modes in which the keyboard gives no light (dark: always off) or dims with the ambient
+    /// light (ALS), as KeyboardIlluminationCurrentState.Mode reports them.
+    /// </summary>
+    public enum KeyboardIlluminationCurrentMode : ushort
+    {
+        ModeDark = KeyboardIlluminationModes.AlwaysOff,
+        ModeDim = KeyboardIlluminationModes.Als,
+    }
+}

@@ -25,3 +25,15 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Privacy
         SetSafeScreen,
     }
 }
+
+namespace Torritix.Enterprise.Client.Framework.Contract.Privacy
+{
+    /// <summary>
+    /// The full names of the privacy plugin's settings other plugins read.
+    /// </summary>
+    public static class IPrivacyName
+    {
+        public const string MicrophoneStatus = "IPrivacy.MicrophoneStatus";
+        public const string CameraShutter = "IPrivacy.CameraShutter";
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 {
@@ -142,7 +143,20 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     /// </summary>
     public class DialogNotificationModel : ToastContentNotificationModel
     {
+        public List<ToastKeyModel> Keys { get; set; } = new List<ToastKeyModel>();
     }
+
+    /// <summary>
+    /// A key that answers an overlay dialog, with the text shown for it.
+    /// </summary>
+    public class ToastKeyModel
+    {
+        public string Id { get; set; }
+        public string Text { get; set; }
+        public PressKey Key { get; set; }
+    }
+
+    public enum PressKey { Esc, Enter }
 
     /// <summary>
     /// Asks for the action center toast of a friendly name (and notification id) to be removed.
@@ -186,6 +200,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 
         public Dictionary<string, string> NotificationData => _Model.NotificationData;
 
+        public void AddKey(string id, string text, PressKey key = PressKey.Esc) => _Model.Keys.Add(new ToastKeyModel { Id = id, Text = text, Key = key });
+
         public DialogNotificationModel ToToast() => _Model;
     }
 
@@ -204,6 +220,39 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
             => _Model.Buttons.Add(new ToastButtonModel { Id = action, Text = content, Type = type });
 
+        public TimeSpan Expiry { get => _Model.Expiry; set => _Model.Expiry = value; }
+
+        public bool ExpiresOnReboot { get => _Model.ExpiresOnReboot; set => _Model.ExpiresOnReboot = value; }
+
+        public string Url { get => _Model.Url; set => _Model.Url = value; }
+
+        /// <summary>
+        /// A dropdown of (id, text) items under <paramref name="title"/>, <paramref name="defaultItemId"/> selected.
+        /// </summary>
+        public void AddDropdown(string title, string dropdownId, string defaultItemId, (string Id, string Text)[] items)
+            => (_Model.Dropdowns ??= new List<ToastDropdownModel>()).Add(new ToastDropdownModel
+            {
+                DropdownTitleId = title,
+                DropdownId = dropdownId,
+                DropdownDefaultSelectionBoxItemId = defaultItemId,
+                DropdownItems = items.Select(item => new ToastDropdownItemModel { ItemId = item.Id, Text = item.Text }).ToList(),
+            });
+
         public ActionCenterNotificationModel ToToast() => _Model;
+    }
+
+    /// <summary>
+    /// A toast built on a generic action center template that a plugin fills in.
+    /// </summary>
+    public abstract class ActionCenterTemplate
+    {
+        protected ActionCenterTemplate(GenericActionCenterTemplate genericToastTemplate)
+        {
+            GenericToastTemplate = genericToastTemplate;
+        }
+
+        protected GenericActionCenterTemplate GenericToastTemplate { get; }
+
+        public ActionCenterNotificationModel ToToast() => GenericToastTemplate.ToToast();
     }
 }

@@ -11,7 +11,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
     {
         bool Initialize();
         bool UnInitialize();
-        System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> SetButtonOn(ButtonID buttonId, bool buttonOn, bool onlyActiveApp, string TelemetryProvider);
+        System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> SetButtonOn(ButtonID buttonId, bool buttonOn, bool onlyActiveApp = true, string TelemetryProvider = "");
         System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> GetButtonOn(ButtonID buttonId, bool onlyActiveApp);
         MeetingState GetMeetingState();
         System.Collections.Generic.IReadOnlyDictionary<ButtonID, ButtonState> GetButtonsState();
@@ -26,6 +26,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
         Chat,
         Microphone,
         Screenshare,
+        CTP_BUTTON_CAMERA_ON = Camera,
+        CTP_BUTTON_CHAT = Chat,
+        CTP_BUTTON_MIC_MUTE = Microphone,
+        CTP_BUTTON_SHARE = Screenshare,
     }
 
     /// <summary>

@@ -20,5 +20,16 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             : base(friendlyName)
         {
         }
+
+        public SettingsMetadata(string friendlyName, string[] possibleValues, bool isReadOnly, bool requiresAdmin, bool requiresReboot)
+            : base(friendlyName, possibleValues, readOnly: isReadOnly)
+        {
+            RequiresAdmin = requiresAdmin;
+            RequiresReboot = requiresReboot;
+        }
+
+        public bool RequiresAdmin { get; set; }
+
+        public bool RequiresReboot { get; set; }
     }
 }

@@ -48,7 +48,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         /// <summary>
         /// The setter answers with a contract Result: a FailResult becomes a failed change, any other success.
         /// </summary>
-        public ProxySettingsItem(SettingsName name, Func<object, Result> setValue, Func<object> getValue, SettingsMetadata meta)
+        public ProxySettingsItem(SettingsName name, SetProxyValueDelegate setValue, GetProxyValueDelegate getValue, SettingsMetadata meta)
         {
             Name = name;
             SetValue = setValue == null ? null : value => setValue(value) switch
@@ -57,8 +57,13 @@ namespace Torritix.Enterprise.Client.Framework.Settings
                 FailResult fail => SettingsChangeResult.Fail(fail.FailCode, fail.Reason),
                 _ => SettingsChangeResult.Success(),
             };
-            GetValue = getValue;
+            GetValue = getValue == null ? null : new Func<object>(getValue);
             Metadata = meta;
+        }
+
+        public ProxySettingsItem(SettingsName name, SimpleSetProxyValueDelegate setValue, GetProxyValueDelegate getValue, SettingsMetadata meta)
+            : this(name, value => { setValue(value); return null; }, getValue, meta)
+        {
         }
 
         public SettingsName Name { get; }
