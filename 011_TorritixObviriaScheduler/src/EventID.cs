@@ -60,6 +60,8 @@ namespace Torritix.Obviria.Scheduler
             return new EventID(new UInt32EventID(value));
         }
 
+        public static explicit operator int(EventID value) => (int)value._EventID.Translate();
+
         XmlSchema IXmlSerializable.GetSchema() => null;
 
         void IXmlSerializable.ReadXml(XmlReader reader)

@@ -15,6 +15,8 @@ using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using LorveVan;
 using Event = Torritix.Enterprise.Client.Framework.Contract.Telemetry.Event;
 using System.Diagnostics.CodeAnalysis;
+using InterProcessCommunication = Torritix.Enterprise.Client.Framework.Contract.LorveVan;
+using UnmanagedDllReference = Torritix.Obviria.Verification.UnmanagedDllReference;
 
 namespace RalveZa.Plugin.LorveVan
 {
@@ -23,7 +25,7 @@ namespace RalveZa.Plugin.LorveVan
 	/// Schedules survey toasts, shows them only when the notification state check returns the
 	/// accepting value, and records the user's response in persistent settings and telemetry.
 	/// </summary>
-	public static class CommercialSurvey
+	public static partial class CommercialSurvey
 	{
 		private static readonly ILog _Logger = LogManager.GetLogger(typeof(CommercialSurvey));
 		private static readonly string _AppPerfForegroundWatcherPath = Path.Combine(ApplicationData.InstallFolder, $"{APP_PERF_FOREGROUND_WATCHER}.exe");

@@ -38,9 +38,9 @@ namespace RalveZa.Plugin.LorveVan
 
         private static void SetupDisplayableElementSettings(List<ProxySettingsItem> list, DisplayableElementType type, List<DisplayableElement> elements)
         {
-            // The enum name becomes both the dynamic assembly name and the first segment of every
-            // setting name, for example "Suggestion.<ID>.Status".
-            string name = Enum.GetName(typeof(DisplayableElementType), type);
+            // The plural of the enum name becomes both the dynamic assembly name and the first segment of
+            // every setting name, for example "Suggestions.<ID>.Status".
+            string name = Enum.GetName(typeof(DisplayableElementType), type) + "s";
             if (string.IsNullOrEmpty(name))
             {
                 _Logger.Error($"Not supported type {type}");
@@ -64,7 +64,7 @@ namespace RalveZa.Plugin.LorveVan
             // within a group. A repeated ID inside one group makes DefineType throw, and that
             // exception escapes the static constructor.
             AssemblyName asmname = new AssemblyName { Name = typeof(LorveVan).Namespace + "." + name };
-            AssemblyBuilder appasm = AppDomain.CurrentDomain.DefineDynamicAssembly(asmname, AssemblyBuilderAccess.Run);
+            AssemblyBuilder appasm = AssemblyBuilder.DefineDynamicAssembly(asmname, AssemblyBuilderAccess.Run);
             ModuleBuilder modbuilder = appasm.DefineDynamicModule(name);
 
             foreach (DisplayableElement element in elements)

@@ -46,9 +46,9 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                 new ProxySettingsItem(
                     name: new SettingsName("MicrophoneButton"),
                     new SetProxyValueDelegate(value => ctpAgentWrapper.EnableSingleButton(
-                        SCTP.ButtonID.CTP_BUTTON_MIC_MUTE, Convert.ToBoolean(value))),
+                        SCTP.ButtonID.Microphone, Convert.ToBoolean(value))),
                     new GetProxyValueDelegate(() => ctpAgentWrapper.IsSingleButtonEnabled(
-                        SCTP.ButtonID.CTP_BUTTON_MIC_MUTE)),
+                        SCTP.ButtonID.Microphone)),
                     new SettingsMetadata(
                         "State of collaboration touchpad microphone button", new[] {
                             bool.TrueString, bool.FalseString }, isReadOnly: false, requiresAdmin: true, requiresReboot: false)),
@@ -56,9 +56,9 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                 new ProxySettingsItem(
                     name: new SettingsName("ShareButton"),
                     new SetProxyValueDelegate(value => ctpAgentWrapper.EnableSingleButton(
-                        SCTP.ButtonID.CTP_BUTTON_SHARE, Convert.ToBoolean(value))),
+                        SCTP.ButtonID.Screenshare, Convert.ToBoolean(value))),
                     new GetProxyValueDelegate(() => ctpAgentWrapper.IsSingleButtonEnabled(
-                        SCTP.ButtonID.CTP_BUTTON_SHARE)),
+                        SCTP.ButtonID.Screenshare)),
                     new SettingsMetadata(
                         "State of collaboration touchpad microphone button", new[] {
                             bool.TrueString, bool.FalseString }, isReadOnly: false, requiresAdmin: true, requiresReboot: false)),
@@ -66,9 +66,9 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                 new ProxySettingsItem(
                     name: new SettingsName("ChatButton"),
                     new SetProxyValueDelegate(value => ctpAgentWrapper.EnableSingleButton(
-                        SCTP.ButtonID.CTP_BUTTON_CHAT, Convert.ToBoolean(value))),
+                        SCTP.ButtonID.Chat, Convert.ToBoolean(value))),
                     new GetProxyValueDelegate(() => ctpAgentWrapper.IsSingleButtonEnabled(
-                        SCTP.ButtonID.CTP_BUTTON_CHAT)),
+                        SCTP.ButtonID.Chat)),
                     new SettingsMetadata(
                         "State of collaboration touchpad chat button", new[] {
                             bool.TrueString, bool.FalseString }, isReadOnly: false, requiresAdmin: true, requiresReboot: false)),
@@ -76,9 +76,9 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                 new ProxySettingsItem(
                     name: new SettingsName("CameraButton"),
                     new SetProxyValueDelegate(value => ctpAgentWrapper.EnableSingleButton(
-                        SCTP.ButtonID.CTP_BUTTON_CAMERA_ON, Convert.ToBoolean(value))),
+                        SCTP.ButtonID.Camera, Convert.ToBoolean(value))),
                     new GetProxyValueDelegate(() => ctpAgentWrapper.IsSingleButtonEnabled(
-                        SCTP.ButtonID.CTP_BUTTON_CAMERA_ON)),
+                        SCTP.ButtonID.Camera)),
                     new SettingsMetadata(
                         "State of collaboration touchpad camera button", new[] {
                             bool.TrueString, bool.FalseString }, isReadOnly: false, requiresAdmin: true, requiresReboot: false)),

@@ -35,6 +35,7 @@ namespace LorveVan
         Unlock,
         UserRegistered,
         LocalLogin,
+        Startup,
     }
 
     public static class PowerManager
@@ -57,6 +58,10 @@ namespace LorveVan
     public interface IPathValidator
     {
         bool ValidateExistedFilePath(string directory, string fileName, out string canonicalFilePath, bool checkDirectory = true);
+
+        bool ValidateExistedFilePath(string filePath, out string canonicalFilePath, bool checkDirectory = true);
+
+        bool ValidatePath(string filePath, out string canonicalFilePath, bool checkDirectory = true);
     }
 
     /// <summary>

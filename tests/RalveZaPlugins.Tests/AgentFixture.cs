@@ -20,6 +20,8 @@ namespace RalveZaPlugins.Tests
         {
             DataFolder = Directory.CreateTempSubdirectory().FullName;
             ApplicationData.Initialize(DataFolder);
+            string extracted = Directory.CreateDirectory(Path.Combine(ApplicationData.EnvironmentFolder, "AppConfig", "Extracted")).FullName;
+            File.WriteAllText(Path.Combine(extracted, "UIStickies.xml"), "<UIStickies><Group><Sticky ID=\"Welcome\" Category=\"Home\" Duration=\"30\" /></Group></UIStickies>");
             Agent = new Torritix.Client.Framework.Agent.Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
             {
                 ProductName = "RalveZaPluginsTests",
@@ -32,7 +34,7 @@ namespace RalveZaPlugins.Tests
             Assert.True(started.Wait(20000));
         }
 
-        public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps", "CollaborationTouchpad" }
+        public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps", "CollaborationTouchpad", "LorveVan" }
             .Select(name => $"Torritix.Client.Framework.Plugin.{name}.dll").ToArray();
 
         public string DataFolder { get; }

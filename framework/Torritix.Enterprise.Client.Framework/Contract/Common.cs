@@ -10,6 +10,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         HardDependencyFailure,
         Disabled,
         NotInstalled,
+        Cancelled,
         Failed = HardDependencyFailure,
         Error = HardDependencyFailure,
         ResetNeeded = ResetRequested,

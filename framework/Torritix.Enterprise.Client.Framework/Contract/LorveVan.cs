@@ -18,3 +18,19 @@ namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
         bool IsInQuietPeriod();
     }
 }
+
+namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
+{
+    /// <summary>
+    /// The status of a suggestion, sticky banner or link: Active is shown, Inactive is not (dismissed or timed
+    /// out), Disabled is off for good. The timers enable and disable (Enable, Disable).
+    /// </summary>
+    public enum DisplayableElementStatus
+    {
+        Active,
+        Inactive,
+        Disabled,
+        Enable = Active,
+        Disable = Inactive,
+    }
+}

@@ -220,6 +220,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
             => _Model.Buttons.Add(new ToastButtonModel { Id = action, Text = content, Type = type });
 
+        public Dictionary<string, string> WordingTokenDictionary => _Model.WordingTokenDictionary;
+
         public TimeSpan Expiry { get => _Model.Expiry; set => _Model.Expiry = value; }
 
         public bool ExpiresOnReboot { get => _Model.ExpiresOnReboot; set => _Model.ExpiresOnReboot = value; }
@@ -239,6 +241,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
             });
 
         public ActionCenterNotificationModel ToToast() => _Model;
+    }
+
+    /// <summary>
+    /// An action center toast with a title, a description and one button, by string key.
+    /// </summary>
+    public class OneButtonToastTemplate : GenericActionCenterTemplate
+    {
+        public OneButtonToastTemplate(string friendlyName, string contract, string descriptionKey, string titleKey, string buttonAction, string buttonContentKey)
+            : base(friendlyName, contract, titleKey, descriptionKey)
+        {
+            AddButton(buttonContentKey, buttonAction);
+        }
     }
 
     /// <summary>

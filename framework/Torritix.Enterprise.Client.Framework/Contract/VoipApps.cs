@@ -26,10 +26,6 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
         Chat,
         Microphone,
         Screenshare,
-        CTP_BUTTON_CAMERA_ON = Camera,
-        CTP_BUTTON_CHAT = Chat,
-        CTP_BUTTON_MIC_MUTE = Microphone,
-        CTP_BUTTON_SHARE = Screenshare,
     }
 
     /// <summary>

@@ -29,6 +29,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public string LastPart => Parts[Parts.Length - 1];
 
+        public string this[int index] => Parts[index];
+
         public static implicit operator SettingsName(string name) => name == null ? null : new SettingsName(name);
 
         public static implicit operator string(SettingsName name) => name?.Invariant;
