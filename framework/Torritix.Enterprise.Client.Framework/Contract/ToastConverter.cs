@@ -3,7 +3,9 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Xml;
 
-namespace Torritix.Enterprise.Client.Framework.Contract.Toast
+using Torritix.Enterprise.Client.Framework.Contract.Toast;
+
+namespace Torritix.Enterprise.Client.Framework.Contract.ToastAdapter
 {
     /// <summary>
     /// Writes a toast or overlay model as the data-contract XML the systray's toast converter reads back
