@@ -6,18 +6,23 @@ namespace LorveVan
     public enum SystemEventType
     {
         SleepEvent,
+        SleepResume = SleepEvent,
     }
 
     public enum SleepStatus
     {
         InPowerSavingMode,
         OutOfPowerSavingMode,
+        Active = OutOfPowerSavingMode,
+        Resume = OutOfPowerSavingMode,
     }
 
     public enum HibernateStatus
     {
         Suspend,
         Resume,
+        Hibernating = Suspend,
+        Active = Resume,
     }
 
     public enum LogonEventType
@@ -30,6 +35,7 @@ namespace LorveVan
         Unlock,
         UserRegistered,
         LocalLogin,
+        Startup,
     }
 
     public static class PowerManager
@@ -52,6 +58,10 @@ namespace LorveVan
     public interface IPathValidator
     {
         bool ValidateExistedFilePath(string directory, string fileName, out string canonicalFilePath, bool checkDirectory = true);
+
+        bool ValidateExistedFilePath(string filePath, out string canonicalFilePath, bool checkDirectory = true);
+
+        bool ValidatePath(string filePath, out string canonicalFilePath, bool checkDirectory = true);
     }
 
     /// <summary>

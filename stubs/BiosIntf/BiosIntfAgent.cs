@@ -17,8 +17,10 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
         Failure_InvalidClass,
         Failure_InvalidSelect,
         Failure_InvalidPassword,
-        // The names another version of the interface gives the same values.
-        BIOSINTF_SUCCESS = Success
+        // The names other versions of the interface give the same values.
+        BIOSINTF_SUCCESS = Success,
+        BIOS_STATUS_OK = Success,
+        BIOS_STATUS_FAILED = Failure_Generic,
     }
 
     public enum BiosDataType

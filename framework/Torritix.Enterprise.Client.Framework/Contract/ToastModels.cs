@@ -143,8 +143,20 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     /// </summary>
     public class DialogNotificationModel : ToastContentNotificationModel
     {
-        public Dictionary<string, string> Keys { get; set; } = new Dictionary<string, string>();
+        public List<ToastKeyModel> Keys { get; set; } = new List<ToastKeyModel>();
     }
+
+    /// <summary>
+    /// A key that answers an overlay dialog, with the text shown for it.
+    /// </summary>
+    public class ToastKeyModel
+    {
+        public string Id { get; set; }
+        public string Text { get; set; }
+        public PressKey Key { get; set; }
+    }
+
+    public enum PressKey { Esc, Enter }
 
     /// <summary>
     /// Asks for the action center toast of a friendly name (and notification id) to be removed.
@@ -188,10 +200,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 
         public Dictionary<string, string> NotificationData => _Model.NotificationData;
 
-        /// <summary>
-        /// A key the dialog answers to, with the string key of its label.
-        /// </summary>
-        public void AddKey(string labelKey, string key) => _Model.Keys[labelKey] = key;
+        public void AddKey(string id, string text, PressKey key = PressKey.Esc) => _Model.Keys.Add(new ToastKeyModel { Id = id, Text = text, Key = key });
 
         public DialogNotificationModel ToToast() => _Model;
     }
@@ -211,8 +220,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
             => _Model.Buttons.Add(new ToastButtonModel { Id = action, Text = content, Type = type });
 
-        public void AddDropdown(string titleId, string id, string defaultItemId, (string ItemId, string Text)[] items)
-            => (_Model.Dropdowns ??= new List<ToastDropdownModel>()).Add(new ToastDropdownModel { DropdownTitleId = titleId, DropdownId = id, DropdownDefaultSelectionBoxItemId = defaultItemId, DropdownItems = items.Select(i => new ToastDropdownItemModel { ItemId = i.ItemId, Text = i.Text }).ToList() });
+        public Dictionary<string, string> WordingTokenDictionary => _Model.WordingTokenDictionary;
 
         public TimeSpan Expiry { get => _Model.Expiry; set => _Model.Expiry = value; }
 
@@ -220,11 +228,35 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
 
         public string Url { get => _Model.Url; set => _Model.Url = value; }
 
+        /// <summary>
+        /// A dropdown of (id, text) items under <paramref name="title"/>, <paramref name="defaultItemId"/> selected.
+        /// </summary>
+        public void AddDropdown(string title, string dropdownId, string defaultItemId, (string Id, string Text)[] items)
+            => (_Model.Dropdowns ??= new List<ToastDropdownModel>()).Add(new ToastDropdownModel
+            {
+                DropdownTitleId = title,
+                DropdownId = dropdownId,
+                DropdownDefaultSelectionBoxItemId = defaultItemId,
+                DropdownItems = items.Select(item => new ToastDropdownItemModel { ItemId = item.Id, Text = item.Text }).ToList(),
+            });
+
         public ActionCenterNotificationModel ToToast() => _Model;
     }
 
     /// <summary>
-    /// A plugin's own action center toast, built on a generic one.
+    /// An action center toast with a title, a description and one button, by string key.
+    /// </summary>
+    public class OneButtonToastTemplate : GenericActionCenterTemplate
+    {
+        public OneButtonToastTemplate(string friendlyName, string contract, string descriptionKey, string titleKey, string buttonAction, string buttonContentKey)
+            : base(friendlyName, contract, titleKey, descriptionKey)
+        {
+            AddButton(buttonContentKey, buttonAction);
+        }
+    }
+
+    /// <summary>
+    /// A toast built on a generic action center template that a plugin fills in.
     /// </summary>
     public abstract class ActionCenterTemplate
     {

@@ -11,7 +11,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.VoipApps
     {
         bool Initialize();
         bool UnInitialize();
-        System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> SetButtonOn(ButtonID buttonId, bool buttonOn, bool onlyActiveApp, string TelemetryProvider);
+        System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> SetButtonOn(ButtonID buttonId, bool buttonOn, bool onlyActiveApp = true, string TelemetryProvider = "");
         System.Collections.Generic.IReadOnlyDictionary<VoipAppProvider, bool> GetButtonOn(ButtonID buttonId, bool onlyActiveApp);
         MeetingState GetMeetingState();
         System.Collections.Generic.IReadOnlyDictionary<ButtonID, ButtonState> GetButtonsState();
