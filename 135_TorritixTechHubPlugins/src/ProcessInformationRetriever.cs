@@ -27,7 +27,7 @@ using Torritix.TechHub.Sdk.Common;
 
 namespace Torritix.TechHub.Plugins
 {
-   public class ProcessInformationRetriever : Torritix.TechHub.Sdk.Common.Utilities.Helpers.DebugExProperty, IProcessInformationRetriever, IDisposable
+   public class ProcessInformationRetriever : DebugExProperty, IProcessInformationRetriever, IDisposable
    {
       #region Fields
       private const string PerformanceCategoryName = "Process";
