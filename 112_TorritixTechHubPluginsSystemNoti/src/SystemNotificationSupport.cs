@@ -29,6 +29,22 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
     public IEventListener GetEventListener<TEvent>(EventReceiveCallback<TEvent> userCallback, params object[] args) where TEvent : BaseEvent
     {
         ArgumentNullException.ThrowIfNull(userCallback);
+        if (typeof(TEvent) == typeof(DeviceStateChangedEvent))
+        {
+            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchPnpEntities(e => deliver((TEvent)(BaseEvent)e)));
+        }
+
+        if (typeof(TEvent) == typeof(EffectivePowerModeEvent))
+        {
+            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchEffectivePowerMode(e => deliver((TEvent)(BaseEvent)e)));
+        }
+
+        // The other events come from the hidden window, whose message loop only Windows has.
+        if (!OperatingSystem.IsWindows())
+        {
+            throw new PlatformNotSupportedException($"{typeof(TEvent).Name} comes from window messages, which need Windows");
+        }
+
         var core = Win32EventCore.Instance;
         EventListener<TEvent> Listen(Action register, Action deregister, Func<Win32MessageArgument, BaseEvent?> convert)
             => new(userCallback, register, deregister, m => convert(m) as TEvent);
@@ -57,16 +73,6 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
         if (typeof(TEvent) == typeof(PowerModeChangedEvent))
         {
             return Listen(core.RegisterSuspendResumeNotification, core.DeregisterSuspendResumeNotification, ToPowerModeChangedEvent);
-        }
-
-        if (typeof(TEvent) == typeof(DeviceStateChangedEvent))
-        {
-            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchPnpEntities(e => deliver((TEvent)(BaseEvent)e)));
-        }
-
-        if (typeof(TEvent) == typeof(EffectivePowerModeEvent))
-        {
-            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchEffectivePowerMode(e => deliver((TEvent)(BaseEvent)e)));
         }
 
         throw new NotSupportedException($"{typeof(TEvent).Name} is not delivered by this plugin");
