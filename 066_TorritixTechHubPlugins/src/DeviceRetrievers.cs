@@ -53,7 +53,7 @@ public class UsbRetriever(IDtpLog log)
                 var properties = ((ManagementBaseObject[])device.InvokeMethod("GetDeviceProperties", keys, null)["deviceProperties"])
                     .ToDictionary(p => (string)p["KeyName"], p => p["Data"] as string);
                 var location = properties.GetValueOrDefault("DEVPKEY_Device_LocationInfo") ?? string.Empty;
-                var port = location.StartsWith("Port_#") && uint.TryParse(location[6..10], out var n) ? n : 0;
+                var port = location.StartsWith("Port_#") && location.Length >= 10 && uint.TryParse(location[6..10], out var n) ? n : 0;
                 var parent = properties.GetValueOrDefault("DEVPKEY_Device_Parent") ?? string.Empty;
                 if (!parents.TryGetValue(parent, out var children))
                 {

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace TechHubCollectors.Tests;
 
+[Collection(nameof(Host))]
 public class DeviceEventCollectorTests
 {
     [Fact]

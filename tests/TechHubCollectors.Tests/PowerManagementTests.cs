@@ -11,6 +11,8 @@ using SnsEffectivePowerModeEvent = Torritix.TechHub.Plugins.SystemNotification.E
 
 namespace TechHubCollectors.Tests;
 
+// Agents run one at a time: a collector reaches its agent through AgentInstance.Current.
+[Collection(nameof(Host))]
 public class PowerManagementTests
 {
     private static List<T> Collect<T>(PowerManagementCollector collector) where T : IMessage<T>, IMetadataProvider<CollectionDatatypeMetadata>, new()
