@@ -39,6 +39,11 @@ public sealed class SystemNotificationSupport : ISystemNotificationSupport, IAge
             return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchEffectivePowerMode(e => deliver((TEvent)(BaseEvent)e)));
         }
 
+        if (typeof(TEvent) == typeof(ETW.Events.NetworkTraceEvent))
+        {
+            return new SourceEventListener<TEvent>(userCallback, deliver => EventSources.WatchNetworkTrace(e => deliver((TEvent)(BaseEvent)e)));
+        }
+
         // The other events come from the hidden window, whose message loop only Windows has.
         if (!OperatingSystem.IsWindows())
         {

@@ -1,4 +1,7 @@
 using System.Management;
+using Microsoft.Diagnostics.Tracing.Parsers;
+using Microsoft.Diagnostics.Tracing.Session;
+using Torritix.TechHub.Plugins.SystemNotification.ETW.Events;
 using System.Runtime.InteropServices;
 using Torritix.TechHub.Plugins.SystemNotification.Events;
 
@@ -78,6 +81,23 @@ internal static class EventSources
         };
         watcher.Start();
         return watcher;
+    }
+
+    /// <summary>
+    /// Traces the kernel's TCP/IP sends and receives (IPv4 and IPv6) in a real-time session of its own; each
+    /// becomes one <see cref="NetworkTraceEvent"/> of the bytes the process sent or received.
+    /// </summary>
+    internal static IDisposable WatchNetworkTrace(Action<NetworkTraceEvent> deliver)
+    {
+        var session = new TraceEventSession($"Torritix.TechHub.SystemNotification.Network.{Guid.NewGuid():N}");
+        session.EnableKernelProvider(KernelTraceEventParser.Keywords.NetworkTCPIP);
+        var kernel = session.Source.Kernel;
+        kernel.TcpIpSend += d => deliver(new(d.ProcessID, d.ProcessName, d.saddr, d.daddr, d.size, 0, d.TimeStamp.ToUniversalTime()));
+        kernel.TcpIpRecv += d => deliver(new(d.ProcessID, d.ProcessName, d.saddr, d.daddr, 0, d.size, d.TimeStamp.ToUniversalTime()));
+        kernel.TcpIpSendIPV6 += d => deliver(new(d.ProcessID, d.ProcessName, d.saddr, d.daddr, d.size, 0, d.TimeStamp.ToUniversalTime()));
+        kernel.TcpIpRecvIPV6 += d => deliver(new(d.ProcessID, d.ProcessName, d.saddr, d.daddr, 0, d.size, d.TimeStamp.ToUniversalTime()));
+        _ = Task.Run(() => session.Source.Process());
+        return session;
     }
 
     private delegate void EffectivePowerModeCallback(EFFECTIVE_POWER_MODE mode, nint context);
