@@ -45,7 +45,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Exceptions
                     WebException webException;
                     if (exception.GetBaseException().GetType() == typeof(WebException) ||
                         exception.GetBaseException().GetType() == typeof(SocketException))
-                        webException = (WebException)exception;
+                        webException = (WebException)exception.GetBaseException();
                     else
                         webException = (WebException)exception.GetBaseException().InnerException;
 

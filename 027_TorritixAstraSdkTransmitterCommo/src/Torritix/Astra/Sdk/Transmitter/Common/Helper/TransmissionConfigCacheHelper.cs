@@ -53,6 +53,8 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Helper
                                 serializationConfig.CacheTimeInMinutes = (int)(serializationConfig.ExpiryDateTime - DateTime.Now).TotalMinutes;
                                 CachePolicy.Instance.AddSerializationConfigToMemoryCache(serializationConfig);
                             }
+
+                            return true;
                         }
                     }
                 }
