@@ -52,5 +52,9 @@ namespace Torritix.Astra.Sdk.Transmitter.Common.Entities
         public string? TelemetryID { get; set; }
 
         public string? RequestId { get; set; }
+
+        public string? TransmitterAgent { get; set; }
+
+        public string? TransmitterVersion { get; set; }
     }
 }
