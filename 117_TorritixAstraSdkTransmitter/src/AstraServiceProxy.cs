@@ -1,3 +1,4 @@
+using Torritix.Astra.Sdk.Transmitter.Common.DTO;
 using System.Net;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;

@@ -1,3 +1,5 @@
+using Torritix.Astra.Sdk.Transmitter.Common.DTO;
+
 
 namespace Torritix.Astra.Sdk.Transmitter.Common.Entities
 {

@@ -1,3 +1,4 @@
+using Torritix.Astra.Sdk.Transmitter.Common.DTO;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
 using Torritix.Astra.Sdk.Transmitter.Common.Metadata;
 

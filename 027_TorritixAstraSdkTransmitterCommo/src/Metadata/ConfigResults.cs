@@ -1,4 +1,4 @@
-using Torritix.Astra.Sdk.Transmitter.Common.Entities;
+using Torritix.Astra.Sdk.Transmitter.Common.DTO;
 
 namespace Torritix.Astra.Sdk.Transmitter.Common.Metadata
 {

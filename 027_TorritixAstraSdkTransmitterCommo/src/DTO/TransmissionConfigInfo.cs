@@ -1,4 +1,4 @@
-namespace Torritix.Astra.Sdk.Transmitter.Common.Entities
+namespace Torritix.Astra.Sdk.Transmitter.Common.DTO
 {
     /// <summary>The transmission configuration the server hands out: orchestration, serialization and endpoints, each cached for a time.</summary>
     public class TransmissionConfigInfo

@@ -1,4 +1,4 @@
-namespace Torritix.Astra.Sdk.Transmitter.Common.DTO
+namespace Torritix.Astra.Sdk.Transmitter.Common.Entities
 {
     /// <summary>The host's persistent storage for the SDK's caches: a getter and a writer by key, both optional.</summary>
     public static class DataPersistentStorageSubscriber
