@@ -135,7 +135,7 @@ public class Privacy : DebugExProperty, IPrivacy
         // Id, CreationTime, ClientInfo and Configuration are carried over, so only the payload
         // units differ from the input.
         return Task.FromResult(new TransmissionDataUnit(new TransmissionData(transmissionDataUnit.ClientInfo, transmissionDataUnit.Configuration, payloadUnits), transmissionDataUnit.Id,
-            transmissionDataUnit.QueuedTime));
+            transmissionDataUnit.CreationTime));
     }
 
     private IEnumerable<DatatypeItem> AnonymizePayloadUnit(PayloadUnit payloadUnit)

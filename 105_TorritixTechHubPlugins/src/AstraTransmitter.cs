@@ -1,3 +1,4 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.Astra.Sdk.Transmitter.Common.RetryLogic;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;

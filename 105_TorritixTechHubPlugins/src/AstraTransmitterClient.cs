@@ -1,3 +1,4 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.Astra.Sdk.Transmitter;
 using Torritix.Astra.Sdk.Transmitter.Common.DTO;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;

@@ -23,7 +23,8 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.Plugins.*.dll",
             "Torritix.TechHub.Transmission.dll",
             "Torritix.RENLABEX.PrivacyPlugin.dll",
-            "Torritix.RENLABEX.PlatinumClient.dll"
+            "Torritix.RENLABEX.PlatinumClient.dll",
+            "Torritix.Client.Framework.Plugin.DeviceManager.dll"
         ];
 
         private static void Main(string[] args)

@@ -18,10 +18,10 @@ namespace Torritix.TechHub.Plugins.Helper
         /// them. The Lazy then rethrows that exception on every access.
         /// </summary>
         private static readonly Lazy<Dictionary<Guid, Type>> _dataTypeIdToTypeCollection = new(() =>
-             LoadDataTypes(GetAllDatatypes<CpuHighActivityAlert, AlertDatatypeMetadata>())
+             LoadDataTypes(GetAllDatatypes<CableStatusChangeAlert, AlertDatatypeMetadata>())
             .Concat(LoadDataTypes(GetAllDatatypes<PlatinumEvent, CollectionDatatypeMetadata>()))
-            .Concat(LoadDataTypes(GetAllDatatypes<AmdGraphicsAnalysis, AnalysisDatatypeMetadata>()))
-            .Concat(LoadDataTypes(GetAllDatatypes<AmdGraphicStaticInfo, CollectionDatatypeMetadata>()))
+            .Concat(LoadDataTypes(GetAllDatatypes<CableStatusChangeAlert, AnalysisDatatypeMetadata>()))
+            .Concat(LoadDataTypes(GetAllDatatypes<SystemInformation, CollectionDatatypeMetadata>()))
             .ToDictionary(x => x.Key, x => x.Value));
 
         public static IReadOnlyDictionary<Guid, Type> DataTypeIdToTypeCollection => _dataTypeIdToTypeCollection.Value;

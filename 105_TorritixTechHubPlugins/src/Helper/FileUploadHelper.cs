@@ -1,3 +1,4 @@
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Exceptions;
@@ -15,7 +16,7 @@ namespace Torritix.TechHub.Plugins.Helper;
 
 internal static class FileUploadHelper
 {
-    public static async Task<FileUploadMessage> GetFileUploadMessageAsync(TransmissionDataUnit transmissionDataUnit, ProxySettings proxy)
+    public static async Task<FileUploadMessage> GetFileUploadMessageAsync(this TransmissionDataUnit transmissionDataUnit, ProxySettings proxy)
     {
         return await GetFileUploadMessageAsync(transmissionDataUnit, proxy, CancellationToken.None);
     }
@@ -26,7 +27,7 @@ internal static class FileUploadHelper
     /// <param name="proxy">The proxy settings</param>
     /// <param name="ct">Cancellation token</param>
     /// <returns>The file upload message</returns>
-    public static async Task<FileUploadMessage> GetFileUploadMessageAsync(TransmissionDataUnit transmissionDataUnit, ProxySettings proxy, CancellationToken ct)
+    public static async Task<FileUploadMessage> GetFileUploadMessageAsync(this TransmissionDataUnit transmissionDataUnit, ProxySettings proxy, CancellationToken ct)
     {
         ct.ThrowIfCancellationRequested();
         // The message is built first so the token and schema fields come from the same call used
@@ -35,7 +36,7 @@ internal static class FileUploadHelper
         // Only the first payload unit and its first content item are read; an empty list or
         // content throws here.
         PayloadUnit payloadUnit = ((TransmissionData)transmissionDataUnit).PayloadUnits.First();
-        TransmissionDatatypes.FileUpload fileUpload = TransmissionDatatypes.FileUpload.Parser.ParseFrom(payloadUnit.Content[0].SerializedBlob);
+        TransmissionDatatypes.FileUpload fileUpload = TransmissionDatatypes.FileUpload.Parser.ParseFrom(payloadUnit.Content.First().SerializedBlob);
         const string CachedFilePathKey = "cachedfile_path_1";
 
         // The indexer throws if the cached file path was never recorded in the metadata.

@@ -1,6 +1,5 @@
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
 using Torritix.Astra.Sdk.Transmitter.Common.Metadata;
-using Torritix.RENLABEX.TransmissionData;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.PluginInterfaces.Transmission;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
@@ -65,7 +64,7 @@ internal static class PayloadHelper
         return profile;
     }
 
-    public static DeviceProfile GetDeviceProfile(SystemEnvelope systemEnvelope, string deviceActiveId)
+    public static DeviceProfile GetDeviceProfile(this SystemEnvelope systemEnvelope, string deviceActiveId)
     {
         // A null envelope gives a null device profile instead of throwing.
         if (systemEnvelope == null)

@@ -80,26 +80,26 @@ public class TransmissionData
     public Dictionary<string, string> CustomPayloadMetadata { get; }
 }
 
-/// <summary>Transmission data once queued: its transmission id and when it was queued.</summary>
+/// <summary>Transmission data once queued: its transmission id and when it was created (queued).</summary>
 public class TransmissionDataUnit : TransmissionData
 {
-    public TransmissionDataUnit(TransmissionData data, TransmissionId id, DateTimeOffset queuedTime)
+    public TransmissionDataUnit(TransmissionData data, TransmissionId id, DateTimeOffset creationTime)
         : base(data.ClientInfo, data.Configuration, data.PayloadUnits, data.CustomPayloadMetadata)
     {
         Id = id;
-        QueuedTime = queuedTime;
+        CreationTime = creationTime;
     }
 
     [JsonConstructor]
     public TransmissionDataUnit(ClientInformation clientInfo, TransmissionConfiguration configuration, IEnumerable<PayloadUnit> payloadUnits,
-        IEnumerable<KeyValuePair<string, string>> customPayloadMetadata, TransmissionId id, DateTimeOffset queuedTime)
+        IEnumerable<KeyValuePair<string, string>> customPayloadMetadata, TransmissionId id, DateTimeOffset creationTime)
         : base(clientInfo, configuration, payloadUnits, customPayloadMetadata)
     {
         Id = id;
-        QueuedTime = queuedTime;
+        CreationTime = creationTime;
     }
 
     public TransmissionId Id { get; }
 
-    public DateTimeOffset QueuedTime { get; }
+    public DateTimeOffset CreationTime { get; }
 }

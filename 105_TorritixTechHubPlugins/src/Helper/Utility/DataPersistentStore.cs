@@ -1,3 +1,4 @@
+using System;
 using Torritix.Astra.Sdk.Transmitter.Common.Entities;
 using Torritix.Astra.Sdk.Transmitter.Common.Logging;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
