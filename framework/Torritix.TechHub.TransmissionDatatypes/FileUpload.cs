@@ -8,7 +8,7 @@ namespace Torritix.TechHub.TransmissionDatatypes;
 public sealed partial class FileUpload : IMetadataProvider<CollectionDatatypeMetadata>
 {
     private static readonly CollectionDatatypeMetadata _metadata = new(
-        new("{9a4e6c12-3b7d-4f58-b2e0-6d1c8f3a5e97}"),
+        new("{063a2659-6702-4308-811d-87092332a82b}"),
         "FileUpload",
         CommonValues.Version1,
         CommodityType.Unspecified,
