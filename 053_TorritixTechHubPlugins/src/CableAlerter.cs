@@ -12,7 +12,6 @@ namespace Torritix.TechHub.Plugins
   using Torritix.TechHub.Common.Utilities.BaseClasses;
   using Torritix.TechHub.Datatypes;
   using Torritix.TechHub.Exceptions;
-  using Torritix.TechHub.Logging.Interfaces;
   using Torritix.TechHub.Sdk.Common.Identifiers;
   using Metadata;
 

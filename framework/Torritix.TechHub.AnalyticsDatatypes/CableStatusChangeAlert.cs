@@ -1,6 +1,7 @@
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Metadata;
 
 namespace Torritix.TechHub.AnalyticsDatatypes;
@@ -13,7 +14,8 @@ public sealed partial class CableStatusChangeAlert : IMetadataProvider<AlertData
         CommonValues.Version1,
         DatatypeState.Active,
         AlertType.Constructed,
-        typeof(CableStatusChangeAlertParameters));
+        typeof(CableStatusChangeAlertParameters),
+        new DependencyRule(typeof(CableInfo), RetrievalOptions.Range));
 
     public AlertDatatypeMetadata Metadata { get; } = _metadata;
 }
@@ -36,4 +38,9 @@ public sealed partial class CableInfo : IMetadataProvider<CollectionDatatypeMeta
     };
 
     public CollectionDatatypeMetadata Metadata { get; } = _metadata;
+}
+
+/// <summary>A client's cable status change alert request takes no parameters.</summary>
+public sealed partial class CableStatusChangeAlertParameters : IAlertParameters
+{
 }

@@ -46,8 +46,9 @@ namespace Torritix.TechHub.Common.PluginInterfaces.Instrumentation
     }
 }
 
-namespace Torritix.TechHub.Common.PluginInterfaces.Analytics
+namespace Torritix.TechHub.Common
 {
+    using Torritix.TechHub.Common.PluginInterfaces.Analytics;
     using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 
     /// <summary>An analysis result item.</summary>
