@@ -68,6 +68,27 @@ namespace Torritix.Client.Framework.UX.WPF.Controls
         {
             IsSelectionRangeEnabled = true;
         }
+
+        /// <summary>The range's start and end (shown as the slider's selection).</summary>
+        public static readonly System.Windows.DependencyProperty LowerValueProperty = System.Windows.DependencyProperty.Register(
+            "LowerValue", typeof(double), typeof(UXDoubleSlider), new System.Windows.FrameworkPropertyMetadata(0d, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((Slider)d).SelectionStart = (double)e.NewValue));
+
+        public static readonly System.Windows.DependencyProperty UpperValueProperty = System.Windows.DependencyProperty.Register(
+            "UpperValue", typeof(double), typeof(UXDoubleSlider), new System.Windows.FrameworkPropertyMetadata(0d, System.Windows.FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((Slider)d).SelectionEnd = (double)e.NewValue));
+
+        public double LowerValue { get => (double)GetValue(LowerValueProperty); set => SetValue(LowerValueProperty, value); }
+
+        public double UpperValue { get => (double)GetValue(UpperValueProperty); set => SetValue(UpperValueProperty, value); }
+
+        /// <summary>The tick spacing (the slider's TickFrequency).</summary>
+        public double TicksFrequency { get => TickFrequency; set => TickFrequency = value; }
+
+        /// <summary>Whether the thumb shows its value while dragged.</summary>
+        public bool IsEnableAutoToolTip
+        {
+            get => AutoToolTipPlacement != System.Windows.Controls.Primitives.AutoToolTipPlacement.None;
+            set => AutoToolTipPlacement = value ? System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft : System.Windows.Controls.Primitives.AutoToolTipPlacement.None;
+        }
     }
 
     /// <summary>
