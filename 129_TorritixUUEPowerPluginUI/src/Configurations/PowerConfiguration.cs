@@ -1,6 +1,5 @@
 using Torritix.Obviria.Configuration;
 using Torritix.UUE.CoreCommon.Configurations;
-using Torritix.UUE.CoreCommon.Configurations.Enums;
 using System;
 
 namespace Torritix.UUE.PowerPlugin.UI.Configurations

@@ -1,6 +1,5 @@
 using System.Windows;
 
-using Torritix.UUE.CoreCommon.Power.Constants;
 using Torritix.UUE.CoreCommon.Power.Models;
 using Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.Models;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 
-using PowerConstants = Torritix.UUE.CoreCommon.Power.Constants.Constants;
 using Torritix.UUE.CoreCommon.Power.Models;
 
 

@@ -1,19 +1,14 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Torritix.UUE.PowerPlugin.Core.Events;
 using Torritix.UUE.PowerPlugin.Core.Interfaces;
 using Torritix.UUE.PowerPlugin.Core.Models;
 using Torritix.UUE.PowerPlugin.UI.Configurations;
 using Torritix.UUE.PowerPlugin.UI.Constants;
 using Torritix.UUE.PowerPlugin.UI.Events;
 using Torritix.UUE.PowerPlugin.UI.IntelligentBatteryExtender.Interfaces;
-using Torritix.UUE.PowerPlugin.UI.Localization;
-using Torritix.UUE.UICommon.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Configuration = Torritix.UCA.ThickClient.Interfaces.IConfiguration;
 using CommunityToolkit.Mvvm.Messaging;
-using Events = Torritix.UUE.PowerPlugin.Core.Events;
 using Powermodel = Torritix.UUE.CoreCommon.Power.Models;
 
 namespace Torritix.UUE.PowerPlugin.UI.IntelligentBatteryExtender.ViewModels

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Torritix.Client.Framework.Common;
-using Torritix.UUE.CoreCommon.Configurations.Enums;
 using Torritix.UUE.CoreCommon.PresenceDetection.Models;
 using Torritix.UUE.CoreCommon.Power.Interfaces;
 using Torritix.UUE.CoreCommon.Power.Models;

@@ -5,9 +5,7 @@ using System.Windows.Input;
 using Torritix.UUE.PowerPlugin.UI.Configurations;
 using Torritix.Client.Framework.UX.WPF.Controls;
 using Torritix.UUE.UICommon.Controls;
-using Torritix.UUE.PowerPlugin.UI.Properties;
 using Torritix.UUE.CoreCommon.Settings;
-using Torritix.UUE.UICommon.Plugins;
 
 namespace Torritix.UUE.PowerPlugin.UI.ThermalManagement.Controls;
 

@@ -6,7 +6,6 @@ using Torritix.UUE.PowerPlugin.UI.ThermalManagement.Interfaces;
 using Torritix.UUE.PowerPlugin.UI.Configurations;
 using Torritix.UUE.CoreCommon.Power.Models;
 using Torritix.UUE.PowerPlugin.UI.Events;
-using Torritix.UUE.PowerPlugin.UI.Messengers;
 
 namespace Torritix.UUE.PowerPlugin.UI.ThermalManagement.ViewModels;
 
