@@ -34,6 +34,17 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.Constants
         /// <summary>
         /// Relative path of a registry key; it names no registry hive.
         /// </summary>
+        public const string UserConsent_CamBasedDetection = ISCAMERA_BASED_CHECK_FEATURE;
+
+        // Log line tags.
+        public const string ApplicationNameForLog = "PresenceDetection";
+
+        public const string LayerName = "PresenceDetection UI";
+
+        public const string PreferencesViewModel = nameof(PreferencesViewModel);
+
+        public const string LookAwayDetectViewModel = nameof(LookAwayDetectViewModel);
+
         public const string WINBIO_ACCOUNT_INFO_REGISTRY_PATH = @"SOFTWARE\Microsoft\Windows\CurrentVersion\WinBio\AccountInfo";
 
     }

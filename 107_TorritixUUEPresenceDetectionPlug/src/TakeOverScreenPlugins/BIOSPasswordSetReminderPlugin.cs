@@ -2,12 +2,10 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.TakeOverScreenPlugins
 {
     using System;
     using System.Diagnostics.CodeAnalysis;
-    using Config.FluentDI;
     using Torritix.UUE.PresenceDetectionPlugin.UI.BIOSPasswordSetReminder.Views;
     using Torritix.Client.Framework.Common;
     using Torritix.Client.Framework.Common.Annotations;
     using Torritix.Client.Framework.UX.WPF;
-    using Torritix.Client.Framework.UX.WPF.Ioc;
     using BELVEDOR.ThickClient.Interfaces;
 
     /// <summary>

@@ -2,14 +2,12 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.TakeOverScreenPlugins
 {
     using System;
     using System.Diagnostics.CodeAnalysis;
-    using Config.FluentDI;
     using Torritix.UUE.PresenceDetectionPlugin.UI.Configuration;
     using Torritix.UUE.PresenceDetectionPlugin.UI.UserConsent.ViewModels;
     using global::Torritix.UUE.PresenceDetectionPlugin.UI.UserConsent.Views;
     using global::Torritix.Client.Framework.Common;
     using global::Torritix.Client.Framework.Common.Annotations;
     using global::Torritix.Client.Framework.UX.WPF;
-    using global::Torritix.Client.Framework.UX.WPF.Ioc;
 
     /// <summary>
     /// Takeover plugin for the consent page; HideTakeoverPlugin in the view model closes it.

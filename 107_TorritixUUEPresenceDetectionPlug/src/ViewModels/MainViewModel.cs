@@ -1,5 +1,6 @@
 namespace Torritix.UUE.PresenceDetectionPlugin.UI.ViewModels
 {
+    using Constants = Torritix.UUE.PresenceDetectionPlugin.UI.Constants.PresenceDetectionPluginConstants;
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Threading;

@@ -34,7 +34,28 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
     {
     }
 
+    /// <summary>A user action on a page element, counted between its first and last time.</summary>
     public class UiEventData
     {
+        public string ClickOn { get; set; }
+
+        public UiEventAction Event { get; set; }
+
+        public int Count { get; set; }
+
+        public DateTime FirstTime { get; set; }
+
+        public DateTime LastTime { get; set; }
+    }
+
+    /// <summary>The kinds of UI events the pages report.</summary>
+    public enum UiEventAction
+    {
+        Click,
+        Clicked,
+        OnClick,
+        SimpleClick,
+        View,
+        BLOCK,
     }
 }

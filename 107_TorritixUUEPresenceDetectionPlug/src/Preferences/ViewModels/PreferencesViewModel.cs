@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 
 namespace Torritix.UUE.PresenceDetectionPlugin.UI.Preferences.ViewModels
 {
+    using Constants = Torritix.UUE.PresenceDetectionPlugin.UI.Constants.PresenceDetectionPluginConstants;
     /// <summary>
     /// Holds the preference toggles for the view and writes them to the settings store off the UI
     /// thread. Failures are reported to the host through ExceptionHandlingPayload messages.
@@ -228,9 +229,9 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.Preferences.ViewModels
 
         private void ShowUserConsent()
         {
-            _log?.Info($"{Constants.ApplicationNameForLog} - {Constants.PreferencesViewModel} - {nameof(ShowUserConsent)} - Enter - Already Displayed {nameof(UserConsent.Interfaces.IUserConsentViewModel.UserConsentDisplayed)} - {_presenceDetectionConfiguration.UserConsentAgreed}");
+            _log?.Info($"{Constants.ApplicationNameForLog} - {Constants.PreferencesViewModel} - {nameof(ShowUserConsent)} - Enter - Already Displayed UserConsentDisplayed - {_presenceDetectionConfiguration.UserConsentAgreed}");
             _showPluginManager.ShowPluginById("{D8AC3716-6541-4C5B-BF89-0D17A3CBE437}");
-            _log?.Info($"{Constants.ApplicationNameForLog} - {Constants.PreferencesViewModel} - {nameof(ShowUserConsent)} - Exit - Already Displayed {nameof(UserConsent.Interfaces.IUserConsentViewModel.UserConsentDisplayed)} - {_presenceDetectionConfiguration.UserConsentAgreed}");
+            _log?.Info($"{Constants.ApplicationNameForLog} - {Constants.PreferencesViewModel} - {nameof(ShowUserConsent)} - Exit - Already Displayed UserConsentDisplayed - {_presenceDetectionConfiguration.UserConsentAgreed}");
         }
         /// <summary>
         /// Reloads every toggle from the store and notifies the view. A missing setting stops the

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using Torritix.Client.Framework.Common;
-using Torritix.UUE.PresenceDetectionPlugin.Core.Constants;
 using Torritix.UUE.PresenceDetectionPlugin.UI.ViewModels;
 
 

@@ -1,5 +1,6 @@
 namespace Torritix.UUE.PresenceDetectionPlugin.UI.UserConsent.ViewModels
 {
+    using Constants = Torritix.UUE.PresenceDetectionPlugin.UI.Constants.PresenceDetectionPluginConstants;
     using System;
     using System.Windows;
     using CommunityToolkit.Mvvm.Input;

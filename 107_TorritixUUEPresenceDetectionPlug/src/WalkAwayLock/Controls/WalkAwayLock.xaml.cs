@@ -1,5 +1,4 @@
 using Torritix.Client.Framework.UX.WPF.Controls;
-using Torritix.UUE.PresenceDetectionPlugin.Core.Models;
 using Torritix.UUE.PresenceDetectionPlugin.UI.WalkAwayLock.Languages;
 using System;
 using System.Diagnostics.CodeAnalysis;
