@@ -108,6 +108,7 @@ namespace UueCore.Tests
     public sealed class ProximityTestPlugin : Plugin<ProximityTestPlugin>, IProximitySensor
     {
         public bool OnlookerDetection;
+        public bool CameraBasedDetection;
         public bool Snoozed;
 
         public ProximityTestPlugin(IAgent agent) : base(agent)
@@ -118,6 +119,7 @@ namespace UueCore.Tests
         {
             new ProxySettingsHandler(new[]
             {
+                new ProxySettingsItem(new SettingsName("CameraBasedDetection"), value => { CameraBasedDetection = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => CameraBasedDetection, new SettingsMetadata("Camera based detection", null)),
                 new ProxySettingsItem(new SettingsName("OnlookerDetection"), value => { OnlookerDetection = Convert.ToBoolean(value); return SettingsChangeResult.Success(); }, () => OnlookerDetection, new SettingsMetadata("Onlooker detection", null)),
             }),
         };
@@ -204,6 +206,43 @@ namespace UueCore.Tests
             Assert.True(settings.IsPeakShiftSupported);
             Assert.True(PowerTestPlugin.Instance.PeakShiftState);
             Assert.True(new PeakShiftSettings(repository, null, _Fixture.Log).PeakShiftEnabled);
+        }
+
+        [Fact]
+        public void CameraBasedDetectionIsWrittenOnlyAfterTheUserConsents()
+        {
+            var repository = new Repository(_Fixture.Log);
+            var presence = new PresenceDetectionRepository(repository, _Fixture.Log);
+            var pages = new ShownPages();
+            var configuration = new Torritix.UUE.PresenceDetectionPlugin.UI.Configuration.PresenceDetectionConfiguration();
+            var settings = new PresenceDetectionSettings(repository, presence);
+            var consent = new Torritix.UUE.PresenceDetectionPlugin.UI.UserConsent.ViewModels.UserConsentViewModel(settings, pages, configuration, _Fixture.Log);
+            var preferences = new Torritix.UUE.PresenceDetectionPlugin.UI.Preferences.ViewModels.PreferencesViewModel(new PreferencesSettings(repository, presence), settings, configuration, pages, consent, _Fixture.Log);
+
+            preferences.IsEnableWithCameraBasedDetection = true;
+            Assert.Equal(Torritix.UUE.PresenceDetectionPlugin.UI.TakeOverScreenPlugins.UserConsentPlugin.PluginId, Assert.Single(pages.Shown));
+            Assert.False(ProximityTestPlugin.Instance.CameraBasedDetection);
+
+#pragma warning disable CS0612
+            consent.OnEnableButtonClick();
+#pragma warning restore CS0612
+            for (int i = 0; i < 50 && !preferences.IsEnableWithCameraBasedDetection; i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(configuration.UserConsentAgreed);
+            Assert.True(ProximityTestPlugin.Instance.CameraBasedDetection);
+        }
+
+        private sealed class ShownPages : Torritix.Client.Framework.UX.WPF.IShowPluginManager
+        {
+            public readonly List<string> Shown = new List<string>();
+
+            public void ShowPluginById(string pluginId) => Shown.Add(pluginId);
+            public void ShowHomePage() { }
+            public void HideTakeoverPlugin() { }
+            public void GoBack() { }
         }
 
         [Fact]
