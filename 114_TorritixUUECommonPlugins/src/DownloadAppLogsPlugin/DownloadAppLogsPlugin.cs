@@ -2,6 +2,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.UX.WPF;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Torritix.UUE.CommonPlugins.DownloadAppLogsPlugin.Helpers;
 using Torritix.UUE.CommonPlugins.DownloadAppLogsPlugin.Interfaces;
 using Torritix.UUE.CommonPlugins.DownloadAppLogsPlugin.ViewModels;
