@@ -75,7 +75,7 @@ namespace Torritix.Enterprise.Client.Framework.Client
                     throw new CommandRouterException(reply.ErrorType, reply.Error);
                 }
 
-                if (reply.Result is IConvertible && reply.ResultType != null && reply.Result.GetType() != reply.ResultType)
+                if (reply.Result is IConvertible && reply.ResultType != null && reply.Result.GetType() != reply.ResultType && (reply.ResultType.IsEnum || reply.ResultType.IsPrimitive))
                 {
                     return reply.ResultType.IsEnum ? Enum.ToObject(reply.ResultType, reply.Result) : Convert.ChangeType(reply.Result, reply.ResultType);
                 }
