@@ -59,6 +59,8 @@ namespace Torritix.UUE.CommonPlugins
 
         public Type PageType => typeof(ErrorScreenView);
 
+        public void OnShown() => OnShown(null);
+
         public void OnShown(string param)
         {
             _log.Info("********Invoked OnShown*********** " + param);

@@ -13,9 +13,9 @@ namespace Torritix.UUE.UICommon.Base
         private static Ioc _titanNotificationDependencies;
         private static Ioc _annunciatorDependencies;
 
-        public static void AddIoC(Ioc ioc) => AddIoC(ioc, ioc.GetHashCode().ToString());
+        public static void AddIoC(this Ioc ioc) => AddIoC(ioc, ioc.GetHashCode().ToString());
 
-        public static void AddIoC(Ioc ioc, string pluginId) => _containers[pluginId] = ioc;
+        public static void AddIoC(this Ioc ioc, string pluginId) => _containers[pluginId] = ioc;
 
         public static Ioc GetIoC(string pluginId) => _containers.TryGetValue(pluginId, out var ioc) ? ioc : null;
 

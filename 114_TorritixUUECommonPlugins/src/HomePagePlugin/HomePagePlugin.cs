@@ -21,7 +21,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using CoreFramework = Torritix.Client.Framework.Common.Language.ContentLanguageDictionary;
 
 namespace Torritix.UUE.CommonPlugins.HomePagePlugin
 {
