@@ -342,7 +342,7 @@ public static class ColorProfileWin32
     /// The 8-bit SDR and 10-bit HDR mode ids of monitors with both (see DEFAULTMODE).
     /// </summary>
     [SuppressMessage("SonarLint", "S101", Justification = "This is a naming convention inherited from the original OSD DDC.")]
-    public enum DELLMODE
+    public enum BITDEPTHMODE
     {
         ARM_8BIT_SDR = 140,
         ARM_10BIT_HDR,

@@ -579,8 +579,8 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                     // when no name matches, the fallback is the 10-bit HDR or 8-bit SDR mode,
                     // depending on the current HDR state.
                     var resetMode = isHDROn ?
-                        deviceModes.FirstOrDefault(x => x.Id == (int)ColorProfileWin32.DELLMODE.ARM_10BIT_HDR) :
-                        deviceModes.FirstOrDefault(x => x.Id == (int)ColorProfileWin32.DELLMODE.ARM_8BIT_SDR);
+                        deviceModes.FirstOrDefault(x => x.Id == (int)ColorProfileWin32.BITDEPTHMODE.ARM_10BIT_HDR) :
+                        deviceModes.FirstOrDefault(x => x.Id == (int)ColorProfileWin32.BITDEPTHMODE.ARM_8BIT_SDR);
 
                     // Try to load the saved mode same as the OEM.
                     mode = deviceModes.FirstOrDefault(x => x.Name.ToUpper() == app.Mode?.Name.ToUpper()) ?? resetMode;
