@@ -25,5 +25,8 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// </summary>
         [Description("Get All Entitlements without setting the DisplayedOn")]
         All,
+        // The names the D3 service plugin (128) uses for the same four lists.
+        ViewersWantToSeeDefault = ToView, NotifiedOnly = ToNotify, REFRESH = ToNotify, OnlyPendingAndPausedDownloads = ToAutoDownload,
+        DevelopersMostlyWant = All, ALL = All, New = All
     }
 }

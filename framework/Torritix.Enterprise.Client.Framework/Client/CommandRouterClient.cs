@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
+using System.Threading.Tasks;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Link;
 
@@ -75,9 +76,10 @@ namespace Torritix.Enterprise.Client.Framework.Client
                     throw new CommandRouterException(reply.ErrorType, reply.Error);
                 }
 
-                if (reply.Result is IConvertible && reply.ResultType != null && reply.Result.GetType() != reply.ResultType && (reply.ResultType.IsEnum || reply.ResultType.IsPrimitive))
+                if (reply.TaskType != null)
                 {
-                    return reply.ResultType.IsEnum ? Enum.ToObject(reply.ResultType, reply.Result) : Convert.ChangeType(reply.Result, reply.ResultType);
+                    Type taskType = Type.GetType(reply.TaskType, true);
+                    return taskType.IsGenericType ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(taskType.GetGenericArguments()).Invoke(null, new[] { reply.Result }) : Task.CompletedTask;
                 }
 
                 return reply.Result;
