@@ -21,6 +21,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
     public enum UiEventAction
     {
         Click,
+        Clicked,
+        OnClick,
+        SimpleClick,
         View,
+        BLOCK,
     }
 }
