@@ -10,7 +10,6 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 
-using DCF.Common.Events;
 
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
@@ -22,10 +21,12 @@ using Torritix.TechHub.Configuration;
 using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.Exceptions;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
@@ -64,6 +65,7 @@ namespace Torritix.TechHub.Instrumentation
 	{
 		private const string Name = "Instrumentation Client Request Handler Plugin";
 		private const string LogId = "INST_CRH";
+		private const string Version = "3.1.3.8174";
 		private const string Description = "Server side client SDK for client registration," +
 										" subscription of collection datatypes and unregistration.";
 
@@ -112,13 +114,13 @@ namespace Torritix.TechHub.Instrumentation
 			// Wait for the base to initialize
 			Task.Run(async () =>
 					 {
-			     // Subscribes before reading the current state so that a transition to Running
+			     // Subscribes before reading the current state so that a transition to Initialized
 			     // between the two steps is not missed.
 			     base.InitializationStateNotification += (s, e) => OnBaseInitialized(e.CurrentState);
 
-			     if (await base.GetCurrentInitializationStateAsync() == InitializationState.Running)
+			     if (await base.GetCurrentInitializationStateAsync() == InitializationState.Initialized)
 			     {
-			     	OnBaseInitialized(InitializationState.Running);
+			     	OnBaseInitialized(InitializationState.Initialized);
 			     }
 					 });
 
@@ -521,7 +523,7 @@ namespace Torritix.TechHub.Instrumentation
 		{
 			// The profile helper is created on every state change, so it is set even when the base
 			// is not yet running.
-			_baseInitialized = state == InitializationState.Running;
+			_baseInitialized = state == InitializationState.Initialized;
 
 			_configurationProfiles = new ConfigurationProfileRequestHandlerHelper(DataManager, _log);
 
@@ -537,7 +539,7 @@ namespace Torritix.TechHub.Instrumentation
 
 			// Profile activation runs without being awaited so the registration event is not held
 			// up; its failures are logged inside the task.
-			_ = ActivateConfigurationProfileAsync(e.AppId, _tokenSource.Token);
+			_ = ActivateConfigurationProfileAsync(e.ClientAppId, _tokenSource.Token);
 		}
 
 		private void OnAppUnregistered(object sender, AppRegistrationStateEventArgs e)
@@ -545,7 +547,7 @@ namespace Torritix.TechHub.Instrumentation
 			_log.Trace("Entering OnAppUnregistered");
 
 			// Unregistration cleanup also runs without being awaited; it logs its own errors.
-			_ = DisableConfigurationProfileAsync(e.AppId, _tokenSource.Token);
+			_ = DisableConfigurationProfileAsync(e.ClientAppId, _tokenSource.Token);
 		}
 
 		private async Task ActivateConfigurationProfileAsync(ClientAppId appId, CancellationToken cancellationToken)
@@ -609,7 +611,7 @@ namespace Torritix.TechHub.Instrumentation
 							if (!datatypesInAnotherActiveProfile.Contains(datatype))
 							{
 								// This datatype is no longer being watched by any profiles, so put it back in Dormant state
-								await _collectionManager.SetDatatypeStateAsync(datatype, DatatypeState.Dormant, UserRole.Administrator, ct);
+								await _collectionManager.SetDatatypeStateAsync(datatype, DatatypeState.Dormant, UserRole.Admin, ct);
 								_log.Info($"Successfully changed the state of {datatype} back to dormant as no more profiles are watching it");
 							}
 						}
@@ -664,7 +666,7 @@ namespace Torritix.TechHub.Instrumentation
 							// point, this should be moved to its own function that is called during the server connect
 							// so that when a server connects, the plugins get a chance to perform house-keeping before
 							// the client specific stuff gets enabled.
-							await _collectionManager.SetDatatypeStateAsync(metadata.DatatypeId, DatatypeState.Monitored, UserRole.Administrator, cancellationToken);
+							await _collectionManager.SetDatatypeStateAsync(metadata.DatatypeId, DatatypeState.Monitored, UserRole.Admin, cancellationToken);
 
 							_log.Debug($"Enabled non-periodic datatype {metadata.Name}");
 

@@ -1,4 +1,5 @@
 using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 using Torritix.TechHub.Sdk.Exceptions;
 
 namespace Torritix.TechHub.Configuration;
@@ -7,7 +8,9 @@ namespace Torritix.TechHub.Configuration;
 public enum ProfileState
 {
     Disabled,
-    Enabled
+    Enabled,
+    /// <summary>Enabled, and a registered client app it is associated with has its datatypes collected.</summary>
+    Active
 }
 
 /// <summary>A configuration profile: the datatypes it collects for the applications it serves.</summary>
@@ -21,7 +24,7 @@ public interface IConfigurationProfile
 
     IEnumerable<DatatypeId> DatatypeIds { get; }
 
-    IEnumerable<ClientAppId> AssociatedClientApplications { get; }
+    IEnumerable<ClientApplication> AssociatedClientApplications { get; }
 }
 
 /// <summary>The datatype cannot be collected on this computer.</summary>

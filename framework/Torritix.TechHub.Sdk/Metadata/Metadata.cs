@@ -10,7 +10,9 @@ public enum DatatypeState
     Active,
     Enabled,
     Disabled,
-    Dormant
+    Dormant,
+    /// <summary>Collected when its event or a client asks (a datatype that is not periodic, enabled by a profile).</summary>
+    Monitored
 }
 
 /// <summary>

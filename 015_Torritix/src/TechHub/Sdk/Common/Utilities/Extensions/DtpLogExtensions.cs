@@ -1,0 +1,10 @@
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+
+namespace Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+
+/// <summary>Log entries about one datatype, which name it first.</summary>
+public static class DtpLogExtensions
+{
+    public static IDtpLog Debug(this IDtpLog log, DatatypeId datatypeId, Exception ex) => log.Debug(ex, $"Datatype {datatypeId}");
+}
