@@ -1,7 +1,7 @@
 namespace Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 
 /// <summary>Waits for a task from synchronous code (a property accessor), rethrowing its own exception.</summary>
-public static class TaskExtensions
+public static class TaskSynchronizeExtensions
 {
     public static void Synchronize(this Task task) => task.GetAwaiter().GetResult();
 
