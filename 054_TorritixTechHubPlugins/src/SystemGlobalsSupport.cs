@@ -20,7 +20,6 @@ using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
-using Torritix.TechHub.Sdk.Common.PluginInterfaces.DTP;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
 using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
@@ -54,7 +53,7 @@ namespace Torritix.TechHub.Plugins {
         private const string Description = "Alert subscribers of changes in global state";
         private static readonly AgentPluginInfo AgentPluginInfo = new() {
             PluginName = Name,
-            PluginGuid = SystemGlobalsPluginInfo.Guid, PluginVersion = "3.1.3.8174", PluginApiVersion = "3.1.3.8174",
+            PluginGuid = new Guid(Id), PluginVersion = "3.1.3.8174", PluginApiVersion = "3.1.3.8174",
             PluginDescription = Description, PluginEnabled = true
         };
 
@@ -67,8 +66,8 @@ namespace Torritix.TechHub.Plugins {
         /// is checked first.
         /// </summary>
         private readonly List<SystemInformation.Types.SystemChassisType> _desktopChassisTypes =
-            [SystemInformation.Types.SystemChassisType.AdvancedTca, SystemInformation.Types.SystemChassisType.Blade, SystemInformation.Types.SystemChassisType.BladeEnclosure, SystemInformation.Types.SystemChassisType.BusExpansionChassis, SystemInformation.Types.SystemChassisType.Unspecified, SystemInformation.Types.SystemChassisType.CompactPci, SystemInformation.Types.SystemChassisType.Desktop, SystemInformation.Types.SystemChassisType.ExpansionChassis, SystemInformation.Types.SystemChassisType.LowProfileDesktop, SystemInformation.Types.SystemChassisType.LunchBox, SystemInformation.Types.SystemChassisType.MainServerChassis, SystemInformation.Types.SystemChassisType.MiniTower, SystemInformation.Types.SystemChassisType.MultiSystemChassis, SystemInformation.Types.SystemChassisType.Other, SystemInformation.Types.SystemChassisType.PeripheralChassis, SystemInformation.Types.SystemChassisType.PizzaBox, SystemInformation.Types.SystemChassisType.RackMountChassis, SystemInformation.Types.SystemChassisType.SealedCasePc, SystemInformation.Types.SystemChassisType.SpaceSaving, SystemInformation.Types.SystemChassisType.SubChassis, SystemInformation.Types.SystemChassisType.Tower, SystemInformation.Types.SystemChassisType.IotGateway, SystemInformation.Types.SystemChassisType.EmbeddedPc, SystemInformation.Types.SystemChassisType.MiniPc, SystemInformation.Types.SystemChassisType.StickPc,
-                SystemInformation.Types.SystemChassisType.Unknown];
+            [SystemInformation.Types.SystemChassisType.AdvancedTca, SystemInformation.Types.SystemChassisType.Blade, SystemInformation.Types.SystemChassisType.BladeEnclosure, SystemInformation.Types.SystemChassisType.BusExpansionChassis, SystemInformation.Types.SystemChassisType.ChassisTypeReservedId, SystemInformation.Types.SystemChassisType.CompactPci, SystemInformation.Types.SystemChassisType.Desktop, SystemInformation.Types.SystemChassisType.ExpansionChassis, SystemInformation.Types.SystemChassisType.LowProfileDesktop, SystemInformation.Types.SystemChassisType.LunchBox, SystemInformation.Types.SystemChassisType.MainServerChassis, SystemInformation.Types.SystemChassisType.MiniTower, SystemInformation.Types.SystemChassisType.MultiSystemChassis, SystemInformation.Types.SystemChassisType.OtherChassisType, SystemInformation.Types.SystemChassisType.PeripheralChassis, SystemInformation.Types.SystemChassisType.PizzaBox, SystemInformation.Types.SystemChassisType.RackMountChassis, SystemInformation.Types.SystemChassisType.SealedCasePc, SystemInformation.Types.SystemChassisType.SpaceSaving, SystemInformation.Types.SystemChassisType.SubChassis, SystemInformation.Types.SystemChassisType.Tower, SystemInformation.Types.SystemChassisType.IoTgateway, SystemInformation.Types.SystemChassisType.EmbeddedPc, SystemInformation.Types.SystemChassisType.MiniPc, SystemInformation.Types.SystemChassisType.StickPc,
+                SystemInformation.Types.SystemChassisType.UnknownChassisType];
 
         private readonly List<SystemInformation.Types.SystemChassisType> _laptopChassisTypes = [SystemInformation.Types.SystemChassisType.Convertible, SystemInformation.Types.SystemChassisType.Detachable, SystemInformation.Types.SystemChassisType.DockingStation, SystemInformation.Types.SystemChassisType.HandHeld, SystemInformation.Types.SystemChassisType.Laptop, SystemInformation.Types.SystemChassisType.Notebook, SystemInformation.Types.SystemChassisType.Portable, SystemInformation.Types.SystemChassisType.SubNotebook, SystemInformation.Types.SystemChassisType.Tablet];
 
@@ -77,7 +76,7 @@ namespace Torritix.TechHub.Plugins {
         private readonly Dictionary<GlobalProperty, (string, Type)> _initialValues = new();
         private readonly Dictionary<GlobalProperty, bool> _initialValueTriggered = new();
 
-        private InitializationState _initializationState = InitializationState.NOT_INITIALIZED;
+        private InitializationState _initializationState = InitializationState.NotInitialized;
         private Dictionary<DatatypeId, IMarshalableDisposable> _subscriptions = new();
         private CancellationTokenSource _cts = new();
         private readonly IDtpLog _log;
@@ -301,13 +300,13 @@ namespace Torritix.TechHub.Plugins {
 
         #region SystemInformation Parsers
 
-        [PropertyParser(property: GlobalProperty.Platform_FormFactor, datatypeType: typeof(SystemInformation), itemId: "System")]
+        [PropertyParser(property: GlobalProperty.FormFactor, datatypeType: typeof(SystemInformation), itemId: "System")]
         private object ParseSystemInformationForFormFactor(IDatatypeItem data) {
             var info = SystemInformation.Parser.ParseFrom(data.SerializedBlob);
             // An AllInOne chassis is reported as Tablet. It is checked before the two lists,
             // neither of which contains it.
             if (SystemInformation.Types.SystemChassisType.AllInOne == info.ChassisType) {
-                return FormFactor.Tablet;
+                return FormFactor.AllInOne;
             }
 
             if (_laptopChassisTypes.Contains(info.ChassisType)) {
@@ -324,7 +323,7 @@ namespace Torritix.TechHub.Plugins {
             return FormFactor.Desktop;
         }
 
-        [PropertyParser(property: GlobalProperty.Platform_Manufacturer, datatypeType: typeof(SystemInformation), itemId: "System")]
+        [PropertyParser(property: GlobalProperty.Manufacturer, datatypeType: typeof(SystemInformation), itemId: "System")]
         private object ParseSystemInformationForManufacturer(IDatatypeItem data) {
             var manufacturer = SystemInformation.Parser.ParseFrom(data.SerializedBlob).Manufacturer.ToUpper();
             // The comparison uses ToUpper, which depends on the current culture, so the prefixes
@@ -334,13 +333,13 @@ namespace Torritix.TechHub.Plugins {
             }
 
             if (manufacturer.StartsWith("CYBEREL")) {
-                return Manufacturer.Cyberel;
+                return Manufacturer.Alienware;
             }
 
-            return Manufacturer.Other;
+            return Manufacturer.NonTorritix;
         }
 
-        [PropertyParser(property: GlobalProperty.Platform_ServiceTag, datatypeType: typeof(SystemInformation), itemId: "System")]
+        [PropertyParser(property: GlobalProperty.ServiceTag, datatypeType: typeof(SystemInformation), itemId: "System")]
         private object ParseSystemInformationForServiceTag(IDatatypeItem data) {
             return SystemInformation.Parser.ParseFrom(data.SerializedBlob).ServiceTag;
         }
@@ -349,7 +348,7 @@ namespace Torritix.TechHub.Plugins {
 
         #region ModernStandbySupportStatus Parsers
 
-        [PropertyParser(property: GlobalProperty.MSB_ACPIStatus, datatypeType: typeof(ModernStandbySupportStatus), itemId: "MsbAcpiEnabled")]
+        [PropertyParser(property: GlobalProperty.MsbAcpiEnabled, datatypeType: typeof(ModernStandbySupportStatus), itemId: "MsbAcpiEnabled")]
         private object ParseSystemInformationForMsbAcpiState(IDatatypeItem data) {
             return ModernStandbySupportStatus.Parser.ParseFrom(data.SerializedBlob).MsbAcpiEnabled;
         }
@@ -358,7 +357,7 @@ namespace Torritix.TechHub.Plugins {
 
         #region PowerData Parsers
 
-        [PropertyParser(property: GlobalProperty.Power_AdapterPlug, datatypeType: typeof(PowerSource), itemId: "AdapterPlug")]
+        [PropertyParser(property: GlobalProperty.PowerState, datatypeType: typeof(PowerSource), itemId: "AdapterPlug")]
         private object ParsePowerSourceForPowerState(IDatatypeItem data) {
             return PowerSource.Parser.ParseFrom(data.SerializedBlob).State;
         }
@@ -397,14 +396,14 @@ namespace Torritix.TechHub.Plugins {
                 // SubscribeToDatatypesAsync may run twice; TryAdd keeps only the first
                 // subscription per datatype.
                 _dataManager.InitializationStateNotification += (s, isn) => OnDataManagerInitialized(isn.CurrentState);
-                if (await _dataManager.GetCurrentInitializationStateAsync() == InitializationState.INITIALIZED) {
-                    OnDataManagerInitialized(InitializationState.INITIALIZED);
+                if (await _dataManager.GetCurrentInitializationStateAsync() == InitializationState.Initialized) {
+                    OnDataManagerInitialized(InitializationState.Initialized);
                 }
             });
         }
 
         private void OnDataManagerInitialized(InitializationState state) {
-            _dataManagerInitialized = state == InitializationState.INITIALIZED;
+            _dataManagerInitialized = state == InitializationState.Initialized;
             if (_dataManagerInitialized) {
                 // This blocks the calling thread until every subscription attempt has finished.
                 // The wait uses _cts.Token, so it throws once the plugin has been stopped.
@@ -427,14 +426,14 @@ namespace Torritix.TechHub.Plugins {
 
             _ = Task.Run(async () => {
                 _collectionManager.InitializationStateNotification += (s, isn) => OnCollectionManagerInitialized(isn.CurrentState);
-                if (await _collectionManager.GetCurrentInitializationStateAsync() == InitializationState.INITIALIZED) {
-                    OnCollectionManagerInitialized(InitializationState.INITIALIZED);
+                if (await _collectionManager.GetCurrentInitializationStateAsync() == InitializationState.Initialized) {
+                    OnCollectionManagerInitialized(InitializationState.Initialized);
                 }
             });
         }
 
         private void OnCollectionManagerInitialized(InitializationState state) {
-            _collectionManagerInitialized = state == InitializationState.INITIALIZED;
+            _collectionManagerInitialized = state == InitializationState.Initialized;
         }
 
         private async void OnDatatypeStateChanged(object sender, DatatypeStateChangedEventArgs e) {
@@ -446,8 +445,8 @@ namespace Torritix.TechHub.Plugins {
                 // Only a first appearance matters: an old state that is invalid or not supported,
                 // moving to DISCOVERED. Later transitions of a datatype that is already known
                 // start no collection here.
-                if (!e.OldState.IsValid() || e.OldState is DatatypeState.NOT_SUPPORTED or DatatypeState.NOT_SUPPORTED_ON_HARDWARE) {
-                    if (e.NewState == DatatypeState.DISCOVERED) { 
+                if (!e.OldState.IsValid() || e.OldState is DatatypeState.NotSupported or DatatypeState.NotSupportedOnHardware) {
+                    if (e.NewState == DatatypeState.Discovered) { 
                         //collect inventory and add to initial collection
                         foreach (var config in configs) {
                             try {
@@ -513,7 +512,7 @@ namespace Torritix.TechHub.Plugins {
             } finally {
                 // INITIALIZED is reported even when some or all subscriptions failed. Failures are
                 // only logged.
-                _initializationState = InitializationState.INITIALIZED;
+                _initializationState = InitializationState.Initialized;
                 InitializationStateNotification?.Invoke(this, new(_initializationState));
             }
         }

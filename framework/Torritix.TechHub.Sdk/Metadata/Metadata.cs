@@ -12,7 +12,11 @@ public enum DatatypeState
     Disabled,
     Dormant,
     /// <summary>Collected when its event or a client asks (a datatype that is not periodic, enabled by a profile).</summary>
-    Monitored
+    Monitored,
+    /// <summary>Its collector reports it supported: it can be collected from now on.</summary>
+    Discovered,
+    NotSupported,
+    NotSupportedOnHardware
 }
 
 /// <summary>
@@ -55,6 +59,15 @@ public class DatatypeStateChangedEventArgs : EventArgs
         DatatypeId = datatypeId;
         State = state;
     }
+
+    /// <summary>A change from <paramref name="oldState"/> (undefined: none before) to <paramref name="newState"/>.</summary>
+    public DatatypeStateChangedEventArgs(DatatypeId datatypeId, DatatypeState oldState, DatatypeState newState)
+        : this(datatypeId, newState)
+        => OldState = oldState;
+
+    public DatatypeState OldState { get; } = (DatatypeState)(-1);
+
+    public DatatypeState NewState => State;
 
     public DatatypeId DatatypeId { get; }
 
