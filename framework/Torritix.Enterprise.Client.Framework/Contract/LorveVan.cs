@@ -22,14 +22,17 @@ namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
 namespace Torritix.Enterprise.Client.Framework.Contract.LorveVan
 {
     /// <summary>
-    /// The status of a suggestion, sticky banner or link: Active is shown, Inactive is not (dismissed or timed
-    /// out), Disabled is off for good. The timers enable and disable (Enable, Disable).
+    /// The status of a suggestion, sticky banner or link (under "ILorveVan.&lt;Group&gt;.&lt;Id&gt;.Status"): Eligible, then
+    /// Pending, then Active (shown), then Inactive (dismissed or timed out); Disabled is off for good. The timers
+    /// enable and disable (Enable, Disable). 087's StickyBannerStatus converts to it by member name.
     /// </summary>
     public enum DisplayableElementStatus
     {
         Active,
         Inactive,
         Disabled,
+        Eligible,
+        Pending,
         Enable = Active,
         Disable = Inactive,
     }
