@@ -39,7 +39,7 @@ namespace Torritix.UUE.VideoPlugin.UI.Converters
             if (values.Length == 3)
             {
                 int sliderValue = (int)values[1];
-                if ((ColorProfileWin32.VCP)values[2] == ColorProfileWin32.VCP.TEMPERATURE)
+                if ((ColorProfileWin32.VCP)values[2] == ColorProfileWin32.VCP.WHITE_POINT)
                 {
                     res = featureConverted.ToString();
                     // Temperature sliders are stepped 0 to 4; any other step leaves just the

@@ -19,16 +19,15 @@ namespace Torritix.UUE.VideoPlugin.UI.Converters
     {
         private readonly Dictionary<ColorProfileWin32.VCP, string> _vcpToStrings = new()
         {
-            { ColorProfileWin32.VCP.BLACKMODE , Resources.Video_BLACK_MODE_VCP },
             { ColorProfileWin32.VCP.BRIGHTNESS, Resources.Video_BRIGHTNESS_VCP },
             { ColorProfileWin32.VCP.CONTRAST, Resources.Video_CONTRAST_VCP },
-            { ColorProfileWin32.VCP.TEMPERATURE, Resources.Video_WHITE_POINT_VCP },
-            { ColorProfileWin32.VCP.GAIN_RED , Resources.Video_RED_GAIN_VCP },
-            { ColorProfileWin32.VCP.GAIN_GREEN, Resources.Video_GREEN_GAIN_VCP },
-            { ColorProfileWin32.VCP.GAIN_BLUE, Resources.Video_BLUE_GAIN_VCP },
+            { ColorProfileWin32.VCP.WHITE_POINT, Resources.Video_WHITE_POINT_VCP },
+            { ColorProfileWin32.VCP.RED_GAIN , Resources.Video_RED_GAIN_VCP },
+            { ColorProfileWin32.VCP.GREEN_GAIN, Resources.Video_GREEN_GAIN_VCP },
+            { ColorProfileWin32.VCP.BLUE_GAIN, Resources.Video_BLUE_GAIN_VCP },
             { ColorProfileWin32.VCP.GAMMA, Resources.Video_GAMMA_VCP },
             { ColorProfileWin32.VCP.SATURATION, Resources.Video_SATURATION_VCP },
-            { ColorProfileWin32.VCP.BACKLIGHT, Resources.Video_BLACK_LEVEL_VCP },
+            { ColorProfileWin32.VCP.BLACK_LEVEL, Resources.Video_BLACK_LEVEL_VCP },
         };
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

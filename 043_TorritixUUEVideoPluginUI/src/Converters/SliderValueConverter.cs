@@ -44,7 +44,7 @@ namespace Torritix.UUE.VideoPlugin.UI.Converters
             if (values.Length == 2)
             {
                 int sliderValue = (int)values[0];
-                if ((ColorProfileWin32.VCP)values[1] == ColorProfileWin32.VCP.TEMPERATURE)
+                if ((ColorProfileWin32.VCP)values[1] == ColorProfileWin32.VCP.WHITE_POINT)
                 {
                     // Temperature steps 0 to 4 map to fixed kelvin labels; other steps give an
                     // empty string.

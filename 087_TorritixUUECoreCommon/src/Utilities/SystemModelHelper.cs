@@ -54,16 +54,15 @@ namespace Torritix.UUE.CoreCommon.Utilities
 
         public static bool ContainsXps(string model)
         {
-            // Maps the raw model string to a SystemModel family; each family check accepts two
-            // enum values.
+            // Maps the raw model string to a SystemModel family (040's converter).
             var modelEnum = DeviceInfoProvider.ConvertModelId(model);
-            return ((modelEnum == SystemModel.XPS) || (modelEnum == SystemModel.XPS_Audio));
+            return modelEnum == SystemModel.Xps;
         }
 
         public static bool ContainsPrecision(string model)
         {
             var modelEnum = DeviceInfoProvider.ConvertModelId(model);
-            return ((modelEnum == SystemModel.Precision) || (modelEnum == SystemModel.Precision_PCA));
+            return modelEnum == SystemModel.Precision;
         }
     }
 }

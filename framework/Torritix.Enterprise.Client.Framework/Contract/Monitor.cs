@@ -30,7 +30,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
     {
     }
 
-    public class SettingData
+    public partial class SettingData
     {
     }
 

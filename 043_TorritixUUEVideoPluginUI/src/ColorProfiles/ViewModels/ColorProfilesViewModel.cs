@@ -5,7 +5,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework.Contract.Monitor;
 using Torritix.UUE.CoreCommon.Monitor.Interfaces;
 using Torritix.UUE.VideoPlugin.Core;
-using Torritix.UUE.VideoPlugin.Core.ColorProfileWin32;
+using static Torritix.UUE.VideoPlugin.Core.ColorProfileWin32;
 using Torritix.UUE.VideoPlugin.Core.Interfaces;
 using Torritix.UUE.VideoPlugin.Core.Models;
 using Torritix.UUE.VideoPlugin.UI.ColorProfiles.Interfaces;
@@ -909,11 +909,11 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
                 string modeName;
                 if (!_colorProfileService.IsAdvanceMode)
                 {
-                    modeName = MODE.Color.ToString();
+                    modeName = "Color";
                 }
                 else if (IsInternalPanelSelected)
                 {
-                    modeName = MODE.OEM1.ToString();
+                    modeName = "OEM1";
                 }
                 else if (IsExternalPanelSelected)
                 {
