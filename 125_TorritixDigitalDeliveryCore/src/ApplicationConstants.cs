@@ -240,7 +240,8 @@ namespace Torritix.Digital.Delivery.Core
             AutoDownloadPaused,
             AutoDownloadSuccessful,
             AutoDownloadFailed,
-            AutoFailedSecurityCheck
+            AutoFailedSecurityCheck,
+            Error = AutoDownloadFailed, Finished = AutoDownloadSuccessful
         }
 
         /// <summary>
@@ -254,7 +255,9 @@ namespace Torritix.Digital.Delivery.Core
             ThirdEntitlementNotification,
             AutoDownloadStarted,
             AutoDownloadCompleted,
-            AutoDownloadFailed
+            AutoDownloadFailed,
+            AutoDownloadEntitlementsError = AutoDownloadFailed, AutoDownloadEntitlementsFinished = AutoDownloadCompleted,
+            DownloadStarted, DownloadPending, DownloadCompleted, InstallationPending, InstallationDeferred, InstallationMandatory
         }
     }
 }

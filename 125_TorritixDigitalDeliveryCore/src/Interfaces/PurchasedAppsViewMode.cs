@@ -25,5 +25,10 @@ namespace Torritix.Digital.Delivery.Core.Interfaces
         /// When client hit refresh, we need to show the UI for the first time. 
         /// </summary>
         UserRequestedRefresh,
+        // The names the D3 service plugin (128) uses for the same modes.
+        DisplayEmptyListMessage = NoEntitlements, DisplayListWithoutInstallButtons = HasEntitlements,
+        DisplayListWithInstallButtons = HasEntitlementsThatNeedAction, DisplayRefreshMessage = UserRequestedRefresh,
+        // The thick-client pages' (025) mode before any is known.
+        None
     }
 }

@@ -28,34 +28,30 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
 
     public class NotificationData
     {
+        public string Name { get; set; }
+        public int Number { get; set; }
+        public bool Enabled { get; set; }
+        public bool Displayed { get; set; }
+        public string ClickOn { get; set; }
+        public string Event { get; set; }
+        public string OpenTo { get; set; }
+        public DateTime DisplayedTime { get; set; }
+        public DateTime EventTime { get; set; }
+    }
+
+    /// <summary>
+    /// The notifications the monitor plugin sends to the other plugins.
+    /// </summary>
+    public static class MonitorEvent
+    {
+        public static readonly Guid Heartbeat = new Guid("ADCAA006-180E-4828-9429-62E71086C731");
     }
 
     public partial class SettingData
     {
     }
 
-    /// <summary>A user action on a page element, counted between its first and last time.</summary>
-    public class UiEventData
+    public partial class UiEventData
     {
-        public string ClickOn { get; set; }
-
-        public UiEventAction Event { get; set; }
-
-        public int Count { get; set; }
-
-        public DateTime FirstTime { get; set; }
-
-        public DateTime LastTime { get; set; }
-    }
-
-    /// <summary>The kinds of UI events the pages report.</summary>
-    public enum UiEventAction
-    {
-        Click,
-        Clicked,
-        OnClick,
-        SimpleClick,
-        View,
-        BLOCK,
     }
 }
