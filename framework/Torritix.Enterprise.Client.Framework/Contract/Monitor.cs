@@ -47,7 +47,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
         public static readonly Guid Heartbeat = new Guid("ADCAA006-180E-4828-9429-62E71086C731");
     }
 
-    public class SettingData
+    public partial class SettingData
     {
     }
 
