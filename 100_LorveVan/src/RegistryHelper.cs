@@ -27,5 +27,14 @@ namespace LorveVan
         {
             key.SetValue(name, value, RegistryValueKind.QWord);
         }
+
+        /// <summary>
+        /// A DWORD flag: any value but 0 is true.
+        /// </summary>
+        public static bool GetRegKeyBoolean(RegistryKey key, string name, bool defaultValue = false)
+        {
+            object value = key?.GetValue(name);
+            return value == null ? defaultValue : Convert.ToInt32(value) != 0;
+        }
     }
 }

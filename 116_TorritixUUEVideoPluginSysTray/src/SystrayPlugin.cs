@@ -20,6 +20,7 @@ using Torritix.UUE.VideoPlugin.Core.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
 using BELVEDOR.Systray.Interfaces;
+using LorveVan;
 
 namespace Torritix.UUE.VideoPlugin.SysTray
 {
