@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Torritix.Obviria.Scheduler;
 using Xunit;
 
@@ -25,6 +27,27 @@ namespace Obviria.Tests
             Assert.Equal(RecurrenceType.OneTimeOnly, stored.RecurrenceType);
             Assert.Equal(time.AddTicks(-(time.Ticks % TimeSpan.TicksPerSecond)), stored.ExactTime);
             Assert.Null(stored.LastTriggeredTime);
+        }
+
+        [Fact]
+        public void OneTimeEventExpiresOnceItsTimeHasPassed()
+        {
+            // The timer that runs the check needs the WinForms message window (Windows only): the check runs here as the
+            // timer would run it, at a later time.
+            var scheduler = Scheduler.GetScheduler(Path.Combine(Directory.CreateTempSubdirectory().FullName, "Scheduler.xml"));
+            var expired = new List<SchedulerEventArgs>();
+            scheduler.EventExpired += (_, e) => expired.Add(e);
+            var time = DateTime.Now.AddHours(1);
+            scheduler.RegisterOneTimeEvent("app", 7, time);
+            MethodInfo check = scheduler.GetType().GetMethod("CheckEvents", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            check.Invoke(scheduler, new object[] { DateTime.Now });
+            Assert.Empty(expired);
+
+            check.Invoke(scheduler, new object[] { time.AddMinutes(1) });
+            check.Invoke(scheduler, new object[] { time.AddMinutes(2) });
+            Assert.Equal((EventID)7, Assert.Single(expired).ScheduledEvent.EventID);
+            Assert.NotNull(scheduler.GetEvents("app").Single().LastTriggeredTime);
         }
     }
 }
