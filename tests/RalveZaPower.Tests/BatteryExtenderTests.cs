@@ -7,6 +7,7 @@ using Torritix.Client.Framework.Interfaces;
 using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
+using Torritix.Enterprise.Client.Framework.Contract.PowerManager;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using Torritix.Enterprise.Client.Framework.Request;
@@ -39,9 +40,54 @@ namespace RalveZaPower.Tests
         public List<string> GetAllDisabledBIOSAlerts() => throw new NotSupportedException();
     }
 
+    public sealed class PowerSourceForTests : RalveZa.Plugin.BatteryExtender.ISystemPowerState
+    {
+        public bool OnAC = true;
+
+        public bool IsSystemOnAC() => OnAC;
+    }
+
     [Collection("Agent")]
     public class BatteryExtenderTests
     {
+        [Fact]
+        public void PersonaSettingsAreAppliedOnBatteryAndTheOldValuesKept()
+        {
+            var agent = new Torritix.Client.Framework.Agent.Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+            {
+                ProductName = "RalveZaPowerTests",
+                AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+                PluginWildcards = new[] { "RalveZaPower.Tests.dll", "Torritix.RalveZa.Plugin.BatteryExtender.dll" },
+            });
+            using var started = new ManualResetEventSlim();
+            agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+            agent.StartThread();
+            try
+            {
+                Assert.True(started.Wait(10000));
+                var controller = RalveZa.Plugin.BatteryExtender.BatteryExtenderController.Instance;
+                var power = new PowerSourceForTests();
+                typeof(RalveZa.Plugin.BatteryExtender.BatteryExtenderController).GetField("_SystemPowerState").SetValue(controller, power);
+                RalveZa.Plugin.BatteryExtender.PersistentSettings.personaDetected = RalveZa.Plugin.BatteryExtender.Persona.CorridorWarrior;
+                RalveZa.Plugin.BatteryExtender.PersistentSettings.notifiedUserOfPowerChange = true;
+                RalveZa.Plugin.BatteryExtender.PersistentSettings.lastPowerEvent = "AC";
+                var powerManager = PowerManagerForTests.Instance;
+
+                power.OnAC = false;
+                controller.CheckPowerChange();
+                Assert.Equal(EffectivePowerMode.PowerSavings, powerManager.Epp);
+                Assert.Equal(("PowerSavingBias", "OptimizePowerSavings"), (powerManager.VideoPlaybackQuality, powerManager.PlayingVideo));
+                Assert.Equal("PerformanceBias", (string)RalveZa.Plugin.BatteryExtender.PersistentSettings.videoPlaybackState);
+                // Back on AC the controller first drops its battery-life monitor event on the plugin scheduler, whose
+                // timer window needs WinForms (Windows only); the restore follows it there.
+            }
+            finally
+            {
+                agent.StopThread();
+                agent.Dispose();
+            }
+        }
+
         [Fact]
         public void EnablingIsRefusedWithMoreThanOneBattery()
         {

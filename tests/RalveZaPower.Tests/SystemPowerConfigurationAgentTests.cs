@@ -60,6 +60,8 @@ namespace RalveZaPower.Tests
     public sealed class PowerManagerForTests : Plugin<PowerManagerForTests>, IPowerManager
     {
         public EffectivePowerMode Epp = EffectivePowerMode.Balanced;
+        public string VideoPlaybackQuality = "PerformanceBias";
+        public string PlayingVideo = "OptimizeVideoQuality";
 
         public PowerManagerForTests(IAgent agent) : base(agent)
         {
@@ -67,7 +69,12 @@ namespace RalveZaPower.Tests
 
         protected override SettingsRequestHandler[] CreateSettingsHandler() => new SettingsRequestHandler[]
         {
-            new ProxySettingsHandler(new[] { new ProxySettingsItem(new SettingsName("EPP"), value => { Epp = (EffectivePowerMode)Convert.ToInt32(value); return SettingsChangeResult.Success(); }, () => Epp, new SettingsMetadata("EPP")) }, "Settings"),
+            new ProxySettingsHandler(new[]
+            {
+                new ProxySettingsItem(new SettingsName("EPP"), value => { Epp = (EffectivePowerMode)Convert.ToInt32(value); return SettingsChangeResult.Success(); }, () => Epp, new SettingsMetadata("EPP")),
+                new ProxySettingsItem(new SettingsName("VideoPlaybackQuality"), value => { VideoPlaybackQuality = (string)value; return SettingsChangeResult.Success(); }, () => VideoPlaybackQuality, new SettingsMetadata("VideoPlaybackQuality")),
+                new ProxySettingsItem(new SettingsName("PlayingVideo"), value => { PlayingVideo = (string)value; return SettingsChangeResult.Success(); }, () => PlayingVideo, new SettingsMetadata("PlayingVideo")),
+            }, "Settings"),
         };
 
         public Guid GetPowerPlanGuidByName(string powerPlanName) => throw new NotSupportedException();

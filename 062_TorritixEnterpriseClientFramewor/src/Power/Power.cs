@@ -40,20 +40,21 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManager.Power
             PerformanceBias = 1
         }
 
+        // The names the battery extender's personas write (OptimizeBattery, OptimizePerformance).
         public enum IntelGfxPowerPlan
         {
             Unknown = -1,
-            MaximumBatteryLife = 0,
+            OptimizeBattery = 0,
             Balanced = 1,
-            MaximumPerformance = 2
+            OptimizePerformance = 2
         }
 
         public enum AMDPowerPlayPowerPlan
         {
             Unknown = -1,
-            MaximizeBatteryLife = 0,
+            OptimizeBattery = 0,
             Balanced = 1,
-            MaximizePerformance = 2
+            OptimizePerformance = 2
         }
 
         /// <summary>
