@@ -551,28 +551,26 @@ namespace Torritix.Obviria.Update.Operations.Domain
         }
 
         /// <summary>
-        /// Maps a HashAlgorithmName to the HashType equivalent
+        /// Maps a HashAlgorithm to the HashType equivalent
         /// </summary>
         /// <param name="hashAlgorithmName">Hash algorithm name</param>
         /// <returns>Hash type</returns>
-        public static HashType MapHash(HashAlgorithmName hashAlgorithmName)
+        public static HashType MapHash(HashAlgorithm hashAlgorithmName)
         {
             switch (hashAlgorithmName)
             {
-                case HashAlgorithmName.Md4:
-                    return HashType.Md4;
-                case HashAlgorithmName.Md5:
-                    return HashType.Md5;
-                case HashAlgorithmName.Sha1:
-                    return HashType.Sha1;
-                case HashAlgorithmName.Sha256:
-                    return HashType.Sha256;
-                case HashAlgorithmName.Sha512:
-                    return HashType.Sha512;
+                case HashAlgorithm.Md5:
+                    return HashType.MD5;
+                case HashAlgorithm.Sha1:
+                    return HashType.SHA1;
+                case HashAlgorithm.Sha256:
+                    return HashType.SHA256;
+                case HashAlgorithm.Sha512:
+                    return HashType.SHA512;
 
-                // Any name without an explicit case, including new enum members, maps to Md4.
+                // Md4, which verification has no hash for, and any name without an explicit case map to MD5.
                 default:
-                    return HashType.Md4;
+                    return HashType.MD5;
             }
         }
     }

@@ -5,16 +5,6 @@ using System.Runtime.Serialization;
 namespace Torritix.Obviria.Update
 {
     /// <summary>
-    /// An applicable update package as the update operations report it.
-    /// </summary>
-    public class TorritixUpdatePackageInfo
-    {
-        public string ReleaseId { get; set; }
-
-        public string Name { get; set; }
-    }
-
-    /// <summary>
     /// A request for one component, keyed by its identifier in the applicability results.
     /// </summary>
     public class ComponentRequestInfo

@@ -1,0 +1,10 @@
+namespace Torritix.Obviria.Update
+{
+    public enum BiosPasswordStatus
+    {
+        NotSet,
+        Set,
+        None,
+        NotApplicable
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torritix.Obviria.Update
+{
+    public enum BitLockerProtection
+    {
+        NotApplicable,
+        Disabled,
+        Enabled,
+        AllFeaturesProtected
+    }
+}
