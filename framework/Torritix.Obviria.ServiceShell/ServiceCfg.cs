@@ -16,6 +16,20 @@ namespace Torritix.Obviria.ServiceShell.Configuration
             set { Set(value); }
         }
 
+        /// <summary>The online folder the index catalog is read from.</summary>
+        public static ConfigValue<string> CatalogFolderUrl
+        {
+            get { return Get("https://downloads.torritix.example/catalog/"); }
+            set { Set(value); }
+        }
+
+        /// <summary>The mirror of <see cref="CatalogFolderUrl"/>.</summary>
+        public static ConfigValue<string> CatalogMirrorFolderUrl
+        {
+            get { return Get("https://downloads.torritix.example/catalog/"); }
+            set { Set(value); }
+        }
+
         /// <summary>Custom catalogs are taken without comparing their hash with the stored one.</summary>
         public static ConfigValue<bool> DisableCustomCatalogHashValueCheck
         {

@@ -41,13 +41,68 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common
 
 namespace Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer
 {
+    using System;
+    using System.IO;
+    using System.Security.Cryptography;
+    using System.Xml;
+    using System.Xml.Serialization;
+    using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
+    using Torritix.Obviria.Update.XmlModels;
+
     /// <summary>
-    /// The catalog an applicability run read: where it came from and its content hash.
+    /// The catalog an applicability run read: where it came from, the local file, its content hash and what it holds.
     /// </summary>
     public class CatalogInfo
     {
+        public CatalogInfo()
+        {
+        }
+
+        public CatalogInfo(string sourceCatalogPath, string localCatalogPath, DupCatalogManifest manifest)
+        {
+            SourceCatalogPath = sourceCatalogPath;
+            LocalCatalogPath = localCatalogPath;
+            Manifest = manifest;
+            using (var sha = SHA256.Create())
+            using (FileStream file = File.OpenRead(localCatalogPath))
+            {
+                CatalogFileHash = sha.ComputeHash(file);
+            }
+        }
+
         public string SourceCatalogPath { get; set; }
 
+        public string LocalCatalogPath { get; set; }
+
         public byte[] CatalogFileHash { get; set; }
+
+        public DupCatalogManifest Manifest { get; set; }
+
+        /// <summary>
+        /// Reads a catalog file; checked against the XML schema <paramref name="schemaPath"/> when one is given.
+        /// Null when the file cannot be read as a catalog.
+        /// </summary>
+        public static DupCatalogManifest LoadCatalogFile(string catalogPath, string schemaPath, ClientCatalogType catalogType)
+        {
+            try
+            {
+                var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+                if (!string.IsNullOrEmpty(schemaPath))
+                {
+                    settings.Schemas.Add(null, schemaPath);
+                    settings.ValidationType = ValidationType.Schema;
+                }
+                using (XmlReader reader = XmlReader.Create(catalogPath, settings))
+                {
+                    var manifest = (DupCatalogManifest)new XmlSerializer(typeof(DupCatalogManifest)).Deserialize(reader);
+                    manifest.FilePath = catalogPath;
+                    return manifest;
+                }
+            }
+            catch (Exception ex) when (ex is InvalidOperationException || ex is XmlException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                return null;
+            }
+        }
     }
 }
