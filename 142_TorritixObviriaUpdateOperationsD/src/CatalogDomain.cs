@@ -1234,7 +1234,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         }
                     }
 
-                    content = ServiceStateMonitor.SSMNotificationTypes.CATALOGCHANGE.ToString();
+                    content = ServiceStateMonitor.SSMNotificationTypes.CatalogChanged.ToString();
                     // invoke _monitor.SendNotification() only for new catalog
                     _monitor.SendNotification(content);
                     _Logger.Info("Broadcast Notification send to clients with Content = " + content);

@@ -30,6 +30,13 @@ namespace Torritix.Obviria.ServiceShell.Configuration
             set { Set(value); }
         }
 
+        /// <summary>The executable names of the service's own clients; they read the custom catalogs of the user settings.</summary>
+        public static ConfigValue<string[]> OwnClients
+        {
+            get { return Get(Array.Empty<string>()); }
+            set { Set(value); }
+        }
+
         /// <summary>Custom catalogs are taken without comparing their hash with the stored one.</summary>
         public static ConfigValue<bool> DisableCustomCatalogHashValueCheck
         {

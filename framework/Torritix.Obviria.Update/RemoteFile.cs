@@ -18,7 +18,7 @@ namespace Torritix.Obviria.Update
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(RemoteFile));
 
         /// <summary>The online location packages are downloaded from (host and folder, without protocol).</summary>
-        public static string baseDownloadLocation => ((string[])GlobalCfg.OnlineBaseLocations).FirstOrDefault() ?? string.Empty;
+        public static string baseDownloadLocation => GlobalCfg.OnlineBaseLocations.FirstOrDefault() ?? string.Empty;
 
         public static string GetDefaultProtocol(string baseLocation = null, ILog customLogger = null)
         {

@@ -38,6 +38,13 @@ namespace Torritix.Obviria.UserSettings.Configuration
                 set { Set(value); }
             }
 
+            /// <summary>The folder the exported user settings (and catalog_hash.json) are kept in.</summary>
+            public static ConfigValue<string> UserSettingsPath
+            {
+                get { return Get(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "UpdateService", "UserSettings")); }
+                set { Set(value); }
+            }
+
             /// <summary>The folder update packages are downloaded to.</summary>
             public static ConfigValue<string> DownloadPath
             {

@@ -12,10 +12,10 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
         /// The online locations (host and folder, without protocol) catalogs and packages are served from;
         /// the first is where packages are downloaded from.
         /// </summary>
-        public static ConfigValue<string[]> OnlineBaseLocations
+        public static string[] OnlineBaseLocations
         {
             get { return Get(Array.Empty<string>()); }
-            set { Set(value); }
+            set { Set<string[]>(value); }
         }
     }
 }
