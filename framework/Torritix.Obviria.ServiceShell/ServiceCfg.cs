@@ -80,9 +80,10 @@ namespace Torritix.Obviria.ServiceShell.Configuration
 
         public sealed class Settings : Config<Settings>
         {
+            /// <summary>Days updates wait after their release; -1 until the service has drawn it once.</summary>
             public static ConfigValue<int> InstallDelayInDays
             {
-                get { return Get(0); }
+                get { return Get(-1); }
                 set { Set(value); }
             }
         }
