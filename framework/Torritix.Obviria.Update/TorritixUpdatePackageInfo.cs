@@ -16,7 +16,7 @@ namespace Torritix.Obviria.Update
         }
 
         public TorritixUpdatePackageInfo(
-            Guid uniqueID,
+            Guid identifier,
             string releaseId,
             string name,
             string vendorVersion,
@@ -33,7 +33,7 @@ namespace Torritix.Obviria.Update
             string hash,
             HashAlgorithm hashAlgorithm,
             string description,
-            UpdateDependency dependency,
+            UpdateDependency dependencies,
             bool hasDependency,
             bool isDependency,
             bool isDockUpdate,
@@ -49,7 +49,7 @@ namespace Torritix.Obviria.Update
             bool affectsTpmMeasurements,
             BitLockerProtection bitLockerProtection)
         {
-            UniqueID = uniqueID;
+            Identifier = identifier;
             ReleaseId = releaseId;
             Name = name;
             VendorVersion = vendorVersion;
@@ -66,7 +66,7 @@ namespace Torritix.Obviria.Update
             Hash = hash;
             HashAlgorithm = hashAlgorithm;
             Description = description;
-            Dependency = dependency;
+            Dependencies = dependencies;
             HasDependency = hasDependency;
             IsDependency = isDependency;
             IsDockUpdate = isDockUpdate;
@@ -84,7 +84,7 @@ namespace Torritix.Obviria.Update
         }
 
         [DataMember]
-        public Guid UniqueID { get; set; }
+        public Guid Identifier { get; set; }
 
         [DataMember]
         public string ReleaseId { get; set; }
@@ -135,7 +135,7 @@ namespace Torritix.Obviria.Update
         public string Description { get; set; }
 
         [DataMember]
-        public UpdateDependency Dependency { get; set; }
+        public UpdateDependency Dependencies { get; set; }
 
         [DataMember]
         public bool HasDependency { get; set; }
@@ -181,12 +181,12 @@ namespace Torritix.Obviria.Update
 
         public override bool Equals(object obj)
         {
-            return obj is TorritixUpdatePackageInfo other && UniqueID == other.UniqueID && ReleaseId == other.ReleaseId;
+            return obj is TorritixUpdatePackageInfo other && Identifier == other.Identifier && ReleaseId == other.ReleaseId;
         }
 
         public override int GetHashCode()
         {
-            return UniqueID.GetHashCode() ^ (ReleaseId ?? string.Empty).GetHashCode();
+            return Identifier.GetHashCode() ^ (ReleaseId ?? string.Empty).GetHashCode();
         }
     }
 }

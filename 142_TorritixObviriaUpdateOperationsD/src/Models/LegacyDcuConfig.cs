@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Common;
+using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
 
 namespace Torritix.Obviria.Update.Operations.Domain.Models
 {
@@ -14,6 +17,44 @@ namespace Torritix.Obviria.Update.Operations.Domain.Models
         public PrecedenceFlags PrecedenceFlags { get; set; }
 
         public string SingleUpdateId { get; set; }
+
+        public string InventoryFilePath { get; set; }
+
+        public string PdkCatalogFilePath { get; set; }
+
+        public string IsvCatalogFilePath { get; set; }
+
+        public string PrecedenceCatalogFilePath { get; set; }
+
+        /// <summary>The block, green and hidden lists of the settings are not applied.</summary>
+        public bool IsCustomListsIgnored { get; set; }
+
+        /// <summary>Components whose updates the run leaves out (ISV locks).</summary>
+        public List<string> IgnoredComponentIds { get; set; }
+
+        public Uri BaseLocationUri { get; set; }
+
+        /// <summary>The catalog the run reads, when one was chosen before it.</summary>
+        public CatalogInfo SelectedCatalog { get; set; }
+
+        public ExtendedApplicableUpdatesData Results { get; set; }
+    }
+
+    /// <summary>What the caller of an applicability run gives it.</summary>
+    public class LegacyDcuConfigParameters
+    {
+        public string InventoryFilePath { get; set; }
+
+        /// <summary>The only release the run looks for; empty for all.</summary>
+        public string ForceUpdateReleaseId { get; set; }
+
+        public bool IsCustomListsIgnored { get; set; }
+
+        public Uri BaseLocationUri { get; set; }
+
+        public CatalogInfo SelectedCatalog { get; set; }
+
+        public ExtendedApplicableUpdatesData Results { get; set; }
     }
 }
 
