@@ -475,7 +475,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             using (var sha1 = new SHA1CryptoServiceProvider())
             {
-                var hash = sha1.ComputeHash(ASCIIEncoding.UTF8.GetBytes(name + version)).HexStringEncode().ToUpperInvariant();
+                var hash = ConvertEx.HexStringEncode(sha1.ComputeHash(ASCIIEncoding.UTF8.GetBytes(name + version))).ToUpperInvariant();
                 _Logger.Debug("Created temporary identifier: " + hash);
                 return hash;
             }

@@ -21,7 +21,6 @@ using Torritix.Obviria.ServiceShell.Core.Configuration;
 using Torritix.Obviria.Execution;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
 using Torritix.Obviria.Storage;
-using Torritix.Obviria.Common.Utility;
 using Torritix.Obviria.UserSettings.Configuration.Utilities;
 
 namespace Torritix.Obviria.Update.Operations.Domain

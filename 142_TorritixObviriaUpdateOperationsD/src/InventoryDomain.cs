@@ -14,9 +14,7 @@ using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Obviria.Update.Domain.LegacyDCU.Common.ICObjects;
-using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.Operations;
 using Torritix.Obviria.Update.Operations.Domain.Models;
-using Torritix.Obviria.Update.ServiceShell;
 using Torritix.Obviria.Update.Verification;
 using Torritix.Obviria.Verification;
 

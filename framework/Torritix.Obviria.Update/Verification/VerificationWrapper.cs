@@ -23,5 +23,19 @@ namespace Torritix.Obviria.Update.Verification
                 return false;
             }
         }
+
+        /// <summary>True when the file carries a signature whose chain Windows trusts (any publisher).</summary>
+        public static bool SafeIsSignedByValidCA(string path)
+        {
+            try
+            {
+                return VerificationProvider.IsSigned(path);
+            }
+            catch (Exception ex)
+            {
+                _Logger.Warn("Unable to verify the signature of " + path, ex);
+                return false;
+            }
+        }
     }
 }
