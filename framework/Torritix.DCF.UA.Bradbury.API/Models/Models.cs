@@ -1,55 +1,36 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using Torritix.DCF.UA.Bradbury.APIs.Enums;
 
 namespace Torritix.DCF.UA.Bradbury.API.Models
 {
     /// <summary>
-    /// The application that calls the update API.
+    /// The application that calls the update API (the update engine's ApplicationInfo).
     /// </summary>
-    public class ApplicationInfo
+    [DataContract]
+    public class ApplicationInfo : Torritix.Obviria.Update.ApplicationInfo
     {
         public ApplicationInfo(string name, string version, bool isInteractive)
+            : base(name, version, isInteractive)
         {
-            Name = name;
-            Version = version;
-            IsInteractive = isInteractive;
         }
-
-        public string Name { get; }
-
-        public string Version { get; }
-
-        public bool IsInteractive { get; }
     }
 
     /// <summary>
-    /// The web proxy and its credentials for catalog and package downloads.
+    /// The web proxy and its credentials for catalog and package downloads (the update engine's ProxyInfo).
     /// </summary>
-    public class ProxyInfo
+    public class ProxyInfo : Torritix.Obviria.Update.ProxyInfo
     {
-        public Uri Address { get; set; }
-
-        public string UserName { get; set; }
-
-        public string Password { get; set; }
     }
 
     /// <summary>
-    /// One update package: where it is served and how its file is checked.
+    /// One update package: where it is served (Path) and how its file is checked (Hash: SHA-256, hex, checked
+    /// when set); the update engine's TorritixUpdatePackageInfo.
     /// </summary>
-    public class TorritixUpdatePackageInfo
+    [DataContract]
+    public class TorritixUpdatePackageInfo : Torritix.Obviria.Update.TorritixUpdatePackageInfo
     {
-        public string ReleaseId { get; set; }
-
-        public string Name { get; set; }
-
-        public Uri Path { get; set; }
-
-        /// <summary>SHA-256 of the package file, hex; checked when set.</summary>
-        public string Hash { get; set; }
-
-        public bool IsInventoryComponent { get; set; }
     }
 
     public class SelfUpdateClient
