@@ -15,6 +15,17 @@ namespace Torritix.Obviria.Update
         {
         }
 
+        /// <summary>A copy of <paramref name="other"/>.</summary>
+        protected TorritixUpdatePackageInfo(TorritixUpdatePackageInfo other)
+            : this(other.Identifier, other.ReleaseId, other.Name, other.VendorVersion, other.TorritixVersion, other.ReleaseDate, other.Criticality,
+                  other.ComponentType, other.Category, other.IsInventoryComponent, other.IsIsvLocked, other.Path, other.File, other.FileSize, other.Hash,
+                  other.HashAlgorithm, other.Description, other.Dependencies, other.HasDependency, other.IsDependency, other.IsDockUpdate,
+                  other.RequiresRebootToContinue, other.ImportantInfoUrl, other.MatchedIcComponentId, other.InventoryVersion, other.SharedModules,
+                  other.IsvCertifications, other.PluginId, other.RequiresPowerAdapter, other.BiosPasswordStatus, other.AffectsTpmMeasurements,
+                  other.BitLockerProtection)
+        {
+        }
+
         public TorritixUpdatePackageInfo(
             Guid identifier,
             string releaseId,

@@ -21,12 +21,16 @@ namespace Update.Tests
         private const string Sha = "0123456789ABCDEF0123456789ABCDEF0123456789ABCDEF0123456789ABCDEF";
         private readonly string _Folder = Directory.CreateTempSubdirectory().FullName;
 
-        private static string Component(string id, string release, string version, string devices, string system = "0A1B", string type = "DRVR") =>
+        internal static string Component(string id, string release, string version, string devices, string system = "0A1B", string type = "DRVR") =>
             $@"<SoftwareComponent identifier=""{id}"" releaseID=""{release}"" path=""{release}.exe"" vendorVersion=""{version}"" releaseDate=""2020-01-01"" size=""10"">
 <Name><Display>{release}</Display></Name><Description><Display>d</Display></Description>
 <ComponentType value=""{type}""><Display>{type}</Display></ComponentType><Category value=""NI""><Display>Network</Display></Category>
 <Criticality value=""Recommended""><Display>r</Display></Criticality><Cryptography><Hash algorithm=""SHA256"">{Sha}</Hash></Cryptography>
 <SupportedDevices>{devices}</SupportedDevices><SupportedSystems><Brand><Model systemID=""{system}"" /></Brand></SupportedSystems></SoftwareComponent>";
+
+        internal const string Inventory = @"<SVMInventory timeStamp=""2026-01-01T00:00:00""><OperatingSystem osArch=""x64"" /><System systemID=""0A1B"" />
+<Device componentID=""100"" display=""NIC""><Application componentType=""DRVR"" version=""1.0"" /></Device>
+<Device vendorID=""8086"" deviceID=""1234"" display=""GPU""><Application componentType=""DRVR"" version=""3.0"" /></Device></SVMInventory>";
 
         private string Write(string name, string xml)
         {
@@ -62,9 +66,7 @@ namespace Update.Tests
             string locked = Guid.NewGuid().ToString();
             var config = new LegacyDcuConfig
             {
-                InventoryFilePath = Write("Inventory.xml", @"<SVMInventory timeStamp=""2026-01-01T00:00:00""><OperatingSystem osArch=""x64"" /><System systemID=""0A1B"" />
-<Device componentID=""100"" display=""NIC""><Application componentType=""DRVR"" version=""1.0"" /></Device>
-<Device vendorID=""8086"" deviceID=""1234"" display=""GPU""><Application componentType=""DRVR"" version=""3.0"" /></Device></SVMInventory>"),
+                InventoryFilePath = Write("Inventory.xml", Inventory),
                 PdkCatalogFilePath = Write("Pdk.xml", "<Manifest>" +
                     Component(Guid.NewGuid().ToString(), "Newer", "1.1", @"<Device componentID=""100"" />") +
                     Component(Guid.NewGuid().ToString(), "Same", "1.0", @"<Device componentID=""100"" />") +

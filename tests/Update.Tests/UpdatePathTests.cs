@@ -12,6 +12,7 @@ using Torritix.Client.Framework.Plugin.Update.Contract.Common;
 using Torritix.DCF.UA.Bradbury.API.Interfaces;
 using Torritix.DCF.UA.Bradbury.API.Models;
 using Torritix.DCF.UA.Bradbury.API.Plugin.Proxy;
+using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.RENLABEX.Client.Platinum;
 using Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces;
 using Torritix.TechHub.Common;
@@ -51,6 +52,14 @@ namespace Update.Tests
             OperationProgressChangedEventArgs check = await Final(api, "r1", () => api.GetApplicableUpdatesDataAsync("r1", App));
             Assert.Equal(BradburyOperations.ErrorCatalog, check.ErrorInfo.Code);
             Assert.True(await api.GetLastCheckForUpdateAsync("r1", App) > DateTime.Now.AddMinutes(-1));
+
+            File.WriteAllText(Path.Combine(_Folder, "Catalog.xml"), "<Manifest>" + CatalogApplicabilityTests.Component(Guid.NewGuid().ToString(), "R1", "2.0", @"<Device componentID=""100"" />") + "</Manifest>");
+            File.WriteAllText(Path.Combine(_Folder, "Inventory.xml"), CatalogApplicabilityTests.Inventory);
+            ServiceCfg.IsXMLEnabled = true;
+            ServiceCfg.DemoMode.IsEnabled = true;
+            ServiceCfg.DemoMode.InventoryFile = Path.Combine(_Folder, "Inventory.xml");
+            check = await Final(api, "r5", () => api.GetApplicableUpdatesDataAsync("r5", App, catalogLocation: new Uri(_Server.BaseUri, "Catalog.xml")));
+            Assert.Equal("R1", Assert.Single(check.ExtendedApplicableUpdatesData.PdkUpdates).ReleaseId);
 
             var package = new TorritixUpdatePackageInfo { ReleaseId = "R1", Name = "Package", Path = new Uri(_Server.BaseUri, "Package.exe") };
             OperationProgressChangedEventArgs applied = await Final(api, "r2", () => api.ApplyUpdatesAsync("r2", App, new List<TorritixUpdatePackageInfo> { package }));
@@ -160,6 +169,8 @@ namespace Update.Tests
 
         public void Dispose()
         {
+            ServiceCfg.IsXMLEnabled = false;
+            ServiceCfg.DemoMode.IsEnabled = false;
             _Server.Dispose();
             Directory.Delete(_Folder, true);
         }

@@ -31,6 +31,14 @@ namespace Torritix.DCF.UA.Bradbury.API.Models
     [DataContract]
     public class TorritixUpdatePackageInfo : Torritix.Obviria.Update.TorritixUpdatePackageInfo
     {
+        public TorritixUpdatePackageInfo()
+        {
+        }
+
+        public TorritixUpdatePackageInfo(Torritix.Obviria.Update.TorritixUpdatePackageInfo package)
+            : base(package)
+        {
+        }
     }
 
     public class SelfUpdateClient

@@ -12,6 +12,9 @@ using System.Threading.Tasks;
 using Torritix.DCF.UA.Bradbury.API.Models;
 using Torritix.DCF.UA.Bradbury.APIs.Enums;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.Update.Operations.Domain;
+using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
+using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Verification;
 
 namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
@@ -68,8 +71,9 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
         }
 
         /// <summary>
-        /// Downloads the catalog and records the check. Parsing it into applicable updates is the
-        /// update engine's (142) job, which is not in this build: the final event carries that error.
+        /// Downloads the catalog and records the check (a changed catalog raises the catalog change event), then has
+        /// the update engine read it against this system's inventory: the final event carries the applicable updates,
+        /// or why there are none.
         /// </summary>
         public static Task GetApplicableUpdatesDataAsync(string clientRequestID, ApplicationInfo appinfo, ProxyInfo proxyCredentials, Uri catalogLocation, Dictionary<string, object> extendedParameters)
         {
@@ -83,7 +87,27 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                     CatalogChangedEventProxy?.Invoke(null, EventArgs.Empty);
                 _LastCatalogHash = hash;
                 args.ExtendedApplicableUpdatesData = new ExtendedApplicableUpdatesData();
-                args.ErrorInfo = new ErrorInfo { Code = ErrorCatalog, Message = "The catalog was downloaded; the update engine that reads it is not in this build." };
+
+                // The update engine (142): this system's catalog from the given location only, the inventory, applicability.
+                var results = new Torritix.Obviria.Update.ExtendedApplicableUpdatesData();
+                InventoryDomain.IsDefaultSourceLocationFromApi = false;
+                CatalogInfo catalogInfo = CatalogDomain.GetSystemCatalogInfo(results, appinfo.Name, proxyCredentials, token, (catalogLocation ?? CatalogLocation).ToString(), false, InventoryDomain.GetSystemId(), out PdkCatalog inventoryComponent);
+                string inventory = catalogInfo == null ? null : InventoryDomain.GetLatestInventoryXmlFile(appinfo.Name, token, null, proxyCredentials, inventoryComponent);
+                if (string.IsNullOrEmpty(inventory))
+                {
+                    string reason = catalogInfo == null ? "The catalog cannot be used for this system. " + string.Join(" ", results.DiagnosticMessages) : "There is no inventory of this system.";
+                    args.ErrorInfo = new ErrorInfo { Code = ErrorCatalog, Message = reason };
+                    return args;
+                }
+                LegacyDcuConfig config = ApplicabilityConfig.GetPdkUpdateConfig(appinfo.Name, proxyCredentials, new LegacyDcuConfigParameters
+                {
+                    InventoryFilePath = inventory,
+                    BaseLocationUri = CatalogDomain.ComputeBaseLocationURI(catalogInfo),
+                    SelectedCatalog = catalogInfo,
+                    Results = results
+                });
+                args.ExtendedApplicableUpdatesData.PdkUpdates = Applicability.MapToTorritixUpdateComponentInfos(Applicability.GetPdkUpdates(config, appinfo.Name), config.BaseLocationUri, config)
+                    .Select(update => new TorritixUpdatePackageInfo(update)).ToList();
                 return args;
             });
         }
