@@ -45,6 +45,7 @@ namespace Update.Tests
 <InventoryComponent inventoryCollectorType=""COMPACT"" path=""InvColPC.exe"" vendorVersion=""1.2.3"" size=""42""><Cryptography><Hash algorithm=""SHA256"">{Sha}</Hash></Cryptography></InventoryComponent>
 {Component(Guid.NewGuid().ToString(), "R1", "2.0", @"<Device componentID=""100"" />")}</Manifest>");
             ServiceCfg.IsXMLEnabled = true;
+            InventoryDomain.IsDefaultSourceLocationFromApi = false;
             using var server = new CatalogServer(_Folder, UpdatePathTests.FreePort());
             var results = new ExtendedApplicableUpdatesData();
             string source = new Uri(server.BaseUri, "Catalog.xml").ToString();
