@@ -21,7 +21,6 @@ using Torritix.Obviria.ServiceShell.Core.Configuration;
 using Torritix.Obviria.Execution;
 using Torritix.Obviria.Update.Operations.Domain.LegacyDCU.UpdatesAnalyzer;
 using Torritix.Obviria.Storage;
-using Torritix.Obviria.Common.Utility;
 using Torritix.Obviria.UserSettings.Configuration.Utilities;
 
 namespace Torritix.Obviria.Update.Operations.Domain
@@ -1234,7 +1233,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         }
                     }
 
-                    content = ServiceStateMonitor.SSMNotificationTypes.CATALOGCHANGE.ToString();
+                    content = ServiceStateMonitor.SSMNotificationTypes.CatalogChanged.ToString();
                     // invoke _monitor.SendNotification() only for new catalog
                     _monitor.SendNotification(content);
                     _Logger.Info("Broadcast Notification send to clients with Content = " + content);
