@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using RalveZa.Cli;
 using Xunit;
 
@@ -21,7 +23,9 @@ namespace RalveZaCli.Tests
                 Console.SetOut(output);
                 try
                 {
-                    return (Program.Main(args), output.ToString());
+                    int code = Program.Main(args);
+                    // The agent the tests run in this process logs to the console too: its lines are not the CLI's.
+                    return (code, string.Join(Environment.NewLine, output.ToString().Split(Environment.NewLine).Where(line => !Regex.IsMatch(line, @"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} \["))));
                 }
                 finally
                 {
