@@ -17,6 +17,17 @@ using System.Xml.Linq;
 
 using Torritix.Enterprise.Client.Framework.Contract;
 using StampedDatatypeItem = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.StampedDatatypeItem;
+using CpuDynamicData = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.CpuDynamicData;
+using ThermalInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ThermalInfo;
+using MemoryDynamicInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.MemoryDynamicInfo;
+using PhysicalDiskDynamicInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.PhysicalDiskDynamicInfo;
+using SmartDynamicInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.SmartDynamicInfo;
+using SmartNvmeInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.SmartNvmeInfo;
+using NvidiaGraphicDynamicInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.NvidiaGraphicDynamicInfo;
+using AmdGraphicDynamicInfo = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.AmdGraphicDynamicInfo;
+using PowerSource = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.PowerSource;
+using ServiceStatus = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ServiceStatus;
+using OSSystemPerf = Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.OSSystemPerf;
 
 
 namespace RalveZa.Plugin.DtpAdapter
@@ -186,7 +197,7 @@ namespace RalveZa.Plugin.DtpAdapter
                 PersistentSettings.AppSubscriptionRecords = new XElement("subscriptions", value.Select(x =>
                     new XElement("subscription",
                         new XAttribute("appId", x.AppId.ToString()),
-                        new XAttribute("pluginType", x.PluginType.ToString()),
+                        new XAttribute("pluginType", x.PluginType.AssemblyQualifiedName),
                         new XAttribute("dataType", x.DataType.ToString())
                     )
                 )).ToString();
@@ -281,7 +292,7 @@ namespace RalveZa.Plugin.DtpAdapter
             var storage = new XmlFileStorage(ApplicationData.GetLocalPathName("DtpAdapter.cfg"));
             // The storage must be configured before the AppRequests or AppSubscriptions properties
             // are read, since both read PersistentSettings.
-            ConfigManager.Configure(typeof(PersistentSettings), new FirstReadLastWriteSelector(storage), initialize: true);
+            ConfigManager.Configure(typeof(PersistentSettings), new FirstReadLastWriteSelector(storage), true);
 
             _Logger.Info("DtpAdapter persistent settings file configured.");
         }
