@@ -35,7 +35,7 @@ namespace RalveZaPlugins.Tests
         }
 
         public static readonly string[] Plugins = new[] { "Toast", "ToastAdapter", "Privacy", "Collaboration", "VoipApps", "CollaborationTouchpad", "LorveVan" }
-            .Select(name => $"Torritix.Client.Framework.Plugin.{name}.dll").ToArray();
+            .Select(name => $"Torritix.Client.Framework.Plugin.{name}.dll").Append("Torritix.RalveZa.Plugin.DtpAdapter.dll").Append("RalveZaPlugins.Tests.dll").ToArray();
 
         public string DataFolder { get; }
 
