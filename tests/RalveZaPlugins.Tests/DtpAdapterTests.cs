@@ -43,6 +43,16 @@ namespace RalveZaPlugins.Tests
             Assert.Contains(appA.ToString(), records);
             Assert.Contains(appB.ToString(), records);
         }
+
+        [Fact]
+        public void CollectedProxyDataIsConvertedToTheContractTypes()
+        {
+            var items = _Fixture.Get<IDtpAdapter>().RetrievePeriodicCollectionData(typeof(Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ThermalInfo), DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now);
+
+            var thermal = Assert.IsType<Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ThermalInfo>(Assert.Single(items).Value);
+            Assert.Equal(Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ThermalLocation.ThermalLocationVideo, thermal.Location);
+            Assert.Equal(61, thermal.TemperatureInCelsius);
+        }
     }
 
     /// <summary>
@@ -69,7 +79,10 @@ namespace RalveZaPlugins.Tests
         public Task CancelPeriodicCollectionRequestAsync(Type datatypeType, string itemId, CancellationToken cancellationToken) => Task.CompletedTask;
         public Task<bool> IsDtpAvailable() => Task.FromResult(true);
         public Task<bool> IsDtpInitializedAsync() => Task.FromResult(true);
-        public Task<List<RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem>> RetrieveClientDataAsync(Type datatypeType, string itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct) => throw new NotSupportedException();
+        public Task<List<RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem>> RetrieveClientDataAsync(Type datatypeType, string itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct) => Task.FromResult(new List<RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem>
+        {
+            new(toTime, "", new RalveZa.DthProxy.Interfaces.DtpProxy.ThermalInfo { Location = RalveZa.DthProxy.Interfaces.DtpProxy.ThermalLocation.ThermalLocationVideo, TemperatureInCelsius = 61 }),
+        });
         public Task<List<RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem>> CollectDatatypeAsync(Type datatypeType, string itemId, CancellationToken ct) => throw new NotSupportedException();
         public Task<List<RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem>> RunCustomAnalysisAsync(Type datatypeType, string itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct) => throw new NotSupportedException();
         public Task<bool> SubscribeAsync(Type datatypeType, string itemId, CancellationToken ct) => Task.FromResult(false);
