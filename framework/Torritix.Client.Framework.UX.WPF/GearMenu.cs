@@ -11,6 +11,11 @@ namespace Torritix.Client.Framework.UX.WPF
         /// Adds <paramref name="item"/> at <paramref name="position"/> (0 first).
         /// </summary>
         void AddGearMenuItem(GearMenuItem item, int position);
+
+        /// <summary>
+        /// The items of the menu, in menu order.
+        /// </summary>
+        System.Collections.Generic.IReadOnlyList<GearMenuItem> GearMenuItems { get; }
     }
 
     /// <summary>

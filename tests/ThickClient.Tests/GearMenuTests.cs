@@ -12,6 +12,7 @@ public class GearMenuTests
     {
         public GearMenuItem Item { get; private set; }
         public void AddGearMenuItem(GearMenuItem item, int position) => Item = item;
+        public IReadOnlyList<GearMenuItem> GearMenuItems => new[] { Item };
     }
 
     /// <summary>The running language's strings: here the user guide "URL" is a script that records it was opened.</summary>

@@ -17,91 +17,52 @@ namespace Torritix.UUE.CommonPlugins.Helpers
             // will not load.
             switch (lob)
             {
-                case SystemModel.GeneralDesktopAIO:
-                case SystemModel.GeneralDesktopMicroRack:
+                case SystemModel.TorritixProMaxRack:
                     platformImageName = "ProMaxRack";
                     break;
-                case SystemModel.GeneralDesktopSFF:
-                case SystemModel.GeneralDesktopSlim:
+                case SystemModel.TorritixProMaxMicro:
                     platformImageName = "TorritixProMaxMicro";
                     break;
                 // InspironDesktop
-                case SystemModel.InspironSleekAndSmallDesktops:
-                case SystemModel.InspironDesktopsSFF:
-                case SystemModel.InspironDesktopsMiniTower:
-                case SystemModel.InspironDesktopsRack:
-                case SystemModel.OptiplexDesktopsSFF:
-                case SystemModel.OptiplexDesktopsMicro:
-                case SystemModel.PrecisionDesktops:
-                case SystemModel.VosSleekAndSmallDesktops:
-                case SystemModel.VosDesktopsMiniTower:
-                case SystemModel.VosDesktopsSFF:
-                case SystemModel.VosDesktopsMicro:
-
+                case SystemModel.InspironDesktops:
                     platformImageName = "InspironDesktop";
                     break;
-                case SystemModel.GeneralDesktopMedium:
-                case SystemModel.OptiplexDesktopsMT:
+                case SystemModel.TorritixTower:
                     platformImageName = "TorritixTower";
                     break;
-                case SystemModel.GeneralDesktopLarge:
-                case SystemModel.GeneralDesktopMT:
-                case SystemModel.XPSAndAlienwareDesktops:
+                case SystemModel.TorritixProMaxTower:
                     platformImageName = "TorritixProMaxTower";
                     break;
-                case SystemModel.GeneralDesktopMini:
-                case SystemModel.GeneralDesktopSFFUnmanaged:
-                case SystemModel.WtrProAvdSmall:
-                case SystemModel.WtrProAvdSmallEOL:
-                case SystemModel.VosConvertibles:
+                case SystemModel.TorritixProMaxSmall:
                     platformImageName = "TorritixProMaxSmall";
                     break;
-                case SystemModel.NWPMedium:
-                case SystemModel.NWPSmall:
+                case SystemModel.Kenai:
                     platformImageName = "Kenai";
                     break;
                 // ProMaxLaptops
-                case SystemModel.GeneralLaptops:
-                case SystemModel.ConvertibleLaptops:
-                case SystemModel.XPSAndAlienwareLaptops:
-                case SystemModel.ChromeLaptopAVDNonBusinessToPrecision:
+                case SystemModel.TorritixProMaxLaptops:
                     platformImageName = "TorritixProMaxLaptops";
                     break;
                 // PremiumLaptops
-                case SystemModel.VosLaptops:
-                case SystemModel.GeneralChromebooks:
-                case SystemModel.XPSLaptops6:
-                case SystemModel.PrecisionMobileWorkstation:
-                case SystemModel.Precision5xx0_Rugged:
+                case SystemModel.TorritixPremiumLaptops:
                     platformImageName = "TorritixPremiumLaptops";
                     break;
-                case SystemModel.TetonLaptops:
-                case SystemModel.Latitude5420_Rugged:
+                case SystemModel.TorritixProRuggedLaptops:
                     platformImageName = "TorritixProRuggedLaptops";
                     break;
-                case SystemModel.TetonTablets:
-                case SystemModel.TabletSpecial:
+                case SystemModel.TorritixProRuggedTablets:
                     platformImageName = "TorritixProRuggedTablets";
                     break;
-                case SystemModel.OptiplexAIO:
-                case SystemModel.MonitorOptiplexAIO:
-                case SystemModel.KahunaOptiplex:
+                case SystemModel.TorritixProAllinOne:
                     platformImageName = "TorritixProAllinOne";
                     break;
-                case SystemModel.InspironAIODesktops:
-                case SystemModel.PrecisionVertAIO:
-                case SystemModel.PrecisionAIO:
+                case SystemModel.TorritixAIO:
                     platformImageName = "TorritixAIO";
                     break;
-                case SystemModel.OptiplexAIOSFF:
-                case SystemModel.OptiplexAIOMicro:
-                case SystemModel.OptiplexAIOSlim:
-                case SystemModel.OptiplexAIOMini:
+                case SystemModel.OptiplexTower:
                     platformImageName = "OptiplexTower";
                     break;
-                case SystemModel.PrecisionTowerMicro:
-                case SystemModel.PrecisionTowerMini:
-                case SystemModel.PrecisionTowerSmall:
+                case SystemModel.TorritixProTowers:
                     platformImageName = "TorritixProTowers";
                     break;
                 // An unlisted or new SystemModel value falls back to the generic family image

@@ -13,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
+using UxLocalizationManager = BELVEDOR.ThickClient.Interfaces.LocalizationManager;
 
 namespace Torritix.UUE.CommonPlugins.InAppFeedbackPlugin
 {
@@ -121,7 +122,7 @@ namespace Torritix.UUE.CommonPlugins.InAppFeedbackPlugin
             // unavailable.
             string appVersion = Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? PluginVersion;
             var deviceInfoProvider = new DeviceInfoProvider();
-            string systemModel = deviceInfoProvider.GetComputerSystemModel();
+            string systemModel = deviceInfoProvider.GetComputerSystemModel(_log);
             string serviceTag = deviceInfoProvider.GetServiceTag();
             
             // Model and tag are inserted without URL encoding; a space in the model reaches the

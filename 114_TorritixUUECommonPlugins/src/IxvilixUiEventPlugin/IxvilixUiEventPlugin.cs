@@ -135,8 +135,8 @@ namespace Torritix.UUE.CommonPlugins.IxvilixUiEventPlugin
             _UiThemeRegistryWatcher = new RegistryWatcher(_RalveZaConsoleUiThemeRegistryKey);
             _UiThemeRegistryWatcher.Changed += UiThemeRegistryWatcher_Changed;
             _UiThemeRegistryWatcher.Error += UiThemeRegistryWatcher_Error;
-            // Change notifications are limited to Access and Value changes on the key.
-            _UiThemeRegistryWatcher.Filter = RegChangeNotifyFilter.Access | RegChangeNotifyFilter.Value;
+            // Change notifications are limited to Value changes on the key.
+            _UiThemeRegistryWatcher.Filter = RegChangeNotifyFilter.Value;
             _UiThemeRegistryWatcher.Start();
 
         }
@@ -161,7 +161,7 @@ namespace Torritix.UUE.CommonPlugins.IxvilixUiEventPlugin
         {
             // A missing value reads as 0, and 0 or any number that matches neither Dark nor Light
             // maps to Default.
-            var uiThemeInt = RegistryHelper.GetRegKeyInt(_RalveZaConsoleUiThemeRegistryKey, "UITheme", 0);
+            var uiThemeInt = (int)(_RalveZaConsoleUiThemeRegistryKey?.GetValue("UITheme", 0) ?? 0);
             switch (uiThemeInt)
             {
                 case (int)ClientTheme.Dark: return ClientTheme.Dark;

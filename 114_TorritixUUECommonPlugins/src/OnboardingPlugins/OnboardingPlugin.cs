@@ -33,7 +33,7 @@ namespace Torritix.UUE.CommonPlugins.OnboardingPlugins
     [Descriptor(Description = Description)]
     [Publisher(Name = Name, Support = Support)]
     [PluginRequires(Id = "{ACAEB845-705C-45B4-9572-CA9659CE9BFE}", Version = "1.0.0.0")]
-    public class OnboardingPlugin : IThickClientPlugin
+    public class OnboardingPlugin : IThickClientPlugin, IConsolePagePlugin
     {
         private const string PluginId = "{228F2B6E-628B-4708-A261-C0F180AAF8DC}";
         private const string PluginName = "Onboarding Plugin";
@@ -107,10 +107,10 @@ namespace Torritix.UUE.CommonPlugins.OnboardingPlugins
             // Registered under PluginId so other code can resolve this plugin's container by that
             // id.
             IocContainer.AddIoC(_ioc, PluginId);
-            _ = new ApplicationDataSetup().Initialize();
+            new ApplicationDataSetup().Initialize();
             // Loads Onboarding.cfg into the configuration type; the constructor reads
             // OnboardingCompleted right after this call.
-            _ = new ConfigurationFile<OnboardingConfiguration>(_log)
+            new ConfigurationFile<OnboardingConfiguration>(_log)
                 .Configure("Onboarding.cfg");
         }
 

@@ -20,7 +20,7 @@ namespace Torritix.UUE.CommonPlugins.ServiceLoadingPlugin
     [Plugin(PluginId, PluginName, Version = PluginVersion, Category = Category.Advanced)]
     [Descriptor(Description = Description)]
     [Publisher(Name = Name, Support = Support)]
-    public class ServiceLoadingPlugin : IThickClientPlugin, IConsolePluginCanCancel
+    public class ServiceLoadingPlugin : IThickClientPlugin, IConsolePagePlugin, IConsolePluginCanCancel
     {
         private const string PluginId = "{ACAEB845-705C-45B4-9572-CA9659CE9BFE}";
         private const string PluginName = "ServiceLoading Plugin";

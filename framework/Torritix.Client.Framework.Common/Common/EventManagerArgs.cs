@@ -17,5 +17,7 @@ namespace Torritix.Client.Framework.Common
         public object Data { get; }
 
         public object Tag { get; set; }
+
+        public string EventName { get; set; }
     }
 }

@@ -31,9 +31,21 @@ namespace Torritix.Client.Framework.Common
             _path = path;
         }
 
+        /// <summary>
+        /// Watches an open key (its full name); a null key is not watched.
+        /// </summary>
+        public RegistryWatcher(RegistryKey key) : this(key?.Name)
+        {
+        }
+
         public RegChangeNotifyFilter Filter { get; set; } = RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Value;
 
         public event EventHandler Changed;
+
+        /// <summary>
+        /// Raised with the exception that ended the watch.
+        /// </summary>
+        public event System.IO.ErrorEventHandler Error;
 
         public void Start()
         {
@@ -59,7 +71,7 @@ namespace Torritix.Client.Framework.Common
             try
             {
                 int separator = _path.IndexOf('\\');
-                using RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using RegistryKey root = RegistryKey.OpenBaseKey(_path.StartsWith("HKEY_CURRENT_USER") ? RegistryHive.CurrentUser : RegistryHive.LocalMachine, RegistryView.Registry64);
                 using RegistryKey key = root.OpenSubKey(_path.Substring(separator + 1));
                 if (key == null)
                 {
@@ -78,9 +90,10 @@ namespace Torritix.Client.Framework.Common
                     Changed?.Invoke(this, EventArgs.Empty);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // No registry here: nothing to watch.
+                Error?.Invoke(this, new System.IO.ErrorEventArgs(e));
             }
         }
 

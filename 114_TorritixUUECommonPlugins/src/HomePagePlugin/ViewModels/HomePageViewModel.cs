@@ -16,7 +16,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using static Torritix.Client.Framework.Common.RegistryHelper;
 using UiEventData = Torritix.Enterprise.Client.Framework.Contract.Monitor.UiEventData;
 using UiEventAction = Torritix.Enterprise.Client.Framework.Contract.Monitor.UiEventAction;
 
@@ -182,7 +181,7 @@ namespace Torritix.UUE.CommonPlugins.HomePagePlugin.ViewModels
         [ExcludeFromCodeCoverage]
         protected virtual bool RegValueExists(string regKey, string valueName)
         {
-            return RegistryHelper.RegValueExists(regKey, valueName);
+            return RegistryWrapper.LocalMachine.GetRegKeyString(regKey, valueName) != null;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "LegacyApps";
         try
         {
-            var names = RegistryHelper.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
+            var names = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
             return names;
         }
         catch (Exception e)
@@ -77,7 +77,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "InstallDateTime";
         try
         {
-            var name = RegistryHelper.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
+            var name = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
             return name;
         }
         catch (Exception e)
@@ -95,7 +95,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "UpdateDateTime";
         try
         {
-            var name = RegistryHelper.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
+            var name = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
             return name;
         }
         catch (Exception e)
