@@ -47,9 +47,12 @@ namespace Torritix.UUE.CoreCommon.UnifiedAgent
         /// </summary>
         static ServiceAgentContainer()
         {
-            // Register the IServiceAgentContainer instance as a service.
+            // Register the IServiceAgentContainer instance as a service, and the sub-agent status helper the
+            // pages read from Ioc.Default (made on first request, once Initialize has handed over the console).
+            var container = new ServiceAgentContainer();
             Ioc.Default.ConfigureServices(new ServiceCollection()
-                .AddSingleton<IServiceAgentContainer>(new ServiceAgentContainer())
+                .AddSingleton<IServiceAgentContainer>(container)
+                .AddSingleton(_ => new Utilities.SubAgentStatusCheckHelper(_console, container._Agent.CreateLogger(nameof(Utilities.SubAgentStatusCheckHelper), typeof(Utilities.SubAgentStatusCheckHelper))))
                 .BuildServiceProvider());
         }
 
