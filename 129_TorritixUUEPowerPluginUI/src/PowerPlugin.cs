@@ -202,8 +202,8 @@ namespace Torritix.UUE.PowerPlugin.UI
         {
             // Null gives the second subtitle. An empty array also gives the second one, because
             // All is true for no elements. The first subtitle is used only when at least one
-            // battery is not SMART.
-            if (batteries != null && !batteries.All(b => b.Type == Torritix.UUE.CoreCommon.Power.Models.BatteryTypeModel.SMART))
+            // battery is of a known type.
+            if (batteries != null && !batteries.All(b => b.Type == Torritix.UUE.CoreCommon.Power.Models.BatteryTypeModel.UnknownTypeBattery))
             {
                 return Resources.POWER_PLUGIN_SUBTITLE1;
             }
@@ -261,14 +261,14 @@ namespace Torritix.UUE.PowerPlugin.UI
             var dynamicCharge = batterySettings?.DynamicChargePluginStatus;
             // Only these three dynamic-charge states count as available; a null or other status
             // falls through to the next check.
-            if (dynamicCharge is Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.Enabled or Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.PausedPercentLower or Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.PausedChargeMode)
+            if (dynamicCharge is Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.Normal or Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.CustomChargeMode or Torritix.UUE.PowerPlugin.Core.Models.DynamicChargeStatus.AdvancedChargeMode)
             {
                 _log.Info($"{nameof(IsPowerAvailable)}: Power available --> DynamicChargeStatus: {dynamicCharge}");
                 return true;
             }
 
             var intelligentBattery = batterySettings?.IntelligentBatteryExtenderStatus;
-            if (intelligentBattery == Torritix.UUE.PowerPlugin.Core.Models.IntelligentBatteryExtenderStatus.Enabled)
+            if (intelligentBattery == Torritix.UUE.PowerPlugin.Core.Models.IntelligentBatteryExtenderStatus.Normal)
             {
                 _log.Info($"{nameof(IsPowerAvailable)}: Power available --> IntelligentBatteryStatus: {intelligentBattery}");
                 return true;

@@ -34,7 +34,7 @@ public class BatteryStickBannerSettings : IBatteryStickBannerSettings
     /// <value>
     ///   <c>true</c> if this instance is battery information poor health sticky banner on; otherwise, <c>false</c>.
     /// </value>
-    public bool IsBatteryInfoPoorHealthStickyBannerOn => _stickyBannerRepository.GetStatus(StickyBannerId.BatteryInfoPoorHealth) == StickyBannerStatus.Open;
+    public bool IsBatteryInfoPoorHealthStickyBannerOn => _stickyBannerRepository.GetStatus(StickyBannerId.BatteryHealthPoorReminder) == StickyBannerStatus.Active;
 
     /// <summary>
     /// Gets a value indicating whether this instance is battery information unknown health sticky banner on.
@@ -42,7 +42,7 @@ public class BatteryStickBannerSettings : IBatteryStickBannerSettings
     /// <value>
     ///   <c>true</c> if this instance is battery information unknown health sticky banner on; otherwise, <c>false</c>.
     /// </value>
-    public bool IsBatteryInfoUnknownHealthStickyBannerOn => _stickyBannerRepository.GetStatus(StickyBannerId.BatteryInfoUnknownHealth) == StickyBannerStatus.Open;
+    public bool IsBatteryInfoUnknownHealthStickyBannerOn => _stickyBannerRepository.GetStatus(StickyBannerId.BatteryHealthUnknownReminder) == StickyBannerStatus.Active;
 
     /// <summary>
     /// Gets a value indicating whether this instance is sticky banner enabled.
@@ -87,18 +87,18 @@ public class BatteryStickBannerSettings : IBatteryStickBannerSettings
             if (batteryInfo.Length == 1)
             {
                 var battery = batteryInfo[0];
-                IsThreeYearsLockOnDynamicChargeStickyBannerOn = battery.CurrentChargeMode == BatteryChargeModeModel.ThreeYearsLifespan;
-                IsAdvanceChargeLockOnDynamicChargeStickyBannerOn = battery.CurrentChargeMode == BatteryChargeModeModel.SmartChargingOptimized;
+                IsThreeYearsLockOnDynamicChargeStickyBannerOn = battery.CurrentChargeMode == BatteryChargeModeModel.LongLifeWarranty;
+                IsAdvanceChargeLockOnDynamicChargeStickyBannerOn = battery.CurrentChargeMode == BatteryChargeModeModel.Advanced;
             }
             // An out-of-range index is ignored without error. For example, index 2 with two
             // batteries updates no health banner.
             if (batterySelectedIndex >= 0 && batterySelectedIndex < batteryInfo.Length)
             {
                 var battery = batteryInfo[batterySelectedIndex];
-                UpdateStickyBannerStatus(StickyBannerId.BatteryInfoPoorHealth, battery.Health == BatteryHealthStateModel.Fail, false);
-                // Warn and Unknown health both map to the unknown-health banner. Only Fail opens
+                UpdateStickyBannerStatus(StickyBannerId.BatteryHealthPoorReminder, battery.Health == BatteryHealthStateModel.Poor, false);
+                // Error and unknown health both map to the unknown-health banner. Only Poor opens
                 // the poor-health banner.
-                UpdateStickyBannerStatus(StickyBannerId.BatteryInfoUnknownHealth, battery.Health == BatteryHealthStateModel.Warn || battery.Health == BatteryHealthStateModel.Unknown, false);
+                UpdateStickyBannerStatus(StickyBannerId.BatteryHealthUnknownReminder, battery.Health == BatteryHealthStateModel.Error || battery.Health == BatteryHealthStateModel.StateUnknown, false);
             }
         }
         catch (Exception exception)
@@ -117,7 +117,7 @@ public class BatteryStickBannerSettings : IBatteryStickBannerSettings
     {
         _log.Info(rule.ToString());
         // When close is true the banner is closed whatever the rule says.
-        var bannerStatus = !close && rule ? StickyBannerStatus.Open : StickyBannerStatus.Close;
+        var bannerStatus = !close && rule ? StickyBannerStatus.Active : StickyBannerStatus.Inactive;
 
         // Writes only when the status actually changes, which avoids repeated SetStatus calls on
         // every refresh.

@@ -195,7 +195,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 string particularValue = ParticularValueStringWithChargeStatus(InfoData.ChargingStatus, InfoData.Health, InfoData.ChargeRate)
                     ?? string.Format(Resources.Power_Info_Charging_Rate_Hour, Math.Abs(InfoData.ChargeRate).ToString());
 
-                return InfoData.ChargingStatus == BatteryChargeStatusModel.CHARGING || InfoData.ChargingStatus == BatteryChargeStatusModel.CHARGING_AND_DISCHARGING
+                return InfoData.ChargingStatus == BatteryChargeStatusModel.Idle || InfoData.ChargingStatus == BatteryChargeStatusModel.Charging
                     ? new BatteryInfoField(Resources.Power_Info_Charge_Rate, particularValue, "ChargingRate")
                     {
                         CardIcon = "ChargingRateIcon",
@@ -215,8 +215,8 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
             {
                 if (InfoData == null) return null;
 
-                // Only IDLE counts as discharging here; any other status shows time to full.
-                bool showTimeToEmpty = InfoData.ChargingStatus == BatteryChargeStatusModel.IDLE;
+                // Only Discharging shows time to empty; any other status shows time to full.
+                bool showTimeToEmpty = InfoData.ChargingStatus == BatteryChargeStatusModel.Discharging;
                 // Full and plugged in always counts as time to full, even when idle.
                 if (InfoData.ChargeLevel == FullChargeValue && InfoData.IsPluggedIn)
                 {
@@ -263,12 +263,12 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 BatteryInfoChargeState chargeState = null;
                 if (InfoData != null)
                 {
-                    // IsCharging is true only for CHARGING_AND_DISCHARGING, not for plain
-                    // CHARGING.
-                    bool isCharging = InfoData.ChargingStatus == BatteryChargeStatusModel.CHARGING_AND_DISCHARGING;
+                    // IsCharging is true only for Charging, not for Idle (plugged in, not
+                    // charging).
+                    bool isCharging = InfoData.ChargingStatus == BatteryChargeStatusModel.Charging;
                     BatteryHealthStateModel health = InfoData.Health;
-                    bool isOperational = health != BatteryHealthStateModel.NOT_OPERATIONAL &&
-                                         health != BatteryHealthStateModel.UNKNOWN;
+                    bool isOperational = health != BatteryHealthStateModel.Error &&
+                                         health != BatteryHealthStateModel.StateUnknown;
 
                     chargeState = new BatteryInfoChargeState
                     {
@@ -287,7 +287,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
         private readonly Dictionary<BatteryHealthStateModel, Dictionary<string, string>> _healthStateToNameMaps = new Dictionary<BatteryHealthStateModel, Dictionary<string, string>>
         {
             {
-                BatteryHealthStateModel.UNKNOWN,
+                BatteryHealthStateModel.StateUnknown,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_NotOperational },
@@ -295,7 +295,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 }
             },
             {
-                BatteryHealthStateModel.NOT_OPERATIONAL,
+                BatteryHealthStateModel.Error,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_NotOperational },
@@ -303,7 +303,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 }
             },
             {
-                BatteryHealthStateModel.POOR,
+                BatteryHealthStateModel.Poor,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_Poor },
@@ -311,7 +311,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 }
             },
             {
-                BatteryHealthStateModel.FAIR,
+                BatteryHealthStateModel.Fair,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_Fair },
@@ -319,7 +319,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 }
             },
             {
-                BatteryHealthStateModel.GOOD,
+                BatteryHealthStateModel.Good,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_Good },
@@ -327,7 +327,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
                 }
             },
             {
-                BatteryHealthStateModel.EXCELLENT,
+                BatteryHealthStateModel.Excellent,
                 new Dictionary<string, string>
                 {
                     { "value", Resources.Power_Info_Status_Excellent },
@@ -338,18 +338,18 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
 
         private readonly Dictionary<BatteryLocationModel, string> _batteryLocationMaps = new Dictionary<BatteryLocationModel, string>
         {
-            { BatteryLocationModel.PRIMARY_BATTERY, Resources.Power_Info_Location_Primary },
-            { BatteryLocationModel.BATTERY_SLICE, Resources.Power_Info_Location_BatterySlice },
-            { BatteryLocationModel.MODULAR_BAY, Resources.Power_Info_Location_ModularBay },
-            { BatteryLocationModel.NOT_AVAILABLE, Resources.Power_Info_Location_Unknown }
+            { BatteryLocationModel.Primary, Resources.Power_Info_Location_Primary },
+            { BatteryLocationModel.BatterySlice, Resources.Power_Info_Location_BatterySlice },
+            { BatteryLocationModel.ModuleBay, Resources.Power_Info_Location_ModularBay },
+            { BatteryLocationModel.Unknown, Resources.Power_Info_Location_Unknown }
         };
 
         private readonly Dictionary<BatteryTypeModel, string> _batteryTypeMaps = new Dictionary<BatteryTypeModel, string>
         {
-            { BatteryTypeModel.UNKNOWN, Resources.Power_Info_BatteryType_Unknown },
-            { BatteryTypeModel.STANDARD, Resources.Power_Info_BatteryType_Standard },
-            { BatteryTypeModel.ENHANCED, Resources.Power_Info_BatteryType_Enhanced },
-            { BatteryTypeModel.EXTENDED, Resources.Power_Info_BatteryType_Extended }
+            { BatteryTypeModel.UnknownTypeBattery, Resources.Power_Info_BatteryType_Unknown },
+            { BatteryTypeModel.StandardTypeBattery, Resources.Power_Info_BatteryType_Standard },
+            { BatteryTypeModel.EnhancedTypeBattery, Resources.Power_Info_BatteryType_Enhanced },
+            { BatteryTypeModel.Warranty3yrTypeBattery, Resources.Power_Info_BatteryType_Extended }
         };
 
         private void ExecuteButtonClick()
@@ -449,7 +449,7 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
         /// </summary>
         private string ParticularValueStringWithChargeStatus(BatteryChargeStatusModel status, BatteryHealthStateModel health, decimal value)
         {
-            if (health == BatteryHealthStateModel.UNKNOWN || health == BatteryHealthStateModel.NOT_OPERATIONAL)
+            if (health == BatteryHealthStateModel.StateUnknown || health == BatteryHealthStateModel.Error)
             {
                 return "--";
             }
@@ -464,17 +464,17 @@ namespace Torritix.UUE.PowerPlugin.UI.BatteryInfoPanel.ViewModel
             }
             // With several batteries, an idle unit with no rate and no estimate shows "--" rather
             // than "calculating".
-            if (InfoData.ChargeRate == 0 && InfoData.EstimatedRemainTime == 0 && status == BatteryChargeStatusModel.IDLE && MultipleBatteryVisibility == Visibility.Visible)
+            if (InfoData.ChargeRate == 0 && InfoData.EstimatedRemainTime == 0 && status == BatteryChargeStatusModel.Discharging && MultipleBatteryVisibility == Visibility.Visible)
             {
                 return "--";
             }
-            if (status == BatteryChargeStatusModel.CHARGING_AND_DISCHARGING || status == BatteryChargeStatusModel.IDLE)
+            if (status == BatteryChargeStatusModel.Charging || status == BatteryChargeStatusModel.Discharging)
             {
                 return Resources.Power_Info_Value_Calculating;
             }
 
             // A zero value while discharging falls through to null, so the caller formats it as 0.
-            return status == BatteryChargeStatusModel.CHARGING || status == BatteryChargeStatusModel.NOT_CHARGING_NOT_DISCHARGING
+            return status == BatteryChargeStatusModel.Idle || status == BatteryChargeStatusModel.Idle
                 ? "--"
                 : null;
         }

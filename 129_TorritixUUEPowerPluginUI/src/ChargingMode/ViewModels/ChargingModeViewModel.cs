@@ -25,13 +25,13 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
     public class ChargingModeViewModel : ObservableRecipient, IChargingModeViewModel
     {
         /// <summary>
-        /// Dynamic Charge is shown only for these plugin states; Invalid and any other state hide
-        /// it.
+        /// Dynamic Charge is shown only for these plugin states (working, or held by the charge mode);
+        /// a dependency failure and any other state hide it.
         /// </summary>
         private readonly List<DynamicChargeStatus> _displayableStatus = new() {
-            DynamicChargeStatus.Disabled,
-            DynamicChargeStatus.Unavailable,
-            DynamicChargeStatus.Available
+            DynamicChargeStatus.Normal,
+            DynamicChargeStatus.CustomChargeMode,
+            DynamicChargeStatus.AdvancedChargeMode
         };
 
         private IBatteryInfoModel batteryProperty;
@@ -125,7 +125,7 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
         }
 
         public bool DynamicChargeVisibility
-            => _displayableStatus.Contains(_batterySettings?.DynamicChargePluginStatus ?? DynamicChargeStatus.Invalid) && batteryProperty != null ? true : false;
+            => _displayableStatus.Contains(_batterySettings?.DynamicChargePluginStatus ?? DynamicChargeStatus.DependencyFailure) && batteryProperty != null ? true : false;
 
         public bool IsDynamicChargeEnabled
         {
@@ -157,17 +157,17 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
             }
         }
 
-        public bool IsBatteryLongLifeWarranty => ChargingMode == BatteryChargeModeModel.ThreeYearWarranty;
+        public bool IsBatteryLongLifeWarranty => ChargingMode == BatteryChargeModeModel.LongLifeWarranty;
 
-        public bool IsDynamicChargeCanBeDisabled => ChargingMode == BatteryChargeModeModel.ThreeYearWarranty ||
-            ChargingMode == BatteryChargeModeModel.AdvancedCharge;
+        public bool IsDynamicChargeCanBeDisabled => ChargingMode == BatteryChargeModeModel.LongLifeWarranty ||
+            ChargingMode == BatteryChargeModeModel.Advanced;
 
         public string DynamicChargeDisabledToolTip
         {
             get => ChargingMode switch
             {
-                BatteryChargeModeModel.ThreeYearWarranty => Languages.Resources.DYNAMIC_CHARGE_THREEYEARWARRANTYLOCKEDTEXT,
-                BatteryChargeModeModel.AdvancedCharge => Languages.Resources.Power_DynamicCharge_Info_AdvancedChargeMode,
+                BatteryChargeModeModel.LongLifeWarranty => Languages.Resources.DYNAMIC_CHARGE_THREEYEARWARRANTYLOCKEDTEXT,
+                BatteryChargeModeModel.Advanced => Languages.Resources.Power_DynamicCharge_Info_AdvancedChargeMode,
                 _ => string.Empty
             };
         }
@@ -190,11 +190,11 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
         /// battery is managed.
         /// </summary>
         public Visibility ChargeModeVisibility
-            => ChargingMode != BatteryChargeModeModel.Invalid && _batterySettings.GetAllBatteryInfo().Count() <= 1 ? Visibility.Visible : Visibility.Collapsed;
+            => ChargingMode != BatteryChargeModeModel.ChargeModeUnknown && _batterySettings.GetAllBatteryInfo().Count() <= 1 ? Visibility.Visible : Visibility.Collapsed;
 
         public BatteryChargeModeModel ChargingMode
         {
-            get => IsChargingModeSupported ? batteryProperty.CurrentChargeMode : BatteryChargeModeModel.Invalid;
+            get => IsChargingModeSupported ? batteryProperty.CurrentChargeMode : BatteryChargeModeModel.ChargeModeUnknown;
             set
             {
                 if (batteryProperty != null && batteryProperty.CurrentChargeMode != value)

@@ -20,7 +20,7 @@ namespace Torritix.UUE.PowerPlugin.UI.IntelligentBatteryExtender.ViewModels
         /// <summary>
         /// Only DISPLAYED allows the card; any other status, or no settings object, hides it.
         /// </summary>
-        private readonly List<IntelligentBatteryExtenderStatus> _displayableStatus = [IntelligentBatteryExtenderStatus.DISPLAYED];
+        private readonly List<IntelligentBatteryExtenderStatus> _displayableStatus = [IntelligentBatteryExtenderStatus.Normal];
         public IntelligentBatteryExtenderViewModel(IBatterySettings batterySettings, IPowerConfiguration powerConfiguration)
         {
             // Activation registers the message handlers before the fields below are set; a message
@@ -68,7 +68,7 @@ namespace Torritix.UUE.PowerPlugin.UI.IntelligentBatteryExtender.ViewModels
         /// </summary>
         public bool IntelligentBatteryExtenderVisibility
         { // displayable status and there is only one battery in the system 
-            get => _displayableStatus.Contains(_batterySettings?.IntelligentBatteryExtenderStatus ?? IntelligentBatteryExtenderStatus.HIDE_TEMPORARY)  
+            get => _displayableStatus.Contains(_batterySettings?.IntelligentBatteryExtenderStatus ?? IntelligentBatteryExtenderStatus.SoftDependencyFailure)  
                     && _batterySettings.GetAllBatteryInfo().Count() == 1;
         }
 

@@ -81,7 +81,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
                 }
                 // The banner settings object is told about the dismissal before the change
                 // notification is raised, so bindings re-read the final state.
-                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.POOR_BATTERY_HEALTH_STICKY_BANNER, true, true);
+                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.BatteryHealthPoorReminder, true, true);
                 OnPropertyChanged("IsBatteryInfoPoorHealthStickyBannerOn");
             });
         }
@@ -98,7 +98,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
                 {
                     _battery2UnknownOrErrorStickyBannerAlreadyClosed = true;
                 }
-                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.UNKNOWN_BATTERY_HEALTH_ERROR_STICKY_BANNER, true, true);
+                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.BatteryHealthUnknownReminder, true, true);
                 OnPropertyChanged("IsBatteryInfoUnknownHealthStickyBannerOn");
             });
         }
@@ -107,7 +107,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
         {
             Task.Run(() =>
             {
-                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.FAN_FAILURE_STICKY_BANNER, true, true);
+                _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.ThermalManagementFanFailure, true, true);
                 OnPropertyChanged("IsFanFailureStickyBannerOn");
             });
         }
