@@ -181,7 +181,7 @@ namespace Torritix.UUE.CommonPlugins.HomePagePlugin.ViewModels
         [ExcludeFromCodeCoverage]
         protected virtual bool RegValueExists(string regKey, string valueName)
         {
-            return RegistryWrapper.LocalMachine.GetRegKeyString(regKey, valueName) != null;
+            return Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + regKey, valueName, null) != null;
         }
 
         /// <summary>
