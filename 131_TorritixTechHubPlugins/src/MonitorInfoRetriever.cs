@@ -138,7 +138,7 @@ public class MonitorInfoRetriever : IMonitorInfoRetriever
             }
             string refreshRate = string.Empty;
             EdidParser edidParser = new EdidParser(eDIDByIndex);
-            using DisposableEnumerable<System.Management.ManagementObject> monitorSettingWmiObjects = new SmarterWmiHelper("root\\CIMV2", "Win32_DisplayControllerConfiguration").Get();
+            using DisposableEnumerable<System.Management.ManagementObject> monitorSettingWmiObjects = new SmarterWmiHelper2("root\\CIMV2", "Win32_DisplayControllerConfiguration").Get();
             System.Management.ManagementObject managementObject = monitorSettingWmiObjects?.ToList()?.FirstOrDefault();
             if (managementObject != null)
             {
@@ -364,7 +364,7 @@ public class MonitorInfoRetriever : IMonitorInfoRetriever
             _log.Error("Invalid deviceKey. Skip filling the MonitorId.");
             return;
         }
-        using DisposableEnumerable<System.Management.ManagementObject> monitorIDWmiObjects = new SmarterWmiHelper("root\\WMI", "WMIMonitorID")
+        using DisposableEnumerable<System.Management.ManagementObject> monitorIDWmiObjects = new SmarterWmiHelper2("root\\WMI", "WMIMonitorID")
             .Get();
 
         List<System.Management.ManagementObject> items = monitorIDWmiObjects?.ToList();

@@ -22,8 +22,13 @@ public static class RegistryHelper
             "HKEY_USERS" or "HKU" => Registry.Users,
             "HKEY_CLASSES_ROOT" or "HKCR" => Registry.ClassesRoot,
             "HKEY_CURRENT_CONFIG" => Registry.CurrentConfig,
-            _ => throw new ArgumentException($"Unknown registry hive in {fullName}", nameof(fullName))
+            // A path with no hive (SYSTEM\CurrentControlSet\...) names a key under HKEY_LOCAL_MACHINE.
+            _ => null
         };
+        if (root == null)
+        {
+            return Registry.LocalMachine.OpenSubKey(fullName);
+        }
         return path.Length == 0 ? root : root.OpenSubKey(path);
     }
 
@@ -36,6 +41,17 @@ public static class RegistryHelper
     {
         using var key = OpenRegistryKeyFromFullName(keyFullName);
         return GetRegKeyString(key, valueName, defaultValue);
+    }
+
+    /// <summary>The value as an int, or <paramref name="defaultValue"/> when the key or value is missing or not a number.</summary>
+    public static int GetRegKeyInt(RegistryKey? key, string valueName, int defaultValue)
+        => int.TryParse(key?.GetValue(valueName)?.ToString(), out var value) ? value : defaultValue;
+
+    /// <summary>The value of the key named by its full path as an int, or <paramref name="defaultValue"/>.</summary>
+    public static int GetRegKeyInt(string keyFullName, string valueName, int defaultValue)
+    {
+        using var key = OpenRegistryKeyFromFullName(keyFullName);
+        return GetRegKeyInt(key, valueName, defaultValue);
     }
 }
 
