@@ -4,7 +4,7 @@ using System.Management;
 namespace Torritix.TechHub.Sdk.Common;
 
 /// <summary>
-/// Runs one WMI query: a class of a namespace, or a WQL query on root\cimv2.
+/// Runs one WMI query: a class of a namespace, or a class with its WHERE clause on root\cimv2.
 /// </summary>
 public sealed class SmarterWmiHelper2
 {
@@ -20,7 +20,7 @@ public sealed class SmarterWmiHelper2
     public SmarterWmiHelper2(string query)
     {
         _scope = @"root\cimv2";
-        _query = query;
+        _query = $"SELECT * FROM {query}";
     }
 
     /// <summary>The matching objects; disposing the result disposes them.</summary>
