@@ -23,3 +23,15 @@ public sealed partial class EpsaLog : IMetadataProvider<CollectionDatatypeMetada
     public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{7e4b2c91-3d5a-4f68-b0c2-9a1e6d3f5b27}",
         nameof(EpsaLog), CommodityType.System, "EpsaLogSchema.proto", CollectionTrigger.Startup);
 }
+
+public sealed partial class FreefallSensorReading : IMetadataProvider<CollectionDatatypeMetadata>
+{
+    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{b3f0c2a4-6e17-4d92-8c5b-1a7e9d40f263}",
+        nameof(FreefallSensorReading), CommodityType.System, "FreefallSensorSchema.proto", CollectionTrigger.Event);
+}
+
+public sealed partial class FreefallSensorInfo : IMetadataProvider<CollectionDatatypeMetadata>
+{
+    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{5d8a1e6c-2b94-4f37-a0d1-c6e3f87b9a15}",
+        nameof(FreefallSensorInfo), CommodityType.System, "FreefallSensorSchema.proto", CollectionTrigger.Startup);
+}

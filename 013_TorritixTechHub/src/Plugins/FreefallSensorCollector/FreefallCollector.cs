@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Torritix.Client.Framework.Data.Models.Agent;
+using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;

@@ -14,6 +14,16 @@ public static class SemaphoreSlimExtensions
         return new Disposable(() => semaphore.Release());
     }
 
+    /// <summary>Waits at most <paramref name="timeout"/>; a wait that times out throws <see cref="TimeoutException"/>.</summary>
+    public static Disposable DisposableWait(this SemaphoreSlim semaphore, TimeSpan timeout, CancellationToken ct)
+    {
+        if (!semaphore.Wait(timeout, ct))
+        {
+            throw new TimeoutException($"The semaphore was not granted within {timeout}.");
+        }
+        return new Disposable(() => semaphore.Release());
+    }
+
     public static async Task<IDisposable> DisposableWaitAsync(this SemaphoreSlim semaphore, CancellationToken ct = default)
     {
         await semaphore.WaitAsync(ct).ConfigureAwait(false);
