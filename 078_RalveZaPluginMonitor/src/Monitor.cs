@@ -16,10 +16,6 @@ using Torritix.Enterprise.Client.Framework;
 using Torritix.Enterprise.Client.Framework.Configuration;
 using Torritix.Enterprise.Client.Framework.Notification;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
-using Torritix.Enterprise.Client.Framework.Contract.Connections;
-using Torritix.Enterprise.Client.Framework.Contract.DataCollection;
-using Torritix.Enterprise.Client.Framework.Contract.DataCollection.Intel;
-using Torritix.Enterprise.Client.Framework.Contract.Display;
 using Torritix.Enterprise.Client.Framework.Contract.Monitor;
 using Torritix.Enterprise.Client.Framework.Contract.Notification;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
@@ -33,6 +29,7 @@ using RalveZa.Environment.Extension;
 using RalveZa.Plugin.Monitor.Repository;
 using Microsoft.Win32;
 using ErrorData = Torritix.Enterprise.Client.Framework.Contract.Telemetry.JsonEvents.ErrorData;
+using ILog = Torritix.Obviria.Logger.ILog;
 
 namespace RalveZa.Plugin.Monitor
 {
@@ -655,7 +652,7 @@ namespace RalveZa.Plugin.Monitor
 				{
 					_Logger.Debug($@"Send config policy event. HeadlessMode ({headlessModePolicy}), TelemetryConsent ({telemetryPolicy}), GlobalNotification ({notificationPolicy}).");
 
-					ScalarEvent analytics = new TelemetryEvent.ConfigPolicyEvent(headlessModePolicy, telemetryPolicy, notificationPolicy);
+					ComplexEvent analytics = new TelemetryEvent.ConfigPolicyEvent(headlessModePolicy, telemetryPolicy, notificationPolicy);
 
 					_Telemetry.Send(analytics);
 				}

@@ -36,5 +36,10 @@ namespace LorveVan
             object value = key?.GetValue(name);
             return value == null ? defaultValue : Convert.ToInt32(value) != 0;
         }
+
+        public static void SetRegKeyBoolean(RegistryKey key, string name, bool value)
+        {
+            key.SetValue(name, value ? 1 : 0, RegistryValueKind.DWord);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using Torritix.Obviria.Logger;
 using LorveVan;
+using ConfigPolicy = LorveVan.ConfigPolicy;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -82,7 +83,7 @@ namespace RalveZa.Plugin.Monitor.TelemetryEvent
             // read from configuration.
             var consentValue = (ConfigPolicy.ConfigPolicyValue)PersistentSetting.TelemetryConsent == ConfigPolicy.ConfigPolicyValue.Enabled;
             var notification = (ConfigPolicy.ConfigPolicyValue)PersistentSetting.GlobalNotification == ConfigPolicy.ConfigPolicyValue.Enabled;
-            var headless = ConfigurationManager.GetConfigPolicy(ConfigPolicy.ConfigPolicyType.headless, 0) == Configuration.ConfigPolicy.ConfigPolicyValue.Enabled;
+            var headless = ConfigurationManager.GetConfigPolicy(ConfigPolicy.ConfigPolicyType.HeadlessMode, 0) == ConfigPolicy.ConfigPolicyValue.Enabled;
             var silent = ConfigurationManager.IsSilentInstall();
 
             // The four entries are always emitted in this fixed order, whatever their values.

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
@@ -31,9 +32,15 @@ namespace Torritix.Client.Framework.Common
             _path = path;
         }
 
+        public RegistryWatcher(RegistryKey key) : this(key?.Name)
+        {
+        }
+
         public RegChangeNotifyFilter Filter { get; set; } = RegChangeNotifyFilter.Key | RegChangeNotifyFilter.Value;
 
         public event EventHandler Changed;
+
+        public event ErrorEventHandler Error;
 
         public void Start()
         {
@@ -78,9 +85,10 @@ namespace Torritix.Client.Framework.Common
                     Changed?.Invoke(this, EventArgs.Empty);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // No registry here: nothing to watch.
+                Error?.Invoke(this, new ErrorEventArgs(ex));
             }
         }
 

@@ -11,6 +11,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         Disabled,
         NotInstalled,
         Cancelled,
+        Running,
         Failed = HardDependencyFailure,
         Error = HardDependencyFailure,
         ResetNeeded = ResetRequested,

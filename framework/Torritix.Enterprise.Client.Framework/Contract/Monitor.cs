@@ -24,6 +24,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
 
     public class AppOpenData
     {
+        public DateTime OpenTime { get; set; }
     }
 
     public class NotificationData

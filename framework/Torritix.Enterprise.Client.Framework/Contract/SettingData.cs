@@ -27,5 +27,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Monitor
         Persistant,
         UWP,
         DisplayTile,
+        User,
+        CommandCenter,
+        UIApp,
     }
 }

@@ -7,6 +7,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Telemetry.JsonEvents
     /// </summary>
     public partial class ErrorData
     {
+        public string Type { get; set; }
+
+        public string Severity { get; set; }
+
+        public string Source { get; set; }
+
+        public string Code { get; set; }
+
+        public string Description { get; set; }
+
+        public string Version { get; set; }
+
         public int Count { get; set; }
 
         public DateTime FirstTime { get; set; }

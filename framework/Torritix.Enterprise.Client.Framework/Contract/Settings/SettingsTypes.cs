@@ -21,6 +21,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public string Invariant { get; }
 
+        public static readonly SettingsName ITelemetryState = new SettingsName("ITelemetry.State");
+
+        public static readonly SettingsName IToastGlobalNotification = new SettingsName("IToast.GlobalNotification");
+
         public string[] Parts => Invariant.Split(Separator);
 
         public int PartCount => Parts.Length;
