@@ -9,6 +9,9 @@ namespace Torritix.TechHub.Common
         Public = 10,
         Internal = 20,
         Restricted = 30,
-        HighlyRestricted = 40
+        HighlyRestricted = 40,
+
+        // The class 007's log-file uploads are sent under; no number for it stands in the tree.
+        Diagnostic = 50
     }
 }

@@ -18,7 +18,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
             public static ConfigValue<string[]> PrivilegedEventTags
             {
                 // Null means no privileged simple events; ToEventsList maps it to an empty list.
-                get { return Get<string[]>(null); }
+                get { return Get<string[]>((string[])null); }
                 set { Set(value); }
             }
 

@@ -28,7 +28,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
         {
             // Defaults to null; ToEventsList turns null into an empty list, so no log file event
             // is privileged until tags are configured.
-            get { return Get<string[]>(null); }
+            get { return Get<string[]>((string[])null); }
             set { Set(value); }
         }
 

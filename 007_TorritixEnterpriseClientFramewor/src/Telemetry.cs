@@ -1,11 +1,8 @@
 using Torritix.Obviria.Configuration;
 using Torritix.Enterprise.Client.Framework.Common;
 using Torritix.Enterprise.Client.Framework.Configuration;
-using Torritix.Enterprise.Client.Framework.Contract.Commands;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
 using Torritix.Enterprise.Client.Framework.Contract.Notification;
-using Torritix.Enterprise.Client.Framework.Contract.Options;
-using Torritix.Enterprise.Client.Framework.Contract.Service;
 using Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum;
 using Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.Events;
 using Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.LogFiles;
@@ -25,6 +22,7 @@ using Torritix.UnifiedAgent.SubAgentControl.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;
 using BELVEDOR.Manager.Interfaces;
+using ILog = Torritix.Obviria.Logger.ILog;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
 {
@@ -506,7 +504,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
             try
             {
                 // Blocks on the running check; exceptions are logged and rethrown to the caller.
-                return _agent.FindPluginByType<ISubAgentControl>().IsSubAgentRunningAsync(Constants.BelvedorManagerRegistrationId).Result
+                return ((IPluginManagerExposer)_agent).PluginManager.FindPluginByType<ISubAgentControl>().IsSubAgentRunningAsync(Constants.BelvedorManagerRegistrationId).Result
                     && _telemetryConsentUpdate != null;
             }
             catch (Exception e)

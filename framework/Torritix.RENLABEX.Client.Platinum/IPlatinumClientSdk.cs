@@ -24,6 +24,16 @@ namespace Torritix.RENLABEX.Client.Platinum
         Task<TransmissionStatus> GetTransmissionStatusAsync(TransmissionId transmissionId);
 
         Task SubscribeToTransmissionUpdatesAsync(TransmissionId transmissionId);
+
+        Task<TransmissionId> LogEventAsync(string eventTag, DataClassificationId dataClassification);
+
+        Task<TransmissionId> LogEventAsync(string eventTag, IEnumerable<KeyValuePair<string, string>> eventValue, DataClassificationId dataClassification);
+
+        Task<TransmissionId> OneTimePingAsync(DataClassificationId dataClassification);
+
+        Task<TransmissionId> HeartbeatAsync(DataClassificationId dataClassification);
+
+        Task<TransmissionId> UploadTextLogFileAsync(string logFilePath, IEnumerable<KeyValuePair<string, string>> customMetadata, DataClassificationId dataClassification);
     }
 
     public class TransmissionUpdatedEventArgs : EventArgs

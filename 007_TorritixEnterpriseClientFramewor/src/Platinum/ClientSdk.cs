@@ -5,6 +5,7 @@ using Torritix.RENLABEX.Client.Platinum;
 using System;
 using System.Threading.Tasks;
 
+using ILog = Torritix.Obviria.Logger.ILog;
 namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum
 {
     /// <summary>

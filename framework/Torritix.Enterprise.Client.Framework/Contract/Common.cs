@@ -12,6 +12,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         NotInstalled,
         Cancelled,
         Running,
+        Inactive,
         Failed = HardDependencyFailure,
         Error = HardDependencyFailure,
         ResetNeeded = ResetRequested,

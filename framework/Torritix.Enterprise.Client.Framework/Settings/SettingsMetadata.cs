@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 
 namespace Torritix.Enterprise.Client.Framework.Settings
@@ -26,6 +28,14 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         {
             RequiresAdmin = requiresAdmin;
             RequiresReboot = requiresReboot;
+        }
+
+        /// <summary>
+        /// Metadata named as the telemetry plugin declares it (description, supported values, read-only, internal, locked).
+        /// </summary>
+        public SettingsMetadata(string description, IEnumerable<string> supportedValues, bool isReadOnly = false, bool isInternal = false, bool isLocked = false)
+            : base(description, supportedValues?.ToArray(), isInternal, readOnly: isReadOnly, isLocked: isLocked)
+        {
         }
 
         public bool RequiresAdmin { get; set; }
