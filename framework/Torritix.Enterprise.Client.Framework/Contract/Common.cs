@@ -11,6 +11,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Common
         Disabled,
         NotInstalled,
         Cancelled,
+        Running,
+        Inactive,
         Failed = HardDependencyFailure,
         Error = HardDependencyFailure,
         ResetNeeded = ResetRequested,
