@@ -10,7 +10,9 @@ public enum ProfileState
     Disabled,
     Enabled,
     /// <summary>Enabled, and a registered client app it is associated with has its datatypes collected.</summary>
-    Active
+    Active,
+    /// <summary>A legacy profile that is applied.</summary>
+    Running
 }
 
 /// <summary>A configuration profile: the datatypes it collects for the applications it serves.</summary>

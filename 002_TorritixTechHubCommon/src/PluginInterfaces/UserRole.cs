@@ -7,5 +7,11 @@ public enum UserRole
     NonAdmin = 1,
 
     /// <summary>A user with administrative rights.</summary>
-    Admin = 2
+    Admin = 2,
+
+    /// <summary>A user's choice (configuration profiles).</summary>
+    User = 3,
+
+    /// <summary>A plugin acting on its own.</summary>
+    Plugin = 4
 }

@@ -46,6 +46,9 @@ public interface IAlertDatatypeMetadata : IDatatypeMetadata, IDependencyRules
     AlertType AlertType { get; }
 
     Type AlertParametersType { get; }
+
+    /// <summary>The parameters a default subscription runs the alert with.</summary>
+    IAlertParameters DefaultAlertParameters => (IAlertParameters)Activator.CreateInstance(AlertParametersType)!;
 }
 
 /// <summary>

@@ -16,7 +16,13 @@ public enum DatatypeState
     /// <summary>Its collector reports it supported: it can be collected from now on.</summary>
     Discovered,
     NotSupported,
-    NotSupportedOnHardware
+    NotSupportedOnHardware,
+    /// <summary>Can be collected for an alert once a client asks.</summary>
+    Ready,
+    /// <summary>Collected for a client's alert request.</summary>
+    Collecting,
+    /// <summary>Enabled and running by a configuration profile.</summary>
+    Running
 }
 
 /// <summary>
