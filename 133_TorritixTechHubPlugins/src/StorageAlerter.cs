@@ -1,7 +1,4 @@
-using Torritix.TechHub.Api;
-using Torritix.TechHub.Api.Interfaces;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Enums;
 using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Sdk.Common.Identifiers;
@@ -35,7 +32,7 @@ public partial class StorageAlerter : BaseAlerterPlugin
 
       // One alert per item id per call.
       SendAlert(
-        alert: DT.Alerter.Storage.Alerts.DT.Alerter.Storage.Alert.SpinUpTimeTooHigh,
+        alert: DT.Alerter.Storage.Alert.SpinUpTimeTooHigh,
         message: string.Format(CultureInfo.InvariantCulture, DT.Alerter.Storage.AlertMessage.SpinUpTimeTooHigh, data.Name),
         itemId: kvp.Key);
     };
