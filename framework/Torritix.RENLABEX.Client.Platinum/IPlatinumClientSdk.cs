@@ -24,6 +24,8 @@ namespace Torritix.RENLABEX.Client.Platinum
         Task<TransmissionStatus> GetTransmissionStatusAsync(TransmissionId transmissionId);
 
         Task SubscribeToTransmissionUpdatesAsync(TransmissionId transmissionId);
+
+        Task<TransmissionId> UploadTextLogFileAsync(string logFilePath, IEnumerable<KeyValuePair<string, string>> customMetadata, DataClassificationId dataClassification);
     }
 
     public class TransmissionUpdatedEventArgs : EventArgs
@@ -42,7 +44,9 @@ namespace Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces
     /// <summary>
     /// The Platinum client request handler plugin, as the plugins that wait for it look it up.
     /// </summary>
-    public interface IPlatinumClientRequestHandler : IFrameworkPlugin
+    public interface IPlatinumClientRequestHandler : IFrameworkPlugin, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.IAppRegistration,
+        Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager.IStreamingSupport, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.IDataStreaming,
+        Torritix.TechHub.Sdk.Common.PluginInterfaces.IInitializationNotificationSupport, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.ISecureFileStoreClient
     {
         Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, DataClassificationId dataClassificationId, CancellationToken ct = default);
 

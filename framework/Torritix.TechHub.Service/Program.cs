@@ -21,6 +21,7 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.*.ClientRequestHandler.dll",
             "Torritix.TechHub.Instrumentation.CollectionManager.dll",
             "Torritix.TechHub.Commodity.Manager.dll",
+            "Torritix.TechHub.Analytics.AlertManager.dll",
             "Torritix.TechHub.Plugins.*.dll",
             "Torritix.TechHub.Transmission.dll",
             "Torritix.RENLABEX.PrivacyPlugin.dll",
