@@ -44,9 +44,7 @@ namespace Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces
     /// <summary>
     /// The Platinum client request handler plugin, as the plugins that wait for it look it up.
     /// </summary>
-    public interface IPlatinumClientRequestHandler : IFrameworkPlugin, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.IAppRegistration,
-        Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager.IStreamingSupport, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.IDataStreaming,
-        Torritix.TechHub.Sdk.Common.PluginInterfaces.IInitializationNotificationSupport, Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.ISecureFileStoreClient
+    public interface IPlatinumClientRequestHandler : IFrameworkPlugin
     {
         Task<TransmissionId> LogEventAsync(PlatinumConfiguration platinumConfiguration, string eventTag, DataClassificationId dataClassificationId, CancellationToken ct = default);
 
