@@ -2,7 +2,6 @@ namespace Torritix.TechHub.DataManager
 {
     using System.Data;
     using Torritix.Client.Framework.Common.Annotations;
-    using Torritix.Client.Framework.Common.Dtp;
     using Torritix.TechHub.Analytics;
     using Torritix.TechHub.Common;
     using Torritix.TechHub.Sdk.Common;
@@ -12,8 +11,8 @@ namespace Torritix.TechHub.DataManager
     using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
     using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
     using Torritix.TechHub.Sdk.Metadata;
-    using Torritix.TechHub.Sdk.Metadata.DataManager;
-    using Torritix.TechHub.Sdk.Metadata.DataManager.ResultTypes;
+    using Torritix.TechHub.Configuration;
+    using Torritix.TechHub.Instrumentation.Interfaces;
     using Torritix.TechHub.Sdk.Exceptions;
     using Torritix.TechHub.Instrumentation;
     using System.Collections.ObjectModel;
@@ -323,7 +322,7 @@ namespace Torritix.TechHub.DataManager
             _privateStreaming[datatypeId].Add(observer);
             // Each call gets a fresh subscription id, even for an observer that is already
             // subscribed, so the same observer can appear in a list more than once.
-            var subId = Torritix.TechHub.Sdk.Common.Identifiers.GuidIdentifier<DatatypeSubscriptionId>.New();
+            var subId = DatatypeSubscriptionId.New();
             _privateStreamingSubscriptions.Add(subId, (datatypeId, observer));
             return ValueTask.FromResult(subId);
         }
@@ -393,7 +392,7 @@ namespace Torritix.TechHub.DataManager
         private async Task RemoveOldResultsAsync(DateTimeOffset expiryDateTime, CancellationToken ct)
         {
 
-            var paramTimestamp = await CreateParameterAsync("Timestamp", expiryDateTime, ct);
+            var paramTimestamp = await CreateParameterAsync("Timestamp", expiryDateTime.ToUnix(), ct);
             // Results are removed by Timestamp with the same cutoff, and the bound is inclusive.
             var count = await _instrumentationResults.DeleteRecordAsync(paramTimestamp, "<=", null, null, null, ct);
             // The log entry is written only when something was deleted, unlike the request

@@ -9,11 +9,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
-using Torritix.Common.API.Patterns;
+using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Analytics;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.PluginInformation;
+using Torritix.TechHub.Configuration;
 using Torritix.TechHub.Common.PluginInterfaces;
 using Torritix.TechHub.Common.PluginInterfaces.DataManager;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
@@ -21,6 +21,7 @@ using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Common.Utilities.Helpers;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.DataManager.Interfaces;
+using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Instrumentation;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Extensions;
@@ -33,17 +34,16 @@ using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Exceptions.DataManager;
+using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Sdk.Metadata;
-using Torritix.TechHub.Utilities.Extensions;
 using static Torritix.TechHub.Sdk.Common.ApplicationContracts;
 using ClientApplication =
     Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler.ClientApplication;
 using IAgent = Torritix.Client.Framework.Interfaces.IAgent;
-using IAgentPlugin = Torritix.Client.Framework.Interfaces.IAgentPlugin;
-using InitializationNotificationEventHandler =
-    Torritix.TechHub.Sdk.Common.PluginInterfaces.InitializationNotificationEventHandler;
+using IAgentPlugin = Torritix.Client.Framework.Common.IAgentPlugin;
+using IDataManager = Torritix.TechHub.Instrumentation.Interfaces.IDataManager;
 using InitializationNotificationSupport =
-    Torritix.TechHub.Sdk.Common.Utilities.Helpers.InitializationNotificationSupport;
+    Torritix.TechHub.Sdk.Common.PluginInterfaces.InitializationNotificationSupport;
 using InitializationState = Torritix.TechHub.Sdk.Common.PluginInterfaces.InitializationState;
 using InitializationStateEventArgs = Torritix.TechHub.Sdk.Common.PluginInterfaces.InitializationStateEventArgs;
 using InstrumentationPlugin = Torritix.TechHub.Common.PluginInformation.Instrumentation.DataManager;
@@ -257,6 +257,7 @@ public sealed partial class InstrumentationDataManager
         // SafeInvoke.
         _notificationSupport.InitializationStateNotification +=
             (s, e) => InitializationStateNotification.SafeInvoke(s, e);
+        base.InitializationStateNotification += (_, e) => OnBaseInitialized(e.CurrentState);
     }
 
     #endregion
@@ -339,7 +340,7 @@ public sealed partial class InstrumentationDataManager
         // Every state other than Complete is ignored, so none of the steps below run until the
         // base data manager has fully initialized. A later Complete notification would run the
         // whole sequence again.
-        if (state != InitializationState.Complete)
+        if (state != InitializationState.Initialized)
         {
             return;
         }
@@ -347,7 +348,7 @@ public sealed partial class InstrumentationDataManager
         // This can only assign true, because the guard above has already returned for every other
         // state. The flag satisfies the first initialization condition registered in the
         // constructor.
-        _baseInitialized = state == InitializationState.Complete;
+        _baseInitialized = state == InitializationState.Initialized;
         // The token comes from the plugin's shared source, which OnStopPlugin cancels, disposes
         // and clears. A stop during startup therefore ends the blocking waits below.
         var cancellationToken = _tokenSource.Token;
@@ -428,14 +429,9 @@ public sealed partial class InstrumentationDataManager
                     dataRow.GetClientAppIdField(ScheduleRequestRecord.ClientAppId),
                     dataRow.GetDatatypeIdField(ScheduleRequestRecord.DatatypeId),
                     dataRow.GetItemIdField(ScheduleRequestRecord.ItemId),
-                    new CollectionSchedulePolicy
-                    (
-                        dataRow.GetIntegerField(ScheduleRequestRecord.Recurring)!.Value == 1,
-                        dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumWaitTime),
-                        dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumFrequency),
-                        dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumCollectionTime)
-                    )
-                );
+                    dataRow.GetTimeSpanField(ScheduleRequestRecord.Interval),
+                    dataRow.GetTimeSpanField(ScheduleRequestRecord.Duration)
+                ) { RequestId = dataRow.GetCollectionRequestIdField(ScheduleRequestRecord.RequestId), Received = dataRow.GetDateTimeOffsetField(ScheduleRequestRecord.Received)!.Value };
 
                 _log.Trace((string) $"request: {value}");
 
@@ -446,7 +442,7 @@ public sealed partial class InstrumentationDataManager
         _log.Trace($"Found {dataTable?.Rows.Count} collection requests");
         // The parameter is disposed only if the caller enumerates to the end. If enumeration stops
         // early, this line is never reached.
-        nullParameter.Dispose();
+        (nullParameter as IDisposable)?.Dispose();
     }
 
     /// <inheritdoc />
@@ -585,14 +581,9 @@ public sealed partial class InstrumentationDataManager
                 dataRow.GetClientAppIdField(ScheduleRequestRecord.ClientAppId),
                 dataRow.GetDatatypeIdField(ScheduleRequestRecord.DatatypeId),
                 dataRow.GetItemIdField(ScheduleRequestRecord.ItemId),
-                new CollectionSchedulePolicy
-                (
-                    dataRow.GetIntegerField(ScheduleRequestRecord.Recurring) == 1,
-                    dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumWaitTime),
-                    dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumFrequency),
-                    dataRow.GetTimeSpanField(ScheduleRequestRecord.MaximumCollectionTime)
-                )
-            );
+                dataRow.GetTimeSpanField(ScheduleRequestRecord.Interval),
+                dataRow.GetTimeSpanField(ScheduleRequestRecord.Duration)
+            ) { RequestId = dataRow.GetCollectionRequestIdField(ScheduleRequestRecord.RequestId), Received = dataRow.GetDateTimeOffsetField(ScheduleRequestRecord.Received)!.Value };
         }
     }
 
@@ -653,14 +644,13 @@ public sealed partial class InstrumentationDataManager
             var id = (long)response.GetIntegerField(InstrumentationConstants.Collection.Id);
 
             var value = new CollectionDatatypeItem
-            (
-                response.GetDatatypeIdField(InstrumentationConstants.Collection.DatatypeId),
-                response.GetItemIdField(InstrumentationConstants.Collection.ItemId),
-                response.GetClientAppIdField(InstrumentationConstants.Collection.ClientAppId),
-                response.GetDateTimeOffsetField(InstrumentationConstants.Collection.Timestamp)!.Value,
-                (Dictionary<string, object>) JsonExtractor.GetJsonElement(
-                    response.GetByteArrayField(InstrumentationConstants.Collection.Data)!)
-            );
+            {
+                Id = id,
+                ItemId = response.GetItemIdField(InstrumentationConstants.Collection.ItemId),
+                Timestamp = response.GetDateTimeOffsetField(InstrumentationConstants.Collection.Timestamp)!.Value,
+                Interval = response.GetTimeSpanField(InstrumentationConstants.Collection.Interval),
+                SerializedBlob = response.GetByteArrayField(InstrumentationConstants.Collection.Data)!
+            };
 
             yield return (id, value);
         }
@@ -721,13 +711,13 @@ public sealed partial class InstrumentationDataManager
                     {
                         new ValueTuple<IDbDataParameter, string>(
                             await CreateParameterAsync(InstrumentationConstants.Collection.DatatypeId,
-                                item.DatatypeId, useToken), "="),
+                                datatypeId, useToken), "="),
                         new ValueTuple<IDbDataParameter, string>(
                             await CreateParameterAsync(InstrumentationConstants.Collection.ItemId,
                                 item.ItemId!, useToken), "="),
                         new ValueTuple<IDbDataParameter, string>(
                             await CreateParameterAsync(InstrumentationConstants.Collection.Timestamp,
-                                item.TimeStampOfCollection.ToUnix(), useToken), "=")
+                                item.Timestamp.ToUnix(), useToken), "=")
                     },
                     InstrumentationConstants.Collection.Id,
                     orderBy: InstrumentationConstants.Collection.Timestamp,
@@ -739,7 +729,7 @@ public sealed partial class InstrumentationDataManager
                 // cancelled all remaining rows are skipped too.
                 if (useToken.IsCancellationRequested ||
                     value.GetIntegerField(InstrumentationConstants.Collection.Timestamp) !=
-                    item.TimeStampOfCollection.ToUnix())
+                    item.Timestamp.ToUnix())
                 {
                     continue;
                 }

@@ -29,6 +29,8 @@ namespace Torritix.TechHub.Common.PluginInterfaces.Instrumentation
         public TimeSpan? Interval { get; set; }
 
         public CollectionId CollectionId { get; set; }
+
+        public long Id { get; set; }
     }
 
     /// <summary>A collected item, made from the datatype's message.</summary>

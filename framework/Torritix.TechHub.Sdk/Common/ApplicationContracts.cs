@@ -20,6 +20,9 @@ public static class ApplicationContracts
         return new ClientAppId(new Guid(bytes).ToString("B"));
     }
 
+    /// <summary>The known application of that name, with its id.</summary>
+    public static ClientApplication Application(string applicationName) => new(ApplicationGuid(applicationName), applicationName);
+
     public static List<ClientApplication> KnownApplications { get; } =
         KnownApplicationNames.Select(n => new ClientApplication(ApplicationGuid(n), n)).ToList();
 }

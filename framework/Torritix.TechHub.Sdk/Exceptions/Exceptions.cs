@@ -13,6 +13,8 @@ namespace Torritix.TechHub.Sdk.Exceptions
 
         public DtpException(string message, Exception innerException) : base(message, innerException) { }
 
+        public DtpException(Exception innerException) : base(innerException.Message, innerException) { }
+
         protected DtpException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
     }
 

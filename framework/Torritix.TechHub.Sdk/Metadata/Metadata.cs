@@ -16,7 +16,9 @@ public enum DatatypeState
     /// <summary>Its collector reports it supported: it can be collected from now on.</summary>
     Discovered,
     NotSupported,
-    NotSupportedOnHardware
+    NotSupportedOnHardware,
+    /// <summary>No state is stored for it: nothing has been asked of it yet.</summary>
+    Idle
 }
 
 /// <summary>

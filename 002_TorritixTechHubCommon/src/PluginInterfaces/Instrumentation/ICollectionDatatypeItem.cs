@@ -11,4 +11,7 @@ public interface ICollectionDatatypeItem : IDatatypeItem, ICloneable
 
     /// <summary>Gets or sets the CollectionId.</summary>
     CollectionId CollectionId { get; set; }
+
+    /// <summary>The stored result's row id (0 until stored).</summary>
+    long Id { get; set; }
 }

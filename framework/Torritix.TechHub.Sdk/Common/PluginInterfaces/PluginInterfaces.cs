@@ -161,6 +161,11 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
     /// <summary>
     /// Marks the plugin initialized and tells the subscribers, once.
     /// </summary>
+    /// <summary>
+    /// Completes when the machine's start-up is done; the agent starts its plugins after it, so nothing is left to wait for.
+    /// </summary>
+    public Task WaitOnFastStartupAsync(CancellationToken ct) => Task.CompletedTask;
+
     public void SignalInitialization()
     {
         if (!_initialized.TrySetResult())
