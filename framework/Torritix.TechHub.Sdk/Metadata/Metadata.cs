@@ -22,7 +22,9 @@ public enum DatatypeState
     /// <summary>Collected for a client's alert request.</summary>
     Collecting,
     /// <summary>Enabled and running by a configuration profile.</summary>
-    Running
+    Running,
+    /// <summary>No state is stored for it: nothing has been asked of it yet.</summary>
+    Idle
 }
 
 /// <summary>
