@@ -42,6 +42,8 @@ namespace Torritix.Enterprise.Client.Framework.BiosIntf
     {
         public uint cbArg1;
         public uint cbArg2;
+        public uint cbArg3;
+        public uint cbArg4;
         public int cbRes1;
         public uint cbRes2;
         public uint cbRes3;

@@ -219,8 +219,8 @@ public class CommonPlatformServices : IAgentPlugin, IFrameworkPlugin, ICommonPla
     {
         return new List<BaseDataRetrieveRequestHandler>
         {
-            new A3PaidRequestHandler(_methodSets, _methodSets.WmiCaller, _log, SupportedDataRetrievalInterface.Wmi),
-            new A3PaidRequestHandler(_methodSets, _methodSets.SwSmiCaller, _log,
+            new A3AdaptorRequestHandler(_methodSets, _methodSets.WmiCaller, _log, SupportedDataRetrievalInterface.Wmi),
+            new A3AdaptorRequestHandler(_methodSets, _methodSets.SwSmiCaller, _log,
                 SupportedDataRetrievalInterface.SwSmi)
         };
     }
@@ -856,7 +856,7 @@ public class CommonPlatformServices : IAgentPlugin, IFrameworkPlugin, ICommonPla
     /// <inheritdoc/>
     ValueTask<InitializationState> IInitializationNotificationSupport.GetCurrentInitializationStateAsync()
     {
-        return ValueTask.FromResult(InitializationState.Ready);
+        return ValueTask.FromResult(InitializationState.Initialized);
     }
 
     #endregion initialize support
