@@ -39,3 +39,16 @@ public class EpsaLogTests
         Assert.Equal(new DateTime(2003, 1, 2, 3, 1, 2, DateTimeKind.Local).ToUniversalTime(), log.Info.Timestamp.ToDateTime());
     }
 }
+
+public class CommonPlatformServicesTests
+{
+    [Fact]
+    public void TheEpsaCollectorStartsBesideCommonPlatformServicesWhichFindsNoFirmwareDevicesHere()
+    {
+        using var host = new Host("Torritix.TechHub.Plugins.CommonPlatformServices.dll", "Torritix.TechHub.Plugins.EpsaLog.dll");
+        Assert.NotNull(host.Find<EpsaLogCollectorPlugin>());
+        var cps = host.Find<ICommonPlatformServices>();
+        Assert.Empty(cps.EnumerateBatteries());
+        Assert.Null(cps.SEepromInstance);
+    }
+}
