@@ -26,8 +26,6 @@ public class EcRamAccess : IEcRamAccess
     public bool IsAvailable => false;
 }
 
-public class OsApiCaller : IOsApiCaller;
-
 public class MsrCaller(IDtpLog log) : IMsrCaller
 {
     public ulong ReadMsr(uint register) => throw new DtpException($"MSR {register:X}h: no register access driver");

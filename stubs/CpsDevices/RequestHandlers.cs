@@ -1,4 +1,4 @@
-// Stands in for 047's device readers: the A3 (WMI/SW-SMI/BIOS-intf), EC MMIO, EC RAM and OS-API request handlers
+// Stands in for 047's device readers: the A3 (WMI/SW-SMI/BIOS-intf), EC MMIO and EC RAM request handlers
 // that decode batteries, fans, thermals, PAID, adaptor, charger, SEEPROM, LCD, BIOS log and misc data from the
 // platform firmware. Each is supported only where its caller reaches the device; here none does, so none yields one.
 using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
@@ -49,11 +49,3 @@ public abstract class EcRamAccessRequestHandler(IDataRetrieverMethodsSet methodS
 public class ECRamAccessBatteryRequestHandler(IDataRetrieverMethodsSet m, IDtpLog l) : EcRamAccessRequestHandler(m, l);
 public class ECRamAccessFanRequestHandler(IDataRetrieverMethodsSet m, IDtpLog l) : EcRamAccessRequestHandler(m, l);
 public class ECRamAccessThermalRequestHandler(IDataRetrieverMethodsSet m, IDtpLog l) : EcRamAccessRequestHandler(m, l);
-
-public class OsApiBatteryRequestHandler(IDataRetrieverMethodsSet m, IDtpLog l)
-    : BaseDataRetrieveRequestHandler(m, l, SupportedDataRetrievalInterface.Wmi)
-{
-    public override bool IsSupported() => false;
-
-    public override IEnumerable<object> RetrieveInstances() => [];
-}

@@ -40,6 +40,7 @@ public class EpsaLogTests
     }
 }
 
+[Collection(nameof(Host))]
 public class CommonPlatformServicesTests
 {
     [Fact]

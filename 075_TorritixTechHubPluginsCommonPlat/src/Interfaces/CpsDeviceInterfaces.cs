@@ -1,4 +1,6 @@
+using System.Management;
 using System.Runtime.InteropServices;
+using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 
 namespace Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
@@ -99,7 +101,18 @@ public interface IEcRamAccess
     bool IsAvailable { get; }
 }
 
-public interface IOsApiCaller;
+/// <summary>The operating system's own device queries (WMI).</summary>
+public interface IOsApiCaller
+{
+    DisposableEnumerable<ManagementObject> MakeOsWmiQuery(string wmiNamespace, string className);
+}
+
+/// <summary>A battery analytics control command.</summary>
+public enum AnalyticsCommand
+{
+    Start,
+    Stop
+}
 
 public interface IMsrCaller
 {

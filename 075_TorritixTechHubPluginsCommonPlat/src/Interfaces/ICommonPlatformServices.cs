@@ -67,7 +67,10 @@ public enum BatteryLocation
 public enum CapacityUnits
 {
     Mah,
-    Mwh
+    Mwh,
+    // 047's OsApiBattery spells the units so.
+    mAh = Mah,
+    mWh = Mwh
 }
 
 /// <summary>A battery as the platform services read it (047's OsApiBattery and the firmware batteries).</summary>

@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Runtime.Versioning;
-using Torritix.GalveVex.Plugins.CommonPlatformServices.Interfaces;
-using Torritix.GalveVex.Sdk.Common;
-using Torritix.GalveVex.Sdk.Common.Utilities.Logging;
-using Torritix.GalveVex.Sdk.Exceptions;
+using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
+using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Exceptions;
 
 namespace Torritix.GalveVex.Plugins.CommonPlatformServices
 {
