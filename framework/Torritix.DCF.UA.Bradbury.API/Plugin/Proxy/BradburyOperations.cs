@@ -149,8 +149,12 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
             return Task.FromResult(componentId != null && _SelfUpdateClients.TryRemove(componentId, out _));
         }
 
+        private static readonly SemaphoreSlim _Running = new SemaphoreSlim(1, 1);
+
         private static async Task RunAsync(string clientRequestID, string operation, Func<CancellationToken, Task<OperationProgressChangedEventArgs>> body)
         {
+            // One operation at a time: the update engine works in fixed temporary files, and Cancel ends the current one.
+            await _Running.WaitAsync().ConfigureAwait(false);
             CancellationTokenSource cts = new CancellationTokenSource();
             lock (_Lock)
                 _Current = cts;
@@ -173,6 +177,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin.Proxy
                 lock (_Lock)
                     _Current = null;
                 cts.Dispose();
+                _Running.Release();
             }
             TelemetryEventProxy?.Invoke(null, new TelemetryEvent { EventTag = operation, EventInfo = args.ErrorInfo == null ? "Success" : args.ErrorInfo.Message });
             RaiseProgressChangedEventProxy?.Invoke(null, args);
