@@ -57,6 +57,10 @@ public class DaciCallerBiosIntf(IDtpLog log)
 public class IntelIpfClient : IIntelIpfClient
 {
     public IntelIpfClient(IDtpLog log, string config) => throw new DtpException("The Intel IPF client is not installed");
+
+    public Dictionary<string, string> GetProperties(string domain) => throw new DtpException("The Intel IPF client is not installed");
+
+    public Newtonsoft.Json.Linq.JToken GetJson(string path) => throw new DtpException("The Intel IPF client is not installed");
 }
 
 public class BiosConfigAPI : IBiosConfigAPI;

@@ -12,4 +12,6 @@ internal sealed class Platform : ICommonPlatformServices
     public List<IBattery> EnumerateBatteries(SupportedDataRetrievalInterface retrievalInterface) => Batteries;
     public List<IPrebootBiosIqSource> EnumeratePrebootBiosIqSources() => [];
     public byte[] GetMmioBiosIqEvents(byte commandClass, byte subCommand) => Mmio(commandClass, subCommand);
+    public T GetTapp<T>() where T : class, ITappMarker => null!;
+    public IIntelIpfClient GetIntelIpfClient() => null!;
 }

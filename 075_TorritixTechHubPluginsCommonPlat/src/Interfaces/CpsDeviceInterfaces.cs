@@ -129,11 +129,34 @@ public interface ICpuMmioCaller
 /// <summary>Marks the TAPP access interfaces that <c>GetTapp&lt;T&gt;</c> hands out.</summary>
 public interface ITappMarker;
 
-public interface ICpuMmioTapp : ITappMarker;
+public interface ICpuMmioTapp : ITappMarker
+{
+    ConfigurableTdpLevel ConfigurableTDPLevel1 { get; }
+    ConfigurableTdpLevel ConfigurableTDPLevel2 { get; }
+    PackagePowerLimit PackagePowerLimit { get; }
+}
 
-public interface IMsrTapp : ITappMarker;
+public interface IMsrTapp : ITappMarker
+{
+    RaplPowerUnit RaplPowerUnit { get; }
+    uint PlatformEnergyCounter { get; }
+    uint Pp0EnergyStatus { get; }
+    uint Pp1EnergyStatus { get; }
+    uint PkgEnergyStatus { get; }
+    CorePerfLimitReasons CorePerfLimitReasons { get; }
+    PackagePowerLimit PkgPowerLimit { get; }
+    VrCurrentConfig VrCurrentConfig { get; }
+}
 
-public interface IIntelIpfClient;
+/// <summary>The Intel platform framework client: data items by path ("Platform.CPU.Performance.Core[0].Frequency").</summary>
+public interface IIntelIpfClient
+{
+    /// <summary>The data items supported under a domain, path to type.</summary>
+    Dictionary<string, string> GetProperties(string domain);
+
+    /// <summary>The value at a path as JSON.</summary>
+    Newtonsoft.Json.Linq.JToken GetJson(string path);
+}
 
 /// <summary>The DACI (BIOS calling interface) standard buffer.</summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]

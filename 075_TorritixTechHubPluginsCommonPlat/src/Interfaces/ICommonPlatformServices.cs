@@ -19,6 +19,12 @@ public interface ICommonPlatformServices
 
     /// <summary>The raw EC MMIO BIOS-IQ event of a command class and sub command.</summary>
     byte[] GetMmioBiosIqEvents(byte commandClass, byte subCommand);
+
+    /// <summary>The TAPP register reader of the given type.</summary>
+    T GetTapp<T>() where T : class, ITappMarker;
+
+    /// <summary>The shared Intel IPF client, or null.</summary>
+    IIntelIpfClient GetIntelIpfClient();
 }
 
 /// <summary>The system EEPROM's reserved (diagnostic log) block, read page by page.</summary>
