@@ -1,15 +1,9 @@
 using AmdDisplayLibrary;
-using Torritix.TechHub.Datatypes.Constants;
-using Torritix.TechHub.Datatypes.Errors;
-using Torritix.TechHub.Datatypes.Platform.OperatingSystem;
-using Torritix.TechHub.Sdk.Common.Attributes;
-using Torritix.TechHub.Sdk.Common.Errors;
-using Torritix.TechHub.Sdk.Common.Models;
-using Torritix.TechHub.Sdk.Common.Services;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Exceptions;
 using System;
+using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -124,7 +118,7 @@ public class AdlWrapper : DebugExProperty, IDisposable
             // This call needs the ADL context created above, because ADL_Overdrive_Caps is an ADL
             // call. Its result is also consulted when the library is released.
             _overdriveNSupported = IsOverdriveNSupported();
-            _isAd2Created = true;
+            _isAd2Created = AdlDelegator.IsSucceeded(adlStatus);
         }
         catch (Exception e)
         {

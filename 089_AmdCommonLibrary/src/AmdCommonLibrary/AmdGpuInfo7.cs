@@ -1,0 +1,14 @@
+namespace AmdCommonLibrary;
+
+/// <summary>
+/// Reports one discrete GPU found through ADL at Overdrive level 7: its identity from the ADL adapter entry.
+/// </summary>
+internal sealed class AmdGpuInfo7 : GpuInfo
+{
+    public AmdGpuInfo7(AMDDisplayLibrary.Library lib, AMDDisplayLibrary.AdapterInfo adapter, Torritix.TechHub.Sdk.Common.Utilities.Logging.IDtpLog log)
+    {
+        this.Name = adapter.adapterName;
+        this.Manufacturer = "AMD";
+        this.BusNumber = adapter.busNumber;
+    }
+}
