@@ -5,6 +5,8 @@ using System.Runtime.CompilerServices;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.TechHub.Analytics.DataManager.Helpers;
 using Torritix.TechHub.Common;
+using Torritix.TechHub.DataManager;
+using Torritix.TechHub.DataManager.Interfaces;
 using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
@@ -55,7 +57,7 @@ public sealed partial class AnalyticsDataManager
         var paramRequestId = await CreateParameterAsync("RequestId", requestId, ct);
 
         // The request id is the delete key; every row with that id is removed.
-        var deleteCount = await _dataStore.DeleteRecordByReferenceAsync(CustomAlerts(), paramRequestId, ct: ct);
+        var deleteCount = await _dataStore.DeleteRecordByReferenceAsync(CustomAlerts(), paramRequestId, cancellationToken: ct);
 
         // Deleting a request that doesn't exist is an error, not a no-op, so callers have to
         // handle NoRecordsDeletedException.
@@ -262,17 +264,15 @@ public sealed partial class AnalyticsDataManager
         // it. An empty items sequence inserts nothing and returns 0.
         var del = items.Select(x =>
         {
-            var paramAlertHeader = DbParameterDescriptor.Create("AlertHeader", x.Item.AlertHeader);
-            var paramAlertSubHeader = DbParameterDescriptor.Create("AlertSubHeader", x.Item.AlertSubHeader);
+            var paramModifiedTime = DbParameterDescriptor.Create("ModifiedTime", x.Item.Timestamp.ToUniversalTime());
             var paramAlertId = DbParameterDescriptor.Create("AlertId", x.Item.AlertId);
             var paramDatatypeId = DbParameterDescriptor.Create("DatatypeId", datatypeId);
             var paramItemId = DbParameterDescriptor.Create("ItemId", x.Item.ItemId);
-            var paramAlertResults = DbParameterDescriptor.Create("AlertResults", x.Item.AlertResults);
+            var paramAlertResults = DbParameterDescriptor.Create("AlertResults", JsonConvert.SerializeObject(x.Item));
             var paramAlertParameters = DbParameterDescriptor.Create("Parameters", JsonConvert.SerializeObject(x.AlertParameters));
 
             DbParameterDescriptor[] values = [
-                paramAlertHeader,
-                paramAlertSubHeader,
+                paramModifiedTime,
                 paramAlertId,
                 paramDatatypeId,
                 paramItemId,
@@ -361,7 +361,8 @@ public sealed partial class AnalyticsDataManager
     /// <inheritdoc />
     private async Task AddConfigurationProfilesAsync(List<ConfigurationProfile> configProfiles, CancellationToken ct)
     {
-        await _configurationProfiles.AddConfigurationProfilesAsync(configProfiles, ct);
+        _configurationProfiles = new ConfigurationProfileDataManagerHelper(await ConfigurationProfilesTableAsync(ct), configProfiles, (n, v, t) => CreateParameterAsync(n, v, v is int or long ? DbType.Int64 : DbType.String, t));
+        await _configurationProfiles.AddProfilesAsync(ct);
     }
 
     /// <inheritdoc/>
@@ -389,7 +390,7 @@ public sealed partial class AnalyticsDataManager
         // every update has finished.
         var updates = items.Select(async item =>
         {
-            var record = await _dataStore.GetRecordForUpdateAsync(AnalysisResults(), analysisResult => analysisResult.AnalysisId == item.Item.AnalysisId, ct);
+            var record = await GetRecordForUpdateAsync(AnalysisResults(), analysisResult => analysisResult.AnalysisId == item.Item.AnalysisId, ct);
 
             await record.UpdateClientUpdatesAsync(history, ct);
 
@@ -561,24 +562,12 @@ public sealed partial class AnalyticsDataManager
 
     private async Task<AlertDatatypeItem> CreateAlertDatatypeItemAsync(DataRow row, CancellationToken ct)
     {
-        // Every column is taken with a null-forgiving operator, so a null column passes null into
-        // the item unchecked.
-        return new AlertDatatypeItem(
-            row.GetStringField("AlertId")!,
-            datatypeId: row.GetStringField("DatatypeId")!,
-            itemId: row.GetStringField("ItemId")!,
-            alertHeader: row.GetStringField("AlertHeader")!,
-            alertSubHeader: row.GetStringField("AlertSubHeader")!,
-            alertResults: row.GetStringField("AlertResults")!);
+        // The alert item is kept whole as JSON in the AlertResults column.
+        return JsonConvert.DeserializeObject<AlertDatatypeItem>(row.GetStringField("AlertResults")!)!;
     }
 
     private async Task<AnalysisDatatypeItem?> CreateAnalysisDatatypeItemAsync(DataRow row, CancellationToken ct)
     {
-        return new AnalysisDatatypeItem(
-            row.GetStringField("AnalysisId")!,
-            datatypeIds: row.GetStringField("DatatypeIds")!,
-            analysisContext: row.GetStringField("AnalysisContext")!,
-            analysisResults: row.GetStringField("AnalysisResults")!,
-            recordedAt: row.GetDateField("RecordedAt"));
+        return (AnalysisDatatypeItem?)MapAnalysisResultToAnalysisClassObj(row);
     }
 }

@@ -3,15 +3,19 @@ using System.Runtime.CompilerServices;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.TechHub.Analytics.DataManager.Analytics.Utilities;
+using Torritix.TechHub.Instrumentation.Interfaces;
+using Torritix.TechHub.Sdk.Common.Utilities;
+using Torritix.TechHub.Configuration;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.PluginInformation;
+using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.PluginInterfaces;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Analytics.DataManager.Helpers;
 using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Common.Utilities.Helpers;
-using Torritix.TechHub.DataManager.Interfaces.DatatypeInterfaceImp;
-using Torritix.TechHub.DataManager.Interfaces.EntityInterfaceImp;
+using Torritix.TechHub.DataManager;
+using Torritix.TechHub.DataManager.Interfaces;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
@@ -24,7 +28,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Metadata;
-using Torritix.TechHub.Sdk.Metadata.CSharpCodeGeneration;
 using static Torritix.TechHub.Sdk.Common.ApplicationContracts;
 
 namespace Torritix.TechHub.Analytics.DataManager;
@@ -37,8 +40,8 @@ namespace Torritix.TechHub.Analytics.DataManager;
 [DtpPlugin("{7655467a-8988-4e0b-879a-db79ca2d6c4a}",
     Name,
     Description)]
-[PluginRequires(Id = PluginInformation.DataManager.Guid,
-    Version = FrameworkVersionString.VersionStr,
+[PluginRequires(Id = PluginInformation.DataManager.DataStorePlugin.Id,
+    Version = "3.1.3.8174",
     AllowDynamicResolving = true)]
 public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
 {
@@ -139,18 +142,20 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
         
         // wrap and forward our derived class notifications
         _notificationSupport.InitializationStateNotification += (s, e) => InitializationStateNotification.SafeInvoke(s, e);
+        base.InitializationStateNotification += (_, e) => OnBaseInitialized(e.CurrentState);
 
         // This background task only awaits the start state and returns for every outcome, so it
         // has no effect beyond observing WaitForStartAsync.
         Task.Run(async () =>
         {
             // wait for the conditions to be initialized
-            var state = await _notificationSupport.WaitForStartAsync();
+            await _notificationSupport.WaitForStartAsync(_tokenSource.Token);
+            var state = _notificationSupport.CurrentState;
 
             switch (state)
             {
                 // exit if stopped or failure
-                case not InitializationState.Success:
+                case not InitializationState.Initialized:
                     return;
             }
         });
@@ -166,10 +171,10 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
         {
             PluginName = Name,
             PluginGuid = PluginInformation.Analytics.DataManager.Guid,
-            PluginVersion = FrameworkVersionString.VersionStr,
+            PluginVersion = "3.1.3.8174",
             PluginDescription = Description,
             PluginEnabled = true,
-            PluginApiVersion = FrameworkVersionString.VersionStr
+            PluginApiVersion = "3.1.3.8174"
         };
         return pluginInfo;
     }
@@ -209,7 +214,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
     {
         switch (state)
         {
-            case InitializationState.Success:
+            case InitializationState.Initialized:
                 // base initialization succeeded
                 break;
 
@@ -220,7 +225,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
 
         // Only Success reaches this line because the switch returns on every other state, so the
         // flag is always set to true here.
-        _baseInitialized = state == InitializationState.Success;
+        _baseInitialized = state == InitializationState.Initialized;
 
         try
         {
@@ -409,7 +414,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
         // Every record carries the same DatatypeId parameter, so one call stores a single
         // datatype.
         var records = items
-            .Select(x => new DbRequestCreateRecord(paramDatatypeId, Analysis(x)));
+            .Select(x => new DbRequestCreateRecord([paramDatatypeId, .. Analysis(x)]));
 
         // add the row to the database table and get back a row identifier
         IEnumerable<long>? rowIds = null;
@@ -439,11 +444,11 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
             
             // insert the row IDs and app ids into the database
             var preparedRecords = rowIds!.Zip(itemAndAppIdCollection)
-                .SelectMany(x => x.Second.AppIds
+                .SelectMany(x => x.Second.ClientAppIds
                     // transforms the app id,row id tuple into a stream of records in the correct format to write to the database
                     .Select(y => new DbRequestCreateRecord(
                         DbParameterDescriptor.Create("ResultsRowId", x.First),
-                        DbParameterDescriptor.Create("AppId", y.Id)))
+                        DbParameterDescriptor.Create("AppId", y)))
                 );
 
             try
@@ -469,8 +474,8 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
                 // ids and item ids of the full input collection, duplicates of items included,
                 // rather than only what was written.
                 await SendEventAsync(datatypeId,
-                    itemAndAppIdCollection.SelectMany(x => x.AppIds).Distinct().Select(x => x.Id),
-                    itemAndAppIdCollection.Select(x => x.Item.Id),
+                    itemAndAppIdCollection.SelectMany(x => x.ClientAppIds).Distinct().Select(x => x.Value),
+                    itemAndAppIdCollection.Select(x => x.Item.ItemId),
                     token,
                     $"{nameof(SaveAnalysisDatatypeAsync)}");
             }
@@ -518,16 +523,8 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
             _dataStore,
             cancellationToken);
 
-        // create the query object
-        var selectQuery = DbRequestQueryBuilder.Create(Datatype.Analysis.AnalysisRequestingAppIds().ReferenceTable)
-            .Distinct()
-            .Columns("ResultsRowId", "DatatypeId", "ItemId", "MadeTime")
-            .Join<string>(Datatype.Analysis.AnalysisRequestingAppIds().Table, Datatype.Analysis.AnalysisResults().Table, "ResultsRowId", "id")
-
-            .Join<string>(Datatype.Analysis.AnalysisResults().Table, "DatatypeReference", "DatatypeId", "Datatype")
-            .Join<string>(Datatype.Analysis.AnalysisResults().Table, "ItemReference", "ItemId", "Item")
-            .Join<string>(Datatype.Analysis.AnalysisResults().Table, "ContentSchemaReference", "SchemaId", "Schema")
-            .Build();
+        // the results joined to the clients they were made for
+        var selectQuery = AnalysisRequestingClientsDataView();
 
         // fetch from the database
         var results = await _dataStore.QueryRecordsByReferenceAsync(selectQuery, filter, cancellationToken).ToListAsync(cancellationToken);
@@ -543,7 +540,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
                 clientAppId,
                 clientRequest.GetFieldValue<string>("DatatypeId"),
                 clientRequest.GetFieldValue<string>("ItemId"),
-                clientRequest.GetFieldValue<DateTimeOffset>("MadeTime"),
+                clientRequest.GetFieldValue<DateTimeOffset>("ModifiedTime"),
                 databaseHelper);
 
             // skip unpermitted app ids
@@ -577,12 +574,11 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
                 continue;
             }
 
-            // create a dynamic object that can parse the content
-            var contentItemType = ContentSchemaBuilderEngine.GenerateAndLoadContentSchemaObject(schemaId,
-                clientRequest.GetFieldValue<string>("Content"));
+            // parse the content as JSON (the content schema does not generate a type for it here)
+            var contentItemType = Newtonsoft.Json.Linq.JToken.Parse(clientRequest.GetFieldValue<string>("Content"));
 
-            // use a helper to serialize the content correctly for the specific type provided by the client
-            var contentJson = Torritix.TechHub.Sdk.Common.Utilities.Helpers.JsonSerializerHelpers.GenericSerializer(contentItemType);
+            // serialize the parsed content back as JSON
+            var contentJson = contentItemType.ToString(Newtonsoft.Json.Formatting.None);
 
             // serialize the client request (this will deserialize the dynamic content)
             string responseItemJson = clientRequest.GetFieldValue<string>("ResponseItem")

@@ -19,6 +19,9 @@ public sealed class ClientAppId : Identifier<ClientAppId>
 
     public ClientAppId(string value) : base(value) { }
 
+    /// <summary>Stands for every client app where a read gathers the data of all clients.</summary>
+    public static readonly ClientAppId AllApps = new(Guid.Empty);
+
     public static ClientAppId New() => new(Guid.NewGuid());
 }
 

@@ -166,6 +166,11 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
     /// </summary>
     public Task WaitOnFastStartupAsync(CancellationToken ct) => Task.CompletedTask;
 
+    /// <summary>
+    /// Tells the machine's start-up that this plugin's start-up reads are done; as above, nothing waits for it.
+    /// </summary>
+    public Task DoneAsync(CancellationToken ct) => Task.CompletedTask;
+
     public void SignalInitialization()
     {
         if (!_initialized.TrySetResult())
