@@ -39,6 +39,9 @@ public sealed partial class AnalyticsDataManager : IInitializationNotificationSu
 {
     private static readonly VersionInfo TablesVersion = new(0, 0, 0, 1);
 
+    /// <summary>The sub-agent's key, beside the other data managers' (the base's default reads the agent's product key from the Windows registry).</summary>
+    protected override string SubAgentKey => @"HKEY_LOCAL_MACHINE\SOFTWARE\TORRITIX\DTP.Analytics.SubAgent";
+
     /// <inheritdoc />
     public new event EventHandler<InitializationStateEventArgs>? InitializationStateNotification;
 

@@ -108,9 +108,14 @@ public static class DataStoreQueryExtensions
     {
         var join = (await dataStore.CreateParameterAsync(view.LeftColumn!, null, DbType.Int64, ct), await dataStore.CreateParameterAsync(view.RightColumn!, null, DbType.Int64, ct));
         using var dataSet = await dataStore.ReadRecordInnerJoinByReferenceAsync(view.Left, view.Right!, [join], filter.Conditions.Count == 0 ? null : filter.Conditions, "AND", ct);
+        var seen = new HashSet<object>();
         foreach (DataRow row in dataSet.Tables[0].Rows)
         {
-            yield return row;
+            // a row joined to several clients comes once
+            if (seen.Add(row[view.LeftColumn!]))
+            {
+                yield return row;
+            }
         }
     }
 

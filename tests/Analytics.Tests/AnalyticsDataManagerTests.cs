@@ -1,0 +1,69 @@
+using Torritix.Client.Framework.Agent;
+using Torritix.TechHub.Analytics.DataManager;
+using Torritix.TechHub.Analytics.Interfaces;
+using Torritix.TechHub.AnalyticsDatatypes;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.PluginInterfaces.Analytics;
+using Torritix.TechHub.Common.Utilities;
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.TechHub.Sdk.Metadata;
+using Torritix.UnifiedAgent.Common;
+using Xunit;
+
+namespace Analytics.Tests;
+
+/// <summary>The analytics data manager (020) on the data store (103), as the alert manager (109) and the DTP service run it.</summary>
+public class AnalyticsDataManagerTests
+{
+    [Fact]
+    public async Task TheAlertManagerStartsOnTheStoredStatesAndAnAnalysisResultIsReadBackForItsClient()
+    {
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "Analytics", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.DataStore.dll", "Torritix.TechHub.DataManager.Analytics.dll",
+                "Torritix.TechHub.Plugins.CableAlerter.dll", "Torritix.TechHub.Analytics.AlertManager.dll"]
+        });
+        using var started = new ManualResetEventSlim();
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var dm = agent.PluginManager.FindPluginByType<AnalyticsDataManager>();
+            Assert.NotNull(dm);
+            // The data manager checks its sub-agent registration key (HKLM) before it is ready: Windows only.
+            if (!OperatingSystem.IsWindows())
+            {
+                return;
+            }
+
+            using var cts = new CancellationTokenSource(30000);
+            var manager = agent.PluginManager.FindPluginByType<IAlertManager>();
+            while (await ((IInitializationNotificationSupport)manager).GetCurrentInitializationStateAsync() != InitializationState.Initialized)
+            {
+                await Task.Delay(100, cts.Token);
+            }
+
+            var alert = new CableStatusChangeAlert().Metadata.DatatypeId;
+            var client = ClientAppId.New();
+            await manager.RegisterCustomRealtimeAlertRequestAsync(
+                new CustomAlertRequestData(client, alert, ItemId.All, new CableStatusChangeAlertParameters(), TimeSpan.FromMinutes(5)), cts.Token);
+            await manager.CancelAllClientRequestsAsync(client, cts.Token);
+            Assert.Equal(DatatypeState.Ready, await manager.GetDatatypeStateAsync(alert, cts.Token));
+
+            var analysis = DatatypeId.New();
+            var item = new AnalysisDatatypeItem { AnalysisId = AnalysisId.New(), ItemId = new ItemId("SSD0"), Timestamp = DateTimeOffset.UtcNow, InputQuality = 0.5 };
+            await dm.SaveAnalysisDatatypeAsync(analysis, [new ItemAndAppIds<IAnalysisDatatypeItem>(item, [client])], cts.Token);
+
+            var read = await dm.RetrieveSavedAnalysisDataForClientAsync(client, analysis, item.ItemId, item.Timestamp.AddMinutes(-1), item.Timestamp.AddMinutes(1), cts.Token).ToListAsync(cts.Token);
+            Assert.Equal((item.AnalysisId, item.ItemId, 0.5), (read.Single().AnalysisId, read.Single().ItemId, read.Single().InputQuality));
+            Assert.Empty(await dm.RetrieveSavedAnalysisDataForClientAsync(ClientAppId.New(), analysis, item.ItemId, item.Timestamp.AddMinutes(-1), item.Timestamp.AddMinutes(1), cts.Token).ToListAsync(cts.Token));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+}
