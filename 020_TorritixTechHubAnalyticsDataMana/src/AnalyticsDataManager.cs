@@ -223,7 +223,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
                 return;
         }
 
-        // Only Success reaches this line because the switch returns on every other state, so the
+        // Only Initialized reaches this line because the switch returns on every other state, so the
         // flag is always set to true here.
         _baseInitialized = state == InitializationState.Initialized;
 
