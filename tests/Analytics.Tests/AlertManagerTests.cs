@@ -65,7 +65,7 @@ public class AlertManagerTests
     }
 }
 
-/// <summary>Stands for the analytics data manager (020, not in the build): keeps requests and states in memory.</summary>
+/// <summary>Stands for the analytics data manager (020 reaches Initialized on Windows only, HKLM): keeps requests and states in memory.</summary>
 [Plugin("{0b8e5f2a-7c41-4d93-b6a2-5e1f9c3d7a80}", "AnalyticsDataManagerStandIn")]
 public class AnalyticsDataManagerStandIn : Torritix.TechHub.Analytics.IDataManager
 {
