@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Common;
-using Torritix.Client.Framework.Common.DebugInstrumentation;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
@@ -43,7 +43,7 @@ namespace Torritix.TechHub.Plugins
         private static readonly TimeSpan _phaseTwoRetrievingInterval = TimeSpan.FromMinutes(60);
         private static readonly TimeSpan _phaseOneRetrievingDuration = TimeSpan.FromMinutes(15);
         private readonly ItemId _defaultOSUptimeItemId = new ItemId("OperatingSystemUptimeInfo_0");
-        private readonly DatatypeId _suspendResumeDatatypeId = ((DatatypeMetadata<CollectionDatatypeMetadata>)new OperatingSystemUptimeInfo().Metadata).DatatypeId;
+        private readonly DatatypeId _suspendResumeDatatypeId = ((DatatypeMetadata)new OperatingSystemUptimeInfo().Metadata).DatatypeId;
         private TimeSpan _retrievingInterval = _phaseOneRetrievingInterval;
 
         private readonly AutoResetEvent _signal = new AutoResetEvent(initialState: false);

@@ -29,8 +29,9 @@ public static class DeviceEnumeration
         public DevPropKey(string fmtId, uint pid) { FmtId = new Guid(fmtId); Pid = pid; }
     }
 
+    /// <summary>SP_DEVINFO_DATA.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    private struct SpDevInfoData
+    public struct SpDevInfoData
     {
         public uint CbSize;
         public Guid ClassGuid;
@@ -89,6 +90,9 @@ public static class DeviceEnumeration
             SetupDiDestroyDeviceInfoList(devInfo);
         }
     }
+
+    /// <summary>A property of a device of a set the caller enumerates itself; default when the device has none.</summary>
+    public static T? GetDeviceProperty<T>(nint devInfo, SpDevInfoData devInfoData, DevPropKey key) => Get<T>(devInfo, ref devInfoData, key);
 
     private static T? Get<T>(nint devInfo, ref SpDevInfoData data, DevPropKey key)
     {
