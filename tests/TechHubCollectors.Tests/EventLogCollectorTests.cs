@@ -35,8 +35,9 @@ public class EventLogCollectorTests
         using var host = new Host("Torritix.TechHub.Plugins.EventLog.dll");
         var collector = host.Find<EventLogCollector>();
         Assert.Equal(12, collector.GetDatatypeMetadata().Count());
-        Assert.Empty(Collector.Collect<ApplicationCrashEvent>(collector));
-        Assert.Empty(Collector.Collect<BsodEvent>(collector));
+        // The event log is Windows': the collection fails with the collector's message.
+        Assert.Equal("Failure during the collection of Events from Windows Event Log.",
+            Assert.ThrowsAny<Exception>(() => Collector.Collect<BsodEvent>(collector)).Message);
         // auditpol has not told the Process Creation policy, so no uptime yet and no error.
         Assert.Empty(Collector.Collect<OperatingSystemUptimeInfo>(collector));
 

@@ -4,13 +4,14 @@ using System.Diagnostics.Eventing.Reader;
 using Google.Protobuf;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Exceptions;
 
 namespace Torritix.TechHub.Plugins.EventLog.Utilities;
 
 /// <summary>Reads the events a handler asks for from the Windows event log.</summary>
 public interface IEventLogGetter : IDisposable
 {
-    /// <summary>The handler's items, or null when the event log could not be read.</summary>
+    /// <summary>The handler's items; a <see cref="DtpException"/> when the event log could not be read.</summary>
     IDictionary<ItemId, Tuple<T, DateTimeOffset>>? GetEventLog<T>(EventLogHandler<T> handler) where T : class, IMessage<T>, new();
 }
 
@@ -65,7 +66,7 @@ public sealed class EventLogGetter : IEventLogGetter
         catch (Exception ex)
         {
             _log.Error(EventLogCollector.ErrorMessage).Debug(ex);
-            return null;
+            throw new DtpException(EventLogCollector.ErrorMessage, ex);
         }
     }
 
