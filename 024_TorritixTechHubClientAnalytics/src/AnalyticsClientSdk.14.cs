@@ -1,9 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Torritix.TechHub.Analytics;
-using Torritix.TechHub.Client.Sdk.Shared;
 using Torritix.TechHub.Common;
-using Torritix.TechHub.Common.Json;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;

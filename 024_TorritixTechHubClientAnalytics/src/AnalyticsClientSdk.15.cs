@@ -3,23 +3,18 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Analytics;
-using Torritix.TechHub.Client.Analytics.Constants;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Constants;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
-using Torritix.TechHub.Common.TechHubUserId;
 using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Common.Utilities.Extensions;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;
-using Torritix.TechHub.Platform.Common.Serialization;
 using Torritix.TechHub.Sdk.BaseClientSdk;
-using Torritix.TechHub.Sdk.BaseClientSdk.Builders;
 using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Metadata;
 using Google.Protobuf;
-using Google.Protobuf.WellKnownTypes;
 
 namespace Torritix.TechHub.Client.Analytics;
 

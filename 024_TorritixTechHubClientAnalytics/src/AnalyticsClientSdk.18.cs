@@ -13,7 +13,8 @@ using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.Sdk.BaseClientSdk;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Metadata.Interfaces;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Metadata;
 
 namespace Torritix.TechHub.Client.Analytics;
 

@@ -104,10 +104,8 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAnalysisDatatypeMetadata>, new()
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveClientAnalysisDataAsync(ClientAppId, itemId, fromTime, toTime, ct),
-            CreateTypedAnalysisDelegate<IAnalysisDatatypeItem, T>((item, _) => new StampedAnalysisDatatypeItem<T>(item),
-                (m, b)
-                    => new StampedAnalysisDatatypeItem<T>(m, b)),
+            ct => RequestHandler.RetrieveClientAnalysisDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, fromTime, toTime, ct),
+            item => new StampedAnalysisDatatypeItem<T>(item),
             ct);
 
     /// <summary>
@@ -118,71 +116,57 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         DateTimeOffset analysisDate, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAnalysisDatatypeMetadata>, new()
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyClientAnalysisDataAsync(ClientAppId, itemId, analysisDate, ct),
-            CreateTypedAnalysisDelegate<IAnalysisDatatypeItem, T>((item, _) => new StampedAnalysisDatatypeItem<T>(item),
-                (m, b)
-                    => new StampedAnalysisDatatypeItem<T>(m, b)),
+            ct => RequestHandler.RetrieveDailyClientAnalysisDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, analysisDate, ct),
+            item => new StampedAnalysisDatatypeItem<T>(item),
             ct);
 
     /// <summary>
-    /// This overload passes no ClientAppId, so it returns records from all apps, not only this one.
+    /// This overload asks for the records of all apps, not only this one's.
     /// </summary>
     public IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RetrieveAnalysisDataAsync<T>(ItemId itemId,
         DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAnalysisDatatypeMetadata>, new()
-        => AnalysisRetrievalHelperAsync(ct => RequestHandler.RetrieveAnalysisDataAsync(itemId, fromTime, toTime, ct),
-            CreateTypedAnalysisDelegate<IAnalysisDatatypeItem, T>((item, _) => new StampedAnalysisDatatypeItem<T>(item),
-                (m, b)
-                    => new StampedAnalysisDatatypeItem<T>(m, b)),
+        => AnalysisRetrievalHelperAsync(ct => RequestHandler.RetrieveAnalysisDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, fromTime, toTime, ct),
+            item => new StampedAnalysisDatatypeItem<T>(item),
             ct);
 
     public IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RetrieveDailyAnalysisDataAsync<T>(ItemId itemId,
         DateTimeOffset analysisDate, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAnalysisDatatypeMetadata>, new()
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyAnalysisDataAsync(itemId, analysisDate, ct),
-            CreateTypedAnalysisDelegate<IAnalysisDatatypeItem, T>((item, _) => new StampedAnalysisDatatypeItem<T>(item),
-                (m, b)
-                    => new StampedAnalysisDatatypeItem<T>(m, b)),
+            ct => RequestHandler.RetrieveDailyAnalysisDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, analysisDate, ct),
+            item => new StampedAnalysisDatatypeItem<T>(item),
             ct);
 
     /// <summary>
     /// Records are limited to those stored under this app's ClientAppId. RetrieveAnalysisDataAsync
-    /// with the same arguments leaves out the ClientAppId and reads every app's records.
+    /// with the same arguments reads every app's records.
     /// </summary>
     public IAsyncEnumerable<StampedAnalysisDatatypeItem> RetrieveClientAnalysisDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveClientAnalysisDataAsync(datatypeType, ClientAppId, itemId, fromTime, toTime,
+            ct => RequestHandler.RetrieveClientAnalysisDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, fromTime, toTime,
                 ct),
-            CreateUntypedAnalysisDelegate<IAnalysisDatatypeItem>((item, _)
-                    => new StampedAnalysisDatatypeItem(item),
-                (m, b) => new StampedAnalysisDatatypeItem(m, b)), ct);
+            item => new StampedAnalysisDatatypeItem(item, datatypeType), ct);
 
     public IAsyncEnumerable<StampedAnalysisDatatypeItem> RetrieveDailyClientAnalysisDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset analysisDate, CancellationToken ct)
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyClientAnalysisDataAsync(datatypeType, ClientAppId, itemId, analysisDate,
+            ct => RequestHandler.RetrieveDailyClientAnalysisDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, analysisDate,
                 ct),
-            CreateUntypedAnalysisDelegate<IAnalysisDatatypeItem>((item, _)
-                    => new StampedAnalysisDatatypeItem(item),
-                (m, b) => new StampedAnalysisDatatypeItem(m, b)), ct);
+            item => new StampedAnalysisDatatypeItem(item, datatypeType), ct);
 
     public IAsyncEnumerable<StampedAnalysisDatatypeItem> RetrieveAnalysisDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveAnalysisDataAsync(datatypeType, itemId, fromTime, toTime, ct),
-            CreateUntypedAnalysisDelegate<IAnalysisDatatypeItem>((item, _)
-                    => new StampedAnalysisDatatypeItem(item),
-                (m, b) => new StampedAnalysisDatatypeItem(m, b)), ct);
+            ct => RequestHandler.RetrieveAnalysisDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, fromTime, toTime, ct),
+            item => new StampedAnalysisDatatypeItem(item, datatypeType), ct);
 
     public IAsyncEnumerable<StampedAnalysisDatatypeItem> RetrieveDailyAnalysisDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset analysisDate, CancellationToken ct)
         => AnalysisRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyAnalysisDataAsync(datatypeType, itemId, analysisDate, ct),
-            CreateUntypedAnalysisDelegate<IAnalysisDatatypeItem>((item, _)
-                    => new StampedAnalysisDatatypeItem(item),
-                (m, b) => new StampedAnalysisDatatypeItem(m, b)), ct);
+            ct => RequestHandler.RetrieveDailyAnalysisDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, analysisDate, ct),
+            item => new StampedAnalysisDatatypeItem(item, datatypeType), ct);
 
     /// <summary>
     /// Alert records come with their parameters. TParam fixes the parameter type, so every record
@@ -193,39 +177,31 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         where T : class, IMessage<T>, IMetadataProvider<IAlertDatatypeMetadata>, new()
         where TParam : IAlertParameters
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveClientAlertDataAsync<T, TParam>(ClientAppId, itemId, fromTime, toTime, ct),
-            CreateTyped2ParamAlertDelegate<IAlertDatatypeItem, T, TParam>(
-                (item, _) => new StampedAlertDatatypeItem<T, TParam>(item),
-                (m, p, b) => new StampedAlertDatatypeItem<T, TParam>(m, p, b)), ct);
+            ct => RequestHandler.RetrieveClientAlertDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, fromTime, toTime, ct),
+            (item, p) => new StampedAlertDatatypeItem<T, TParam>(item, ConvertStringToParams<TParam>(p)), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RetrieveDailyClientAlertDataAsync<T, TParam>(
         ItemId itemId, DateTimeOffset alertDate, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAlertDatatypeMetadata>, new()
         where TParam : IAlertParameters
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyClientAlertDataAsync<T, TParam>(ClientAppId, itemId, alertDate, ct),
-            CreateTyped2ParamAlertDelegate<IAlertDatatypeItem, T, TParam>(
-                (item, _) => new StampedAlertDatatypeItem<T, TParam>(item),
-                (m, p, b) => new StampedAlertDatatypeItem<T, TParam>(m, p, b)), ct);
+            ct => RequestHandler.RetrieveDailyClientAlertDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, alertDate, ct),
+            (item, p) => new StampedAlertDatatypeItem<T, TParam>(item, ConvertStringToParams<TParam>(p)), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RetrieveAlertDataAsync<T, TParam>(
         ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAlertDatatypeMetadata>, new()
         where TParam : IAlertParameters
-        => AlertRetrievalHelperAsync(ct => RequestHandler.RetrieveAlertDataAsync<T, TParam>(itemId, fromTime, toTime, ct),
-            CreateTyped2ParamAlertDelegate<IAlertDatatypeItem, T, TParam>(
-                (item, _) => new StampedAlertDatatypeItem<T, TParam>(item),
-                (m, p, b) => new StampedAlertDatatypeItem<T, TParam>(m, p, b)), ct);
+        => AlertRetrievalHelperAsync(ct => RequestHandler.RetrieveAlertDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, fromTime, toTime, ct),
+            (item, p) => new StampedAlertDatatypeItem<T, TParam>(item, ConvertStringToParams<TParam>(p)), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RetrieveDailyAlertDataAsync<T, TParam>(
         ItemId itemId, DateTimeOffset alertDate, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<IAlertDatatypeMetadata>, new()
         where TParam : IAlertParameters
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyAlertDataAsync<T, TParam>(itemId, alertDate, ct),
-            CreateTyped2ParamAlertDelegate<IAlertDatatypeItem, T, TParam>(
-                (item, _) => new StampedAlertDatatypeItem<T, TParam>(item),
-                (m, p, b) => new StampedAlertDatatypeItem<T, TParam>(m, p, b)), ct);
+            ct => RequestHandler.RetrieveDailyAlertDataAsync(ClientAppId, GetIdAndParser<T>().Id, itemId, alertDate, ct),
+            (item, p) => new StampedAlertDatatypeItem<T, TParam>(item, ConvertStringToParams<TParam>(p)), ct);
 
     /// <summary>
     /// This untyped variant names the datatype by its runtime Type instead of a generic argument.
@@ -234,34 +210,26 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
     public IAsyncEnumerable<StampedAlertDatatypeItem> RetrieveClientAlertDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveClientAlertDataAsync(datatypeType, ClientAppId, itemId, fromTime, toTime, ct),
-            CreateUntyped2ParamAlertDelegate<IAlertDatatypeItem>((item, _)
-                    => new StampedAlertDatatypeItem(item),
-                (m, p, b) => new StampedAlertDatatypeItem(m, p, b)), ct);
+            ct => RequestHandler.RetrieveClientAlertDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, fromTime, toTime, ct),
+            (item, p) => new StampedAlertDatatypeItem(item, ConvertStringToParams(AlertParametersType(datatypeType), p), datatypeType), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem> RetrieveDailyClientAlertDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset alertDate, CancellationToken ct)
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyClientAlertDataAsync(datatypeType, ClientAppId, itemId, alertDate, ct),
-            CreateUntyped2ParamAlertDelegate<IAlertDatatypeItem>((item, _)
-                    => new StampedAlertDatatypeItem(item),
-                (m, p, b) => new StampedAlertDatatypeItem(m, p, b)), ct);
+            ct => RequestHandler.RetrieveDailyClientAlertDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, alertDate, ct),
+            (item, p) => new StampedAlertDatatypeItem(item, ConvertStringToParams(AlertParametersType(datatypeType), p), datatypeType), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem> RetrieveAlertDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveAlertDataAsync(datatypeType, itemId, fromTime, toTime, ct),
-            CreateUntyped2ParamAlertDelegate<IAlertDatatypeItem>((item, _)
-                    => new StampedAlertDatatypeItem(item),
-                (m, p, b) => new StampedAlertDatatypeItem(m, p, b)), ct);
+            ct => RequestHandler.RetrieveAlertDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, fromTime, toTime, ct),
+            (item, p) => new StampedAlertDatatypeItem(item, ConvertStringToParams(AlertParametersType(datatypeType), p), datatypeType), ct);
 
     public IAsyncEnumerable<StampedAlertDatatypeItem> RetrieveDailyAlertDataAsync(Type datatypeType,
         ItemId itemId, DateTimeOffset alertDate, CancellationToken ct)
         => AlertRetrievalHelperAsync(
-            ct => RequestHandler.RetrieveDailyAlertDataAsync(datatypeType, itemId, alertDate, ct),
-            CreateUntyped2ParamAlertDelegate<IAlertDatatypeItem>((item, _)
-                    => new StampedAlertDatatypeItem(item),
-                (m, p, b) => new StampedAlertDatatypeItem(m, p, b)), ct);
+            ct => RequestHandler.RetrieveDailyAlertDataAsync(ClientAppId, GetIdAndParser(datatypeType).Id, itemId, alertDate, ct),
+            (item, p) => new StampedAlertDatatypeItem(item, ConvertStringToParams(AlertParametersType(datatypeType), p), datatypeType), ct);
 
     /// <summary>
     /// Every analysis read funnels through here so the readiness check runs before the first record

@@ -4,23 +4,15 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Analytics;
-using Torritix.TechHub.Client.Extensions;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Datatypes;
-using Torritix.TechHub.Common.Interfaces;
-using Torritix.TechHub.Common.Interfaces.Datatypes;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
-using Torritix.TechHub.Common.Types;
 using Torritix.TechHub.Common.Utilities.Extensions;
-using Torritix.TechHub.Common.Utilities.Interfaces;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.Sdk.BaseClientSdk;
-using Torritix.TechHub.Sdk.Common.Attributes;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Common.Requirements;
-using Torritix.TechHub.Sdk.Interfaces;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
 using Torritix.TechHub.Sdk.Metadata;
 using Google.Protobuf;
 using System;
@@ -41,7 +33,7 @@ using static System.FormattableString;
 [DependencyKnownTypes(typeof(IClientRequestHandler))]
 [PluginRequires(Id = "{e42712de-b325-4513-961f-46d454d00e43}", Version = "3.0.11.8146", AllowDynamicResolving = true)]
 [Obsolete("Please use the IAnalyticsClientSdk interface instead of the AnalyticsClientSdk class", false)]
-public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAgent agent) : BaseClientSdk<IClientRequestHandler>(agent, LogId), IAnalyticsClientSdk
+public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAgent agent) : BaseClientSdk<IClientRequestHandler>(agent, LogId), IAnalyticsClientSdk
 {
     // Expected UUID for the Analytics Client SDK. Must match the request handler plugin so that the framework can only load one.
     private const string Id = "{30adf183-867b-4b30-8f61-691678321076}";
@@ -64,37 +56,6 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     /// provided. Change to the registration parameters will cause the current analysis result to be flushed and a new result
     /// will be retrieved.
     /// </summary>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="fromTime">Beginning of the time window</param>
-    /// <param name="toTime">End of the time window</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
-    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunCustomAnalysisAsync<T>(ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, [EnumeratorCancellation] CancellationToken ct)
-        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
-    {
-        // Readiness is awaited before any lookup. Because this is an async iterator, this work,
-        // and any exception it throws, only happens when the caller starts enumerating, not when
-        // the method is called.
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser<T>();
-        // Every item from the handler is re-wrapped with the "GA" stamp and the Standard schema
-        // type, so callers never see the handler's own stamping for this datatype.
-        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
-        Log.Debug(Invariant($"{nameof(RunCustomAnalysisAsync)}()"));
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, fromTime, toTime, wrapper, ct))
-        {
-            yield return item;
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the default parameters for custom analysis.
-    /// The user must subscribe for custom analysis prior to calling this method, based on the itemId
-    /// provided. Regardless of how many times they are called, the SDK will retrieve just one result, during the time window
-    /// provided. Change to the registration parameters will cause the current analysis result to be flushed and a new result
-    /// will be retrieved.
-    /// </summary>
     /// <param name="type">The type of analysis datatype</param>
     /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
     /// <param name="fromTime">Beginning of the time window</param>
@@ -108,113 +69,11 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
         // first MoveNextAsync.
         var (id, _) = GetIdAndParser(type);
         Log.Debug(Invariant($"{nameof(RunCustomAnalysisAsync)}()"));
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, fromTime, toTime, ct))
+        await foreach (var item in RequestHandler.RunCustomAnalysisAsync(ClientAppId, id, itemId, fromTime, toTime, ct))
         {
             // Non-generic items are wrapped with the caller's Type, so the stamped item reports
             // the requested type even if the handler's item carries its own.
             yield return new StampedAnalysisDatatypeItem(item, type);
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the default parameters for daily analysis for a given date.
-    /// The user must subscribe for daily analysis prior to calling this method, based on the itemId
-    /// provided. The daily analysis uses an implicit analysis window of time based on the time zone of the computer, constrained
-    /// to the analysis date. Time windows between days will not overlap.
-    /// </summary>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="analysisDate">The day on which to conduct the analysis</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
-    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunDailyAnalysisAsync<T>(ItemId itemId, DateOnly analysisDate, [EnumeratorCancellation] CancellationToken ct)
-        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser<T>();
-        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
-        Log.Debug(Invariant($"{nameof(RunDailyAnalysisAsync)}()"));
-        // The date goes to the handler as a string from DateOnly.ToString(), which follows the
-        // current culture. The same date can therefore produce different strings on machines with
-        // different culture settings.
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, analysisDate.ToString(), wrapper, ct))
-        {
-            yield return item;
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the default parameters for daily analysis for a given date.
-    /// The user must subscribe for daily analysis prior to calling this method, based on the itemId
-    /// provided. The daily analysis uses an implicit analysis window of time based on the time zone of the computer, constrained
-    /// to the analysis date. Time windows between days will not overlap.
-    /// </summary>
-    /// <param name="type">The type of analysis datatype.</param>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="analysisDate">The day on which to conduct the analysis</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItems.</returns>
-    public async IAsyncEnumerable<StampedAnalysisDatatypeItem> RunDailyAnalysisAsync(Type type, ItemId itemId, DateOnly analysisDate, [EnumeratorCancellation] CancellationToken ct)
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser(type);
-        Log.Debug(Invariant($"{nameof(RunDailyAnalysisAsync)}()"));
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, analysisDate.ToString(), ct))
-        {
-            yield return new(item, type);
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the default parameters for weekly analysis starting on
-    /// a given date. The user must subscribe for weekly analysis prior to calling this method, based on the itemId
-    /// provided. The weekly analysis uses a rolling window of 7 days on an implicit sliding window of time. The window can be
-    /// configured as part of remote agent settings. Time windows between weeks will overlap except when the window 
-    /// is explicitly configured with a weekly stride. The analysis engine will internally consolidate results across overlapping
-    /// weeks as part of processing. The user will receive results for each day only once.
-    /// </summary>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="firstDayOfWeek">The first day of the week</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
-    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunWeeklyAnalysisAsync<T>(ItemId itemId, DateOnly firstDayOfWeek, [EnumeratorCancellation] CancellationToken ct)
-        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser<T>();
-        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
-
-        Log.Debug(Invariant($"{nameof(RunWeeklyAnalysisAsync)}()"));
-        // The week start is serialized the same way as the daily date, with culture-dependent
-        // formatting, and the handler interprets it under the weekly window type.
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowWeekly, firstDayOfWeek.ToString(), wrapper, ct))
-        {
-            yield return item;
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the default parameters for weekly analysis starting on
-    /// a given date. The user must subscribe for weekly analysis prior to calling this method, based on the itemId
-    /// provided. The weekly analysis uses a rolling window of 7 days on an implicit sliding window of time. The window can be
-    /// configured as part of remote agent settings. Time windows between weeks will overlap except when the window 
-    /// is explicitly configured with a weekly stride. The analysis engine will internally consolidate results across overlapping
-    /// weeks as part of processing. The user will receive results for each day only once.
-    /// </summary>
-    /// <param name="type">The type of analysis datatype.</param>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="firstDayOfWeek">The first day of the week</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItems.</returns>
-    public async IAsyncEnumerable<StampedAnalysisDatatypeItem> RunWeeklyAnalysisAsync(Type type, ItemId itemId, DateOnly firstDayOfWeek, [EnumeratorCancellation] CancellationToken ct)
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser(type);
-        Log.Debug(Invariant($"{nameof(RunWeeklyAnalysisAsync)}()"));
-        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowWeekly, firstDayOfWeek.ToString(), ct))
-        {
-            yield return new(item, type);
         }
     }
 
@@ -237,11 +96,10 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     {
         await EnsureReadinessAsync(ct);
         var (id, _) = GetIdAndParser<T>();
-        Func<StampedAlertDatatypeItem<T, TParam>, StampedAlertDatatypeItem<T, TParam>> wrapper = (item) => new StampedAlertDatatypeItem<T, TParam>(item, "GA", SchemaType.Standard);
         Log.Debug(Invariant($"{nameof(RunDefaultAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, fromTime, toTime, wrapper, ct))
+        foreach (var item in await RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, fromTime, toTime, ct))
         {
-            yield return item;
+            yield return new StampedAlertDatatypeItem<T, TParam>(item, (TParam)(object)new T().Metadata.DefaultAlertParameters);
         }
     }
 
@@ -261,41 +119,11 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     {
         await EnsureReadinessAsync(ct);
         var (id, _) = GetIdAndParser(type);
-        // The parameters type is read from each item's own metadata instead of from the requested
-        // type, so every alert carries the parameters type that produced it.
-        Func<IAlertDatatypeItem, StampedAlertDatatypeItem> wrapper = (item) => new StampedAlertDatatypeItem(item, type, item.Metadata.AlertParametersType);
+        var parameters = ((IMetadataProvider<IAlertDatatypeMetadata>)Activator.CreateInstance(type)!).Metadata.DefaultAlertParameters;
         Log.Debug(Invariant($"{nameof(RunDefaultAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, fromTime, toTime, wrapper, ct))
+        foreach (var item in await RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, fromTime, toTime, ct))
         {
-            yield return item;
-        }
-    }
-
-    /// <summary>
-    /// Retrieve an asynchronous stream containing the processed run using the supplied parameters for custom alert evaluation.
-    /// The user must subscribe for custom alerts prior to calling this method, based on the itemId provided.
-    /// Regardless of how many times they are called, the SDK will retrieve just one result, during the time window
-    /// provided.
-    /// </summary>
-    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
-    /// <param name="fromTime">Beginning of the time window</param>
-    /// <param name="toTime">End of the time window</param>
-    /// <param name="parameter">User supplied parameters for evaluation</param>
-    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
-    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
-    /// <typeparam name="TParam">The parameter datatype for the specified alert</typeparam>
-    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAlertDatatypeItem<T>.</returns>
-    public async IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RunCustomAlertAsync<T, TParam>(ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, TParam parameter, [EnumeratorCancellation] CancellationToken ct)
-        where T : class, IMessage<T>, IMetadataProvider<AlertDatatypeMetadata>, new()
-        where TParam : IAlertParameters
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser<T>();
-        Func<StampedAlertDatatypeItem<T, TParam>, StampedAlertDatatypeItem<T, TParam>> wrapper = (item) => new StampedAlertDatatypeItem<T, TParam>(item, "GA", SchemaType.Standard);
-        Log.Debug(Invariant($"{nameof(RunCustomAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunCustomAlertAsync(ClientAppId, id, itemId, fromTime, toTime, parameter, wrapper, ct))
-        {
-            yield return item;
+            yield return new(item, parameters, type);
         }
     }
 
@@ -312,19 +140,8 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     /// <param name="parameter">User supplied parameters for evaluation</param>
     /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
     /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAlertDatatypeItems.</returns>
-    public async IAsyncEnumerable<StampedAlertDatatypeItem> RunCustomAlertAsync(Type type, ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, IAlertParameters parameter, [EnumeratorCancellation] CancellationToken ct)
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser(type);
-        Log.Debug(Invariant($"{nameof(RunCustomAlertAsync)}()"));
-
-        // The caller's parameters are passed through unchecked here. Unlike registration, no
-        // comparison with the datatype's expected parameters type is made.
-        await foreach (var item in RequestHandler.RunCustomAlertAsync(ClientAppId, id, itemId, fromTime, toTime, parameter, ct))
-        {
-            yield return new(item, type);
-        }
-    }
+    public IAsyncEnumerable<StampedAlertDatatypeItem> RunCustomAlertAsync(Type type, ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, IAlertParameters parameter, CancellationToken ct)
+        => RunCustomAlertAsync(itemId, fromTime, toTime, parameter, type, ct);
 
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the default parameters for default alert evaluation.
@@ -338,19 +155,10 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     /// <typeparam name="T">The alert datatype to evaluate.</typeparam>
     /// <typeparam name="TParam">The parameter datatype for the specified alert</typeparam>
     /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAlertDatatypeItem<T>.</returns>
-    public async IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RunDefaultDailyAlertAsync<T, TParam>(ItemId itemId, DateOnly alertDate, [EnumeratorCancellation] CancellationToken ct)
+    public IAsyncEnumerable<StampedAlertDatatypeItem<T, TParam>> RunDefaultDailyAlertAsync<T, TParam>(ItemId itemId, DateOnly alertDate, CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<AlertDatatypeMetadata>, new()
         where TParam : IAlertParameters
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser<T>();
-        Func<StampedAlertDatatypeItem<T, TParam>, StampedAlertDatatypeItem<T, TParam>> wrapper = (item) => new StampedAlertDatatypeItem<T, TParam>(item, "GA", SchemaType.Standard);
-        Log.Debug(Invariant($"{nameof(RunDefaultDailyAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, alertDate.ToString(), wrapper, ct))
-        {
-            yield return item;
-        }
-    }
+        => GetDailyAlertItemsAsync<T, TParam>(itemId, alertDate, ct);
 
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run for the default alert evaluation.
@@ -363,16 +171,8 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     /// <param name="alertDate">The day on which to conduct the analysis</param>
     /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
     /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAlertDatatypeItems.</returns>
-    public async IAsyncEnumerable<StampedAlertDatatypeItem> RunDefaultDailyAlertAsync(Type type, ItemId itemId, DateOnly alertDate, [EnumeratorCancellation] CancellationToken ct)
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser(type);
-        Log.Debug(Invariant($"{nameof(RunDefaultDailyAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunDefaultAlertAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, alertDate.ToString(), ct))
-        {
-            yield return new(item, type);
-        }
-    }
+    public IAsyncEnumerable<StampedAlertDatatypeItem> RunDefaultDailyAlertAsync(Type type, ItemId itemId, DateOnly alertDate, CancellationToken ct)
+        => GetDailyAlertItemsAsync(type, itemId, alertDate, ct);
 
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the supplied parameters for custom alert evaluation.
@@ -393,13 +193,10 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     {
         await EnsureReadinessAsync(ct);
         var (id, _) = GetIdAndParser<T>();
-        Func<StampedAlertDatatypeItem<T, TParam>, StampedAlertDatatypeItem<T, TParam>> wrapper = (item) => new StampedAlertDatatypeItem<T, TParam>(item, "GA", SchemaType.Standard);
         Log.Debug(Invariant($"{nameof(RunCustomDailyAlertAsync)}()"));
-        // This takes the same path as the time-window custom alert, with the window given as the
-        // daily type and a formatted date instead of two timestamps.
-        await foreach (var item in RequestHandler.RunCustomAlertAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, alertDate.ToString(), parameter, wrapper, ct))
+        foreach (var item in await RequestHandler.RunCustomDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()), parameter, ct))
         {
-            yield return item;
+            yield return new StampedAlertDatatypeItem<T, TParam>(item, parameter);
         }
     }
 
@@ -415,16 +212,8 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     /// <param name="parameter">User supplied parameters for evaluation</param>
     /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
     /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAlertDatatypeItems.</returns>
-    public async IAsyncEnumerable<StampedAlertDatatypeItem> RunCustomDailyAlertAsync(Type type, ItemId itemId, DateOnly alertDate, IAlertParameters parameter, [EnumeratorCancellation] CancellationToken ct)
-    {
-        await EnsureReadinessAsync(ct);
-        var (id, _) = GetIdAndParser(type);
-        Log.Debug(Invariant($"{nameof(RunCustomDailyAlertAsync)}()"));
-        await foreach (var item in RequestHandler.RunCustomAlertAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, alertDate.ToString(), parameter, ct))
-        {
-            yield return new(item, type);
-        }
-    }
+    public IAsyncEnumerable<StampedAlertDatatypeItem> RunCustomDailyAlertAsync(Type type, ItemId itemId, DateOnly alertDate, IAlertParameters parameter, CancellationToken ct)
+        => GetDailyAlertsListAsync(type, itemId, alertDate, parameter, ct);
 
     /// <summary>
     /// Registers a custom parameter set for the specified datatype and itemId.
@@ -536,7 +325,7 @@ public sealed class AnalyticsClientSdk(Torritix.Client.Framework.Interfaces.IAge
     {
         await EnsureReadinessAsync(ct);
         var id = GetIdAndParser(datatypeType).Id;
-        await foreach (var i in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, ConvertStringToParams, ct))
+        await foreach (var i in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, paramString => ConvertStringToParams(AlertParametersType(datatypeType), paramString), ct))
         {
             var now = DateTimeOffset.UtcNow;
             var data = CustomAlertRequestData.Create(ClientAppId, id, itemId, i.Parameters, i.Id, now, i.Duration);

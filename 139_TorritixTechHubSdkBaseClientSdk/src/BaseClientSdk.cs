@@ -323,7 +323,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
     #endregion AppId / Client Registration
 
     // Extracts the id and parser from the specified TMessage type.
-    protected (DatatypeId id, MessageParser<T> parser) GetIdAndParser<T>()
+    protected (DatatypeId Id, MessageParser<T> parser) GetIdAndParser<T>()
         where T : class, IMessage<T>, IMetadataProvider<IDatatypeMetadata>, new ()
     {
         // A throwaway instance is created only to read its metadata id; the parser creates fresh
@@ -338,7 +338,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
     /// </summary>
     /// <param name="datatypeType">The datatype type.</param>
     /// <returns>The datatype id and content parser defined by the type.</returns>
-    protected (DatatypeId id, MessageParser parser) GetIdAndParser(Type datatypeType)
+    protected (DatatypeId Id, MessageParser parser) GetIdAndParser(Type datatypeType)
     {
         try
         {

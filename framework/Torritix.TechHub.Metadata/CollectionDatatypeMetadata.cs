@@ -137,4 +137,7 @@ public class AlertDatatypeMetadata : DatatypeMetadata, IAlertDatatypeMetadata
     public IReadOnlyList<DependencyRule> DependencyRules { get; }
 
     public Type AlertParametersType { get; }
+
+    /// <summary>A new instance of the alert's parameters type (its default values).</summary>
+    public IAlertParameters DefaultAlertParameters => (IAlertParameters)Activator.CreateInstance(AlertParametersType)!;
 }

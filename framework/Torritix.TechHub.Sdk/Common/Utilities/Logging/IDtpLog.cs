@@ -46,4 +46,11 @@ public interface IDtpLog
     IDtpLog Fatal(string msg, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string member = "");
     IDtpLog Fatal(Exception ex, string msg, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string member = "");
     IDtpLog Fatal(Exception ex, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string member = "");
+
+    /// <summary>A line about one datatype, prefixed with its id.</summary>
+    IDtpLog Trace(Identifiers.DatatypeId datatypeId, string msg, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string member = "")
+        => Trace($"[{datatypeId}] {msg}", line, file, member);
+
+    IDtpLog Warning(Identifiers.DatatypeId datatypeId, string msg, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string member = "")
+        => Warning($"[{datatypeId}] {msg}", line, file, member);
 }
