@@ -7,14 +7,13 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.PluginConditions;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
-using Torritix.TechHub.Instrumentation;
+using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Exceptions.Configuration;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
-using Torritix.TechHub.Sdk.Exceptions.Retrieval;
 
 
 namespace Torritix.RENLABEX.Orchestration
@@ -200,7 +199,7 @@ namespace Torritix.RENLABEX.Orchestration
             throw new NotSupportedException("Subscription is not supported.");
         }
 
-        public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId clientAppId, IEnumerable<(DatatypeId DatatypeId, ItemId ItemId)> typeIdAndItemId, IObserver<DatatypeStreamingArg> observer, CancellationToken ct)
+        public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId clientAppId, IEnumerable<(DatatypeId, ItemId)> typeIdAndItemId, IObserver<DatatypeStreamingArg> observer, CancellationToken ct)
         {
             throw new NotSupportedException("Subscription is not supported.");
         }

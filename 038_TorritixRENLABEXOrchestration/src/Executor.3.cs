@@ -15,7 +15,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Transmission;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.TechHub.Transmission.TTL.Interfaces;
 using LogLevel = Torritix.TechHub.Sdk.Common.Utilities.Logging.LogLevel;
 using static Torritix.TechHub.Sdk.Common.Utilities.Logging.DtpLog;
 

@@ -18,7 +18,6 @@ using Torritix.TechHub.Transmission;
 using System.Collections.Concurrent;
 using LogLevel = Torritix.TechHub.Sdk.Common.Utilities.Logging.LogLevel;
 using static Torritix.TechHub.Sdk.Common.Utilities.Logging.DtpLog;
-using Torritix.TechHub.Platform.Common;
 
 namespace Torritix.RENLABEX.Orchestration;
 
@@ -118,7 +117,7 @@ public partial class Executor : DebugExProperty
     ///     Injects a Instrumentation orchestrator dependency
     /// </summary>
     /// <param name="instrumentationCrh">Instrumentation client request handler</param>
-    public void InjectDependency(Torritix.TechHub.Instrumentation.IClientRequestHandler instrumentationCrh)
+    public void InjectDependency(Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler instrumentationCrh)
     {
         if (instrumentationCrh == null)
         {
@@ -192,14 +191,14 @@ public partial class Executor : DebugExProperty
         {
             // Picks the first stopped plugin that implements the instrumentation handler; if none
             // is in the event, the executor is dropped without uninitializing.
-            var agent = (Torritix.TechHub.Instrumentation.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
-                o => o is Torritix.TechHub.Instrumentation.IClientRequestHandler);
+            var agent = (Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
+                o => o is Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler);
 
             if (agent != null)
             {
                 var info = agent.GetCurrentInitializationStateAsync();
                 // Reading Result blocks this synchronous method until the state query completes.
-                if (info.Result == InitializationState.Ready)
+                if (info.Result == InitializationState.Initialized)
                 {
                     // The returned task is not awaited, so the field below is cleared before
                     // uninitialization finishes.
@@ -226,7 +225,7 @@ public partial class Executor : DebugExProperty
             if (agent != null)
             {
                 var info = agent.GetCurrentInitializationStateAsync();
-                if (info.Result == InitializationState.Ready)
+                if (info.Result == InitializationState.Initialized)
                 {
                     // Not awaited; the field is nulled straight after.
                     _analyticsExecutor.UninitializeAsync(CancellationToken.None);
@@ -249,7 +248,7 @@ public partial class Executor : DebugExProperty
             if (agent != null)
             {
                 var info = agent.GetCurrentInitializationStateAsync();
-                if (info.Result == InitializationState.Ready)
+                if (info.Result == InitializationState.Initialized)
                 {
                     // Not awaited; the field is nulled straight after.
                     _transmissionExecutor.UninitializeAsync(CancellationToken.None);

@@ -2,7 +2,6 @@ using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Common.PluginInterfaces.Analytics;
 using Torritix.TechHub.Common;
-using Torritix.TechHub.Common.DatatypeNS;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Metadata.Interfaces;
 

@@ -1,5 +1,6 @@
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;

@@ -20,8 +20,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Exceptions.Configuration;
 using Torritix.TechHub.Sdk.Metadata;
 using Torritix.TechHub.Transmission;
-using Torritix.UCA.Manager.Interfaces.ScriptProcessing;
-using Microsoft.VisualStudio.Validation;
 using Torritix.TechHub.Instrumentation;
 using System;
 using System.Linq;
@@ -43,8 +41,8 @@ namespace Torritix.RENLABEX.Orchestration;
 [PluginRequires(Id = "{8328a7f0-21b0-41cd-85bf-7e019afd273d}", Version = "3.1.3.8174", AllowDynamicResolving = true)]
 [PluginRequires(Id = "{1c7af1c7-95e9-4db4-b049-7350c2f82a2a}", Version = "3.1.3.8174", AllowDynamicResolving = true)]
 [PluginRequires(Id = SchedulerPluginId)] // Scheduler
-[DependencyKnownTypes(typeof(Torritix.TechHub.Analytics.IClientRequestHandler), typeof(Torritix.TechHub.Instrumentation.IClientRequestHandler), typeof(Torritix.TechHub.Transmission.IClientRequestHandler))]
-public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentPlugin,
+[DependencyKnownTypes(typeof(Torritix.TechHub.Analytics.IClientRequestHandler), typeof(Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler), typeof(Torritix.TechHub.Transmission.IClientRequestHandler))]
+public class Orchestrator : DebugExProperty, Client.Framework.Common.IAgentPlugin,
     TechHub.Sdk.Common.PluginInterfaces.IInitializationNotificationSupport
 {
     public event EventHandler<InitializationStateEventArgs> InitializationStateNotification;
@@ -60,7 +58,7 @@ public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentP
     private ManualResetEventSlim _initializationEvent = new(false);
 
     private TechHub.Analytics.IClientRequestHandler _analyticsCRH;
-    private TechHub.Instrumentation.IClientRequestHandler _instrumentationCRH;
+    private TechHub.Instrumentation.Interfaces.IClientRequestHandler _instrumentationCRH;
     private TechHub.Transmission.IClientRequestHandler _transmissionCRH;
     private readonly ClientAppId _defaultOrchestratorClientAppId = ApplicationGuid("RENLABEXOrchestrator");
 
@@ -113,7 +111,7 @@ public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentP
                 o => o is Torritix.TechHub.Analytics.IClientRequestHandler));
         InjectCRHDependency(
             e.ChangedPlugins.FirstOrDefault(
-                o => o is Torritix.TechHub.Instrumentation.IClientRequestHandler));
+                o => o is Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler));
 
         if (e.ChangedPlugins.FirstOrDefault(o => o is Client.Framework.Plugin.Scheduler.Interfaces.IScheduler)
             is Client.Framework.Plugin.Scheduler.Interfaces.IScheduler scheduler)
@@ -132,11 +130,11 @@ public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentP
     {
         try
         {
-            // The completion signal goes out only when a handler reports InitializationComplete,
+            // The completion signal goes out only when a handler reports Initialized,
             // both executor checks pass and the scheduler is in the running condition. If any of
             // these is false, this notification is dropped and only a later notification can
             // signal.
-            if (e.CurrentState == InitializationState.InitializationComplete
+            if (e.CurrentState == InitializationState.Initialized
                 && await _executor.IsTransmissionExecutorAvailableAsync()
                 && await _executor.IsAvailableAsync()
                 && _isSchedulerRunning)
@@ -222,7 +220,7 @@ public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentP
             InjectCRHDependency(
                 _agent.PluginManager.FindPluginByType<Torritix.TechHub.Analytics.IClientRequestHandler>());
             InjectCRHDependency(
-                _agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.IClientRequestHandler>());
+                _agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler>());
         }
     }
 
@@ -273,7 +271,7 @@ public class Orchestrator : DebugExProperty, Client.Framework.Interfaces.IAgentP
 
         if (_instrumentationCRH is null)
         {
-            if (plugin is TechHub.Instrumentation.IClientRequestHandler instrumentationCrh)
+            if (plugin is TechHub.Instrumentation.Interfaces.IClientRequestHandler instrumentationCrh)
             {
                 _instrumentationCRH = instrumentationCrh;
                 _log?.Info("Instrumentation CRH found. Injecting dependency.");

@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Instrumentation.Interfaces;
 
 namespace Torritix.RENLABEX.Orchestration;
 

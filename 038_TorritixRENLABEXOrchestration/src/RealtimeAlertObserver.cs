@@ -7,13 +7,10 @@ using Torritix.TechHub.Common.PluginInterfaces.Analytics;
 using Torritix.TechHub.Metadata;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
-using Torritix.TechHub.Sdk.Common.TransmissionData;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.Client.Framework.PluginInterfaces.DataManagement;
-using Torritix.UCA.ManagerInterfaces.Interfaces;
 using Torritix.Client.Framework.Agent;
 
 namespace Torritix.RENLABEX.Orchestration;

@@ -3,7 +3,7 @@ using Torritix.Client.Framework.Plugin.Scheduler;
 using Torritix.Client.Framework.Plugin.Scheduler.Interfaces;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
-namespace Torritix.RENLABEX.Orchestration;
+namespace Torritix.RENLABEX.Orchestration.Classes;
 
 public class Scheduler: IDisposable
 {

@@ -1,4 +1,5 @@
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
 namespace Torritix.RENLABEX.Orchestration

@@ -2,7 +2,6 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.PluginConditions;
 using Torritix.Client.Framework.Security;
 using Torritix.Client.Framework.Security.Interfaces;
-using Torritix.RENLABEX.TransmissionData;
 using Torritix.TechHub.Analytics.ClientRequestHandler.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
