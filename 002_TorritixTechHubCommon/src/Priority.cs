@@ -18,5 +18,8 @@ public enum Priority
 
     PriorityHigh = High,
 
-    PriorityRealtime = Realtime
+    PriorityRealtime = Realtime,
+
+    /// <summary>Normal priority, as 038's orchestrator names it.</summary>
+    Standard = Normal
 }

@@ -12,6 +12,9 @@ namespace Torritix.TechHub.Common
         HighlyRestricted = 40,
 
         // The class 007's log-file uploads are sent under; no number for it stands in the tree.
-        Diagnostic = 50
+        Diagnostic = 50,
+
+        // The class 038's orchestrator sends its collections, analyses and alerts under; no number for it stands in the tree.
+        DCS_AnalyticsTransmissionData = 60
     }
 }

@@ -5,15 +5,15 @@ using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 namespace Torritix.RENLABEX.Orchestration
 {
     /// <summary>
-    /// Passes each suspend or resume event on to the callback and ignores completion and error
+    /// Passes each suspend or resume event item on to the callback and ignores completion and error
     /// signals.
     /// </summary>
     internal class SuspendResumeEventObserver : IObserver<DatatypeStreamingArg>
     {
-        private Action<DatatypeStreamingArg> _action;
+        private Func<IDatatypeItem, bool> _action;
         private IDtpLog? _log = DtpLog.Create("SuspendResumeEventObserver");
 
-        public SuspendResumeEventObserver(Action<DatatypeStreamingArg> action)
+        public SuspendResumeEventObserver(Func<IDatatypeItem, bool> action)
         {
             _action = action;
         }
@@ -38,7 +38,10 @@ namespace Torritix.RENLABEX.Orchestration
             {
                 // Exceptions from the callback are logged and swallowed so that one failure does
                 // not propagate back into the event source.
-                _action.Invoke(value);
+                foreach (var item in value.Data)
+                {
+                    _action.Invoke(item);
+                }
             }
             catch (Exception ex)
             {

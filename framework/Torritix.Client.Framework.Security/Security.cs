@@ -41,6 +41,19 @@ namespace Torritix.Client.Framework.Security
             }
         }
 
+        /// <summary>Locks with the access and sharing the options name.</summary>
+        public FileLock(string path, PathCheckOption pathCheckOption, bool lockNow, FileLockOptions options)
+            : this(path, pathCheckOption, false)
+        {
+            _options = options;
+            if (lockNow)
+            {
+                Lock();
+            }
+        }
+
+        private readonly FileLockOptions _options = new FileLockOptions(FileAccess.Read, FileShare.Read);
+
         public string Path { get; }
 
         public PathCheckOption PathCheckOption { get; }
@@ -49,7 +62,7 @@ namespace Torritix.Client.Framework.Security
 
         public void Lock()
         {
-            _stream ??= new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            _stream ??= new FileStream(Path, FileMode.Open, _options.Access, _options.Share);
         }
 
         public void Unlock()

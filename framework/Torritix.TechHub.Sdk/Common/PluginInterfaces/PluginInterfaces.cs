@@ -133,6 +133,12 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
     {
     }
 
+    /// <summary>Without conditions: initialized once its owner signals it.</summary>
+    public InitializationNotificationSupport(object owner, IDtpLog? log)
+        : this(owner, log, Array.Empty<InitializationNotificationCondition>())
+    {
+    }
+
     public InitializationNotificationSupport(object owner, IDtpLog? log, Func<bool> condition)
         : this(owner, log, [new InitializationNotificationCondition(owner?.GetType().Name ?? "plugin", condition)])
     {
