@@ -26,7 +26,9 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.Transmission.dll",
             "Torritix.RENLABEX.PrivacyPlugin.dll",
             "Torritix.RENLABEX.PlatinumClient.dll",
-            "Torritix.Client.Framework.Plugin.DeviceManager.dll"
+            "Torritix.Client.Framework.Plugin.DeviceManager.dll",
+            "Torritix.RENLABEX.Orchestration.dll",
+            "Torritix.Client.Framework.Plugin.Scheduler.dll"
         ];
 
         private static void Main(string[] args)
