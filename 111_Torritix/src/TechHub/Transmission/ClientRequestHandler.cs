@@ -25,7 +25,7 @@ namespace Torritix.TechHub.Transmission
     [PluginRequires(Id = "{c073f24f-5935-4be4-a5ad-ae7233b8e554}", Version = "3.1.3.8174", AllowDynamicResolving = true)]
     [DependencyKnownTypes(typeof(ITransmissionManager), typeof(ISecureFileStorePlugin))]
     [PublishedInterface(typeof(IClientRequestHandler), typeof(IConfigurationRequestHandler))]
-    public partial class ClientRequestHandler : BaseClientRequestHandler<IDataManager>, IClientRequestHandler, IConfigurationRequestHandler
+    public partial class ClientRequestHandler : BaseClientRequestHandler<IDataManager>, IAgentPlugin, IClientRequestHandler, IConfigurationRequestHandler
     {
         private const string Name = "Transmission Client Request Handler Plugin";
         private const string LogId = "Trns_CRH";
