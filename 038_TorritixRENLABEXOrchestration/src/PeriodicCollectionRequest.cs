@@ -3,7 +3,7 @@ using Torritix.TechHub.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 
-namespace Torritix.RENLABEX.Orchestration;
+namespace Torritix.TechHub.Client;
 
 /// <summary>
 /// Wraps collection request data with a cancel callback; two requests are equal exactly when their

@@ -7,7 +7,6 @@ using Torritix.TechHub.Sdk.BaseClientSdk;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Metadata;
-using DCF.Interfaces.Responses;
 
 using Google.Protobuf;
 

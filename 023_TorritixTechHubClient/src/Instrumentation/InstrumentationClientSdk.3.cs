@@ -2,10 +2,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 using Torritix.Client.Framework.Common;
-using Torritix.Client.Framework.Common.Exceptions;
-using Torritix.Client.Framework.Common.Logging;
-using Torritix.TechHub.Client.Instrumentation.Logging;
-using Torritix.TechHub.Client.Instrumentation.RequestHandlers;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;

@@ -5,35 +5,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
-using Torritix.Client.Framework.Common.RetVals;
 using Torritix.Client.Framework.Interfaces;
-using Torritix.TechHub.Client.Attributes;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Enums;
-using Torritix.TechHub.Common.ExecutionInterfaces.Services;
 using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Instrumentation;
 using Torritix.TechHub.Metadata;
-using Torritix.TechHub.Platform.Common.State.ExecutionStateManagement.Types;
 using Torritix.TechHub.Sdk.BaseClientSdk;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Metadata;
-using Torritix.TechHub.StateTracking;
-using TorritixTechHub.Common;
-using TorritixTechHub.Common.Utilities;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.Utilities;
 using Google.Protobuf;
 using Torritix.TechHub.Common.PluginInterfaces;
-using DTP.Instrumentation.Interfaces;
-using Torritix.TechHub.Instrumentation.ClientRequestHandler.Interfaces;
-using Torritix.TechHub.Instrumentation.Datatype.DestinationSettings.Types;
-using Torritix.TechHub.Instrumentation.Datatype.ProcessExecution.Types;
-using Torritix.TechHub.Instrumentation.Datatype.StateInfo.Types;
-using Torritix.TechHub.Instrumentation.Metadata.InstrumentationTypeMetadata.Types;
-using Torritix.TechHub.Sdk.Common.Attributes.Serialization;
-using Torritix.TechHub.Sdk.Common.Instrumentation;
-using Torritix.TechHub.Sdk.Common.Instrumentation.Datatype;
-using Torritix.TechHub.Sdk.Common.PluginHelpers;
-using Torritix.TechHub.Sdk.Common.Serialization;
 
 
 namespace Torritix.TechHub.Client.Instrumentation

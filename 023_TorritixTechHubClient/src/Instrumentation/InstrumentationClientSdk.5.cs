@@ -2,11 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
-using Torritix.DPAS.Metadata.Datatypes;
-using Torritix.DPAS.Metadata.Datatypes.Data.Collections;
-using Torritix.DPAS.Sdk.Loader.Contracts;
-using Torritix.DPAS.Sdk.Metadata.Datatypes;
-using Torritix.TechHub.ClientRequestHandler.Osis.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
@@ -32,7 +27,7 @@ public sealed partial class InstrumentationClientSdk
 {
 
     /// <inheritdoc/>
-    public async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveCollectionDatatypesAsync<T>(
+    public async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveDataAsync<T>(
             ItemId? itemId, DateTimeOffset from, DateTimeOffset to,
             [EnumeratorCancellation] CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<ICollectionDatatypeMetadata>, new()
@@ -52,7 +47,7 @@ public sealed partial class InstrumentationClientSdk
     }
 
     /// <inheritdoc/>
-    public async IAsyncEnumerable<StampedCollectionDatatypeItem> RetrieveDailyClientDatatypesAsync(
+    public async IAsyncEnumerable<StampedCollectionDatatypeItem> RetrieveDailyClientDataAsync(
         Type datatypeType, ItemId? itemId, DateTimeOffset date,
         [EnumeratorCancellation] CancellationToken ct)
     {
@@ -68,7 +63,7 @@ public sealed partial class InstrumentationClientSdk
     }
 
     /// <inheritdoc/>
-    public async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveDailyClientDatatypesAsync<T>(
+    public async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveDailyClientDataAsync<T>(
             ItemId? itemId, DateTimeOffset date,
             [EnumeratorCancellation] CancellationToken ct)
         where T : class, IMessage<T>, IMetadataProvider<ICollectionDatatypeMetadata>, new()

@@ -51,6 +51,7 @@ namespace Torritix.TechHub.Client.Instrumentation
         {
         }
 
+#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // CollectDatatypeHelperAsync and GetMetadataByCommodityAsync stand in InstrumentationClientSdk.3.cs and .4.cs (this helper calls CollectDatatypeAsync, which calls it back)
         /// <summary>
         /// This method is used in the CollectDatatypeAsync method to collect data from the DTP server. 
         /// Can not be a typed method due to limitations with generics, casting and eventual type checking.
@@ -87,6 +88,7 @@ namespace Torritix.TechHub.Client.Instrumentation
                 yield return metadataItem as ICollectionDatatypeMetadata;
             }
         }
+#endif
 
         /// <inheritdoc />
         public async IAsyncEnumerable<ICollectionDatatypeMetadata> GetAllMetadataAsync(
@@ -95,7 +97,7 @@ namespace Torritix.TechHub.Client.Instrumentation
         {
             // Entries that are not ICollectionDatatypeMetadata come out as null rather than being
             // skipped.
-            foreach (var metadata in await GetAvailableMetadataAsync(ct))
+            await foreach (var metadata in GetAllCollectionDatatypeMetadataAsync(ct))
             {
                 yield return metadata as ICollectionDatatypeMetadata;
             }
@@ -105,18 +107,15 @@ namespace Torritix.TechHub.Client.Instrumentation
         public async Task<ICollectionDatatypeMetadata> GetMetadataAsync<T>(CancellationToken ct)
             where T : class, IMetadataProvider<Torritix.TechHub.Metadata.CollectionDatatypeMetadata>, IMessage<T>, new()
         {
-            // Only the checks inside GetIdAndParser<T> matter here; T reaches the lookup below
-            // only through those checks, because the lookup always passes the
-            // CollectionDatatypeMetadata type, not typeof(T). The parser result is not used.
+            // The parser result is not used.
             var (_, parser) = GetIdAndParser<T>(); // forces T to have valid Id and Parser.
-            // The type passed is always Metadata.CollectionDatatypeMetadata, whatever T is. So
-            // every T resolves through the same filtered lookup and gets its first match.
-            return await GetMetadataAsync(typeof(Metadata.CollectionDatatypeMetadata), ct);
+            return await GetMetadataAsync(typeof(T), ct);
         }
 
         /// <inheritdoc />
         public async Task<ICollectionDatatypeMetadata> GetMetadataAsync(Type datatypeType, CancellationToken ct)
         {
+#if INSTRUMENTATION_SDK_DATASET_VERSION // the other version's metadata lookup (ValidateTypeHasId, GetFilteredMetadataAsync): not in the tree
             // Rejects types that cannot supply a datatype Id before any metadata lookup runs.
             if (!this.ValidateTypeHasId(datatypeType))
             {
@@ -127,6 +126,8 @@ namespace Torritix.TechHub.Client.Instrumentation
             // A null or empty filter result throws rather than returning null, so callers always
             // get metadata or an exception.
             return metadata?.FirstOrDefault() as ICollectionDatatypeMetadata ?? throw new MetadataException("Unable to resolve any metadata for " + datatypeType.Name + ".");
+#endif
+            return await GetDatatypeMetadataAsync(datatypeType, ct);
         }
 
         /// <inheritdoc />
@@ -137,11 +138,9 @@ namespace Torritix.TechHub.Client.Instrumentation
             // Readiness is awaited here and again by the non-generic overload this delegates to.
             // The repeat call must stay harmless.
             await EnsureReadinessAsync(ct);
-            // The direct cast relies on the non-generic path producing
-            // StampedCollectionDatatypeItem<T> when given typeof(T). Otherwise it throws
-            // InvalidCastException during enumeration.
+            // The non-generic path parses each item as typeof(T); its value is wrapped typed here.
             await foreach (var item in CollectDatatypeAsync(typeof(T), itemId, ct))
-                yield return (StampedCollectionDatatypeItem<T>)item;
+                yield return new StampedCollectionDatatypeItem<T>((T)item.Value, item.Timestamp, item.ItemId);
         }
 
         /// <inheritdoc />
@@ -153,9 +152,9 @@ namespace Torritix.TechHub.Client.Instrumentation
             var items = CollectDatatypeAsync(typeof(T), itemId, maximumAge, ct);
             await foreach (var item in items)
             {
-                // Same cast as the overload without maximumAge. Items are produced lazily, so
+                // Same wrapping as the overload without maximumAge. Items are produced lazily, so
                 // failures show up while iterating, not at the call.
-                yield return (StampedCollectionDatatypeItem<T>)item;
+                yield return new StampedCollectionDatatypeItem<T>((T)item.Value, item.Timestamp, item.ItemId);
             }
         }
 
@@ -209,9 +208,9 @@ namespace Torritix.TechHub.Client.Instrumentation
             var cancelRequest = CreateCancelRequestDelegate(datatypeId, itemId, ct);
 
             // The start time is the local UtcNow taken after registration, not a time reported by
-            // the service. The reason is always FirstTimeCollection for a new request.
-            var requestData = CollectionRequestData.Create(ClientAppId,
-                datatypeId, itemId, requestId, DateTimeOffset.UtcNow, collectionInterval, requestDuration, CollectionReason.FirstTimeCollection);
+            // the service. The reason is Periodic, as for every periodic request.
+            var requestData = new CollectionRequestData(ClientAppId,
+                datatypeId, itemId, collectionInterval, requestDuration) { RequestId = requestId, Received = DateTimeOffset.UtcNow };
             return new PeriodicCollectionRequest(requestData, cancelRequest);
         }
 
@@ -238,11 +237,12 @@ namespace Torritix.TechHub.Client.Instrumentation
 
             var cancelRequest = CreateCancelRequestDelegate(datatypeId, itemId, ct);
 
-            var requestData = CollectionRequestData.Create(ClientAppId,
-                datatypeId, itemId, requestId, DateTimeOffset.UtcNow, collectionInterval, requestDuration, CollectionReason.FirstTimeCollection);
+            var requestData = new CollectionRequestData(ClientAppId,
+                datatypeId, itemId, collectionInterval, requestDuration) { RequestId = requestId, Received = DateTimeOffset.UtcNow };
             return new PeriodicCollectionRequest(requestData, cancelRequest);
         }
 
+#if INSTRUMENTATION_SDK_DATASET_VERSION // the other version: periodic requests and stored data read as data sets through handler calls (RetrieveIdentifiableDataAsync, typed data sets, delta models) that the handler in the tree (021) does not have; the built forms follow and stand in InstrumentationClientSdk.5.cs and .7.cs
         /// <inheritdoc />
         public async IAsyncEnumerable<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync<T>(ItemId itemId,
             [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
@@ -754,6 +754,50 @@ namespace Torritix.TechHub.Client.Instrumentation
                 yield return new StampedCollectionDatatypeItem(EnsureStampedDatatypeItem(upgradedItem, datatypeId, deltaModel), datatypeType);
             }
         }
+#endif
+
+        /// <inheritdoc />
+        public async IAsyncEnumerable<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync<T>(ItemId itemId,
+            [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
+            where T : class, IMessage<T>, IMetadataProvider<Torritix.TechHub.Metadata.ICollectionDatatypeMetadata>, new()
+        {
+            await foreach (var request in RetrievePeriodicCollectionRequestAsync(typeof(T), itemId, ct))
+                yield return request;
+        }
+
+        /// <inheritdoc />
+        public async IAsyncEnumerable<StampedCollectionDatatypeItem> RetrieveDataAsync(Type datatypeType, ItemId itemId,
+            DateTimeOffset from, DateTimeOffset to, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
+        {
+            await EnsureReadinessAsync(ct);
+            var (datatypeId, _) = GetIdAndParser(datatypeType);
+
+            await foreach (var item in RequestHandler.RetrieveCollectionDatatypeAsync(datatypeId, itemId, from, to, ct))
+                yield return new StampedCollectionDatatypeItem(item, datatypeType);
+        }
+
+        /// <inheritdoc />
+        public async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveClientDataAsync<T>(ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime,
+            [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
+            where T : class, IMessage<T>, IMetadataProvider<Torritix.TechHub.Metadata.ICollectionDatatypeMetadata>, new()
+        {
+            await EnsureReadinessAsync(ct);
+            var (datatypeId, _) = GetIdAndParser<T>();
+
+            await foreach (var item in RequestHandler.RetrieveClientDataAsync(ClientAppId, datatypeId, itemId, fromTime, toTime, ct))
+                yield return new StampedCollectionDatatypeItem<T>(item);
+        }
+
+        /// <inheritdoc />
+        public async IAsyncEnumerable<StampedCollectionDatatypeItem> RetrieveClientDataAsync(Type datatypeType, ItemId itemId, DateTimeOffset fromTime,
+            DateTimeOffset toTime, [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
+        {
+            await EnsureReadinessAsync(ct);
+            var (datatypeId, _) = GetIdAndParser(datatypeType);
+
+            await foreach (var item in RequestHandler.RetrieveClientDataAsync(ClientAppId, datatypeId, itemId, fromTime, toTime, ct))
+                yield return new StampedCollectionDatatypeItem(item, datatypeType);
+        }
 
         private CancelPeriodicCollectionRequest CreateCancelRequestDelegate(DatatypeId datatypeId,
             ItemId itemId, CancellationToken ct)
@@ -799,11 +843,12 @@ namespace Torritix.TechHub.Client.Instrumentation
         }
 
         /// <inheritdoc />
-        public async Task<(string FilePath, string SecurePath)> RetrieveFileAsync(SecureFileId fileId, CancellationToken ct)
+        public async Task<(string directoryPath, string filePath)> RetrieveFileAsync(SecureFileId fileId, CancellationToken ct)
         {
             return await base.RetrieveFileAsync(fileId, ct);
         }
 
+#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // RemoveFileAsync and FileExistsAsync stand in InstrumentationClientSdk.4.cs and .3.cs
         /// <inheritdoc />
         public async Task RemoveFileAsync(SecureFileId fileId, CancellationToken ct)
         {
@@ -815,5 +860,6 @@ namespace Torritix.TechHub.Client.Instrumentation
         {
             return await base.FileExistsAsync(fileId, ct);
         }
+#endif
     }
 }
