@@ -23,6 +23,7 @@ namespace Torritix.TechHub.Service
             "Torritix.TechHub.Commodity.Manager.dll",
             "Torritix.TechHub.Analytics.AlertManager.dll",
             "Torritix.TechHub.Plugins.*.dll",
+            "Torritix.TechHub.Client.*.dll",
             "Torritix.TechHub.Transmission.dll",
             "Torritix.RENLABEX.PrivacyPlugin.dll",
             "Torritix.RENLABEX.PlatinumClient.dll",
