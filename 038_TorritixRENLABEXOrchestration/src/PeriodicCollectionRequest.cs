@@ -4,7 +4,7 @@ using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Instrumentation.Interfaces;
 
-namespace Torritix.RENLABEX.Orchestration;
+namespace Torritix.TechHub.Client;
 
 /// <summary>
 /// Wraps collection request data with a cancel callback; two requests are equal exactly when their
