@@ -21,6 +21,7 @@ namespace Torritix.Obviria.Configuration
             // TConfig's constructor must not touch the static Get/Set members or it would see a
             // null handler.
             _ConfigHandler = ConfigManager.InternalGetHandler(typeof(TConfig), new TConfig().NameOverride);
+            AppSettingAttribute.Load(typeof(TConfig), _ConfigHandler);
         }
         public static bool Exists(Torritix.Obviria.FrameworkCore.IO.Path<Torritix.Obviria.FrameworkCore.IO.Dot> path) => _ConfigHandler.Exists(path);
         public static object GetValue(Torritix.Obviria.FrameworkCore.IO.Path<Torritix.Obviria.FrameworkCore.IO.Dot> path) => _ConfigHandler.GetValue(path);

@@ -75,6 +75,7 @@ namespace Torritix.Obviria.Configuration
 
         public static void Flush(Type containerType)
         {
+            AppSettingAttribute.Save(containerType, FindHandler(containerType));
             FindHandler(containerType).Flush();
         }
 

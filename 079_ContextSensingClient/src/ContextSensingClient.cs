@@ -13,6 +13,10 @@ namespace ContextSensingClient
         EVENT_SERVICE_RECOVERED,
         EVENT_DTT_STARTED,
         UNKNOWN,
+        // The names the ProximitySensor plugin calls these by.
+        WalkAwayDetected = EVENT_WAL,
+        WalkAwayWakeEvent = EVENT_WOA,
+        WalkAwayLockEvent,
     }
 
     /// <summary>
@@ -30,6 +34,9 @@ namespace ContextSensingClient
         SetOptionError = 7,
         DttUnavailable = 8,
         Success = 9,
+        // The names the ProximitySensor plugin calls these by.
+        CssServiceNotAvailable = ServiceUnavailable,
+        DTTServiceNotFound = DttUnavailable,
     }
 
     public enum HumanPresenceStatusType
@@ -88,7 +95,44 @@ namespace ContextSensingClient
         PlaySoundOnLock,
         UserInteraction,
         ValidLidModeList,
-        ValidHingeAngleRangeList
+        ValidHingeAngleRangeList,
+        // The names the ProximitySensor plugin calls these by.
+        APPLICATION_NAME = AppName,
+        DIMMING_INTERVAL = DimmingInterval,
+        DIM_SCREEN = DimScreen,
+        DISENGAGED_DIMMING_INTERVAL = DisengagedDimmingInterval,
+        DISENGAGED_DIM_TARGET = DisengagedDimTarget,
+        DISENGAGED_WAIT_TIME = DisengagedDimWaitTime,
+        DISPLAY_OFF = DisplayOff,
+        DISPLAY_OFF_AFTER_LOCK = DisplayOffAfterLock,
+        ENABLED_EVENTS = EnabledEvents,
+        ENABLE_ON_BATTERY = EnableOnBattery,
+        ENABLE_W_EXT_MONITOR = EnableWithExtMonitor,
+        EXTERNAL_MONITOR = ExternalMonitor,
+        FEATURE_ENABLED = FeatureEnabled,
+        LAUNCH_ON_USER_LOGIN = LaunchOnUserLogIn,
+        LOCK_AFTER_DIM_INTERVAL = LockAfterDimInterval,
+        LONG_DIM_DELAY_INTERVAL = PreDimInterval,
+        LOW_BATTERY_REMAINING_MINUTES_LIMIT = LowBatteryRemainingMinutesLimit,
+        LOW_BATTERY_REMAINING_PERCENTAGE_LIMIT = LowBatteryRemainingPercentageLimit,
+        MISPREDICTION_1_DIMMING_WAIT_TIME = Misprediction1DimWaitTime,
+        MISPREDICTION_2_DIMMING_WAIT_TIME = Misprediction2DimWaitTime,
+        MISPREDICTION_3_DIMMING_WAIT_TIME = Misprediction3DimWaitTime,
+        MISPREDICTION_4_DIMMING_WAIT_TIME = Misprediction4DimWaitTime,
+        MISPREDICTION_FACE_DETECTION = MispredictionFaceDetection,
+        MISPREDICTION_TIME_WINDOW = MispredictionTimeWindow,
+        MOCK_ITEMS_DIR = MockItemsDir,
+        MONITOR_APP = MonitorApp,
+        NOT_PRESENT_DIM_TARGET = NotPresentDimTarget,
+        PLAY_SOUND_ON_LOCK = PlaySoundOnLock,
+        POWER_REQUEST = PowerRequest,
+        PRIVACY_ENABLED = PrivacyEnabled,
+        PROTOCOL = Protocol,
+        USER_INTERACTION = UserInteraction,
+        VALID_HINGE_ANGLE_RANGE_LIST = ValidHingeAngleRangeList,
+        VALID_LID_MODE_LIST = ValidLidModeList,
+        WAKE_ON_LOW_BATTERY = WakeOnLowBattery,
+        WAIT_BEFORE_WAKE_TIME,
     }
 
     public enum FeatureType
@@ -98,6 +142,12 @@ namespace ContextSensingClient
         APPLICATION,
         NOLOCKONPRESENCE,
         ADAPTIVEDIMMING,
+        // The names the ProximitySensor plugin calls these by.
+        WalkAwayLock = LOCK,
+        WalkAwayWake = WAKE,
+        HumanPresenceDetection,
+        HumanPresenceDetectionWithVision,
+        AttendedDisplay,
     }
 
     /// <summary>
@@ -109,7 +159,10 @@ namespace ContextSensingClient
         ENABLE_SUCCESS = 0,
         DISABLE_SUCCESS,
         NO_CHANGE,
-        UNKNOWN
+        UNKNOWN,
+        // The names the ProximitySensor plugin calls these by.
+        EnableSuccess = ENABLE_SUCCESS,
+        DisableSuccess = DISABLE_SUCCESS,
     }
 
     /// <summary>
@@ -121,6 +174,8 @@ namespace ContextSensingClient
         LOCAL = 0,
         GLOBAL,
         RESERVED,
+        // The names the ProximitySensor plugin calls these by.
+        Current = LOCAL,
     }
 
     /// <summary>

@@ -16,8 +16,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
     /// <summary>
     /// ProximitySensor Plugin
     /// </summary>
-    [PluginInfo("67AFC606-73E5-4178-B0D4-6AF115230BA1", "ProximitySensor", Version = "1.0",
-        Description = "Torritix ExpressSign-in plugin that integrate with Torritix Optimizer.")]
     public sealed partial class ProximitySensor : Plugin<ProximitySensor>, IProximitySensor
     {
         #region Private Methods

@@ -24,6 +24,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
     using Torritix.Enterprise.Client.Framework.Request.Support;
     using Request.Contract.Module;
     using Contract.Notification;
+    using Torritix.Enterprise.Client.Framework.Settings;
 
     using DCF.Interfaces;
     using DCF.Common;

@@ -242,7 +242,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Mapper
         /// result. A new reason added here should also be added to the two-argument overload, and
         /// the reverse, so that the two stay consistent.
         /// </summary>
-        public static Contract.Result ServiceFailResult(ServiceType serviceType, ChangeResultFailReason failReason, Contract.DisplayableValue<string> displayValue)
+        public static Contract.Result ServiceFailResult(ServiceType serviceType, ChangeResultFailReason failReason, Contract.Settings.DisplayableValue<string> displayValue)
         {
             // Exceptions fall through to the fallback, and that fallback drops the display value.
             try

@@ -4,7 +4,7 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
-using static Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
+using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications
 {

@@ -36,13 +36,13 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// <summary>
         /// Indicates current platform type: Vision/Intel Mercury /Intel Jupiter.
         /// </summary>
-        [AppSetting(Default = PlatformType.NA)]
+        [AppSetting(Default = Contract.ProximitySensor.PlatformType.NA)]
         public static ConfigValue<PlatformType> PlatformType { get; set; }
 
         /// <summary>
         /// Indicates current active service type : Intel/Daisy.
         /// </summary>
-        [AppSetting(Default = ServiceType.NA)]
+        [AppSetting(Default = Contract.ProximitySensor.ServiceType.NA)]
         public static ConfigValue<ServiceType> ServiceType { get; set; }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// <summary>
         /// Provides onlooker event type 0 - Not Set, 1 - Toast, 2 - Intruder Alert: Also being used for Onlooker notification type
         /// </summary>
-        [AppSetting(Default = OnLookerEventType.NotSet)]
+        [AppSetting(Default = Contract.ProximitySensor.OnLookerEventType.NotSet)]
         public static ConfigValue<OnLookerEventType> OnLookerEventType { get; set; }
 
         /// <summary>

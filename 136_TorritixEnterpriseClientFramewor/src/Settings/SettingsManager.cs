@@ -141,13 +141,13 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// <summary>
         /// Returns null when the item is missing or after the retries run out.
         /// </summary>
-        internal static SettingsItemMetadata GetSettingsMetaData(string settingName)
+        internal static SettingsBaseItemMetadata GetSettingsMetaData(string settingName)
         {
             do
             {
                 try
                 {
-                    SettingsItemMetadata value = Plugin<ProximitySensor>.Instance.PluginSettings.GetItem((SettingsName)settingName)?.Metadata;
+                    SettingsBaseItemMetadata value = Plugin<ProximitySensor>.Instance.PluginSettings.GetItem((SettingsName)settingName)?.Metadata;
                     _RetryCount = 0;
                     return value;
                 }

@@ -10,13 +10,17 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
     /// <summary>
     /// A presence sensor of the system.
     /// </summary>
-    public class Sensor
+    public class SensorInfo
     {
         public string Manufacturer { get; set; }
+        public bool IsExternal { get; set; }
+        public SensorType SensorType { get; set; }
     }
 
     public partial class SystemInfo
     {
-        public List<Sensor> Sensors { get; set; }
+        public List<SensorInfo> Sensors { get; set; }
+        public System.Version IPFVersion { get; set; }
+        public System.Version ICSTVersion { get; set; }
     }
 }

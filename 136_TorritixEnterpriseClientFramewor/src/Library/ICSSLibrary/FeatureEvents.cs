@@ -1,6 +1,5 @@
 using ContextSensingClient;
 using Torritix.Obviria.Logger;
-using HumanPresenceServiceClient;
 using System;
 using System.Threading.Tasks;
 

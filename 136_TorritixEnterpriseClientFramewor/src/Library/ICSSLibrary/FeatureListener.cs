@@ -6,7 +6,6 @@ using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications.TelemetryNotifications;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
-using HumanPresenceServiceClient;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;

@@ -7,6 +7,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
         /// name here.
         /// </summary>
         public const int Internal = 0;
+        public const int Native = Internal;
         public const int External = 2;
 
     }
