@@ -30,6 +30,8 @@ namespace Torritix.Obviria.Configuration
 
         #region Helper methods
 
+        public T Value => _Value;
+
         internal ConfigValue(T value, bool? isDefault)
         {
             _Value = value;

@@ -1,33 +1,24 @@
 using Torritix.Obviria.Logger;
-using Torritix.Enterprise.Client.Framework.Annunciation;
-using Torritix.Enterprise.Client.Framework.Base;
-using Torritix.Enterprise.Client.Framework.Node.Lock;
-using Torritix.Enterprise.Client.Framework.Node.Network.v1.Contract;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.LogonUser;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Mapper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications.LookAwayDetection;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Request;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Scheduler;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Translation;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.VPN;
 using System;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Winlogon;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Language;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Contract.Common;
 using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
-using Torritix.Enterprise.Client.Framework.Contract.Message;
 using Torritix.Enterprise.Client.Framework.Contract;
+
+using ServiceType = Torritix.Enterprise.Client.Framework.Contract.ProximitySensor.ServiceType;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 {
@@ -406,7 +397,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                                 return;
                             }
                             // Walk-away mute for VoIP is set up only on PO platforms.
-                            if (this.Platform == PlatformType.PO)
+                            if (Platform == PlatformType.PO)
                             {
                                 _WalkAwayMuteHandler.InitializeVoip();
                                 _WalkAwayMuteHandler.AdjustPresenceChangedEvent();

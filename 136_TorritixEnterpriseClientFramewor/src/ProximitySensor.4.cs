@@ -1,20 +1,14 @@
-using Torritix.Enterprise.Client.Framework.Common.Utility;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
-using Torritix.Enterprise.Client.Framework.Event.AGRequestListener;
-using Torritix.Enterprise.Client.Framework.FrameworkExecutionContext.Utility;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.CustomEvent;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.HumanPresence;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.AppConstantValues;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
-using Torritix.Enterprise.Client.Framework.Provider.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Request;
-using Torritix.Enterprise.Client.Framework.Scheduler.Utility;
 using System;
 using System.ServiceProcess;
 using System.Windows.Forms;
+
+using ServiceType = Torritix.Enterprise.Client.Framework.Contract.ProximitySensor.ServiceType;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 {

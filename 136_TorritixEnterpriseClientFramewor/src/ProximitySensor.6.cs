@@ -5,11 +5,9 @@ using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Settings;
-using Torritix.Obviria.Infrastructure.Plugins;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Scheduler;
 using System;
-using System.Runtime.Remoting.Contexts;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 {

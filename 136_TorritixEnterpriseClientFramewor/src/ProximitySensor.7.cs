@@ -5,7 +5,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
     using System.Linq;
     using System.Windows.Forms;
     using Container;
-    using dcfHelper.Interfaces;
     using Torritix.Obviria.Configuration;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.WalkAwayMute;
     using Microsoft.Win32;
@@ -13,21 +12,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
     using Settings;
     using System.ServiceProcess;
     using System.Management;
-    using dcfHelper.Common;
     using Contract.ProximitySensor;
     using Contract;
     using System.Threading.Tasks;
     using Torritix.Obviria;
     using Torritix.Enterprise.Client.Framework.Contract.Settings;
-    using Torritix.Enterprise.Client.Framework.Request.Contract.AssetRepository;
-    using Torritix.Enterprise.Client.Framework.Request.Contract.Subscription;
-    using Torritix.Enterprise.Client.Framework.Request.Support;
-    using Request.Contract.Module;
     using Contract.Notification;
     using Torritix.Enterprise.Client.Framework.Settings;
 
-    using DCF.Interfaces;
-    using DCF.Common;
 
     public sealed partial class ProximitySensor : Plugin<ProximitySensor>, IProximitySensor
     {
@@ -149,7 +141,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                         {
                             // Once walk-away lock is on, the scheduled walk-away mute check is no
                             // longer needed.
-                            Scheduler.UnregisterEvent((int)ScheduledEvents.WalkAwayMuteCheck);
+                            Scheduler.UnregisterEvent((int)Constants.SchedulerEventType.WALSnoozeTimer);
                         }
                         else
                         {
@@ -191,7 +183,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                         {
                             // Re-enabling onlooker detection stops the scheduled onlooker snooze
                             // check.
-                            Scheduler.UnregisterEvent((int)ScheduledEvents.OnlookerSnoozeCheck);
+                            Scheduler.UnregisterEvent((int)Constants.SchedulerEventType.ODSnoozeTimer);
                         }
 
                         break;

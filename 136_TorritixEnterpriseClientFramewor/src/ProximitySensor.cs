@@ -15,37 +15,24 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
     using Torritix.Enterprise.Client.Framework.Contract.BiosAlert;
     using Torritix.Enterprise.Client.Framework.Contract.ClientAnnunciator;
     using Torritix.Enterprise.Client.Framework.Contract.Common;
-    using Torritix.Enterprise.Client.Framework.Contract.OSEvents;
     using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
     using Torritix.Enterprise.Client.Framework.Contract.Settings;
     using Torritix.Enterprise.Client.Framework.Notification;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
-    using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Control;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Mapper;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications;
-    using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Resources;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.WalkAwayMute;
     using Torritix.Enterprise.Client.Framework.Settings;
     using Torritix.Obviria.Logger;
     using Torritix.Client.Framework.Common;
-    using Torritix.Client.Framework.Configuration;
     using Torritix.Client.Framework.Interfaces;
     using Torritix.Client.Framework.Interfaces.AgentEvents;
-    using Torritix.Enterprise.Client.CCD;
-    using Torritix.Client.Framework.Scheduler;
-    using Torritix.Enterprise.Client.Framework.Plugin.NetworkProxy.Contract;
     using Microsoft.Win32;
-    using static Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper.FaceDetectionStatus;
-    using static Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper.OnLookerStatus;
-    using static Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper.ProximityDataStatus;
-    using static Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper.WalkAwayStatus;
-    using static Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper.WakeOnApproachStatus;
     using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants;
-    using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Helper.RalveZa;
 
     #endregion namespace
 
@@ -241,7 +228,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                     // stop it only for those.
                     if ((SensorType)PersistentSettings.InternalSensorType == SensorType.FIDAORLookAwayDetection || (SensorType)PersistentSettings.InternalSensorType == SensorType.LookAwayDetection)
                     {
-                        LookAwayDetection.LADDimmedRecorder.StopRecording();
+                        Notifications.LookAwayDetection.LADDimmedRecorder.StopRecording();
                     }
                 }
             }

@@ -229,5 +229,10 @@ namespace Torritix.Enterprise.Client.Framework
         {
             _Router.NotifyAll(eventId, _Source, eventType, args);
         }
+
+        public void Notify<TContract>(Guid eventId, string eventType, IReadOnlyList<NotificationArgument> args) where TContract : IContract
+        {
+            _Router.Notify(typeof(TContract), eventId, _Source, eventType, args);
+        }
     }
 }

@@ -2,7 +2,12 @@
 // plugin names.
 namespace Intel.Cst.Client
 {
-    public enum FeatureType { LOCK, WAKE, APPLICATION, NOLOCKONPRESENCE, ADAPTIVEDIMMING, ONLOOKERDETECTION, WAL, WOA, UPO, ATTENTIVESCREEN, ATTENTIVESCREEN_FHD, Wake_on_Human_Presence }
+    // The service's feature names and the plugin's older names for the same features.
+    public enum FeatureType
+    {
+        WAL, WOA, UPO, ATTENTIVESCREEN, ATTENTIVESCREEN_FHD, Wake_on_Human_Presence,
+        LOCK = WAL, WAKE = WOA, NOLOCKONPRESENCE = UPO, ADAPTIVEDIMMING = ATTENTIVESCREEN, ONLOOKERDETECTION = ATTENTIVESCREEN_FHD, APPLICATION = Wake_on_Human_Presence,
+    }
 
     public enum EventType { EVENT_NONE, EVENT_WAL, EVENT_WOA_TIMEOUT, EVENT_IDLE, EVENT_PAUSE_RESUME, EVENT_EXTERNAL_MONITOR_CONNECTION, EVENT_PRESENCE_DETECTION_STATE, ON_LOOKER_DETECTION, WHO_IS_AROUND_EVENT, HUMAN_PRESENCE_STATUS, CONNECTION_STATUS_NOTIFY, SERVICE_STARTED, SERVICE_STOPPED, SERVICE_RECOVERED }
 
@@ -13,6 +18,15 @@ namespace Intel.Cst.Client
     public enum SettingsAccessType { LOCAL, GLOBAL, RESERVED, CurrentUser }
 
     public enum HumanPresenceStatus { NotDetected, Detected, DetectedOperatorCloseToPc, DetectedOperatorWoke }
+
+    /// <summary>
+    /// The payload of a HUMAN_PRESENCE_STATUS event.
+    /// </summary>
+    public class HumanPresenceStatusPacket
+    {
+        public HumanPresenceStatus PlatformStatus { get; set; }
+        public HumanPresenceStatus SensorStatus { get; set; }
+    }
 
     public enum FeatureProperty
     {

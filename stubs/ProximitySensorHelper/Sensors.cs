@@ -25,7 +25,7 @@ namespace ProximitySensorHelper.Sensors
         void SetEventSink(object events);
     }
 
-    public class Sensor
+    public class Sensor : IDisposable
     {
         private ISensor _iSensor;
 
@@ -42,6 +42,11 @@ namespace ProximitySensorHelper.Sensors
         public bool SupportsDataField(Guid key) => key == SensorPropertyKeys.SENSOR_DATA_TYPE_HUMAN_PRESENCE && HumanPresence;
 
         internal void Leave() => SensorLeave?.Invoke(this, SensorId);
+
+        /// <summary>
+        /// Ends the event registration of this instance.
+        /// </summary>
+        public void Dispose() => SensorLeave = null;
     }
 
     public static class SensorManager

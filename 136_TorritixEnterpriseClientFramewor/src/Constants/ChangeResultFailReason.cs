@@ -15,6 +15,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants
         PresenceDetectionGetOptionsError = 6,
         PresenceDetectionSetOptionsError = 7,
         PresenceDetectionOperationFailed = 8,
-        PresenceDetectionHasNoInternalSensor = 9
+        PresenceDetectionHasNoInternalSensor = 9,
+        ServiceFail = PresenceDetectionOperationFailed
     }   
 }

@@ -9,6 +9,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants
     public enum ReturnCodes
     {
         ESIF_OK = 0, // Success
+        RETURN_IPFCORE_SUCCESS = ESIF_OK,
         ESIF_I_ACPI_TRIP_POINT_NOT_PRESENT = 100, // ACPI did not trip at the correct temperature
         ESIF_I_ACPI_OBJECT_NOT_PRESENT = 101, // The ACPI object is not present and therefore not evaluated
         /// <summary>

@@ -7,6 +7,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants
     {
         WALSnoozeTimer = 1, //WAL-Walkaway Lock.
         ODSnoozeTimer = 2, //OD-Onlooker Detection
-        LADDimmedTimer = 3 // Adaptive dimming -LAD
+        LADDimmedTimer = 3, // Adaptive dimming -LAD
+        LADTelemetryTimer = 4, // LAD telemetry report, every LADTelemetryTimerInDays days
+        LADDimmedScheduler = LADTelemetryTimer
     }
 }

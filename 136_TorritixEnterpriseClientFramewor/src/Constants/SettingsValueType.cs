@@ -13,6 +13,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants
         [Description("When value has been set to True by user")]
         SetToTrue = 1,
         [Description("When value has been set to True by user")]
-        SetToFalse = 2
+        SetToFalse = 2,
+        Enabled = SetToTrue,
+        Disabled = SetToFalse,
+        ENABLED = SetToTrue,
     }
 }

@@ -3,7 +3,6 @@ using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Helper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Mapper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using System;
@@ -67,17 +66,17 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
                 if (task.Status == TaskStatus.RanToCompletion)
                 {
-                    _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock succeeded.");
+                    _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock succeeded.");
                 }
                 else
                 {
-                    _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock failed.");
+                    _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock failed.");
                     return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Walk Away Lock."));
                 }
             }
             catch (Exception e)
             {
-                _Logger.Error(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock failed due to " + Plugin<Library.ProximitySensor>.Instance.ServiceFullName + " exception", e);
+                _Logger.Error(Plugin<ProximitySensor>.Instance.PluginIdentity + " - " + enable + " Walk Away Lock failed due to " + Plugin<ProximitySensor>.Instance.ServiceFullName + " exception", e);
                 return SettingsChangeResult.Fail(FailCode.ServiceException, new DisplayableValue<string>("Failed to set the value for Walk Away Lock."));
             }
 
@@ -104,7 +103,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             _Logger.Info(string.Format(
                 "{0} - WAL Enabled: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 lockFeatures.WALEnabled));
 
             return lockFeatures.WALEnabled;
@@ -238,22 +237,22 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             _Logger.Debug(string.Format(
                 "{0} - Return Value of LockAfterDimInterval: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 lockFeatures.LockAfterDimInterval));
 
             _Logger.Debug(string.Format(
                 "{0} - Return Value of PreDimInterval: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 lockFeatures.PreDimInterval));
 
             _Logger.Debug(string.Format(
                 "{0} - Return Value in milliseconds: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 duration));
 
             _Logger.Debug(string.Format(
                 "{0} - Return Value in seconds: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 value));
 
             // Detect latency issues on reading Lock Timer and automatically change it to the default value
@@ -261,7 +260,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             {
                 _Logger.Info(string.Format(
                     "{0} - Detected latency Value of Lock Timer in Seconds: {1}. Automatically adjusted to default Value of Lock Timer in Seconds: {2}",
-                    Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                    Plugin<ProximitySensor>.Instance.PluginIdentity,
                     value,
                     DefaultLockTimer));
 
@@ -270,7 +269,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 {
                     _Logger.Warn(string.Format(
                         "{0} - Settings failed to change with {1}",
-                        Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                        Plugin<ProximitySensor>.Instance.PluginIdentity,
                         failResult.Reason));
                 }
                 else
@@ -282,7 +281,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             {
                 _Logger.Info(string.Format(
                     "{0} - Return Value of Lock Timer in Seconds: {1}",
-                    Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                    Plugin<ProximitySensor>.Instance.PluginIdentity,
                     value));
             }
 
@@ -306,7 +305,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             if (value)
             {
                 PersistentSettings.ExtMonitorConnectedCounter = 0;
-                _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Presence Detection: External monitor notification counter reset to 0");
+                _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Presence Detection: External monitor notification counter reset to 0");
             }
 
             // The writes run in a fixed order: lock, wake, adaptive dimming, then onlooker
@@ -329,11 +328,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             if (task?.Status == TaskStatus.RanToCompletion)
             {
-                _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for lock with external monitor succeeded.");
+                _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for lock with external monitor succeeded.");
             }
             else
             {
-                _Logger.Error(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for lock with external monitor failed.");
+                _Logger.Error(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for lock with external monitor failed.");
                 return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable Lock with External Monitor."));
             }
 
@@ -352,11 +351,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             if (task?.Status == TaskStatus.RanToCompletion)
             {
-                _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for wake with external monitor succeeded.");
+                _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for wake with external monitor succeeded.");
             }
             else
             {
-                _Logger.Error(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for wake with external monitor failed.");
+                _Logger.Error(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for wake with external monitor failed.");
                 return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable Wake with External Monitor."));
             }
 
@@ -381,11 +380,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
                 if (task1?.Status == TaskStatus.RanToCompletion)
                 {
-                    _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for AdaptiveDimming with external monitor succeeded.");
+                    _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for AdaptiveDimming with external monitor succeeded.");
                 }
                 else
                 {
-                    _Logger.Error(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for AdaptiveDimming with external monitor failed.");
+                    _Logger.Error(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for AdaptiveDimming with external monitor failed.");
                     return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable AdaptiveDimming with External Monitor."));
                 }
 
@@ -410,11 +409,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
                     if (task2?.Status == TaskStatus.RanToCompletion)
                     {
-                        _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for OnLooker with external monitor succeeded.");
+                        _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for OnLooker with external monitor succeeded.");
                     }
                     else
                     {
-                        _Logger.Info(Plugin<Library.ProximitySensor>.Instance.PluginIdentity + " - Value change for OnLooker with external monitor failed.");
+                        _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for OnLooker with external monitor failed.");
                         return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable AdaptiveDimming with External Monitor."));
                     }
                 }
@@ -443,7 +442,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             _Logger.Info(string.Format(
                 "{0} - EnableLockWithExternalMonitor: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 lockFeatures.EnableLockWithExternalMonitor));
 
             dynamic wakeFeatures = _FeatureEvents.GetOptions(_ClientCallBackLinkManager, GetIntelFeatureType(IntelFeatureType.WAKE));
@@ -457,7 +456,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
             _Logger.Info(string.Format(
                 "{0} - EnableWakeWithExternalMonitor: {1}",
-                Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                Plugin<ProximitySensor>.Instance.PluginIdentity,
                 wakeFeatures.EnableWakeWithExternalMonitor));
 
             if (PersistentSettings.InternalSensorType == SensorType.Cst || PersistentSettings.InternalSensorType == SensorType.ContextSensing)
@@ -474,7 +473,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
                 _Logger.Info(string.Format(
                     "{0} - EnableAdaptiveDimmingWithExternalMonitor: {1}",
-                    Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                    Plugin<ProximitySensor>.Instance.PluginIdentity,
                     adaptiveDimmingFeatures.EnableAdaptiveDimmingWithExternalMonitor));
 
                 if (PersistentSettings.PlatformType == PlatformType.Client)
@@ -491,7 +490,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
 
                     _Logger.Info(string.Format(
                         "{0} - EnableOnLookerWithExternalMonitor: {1}",
-                        Plugin<Library.ProximitySensor>.Instance.PluginIdentity,
+                        Plugin<ProximitySensor>.Instance.PluginIdentity,
                         onlookerDetectionFeatures.EnableOnlookerDetectionWithExternalMonitor));
 
                     // The features are combined with &&, so a single feature turned off makes the

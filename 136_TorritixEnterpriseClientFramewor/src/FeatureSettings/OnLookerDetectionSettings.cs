@@ -1,6 +1,5 @@
 using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework.Contract;
-using Torritix.Enterprise.Client.Framework.Contract.Persistence;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
 using System;

@@ -3,7 +3,6 @@ using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
 using System;
-using Torritix.Enterprise.Client.Framework.Contract.Persistence;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using System.Diagnostics.CodeAnalysis;

@@ -170,7 +170,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
                         // changed.
                         Task.Run(() =>
                         {
-                            if (oldCategory != PersistentSettings.SensoryCategory)
+                            if ((SensorCategory)oldCategory != PersistentSettings.SensoryCategory)
                             {
                                 AnnunciatorNotifications.SendAnnunciatorMessages("SensorCategory", oldCategory.ToString(), PersistentSettings.SensoryCategory.ToString());
                             }
@@ -345,7 +345,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
                     // read-only was wanted.
                     bool stepFailed = false;
                     //read only meta data update
-                    if (SettingsManager.SetMetaData("EnableWithExternalMonitor", new SettingsBaseItemMetadata(isReadOnly: readOnlyToBe)) == false)
+                    if (SettingsManager.SetMetaData("EnableWithExternalMonitor", new SettingsBaseItemMetadata(readOnly: readOnlyToBe)) == false)
                     {
                         _Logger.Error($"The setting EnableWithExternalMonitor readonly to {readOnlyToBe} failed!!");
                         stepFailed = true;

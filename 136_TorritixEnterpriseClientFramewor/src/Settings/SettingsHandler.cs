@@ -428,7 +428,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                             return false;
                         }
                     }
-                    catch (TimeoutException e)
+                    catch (System.ServiceProcess.TimeoutException e)
                     {
                         _Logger.Error($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - Timeout exception occurred while attempting to perform this operation. Please restart DO service.", e);
                         return false;

@@ -7,7 +7,6 @@ using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.VoipApps;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Model;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.WalkAwayMute;

@@ -46,6 +46,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         Unsupported,
         Vostro,
         WHL,
+        RPL,
     }
 
     public enum SensorCategory
@@ -95,6 +96,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         VISION,
         Vision,
         WLTR,
+        RealSense,
+        External,
     }
 
     public enum ServiceType
@@ -111,6 +114,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         LP,
         LookService,
         NA,
+        HP,
+        CS,
     }
 
     public partial class SystemInfo

@@ -5,7 +5,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
     /// <summary>
     /// What the onlooker-detection screen does when someone looks over the user's shoulder.
     /// </summary>
-    public enum ODScreenEffect { NoEffect = 0, Blur, Textured, Dim_Screen, Corrupt_Screen, ClosedShutter }
+    public enum ODScreenEffect { NoEffect = 0, Blur, Textured, Dim_Screen, Corrupt_Screen, ClosedShutter, No_Effect, None, BlurScreen, Privacy, SafeScreen, ScreenSafe, SetSafe, SetSafeScreen }
 
     /// <summary>
     /// A presence sensor of the system.

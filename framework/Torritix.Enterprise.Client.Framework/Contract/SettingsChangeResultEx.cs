@@ -9,6 +9,15 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public static bool IsFailed(Result result) => result.IsFailed();
 
+        /// <summary>
+        /// Whether the change failed, with the reason a failed change gives.
+        /// </summary>
+        public static bool IsFailed(Result result, out DisplayableValue<string> reason)
+        {
+            reason = (result as FailChangeResult)?.Reason;
+            return result.IsFailed();
+        }
+
         public static bool IsCancelled(Result result) => result.IsCancelled();
     }
 }

@@ -144,6 +144,18 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
     public class DialogNotificationModel : ToastContentNotificationModel
     {
         public List<ToastKeyModel> Keys { get; set; } = new List<ToastKeyModel>();
+        public List<ToastButtonModel> Buttons { get; set; } = new List<ToastButtonModel>();
+        public List<ToastToggleButtonModel> ToggleButtons { get; set; } = new List<ToastToggleButtonModel>();
+    }
+
+    /// <summary>
+    /// An on/off switch of an overlay dialog, with its text and state.
+    /// </summary>
+    public class ToastToggleButtonModel
+    {
+        public string Id { get; set; }
+        public string Text { get; set; }
+        public bool IsOn { get; set; }
     }
 
     /// <summary>
@@ -201,6 +213,11 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Toast
         public Dictionary<string, string> NotificationData => _Model.NotificationData;
 
         public void AddKey(string id, string text, PressKey key = PressKey.Esc) => _Model.Keys.Add(new ToastKeyModel { Id = id, Text = text, Key = key });
+
+        public void AddButton(string content, string action, ToastButtonType type = ToastButtonType.Normal)
+            => _Model.Buttons.Add(new ToastButtonModel { Id = action, Text = content, Type = type });
+
+        public void AddToggleButton(string id, string content, bool isOn) => _Model.ToggleButtons.Add(new ToastToggleButtonModel { Id = id, Text = content, IsOn = isOn });
 
         public DialogNotificationModel ToToast() => _Model;
     }

@@ -117,6 +117,17 @@ namespace Torritix.Enterprise.Client.Framework.Link
             new Agent.AgentPluginStorage(_Agent).GetEventManager().Notify(eventId, source, eventType, args);
         }
 
+        /// <summary>
+        /// Tells the started plugins that publish <paramref name="contract"/>.
+        /// </summary>
+        public void Notify(Type contract, Guid eventId, string source, string eventType, IReadOnlyList<NotificationArgument> args)
+        {
+            foreach (IPluginHost plugin in StartedPlugins.Where(contract.IsInstanceOfType))
+            {
+                plugin.Notify(eventId, source, eventType, args);
+            }
+        }
+
         private static bool Fits(ParameterInfo[] parameters, object[] args)
         {
             for (int i = 0; i < args.Length; i++)

@@ -91,7 +91,12 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             object valueFrom = handler.GetValue(relative);
             try
             {
-                ValueChanging?.Invoke(this, new ValueChangingEventArgs(Full(relative), valueFrom, value));
+                var changing = new ValueChangingEventArgs(Full(relative), valueFrom, value);
+                ValueChanging?.Invoke(this, changing);
+                if (changing.Cancel)
+                {
+                    return SettingsChangeResult.Cancel();
+                }
             }
             catch (Exception ex)
             {

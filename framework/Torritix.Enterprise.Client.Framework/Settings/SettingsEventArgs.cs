@@ -20,6 +20,11 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         public object ValueFrom { get; }
 
         public object ValueTo { get; }
+
+        /// <summary>
+        /// Set by a handler to cancel the change.
+        /// </summary>
+        public bool Cancel { get; set; }
     }
 
     public class ValueChangedEventArgs : ValueChangingEventArgs

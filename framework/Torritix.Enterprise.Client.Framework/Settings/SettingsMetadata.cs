@@ -13,7 +13,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
         {
         }
 
-        public SettingsMetadata(string friendlyName, string[] possibleValues, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
+        public SettingsMetadata(string friendlyName, string[] possibleValues = null, bool invariant = false, bool refresh = false, bool readOnly = false, bool isHidden = false)
             : base(friendlyName, possibleValues, invariant, refresh, readOnly, isHidden)
         {
         }

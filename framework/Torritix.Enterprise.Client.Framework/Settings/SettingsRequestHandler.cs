@@ -112,14 +112,18 @@ namespace Torritix.Enterprise.Client.Framework.Settings
 
         private readonly Dictionary<SettingsName, PropertyInfo> _Properties;
 
-        public StaticSettingsHandler(bool flat = false)
+        /// <param name="allowConsent">The settings may be changed on the user's consent (kept in <see cref="AllowConsent"/>).</param>
+        public StaticSettingsHandler(bool flat = false, bool allowConsent = false)
         {
+            AllowConsent = allowConsent;
             _Properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Static)
                 .Where(property => property.PropertyType.IsGenericType && property.PropertyType.GetGenericTypeDefinition() == typeof(ConfigItem<>))
                 .ToDictionary(property => SettingsName.Combine(flat ? null : new SettingsName(typeof(T).Name), property.Name));
         }
 
         public override IEnumerable<SettingsName> Names => _Properties.Keys;
+
+        public bool AllowConsent { get; }
 
         private object Item(SettingsName name, MethodInfo method, params object[] args)
         {

@@ -120,7 +120,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                 _Logger.Info(string.Format("{0} - Event Type: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, eventType));
 
                 // Wake events are dropped on devices whose internal sensor is the vision type.
-                if (PersistentSettings.InternalSensorType == (int)Contract.ProximitySensor.SensorType.RealSense)
+                if ((int)(Contract.ProximitySensor.SensorType)PersistentSettings.InternalSensorType == (int)Contract.ProximitySensor.SensorType.RealSense)
                 {
                     _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " -- WOA Event Ignored as device has only vision sensor");
                     return;

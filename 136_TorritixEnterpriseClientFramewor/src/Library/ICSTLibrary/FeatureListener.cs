@@ -100,10 +100,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                 // restarts. The new total is sent to telemetry each time.
                 PersistentSettings.WALEventCount = PersistentSettings.WALEventCount + 1;                
                 _Logger.Info(string.Format("{0} - WAL Event Count: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, PersistentSettings.WALEventCount));
-                TelemetryNotifications.TelemetryNotifier.SendWALTelemetryData(Convert.ToUInt32((int)PersistentSettings.WALEventCount));
+                Notifications.TelemetryNotifications.TelemetryNotifier.SendWALTelemetryData(Convert.ToUInt32((int)PersistentSettings.WALEventCount));
                 if ((SensorType)PersistentSettings.InternalSensorType == SensorType.WLTR && (SensorType)PersistentSettings.InternalSensorType == SensorType.MMWAVE_WLTR)
                 {
-                    LookAwayDetection.LADDimmedRecorder.StopRecording();
+                    Notifications.LookAwayDetection.LADDimmedRecorder.StopRecording();
                 }
                 return;
             }
@@ -266,12 +266,12 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                 if ((bool)eventPayload)
                 {
                     _Logger.Info(string.Format("{0} - Event Type: {1} while user disengaged ", Plugin<ProximitySensor>.Instance.PluginIdentity, eventType));
-                    LookAwayDetection.LADDimmedRecorder.StartRecording();
+                    Notifications.LookAwayDetection.LADDimmedRecorder.StartRecording();
                 }
                 else
                 {
                     _Logger.Info(string.Format("{0} - Event Type: {1} while user engaged ", Plugin<ProximitySensor>.Instance.PluginIdentity, eventType));
-                    LookAwayDetection.LADDimmedRecorder.StopRecording();
+                    Notifications.LookAwayDetection.LADDimmedRecorder.StopRecording();
                 }                    
                 return;
             }

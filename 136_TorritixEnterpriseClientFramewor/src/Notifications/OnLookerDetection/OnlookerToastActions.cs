@@ -7,7 +7,6 @@ using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework.Contract;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Constants;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Core;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
@@ -106,8 +105,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                 // The companion app is told of both changes, detection off and snooze on, with old
                 // and new values.
                 AnnunciatorNotifications.SendAnnunciatorMessages(new List<ChangedSettings> {
-                new ChangedSettings(new SettingsName("OnlookerDetection"), newValue: false, oldValue: true),
-               new ChangedSettings(new SettingsName("IsODSnoozeActive"), newValue: true, oldValue: false)
+                new ChangedSettings(new SettingsName("OnlookerDetection"), valueTo: false, valueFrom: true),
+               new ChangedSettings(new SettingsName("IsODSnoozeActive"), valueTo: true, valueFrom: false)
                });
                 _Logger.Info(Plugin<Plugin.ProximitySensor.ProximitySensor>.Instance.PluginIdentity + " - On Looker Detection will be snoozed callback created");
             }
@@ -240,8 +239,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                 scheduler.UnregisterEvent((int)SchedulerEventType.ODSnoozeTimer);
                 _Logger.Info(Plugin<Plugin.ProximitySensor.ProximitySensor>.Instance.PluginIdentity + " - Snooze is reset and On Looker Detection is enabled.");
                 AnnunciatorNotifications.SendAnnunciatorMessages(new List<ChangedSettings> {
-                  new ChangedSettings(new SettingsName("OnlookerDetection"), newValue: true, oldValue: false),
-                  new ChangedSettings(new SettingsName("IsODSnoozeActive"), newValue: false, oldValue: true)
+                  new ChangedSettings(new SettingsName("OnlookerDetection"), valueTo: true, valueFrom: false),
+                  new ChangedSettings(new SettingsName("IsODSnoozeActive"), valueTo: false, valueFrom: true)
                   });
                 return true;
             }

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework.Contract.Telemetry;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Core;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications.TelemetryNotifications
 {

@@ -5,7 +5,6 @@ using Torritix.Obviria.Logger;
 using Torritix.Enterprise.Client.Framework.Contract.Notification;
 using Torritix.Enterprise.Client.Framework.Contract.ProximitySensor;
 using Torritix.Enterprise.Client.Framework.Contract.UwpClientAnnunciator;
-using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Core;
 
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications.UwpNotifications

@@ -25,6 +25,12 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public static readonly SettingsName IToastGlobalNotification = new SettingsName("IToast.GlobalNotification");
 
+        // The ProximitySensor settings that its metadata handler switches on.
+        public const string CameraBasedDetection = nameof(CameraBasedDetection);
+        public const string OnlookerDetection = nameof(OnlookerDetection);
+        public const string LookAwayDetect = nameof(LookAwayDetect);
+        public const string EnableWithExternalMonitor = nameof(EnableWithExternalMonitor);
+
         public string[] Parts => Invariant.Split(Separator);
 
         public int PartCount => Parts.Length;
@@ -112,9 +118,26 @@ namespace Torritix.Enterprise.Client.Framework.Contract.Settings
 
         public string FriendlyName { get; set; }
 
-        public string Description => FriendlyName;
+        public string Description { get => FriendlyName; set => FriendlyName = value; }
 
         public string[] SupportedValues { get; set; }
+
+        public string[] Options { get => SupportedValues; set => SupportedValues = value; }
+
+        /// <summary>
+        /// Shown to enterprise (managed) clients only.
+        /// </summary>
+        public bool EnterpriseOnly { get; set; }
+
+        /// <summary>
+        /// Locked for enterprise (managed) clients.
+        /// </summary>
+        public bool EnterpriseLocked { get; set; }
+
+        /// <summary>
+        /// The value is kept when the metadata changes.
+        /// </summary>
+        public bool KeepValue { get; set; }
 
         /// <summary>
         /// An invariant setting is internal to its plugin: it is not offered to clients to change.
