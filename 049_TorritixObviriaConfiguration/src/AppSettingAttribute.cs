@@ -4,7 +4,8 @@ namespace Torritix.Obviria.Configuration
 {
     /// <summary>
     /// Marks a static ConfigValue auto-property of a Config class: the property starts as its stored value, or
-    /// <see cref="Default"/> when none is stored, and ConfigManager.Flush stores its current value.
+    /// <see cref="Default"/> when none is stored (read when the class is configured or its handler is first made),
+    /// and ConfigManager.Flush stores its current value.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class AppSettingAttribute : Attribute
@@ -30,9 +31,15 @@ namespace Torritix.Obviria.Configuration
             }
         }
 
+        /// <summary>
+        /// A property already given a value (other than its type's default) keeps it.
+        /// </summary>
         private static void Get<T>(ConfigHandler handler, PropertyInfo property, object defaultValue)
         {
-            property.SetValue(null, handler.Get(defaultValue == null ? default(T) : (T)defaultValue, property.Name));
+            if (EqualityComparer<T>.Default.Equals(((ConfigValue<T>)property.GetValue(null)).Value, default(T)))
+            {
+                property.SetValue(null, handler.Get(defaultValue == null ? default(T) : (T)defaultValue, property.Name));
+            }
         }
 
         private static void Set<T>(ConfigHandler handler, PropertyInfo property, object defaultValue)

@@ -51,6 +51,11 @@ namespace Torritix.Obviria.Configuration
             {
                 _TypeToConfigHandlerInfoMap[topContainerType] = new ConfigHandlerInfo(configSelector,
                     skipRootHandlerName);
+                // A Config class's [AppSetting] properties are read when its handler is made: make it now.
+                if (topContainerType.BaseType?.IsGenericType == true && topContainerType.BaseType.GetGenericTypeDefinition() == typeof(Config<>))
+                {
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(topContainerType.BaseType.TypeHandle);
+                }
             }
             else
             {

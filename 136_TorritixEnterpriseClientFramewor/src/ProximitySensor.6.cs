@@ -35,7 +35,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 // isLocked stays false and the change is treated as an unlock.
                 bool.TryParse(e.Metadata.IsLocked.ToString(), out bool isLocked);
                 _Logger.Info($"Is the setting {e.Name} locked by the user: {isLocked}");
-                switch (e.Name.ToString())
+                switch (e.Name.LastPart)
                 {
                     case SettingsName.CameraBasedDetection:
                         {

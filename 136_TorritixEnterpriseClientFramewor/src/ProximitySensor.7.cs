@@ -33,7 +33,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
         private async void PluginSettings_ValueChanging(object sender, ValueChangingEventArgs e)
         {
             _Logger.Info($"Attempting to change the value of {e.Name} from {e.ValueFrom} to {e.ValueTo}");
-            switch (e.Name.ToString())
+            switch (e.Name.LastPart)
             {
                 case "WalkAwayLock":
                     // Without the service no snooze timer is touched and the change goes ahead
@@ -132,7 +132,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
             _Logger.Info($"The {e.Name} value is successfully changed from {e.ValueFrom} to {e.ValueTo}");
             try
             {
-                switch (e.Name.ToString())
+                switch (e.Name.LastPart)
                 {
                     case "WalkAwayLock":
                         AnnunciatorNotifications.SendAnnunciatorMessages("WalkAwayLock", e.ValueFrom, e.ValueTo);

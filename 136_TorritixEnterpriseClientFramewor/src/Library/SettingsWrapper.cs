@@ -6,8 +6,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library
 {
     /// <summary>
     /// Maps the plugin's service-neutral enums onto the enum of whichever client library matches
-    /// the service type. Every lookup returns a boxed value typed as object, so the caller must
-    /// cast it to the enum of the same service it asked for.
+    /// the service type. The public lookups return it typed dynamic, so it binds to the calls of
+    /// that service's library at run time.
     /// </summary>
     public static class SettingsWrapper
     {
@@ -190,7 +190,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library
         /// Uses the service type stored in PersistentSettings, cast directly to the contract enum.
         /// An out-of-range stored number is not rejected here; it leads to the null return above.
         /// </summary>
-        public static object GetIntelFeatureType(IntelFeatureType pFeatureType)
+        public static dynamic GetIntelFeatureType(IntelFeatureType pFeatureType)
         {
             return GetIntelFeatureTypeBasedonService(pFeatureType, (Contract.ProximitySensor.ServiceType)PersistentSettings.ServiceType);
         }
@@ -256,7 +256,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library
             }
             return null;
         }
-        public static object GetIntelSettingAccessType(IntelSettingsAccessType pSettingsAccessType)
+        public static dynamic GetIntelSettingAccessType(IntelSettingsAccessType pSettingsAccessType)
         {
             return GetIntelSettingAccessTypeBasedonService(pSettingsAccessType, (Contract.ProximitySensor.ServiceType)PersistentSettings.ServiceType);
         }
@@ -557,7 +557,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library
         /// Resolves against the persisted service type. See GetIntelFeatureType for how an
         /// out-of-range stored value is handled.
         /// </summary>
-        public static object GetIntelFeatureProperty(IntelFeatureProperty pFeatureProperty)
+        public static dynamic GetIntelFeatureProperty(IntelFeatureProperty pFeatureProperty)
         {
             return GetIntelFeaturePropertyBasedonService(pFeatureProperty, (Contract.ProximitySensor.ServiceType)PersistentSettings.ServiceType);
         }

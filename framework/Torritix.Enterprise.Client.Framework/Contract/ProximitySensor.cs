@@ -114,8 +114,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         LP,
         LookService,
         NA,
-        HP,
-        CS,
+        // The presence service (IUAS) and the context sensing service (ICSS) under the names the plugin's
+        // settings use.
+        HP = IUAS,
+        CS = ICSS,
     }
 
     public partial class SystemInfo
