@@ -40,11 +40,6 @@ namespace Intel.Cst.Client
 
         protected void Disable(FeatureType featureType) => Toggle(featureType, false, ResponseType.DISABLE_FEATURE_SUCCESS);
 
-        /// <summary>
-        /// Raises a service event to the link's callback, as the service does on a sensor change.
-        /// </summary>
-        public void RaiseEvent(FeatureType featureType, EventType eventType, object eventPayload) => _Callback?.OnEvent(featureType, eventType, eventPayload);
-
         private void Toggle(FeatureType featureType, bool enabled, ResponseType response)
         {
             lock (_Options)

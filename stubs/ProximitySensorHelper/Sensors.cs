@@ -1,9 +1,6 @@
 // Stands in for the ProximitySensorHelper library (managed wrapper over the Windows Sensor API, sensorsapi.dll):
-// a plain stand-in with no sensor attached until one is added, so the plugin's sensor detection runs and
-// finds what is attached.
+// a plain stand-in with no sensor attached, so the plugin's sensor detection runs and finds none.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace ProximitySensorHelper.Sensors
 {
@@ -41,8 +38,6 @@ namespace ProximitySensorHelper.Sensors
 
         public bool SupportsDataField(Guid key) => key == SensorPropertyKeys.SENSOR_DATA_TYPE_HUMAN_PRESENCE && HumanPresence;
 
-        internal void Leave() => SensorLeave?.Invoke(this, SensorId);
-
         /// <summary>
         /// Ends the event registration of this instance.
         /// </summary>
@@ -51,60 +46,14 @@ namespace ProximitySensorHelper.Sensors
 
     public static class SensorManager
     {
-        private static readonly List<Sensor> _Sensors = new List<Sensor>();
-
         public static event SensorEnterEventHandler SensorEnter;
 
-        public static Sensor[] GetSensorsByCategory(SensorCategories category)
-        {
-            lock (_Sensors)
-            {
-                return _Sensors.ToArray();
-            }
-        }
+        public static Sensor[] GetSensorsByCategory(SensorCategories category) => Array.Empty<Sensor>();
 
-        public static Sensor GetSensorByID(Guid sensorId)
-        {
-            lock (_Sensors)
-            {
-                return _Sensors.FirstOrDefault(sensor => sensor.SensorId == sensorId) ?? throw new ApplicationException("No sensor " + sensorId);
-            }
-        }
+        public static Sensor GetSensorByID(Guid sensorId) => throw new ApplicationException("No sensor " + sensorId);
 
         public static Sensor RegisterForEvents(Sensor sensor) => sensor;
 
-        public static bool HandleSensorWithHidCommands(bool isEnabled, Guid sensorId)
-        {
-            lock (_Sensors)
-            {
-                return _Sensors.Any(sensor => sensor.SensorId == sensorId);
-            }
-        }
-
-        /// <summary>
-        /// Attaches a sensor, as Windows reports a plugged-in one.
-        /// </summary>
-        public static void Attach(Sensor sensor)
-        {
-            lock (_Sensors)
-            {
-                _Sensors.Add(sensor);
-            }
-
-            SensorEnter?.Invoke(sensor, SensorState.Ready);
-        }
-
-        /// <summary>
-        /// Detaches a sensor, as Windows reports an unplugged one.
-        /// </summary>
-        public static void Detach(Sensor sensor)
-        {
-            lock (_Sensors)
-            {
-                _Sensors.Remove(sensor);
-            }
-
-            sensor.Leave();
-        }
+        public static bool HandleSensorWithHidCommands(bool isEnabled, Guid sensorId) => false;
     }
 }
