@@ -6,7 +6,6 @@ using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notifications.TelemetryNotifications;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
-using HumanPresenceServiceClient;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
@@ -121,7 +120,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                 _Logger.Info(string.Format("{0} - Event Type: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, eventType));
 
                 // Wake events are dropped on devices whose internal sensor is the vision type.
-                if (PersistentSettings.InternalSensorType == (int)Contract.ProximitySensor.SensorType.RealSense)
+                if ((int)(Contract.ProximitySensor.SensorType)PersistentSettings.InternalSensorType == (int)Contract.ProximitySensor.SensorType.RealSense)
                 {
                     _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " -- WOA Event Ignored as device has only vision sensor");
                     return;
