@@ -231,7 +231,8 @@ public class ClientRequestHandler : BaseClientRequestHandler<IDataManager>, ICli
 
     /// <summary>
     /// The stored samples of each datatype an analysis or alert is computed from, as its rules pick them: Range the samples of
-    /// the window, Newest the newest one up to the window's end, NewestAndNext the newest one before the window and those in it.
+    /// the window, Newest each item's newest one up to the window's end, NewestAndNext each item's newest one before the window
+    /// and those in it.
     /// </summary>
     private async Task<Dictionary<Type, IEnumerable<SampleData>>> GetDependenciesAsync(IDependencyRules metadata, DateTimeOffset fromTime, DateTimeOffset toTime, CancellationToken ct)
     {
@@ -247,14 +248,17 @@ public class ClientRequestHandler : BaseClientRequestHandler<IDataManager>, ICli
             var samples = (await stored.ToListAsync(ct)).OrderBy(s => s.Timestamp).ToList();
             dependencies[rule.DatatypeType] = (rule.RetrievalOptions switch
             {
-                RetrievalOptions.Newest => samples.TakeLast(1),
-                RetrievalOptions.NewestAndNext => samples.Where(s => s.Timestamp < fromTime).TakeLast(1).Concat(samples.Where(s => s.Timestamp >= fromTime)),
+                RetrievalOptions.Newest => Newest(samples),
+                RetrievalOptions.NewestAndNext => Newest(samples.Where(s => s.Timestamp < fromTime)).Concat(samples.Where(s => s.Timestamp >= fromTime)),
                 _ => samples
             }).Select(s => new SampleData(s, rule.RetrievalOptions)).ToList();
         }
 
         return dependencies;
     }
+
+    /// <summary>The newest of each item's samples (the samples in time order).</summary>
+    private static IEnumerable<IDatatypeItem> Newest(IEnumerable<IDatatypeItem> samples) => samples.GroupBy(s => s.ItemId).Select(g => g.Last());
 
     /// <summary>An analysis or alert has no commodity of its own: it belongs to those of the collected datatypes it is computed from.</summary>
     private static bool IsOfCommodity(IDependencyRules metadata, CommodityType commodityType)

@@ -91,8 +91,8 @@ public class DataManagerStandIn : Torritix.TechHub.Analytics.IDataManager, Torri
     private readonly ConcurrentDictionary<DatatypeId, DatatypeState> _states = new();
     private readonly HashSet<A> _registered = [];
 
-    public void AddSample<T>(T data, T2 time) where T : Google.Protobuf.IMessage<T>, IMetadataProvider<IDatatypeMetadata>
-        => Samples.Add((data.Metadata.DatatypeId, new CollectionDatatypeItem<T>(data, ItemId.All, time)));
+    public void AddSample<T>(T data, T2 time, string item = "All") where T : Google.Protobuf.IMessage<T>, IMetadataProvider<IDatatypeMetadata>
+        => Samples.Add((data.Metadata.DatatypeId, new CollectionDatatypeItem<T>(data, new ItemId(item), time)));
 
     public Task SaveCustomAlertRequestAsync(CustomAlertRequestData request, CancellationToken ct) => Task.FromResult(Requests[request.RequestId] = request);
 

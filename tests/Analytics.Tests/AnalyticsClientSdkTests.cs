@@ -1,3 +1,4 @@
+using DT.Alerter.Storage;
 using Torritix.Client.Framework.Agent;
 using Torritix.TechHub.AnalyticsDatatypes;
 using Torritix.TechHub.Client.Analytics;
@@ -18,7 +19,7 @@ public class AnalyticsClientSdkTests
         {
             ProductName = "Analytics", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
             PluginWildcards = ["Torritix.TechHub.Client.Analytics.dll", "Torritix.TechHub.Analytics.ClientRequestHandler.dll", "Torritix.TechHub.Analytics.AlertManager.dll",
-                "Torritix.TechHub.Plugins.ApplicationAnalyzer.dll", "Torritix.TechHub.Plugins.CableAlerter.dll", "Analytics.Tests.dll"]
+                "Torritix.TechHub.Plugins.ApplicationAnalyzer.dll", "Torritix.TechHub.Plugins.CableAlerter.dll", "Torritix.TechHub.Plugins.StorageAlerter.dll", "Analytics.Tests.dll"]
         });
         using var started = new ManualResetEventSlim();
         agent.PluginManager.PluginsStarted += (_, _) => started.Set();
@@ -66,6 +67,20 @@ public class AnalyticsClientSdkTests
         Assert.Equal((CableState.Connected, CableState.Disconnected), (alert.Value.PreviousState, alert.Value.CurrentState));
         Assert.Equal("USB-C", ((CableStatusChangeAlert)kept.Value).Name);
         Assert.IsType<CableStatusChangeAlertParameters>(kept.Parameters);
+    });
+
+    [Fact]
+    public Task AnAlertOnTheNewestSamplesTakesEachDrivesNewestOne() => RunAsync(async (sdk, dm, ct) =>
+    {
+        var now = DateTimeOffset.Now;
+        SmartDynamicInfo Drive(string name, uint normal) => new() { Name = name, SpinUpTime = new SmartAttributeDetail { Normal = normal, Threshold = 21 } };
+        dm.AddSample(Drive("HDD0", 20), now.AddMinutes(-10), "HDD0");
+        dm.AddSample(Drive("HDD0", 22), now.AddMinutes(-1), "HDD0");
+        dm.AddSample(Drive("HDD1", 20), now.AddMinutes(-10), "HDD1");
+
+        var alerts = await sdk.RunDefaultAlertAsync<StorageAlert, StorageAlertParameters>(ItemId.All, now.AddMinutes(-5), now, ct).ToListAsync(ct);
+
+        Assert.Equal(new ItemId("HDD1"), alerts.Single().ItemId);
     });
 
     [Fact]
