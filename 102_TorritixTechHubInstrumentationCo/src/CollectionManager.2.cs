@@ -7,8 +7,6 @@ using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Datatypes;
-using Torritix.TechHub.Common.Interfaces.Instrumentation;
 using Torritix.TechHub.Common.PluginInterfaces;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Common.Utilities;
@@ -29,7 +27,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Exceptions;
-using Torritix.TechHub.Metadata.CollectionOperationInfo;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -127,7 +124,7 @@ public sealed partial class CollectionManager :
         {
             switch (Request.Reason)
             {
-                case CollectionReason.Event:
+                case CollectionReason.EventBased:
                     throw new NotImplementedException("This should not be called, as event-based collection has no definition as of yet.");
 
                 case CollectionReason.Periodic:
@@ -416,7 +413,7 @@ public sealed partial class CollectionManager :
                     var items = performance.MeasureExecution( 
                         () => 
                         {
-                            return Collector.CollectDatatype(new[] { _requestData });
+                            return Collector.CollectData(_requestData.DatatypeId, _requestData.ItemId, ct);
                         }
                     );
 
@@ -431,7 +428,7 @@ public sealed partial class CollectionManager :
                         items,
                         DatatypeMetadata.PluginId,
                         DatatypeMetadata.PluginVersion,
-                        GuidIdentifier<CollectionId>.New()
+                        CollectionId.New()
                     );
 
                     SetItemIntervals(items, Interval);
@@ -685,7 +682,7 @@ public sealed partial class CollectionManager :
             if ((((metadata.Trigger == CollectionTrigger.OnDemand) && (reason != CollectionReason.OnDemand)) ||
                  ((metadata.Trigger == CollectionTrigger.Periodic) && (reason != CollectionReason.Periodic) &&
                   (reason != CollectionReason.OnDemand)) ||
-                 ((metadata.Trigger == CollectionTrigger.Event) && (reason != CollectionReason.Event) &&
+                 ((metadata.Trigger == CollectionTrigger.Event) && (reason != CollectionReason.EventBased) &&
                   (reason != CollectionReason.OnDemand))))
             {
                 var triggerString = Enum.GetName(typeof(CollectionTrigger), metadata.Trigger);

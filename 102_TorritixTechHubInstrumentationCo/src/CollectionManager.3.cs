@@ -10,30 +10,20 @@ using Torritix.Client.Framework.Common.PluginSource;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces;
-using Torritix.TechHub.Common.PluginInterfaces.ClientRequestHandler;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
-using Torritix.TechHub.Common.PluginInterfaces.Instrumentation.ServiceInterface;
 using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Common.Utilities.Logging;
-using Torritix.TechHub.Common.Utilities.TechnicalBase;
-using Torritix.TechHub.Diagnostics.Interfaces;
 using Torritix.TechHub.Exceptions;
 using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Metadata;
-using Torritix.TechHub.Platform.Interfaces.DataManager;
-using Torritix.TechHub.Platform.Interfaces.SecureFileStore;
-using Torritix.TechHub.Platform.Interfaces.Sensors;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.ClientRequestHandler;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
-using Torritix.TechHub.Sdk.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Sdk.Common.Utilities;
 using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
-using Torritix.TechHub.Sdk.Common.Utilities.SpecializedLogging;
-using Torritix.TechHub.Sdk.Common.Utilities.Synchronization;
 using Newtonsoft.Json.Linq;
 
 namespace Torritix.TechHub.Instrumentation.CollectionManager
@@ -164,6 +154,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 }
             }
 
+#if COLLECTIONMANAGER_REPEATED_MEMBERS // a second version of WatchExpiry; the one in CollectionManager.2.cs (no watch for requests that never expire) is built
             /// <summary>
             /// On expiration, this method will call the onExpiry handler parameter.
             /// </summary>
@@ -194,6 +185,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                     Log.Error($"An unkown exception occurred while notifying an expired collection request: {ex}");
                 }
             }
+#endif
         }
 
         /// <summary>

@@ -9,15 +9,12 @@ using Torritix.TechHub.Configuration;
 using Torritix.TechHub.Exceptions;
 using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Common.ManagedEvent;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
 using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Metadata;
-using Torritix.TechHub.Sdk.Metadata.Exceptions;
-using Logger = Torritix.TechHub.Sdk.Common.Utilities.Logging.Logger;
 
 namespace Torritix.TechHub.Instrumentation.CollectionManager;
 

@@ -57,7 +57,7 @@ public sealed partial class CollectionManager :
         DatatypeState previousState, CancellationToken ct)
     {
         // There is exactly one active instance of a plugin supporting this datatype.
-        var plugin = StartedPlugins.FirstOrDefault(p => p.CollectorGuids.Contains(metadata.DatatypeId));
+        var plugin = StartedPlugins.FirstOrDefault(p => p.GetDatatypeMetadata().Any(m => m.DatatypeId == metadata.DatatypeId));
         // A datatype with metadata but no started plugin claiming its id fails here;
         // LoadDatatypeStatesAsync catches this per datatype and goes on with the rest.
         if (plugin is null)
@@ -78,6 +78,13 @@ public sealed partial class CollectionManager :
             _ => throw new ArgumentException($"Unknown datatype state {newState}")
         };
         await task;
+
+        // Leaving Active: the datatype's scheduled requests stop, then the plugin is told to deactivate.
+        async Task StopCollectionAsync()
+        {
+            await _scheduler.RemoveRequestsAsync(metadata.DatatypeId, ItemId.All, ct);
+            await plugin.OnDeactivateAsync(metadata.DatatypeId, ct);
+        }
     }
 
     /// <summary>
@@ -219,7 +226,7 @@ public sealed partial class CollectionManager :
                 await NotifyPluginOfStateChangeAsync(metadata, currentState, DatatypeState.Disabled, cancellationToken);
 
                 // On-start requests should be submitted once.
-                if (metadata.Trigger != CollectionTrigger.Start)
+                if (metadata.Trigger != CollectionTrigger.Startup)
                 {
                     continue;
                 }
@@ -270,7 +277,7 @@ public sealed partial class CollectionManager :
                 // Application profiles are gathered into the same dictionary after the defaults,
                 // keyed by datatype, so an application entry overrides the default entry for that
                 // datatype.
-                await GatherApplicationProfileInformationAsync(datatypeToStateCollection, ct).ConfigureAwait(false);
+                await ApplyConfigurationProfiles(datatypeToStateCollection, ct).ConfigureAwait(false);
 
                 foreach (var (datatypeId, (state, clientAppId, metadata)) in datatypeToStateCollection)
                 {
@@ -292,12 +299,12 @@ public sealed partial class CollectionManager :
                         if (IsDefaultClientAppId(clientAppId))
                         {
                             // This is the default configuration profile.
-                            await SetDatatypeStateInternalAsync(datatypeId, state, UserRole.Public, ct)
+                            await SetDatatypeStateInternalAsync(datatypeId, state, UserRole.User, ct)
                                 .ConfigureAwait(false);
                         }
                         else
                         {
-                            await SetApplicationDatatypeStateAsync(datatypeId, state, clientAppId, metadata, ct)
+                            await InitializeDatatypeCollectionAsync(datatypeId, state, clientAppId, metadata, ct)
                                 .ConfigureAwait(false);
                         }
 
@@ -426,7 +433,7 @@ public sealed partial class CollectionManager :
         _log.Info($"StartPlugins: Started {startedPlugins.Count} plugins from {loadedPlugins.Count} loaded plugins.");
 
         // Convert to ICollector
-        return FixUpCollectors(startedPlugins);
+        return GetCollectors(startedPlugins);
     }
 
     private async Task InitializeDatatypeCollectionRestrictionsAsync()

@@ -9,6 +9,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
     using Torritix.TechHub.Common.PluginInterfaces;
     using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
     using Torritix.TechHub.Common.Utilities;
+    using Torritix.TechHub.Configuration;
     using Torritix.TechHub.Exceptions;
     using Torritix.TechHub.Instrumentation.Interfaces;
     using Torritix.TechHub.Metadata;
@@ -20,7 +21,6 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
     using Torritix.TechHub.Sdk.Common.Utilities.Concurrency;
     using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
     using Torritix.TechHub.Sdk.Common.Utilities.Logging;
-    using Torritix.TechHub.Sdk.Exceptions.Common;
     using Torritix.TechHub.Sdk.Metadata;
     using Newtonsoft.Json;
     using System;
@@ -90,17 +90,17 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
         {
             switch (metadata.Trigger)
             {
-                case CollectionTrigger.Scheduled:
+                case CollectionTrigger.Periodic:
                     // Scheduled datatypes collect all items at their default interval, with no
                     // timeout, and the request is not stored in the database.
                     var requestData = new CollectionRequestData(appId, datatypeId, ItemId.All, metadata.DefaultCollectionInterval, Timeout.InfiniteTimeSpan);
                     await RegisterCollectionRequestInternalAsync(requestData, DatabaseBehavior.DoNotStore, ct);
                     break;
                 case CollectionTrigger.OnDemand:
-                case CollectionTrigger.EventDriven:
+                case CollectionTrigger.Event:
                     // On-demand and event-driven datatypes only get their state set. Triggers not
                     // listed here do nothing.
-                    await SetDatatypeStateInternalAsync(metadata.DatatypeId, DatatypeState.Initializing, UserRole.System, ct);
+                    await SetDatatypeStateInternalAsync(metadata.DatatypeId, DatatypeState.Initializing, UserRole.Plugin, ct);
                     break;
             }
         }

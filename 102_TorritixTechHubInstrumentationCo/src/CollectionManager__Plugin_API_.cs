@@ -4,7 +4,6 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
     using Common.Attributes;
     using Common.Utilities.Extensions;
     using Common.Utilities.Helpers;
-    using Common.Contracts;
     using Common.PluginInterfaces.Instrumentation;
     using Configuration;
     using Client.Framework.Common;
@@ -17,18 +16,20 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
     using System.Threading;
     using System.Threading.Tasks;
     using Newtonsoft.Json;
-    using Datatypes.Rebases;
     using Exceptions;
     using Interfaces;
     using Sdk.Common.Identifiers;
     using Sdk.Common.Utilities.Extensions;
     using Sdk.Common.Utilities.Helpers;
     using Sdk.Metadata;
-    using PluginInterfaces;
-    using PluginInterfaces.DataManager;
-    using PluginInterfaces.Instrumentation;
+    using Common.PluginInterfaces;
+    using Sdk.Common.PluginInterfaces;
+    using Sdk.Common.PluginInterfaces.DataManager;
     using TechHub.Metadata;
-    using Utilities.BaseClasses;
+    using Sdk.Common.Utilities.BaseClasses;
+    using Sdk.Common.Utilities.Logging;
+    using Sdk.Exceptions;
+    using Sdk.Common.Exceptions;
     using DatatypeId = Sdk.Common.Identifiers.DatatypeId;
 
     /// <summary>
@@ -125,7 +126,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 try
                 {
                     // The unknown-ID check must run before applicable(), which reads
-                    // ShortestAllowedInterval from the metadata lookup and assumes a match was
+                    // ShortestCollectionInterval from the metadata lookup and assumes a match was
                     // found.
                     if (InvalidRequest(request))
                     {
@@ -179,7 +180,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 // A zero interval is exempt from the minimum-interval rule. For example, with a
                 // minimum of 5 minutes, a request of 1 minute is skipped, while a request of zero
                 // is still restored.
-                if (request.Interval < meta.ShortestAllowedInterval && TimeSpan.Zero != request.Interval)
+                if (request.Interval < meta.ShortestCollectionInterval && TimeSpan.Zero != request.Interval)
                 {
                     _log.Warning("Ignoring restoring persisted request " +
                                 $"{request}. it is not applicable.");
@@ -199,8 +200,8 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                                  $"{request.ClientAppId} -> {request.DatatypeId} ");
                         // Each deletion is attempted on its own. A failed delete is logged at
                         // debug level only, and the remaining removals still run.
-                        await _instrumentationDm.DeleteCollectionRequestAsync(request.ClientAppId,
-                            request.DatatypeId,
+                        await _instrumentationDm.RemoveCollectionRequestsAsync(request.DatatypeId,
+                            request.ClientAppId,
                             request.ItemId,
                             cancellationToken);
                     }
@@ -280,7 +281,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                                                                        new CollectionRequestData(_eventAppId,
                                                                                                  datatypeId,
                                                                                                  itemId,
-                                                                                                 CollectionReason.Event));
+                                                                                                 CollectionReason.EventBased));
 
                                        _log.Trace($"{nameof(OnDatatypeValueChanged)}: Fulfilling client app "
                                                 + $"{request.ClientAppId} request for {request.DatatypeMetadata.Name}...");
@@ -404,7 +405,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                     // transitions into or out of Disabled, and this one is Dormant to Active.
                     await LockFreeSetDatatypeStateInternalAsync(collectionRequest.DatatypeId,
                                                                 DatatypeState.Active,
-                                                                UserRole.Owner,
+                                                                UserRole.Plugin,
                                                                 cancellationToken);
                 }
             }

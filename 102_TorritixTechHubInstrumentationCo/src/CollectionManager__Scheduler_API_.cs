@@ -8,7 +8,6 @@ using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Concurrency;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
-using Torritix.TechHub.Sdk.Common.Utilities.TaskScheduling;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Metadata;
 using System.Collections.Concurrent;

@@ -1,10 +1,10 @@
 using System.Collections.ObjectModel;
 
 using Torritix.TechHub.Common;
-using Torritix.TechHub.Common.TelemetryIdentifiers;
 using Torritix.TechHub.Common.Utilities.Helpers;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.DataManager.Interfaces;
+using Torritix.TechHub.Instrumentation.Interfaces;
 using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.PluginInterfaces.DataCollection;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Configuration;
 using Torritix.TechHub.DataManager.Interfaces;
@@ -16,7 +15,6 @@ using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Exceptions;
 using Torritix.TechHub.Sdk.Metadata;
-using Logger = Torritix.TechHub.Sdk.Common.Utilities.Logging.Logger;
 
 namespace Torritix.TechHub.Instrumentation.CollectionManager;
 

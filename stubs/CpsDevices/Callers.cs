@@ -77,4 +77,6 @@ public class WmiSmBios : ISmBios
     public uint? GetBatteryMaximumErrorPercentInBatteryData(int serialNumber) => null;
     public uint? GetBatteryDesignCapacityMultiplier(int serialNumber) => null;
     public bool? IsPortableBatteryActive(int serialNumber) => null;
+    public string GetSystemProductName() => null;
+    public string GetBiosVersion() => null;
 }

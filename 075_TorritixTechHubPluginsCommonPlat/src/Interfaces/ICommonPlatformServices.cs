@@ -25,6 +25,9 @@ public interface ICommonPlatformServices
 
     /// <summary>The shared Intel IPF client, or null.</summary>
     IIntelIpfClient GetIntelIpfClient();
+
+    /// <summary>The interfaces through which this device's data can be retrieved.</summary>
+    List<SupportedDataRetrievalInterface> GetSupportedInterfaces();
 }
 
 /// <summary>The system EEPROM's reserved (diagnostic log) block, read page by page.</summary>
@@ -53,7 +56,9 @@ public enum SupportedDataRetrievalInterface
     SwSmi,
     BiosIntf,
     Smbios,
-    EcMmio
+    EcMmio,
+    MonolithicDataManager,
+    MonolithicDataManagerAppx
 }
 
 public enum BatteryLocation
@@ -124,4 +129,6 @@ public interface ISmBios
     uint? GetBatteryMaximumErrorPercentInBatteryData(int serialNumber);
     uint? GetBatteryDesignCapacityMultiplier(int serialNumber);
     bool? IsPortableBatteryActive(int serialNumber);
+    string GetSystemProductName();
+    string GetBiosVersion();
 }

@@ -24,7 +24,15 @@ public enum DatatypeState
     /// <summary>Enabled and running by a configuration profile.</summary>
     Running,
     /// <summary>No state is stored for it: nothing has been asked of it yet.</summary>
-    Idle
+    Idle,
+    /// <summary>Kept from collection while a client's need for it is suspended.</summary>
+    Suppressed,
+    /// <summary>Its collector found it not applicable on this computer.</summary>
+    NotApplicable,
+    /// <summary>Collected for a configuration profile.</summary>
+    Processing,
+    /// <summary>Set up for a configuration profile, before collection starts.</summary>
+    Initializing
 }
 
 /// <summary>

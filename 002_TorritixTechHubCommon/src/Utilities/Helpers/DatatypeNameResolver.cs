@@ -6,4 +6,6 @@ namespace Torritix.TechHub.Common.Utilities.Helpers;
 public static class DatatypeNameResolver
 {
     public static string GetName(DatatypeId datatypeId) => DatatypeMetadataVault.GetMetadata(datatypeId)?.Name ?? datatypeId.ToString();
+
+    public static string GetNameAndId(DatatypeId datatypeId) => $"{GetName(datatypeId)} ({datatypeId})";
 }

@@ -181,4 +181,9 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
     /// Completes when the plugin is initialized.
     /// </summary>
     public Task WaitForStartAsync(CancellationToken ct) => _initialized.Task.WaitAsync(ct);
+
+    /// <summary>
+    /// Blocks until the plugin is initialized.
+    /// </summary>
+    public void WaitForStart(CancellationToken ct) => _initialized.Task.Wait(ct);
 }

@@ -20,6 +20,19 @@ public sealed class Performance
         }
     }
 
+    public T MeasureExecution<T>(Func<T> action)
+    {
+        var watch = Stopwatch.StartNew();
+        try
+        {
+            return action();
+        }
+        finally
+        {
+            ExecutionTimeSpan = watch.Elapsed;
+        }
+    }
+
     public async Task<T> MeasureExecutionAsync<T>(Func<Task<T>> action)
     {
         var watch = Stopwatch.StartNew();

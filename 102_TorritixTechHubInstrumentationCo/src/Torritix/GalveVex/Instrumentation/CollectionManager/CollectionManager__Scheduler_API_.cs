@@ -1,23 +1,24 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
-using Torritix.GalveVex.Common.Attributes;
-using Torritix.GalveVex.Common.PluginInterfaces.Instrumentation;
-using Torritix.GalveVex.Common.Utilities.Extensions;
-using Torritix.GalveVex.Instrumentation.Interfaces;
-using Torritix.GalveVex.Metadata;
-using Torritix.GalveVex.Sdk.Common.Identifiers;
-using Torritix.GalveVex.Sdk.Common.Utilities.BaseClasses;
-using Torritix.GalveVex.Sdk.Common.Utilities.Concurrency;
-using Torritix.GalveVex.Sdk.Common.Utilities.Extensions;
-using Torritix.GalveVex.Sdk.Common.Utilities.Helpers;
-using Torritix.GalveVex.Sdk.Exceptions;
-using Torritix.GalveVex.Sdk.Metadata;
+using Torritix.TechHub.Common.Attributes;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Common.Utilities.Extensions;
+using Torritix.TechHub.Instrumentation.Interfaces;
+using Torritix.TechHub.Metadata;
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.Utilities.BaseClasses;
+using Torritix.TechHub.Sdk.Common.Utilities.Concurrency;
+using Torritix.TechHub.Sdk.Common.Utilities.Extensions;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+using Torritix.TechHub.Sdk.Exceptions;
+using Torritix.TechHub.Sdk.Metadata;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using DataManager = Torritix.GalveVex.Sdk.Common.PluginInterfaces.DataManager;
-using IDtpLog = Torritix.GalveVex.Sdk.Common.Utilities.Logging.IDtpLog;
+using DataManager = Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+using IDtpLog = Torritix.TechHub.Sdk.Common.Utilities.Logging.IDtpLog;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
-namespace Torritix.GalveVex.Instrumentation.CollectionManager;
+namespace Torritix.TechHub.Instrumentation.CollectionManager;
 
 public sealed partial class CollectionManager
 {
@@ -43,7 +44,7 @@ public sealed partial class CollectionManager
                     // earliest pending time. An empty set yields default and is skipped. Only keys
                     // of Running datatypes whose earliest time has been reached are picked.
                     var requestKeys = (from kvp in _evaluationSchedule
-                                       where _datatypeStates[kvp.Key.DatatypeId] == DatatypeState.Running
+                                       where _datatypeStates[kvp.Key.DatatypeId] == DatatypeState.Active
                                        let d = new { kvp, nextEvalTime = kvp.Value.FirstOrDefault() }
                                        where (d.nextEvalTime != default && d.nextEvalTime <= now)
                                        select d.kvp.Key).ToList();
@@ -63,7 +64,7 @@ public sealed partial class CollectionManager
                     // empty app dictionary. The key is then yielded once per key of that datatype,
                     // so a datatype with three item keys gets three calls below.
                     var expiredKeys = (from kvp in _collectionRequests
-                                        where _datatypeStates[kvp.Key.DatatypeId] == DatatypeState.Running
+                                        where _datatypeStates[kvp.Key.DatatypeId] == DatatypeState.Active
                                         let d = new { kvp, y = kvp.Key }
                                         where _collectionRequests.Where(x => x.Key.DatatypeId.Equals(d.y.DatatypeId)).All(k => k.Value.Count == 0)
                                         select d.y).ToList();
@@ -110,6 +111,7 @@ public sealed partial class CollectionManager
             _cancellationEvent.Set();
         }
 
+#if COLLECTIONMANAGER_REPEATED_MEMBERS // older versions of the removal handlers; Scheduler.cs and CollectionManager__Scheduler_API_.cs hold the ones built
         /// <summary>
         ///   <para>Handles the <see cref="IScheduler.RemoveCollectionRequests"/> event.</para>
         /// </summary>
@@ -187,6 +189,7 @@ public sealed partial class CollectionManager
             }
         }
 
+#endif
         /// <summary>
         ///   <para>Update collection requests data structure with new request</para>
         ///   <remarks><para>/!\ this MUST be called BEFORE <see cref="UpdateEvaluationSchedule(CollectionRequest, CancellationToken)"/></para></remarks>
@@ -201,7 +204,7 @@ public sealed partial class CollectionManager
                 {
                     // Gives each stored request a way to ask which apps are requesting a given
                     // datatype and item.
-                    request.GetRequestingAppIds = (d, itemId) => GetRequestingAppIds(d, itemId);
+                    request.GetRequestingAppIds = (d, itemId) => FindClientsForDatatype(d, itemId);
                     // One dictionary per key holds one request per client app. A repeat request
                     // from the same app replaces its earlier one in the existing dictionary.
                     _collectionRequests.AddOrUpdate(
