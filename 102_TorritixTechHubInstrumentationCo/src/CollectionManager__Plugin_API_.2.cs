@@ -66,15 +66,15 @@ public sealed partial class CollectionManager :
                 $"Cannot find a plugin supporting a {metadata.Name} ({metadata.DatatypeId})");
         }
 
-        // Leaving Active for Idle or Suppressed stops running collection; any other move into Idle
-        // or Suppressed only tells the plugin to deactivate. The guarded arm must stay above the
+        // Leaving Active for Idle (Dormant), Suppressed or Disabled stops running collection; any
+        // other move into them only tells the plugin to deactivate. The guarded arm must stay above the
         // unguarded one or it would never be reached.
         Task task = newState switch
         {
-            DatatypeState.Active => plugin.OnActivateAsync(metadata.DatatypeId, ct),
-            DatatypeState.Idle or DatatypeState.Suppressed when previousState == DatatypeState.Active
+            DatatypeState.Active or DatatypeState.Monitored => plugin.OnActivateAsync(metadata.DatatypeId, ct),
+            DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled when previousState == DatatypeState.Active
                 => StopCollectionAsync(),
-            DatatypeState.Idle or DatatypeState.Suppressed => plugin.OnDeactivateAsync(metadata.DatatypeId, ct),
+            DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled => plugin.OnDeactivateAsync(metadata.DatatypeId, ct),
             _ => throw new ArgumentException($"Unknown datatype state {newState}")
         };
         await task;
@@ -181,9 +181,9 @@ public sealed partial class CollectionManager :
             try
             {
                 var storedState = await _instrumentationDm.LoadDatatypeStateAsync(metadata.DatatypeId, cancellationToken);
-                // A missing or unrecognised stored state falls back to the metadata default, which
-                // is also saved so later loads find it.
-                if (!EnumValidator.IsValid(storedState))
+                // A missing (the data manager reports Idle) or unrecognised stored state falls back
+                // to the metadata default, which is also saved so later loads find it.
+                if (!EnumValidator.IsValid(storedState) || storedState == DatatypeState.Idle)
                 {
                     await _instrumentationDm.SaveIfNotFoundDatatypeStateAsync(metadata.DatatypeId, metadata.Name, metadata.Version, metadata.DefaultState, cancellationToken);
                     storedState = metadata.DefaultState;
@@ -282,7 +282,7 @@ public sealed partial class CollectionManager :
                 foreach (var (datatypeId, (state, clientAppId, metadata)) in datatypeToStateCollection)
                 {
                     var prefix = $"{(IsDefaultClientAppId(clientAppId) ? "Default" : clientAppId.ToString())} Configuration Profile:";
-                    var datatypeName = metadata.Name;
+                    var datatypeName = metadata?.Name ?? datatypeId.ToString();
                     try
                     {
                         // A restricted datatype is skipped with a warning, whichever profile names

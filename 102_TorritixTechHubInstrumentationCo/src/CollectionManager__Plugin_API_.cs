@@ -393,7 +393,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 // As soon as someone asks for the datatype's services we set it to active, regardless of whether the
                 // collection of the actual hardware is ever successful or possible on the system.
 
-                if (currentState == DatatypeState.Dormant)
+                if (currentState is DatatypeState.Dormant or DatatypeState.Idle)
                 {
                     _log.Info($"{nameof(RegisterCollectionRequestAsync)}: Marking datatype "
                               + $"{collectionRequest.DatatypeId} as {DatatypeState.Active} now that it has been requested.");

@@ -90,4 +90,13 @@ public class StreamingDataManager : IDataManager
     public IAsyncEnumerable<ICollectionDatatypeItem> RetrieveSavedCollectionDataAsync(DatatypeId d, ItemId i, DateTimeOffset from, DateTimeOffset to, CancellationToken ct) => throw new NotSupportedException();
     public IAsyncEnumerable<ICollectionDatatypeItem> RetrieveSavedCollectionDataForClientAsync(ClientAppId c, DatatypeId d, ItemId i, DateTimeOffset from, DateTimeOffset to, CancellationToken ct) => throw new NotSupportedException();
     public IAsyncEnumerable<CollectionRequestData> RetrieveCollectionRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) => throw new NotSupportedException();
+    public IAsyncEnumerable<CollectionRequestData> LoadCollectionRequestsAsync(CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveCollectionRequestAsync(CollectionRequestData r, CancellationToken ct) => throw new NotSupportedException();
+    public Task RemoveCollectionRequestsAsync(DatatypeId d, ClientAppId c, ItemId i, CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveCollectionDatatypeAsync(DatatypeId d, IEnumerable<ItemAndAppIds<ICollectionDatatypeItem>> items, CollectionReason r, CancellationToken ct) => throw new NotSupportedException();
+    public Task<Torritix.TechHub.Sdk.Metadata.DatatypeState> LoadDatatypeStateAsync(DatatypeId d, CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveIfNotFoundDatatypeStateAsync(DatatypeId d, string n, Version v, Torritix.TechHub.Sdk.Metadata.DatatypeState s, CancellationToken ct) => throw new NotSupportedException();
+    public Task<bool> UpdateDatatypeStateAsync(DatatypeId d, Torritix.TechHub.Sdk.Metadata.DatatypeState s, CancellationToken ct) => throw new NotSupportedException();
+    public ValueTask<TimeSpan> GetRetentionDurationAsync() => throw new NotSupportedException();
+    public ValueTask<Torritix.TechHub.Common.SmiAction> GetSmiActionAsync(string m, string b, CancellationToken ct) => throw new NotSupportedException();
 }

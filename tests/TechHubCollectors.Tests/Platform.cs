@@ -14,5 +14,5 @@ internal sealed class Platform : ICommonPlatformServices
     public byte[] GetMmioBiosIqEvents(byte commandClass, byte subCommand) => Mmio(commandClass, subCommand);
     public T GetTapp<T>() where T : class, ITappMarker => null!;
     public IIntelIpfClient GetIntelIpfClient() => null!;
-    public List<SupportedDataRetrievalInterface> GetSupportedInterfaces() => [];
+    public IEnumerable<SupportedDataRetrievalInterface> GetSupportedInterfaces() => [];
 }

@@ -27,7 +27,7 @@ public interface ICommonPlatformServices
     IIntelIpfClient GetIntelIpfClient();
 
     /// <summary>The interfaces through which this device's data can be retrieved.</summary>
-    List<SupportedDataRetrievalInterface> GetSupportedInterfaces();
+    IEnumerable<SupportedDataRetrievalInterface> GetSupportedInterfaces();
 }
 
 /// <summary>The system EEPROM's reserved (diagnostic log) block, read page by page.</summary>

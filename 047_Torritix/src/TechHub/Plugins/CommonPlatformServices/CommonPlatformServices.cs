@@ -393,9 +393,6 @@ public class CommonPlatformServices : IAgentPlugin, IFrameworkPlugin, ICommonPla
     /// </summary>
     public ISmBios SmBiosInstance { get; }
 
-    public List<SupportedDataRetrievalInterface> GetSupportedInterfaces()
-        => _providerDictionary.Values.SelectMany(p => p.GetSupportedInterfaces()).Distinct().ToList();
-
     /// <summary>
     /// First instance of <see cref="IBiosConfigAPI"/>.
     /// </summary>

@@ -10,21 +10,6 @@ namespace Torritix.TechHub.Plugins.CommonPlatformServices;
 /// </summary>
 public class InstanceProvider(LinkedList<BaseDataRetrieveRequestHandler> handlers, IDtpLog log, bool enumerateAll = false)
 {
-    /// <summary>The interfaces of the handlers that reach their device.</summary>
-    public IEnumerable<SupportedDataRetrievalInterface> GetSupportedInterfaces()
-        => handlers.Where(h =>
-        {
-            try
-            {
-                return h.IsSupported();
-            }
-            catch (Exception ex)
-            {
-                log?.Debug($"{h.GetType().Name} ({h.RetrievalInterface}) failed: {ex.Message}");
-                return false;
-            }
-        }).Select(h => h.RetrievalInterface);
-
     public IEnumerable<object> GetInstances(SupportedDataRetrievalInterface retrievalInterface = SupportedDataRetrievalInterface.All)
     {
         var instances = new List<object>();

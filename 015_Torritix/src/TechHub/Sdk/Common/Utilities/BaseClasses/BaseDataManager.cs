@@ -697,8 +697,16 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
                 // this event callback until they finish or the token is cancelled.
                 Registration.CreateRegistrationTablesAsync(_tokenSource.Token).Wait(_tokenSource.Token);
                 // CheckRegistrationAsync sets _registrationKeyChecked in its finally block, so the
-                // registration condition below is met even when the check fails.
-                CheckRegistrationAsync().Wait(_tokenSource.Token);
+                // registration condition below is met even when the check fails; its failure is
+                // logged here so the initialization signal still goes ahead.
+                try
+                {
+                    CheckRegistrationAsync().Wait(_tokenSource.Token);
+                }
+                catch (Exception ex)
+                {
+                    _log.Error("An exception occurred while checking the subagent registration").Debug(ex);
+                }
 
                 try
                 {

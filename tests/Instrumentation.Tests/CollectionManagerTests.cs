@@ -1,0 +1,74 @@
+using Torritix.Client.Framework.Agent;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Datatypes;
+using Torritix.TechHub.Instrumentation.Interfaces;
+using Torritix.TechHub.Sdk.Common.Exceptions;
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.UnifiedAgent.Common;
+using Xunit;
+
+namespace Instrumentation.Tests;
+
+/// <summary>
+/// The collection manager (102) between the instrumentation request handler (021), a collector (013's freefall
+/// collector: no sensor here, so it reports NotPresent) and the instrumentation data manager (123) over the data store
+/// (103), run as the DTP service runs them, in an in-process agent.
+/// </summary>
+public class CollectionManagerTests
+{
+    private static readonly DatatypeId SensorInfo = new FreefallSensorInfo().Metadata.DatatypeId;
+
+    private static async Task<Agent> StartAsync()
+    {
+        using var started = new ManualResetEventSlim();
+        var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards =
+            [
+                "Torritix.TechHub.DataManager.DataStore.dll", "Torritix.TechHub.DataManager.SecureFileStore.dll", "Torritix.TechHub.DataManager.Instrumentation.dll",
+                "Torritix.TechHub.Instrumentation.CollectionManager.dll", "Torritix.TechHub.Instrumentation.ClientRequestHandler.dll",
+                "Torritix.TechHub.Plugins.CommonPlatformServices.dll", "Torritix.TechHub.Plugins.FreefallSensor.dll"
+            ],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+        for (var i = 0; i < 300 && await handler.GetCurrentInitializationStateAsync() != InitializationState.Initialized; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        return agent;
+    }
+
+    [Fact]
+    public async Task AClientAppCollectsADatatypeThroughTheRequestHandlerAndFindsItStored()
+    {
+        using var agent = await StartAsync();
+        try
+        {
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var app = new ClientAppId("{675f1370-b7ce-4113-8d6e-a128ee3bb74b}"); // SampleSubAgent, a known app
+            var ct = CancellationToken.None;
+            await handler.RegisterAsync(app, ct);
+            // The datatype's start-up collection is stored at start; the data manager keeps one row per datatype, item and second.
+            await Task.Delay(1100);
+
+            var item = Assert.Single(await handler.CollectDatatypeAsync(app, SensorInfo, ItemId.All, TimeSpan.Zero, ct).ToListAsync());
+            Assert.Equal(FreefallSensorState.FreefallSensorStateNotPresent, ((CollectionDatatypeItem<FreefallSensorInfo>)item).Data.State);
+            Assert.Equal(new Guid("5c165106-d19a-4957-8cb4-4937f693719b"), item.PluginId);
+
+            var stored = Assert.Single(await handler.RetrieveClientDataAsync(app, SensorInfo, item.ItemId, DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddMinutes(5), ct).ToListAsync());
+            Assert.Equal(item.Id, stored.Id);
+            Assert.Equal(item.SerializedBlob, stored.SerializedBlob);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+}
