@@ -482,6 +482,7 @@ public sealed partial class CollectionManager :
             }
         }
 
+#if COLLECTIONMANAGER_REPEATED_MEMBERS // a second version of WatchExpiry; the fuller one in CollectionManager.3.cs (a stopped request skips the handler, a past deadline runs it at once) is built
         /// <summary>
         /// Invokes the expiration handler.
         /// </summary>
@@ -520,6 +521,8 @@ public sealed partial class CollectionManager :
                 await onExpiry(this);
             }
         }
+
+#endif
 
         private async Task ProcessSecureFilesystemItems(IEnumerable<ISecureFilesystemItemProvider> providers, CancellationToken ct)
         {

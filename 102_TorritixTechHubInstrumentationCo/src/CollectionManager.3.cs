@@ -154,7 +154,6 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 }
             }
 
-#if COLLECTIONMANAGER_REPEATED_MEMBERS // a second version of WatchExpiry; the one in CollectionManager.2.cs (no watch for requests that never expire) is built
             /// <summary>
             /// On expiration, this method will call the onExpiry handler parameter.
             /// </summary>
@@ -185,7 +184,6 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                     Log.Error($"An unkown exception occurred while notifying an expired collection request: {ex}");
                 }
             }
-#endif
         }
 
         /// <summary>

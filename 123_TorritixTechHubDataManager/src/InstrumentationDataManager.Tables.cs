@@ -48,7 +48,7 @@ public sealed partial class InstrumentationDataManager
     private static readonly VersionInfo TablesVersion = new(0, 0, 0, 1);
 
     private async ValueTask<IDbDataParameter> CreateParameterAsync<T>(string name, T value, CancellationToken cancellationToken)
-        => await CreateParameterAsync(name, value!, value switch { long or int => DbType.Int64, DateTime => DbType.DateTime, byte[] => DbType.Binary, _ => DbType.String }, cancellationToken);
+        => await CreateParameterAsync(name, value!, value switch { long or int => DbType.Int64, DateTime => DbType.DateTime, DateTimeOffset => DbType.DateTimeOffset, byte[] => DbType.Binary, _ => DbType.String }, cancellationToken);
 
     private async Task CreateInstrumentationTablesAsync(CancellationToken ct)
     {

@@ -1,9 +1,12 @@
 using Torritix.Client.Framework.Agent;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Datatypes;
+using Torritix.TechHub.Exceptions;
 using Torritix.TechHub.Instrumentation.Interfaces;
+using Torritix.TechHub.Sdk.Metadata;
 using Torritix.TechHub.Sdk.Common.Exceptions;
 using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Common.PluginInterfaces;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
@@ -18,6 +21,7 @@ namespace Instrumentation.Tests;
 public class CollectionManagerTests
 {
     private static readonly DatatypeId SensorInfo = new FreefallSensorInfo().Metadata.DatatypeId;
+    private static readonly ClientAppId App = new("{675f1370-b7ce-4113-8d6e-a128ee3bb74b}"); // SampleSubAgent, a known app
 
     private static async Task<Agent> StartAsync()
     {
@@ -52,7 +56,7 @@ public class CollectionManagerTests
         try
         {
             var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
-            var app = new ClientAppId("{675f1370-b7ce-4113-8d6e-a128ee3bb74b}"); // SampleSubAgent, a known app
+            var app = App;
             var ct = CancellationToken.None;
             await handler.RegisterAsync(app, ct);
             // The datatype's start-up collection is stored at start; the data manager keeps one row per datatype, item and second.
@@ -65,6 +69,55 @@ public class CollectionManagerTests
             var stored = Assert.Single(await handler.RetrieveClientDataAsync(app, SensorInfo, item.ItemId, DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddMinutes(5), ct).ToListAsync());
             Assert.Equal(item.Id, stored.Id);
             Assert.Equal(item.SerializedBlob, stored.SerializedBlob);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
+    public async Task APeriodicRequestCollectsAtOnceForItsClientUntilCancelled()
+    {
+        using var agent = await StartAsync();
+        try
+        {
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var ct = CancellationToken.None;
+            await handler.RegisterAsync(App, ct);
+            await Task.Delay(1100);
+
+            await handler.StartPeriodicCollectionRequestAsync(App, SensorInfo, ItemId.All, TimeSpan.FromSeconds(15), TimeSpan.FromMinutes(1), ct);
+            Assert.Single(await handler.RetrievePeriodicCollectionRequestsAsync(App, SensorInfo, ItemId.All, ct).ToListAsync());
+            List<ICollectionDatatypeItem> stored = [];
+            for (var i = 0; i < 50 && stored.Count == 0; i++)
+            {
+                await Task.Delay(100);
+                stored = await handler.RetrieveClientDataAsync(App, SensorInfo, new ItemId("FreefallSensorData"), DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddMinutes(5), ct).ToListAsync();
+            }
+
+            Assert.NotEmpty(stored);
+            await handler.CancelPeriodicCollectionRequestAsync(App, SensorInfo, ItemId.All, ct);
+            Assert.Empty(await handler.RetrievePeriodicCollectionRequestsAsync(App, SensorInfo, ItemId.All, ct).ToListAsync());
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
+    public async Task RequestsShorterThanTheDatatypesShortestIntervalAndNonAdminDisablingAreRefused()
+    {
+        using var agent = await StartAsync();
+        try
+        {
+            var manager = agent.PluginManager.FindPluginByType<ICollectionManager>();
+            var ct = CancellationToken.None;
+            await Assert.ThrowsAsync<DisallowedIntervalException>(() =>
+                manager.RegisterCollectionRequestAsync(new CollectionRequestData(App, SensorInfo, ItemId.All, TimeSpan.FromSeconds(5), TimeSpan.FromMinutes(1)), ct));
+            await Assert.ThrowsAsync<ConfigurationException>(() => manager.SetDatatypeStateAsync(SensorInfo, DatatypeState.Disabled, UserRole.User, ct));
+            Assert.Equal(DatatypeState.Active, await ((IDatatypeStateManagement)manager).GetDatatypeStateAsync(SensorInfo, ct));
         }
         finally
         {
