@@ -3,7 +3,8 @@ using Torritix.TechHub.Sdk.Metadata;
 
 namespace Torritix.TechHub.Datatypes;
 
-// Metadata of the battery, fan, thermal, charger, cable and BIOS log datatypes the collection manager (102) restricts.
+// Metadata of the battery, fan, thermal, charger and BIOS log datatypes the collection manager (102) restricts (the
+// cable datatype is the analytics datatypes' CableInfo).
 
 public sealed partial class BatteryDynamicData : IMetadataProvider<CollectionDatatypeMetadata>
 {
@@ -27,12 +28,6 @@ public sealed partial class ThermalInfo : IMetadataProvider<CollectionDatatypeMe
 {
     public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{6e3a8c50-1d7f-4b92-b5e4-0f2c8a6d9b71}",
         nameof(ThermalInfo), CommodityType.Thermal, "CollectionRestrictedDatatypesSchema.proto", CollectionTrigger.Periodic, Volatility.High);
-}
-
-public sealed partial class CableInfo : IMetadataProvider<CollectionDatatypeMetadata>
-{
-    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{9b2e4f67-3a81-4c5d-8e09-d6f1a3c7b524}",
-        nameof(CableInfo), CommodityType.Power, "CollectionRestrictedDatatypesSchema.proto", CollectionTrigger.Startup);
 }
 
 public sealed partial class ChargerDynamicInfo : IMetadataProvider<CollectionDatatypeMetadata>

@@ -9,6 +9,7 @@ using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 using Torritix.TechHub.Sdk.Metadata;
+using CableInfo = Torritix.TechHub.AnalyticsDatatypes.CableInfo;
 
 namespace Torritix.TechHub.Instrumentation.CollectionManager
 {
