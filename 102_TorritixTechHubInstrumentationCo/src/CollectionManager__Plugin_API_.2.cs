@@ -71,7 +71,7 @@ public sealed partial class CollectionManager :
         // unguarded one or it would never be reached.
         Task task = newState switch
         {
-            DatatypeState.Active or DatatypeState.Monitored => plugin.OnActivateAsync(metadata.DatatypeId, ct),
+            DatatypeState.Active or DatatypeState.Enabled or DatatypeState.Monitored => plugin.OnActivateAsync(metadata.DatatypeId, ct),
             DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled when previousState == DatatypeState.Active
                 => StopCollectionAsync(),
             DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled => plugin.OnDeactivateAsync(metadata.DatatypeId, ct),
