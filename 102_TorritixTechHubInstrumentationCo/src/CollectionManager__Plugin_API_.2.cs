@@ -57,7 +57,7 @@ public sealed partial class CollectionManager :
         DatatypeState previousState, CancellationToken ct)
     {
         // There is exactly one active instance of a plugin supporting this datatype.
-        var plugin = StartedPlugins.FirstOrDefault(p => p.CollectorGuids.Contains(metadata.DatatypeId));
+        var plugin = StartedPlugins.FirstOrDefault(p => p.GetDatatypeMetadata().Any(m => m.DatatypeId == metadata.DatatypeId));
         // A datatype with metadata but no started plugin claiming its id fails here;
         // LoadDatatypeStatesAsync catches this per datatype and goes on with the rest.
         if (plugin is null)
@@ -66,18 +66,25 @@ public sealed partial class CollectionManager :
                 $"Cannot find a plugin supporting a {metadata.Name} ({metadata.DatatypeId})");
         }
 
-        // Leaving Active for Idle or Suppressed stops running collection; any other move into Idle
-        // or Suppressed only tells the plugin to deactivate. The guarded arm must stay above the
+        // Leaving Active for Idle (Dormant), Suppressed or Disabled stops running collection; any
+        // other move into them only tells the plugin to deactivate. The guarded arm must stay above the
         // unguarded one or it would never be reached.
         Task task = newState switch
         {
-            DatatypeState.Active => plugin.OnActivateAsync(metadata.DatatypeId, ct),
-            DatatypeState.Idle or DatatypeState.Suppressed when previousState == DatatypeState.Active
+            DatatypeState.Active or DatatypeState.Enabled or DatatypeState.Monitored => plugin.OnActivateAsync(metadata.DatatypeId, ct),
+            DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled when previousState == DatatypeState.Active
                 => StopCollectionAsync(),
-            DatatypeState.Idle or DatatypeState.Suppressed => plugin.OnDeactivateAsync(metadata.DatatypeId, ct),
+            DatatypeState.Idle or DatatypeState.Dormant or DatatypeState.Suppressed or DatatypeState.Disabled => plugin.OnDeactivateAsync(metadata.DatatypeId, ct),
             _ => throw new ArgumentException($"Unknown datatype state {newState}")
         };
         await task;
+
+        // Leaving Active: the datatype's scheduled requests stop, then the plugin is told to deactivate.
+        async Task StopCollectionAsync()
+        {
+            await _scheduler.RemoveRequestsAsync(metadata.DatatypeId, ItemId.All, ct);
+            await plugin.OnDeactivateAsync(metadata.DatatypeId, ct);
+        }
     }
 
     /// <summary>
@@ -174,9 +181,9 @@ public sealed partial class CollectionManager :
             try
             {
                 var storedState = await _instrumentationDm.LoadDatatypeStateAsync(metadata.DatatypeId, cancellationToken);
-                // A missing or unrecognised stored state falls back to the metadata default, which
-                // is also saved so later loads find it.
-                if (!EnumValidator.IsValid(storedState))
+                // A missing (the data manager reports Idle) or unrecognised stored state falls back
+                // to the metadata default, which is also saved so later loads find it.
+                if (!EnumValidator.IsValid(storedState) || storedState == DatatypeState.Idle)
                 {
                     await _instrumentationDm.SaveIfNotFoundDatatypeStateAsync(metadata.DatatypeId, metadata.Name, metadata.Version, metadata.DefaultState, cancellationToken);
                     storedState = metadata.DefaultState;
@@ -219,7 +226,7 @@ public sealed partial class CollectionManager :
                 await NotifyPluginOfStateChangeAsync(metadata, currentState, DatatypeState.Disabled, cancellationToken);
 
                 // On-start requests should be submitted once.
-                if (metadata.Trigger != CollectionTrigger.Start)
+                if (metadata.Trigger != CollectionTrigger.Startup)
                 {
                     continue;
                 }
@@ -270,12 +277,12 @@ public sealed partial class CollectionManager :
                 // Application profiles are gathered into the same dictionary after the defaults,
                 // keyed by datatype, so an application entry overrides the default entry for that
                 // datatype.
-                await GatherApplicationProfileInformationAsync(datatypeToStateCollection, ct).ConfigureAwait(false);
+                await ApplyConfigurationProfiles(datatypeToStateCollection, ct).ConfigureAwait(false);
 
                 foreach (var (datatypeId, (state, clientAppId, metadata)) in datatypeToStateCollection)
                 {
                     var prefix = $"{(IsDefaultClientAppId(clientAppId) ? "Default" : clientAppId.ToString())} Configuration Profile:";
-                    var datatypeName = metadata.Name;
+                    var datatypeName = metadata?.Name ?? datatypeId.ToString();
                     try
                     {
                         // A restricted datatype is skipped with a warning, whichever profile names
@@ -292,12 +299,12 @@ public sealed partial class CollectionManager :
                         if (IsDefaultClientAppId(clientAppId))
                         {
                             // This is the default configuration profile.
-                            await SetDatatypeStateInternalAsync(datatypeId, state, UserRole.Public, ct)
+                            await SetDatatypeStateInternalAsync(datatypeId, state, UserRole.User, ct)
                                 .ConfigureAwait(false);
                         }
                         else
                         {
-                            await SetApplicationDatatypeStateAsync(datatypeId, state, clientAppId, metadata, ct)
+                            await InitializeDatatypeCollectionAsync(datatypeId, state, clientAppId, metadata, ct)
                                 .ConfigureAwait(false);
                         }
 
@@ -426,7 +433,7 @@ public sealed partial class CollectionManager :
         _log.Info($"StartPlugins: Started {startedPlugins.Count} plugins from {loadedPlugins.Count} loaded plugins.");
 
         // Convert to ICollector
-        return FixUpCollectors(startedPlugins);
+        return GetCollectors(startedPlugins);
     }
 
     private async Task InitializeDatatypeCollectionRestrictionsAsync()
