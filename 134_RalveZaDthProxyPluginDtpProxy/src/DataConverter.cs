@@ -3,6 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using RalveZa.DthProxy.Interfaces.DtpProxy;
 using Google.Protobuf.Collections;
+using System.Collections;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Google.Protobuf;
+using Timestamp = Google.Protobuf.WellKnownTypes.Timestamp;
 using DtpProxyNamespace = RalveZa.DthProxy.Interfaces.DtpProxy;
 using DtpNamespace = Torritix.TechHub.Datatypes;
 using AnalyticsDatatypeNamespace = Torritix.TechHub.AnalyticsDatatypes;
@@ -91,6 +96,66 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
             }
 
             return info;
+        }
+
+        // proxy field names that the dtp message carries under another name
+        private static readonly Dictionary<string, string> _dtpFieldNames = new()
+        {
+            { nameof(ProcessInformationSet.ProcessInfoList), nameof(DtpNamespace.ProcessInformationSet.ProcessInfoSet) },
+        };
+
+        /// <summary>
+        /// Builds the proxy object for a dtp message through the table above, field by field by name: wrapper values
+        /// give nullable fields, enums go by number, timestamps give DateTimeOffset, repeated fields give lists.
+        /// A message type missing from the table is logged and gives null.
+        /// </summary>
+        public object ConvertFromDtp(IMessage dtpData)
+        {
+            var info = _datatypeMappings.FirstOrDefault(info => info.DtpType == dtpData?.GetType());
+            if (info == null)
+            {
+                Log.Warning($"No proxy datatype for {dtpData?.GetType()}");
+                return null;
+            }
+
+            return ConvertValue(dtpData, info.ProxyType);
+        }
+
+        private static object ConvertValue(object value, Type proxyType)
+        {
+            var type = Nullable.GetUnderlyingType(proxyType) ?? proxyType;
+            switch (value)
+            {
+                case null:
+                    return null;
+                case Timestamp timestamp:
+                    return timestamp.ToDateTimeOffset();
+                case ByteString bytes:
+                    return bytes.ToByteArray();
+                case IMessage message:
+                    // proxy classes may have no parameterless constructor (SmartAttributeDetail)
+                    var proxy = RuntimeHelpers.GetUninitializedObject(type);
+                    foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                    {
+                        var property = message.GetType().GetProperty(_dtpFieldNames.GetValueOrDefault(field.Name, field.Name));
+                        if (property != null)
+                        {
+                            field.SetValue(proxy, ConvertValue(property.GetValue(message), field.FieldType));
+                        }
+                    }
+                    return proxy;
+                case IEnumerable list when type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>):
+                    var result = (IList)Activator.CreateInstance(type);
+                    foreach (var item in list)
+                    {
+                        result.Add(ConvertValue(item, type.GetGenericArguments()[0]));
+                    }
+                    return result;
+                case Enum:
+                    return Enum.ToObject(type, Convert.ToInt32(value));
+                default:
+                    return type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
+            }
         }
     }
 }

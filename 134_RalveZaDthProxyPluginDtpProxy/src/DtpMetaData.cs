@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Torritix.TechHub.Metadata.Interfaces;
 using Torritix.TechHub.AnalyticsDatatypes;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 
 namespace RalveZa.DthProxy.Plugin.DtpProxy
 {
@@ -77,7 +78,7 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
                 {
                     // Only rules retrieving the newest or next value count as dependencies; other
                     // retrieval options are left out.
-                    if (dependencyRule.RetrievalOptions == RetrievalOptions.NEWESTANDORNEXT)
+                    if (dependencyRule.RetrievalOptions == RetrievalOptions.NewestAndNext)
                     {
                         dependencies.Add(dependencyRule.DatatypeType);
                     }

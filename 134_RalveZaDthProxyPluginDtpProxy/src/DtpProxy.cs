@@ -15,6 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
+using StampedDatatypeItem = RalveZa.DthProxy.Interfaces.DtpProxy.StampedDatatypeItem;
 
 namespace RalveZa.DthProxy.Plugin.DtpProxy
 {
@@ -94,7 +95,7 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
 
         private void OnInstrumentationAvailabilityChanged(object sender, DtpAvailabilityEventArgs e)
         {
-            if (e.Status != DtpStatus.Initialized)
+            if (e.Status != DtpStatus.Available)
             {
                 return;
             }
@@ -127,7 +128,7 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
 
         private void OnAnalyticsAvailabilityChanged(object sender, DtpAvailabilityEventArgs e)
         {
-            if (e.Status != DtpStatus.Initialized)
+            if (e.Status != DtpStatus.Available)
             {
                 return;
             }

@@ -14,6 +14,8 @@ namespace Torritix.Client.Framework.Interfaces
 
         string ProductName => AgentConfig?.ProductName;
 
+        string AgentDataDirectory => AgentConfig?.AgentDataDirectory;
+
         /// <summary>
         /// Starts the plugins and blocks until the agent is stopped.
         /// </summary>
