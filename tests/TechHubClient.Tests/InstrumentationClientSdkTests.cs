@@ -116,7 +116,14 @@ public class CollectionManager : ICollectionManager, IDataManager
     public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetAllDatatypeMetadataAsync(CancellationToken ct) => throw new NotSupportedException();
     public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetDatatypeMetadataByCommodityAsync(CommodityType commodityType, CancellationToken ct) => throw new NotSupportedException();
     public Task<DatatypeRestrictions> GetCurrentDatatypeRestrictionsAsync(CancellationToken ct) => throw new NotSupportedException();
-    public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, IObserver<DatatypeStreamingArg> observer, CancellationToken ct) => throw new NotSupportedException();
+    /// <summary>The last subscriber; a test hands it items as a collection would.</summary>
+    public IObserver<DatatypeStreamingArg> Subscriber { get; private set; }
+
+    public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, IObserver<DatatypeStreamingArg> observer, CancellationToken ct)
+    {
+        Subscriber = observer;
+        return Task.FromResult<IMarshalableDisposable>(null);
+    }
     public Task<bool> RemoveClientRegistrationAsync(ClientAppId clientAppId, CancellationToken ct) => throw new NotSupportedException();
     public Task<List<ClientAppId>> GetRegisteredAppsAsync(CancellationToken ct) => throw new NotSupportedException();
     public Task<bool> UpdateConfigurationProfileStateAsync(ProfileId id, ProfileState state, CancellationToken ct) => throw new NotSupportedException();
