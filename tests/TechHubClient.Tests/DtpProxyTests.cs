@@ -11,7 +11,10 @@ using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.TechHub.Sdk.Common.PluginInterfaces;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
-using DtpOperatingSystemInfo = Torritix.TechHub.Datatypes.OperatingSystemInfo;
+using DtpProcessInformationSet = Torritix.TechHub.Datatypes.ProcessInformationSet;
+
+// The tests of this assembly share the DTP data store folder, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TechHubClient.Tests;
 
@@ -49,14 +52,17 @@ public class DtpProxyTests
             var stored = Assert.Single(await proxy.RetrieveClientDataAsync(typeof(OperatingSystemInfo), "OS", from, DateTimeOffset.UtcNow.AddMinutes(1), ct));
             Assert.Equal("10.0.22631", Assert.IsType<OperatingSystemInfo>(stored.Value).Version);
 
-            Assert.True(await proxy.SubscribeAsync(typeof(OperatingSystemInfo), "OS", ct));
+            // the set's list stands under another name in the message (ProcessInfoSet)
+            Assert.True(await proxy.SubscribeAsync(typeof(ProcessInformationSet), "*", ct));
             var cfg = Path.Combine(dataDirectory, "Torritix", "RalveZa.DthProxy", "DtpProxy", "DtpProxy.cfg");
-            Assert.Contains($"dataType=\"{typeof(OperatingSystemInfo)}\" itemId=\"OS\"", File.ReadAllText(cfg));
-            var item = new CollectionDatatypeItem<DtpOperatingSystemInfo>(new DtpOperatingSystemInfo { Version = "10.0.26100" }, new ItemId("OS"), DateTimeOffset.UtcNow);
-            agent.PluginManager.FindPluginByType<CollectionManager>().Subscriber.OnNext(new DatatypeStreamingArg(new DtpOperatingSystemInfo().Metadata.DatatypeId, new ItemId("OS"), [item]));
-            Assert.Equal("10.0.26100", Assert.IsType<OperatingSystemInfo>(Assert.Single(SubscriptionBridge.Received).Value).Version);
+            Assert.Contains($"dataType=\"{typeof(ProcessInformationSet)}\" itemId=\"*\"", File.ReadAllText(cfg));
+            var set = new DtpProcessInformationSet { ProcessInfoSet = { new Torritix.TechHub.Datatypes.ProcessInformation { Name = "explorer.exe", ProcessId = 42 } } };
+            var item = new CollectionDatatypeItem<DtpProcessInformationSet>(set, new ItemId("*"), DateTimeOffset.UtcNow);
+            agent.PluginManager.FindPluginByType<CollectionManager>().Subscriber.OnNext(new DatatypeStreamingArg(set.Metadata.DatatypeId, new ItemId("*"), [item]));
+            var process = Assert.Single(Assert.IsType<ProcessInformationSet>(Assert.Single(SubscriptionBridge.Received).Value).ProcessInfoList);
+            Assert.Equal(("explorer.exe", 42u), (process.Name, process.ProcessId));
 
-            Assert.True(await proxy.UnsubscribeAsync(typeof(OperatingSystemInfo), "OS", ct));
+            Assert.True(await proxy.UnsubscribeAsync(typeof(ProcessInformationSet), "*", ct));
             Assert.DoesNotContain("itemId", File.ReadAllText(cfg));
 
             Assert.Equal(TimeSpan.FromSeconds(15), await proxy.GetMinDataCollectionInterval(typeof(OperatingSystemInfo)));
