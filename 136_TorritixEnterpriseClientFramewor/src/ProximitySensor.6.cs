@@ -5,19 +5,15 @@ using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Container;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelper;
 using Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings;
 using Torritix.Enterprise.Client.Framework.Settings;
-using Torritix.Obviria.Infrastructure.Plugins;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Scheduler;
 using System;
-using System.Runtime.Remoting.Contexts;
 
 namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 {
     /// <summary>
     /// ProximitySensor Plugin
     /// </summary>
-    [PluginInfo("67AFC606-73E5-4178-B0D4-6AF115230BA1", "ProximitySensor", Version = "1.0",
-        Description = "Torritix ExpressSign-in plugin that integrate with Torritix Optimizer.")]
     public sealed partial class ProximitySensor : Plugin<ProximitySensor>, IProximitySensor
     {
         #region Private Methods
@@ -39,7 +35,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 // isLocked stays false and the change is treated as an unlock.
                 bool.TryParse(e.Metadata.IsLocked.ToString(), out bool isLocked);
                 _Logger.Info($"Is the setting {e.Name} locked by the user: {isLocked}");
-                switch (e.Name.ToString())
+                switch (e.Name.LastPart)
                 {
                     case SettingsName.CameraBasedDetection:
                         {

@@ -14,6 +14,8 @@ namespace Torritix.Client.Framework.Interfaces
 
         string ProductName => AgentConfig?.ProductName;
 
+        string ServiceName => AgentConfig?.ServiceName;
+
         string AgentDataDirectory => AgentConfig?.AgentDataDirectory;
 
         /// <summary>

@@ -46,6 +46,7 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         Unsupported,
         Vostro,
         WHL,
+        RPL,
     }
 
     public enum SensorCategory
@@ -95,6 +96,8 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         VISION,
         Vision,
         WLTR,
+        RealSense,
+        External,
     }
 
     public enum ServiceType
@@ -111,6 +114,10 @@ namespace Torritix.Enterprise.Client.Framework.Contract.ProximitySensor
         LP,
         LookService,
         NA,
+        // The presence service (IUAS) and the context sensing service (ICSS) under the names the plugin's
+        // settings use.
+        HP = IUAS,
+        CS = ICSS,
     }
 
     public partial class SystemInfo
