@@ -16,6 +16,8 @@ namespace Torritix.Client.Framework.Interfaces
 
         string ServiceName => AgentConfig?.ServiceName;
 
+        string AgentDataDirectory => AgentConfig?.AgentDataDirectory;
+
         /// <summary>
         /// Starts the plugins and blocks until the agent is stopped.
         /// </summary>
