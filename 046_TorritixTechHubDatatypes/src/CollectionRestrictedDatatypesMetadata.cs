@@ -24,12 +24,6 @@ public sealed partial class FanData : IMetadataProvider<CollectionDatatypeMetada
         nameof(FanData), CommodityType.Thermal, "CollectionRestrictedDatatypesSchema.proto", CollectionTrigger.Periodic, Volatility.High);
 }
 
-public sealed partial class ThermalInfo : IMetadataProvider<CollectionDatatypeMetadata>
-{
-    public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{6e3a8c50-1d7f-4b92-b5e4-0f2c8a6d9b71}",
-        nameof(ThermalInfo), CommodityType.Thermal, "CollectionRestrictedDatatypesSchema.proto", CollectionTrigger.Periodic, Volatility.High);
-}
-
 public sealed partial class ChargerDynamicInfo : IMetadataProvider<CollectionDatatypeMetadata>
 {
     public CollectionDatatypeMetadata Metadata { get; } = CollectedDatatype.Create("{c47d1a93-5e26-4f80-a3b7-8e9c2d0f6a15}",

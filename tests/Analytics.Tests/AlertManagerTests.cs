@@ -155,4 +155,10 @@ public class DataManagerStandIn : Torritix.TechHub.Analytics.IDataManager, Torri
     public Task<(string, string)> RetrieveFileAsync(SecureFileId f, A a, C ct) => throw No;
     public Task RemoveFileAsync(SecureFileId f, C ct) => throw No;
     public Task<bool> FileExistsAsync(SecureFileId f, C ct) => throw No;
+    public IAsyncEnumerable<CollectionRequestData> LoadCollectionRequestsAsync(C ct) => throw No;
+    public Task SaveCollectionRequestAsync(CollectionRequestData request, C ct) => throw No;
+    public Task RemoveCollectionRequestsAsync(D d, A a, ItemId i, C ct) => throw No;
+    public Task SaveCollectionDatatypeAsync(D d, IEnumerable<ItemAndAppIds<ICollectionDatatypeItem>> items, CollectionReason reason, C ct) => throw No;
+    public ValueTask<TimeSpan> GetRetentionDurationAsync() => throw No;
+    public ValueTask<Torritix.TechHub.Common.SmiAction> GetSmiActionAsync(string modelName, string biosVersion, C ct) => throw No;
 }

@@ -59,8 +59,8 @@ public class InstrumentationClientSdkTests
 }
 
 /// <summary>
-/// Stands for the collection manager (102, not in the build) and the instrumentation data manager (123, which waits for its
-/// HKLM registration key, Windows only): collects an OperatingSystemInfo item now and keeps it for the client that asked.
+/// Stands for the collection manager (102) and the instrumentation data manager (123), whose chain Instrumentation.Tests
+/// runs: collects an OperatingSystemInfo item now and keeps it for the client that asked.
 /// </summary>
 [Plugin("{a7036587-de7b-46a5-a946-647c1916408d}", "CollectionManager")]
 public class CollectionManager : ICollectionManager, IDataManager
@@ -130,4 +130,13 @@ public class CollectionManager : ICollectionManager, IDataManager
     public Task<ProfileState> GetProfileStateAsync(ProfileId id, CancellationToken ct) => throw new NotSupportedException();
     public IAsyncEnumerable<ICollectionDatatypeItem> RetrieveSavedCollectionDataAsync(DatatypeId d, ItemId i, DateTimeOffset from, DateTimeOffset to, CancellationToken ct) => throw new NotSupportedException();
     public IAsyncEnumerable<CollectionRequestData> RetrieveCollectionRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) => throw new NotSupportedException();
+    public IAsyncEnumerable<CollectionRequestData> LoadCollectionRequestsAsync(CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveCollectionRequestAsync(CollectionRequestData request, CancellationToken ct) => throw new NotSupportedException();
+    public Task RemoveCollectionRequestsAsync(DatatypeId d, ClientAppId c, ItemId i, CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveCollectionDatatypeAsync(DatatypeId d, IEnumerable<ItemAndAppIds<ICollectionDatatypeItem>> items, CollectionReason reason, CancellationToken ct) => throw new NotSupportedException();
+    public Task<DatatypeState> LoadDatatypeStateAsync(DatatypeId d, CancellationToken ct) => throw new NotSupportedException();
+    public Task SaveIfNotFoundDatatypeStateAsync(DatatypeId d, string name, Version version, DatatypeState state, CancellationToken ct) => throw new NotSupportedException();
+    public Task<bool> UpdateDatatypeStateAsync(DatatypeId d, DatatypeState state, CancellationToken ct) => throw new NotSupportedException();
+    public ValueTask<TimeSpan> GetRetentionDurationAsync() => throw new NotSupportedException();
+    public ValueTask<Torritix.TechHub.Common.SmiAction> GetSmiActionAsync(string modelName, string biosVersion, CancellationToken ct) => throw new NotSupportedException();
 }
