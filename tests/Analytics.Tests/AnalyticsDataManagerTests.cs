@@ -33,12 +33,6 @@ public class AnalyticsDataManagerTests
         {
             var dm = agent.PluginManager.FindPluginByType<AnalyticsDataManager>();
             Assert.NotNull(dm);
-            // The data manager checks its sub-agent registration key (HKLM) before it is ready: Windows only.
-            if (!OperatingSystem.IsWindows())
-            {
-                return;
-            }
-
             using var cts = new CancellationTokenSource(30000);
             var manager = agent.PluginManager.FindPluginByType<IAlertManager>();
             while (await ((IInitializationNotificationSupport)manager).GetCurrentInitializationStateAsync() != InitializationState.Initialized)
