@@ -11,6 +11,9 @@ using Torritix.TechHub.Sdk.Metadata;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
 
+// The agents of these tests share process-wide state (AgentInstance.Current, the data store's folder): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Analytics.Tests;
 
 /// <summary>The analytics data manager (020) on the data store (103), as the alert manager (109) and the DTP service run it.</summary>
