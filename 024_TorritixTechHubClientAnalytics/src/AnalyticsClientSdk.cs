@@ -49,6 +49,39 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
 
     #region Request methods
 
+#if ANALYTICS_SDK_REPEATED_MEMBERS // a second version of RunCustomAnalysisAsync<T>; the one in AnalyticsClientSdk.14.cs is built
+    /// <summary>
+    /// Retrieve an asynchronous stream containing the processed run using the default parameters for custom analysis.
+    /// The user must subscribe for custom analysis prior to calling this method, based on the itemId
+    /// provided. Regardless of how many times they are called, the SDK will retrieve just one result, during the time window
+    /// provided. Change to the registration parameters will cause the current analysis result to be flushed and a new result
+    /// will be retrieved.
+    /// </summary>
+    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
+    /// <param name="fromTime">Beginning of the time window</param>
+    /// <param name="toTime">End of the time window</param>
+    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
+    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
+    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
+    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunCustomAnalysisAsync<T>(ItemId itemId, DateTimeOffset fromTime, DateTimeOffset toTime, [EnumeratorCancellation] CancellationToken ct)
+        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
+    {
+        // Readiness is awaited before any lookup. Because this is an async iterator, this work,
+        // and any exception it throws, only happens when the caller starts enumerating, not when
+        // the method is called.
+        await EnsureReadinessAsync(ct);
+        var (id, _) = GetIdAndParser<T>();
+        // Every item from the handler is re-wrapped with the "GA" stamp and the Standard schema
+        // type, so callers never see the handler's own stamping for this datatype.
+        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
+        Log.Debug(Invariant($"{nameof(RunCustomAnalysisAsync)}()"));
+        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, fromTime, toTime, wrapper, ct))
+        {
+            yield return item;
+        }
+    }
+#endif
+
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the default parameters for custom analysis.
     /// The user must subscribe for custom analysis prior to calling this method, based on the itemId
@@ -76,6 +109,110 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
             yield return new StampedAnalysisDatatypeItem(item, type);
         }
     }
+
+#if ANALYTICS_SDK_REPEATED_MEMBERS // the daily and weekly runs by date string; the per-window ones in AnalyticsClientSdk.15.cs, .17.cs and .18.cs are built
+    /// <summary>
+    /// Retrieve an asynchronous stream containing the processed run using the default parameters for daily analysis for a given date.
+    /// The user must subscribe for daily analysis prior to calling this method, based on the itemId
+    /// provided. The daily analysis uses an implicit analysis window of time based on the time zone of the computer, constrained
+    /// to the analysis date. Time windows between days will not overlap.
+    /// </summary>
+    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
+    /// <param name="analysisDate">The day on which to conduct the analysis</param>
+    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
+    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
+    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
+    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunDailyAnalysisAsync<T>(ItemId itemId, DateOnly analysisDate, [EnumeratorCancellation] CancellationToken ct)
+        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
+    {
+        await EnsureReadinessAsync(ct);
+        var (id, _) = GetIdAndParser<T>();
+        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
+        Log.Debug(Invariant($"{nameof(RunDailyAnalysisAsync)}()"));
+        // The date goes to the handler as a string from DateOnly.ToString(), which follows the
+        // current culture. The same date can therefore produce different strings on machines with
+        // different culture settings.
+        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, analysisDate.ToString(), wrapper, ct))
+        {
+            yield return item;
+        }
+    }
+
+    /// <summary>
+    /// Retrieve an asynchronous stream containing the processed run using the default parameters for daily analysis for a given date.
+    /// The user must subscribe for daily analysis prior to calling this method, based on the itemId
+    /// provided. The daily analysis uses an implicit analysis window of time based on the time zone of the computer, constrained
+    /// to the analysis date. Time windows between days will not overlap.
+    /// </summary>
+    /// <param name="type">The type of analysis datatype.</param>
+    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
+    /// <param name="analysisDate">The day on which to conduct the analysis</param>
+    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
+    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItems.</returns>
+    public async IAsyncEnumerable<StampedAnalysisDatatypeItem> RunDailyAnalysisAsync(Type type, ItemId itemId, DateOnly analysisDate, [EnumeratorCancellation] CancellationToken ct)
+    {
+        await EnsureReadinessAsync(ct);
+        var (id, _) = GetIdAndParser(type);
+        Log.Debug(Invariant($"{nameof(RunDailyAnalysisAsync)}()"));
+        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowDaily, analysisDate.ToString(), ct))
+        {
+            yield return new(item, type);
+        }
+    }
+
+    /// <summary>
+    /// Retrieve an asynchronous stream containing the processed run using the default parameters for weekly analysis starting on
+    /// a given date. The user must subscribe for weekly analysis prior to calling this method, based on the itemId
+    /// provided. The weekly analysis uses a rolling window of 7 days on an implicit sliding window of time. The window can be
+    /// configured as part of remote agent settings. Time windows between weeks will overlap except when the window 
+    /// is explicitly configured with a weekly stride. The analysis engine will internally consolidate results across overlapping
+    /// weeks as part of processing. The user will receive results for each day only once.
+    /// </summary>
+    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
+    /// <param name="firstDayOfWeek">The first day of the week</param>
+    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
+    /// <typeparam name="T">The analysis datatype to evaluate.</typeparam>
+    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItem<T>.</returns>
+    public async IAsyncEnumerable<StampedAnalysisDatatypeItem<T>> RunWeeklyAnalysisAsync<T>(ItemId itemId, DateOnly firstDayOfWeek, [EnumeratorCancellation] CancellationToken ct)
+        where T : class, IMessage<T>, IMetadataProvider<AnalysisDatatypeMetadata>, new()
+    {
+        await EnsureReadinessAsync(ct);
+        var (id, _) = GetIdAndParser<T>();
+        Func<StampedAnalysisDatatypeItem<T>, StampedAnalysisDatatypeItem<T>> wrapper = (item) => new StampedAnalysisDatatypeItem<T>(item, "GA", SchemaType.Standard);
+
+        Log.Debug(Invariant($"{nameof(RunWeeklyAnalysisAsync)}()"));
+        // The week start is serialized the same way as the daily date, with culture-dependent
+        // formatting, and the handler interprets it under the weekly window type.
+        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowWeekly, firstDayOfWeek.ToString(), wrapper, ct))
+        {
+            yield return item;
+        }
+    }
+
+    /// <summary>
+    /// Retrieve an asynchronous stream containing the processed run using the default parameters for weekly analysis starting on
+    /// a given date. The user must subscribe for weekly analysis prior to calling this method, based on the itemId
+    /// provided. The weekly analysis uses a rolling window of 7 days on an implicit sliding window of time. The window can be
+    /// configured as part of remote agent settings. Time windows between weeks will overlap except when the window 
+    /// is explicitly configured with a weekly stride. The analysis engine will internally consolidate results across overlapping
+    /// weeks as part of processing. The user will receive results for each day only once.
+    /// </summary>
+    /// <param name="type">The type of analysis datatype.</param>
+    /// <param name="itemId">The Id of the item on which the analysis should be conducted.</param>
+    /// <param name="firstDayOfWeek">The first day of the week</param>
+    /// <param name="ct">CancellationToken upon which to wait and cancel.</param>
+    /// <returns>An IAsyncEnumerable containing the resulting PluginInterfaces.StampedAnalysisDatatypeItems.</returns>
+    public async IAsyncEnumerable<StampedAnalysisDatatypeItem> RunWeeklyAnalysisAsync(Type type, ItemId itemId, DateOnly firstDayOfWeek, [EnumeratorCancellation] CancellationToken ct)
+    {
+        await EnsureReadinessAsync(ct);
+        var (id, _) = GetIdAndParser(type);
+        Log.Debug(Invariant($"{nameof(RunWeeklyAnalysisAsync)}()"));
+        await foreach (var item in RequestHandler.RunAnalysisAsync(ClientAppId, id, itemId, AnalysisWindowType.AnalysisWindowWeekly, firstDayOfWeek.ToString(), ct))
+        {
+            yield return new(item, type);
+        }
+    }
+#endif
 
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the default parameters for default alert evaluation.
