@@ -21,6 +21,9 @@ namespace BELVEDOR.TelemetryConsentPlugin
 
         public TelemetryConsentPluginParams(IAgent agent)
         {
+            Log = agent.CreateLog(TelemetryConsentPlugin.LogId, typeof(TelemetryConsentPlugin));
+            RegistryHelper = new TelemetryConsentPluginRegistryHelper(Log);
+            FileSystemWatcherWrapper = new FileSystemWatcherWrapper(Log);
             // Lookup is deferred until first use, so the preference plugin does not have to be
             // loaded when this object is constructed.
             GetPreferencePluginFunc = () =>

@@ -29,6 +29,7 @@ namespace Torritix.TechHub.Service
             "Torritix.RENLABEX.PlatinumClient.dll",
             "Torritix.Client.Framework.Plugin.DeviceManager.dll",
             "Torritix.RENLABEX.Orchestration.dll",
+            "Torritix.Client.Framework.Plugin.TelemetryConsent.dll",
             "Torritix.Client.Framework.Plugin.Scheduler.dll"
         ];
 
