@@ -1,9 +1,11 @@
+using BELVEDOR.Common.Helpers;
 using BELVEDOR.Manager.Interfaces;
 using Torritix.Client.Framework.Agent;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Client.Framework.Plugin.Scheduler.Interfaces;
+using Torritix.GalveVex.Sdk.ClientCoreExtensions;
 using Torritix.RENLABEX.Orchestration;
 using Torritix.TechHub.Common.PluginInterfaces.Transmission;
 using Torritix.TechHub.Sdk.Common;
@@ -18,7 +20,7 @@ using Xunit;
 
 namespace TechHub.Service.Tests;
 
-/// <summary>038's Configuration Manager and the Orchestrator's schedules, in an in-process agent as the DTP service loads them.</summary>
+/// <summary>038's Configuration Manager, the Orchestrator's schedules and the telemetry consent plugin (068), in an in-process agent as the DTP service loads them.</summary>
 public class OrchestrationTests
 {
     private static Agent Start(string dataDirectory, params string[] plugins)
@@ -80,9 +82,29 @@ public class OrchestrationTests
             agent.StopThread();
         }
     }
+
+    [Fact]
+    public async Task ConsentPluginAnswersFromHklmAndLeavesTheConsoleChoiceInTheTelemetryFolder()
+    {
+        var agent = Start(Directory.CreateTempSubdirectory().FullName, "Torritix.Client.Framework.Plugin.TelemetryConsent.dll");
+        try
+        {
+            // Reached as the Transmission Manager (122) reaches it; HKLM can't be read here, so no consent.
+            Assert.False(await agent.Create<ITelemetryConsent>().GetTelemetryConsentAsync());
+
+            // The console's choice (031) lands in the telemetry files the preferences seeding (083) reads.
+            await agent.PluginManager.FindPluginByType<ITelemetryConsentUpdateUnelevated>().UpdateTelemetryConsentUnelevatedAsync(true, CancellationToken.None);
+            Assert.Equal(TelemetryParseResponse.Consent, TelemetryFileTracker.ParseTelemetryFiles(null, null));
+        }
+        finally
+        {
+            agent.StopThread();
+            File.Delete(Path.Combine(TelemetryFileTracker.DefaultFolder, "TelemetryConsentPreference.json"));
+        }
+    }
 }
 
-/// <summary>Stands for the telemetry consent plugin (not in the build): consent given.</summary>
+/// <summary>Stands for the telemetry consent plugin, with consent given (068's reads HKLM, so gives none here).</summary>
 [Plugin("{3B0E026C-40B7-4914-9067-42BEDCE5609F}", "TestTelemetryConsent")]
 public class TestTelemetryConsent(IAgent agent) : BaseAgentPlugin(agent, "Consent"), ITelemetryConsent
 {
