@@ -46,7 +46,7 @@ public class ConfigurationManager : IConfigurationManager
             "HKEY_CLASSES_ROOT" => Registry.ClassesRoot,
             _ => throw new ArgumentException($"Unknown registry hive in {keyName}", nameof(keyName))
         };
-        return path.Length == 0 ? root : root.OpenSubKey(path, writable);
+        return path.Length == 0 ? root : root?.OpenSubKey(path, writable);
     }
 
     public bool ExistsKey(string keyName)
@@ -59,7 +59,7 @@ public class ConfigurationManager : IConfigurationManager
     {
         var separator = keyName.IndexOf('\\');
         using var root = OpenKey(keyName[..separator], true);
-        root.CreateSubKey(keyName[(separator + 1)..])?.Dispose();
+        root?.CreateSubKey(keyName[(separator + 1)..])?.Dispose();
     }
 
     public string[] GetValueNames(string keyName)
@@ -77,7 +77,7 @@ public class ConfigurationManager : IConfigurationManager
     public void SetValue(string keyName, string valueName, object value)
     {
         using var key = OpenKey(keyName, true);
-        key.SetValue(valueName, value);
+        key?.SetValue(valueName, value);
     }
 
     public void DeleteValue(string keyName, string valueName)
