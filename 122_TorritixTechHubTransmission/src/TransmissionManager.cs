@@ -370,12 +370,6 @@ namespace Torritix.TechHub.Transmission
                 throw;
             }
 
-            if (data.Configuration.Priority == Priority.PriorityRealtime)
-            {
-                _log.Trace($"Transmitting TDU with TID: {dataUnit.Id} immediately as the priority is: {data.Configuration.Priority}");
-                await TransmitAsync(dataUnit, ct).ConfigureAwait(false);
-            }
-
             // Offloading runs in the background. _offloadSem lets only one offload pass run at a
             // time.
             if (_dataQueue.Count() >= _transmissionSettings.HighWatermark )
@@ -390,6 +384,12 @@ namespace Torritix.TechHub.Transmission
                               ? configuredTransmitter 
                               : Transmitter.Astra;
             await NotifyClientAsync(dataUnit, transmitter, TransmissionState.Queued, string.Empty, ct).ConfigureAwait(false);
+
+            if (data.Configuration.Priority == Priority.PriorityRealtime)
+            {
+                _log.Trace($"Transmitting TDU with TID: {dataUnit.Id} immediately as the priority is: {data.Configuration.Priority}");
+                await TransmitAsync(dataUnit, ct).ConfigureAwait(false);
+            }
             
             return dataUnit.Id;
         }
