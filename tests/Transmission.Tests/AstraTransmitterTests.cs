@@ -25,7 +25,7 @@ namespace Transmission.Tests;
 /// </summary>
 public sealed class AstraTransmitterFixture : IDisposable
 {
-    public readonly AstraServerStandIn Server = new(18091);
+    public readonly AstraServerStandIn Server = TransmissionChainTests.Server;
     private readonly Agent _agent;
     public readonly ITransmitter Transmitter;
 
@@ -52,7 +52,6 @@ public sealed class AstraTransmitterFixture : IDisposable
     public void Dispose()
     {
         _agent.StopThread();
-        Server.Dispose();
     }
 
     /// <summary>The network settings the transmission manager hands its transmitters: all traffic, no proxy.</summary>

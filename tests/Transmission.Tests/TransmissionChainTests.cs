@@ -1,0 +1,176 @@
+using System.Collections.Concurrent;
+using AstraServer;
+using BELVEDOR.Manager.Interfaces;
+using Torritix.Client.Framework.Agent;
+using Torritix.Client.Framework.Common;
+using Torritix.Client.Framework.Common.Annotations;
+using Torritix.Client.Framework.Plugin.DeviceManager;
+using Torritix.TechHub.Common;
+using Torritix.TechHub.Common.PluginInterfaces;
+using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
+using Torritix.TechHub.Common.PluginInterfaces.Transmission;
+using Torritix.TechHub.Datatypes;
+using Torritix.TechHub.Instrumentation.Interfaces;
+using Torritix.TechHub.Metadata;
+using Torritix.TechHub.Sdk.Common.Identifiers;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager;
+using Torritix.TechHub.Sdk.Common.PluginInterfaces.DataManager.FileData;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
+using Torritix.TechHub.Sdk.Common.Utilities.Logging;
+using Torritix.TechHub.Sdk.Metadata;
+using Torritix.TechHub.Common.Utilities;
+using Torritix.TechHub.Transmission;
+using Torritix.UnifiedAgent.Common;
+using Xunit;
+using IDataManager = Torritix.TechHub.Transmission.IDataManager;
+using IClientRequestHandler = Torritix.TechHub.Transmission.IClientRequestHandler;
+
+// Each test class runs its own agent (AgentInstance.Current is process-wide).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Transmission.Tests;
+
+/// <summary>A client through the transmission request handler (111), the transmission manager (122) and the Astra transmitter (105).</summary>
+public class TransmissionChainTests
+{
+    /// <summary>One Astra stand-in for the test run: the transmitter's helpers keep their device manager and its tokens for the process.</summary>
+    public static readonly AstraServerStandIn Server = new(18091);
+
+    [Fact]
+    public async Task RealtimeDataAndFileAreSentAndTheObserverIsToldTransmittedWhileHighPriorityDataWaitsQueued()
+    {
+        Environment.SetEnvironmentVariable(AstraServerConfigPlugin.Setting, Server.BaseUri.ToString());
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.Transmission.ClientRequestHandler.dll", "Torritix.TechHub.Transmission.dll", "Torritix.RENLABEX.PrivacyPlugin.dll",
+                "Torritix.TechHub.Plugins.AstraTransmitter.dll", "Torritix.Client.Framework.Plugin.DeviceManager.dll", "Transmission.Tests.dll"]
+        });
+        AgentInstance.Current = agent;
+        new PersistentStore(DtpLog.Create("Test")).SetValue("DeviceRegistrationServer", Server.BaseUri.ToString());
+        using var started = new ManualResetEventSlim();
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            using var cts = new CancellationTokenSource(30000);
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var client = new ClientInformation(ClientAppId.New(), "app", "1.0");
+            var observer = new Observer();
+            await handler.RegisterObserverAsync(client.ClientAppId, observer, cts.Token);
+            TransmissionConfiguration Config(Priority priority) => new(1, 1, default, priority, null);
+            var info = new SystemInformation { Name = "Chain" };
+            var unit = new PayloadUnit(info.Metadata.DatatypeId, [new CollectionDatatypeItem<SystemInformation>(info, ItemId.All, DateTimeOffset.UtcNow)]);
+            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "chain.log");
+            await File.WriteAllTextAsync(path, "line 1\n");
+
+            var ids = new[]
+            {
+                await handler.TransmitDataAsync(new TransmissionData(client, Config(Priority.Realtime), [unit]), cts.Token),
+                await handler.FileUploadAsync(path, client, Config(Priority.Realtime), [], null, cts.Token),
+                await handler.TransmitDataAsync(new TransmissionData(client, Config(Priority.High), [unit]), cts.Token),
+            };
+            foreach (var id in ids)
+            {
+                await handler.SubscribeToTransmissionUpdatesAsync(client.ClientAppId, id, cts.Token);
+            }
+
+            Assert.Equal([TransmissionState.Transmitted, TransmissionState.Transmitted, TransmissionState.Queued], ids.Select(id => observer.States[id]));
+            Assert.Equal(TransmissionState.Transmitted, (await handler.QueryCurrentTransmissionStatusAsync(client.ClientAppId, ids[0], cts.Token)).State);
+            Assert.Equal(ids[2], agent.PluginManager.FindPluginByType<TransmissionStandIn>().Queue.Keys.Single());
+            Assert.Single(Server.Events, e => e.Contains("Chain"));
+            Assert.Contains(Server.Events, e => e.Contains("chain.log"));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    private sealed class Observer : IObserver<TransmissionStatus>
+    {
+        public readonly ConcurrentDictionary<TransmissionId, TransmissionState> States = new();
+        public void OnNext(TransmissionStatus value) => States[value.Id] = value.State;
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
+    }
+}
+
+/// <summary>
+/// Stands for the transmission data manager (022 reaches Initialized on Windows only: HKLM product key) with an in-memory
+/// queue, states and subscribers; for the collection manager (102: no collector of SystemInformation or OperatingSystemInfo
+/// stands in the tree), the secure file store.
+/// </summary>
+[Plugin("{a7036587-de7b-46a5-a946-647c1916408d}", "TransmissionStandIn")]
+public class TransmissionStandIn : IDataManager, ICollectionManager, ISecureFileStorePlugin
+{
+    public readonly ConcurrentDictionary<TransmissionId, StoredQueueItem> Queue = new();
+    private readonly ConcurrentDictionary<(ClientAppId, TransmissionId), Row> _rows = new();
+
+    public Task PersistQueueItemAsync(DateTimeOffset actionTime, TransmissionDataUnit dataUnit, CancellationToken ct) => Task.FromResult(Queue[dataUnit.Id] = new(actionTime, dataUnit));
+    public Task RemoveQueueItemAsync(TransmissionId id, CancellationToken ct) => Queue.TryRemove(id, out _) ? Task.CompletedTask : throw new KeyNotFoundException($"{id}");
+    public Task<IEnumerable<StoredQueueItem>> ReadPersistedQueueAsync(CancellationToken ct) => Task.FromResult<IEnumerable<StoredQueueItem>>(Queue.Values.ToList());
+    public Task PersistCurrentNotificationStateAsync(ClientAppId c, TransmissionStatus s, CancellationToken ct) => Update(c, s.Id, r => r with { Current = s.State, Message = s.Message });
+    public Task PersistNotifiedStateAsync(ClientAppId c, TransmissionStatus s, CancellationToken ct) => Update(c, s.Id, r => r with { Notified = s.State });
+    public Task PersistSubscriberAsync(ClientAppId c, TransmissionId t, CancellationToken ct) => Update(c, t, r => r with { Subscribed = true });
+    public Task RemoveSubscriberAsync(ClientAppId c, TransmissionId t, CancellationToken ct) => Update(c, t, r => r with { Subscribed = false });
+    public Task<(TransmissionState? CurrentState, string? message)> GetCurrentNotificationStateAsync(ClientAppId c, TransmissionId t, CancellationToken ct) => Task.FromResult((_rows[(c, t)].Current, _rows[(c, t)].Message));
+    public Task<TransmissionState?> GetNotifiedStateAsync(ClientAppId c, TransmissionId t, CancellationToken ct) => Task.FromResult(_rows[(c, t)].Notified);
+    public Task<List<(ClientAppId clientAppId, TransmissionId)>> GetSubscribersAsync(CancellationToken ct) => Task.FromResult(_rows.Where(r => r.Value.Subscribed).Select(r => r.Key).ToList());
+
+    private Task Update(ClientAppId c, TransmissionId t, Func<Row, Row> change)
+    {
+        _rows.AddOrUpdate((c, t), _ => change(new()), (_, r) => change(r));
+        return Task.CompletedTask;
+    }
+
+    private sealed record Row(TransmissionState? Current = null, string Message = null, TransmissionState? Notified = null, bool Subscribed = false);
+
+    public Task<List<ICollectionDatatypeItem>> CollectDatatypeUsingDefaultAgeAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, CancellationToken ct) =>
+        Task.FromResult<List<ICollectionDatatypeItem>>(datatypeId == new SystemInformation().Metadata.DatatypeId
+            ? [new CollectionDatatypeItem<SystemInformation>(new() { Name = "Laptop", ServiceTag = "TAG0001" }, itemId, DateTimeOffset.UtcNow)]
+            : [new CollectionDatatypeItem<OperatingSystemInfo>(new() { OobeDate = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(DateTime.UtcNow), Version = "10.0", OSLanguage = "en-US" }, itemId, DateTimeOffset.UtcNow)]);
+
+    public event EventHandler<DatatypeStateChangedEventArgs> DatatypeStateChanged { add { } remove { } }
+    public event EventHandler<InitializationStateEventArgs> InitializationStateNotification { add { } remove { } }
+    public ValueTask<InitializationState> GetCurrentInitializationStateAsync() => ValueTask.FromResult(InitializationState.Initialized);
+    public AgentPluginInfo GetAgentPluginInfo() => new() { PluginName = nameof(TransmissionStandIn) };
+    public void OnStartPlugin() { }
+    public void OnStopPlugin() { }
+
+    // Not called on these paths.
+    private static NotSupportedException No => new();
+    public Task<bool> SaveClientRegistrationAsync(ClientAppId c, CancellationToken ct) => throw No;
+    public Task<bool> IsClientRegisteredAsync(ClientAppId c, CancellationToken ct) => throw No;
+    public Task<bool> RemoveClientRegistrationAsync(ClientAppId c, CancellationToken ct) => throw No;
+    public ValueTask<IEnumerable<(ClientAppId Id, string Name)>> GetKnownApplicationsAsync(CancellationToken ct) => throw No;
+    public Task<string> GetClientApplicationNameAsync(ClientAppId c, CancellationToken ct) => throw No;
+    public Task<List<ClientAppId>> GetRegisteredAppsAsync(CancellationToken ct) => throw No;
+    public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId c, DatatypeId d, ItemId i, IObserver<DatatypeStreamingArg> o, CancellationToken ct) => throw No;
+    public Task<List<ICollectionDatatypeItem>> CollectDatatypeAsync(ClientAppId c, DatatypeId d, ItemId i, TimeSpan maximumAge, CancellationToken ct) => throw No;
+    public Task<CollectionRequestId> RegisterCollectionRequestAsync(CollectionRequestData r, CancellationToken ct) => throw No;
+    public Task SubmitCollectionRequestAsync(CollectionRequestData r, CancellationToken ct) => throw No;
+    public Task CancelClientRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) => throw No;
+    public Task CancelAllClientRequestsAsync(ClientAppId c, CancellationToken ct) => throw No;
+    public Task RemoveProfileRequestsAsync(IEnumerable<DatatypeId> d, ProfileId p, CancellationToken ct) => throw No;
+    public Task SetDatatypeStateAsync(DatatypeId d, DatatypeState s, UserRole r, CancellationToken ct) => throw No;
+    public ValueTask<ICollectionDatatypeMetadata> GetDatatypeMetadataAsync(DatatypeId d, CancellationToken ct) => throw No;
+    public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetAllDatatypeMetadataAsync(CancellationToken ct) => throw No;
+    public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetDatatypeMetadataByCommodityAsync(CommodityType c, CancellationToken ct) => throw No;
+    public Task<DatatypeRestrictions> GetCurrentDatatypeRestrictionsAsync(CancellationToken ct) => throw No;
+    public Task StoreFileAsync(SecureFileId f, string path, TimeSpan retention, CancellationToken ct) => throw No;
+    public Task<(string, string)> RetrieveFileAsync(SecureFileId f, ClientAppId a, CancellationToken ct) => throw No;
+    public Task RemoveFileAsync(SecureFileId f, CancellationToken ct) => throw No;
+    public Task<bool> FileExistsAsync(SecureFileId f, CancellationToken ct) => throw No;
+}
+
+/// <summary>Stands for the telemetry consent plugin (068's plugin class is not in the tree): consent given.</summary>
+[Plugin("{3B0E026C-40B7-4914-9067-42BEDCE5609F}", "TestTelemetryConsent")]
+public class TestTelemetryConsent(Torritix.Client.Framework.Interfaces.IAgent agent) : BaseAgentPlugin(agent, "Consent"), ITelemetryConsent
+{
+    public event EventHandler TelemetryConsentChanged { add { } remove { } }
+
+    public Task<bool> GetTelemetryConsentAsync() => Task.FromResult(true);
+}
