@@ -151,17 +151,19 @@ public class InitializationNotificationSupport : IInitializationNotificationSupp
     public ValueTask<InitializationState> GetCurrentInitializationStateAsync() => ValueTask.FromResult(CurrentState);
 
     /// <summary>
-    /// True when every condition holds; the unmet ones are logged.
+    /// True when every condition holds, checked in order up to the first unmet one, which is logged: a later
+    /// condition may act on what the earlier ones ensure (122 initializes its transmitters once the collection
+    /// manager is there).
     /// </summary>
     public bool InitializationConditionsMet()
     {
-        var unmet = _conditions.Where(c => !c.Condition()).Select(c => c.Name).ToList();
-        if (unmet.Count > 0)
+        var unmet = _conditions.FirstOrDefault(c => !c.Condition());
+        if (unmet != null)
         {
-            _log?.Trace($"{_owner?.GetType().Name}: waiting for {string.Join(", ", unmet)}");
+            _log?.Trace($"{_owner?.GetType().Name}: waiting for {unmet.Name}");
         }
 
-        return unmet.Count == 0;
+        return unmet == null;
     }
 
     /// <summary>
