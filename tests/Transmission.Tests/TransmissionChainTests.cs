@@ -37,15 +37,17 @@ public class TransmissionChainTests
     /// <summary>One Astra stand-in for the test run: the transmitter's helpers keep their device manager and its tokens for the process.</summary>
     public static readonly AstraServerStandIn Server = new(18091);
 
-    [Fact]
-    public async Task RealtimeDataAndFileAreSentAndTheObserverIsToldTransmittedWhileHighPriorityDataWaitsQueued()
+    /// <summary>Starts the DTP service plugins of the transmission chain, over the real collection manager, data store and secure file store.</summary>
+    public static Agent Start(params string[] more)
     {
         Environment.SetEnvironmentVariable(AstraServerConfigPlugin.Setting, Server.BaseUri.ToString());
-        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
             ProductName = "DTP", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
             PluginWildcards = ["Torritix.TechHub.Transmission.ClientRequestHandler.dll", "Torritix.TechHub.Transmission.dll", "Torritix.RENLABEX.PrivacyPlugin.dll",
-                "Torritix.TechHub.Plugins.AstraTransmitter.dll", "Torritix.Client.Framework.Plugin.DeviceManager.dll", "Transmission.Tests.dll"]
+                "Torritix.TechHub.Plugins.AstraTransmitter.dll", "Torritix.Client.Framework.Plugin.DeviceManager.dll", "Torritix.TechHub.Instrumentation.CollectionManager.dll",
+                "Torritix.TechHub.DataManager.Instrumentation.dll", "Torritix.TechHub.DataManager.DataStore.dll", "Torritix.TechHub.DataManager.SecureFileStore.dll",
+                "Torritix.TechHub.Plugins.CommonPlatformServices.dll", "Transmission.Tests.dll", .. more]
         });
         AgentInstance.Current = agent;
         new PersistentStore(DtpLog.Create("Test")).SetValue("DeviceRegistrationServer", Server.BaseUri.ToString());
@@ -53,6 +55,13 @@ public class TransmissionChainTests
         agent.PluginManager.PluginsStarted += (_, _) => started.Set();
         agent.StartThread();
         Assert.True(started.Wait(10000));
+        return agent;
+    }
+
+    [Fact]
+    public async Task RealtimeDataAndFileAreSentAndTheObserverIsToldTransmittedWhileHighPriorityDataWaitsQueued()
+    {
+        using var agent = Start();
         try
         {
             using var cts = new CancellationTokenSource(30000);
@@ -98,13 +107,9 @@ public class TransmissionChainTests
     }
 }
 
-/// <summary>
-/// Stands for the transmission data manager (022 reaches Initialized on Windows only: HKLM product key) with an in-memory
-/// queue, states and subscribers; for the collection manager (102: no collector of SystemInformation or OperatingSystemInfo
-/// stands in the tree), the secure file store.
-/// </summary>
-[Plugin("{a7036587-de7b-46a5-a946-647c1916408d}", "TransmissionStandIn")]
-public class TransmissionStandIn : IDataManager, ICollectionManager, ISecureFileStorePlugin
+/// <summary>Stands for the transmission data manager (022 reaches Initialized on Windows only: HKLM product key): the queue, states and subscribers in memory.</summary>
+[Plugin("{755fa043-3b6c-45c6-8eb5-8b5a80e0ea14}", "TransmissionStandIn")]
+public class TransmissionStandIn : IDataManager
 {
     public readonly ConcurrentDictionary<TransmissionId, StoredQueueItem> Queue = new();
     private readonly ConcurrentDictionary<(ClientAppId, TransmissionId), Row> _rows = new();
@@ -128,42 +133,24 @@ public class TransmissionStandIn : IDataManager, ICollectionManager, ISecureFile
 
     private sealed record Row(TransmissionState? Current = null, string Message = null, TransmissionState? Notified = null, bool Subscribed = false);
 
-    public Task<List<ICollectionDatatypeItem>> CollectDatatypeUsingDefaultAgeAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, CancellationToken ct) =>
-        Task.FromResult<List<ICollectionDatatypeItem>>(datatypeId == new SystemInformation().Metadata.DatatypeId
-            ? [new CollectionDatatypeItem<SystemInformation>(new() { Name = "Laptop", ServiceTag = "TAG0001" }, itemId, DateTimeOffset.UtcNow)]
-            : [new CollectionDatatypeItem<OperatingSystemInfo>(new() { OobeDate = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(DateTime.UtcNow), Version = "10.0", OSLanguage = "en-US" }, itemId, DateTimeOffset.UtcNow)]);
-
-    public event EventHandler<DatatypeStateChangedEventArgs> DatatypeStateChanged { add { } remove { } }
     public event EventHandler<InitializationStateEventArgs> InitializationStateNotification { add { } remove { } }
     public ValueTask<InitializationState> GetCurrentInitializationStateAsync() => ValueTask.FromResult(InitializationState.Initialized);
     public AgentPluginInfo GetAgentPluginInfo() => new() { PluginName = nameof(TransmissionStandIn) };
     public void OnStartPlugin() { }
     public void OnStopPlugin() { }
 
+    // The Orchestrator registers its client app.
+    public ValueTask<IEnumerable<(ClientAppId Id, string Name)>> GetKnownApplicationsAsync(CancellationToken ct) =>
+        ValueTask.FromResult<IEnumerable<(ClientAppId, string)>>([(Torritix.TechHub.Sdk.Common.ApplicationContracts.ApplicationGuid("RENLABEXOrchestrator"), "RENLABEXOrchestrator")]);
+    public Task<bool> SaveClientRegistrationAsync(ClientAppId c, CancellationToken ct) => Task.FromResult(true);
+
     // Not called on these paths.
     private static NotSupportedException No => new();
-    public Task<bool> SaveClientRegistrationAsync(ClientAppId c, CancellationToken ct) => throw No;
     public Task<bool> IsClientRegisteredAsync(ClientAppId c, CancellationToken ct) => throw No;
     public Task<bool> RemoveClientRegistrationAsync(ClientAppId c, CancellationToken ct) => throw No;
-    public ValueTask<IEnumerable<(ClientAppId Id, string Name)>> GetKnownApplicationsAsync(CancellationToken ct) => throw No;
     public Task<string> GetClientApplicationNameAsync(ClientAppId c, CancellationToken ct) => throw No;
     public Task<List<ClientAppId>> GetRegisteredAppsAsync(CancellationToken ct) => throw No;
     public Task<IMarshalableDisposable> SubscribeToDatatypeAsync(ClientAppId c, DatatypeId d, ItemId i, IObserver<DatatypeStreamingArg> o, CancellationToken ct) => throw No;
-    public Task<List<ICollectionDatatypeItem>> CollectDatatypeAsync(ClientAppId c, DatatypeId d, ItemId i, TimeSpan maximumAge, CancellationToken ct) => throw No;
-    public Task<CollectionRequestId> RegisterCollectionRequestAsync(CollectionRequestData r, CancellationToken ct) => throw No;
-    public Task SubmitCollectionRequestAsync(CollectionRequestData r, CancellationToken ct) => throw No;
-    public Task CancelClientRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) => throw No;
-    public Task CancelAllClientRequestsAsync(ClientAppId c, CancellationToken ct) => throw No;
-    public Task RemoveProfileRequestsAsync(IEnumerable<DatatypeId> d, ProfileId p, CancellationToken ct) => throw No;
-    public Task SetDatatypeStateAsync(DatatypeId d, DatatypeState s, UserRole r, CancellationToken ct) => throw No;
-    public ValueTask<ICollectionDatatypeMetadata> GetDatatypeMetadataAsync(DatatypeId d, CancellationToken ct) => throw No;
-    public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetAllDatatypeMetadataAsync(CancellationToken ct) => throw No;
-    public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetDatatypeMetadataByCommodityAsync(CommodityType c, CancellationToken ct) => throw No;
-    public Task<DatatypeRestrictions> GetCurrentDatatypeRestrictionsAsync(CancellationToken ct) => throw No;
-    public Task StoreFileAsync(SecureFileId f, string path, TimeSpan retention, CancellationToken ct) => throw No;
-    public Task<(string, string)> RetrieveFileAsync(SecureFileId f, ClientAppId a, CancellationToken ct) => throw No;
-    public Task RemoveFileAsync(SecureFileId f, CancellationToken ct) => throw No;
-    public Task<bool> FileExistsAsync(SecureFileId f, CancellationToken ct) => throw No;
 }
 
 /// <summary>Stands for the telemetry consent plugin (068's plugin class is not in the tree): consent given.</summary>
@@ -173,4 +160,52 @@ public class TestTelemetryConsent(Torritix.Client.Framework.Interfaces.IAgent ag
     public event EventHandler TelemetryConsentChanged { add { } remove { } }
 
     public Task<bool> GetTelemetryConsentAsync() => Task.FromResult(true);
+}
+
+/// <summary>Collects SystemInformation and OperatingSystemInfo, which the transmitters are initialized with: no collector of them stands in the tree.</summary>
+[Torritix.TechHub.Common.Attributes.DtpPlugin("{7e3a9c21-4b5d-4f60-8a1e-2c9d7b3f5e48}", "TestSystemCollector", "System identity")]
+public class TestSystemCollector() : Torritix.TechHub.Common.Utilities.BaseClasses.BaseCollectorPlugin("TestSys")
+{
+    [CollectionMethod]
+    private List<CollectionDatatypeItem<SystemInformation>> CollectSystem(ItemId itemId, CancellationToken ct) => [new(new() { Name = "Laptop", ServiceTag = "TAG0001" }, ItemId.All, DateTimeOffset.UtcNow)];
+
+    [CollectionMethod]
+    private List<CollectionDatatypeItem<OperatingSystemInfo>> CollectOs(ItemId itemId, CancellationToken ct) =>
+        [new(new() { Version = "10.0", OSLanguage = "en-US", OobeDate = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(DateTime.UtcNow) }, ItemId.All, DateTimeOffset.UtcNow)];
+}
+
+/// <summary>The Orchestrator (038) over the scheduler and the analytics, instrumentation and transmission request handlers.</summary>
+public class OrchestratorTests
+{
+    [Fact]
+    public async Task OnceItsRequestHandlersAreReadyTheStartupRunCollectsTheActionListsDatatypesForTheOrchestrator()
+    {
+        var start = DateTimeOffset.UtcNow;
+        using var agent = TransmissionChainTests.Start("Torritix.RENLABEX.Orchestration.dll", "Torritix.Client.Framework.Plugin.Scheduler.dll",
+            "Torritix.TechHub.Analytics.ClientRequestHandler.dll", "Torritix.TechHub.DataManager.Analytics.dll", "Torritix.TechHub.Instrumentation.ClientRequestHandler.dll");
+        try
+        {
+            var instrumentation = agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler>();
+            var app = Torritix.TechHub.Sdk.Common.ApplicationContracts.ApplicationGuid("RENLABEXOrchestrator");
+            List<ICollectionDatatypeItem> stored = [];
+            for (var i = 0; i < 90 && stored.Count == 0; i++)
+            {
+                await Task.Delay(1000);
+                try
+                {
+                    stored = await instrumentation.RetrieveClientDataAsync(app, new SystemInformation().Metadata.DatatypeId, ItemId.All, start, DateTimeOffset.UtcNow, default).ToListAsync();
+                }
+                catch (Torritix.TechHub.Sdk.Exceptions.Configuration.ClientNotRegisteredException)
+                {
+                }
+            }
+
+            Assert.Equal(InitializationState.Initialized, await agent.PluginManager.FindPluginByType<Torritix.RENLABEX.Orchestration.Orchestrator>().GetCurrentInitializationStateAsync());
+            Assert.Equal("TAG0001", SystemInformation.Parser.ParseFrom(stored.First().SerializedBlob).ServiceTag);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
 }
