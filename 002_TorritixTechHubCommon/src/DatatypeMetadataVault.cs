@@ -9,7 +9,7 @@ using Torritix.TechHub.Sdk.Metadata;
 namespace Torritix.TechHub.Common;
 
 /// <summary>
-/// Indexes every exported type in the assembly of the given anchor type that implements
+/// Indexes every exported type in the assemblies of the given anchor types that implements
 /// IMetadataProvider&lt;TMetadata&gt;, so a new data kind is picked up just by adding such a type
 /// there.
 /// </summary>
@@ -26,12 +26,12 @@ internal abstract class DatatypeMetadataCollectionHelper<TMetadata> : IDatatypeM
     /// Each provider type is instantiated through its public parameterless constructor; a type
     /// without one makes Activator throw and the whole collection fails to build.
     /// </summary>
-    protected DatatypeMetadataCollectionHelper(Type type)
+    protected DatatypeMetadataCollectionHelper(params Type[] types)
     {
         var dictionaryToMetadata = new Dictionary<DatatypeId, TMetadata>();
         var dictionaryToType = new Dictionary<DatatypeId, Type>();
 
-        var exportedTypes = type.Assembly.GetExportedTypes().Where(t => t.IsAssignableTo(typeof(IMetadataProvider<TMetadata>)));
+        var exportedTypes = types.Select(t => t.Assembly).Distinct().SelectMany(a => a.GetExportedTypes()).Where(t => t.IsAssignableTo(typeof(IMetadataProvider<TMetadata>)));
         foreach (var exportedType in exportedTypes)
         {
             // Create an instance and read its metadata
@@ -105,7 +105,7 @@ internal class AnalysisDatatypeMetadataCollection : DatatypeMetadataCollectionHe
 {
     public override DatatypeFlavor Flavor { get; } = DatatypeFlavor.Analysis;
 
-    internal AnalysisDatatypeMetadataCollection() : base(typeof(AnalyticsDatatypes.BatteryAnalysis))
+    internal AnalysisDatatypeMetadataCollection() : base(typeof(AnalyticsDatatypes.BatteryAnalysis), typeof(AnalyticsDatatypes.ApplicationAnalysis))
     {
     }
 }
@@ -114,7 +114,7 @@ internal class AlertDatatypeMetadataCollection : DatatypeMetadataCollectionHelpe
 {
     public override DatatypeFlavor Flavor { get; } = DatatypeFlavor.Alert;
 
-    internal AlertDatatypeMetadataCollection() : base(typeof(AnalyticsDatatypes.BatteryLargeDropCapacityAlert))
+    internal AlertDatatypeMetadataCollection() : base(typeof(AnalyticsDatatypes.BatteryLargeDropCapacityAlert), typeof(AnalyticsDatatypes.CableStatusChangeAlert))
     {
     }
 }
