@@ -200,7 +200,7 @@ public sealed partial class AnalyticsDataManager
         foreach (var item in items)
         {
             var paramAlertId = await CreateParameterAsync("AlertId", item.ItemWithAppIds.Item.AlertId, cancellationToken);
-            var opAlertId = (paramAlertId, "=");
+            var opAlertId = (paramAlertId, "IS");
 
             var paramItemId = await CreateParameterAsync("ItemId", item.ItemWithAppIds.Item.ItemId, cancellationToken);
             var opItemId = (paramItemId, "=");
