@@ -6,6 +6,7 @@ using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
 using Torritix.Client.Framework.Plugin.DeviceManager;
 using Torritix.TechHub.Common;
+using Torritix.TechHub.AnalyticsDatatypes;
 using Torritix.TechHub.Common.PluginInterfaces.Instrumentation;
 using Torritix.TechHub.Common.PluginInterfaces.Transmission;
 using Torritix.TechHub.Datatypes;
@@ -31,19 +32,21 @@ public class TransmissionChainTests
     public static readonly AstraServerStandIn Server = new(18091);
 
     /// <summary>Starts the DTP service plugins of the transmission chain, over the real collection manager, data store and secure file store.</summary>
-    public static Agent Start(params string[] more)
+    public static Agent Start(string data, params string[] more)
     {
         Environment.SetEnvironmentVariable(AstraServerConfigPlugin.Setting, Server.BaseUri.ToString());
         var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
-            ProductName = "DTP", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            ProductName = "DTP", AgentDataDirectory = data ?? Directory.CreateTempSubdirectory().FullName,
             PluginWildcards = ["Torritix.TechHub.Transmission.ClientRequestHandler.dll", "Torritix.TechHub.Transmission.dll", "Torritix.RENLABEX.PrivacyPlugin.dll",
                 "Torritix.TechHub.Plugins.AstraTransmitter.dll", "Torritix.Client.Framework.Plugin.DeviceManager.dll", "Torritix.TechHub.Instrumentation.CollectionManager.dll",
                 "Torritix.TechHub.DataManager.Instrumentation.dll", "Torritix.TechHub.DataManager.DataStore.dll", "Torritix.TechHub.DataManager.SecureFileStore.dll",
                 "Torritix.TechHub.Plugins.CommonPlatformServices.dll", "Transmission.Tests.dll", .. more]
         });
         AgentInstance.Current = agent;
-        new PersistentStore(DtpLog.Create("Test")).SetValue("DeviceRegistrationServer", Server.BaseUri.ToString());
+        var store = new PersistentStore(DtpLog.Create("Test"));
+        store.SetValue("DeviceRegistrationServer", Server.BaseUri.ToString());
+        store.SetValue("MidnightTransmission", 1); // SupportAssist's flag, kept by 038's Configuration Manager
         using var started = new ManualResetEventSlim();
         agent.PluginManager.PluginsStarted += (_, _) => started.Set();
         agent.StartThread();
@@ -54,7 +57,7 @@ public class TransmissionChainTests
     [Fact]
     public async Task RealtimeDataAndFileAreSentAndTheObserverIsToldTransmittedWhileHighPriorityDataWaitsQueued()
     {
-        using var agent = Start();
+        using var agent = Start(null);
         try
         {
             using var cts = new CancellationTokenSource(30000);
@@ -159,27 +162,53 @@ public class TestTelemetryConsent(Torritix.Client.Framework.Interfaces.IAgent ag
 [Torritix.TechHub.Common.Attributes.DtpPlugin("{7e3a9c21-4b5d-4f60-8a1e-2c9d7b3f5e48}", "TestSystemCollector", "System identity")]
 public class TestSystemCollector() : Torritix.TechHub.Common.Utilities.BaseClasses.BaseCollectorPlugin("TestSys")
 {
+    /// <summary>Holds the system collection, and so the transmitters' and the Orchestrator's start, until a test has stored its samples.</summary>
+    public static Task Gate = Task.CompletedTask;
+
     [CollectionMethod]
-    private List<CollectionDatatypeItem<SystemInformation>> CollectSystem(ItemId itemId, CancellationToken ct) => [new(new() { Name = "Laptop", ServiceTag = "TAG0001" }, ItemId.All, DateTimeOffset.UtcNow)];
+    private List<CollectionDatatypeItem<SystemInformation>> CollectSystem(ItemId itemId, CancellationToken ct)
+    {
+        Gate.Wait(ct);
+        return [new(new() { Name = "Laptop", ServiceTag = "TAG0001" }, ItemId.All, DateTimeOffset.UtcNow)];
+    }
 
     [CollectionMethod]
     private List<CollectionDatatypeItem<OperatingSystemInfo>> CollectOs(ItemId itemId, CancellationToken ct) =>
         [new(new() { Version = "10.0", OSLanguage = "en-US", OobeDate = Google.Protobuf.WellKnownTypes.Timestamp.FromDateTime(DateTime.UtcNow) }, ItemId.All, DateTimeOffset.UtcNow)];
 }
 
-/// <summary>The Orchestrator (038) over the scheduler and the analytics, instrumentation and transmission request handlers.</summary>
+/// <summary>The Orchestrator (038) over the scheduler, the analytics, instrumentation and transmission request handlers and the analytics plugins.</summary>
 public class OrchestratorTests
 {
     [Fact]
-    public async Task OnceItsRequestHandlersAreReadyTheStartupRunCollectsTheActionListsDatatypesForTheOrchestrator()
+    public async Task TheStartupRunCollectsAndTheMadeUpMidnightRunAnalysesAndAlertsOnYesterdaysSamplesForItsClient()
     {
         var start = DateTimeOffset.UtcNow;
-        using var agent = TransmissionChainTests.Start("Torritix.RENLABEX.Orchestration.dll", "Torritix.Client.Framework.Plugin.Scheduler.dll",
-            "Torritix.TechHub.Analytics.ClientRequestHandler.dll", "Torritix.TechHub.DataManager.Analytics.dll", "Torritix.TechHub.Instrumentation.ClientRequestHandler.dll");
+        var app = Torritix.TechHub.Sdk.Common.ApplicationContracts.ApplicationGuid("RENLABEXOrchestrator");
+        var noon = new DateTimeOffset(DateTime.Today).AddHours(-12);
+        // The data folder of an agent that last ran its midnight task days ago.
+        var data = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(data, "Scheduler"));
+        File.WriteAllText(Path.Combine(data, "Scheduler", "RENLABEX-MidnightEvent.lastrun"), DateTime.UtcNow.AddDays(-3).ToString("o"));
+        var samplesStored = new TaskCompletionSource();
+        TestSystemCollector.Gate = samplesStored.Task;
+        using var agent = TransmissionChainTests.Start(data, "Torritix.RENLABEX.Orchestration.dll", "Torritix.Client.Framework.Plugin.Scheduler.dll",
+            "Torritix.TechHub.Analytics.ClientRequestHandler.dll", "Torritix.TechHub.DataManager.Analytics.dll", "Torritix.TechHub.Instrumentation.ClientRequestHandler.dll",
+            "Torritix.TechHub.Plugins.ApplicationAnalyzer.dll", "Torritix.TechHub.Plugins.CableAlerter.dll");
         try
         {
+            // Yesterday's samples, kept by the instrumentation data manager (123) as the collection manager keeps them.
+            var samples = agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.Interfaces.IDataManager>();
+            Task Save<T>(T data, DatatypeId id, DateTimeOffset at) where T : Google.Protobuf.IMessage<T> =>
+                samples.SaveCollectionDatatypeAsync(id, [new(new CollectionDatatypeItem<T>(data, ItemId.All, at), [app])], CollectionReason.Periodic, default);
+            var cable = new CableInfo().Metadata.DatatypeId;
+            await Save(new ProcessInformationSet { ProcessInfoSet = { new ProcessInformation { ProductName = "Editor", ProductVersion = "1.0", ModulePath = "Editor", ProcessId = 7, ElapsedTimeInSeconds = 60, SamplingIntervalInSeconds = 60 } } },
+                new ProcessInformationSet().Metadata.DatatypeId, noon);
+            await Save(new CableInfo { Name = "USB-C", CurrentState = CableState.Connected }, cable, noon);
+            await Save(new CableInfo { Name = "USB-C", CurrentState = CableState.Disconnected }, cable, noon.AddHours(1));
+            samplesStored.SetResult();
+
             var instrumentation = agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler>();
-            var app = Torritix.TechHub.Sdk.Common.ApplicationContracts.ApplicationGuid("RENLABEXOrchestrator");
             List<ICollectionDatatypeItem> stored = [];
             for (var i = 0; i < 90 && stored.Count == 0; i++)
             {
@@ -193,11 +222,18 @@ public class OrchestratorTests
                 }
             }
 
-            Assert.Equal(InitializationState.Initialized, await agent.PluginManager.FindPluginByType<Torritix.RENLABEX.Orchestration.Orchestrator>().GetCurrentInitializationStateAsync());
+            var crh = agent.PluginManager.FindPluginByType<Torritix.TechHub.Analytics.IClientRequestHandler>();
+            var analyses = await crh.RetrieveClientAnalysisDataAsync(app, new ApplicationAnalysis().Metadata.DatatypeId, ItemId.All, start, DateTimeOffset.UtcNow, default).ToListAsync();
             Assert.Equal("TAG0001", SystemInformation.Parser.ParseFrom(stored.First().SerializedBlob).ServiceTag);
+            Assert.Contains(analyses, a => ApplicationAnalysis.Parser.ParseFrom(a.SerializedBlob).Name == "Editor");
+            var alerts = await crh.RetrieveClientAlertDataAsync(app, new CableStatusChangeAlert().Metadata.DatatypeId, ItemId.All, start, DateTimeOffset.UtcNow, default).ToListAsync();
+            Assert.Equal(CableState.Disconnected, CableStatusChangeAlert.Parser.ParseFrom(alerts.Single().Item1.SerializedBlob).CurrentState);
+            // The midnight transmission ran (consent given, flag set); its upload stops at the signature check of the Orchestrator's assembly (WinVerifyTrust).
+            Assert.True(new PersistentStore(DtpLog.Create("Test")).ContainsKey("MidnightTransmissionLastExecutionTime"));
         }
         finally
         {
+            samplesStored.TrySetResult();
             agent.StopThread();
         }
     }
