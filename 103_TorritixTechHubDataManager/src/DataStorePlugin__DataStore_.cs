@@ -992,10 +992,10 @@ public sealed partial class DataStorePlugin
             }
 
             private IEnumerable<string> GetRefRowNames(SQLiteConnection connection)
-                => ExecuteSingleColumnQuery(connection, "");
+                => ExecuteSingleColumnQuery(connection, $"Select {RefTableNameColumn} from '{RefTableName}'");
 
             private IEnumerable<string> GetTableRowNames(SQLiteConnection connection)
-                => ExecuteSingleColumnQuery(connection, "");
+                => ExecuteSingleColumnQuery(connection, "Select name from sqlite_master where type = 'table' and name not like 'sqlite_%'");
 
             private IEnumerable<string> ExecuteSingleColumnQuery(SQLiteConnection connection, string command)
             {

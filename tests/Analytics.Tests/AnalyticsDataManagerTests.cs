@@ -22,6 +22,8 @@ public class AnalyticsDataManagerTests
     [Fact]
     public async Task TheAlertManagerStartsOnTheStoredStatesAndAnAnalysisResultIsReadBackForItsClient()
     {
+        // The data store keeps its database between starts: each run starts on an empty one.
+        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
         using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
             ProductName = "Analytics", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,

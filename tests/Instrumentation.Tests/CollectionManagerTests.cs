@@ -26,6 +26,8 @@ public class CollectionManagerTests
     private static async Task<Agent> StartAsync()
     {
         using var started = new ManualResetEventSlim();
+        // The data store keeps its database between starts: each run starts on an empty one.
+        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
         var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
             ProductName = "DTP Tests",

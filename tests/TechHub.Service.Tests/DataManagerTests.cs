@@ -36,18 +36,18 @@ public class DataManagerTests
     }
 
     [Fact]
-    public async Task DataStoreCreatesWritesReadsUpdatesAndDeletesRecords()
+    public async Task DataStoreCreatesWritesReadsUpdatesAndDeletesRecordsAndKeepsThemAfterARestart()
     {
-        using var agent = await StartAsync();
+        var ct = CancellationToken.None;
+        var (name, version) = ("T" + Guid.NewGuid().ToString("N"), new VersionInfo(0, 0, 0, 1));
+        ColumnInfo[] columns = [new ColumnInfo("Serial", typeof(string), ColumnConstraint.NotNull), new ColumnInfo("Amount", typeof(int), ColumnConstraint.None)];
+        using (var agent = await StartAsync())
         try
         {
             var ds = agent.PluginManager.FindPluginByType<IDataStorePlugin>();
-            var ct = CancellationToken.None;
             async Task<IDbDataParameter> P(string name, object value, DbType type) => await ds.CreateParameterAsync(name, value, type, ct);
 
-            var table = await ds.CreateTableReferenceAsync("T" + Guid.NewGuid().ToString("N"), new VersionInfo(0, 0, 0, 1),
-                [new ColumnInfo("Serial", typeof(string), ColumnConstraint.NotNull), new ColumnInfo("Amount", typeof(int), ColumnConstraint.None)],
-                CreationDisposition.CreateNewTableOrFail, ct);
+            var table = await ds.CreateTableReferenceAsync(name, version, columns, CreationDisposition.CreateNewTableOrFail, ct);
             Assert.Equal(1, await ds.CreateRecordByReferenceAsync(table, [await P("Serial", "a'1", DbType.String), await P("Amount", 1, DbType.Int32)], ct));
             Assert.Equal(1, await ds.CreateRecordByReferenceAsync(table, [await P("Serial", "b", DbType.String), await P("Amount", 2, DbType.Int32)], ct));
             await ds.AddUniqueIndexByReferenceAsync(table, [await P("Serial", null, DbType.String)], false, ct);
@@ -65,6 +65,18 @@ public class DataManagerTests
         finally
         {
             agent.StopThread();
+        }
+
+        using var restarted = await StartAsync();
+        try
+        {
+            var ds = restarted.PluginManager.FindPluginByType<IDataStorePlugin>();
+            var table = await ds.CreateTableReferenceAsync(name, version, columns, CreationDisposition.OpenExistingTableOrFail, ct);
+            Assert.Equal("b", Assert.Single((await ds.ReadRecordByReferenceAsync(table, null, null, ct)).Tables[0].Rows.Cast<DataRow>())["Serial"]);
+        }
+        finally
+        {
+            restarted.StopThread();
         }
     }
 

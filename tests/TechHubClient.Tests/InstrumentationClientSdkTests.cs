@@ -25,6 +25,8 @@ public class InstrumentationClientSdkTests
     public async Task ClientRegistersCollectsADatatypeRetrievesItFromStorageAndGetsItsMetadata()
     {
         using var started = new ManualResetEventSlim();
+        // The data store keeps its database between starts: each run starts on an empty one.
+        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
         using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
             ProductName = "DTP Tests",

@@ -35,6 +35,8 @@ public class TransmissionChainTests
     public static Agent Start(string data, params string[] more)
     {
         Environment.SetEnvironmentVariable(AstraServerConfigPlugin.Setting, Server.BaseUri.ToString());
+        // The data store keeps its database between starts: each run starts on an empty one.
+        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
         var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
             ProductName = "DTP", AgentDataDirectory = data ?? Directory.CreateTempSubdirectory().FullName,
