@@ -26,7 +26,8 @@ namespace DigitalDelivery.Tests
 
         public D3AgentFixture()
         {
-            // A fresh client database, so no download left from an earlier run is queued again at start.
+            // The data folder as 090's start creates it, and a fresh client database in it, so no download left from an earlier run is queued again at start.
+            Torritix.D3.Core.Helpers.FileUtils.CreateSecureDirectory(Torritix.D3.Core.Constants.File.D3Path);
             File.Delete(Repository.DbName);
             Agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
             { ProductName = "D3AgentTests", AgentDataDirectory = Path.GetTempPath(), PluginWildcards = new[] { "Torritix.Digital.Delivery.SvcPlugin.dll" } });
