@@ -5,16 +5,16 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
     public sealed partial class SystemPowerConfiguration
     {
         /// <summary>
-        /// A battery whose firmware reports it unsupported is not the maker's; one with no connection is unknown.
+        /// One with no connection is unknown; one locked by its 3-year warranty is of the 3-year type; others are standard.
         /// </summary>
         private static BatteryType DetermineBatteryType(BatteryInfo battery)
         {
             if (battery.Health == BatteryHealthState.NoConnection && battery.Manufacturer == null)
             {
-                return BatteryType.Unknown;
+                return BatteryType.UnknownTypeBattery;
             }
 
-            return battery.IsTorritix ? BatteryType.Torritix : BatteryType.NonTorritix;
+            return battery.CurrentChargeMode == BatteryChargeMode.WarrantyLocked ? BatteryType.Warranty3yrTypeBattery : BatteryType.StandardTypeBattery;
         }
     }
 }

@@ -246,7 +246,7 @@ namespace UueCore.Tests
         }
 
         [Fact]
-        public void BatterySettingsKeepALockedDynamicChargeOffAndWriteTheChargingModeByName()
+        public void BatterySettingsKeepALockedDynamicChargeOffAndWriteTheChargingModeByTheContractsName()
         {
             var repository = new Repository(_Fixture.Log);
             var settings = new BatterySettings(repository, new Torritix.UUE.CoreCommon.Power.Implementations.BatteryRepository(repository, _Fixture.Log), _Fixture.Log);
@@ -257,7 +257,9 @@ namespace UueCore.Tests
             Assert.False(settings.DynamicChargeEnabled);
 
             settings.ChargingMode = Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel.ExpressCharge;
-            Assert.Equal("ExpressCharge", PowerTestPlugin.Instance.ChargingMode);
+            // As the SystemPowerConfiguration plugin's ChargingMode setter parses it.
+            Assert.True(Enum.TryParse(PowerTestPlugin.Instance.ChargingMode.ToString(), true, out BatteryChargeMode written));
+            Assert.Equal(BatteryChargeMode.Express, written);
             Assert.Equal(Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel.ExpressCharge, settings.ChargingMode);
             PowerTestPlugin.Instance.ChargingMode = "Turbo";
             Assert.Equal((Torritix.UUE.CoreCommon.Power.Models.BatteryChargeModeModel)255, settings.ChargingMode);

@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Torritix.Client.Framework.Common;
+using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
+using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using Torritix.Enterprise.Client.Framework.Contract.Toast;
 using Torritix.UUE.CoreCommon.Common.Configuration;
 using Torritix.UUE.CoreCommon.Configurations;
 using Torritix.UUE.CoreCommon.Notification;
+using Torritix.UUE.CoreCommon.Power.Models;
 using Torritix.UUE.CoreCommon.Toasts;
 using ToastConverter = Torritix.UUE.CoreCommon.Toasts.ToastConverter;
+using SystemPowerConfigurationPlugin = RalveZa.Plugin.SystemPowerConfiguration.SystemPowerConfiguration;
 using Xunit;
 
 namespace UueCore.Tests
@@ -72,6 +77,34 @@ namespace UueCore.Tests
 
             Assert.Equal("Snoozed for 15 minutes", values["status"]);
             Assert.Equal(string.Empty, values["empty"]);
+        }
+
+        [Fact]
+        public void BatteryInfoAsTheSystemPowerConfigurationPluginFillsItReadsAsTheModel()
+        {
+            var info = new BatteryInfo
+            {
+                Location = BatteryLocationEnum.Internal,
+                Manufacturer = "Maker",
+                IsTorritix = true,
+                CurrentChargeMode = BatteryChargeMode.Express,
+                AvailableChargeModes = { BatteryChargeMode.Standard, BatteryChargeMode.Express, BatteryChargeMode.PrimAC, BatteryChargeMode.Auto },
+                Health = BatteryHealthState.Good,
+                ChargingStatus = BatteryChargeStatusEnum.Charging,
+            };
+            MethodInfo determineType = typeof(SystemPowerConfigurationPlugin).GetMethod("DetermineBatteryType", BindingFlags.NonPublic | BindingFlags.Static);
+            info.Type = (BatteryType)determineType.Invoke(null, new object[] { info });
+
+            var model = new BatteryInfoModel(info, new NullLog());
+
+            Assert.Equal(BatteryTypeModel.StandardTypeBattery, model.Type);
+            Assert.Equal(BatteryLocationModel.Primary, model.Location);
+            Assert.Equal(BatteryHealthStateModel.Good, model.Health);
+            Assert.Equal(BatteryChargeStatusModel.Charging, model.ChargingStatus);
+            Assert.Equal(BatteryChargeModeModel.ExpressCharge, model.CurrentChargeMode);
+            Assert.Equal(new[] { BatteryChargeModeModel.Standard, BatteryChargeModeModel.ExpressCharge, BatteryChargeModeModel.PrimarilyAC, BatteryChargeModeModel.Adaptive }, model.AvailableChargeModes);
+            model.CurrentChargeMode = BatteryChargeModeModel.PrimarilyAC;
+            Assert.Equal(BatteryChargeMode.PrimAC, info.CurrentChargeMode);
         }
 
         [Fact]

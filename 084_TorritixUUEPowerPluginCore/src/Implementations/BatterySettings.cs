@@ -1,4 +1,5 @@
 using Torritix.Client.Framework.Common;
+using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 using Torritix.UUE.CoreCommon;
 using Torritix.UUE.CoreCommon.Exceptions;
 using Torritix.UUE.CoreCommon.Power.Interfaces;
@@ -159,10 +160,11 @@ public class BatterySettings : IBatterySettings
         {
             try
             {
-                // The stored value is read as an object and parsed by its string form. A value
-                // that does not parse, or any exception, yields (BatteryChargeModeModel)255 rather
-                // than a defined member.
-                return Enum.TryParse(_repository.GetSettingsValue<object>("ISystemPowerConfiguration.ChargingMode").ToString(), out BatteryChargeModeModel chargingMode) ? chargingMode : (BatteryChargeModeModel)255;
+                // The stored value is read as an object and parsed by its string form as the
+                // contract's charge mode, then converted to the model's. A value that does not
+                // parse, or any exception, yields (BatteryChargeModeModel)255 rather than a
+                // defined member.
+                return Enum.TryParse(_repository.GetSettingsValue<object>("ISystemPowerConfiguration.ChargingMode").ToString(), out BatteryChargeMode chargingMode) ? BatteryInfoModel.ToModel(chargingMode) : (BatteryChargeModeModel)255;
             }
             catch (Exception e)
             {
@@ -173,8 +175,9 @@ public class BatterySettings : IBatterySettings
 
         set
         {
-            // Written as the enum name string. This setter does not check IsChargingModeLocked.
-            _repository.SetSettingsValue<string>("ISystemPowerConfiguration.ChargingMode", value.ToString());
+            // Written as the contract's name string, which the plugin parses. This setter does not
+            // check IsChargingModeLocked.
+            _repository.SetSettingsValue<string>("ISystemPowerConfiguration.ChargingMode", BatteryInfoModel.ToContract(value).ToString());
         }
     }
 

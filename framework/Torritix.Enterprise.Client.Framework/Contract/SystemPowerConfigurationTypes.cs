@@ -41,11 +41,15 @@ namespace Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration
         Failed,
     }
 
+    /// <summary>
+    /// Named as the UUE battery type model (087) reads it.
+    /// </summary>
     public enum BatteryType
     {
-        Unknown,
-        Torritix,
-        NonTorritix,
+        UnknownTypeBattery,
+        StandardTypeBattery,
+        EnhancedTypeBattery,
+        Warranty3yrTypeBattery,
     }
 
     [Flags]

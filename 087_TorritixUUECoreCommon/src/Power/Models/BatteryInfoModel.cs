@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Torritix.Client.Framework.Common;
+using Torritix.Enterprise.Client.Framework.Contract.PowerManagement;
 using Torritix.Enterprise.Client.Framework.Contract.SystemPowerConfiguration;
 
 namespace Torritix.UUE.CoreCommon.Power.Models;
 
 /// <summary>
-/// Maps contract battery data to model enums by member name, so each model enum must hold every
-/// contract member name or Enum.Parse throws.
+/// Maps contract battery data to model enums by member name; the contract members whose names differ
+/// convert by meaning.
 /// </summary>
 public class BatteryInfoModel : IBatteryInfoModel
 {
@@ -35,7 +36,17 @@ public class BatteryInfoModel : IBatteryInfoModel
 
     public BatteryTypeModel Type => Enum.Parse<BatteryTypeModel>(_batteryInfo.Type.ToString());
 
-    public BatteryLocationModel Location => Enum.Parse<BatteryLocationModel>(_batteryInfo.Location.ToString());
+    /// <summary>
+    /// The contract's locations 1 to 3 pair in order with the model's 0 to 2.
+    /// </summary>
+    public BatteryLocationModel Location => _batteryInfo.Location switch
+    {
+        BatteryLocationEnum.Internal => BatteryLocationModel.Primary,
+        BatteryLocationEnum.External => BatteryLocationModel.BatterySlice,
+        BatteryLocationEnum.Mobile => BatteryLocationModel.ModuleBay,
+        BatteryLocationEnum.Unexpected => BatteryLocationModel.Unknown,
+        var location => Enum.Parse<BatteryLocationModel>(location.ToString())
+    };
 
     public int ChargeLevel => _batteryInfo.ChargeLevel;
 
@@ -48,11 +59,19 @@ public class BatteryInfoModel : IBatteryInfoModel
 
     public bool IsPluggedIn => _batteryInfo.IsPluggedIn;
 
-    public BatteryChargeStatusModel ChargingStatus =>
-        Enum.Parse<BatteryChargeStatusModel>(_batteryInfo.ChargingStatus.ToString());
+    /// <summary>
+    /// The contract gives Unknown for an empty slot or a battery the OS does not see.
+    /// </summary>
+    public BatteryChargeStatusModel ChargingStatus => _batteryInfo.ChargingStatus == BatteryChargeStatusEnum.Unknown
+        ? BatteryChargeStatusModel.NotPresent
+        : Enum.Parse<BatteryChargeStatusModel>(_batteryInfo.ChargingStatus.ToString());
 
-    public BatteryHealthStateModel Health =>
-        Enum.Parse<BatteryHealthStateModel>(_batteryInfo.Health.ToString());
+    public BatteryHealthStateModel Health => _batteryInfo.Health switch
+    {
+        BatteryHealthState.NoConnection => BatteryHealthStateModel.StateUnknown,
+        BatteryHealthState.Failed => BatteryHealthStateModel.Error,
+        var health => Enum.Parse<BatteryHealthStateModel>(health.ToString())
+    };
 
     /// <summary>
     /// Parse failures in either direction are logged and then rethrown.
@@ -64,7 +83,7 @@ public class BatteryInfoModel : IBatteryInfoModel
             try
             {
                 var chargeMode = _batteryInfo.CurrentChargeMode;
-                return Enum.Parse<BatteryChargeModeModel>(chargeMode.ToString());
+                return ToModel(chargeMode);
             }
             catch (Exception e)
             {
@@ -76,7 +95,7 @@ public class BatteryInfoModel : IBatteryInfoModel
         {
             try
             {
-                _batteryInfo.CurrentChargeMode = Enum.Parse<BatteryChargeMode>(value.ToString());
+                _batteryInfo.CurrentChargeMode = ToContract(value);
             }
             catch (Exception e)
             {
@@ -96,9 +115,33 @@ public class BatteryInfoModel : IBatteryInfoModel
         var supportedChargingMode = new List<BatteryChargeModeModel>();
         foreach (var chargeMode in _batteryInfo.AvailableChargeModes)
         {
-            supportedChargingMode.Add(Enum.Parse<BatteryChargeModeModel>(chargeMode.ToString()));
+            supportedChargingMode.Add(ToModel(chargeMode));
         }
 
         return supportedChargingMode;
     }
+
+    /// <summary>
+    /// The contract's charge modes whose names differ pair by their numbers (Express 2, PrimAC 3, Auto 4) or
+    /// by meaning (WarrantyLocked, Unknown, Reserved); the others convert by name.
+    /// </summary>
+    public static BatteryChargeModeModel ToModel(BatteryChargeMode chargeMode) => chargeMode switch
+    {
+        BatteryChargeMode.Express => BatteryChargeModeModel.ExpressCharge,
+        BatteryChargeMode.PrimAC => BatteryChargeModeModel.PrimarilyAC,
+        BatteryChargeMode.Auto => BatteryChargeModeModel.Adaptive,
+        BatteryChargeMode.WarrantyLocked => BatteryChargeModeModel.LongLifeWarranty,
+        BatteryChargeMode.Unknown or BatteryChargeMode.Reserved => BatteryChargeModeModel.ChargeModeUnknown,
+        _ => Enum.Parse<BatteryChargeModeModel>(chargeMode.ToString())
+    };
+
+    public static BatteryChargeMode ToContract(BatteryChargeModeModel chargeMode) => chargeMode switch
+    {
+        BatteryChargeModeModel.ExpressCharge => BatteryChargeMode.Express,
+        BatteryChargeModeModel.PrimarilyAC => BatteryChargeMode.PrimAC,
+        BatteryChargeModeModel.Adaptive => BatteryChargeMode.Auto,
+        BatteryChargeModeModel.LongLifeWarranty => BatteryChargeMode.WarrantyLocked,
+        BatteryChargeModeModel.ChargeModeUnknown => BatteryChargeMode.Unknown,
+        _ => Enum.Parse<BatteryChargeMode>(chargeMode.ToString())
+    };
 }
