@@ -747,7 +747,8 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
                 case ChargingModeSettingName:
                     // The value the change is about to set.
                     var newThermalMode = e.ValueTo;
-                    var newThermalModeEnum = (BatteryChargeMode?)newThermalMode ?? BatteryChargeMode.Unknown;
+                    // A client (084) sends the mode's name, parsed as ProxySettings parses it.
+                    var newThermalModeEnum = Enum.TryParse(newThermalMode?.ToString(), true, out BatteryChargeMode chargeMode) ? chargeMode : BatteryChargeMode.Unknown;
                     if (newThermalModeEnum == BatteryChargeMode.WarrantyLocked)
                     {
                         throw new Exception("Charging Mode cannot be changed because your 3 year warranty on this battery has locked it");

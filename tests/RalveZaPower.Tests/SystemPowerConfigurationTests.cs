@@ -13,7 +13,7 @@ namespace RalveZaPower.Tests
 {
     public class SystemPowerConfigurationTests
     {
-        private static void ChangeChargingMode(BatteryChargeMode from, BatteryChargeMode to)
+        private static void ChangeChargingMode(BatteryChargeMode from, object to)
         {
             var plugin = (SystemPowerConfigurationPlugin)RuntimeHelpers.GetUninitializedObject(typeof(SystemPowerConfigurationPlugin));
             MethodInfo valueChanging = typeof(SystemPowerConfigurationPlugin).GetMethod("PluginSettings_ValueChanging", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -35,7 +35,8 @@ namespace RalveZaPower.Tests
         {
             Assert.Contains("warranty", Assert.Throws<Exception>(() => ChangeChargingMode(BatteryChargeMode.Standard, BatteryChargeMode.WarrantyLocked)).Message);
             Assert.Contains("Advanced Charge Policy", Assert.Throws<Exception>(() => ChangeChargingMode(BatteryChargeMode.Standard, BatteryChargeMode.Adaptive)).Message);
-            ChangeChargingMode(BatteryChargeMode.WarrantyLocked, BatteryChargeMode.Standard);
+            // The UUE console (084) writes the mode's name.
+            ChangeChargingMode(BatteryChargeMode.WarrantyLocked, "Express");
         }
     }
 }
