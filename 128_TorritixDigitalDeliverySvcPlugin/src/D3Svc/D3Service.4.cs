@@ -163,6 +163,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         case D3.Core.DownloadStatus.Paused:
                             progress.Status = DownloadStatus.Paused;
                             break;
+                        case D3.Core.DownloadStatus.Cancelled:
+                            progress.Status = DownloadStatus.Canceled;
+                            break;
                         case D3.Core.DownloadStatus.NotStarted:
                             progress.Status = DownloadStatus.NotStarted;
                             break;

@@ -103,6 +103,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         case Torritix.D3.Core.ClientApplicationStatus.Installed:
                         case Torritix.D3.Core.ClientApplicationStatus.InstallFailed:
                         case Torritix.D3.Core.ClientApplicationStatus.DownloadComplete:
+                        case Torritix.D3.Core.ClientApplicationStatus.DownloadSuccessful:
                         case Torritix.D3.Core.ClientApplicationStatus.NotWarrantied:
                             appInstallStatus = InstallStatus.InstallInProgress;
                             break;
