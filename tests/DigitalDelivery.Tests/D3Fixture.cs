@@ -24,13 +24,14 @@ namespace DigitalDelivery.Tests
         public CompositionContainer Container { get; }
         public static ILog Log { get; } = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid()) { ProductName = "D3Tests", AgentDataDirectory = Path.GetTempPath() }).CreateLogger("D3", null);
 
-        public D3Host()
+        public D3Host(ClientDataRepository repository = null)
         {
-            Repository = new ClientDataRepository(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite"));
+            Repository = repository ?? new ClientDataRepository(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite"));
             Repository.CreateDatabaseIfNotExist();
             Container = new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(DependencyInjector).Assembly),
                 new AssemblyCatalog(typeof(Torritix.D3.WinSvc.Plugins.SAPlugin.SAPlugin).Assembly),
-                new AssemblyCatalog(typeof(Torritix.D3.WinSvc.Plugins.NotificationPlugin.NotificationPlugin).Assembly)));
+                new AssemblyCatalog(typeof(Torritix.D3.WinSvc.Plugins.NotificationPlugin.NotificationPlugin).Assembly),
+                new AssemblyCatalog(typeof(Torritix.D3.WinSvc.Plugins.CirrusPlugin.CirrusPlugin).Assembly)));
             Container.ComposeExportedValue<IClientDataRepository>(Repository);
             Container.ComposeExportedValue(Log);
             Container.ComposeExportedValue<IRegistryHelper>(Registry);
@@ -59,7 +60,8 @@ namespace DigitalDelivery.Tests
         public bool Online = true, Metered;
         public bool IsInternetAvailable() => Online;
         public bool IsConnectionMetered() => Metered;
-        public string GetServiceTag() => "TAG0001";
+        public string ServiceTag = "TAG0001";
+        public string GetServiceTag() => ServiceTag;
         public event EventHandler<DdaNetworkAvailabilityEventArgs> NetworkAvailabilityChanged;
     }
 }

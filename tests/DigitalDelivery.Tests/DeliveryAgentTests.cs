@@ -52,7 +52,7 @@ namespace DigitalDelivery.Tests
         public void Dispose() => Agent.StopThread();
     }
 
-    public class DeliveryAgentTests : IClassFixture<D3AgentFixture>
+    public partial class DeliveryAgentTests : IClassFixture<D3AgentFixture>
     {
         readonly D3AgentFixture _d3;
         public DeliveryAgentTests(D3AgentFixture d3) => _d3 = d3;

@@ -130,6 +130,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     }
                 };
 
+                var download = (await clientDataRepository.SelectAsync<D3.Core.Models.Download>()).FirstOrDefault(t => t.MessageId == id.ToString());
                 _log?.Debug($"{ClassName} - {nameof(GetNewAuthGuidAsync)} - Start the CirrusPluginTask to get new downloadRecord auth GUID for Entitlement ID: {id}");
                 try
                 {
@@ -150,7 +151,6 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 }
 
                 _log?.Debug($"{ClassName} - {nameof(GetNewAuthGuidAsync)} - Wait for the CirrusPluginTask to get the new downloadRecord auth GUID for Entitlement ID: {id}");
-                var download = (await clientDataRepository.SelectAsync<D3.Core.Models.Download>()).FirstOrDefault(t => t.MessageId == id.ToString());
 
                 if (download != null)
                 {
