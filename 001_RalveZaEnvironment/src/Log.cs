@@ -67,7 +67,7 @@ namespace RalveZa.Environment
             var loggerName = @event.LoggerName;
             var message = @event.Message;
             var exception = string.IsNullOrEmpty(@event.Exception) ? string.Empty : System.Environment.NewLine + @event.Exception;
-            return string.Format("[{0}] {{{1} @ {2}}} {3}", timestamp, level, loggerName, message);
+            return string.Format("[{0}] {{{1} @ {2}}} {3}{4}", timestamp, level, loggerName, message, exception);
         };
 
         private static readonly Func<LoggingEvent, string> _ProvidedExceptionsDebugModeMsgPattern = @event =>
