@@ -240,7 +240,7 @@ public class DefaultConfigurationProfile : DebugExProperty
         // Action-time keys are matched case-insensitively against the Transmission:Schedules
         // children; the first match wins.
         var uppercaseActionTime = actionTime.ToUpper();
-        var transmissionSchedule = ProfileSection.GetSection("Transmission:Schedules")?.GetChildren()
+        var transmissionSchedule = ProfileSection?.GetSection("Transmission:Schedules")?.GetChildren()
             .FirstOrDefault(schedule => schedule.Key.ToUpper() == uppercaseActionTime);
         
         if (transmissionSchedule == null)
