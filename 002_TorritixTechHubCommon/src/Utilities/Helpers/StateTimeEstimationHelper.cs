@@ -165,6 +165,9 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
                         impliedPowerUpTime = lastEventTime.Value;
 
                     timeLength = time - impliedPowerUpTime;
+                    // The powered-up run begins at the implied start, so a midpoint split below
+                    // stays inside it.
+                    lastEventTime = impliedPowerUpTime;
 
                     inPoweredUp = true;
 
