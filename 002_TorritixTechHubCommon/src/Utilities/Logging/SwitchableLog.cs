@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 using Torritix.TechHub.Sdk.Common.Utilities.Logging;
 
@@ -15,7 +16,8 @@ public class SwitchableLog : DebugExProperty, IDtpLog
 
     private IDtpLog _logger1;
     private IDtpLog _logger2;
-    private IDtpLog _currentLogger;
+    private readonly ThreadLocal<IDtpLog> _currentLoggerPerThread = new();
+    private IDtpLog _currentLogger { get => _currentLoggerPerThread.Value; set => _currentLoggerPerThread.Value = value; }
     private Func<bool> _predicate;
     private object syncObj = new();
 
@@ -36,7 +38,7 @@ public class SwitchableLog : DebugExProperty, IDtpLog
     {
         _logger1 = logger1;
         _logger2 = logger2;
-        // Default until the first log call. Every public method re-evaluates the predicate before
+        // Default for the constructing thread until its first log call. Every public method re-evaluates the predicate before
         // using this field, so this initial value is never the one a message is written with.
         _currentLogger = _logger1;
         _predicate = predicate;
