@@ -140,7 +140,7 @@ namespace Torritix.TechHub.Plugins
                             if (ret == NvStatus.Ok)
                             {
                                 dynamicInfo.TotalMemoryMb = driverMemoryInfo.Values[0] / 1024;
-                                dynamicInfo.AvailableMemoryMb = driverMemoryInfo.Values[1] / 1024;
+                                dynamicInfo.AvailableMemoryMb = driverMemoryInfo.Values[4] / 1024;
                             }
                         }
                     }
