@@ -99,6 +99,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.LogFile
         private void HandleException(Exception exception, PlatinumEvent platinumEvent = null)
         {
             Logger.Error("Threw exception " + exception.Message, exception);
+            DelayResendEvent(platinumEvent, LOG_FILE_CLIENT_EXCEPTION_RETRY_DELAY);
         }
 
         /// <summary>
@@ -450,6 +451,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.LogFile
 
         private async Task SendAsync(PlatinumEvent platinumEvent)
         {
+            var sent = false;
             try
             {
                 var @event = platinumEvent.Event;
@@ -470,6 +472,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.LogFile
                         Logger.Info($"Send FolderEvent. [{string.Join(", ", folderMetadata)}]");
                         break;
                 }
+                sent = true;
             }
             catch (Exception exception)
             {
@@ -477,9 +480,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry.Platinum.LogFile
             }
             finally
             {
-                // Runs after success and after failure alike, so a failed upload is not kept for a
-                // retry on the next start.
-                DeleteBackupAndEvent(platinumEvent);
+                // Runs only after success, so a failed upload keeps its backup and record for the
+                // scheduled resend or the next start.
+                if (sent)
+                    DeleteBackupAndEvent(platinumEvent);
             }
         }
 
