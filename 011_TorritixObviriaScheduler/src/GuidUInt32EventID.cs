@@ -29,9 +29,9 @@ namespace Torritix.Obviria.Scheduler
         void IEventID.Translate(BigInteger bigInteger)
         {
             var arr = bigInteger.ToByteArray();
-            // BigInteger.ToByteArray drops trailing zero bytes, so zeros are appended back up to
+            // BigInteger.ToByteArray drops trailing sign bytes (0x00 or 0xFF), so they are appended back up to
             // 20; an input longer than 20 bytes makes the count negative and Repeat throws.
-            var ext = arr.Concat(Enumerable.Repeat<byte>(0, 20 - arr.Length)).ToArray(); // padding
+            var ext = arr.Concat(Enumerable.Repeat<byte>(bigInteger.Sign < 0 ? (byte)0xFF : (byte)0, 20 - arr.Length)).ToArray(); // padding
             _Guid = new Guid(ext.Take(16).ToArray());
             _SubId = BitConverter.ToUInt32(ext, 16);
         }
