@@ -29,9 +29,14 @@ namespace Torritix.Obviria.Scheduler
             bool lockTaken;
             try
             {
-                // An abandoned mutex raises AbandonedMutexException, which is logged and treated
-                // as not acquired.
+                // An abandoned mutex raises AbandonedMutexException, which is logged; the mutex
+                // is still acquired by this thread.
                 lockTaken = _Mutex.WaitOne(timeout, false);
+            }
+            catch (AbandonedMutexException e)
+            {
+                lockTaken = true;
+                _Logger.Error(e);
             }
             catch (Exception e)
             {
@@ -50,6 +55,11 @@ namespace Torritix.Obviria.Scheduler
             try
             {
                 lockTaken = _Mutex.WaitOne();
+            }
+            catch (AbandonedMutexException e)
+            {
+                lockTaken = true;
+                _Logger.Error(e);
             }
             catch (Exception e)
             {
