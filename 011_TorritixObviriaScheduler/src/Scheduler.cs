@@ -59,6 +59,8 @@ namespace Torritix.Obviria.Scheduler
                         lock (_EventsLock)
                         {
                             _ScheduledEvents = _EventStore.LoadOrCreate();
+                            _Timer.Interval = 1000;
+                            _Timer.Enabled = _TimerEnabled;
                         }
                     }
                     OnEventDataChanged(e);
@@ -304,9 +306,9 @@ namespace Torritix.Obviria.Scheduler
                             System.Threading.Thread.Sleep(10);
                         }
                     }).Wait(4000);
-                    if (System.Windows.Forms.Application.AllowQuit)
+                    if (_SchedulerCount == 0 && System.Windows.Forms.Application.AllowQuit)
                     {
-                        System.Windows.Forms.Application.Exit();
+                        _SystemEventForm?.Invoke(new Action(System.Windows.Forms.Application.ExitThread));
                         _MessagePumpThread.Join();
                     }
                     if (_SchedulerCount == 0)
@@ -605,12 +607,12 @@ namespace Torritix.Obviria.Scheduler
                         current = from =>
                         {
                             // The cycle starts on the creation date at the event time, moved back
-                            // a day if created before that time, so the creation day counts as the
-                            // first slot.
+                            // one interval if created before that time, so the creation day counts
+                            // as the first slot.
                             var origin = new DateTime(evt.CreatedTime.Year, evt.CreatedTime.Month, evt.CreatedTime.Day, evt.TimeOfDay.Hours, evt.TimeOfDay.Minutes, evt.TimeOfDay.Seconds, evt.TimeOfDay.Milliseconds);
                             if (evt.CreatedTime.TimeOfDay < evt.TimeOfDay)
                             {
-                                origin = origin.AddDays(-1);
+                                origin = origin.AddDays(-evt.DayInterval.Value);
                             }
                             // E.g. interval 3, 4 whole days since origin, now after the time of
                             // day: 3-1-0 = 2 days ahead.
