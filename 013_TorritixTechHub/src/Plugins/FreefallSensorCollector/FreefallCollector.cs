@@ -39,6 +39,8 @@ namespace Torritix.TechHub.Plugins.FreefallSensorCollector
 
         private readonly Lazy<FreefallSensorInfo> _freefallSensorInfo;
 
+        private readonly object _activationAccess = new object();
+
         /// <summary>
         /// Collection results
         /// </summary>
@@ -87,7 +89,15 @@ namespace Torritix.TechHub.Plugins.FreefallSensorCollector
                 {
                     // Creation runs off the start thread. Until it completes, Sensor throws and
                     // SensorIsValid is false.
-                    Sensor = await FreefallSensor.CreateAsync(_log, _cts.Token).ConfigureAwait(false);
+                    var sensor = await FreefallSensor.CreateAsync(_log, _cts.Token).ConfigureAwait(false);
+                    lock (_activationAccess)
+                    {
+                        Sensor = sensor;
+                        if (_activated)
+                        {
+                            Activate(_cts.Token);
+                        }
+                    }
                 }
                 catch (Exception e)
                 {
@@ -175,7 +185,7 @@ namespace Torritix.TechHub.Plugins.FreefallSensorCollector
 
             return new List<CollectionDatatypeItem<FreefallSensorInfo>>()
             {
-                new CollectionDatatypeItem<FreefallSensorInfo>(_freefallSensorInfo.Value, _itemId, DateTimeOffset.UtcNow)
+                new CollectionDatatypeItem<FreefallSensorInfo>(SensorIsValid ? _freefallSensorInfo.Value : GetFreefallSensorInfo(), _itemId, DateTimeOffset.UtcNow)
             };
         }
 
@@ -228,23 +238,26 @@ namespace Torritix.TechHub.Plugins.FreefallSensorCollector
         [Activate(typeof(FreefallSensorReading))]
         private void Activate(CancellationToken ct)
         {
-            _activated = true;
-
-            // This is captured at activation because OnReadingChanged runs later and must not
-            // touch Sensor when the sensor may be gone.
-            _initialOngoingReadingTimerInterval = SensorIsValid ? Sensor.MinimumReportInterval : TimeSpan.FromMilliseconds(10);
-
-            // Activation can run before the asynchronous creation in OnStart finishes. In that
-            // case no handler is attached and nothing is ever reported for this activation.
-            if (!SensorIsValid)
+            lock (_activationAccess)
             {
-                return;
-            }
+                _activated = true;
 
-            // Reporting runs at the fastest rate the sensor allows, so start and end transitions
-            // are reported with minimal delay.
-            Sensor.ReportInterval = Sensor.MinimumReportInterval;
-            Sensor.ReadingChanged += OnReadingChanged;
+                // This is captured at activation because OnReadingChanged runs later and must not
+                // touch Sensor when the sensor may be gone.
+                _initialOngoingReadingTimerInterval = SensorIsValid ? Sensor.MinimumReportInterval : TimeSpan.FromMilliseconds(10);
+
+                // Activation can run before the asynchronous creation in OnStart finishes. In that
+                // case the handler is attached by OnStart once the sensor exists.
+                if (!SensorIsValid)
+                {
+                    return;
+                }
+
+                // Reporting runs at the fastest rate the sensor allows, so start and end transitions
+                // are reported with minimal delay.
+                Sensor.ReportInterval = Sensor.MinimumReportInterval;
+                Sensor.ReadingChanged += OnReadingChanged;
+            }
         }
 
         [Deactivate(typeof(FreefallSensorReading))]
