@@ -175,12 +175,14 @@ namespace MiviTia.Communication.Unmanaged
         }
 
         /// <summary>
-        /// Leaves pDll and the delegate cache in place, so calls made after this still pass the
-        /// loaded check but run code in an unloaded module.
+        /// Unloads the library and resets pDll and the delegate cache, so calls made after this
+        /// fail the loaded check.
         /// </summary>
         public static void FreeDll()
         {
             NativeMethods.FreeLibrary(pDll);
+            pDll = IntPtr.Zero;
+            mProcPointers.Clear();
         }
 
         private static void IsDllLoadedException()
