@@ -147,7 +147,7 @@ namespace MiviTia.Controller.RalveZa
                 case DOAPIValueType.StateLock:
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RalveZaReg))
                     {
-                        pdValue = Convert.ToDouble(key.GetValue(StateLockEntry));
+                        pdValue = Convert.ToDouble(key != null ? key.GetValue(StateLockEntry) : null);
                         fRetVal = true;
                     }
                     break;
@@ -155,7 +155,7 @@ namespace MiviTia.Controller.RalveZa
                 case DOAPIValueType.JackNotificationLock:
                     using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RalveZaReg))
                     {
-                        pdValue = Convert.ToDouble(key.GetValue(JackNotificationEntry));
+                        pdValue = Convert.ToDouble(key != null ? key.GetValue(JackNotificationEntry) : null);
                         fRetVal = true;
                     }
                     break;
@@ -178,7 +178,7 @@ namespace MiviTia.Controller.RalveZa
                     // The key is opened with write access. Writing under HKLM usually needs
                     // elevation, otherwise a SecurityException or UnauthorizedAccessException is
                     // thrown.
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RalveZaReg, true))
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(RalveZaReg))
                     {
                         // Stored as a DWORD. Convert.ToInt32 rounds half to even, so 1.5 becomes 2
                         // and 0.5 becomes 0, and it throws OverflowException outside the Int32
@@ -189,7 +189,7 @@ namespace MiviTia.Controller.RalveZa
                     break;
 
                 case DOAPIValueType.JackNotificationLock:
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RalveZaReg, true))
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(RalveZaReg))
                     {
                         key.SetValue(JackNotificationEntry, Convert.ToInt32(pdValue));
                         fRetVal = true;
