@@ -15,11 +15,9 @@ namespace QuavaviaAudioCommon
 
         const int MetersProcessDefaultInterval = 30;
         /// <summary>
-        /// The dictionary is static but reassigned in each constructor, so a new wrapper drops the
-        /// previous one's timers from the map while those timers keep running and keep raising
-        /// their events.
+        /// Each wrapper owns its own dictionary of timers, created in the constructor.
         /// </summary>
-        static Dictionary<object, MetersProcess> _metersProcess;
+        Dictionary<object, MetersProcess> _metersProcess;
 
         public MetersProcessWrapper()
         {
@@ -52,7 +50,7 @@ namespace QuavaviaAudioCommon
 
         public void StartOrStopAllMetersProcess(bool bStart)
         {
-            // The dictionary is null until the first wrapper is constructed.
+            // The dictionary is assigned in the constructor.
             if (_metersProcess != null)
             {
                 foreach (var metersProcess in _metersProcess)
