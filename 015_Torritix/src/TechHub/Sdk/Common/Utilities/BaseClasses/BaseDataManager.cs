@@ -695,7 +695,15 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
                 // The tables must exist before the registration check runs, because
                 // CheckRegistrationAsync can read and update registration rows. Both calls block
                 // this event callback until they finish or the token is cancelled.
-                Registration.CreateRegistrationTablesAsync(_tokenSource.Token).Wait(_tokenSource.Token);
+                try
+                {
+                    Registration.CreateRegistrationTablesAsync(_tokenSource.Token).Wait(_tokenSource.Token);
+                }
+                catch (Exception ex)
+                {
+                    _log.Error("An exception occurred while creating the registration tables").Debug(ex);
+                }
+
                 // CheckRegistrationAsync sets _registrationKeyChecked in its finally block, so the
                 // registration condition below is met even when the check fails; its failure is
                 // logged here so the initialization signal still goes ahead.
@@ -874,10 +882,16 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
         /// <returns>A task that completes when all subscribers of a datatype receive data.</returns>
         private async Task StreamDataToAllClients(DatatypeId datatypeId, ItemId itemId, IEnumerable<IDatatypeItem> items, CancellationToken ct)
         {
-            // Reading Subscriptions here does not take SubscriptionsAccess.
-            if (!Subscriptions.TryGetValue(new(datatypeId, itemId), out var observerList))
+            // Subscriptions is read under SubscriptionsAccess and copied before streaming.
+            List<KeyValuePair<ClientAppId, IObserver<DatatypeStreamingArg>>> observerList;
+            using (await SubscriptionsAccess.SpinAsync(TimeSpan.FromSeconds(30), ct))
             {
-                return;
+                if (!Subscriptions.TryGetValue(new(datatypeId, itemId), out var observers))
+                {
+                    return;
+                }
+
+                observerList = observers.ToList();
             }
 
             var tasks = new List<Task>();
