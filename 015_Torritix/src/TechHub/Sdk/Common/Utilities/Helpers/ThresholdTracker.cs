@@ -64,9 +64,17 @@ public sealed class ThresholdTracker<TEventArgs> where TEventArgs : EventArgs
     }
 
     /// <summary>
-    /// Reads the dictionary without taking the lock.
+    /// Reads the dictionary under the lock.
     /// </summary>
-    public List<EventHandler<TEventArgs>> ProblematicHandlers =>
-        _counters.Where(k => _counters[k.Key] >= Maximum)?.Select(k => k.Key).ToList()
-        ?? new List<EventHandler<TEventArgs>>();
+    public List<EventHandler<TEventArgs>> ProblematicHandlers
+    {
+        get
+        {
+            lock (_counterLock)
+            {
+                return _counters.Where(k => _counters[k.Key] >= Maximum)?.Select(k => k.Key).ToList()
+                    ?? new List<EventHandler<TEventArgs>>();
+            }
+        }
+    }
 }
