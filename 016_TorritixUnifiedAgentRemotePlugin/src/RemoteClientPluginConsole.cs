@@ -104,7 +104,7 @@ namespace Torritix.UnifiedAgent.RemotePlugin.Client.Console
                 // Check feature flags (IUnifiedAgentConsoleConfig) for unattended config
                 TriggerEcosystemOnStart = Process.GetCurrentProcess().SessionId != 0 &&
                                         !Platform.Instance.IsRunningPrivileged() &&
-                                        (_uxConsoleConfig as IUnifiedAgentConsoleConfig).TriggerEcosystemOnStart
+                                        (_uxConsoleConfig as IUnifiedAgentConsoleConfig)?.TriggerEcosystemOnStart == true
             };
 
             // Set the RPM Version var in AgentDeets if the file version info is present
