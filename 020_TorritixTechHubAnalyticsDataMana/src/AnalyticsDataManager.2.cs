@@ -380,10 +380,9 @@ public sealed partial class AnalyticsDataManager
     /// <inheritdoc/>
     public async Task UpdateAnalysisWithClientAppIdAsync(IEnumerable<ItemAndAppIds<IAnalysisDatatypeItem>> items, CancellationToken ct)
     {
-        // The same history, one Inserted entry for every client of every item, is applied to each
-        // analysis record, not only the clients belonging to that item. The sequence is deferred,
-        // so it is re-enumerated for each record.
-        var history = items.SelectMany(i => i.ClientAppIds.Select(client => new ClientUpdateRecord(client, UpdateStatus.Inserted)));
+        // Each analysis record gets one Inserted entry for every client belonging to its own item.
+        // The sequence is deferred, so it is enumerated when each record is updated.
+        Func<ItemAndAppIds<IAnalysisDatatypeItem>, IEnumerable<ClientUpdateRecord>> history = i => i.ClientAppIds.Select(client => new ClientUpdateRecord(client, UpdateStatus.Inserted));
 
         // Selecting an async lambda starts nothing until Task.WhenAll enumerates it. All records
         // are then fetched and updated concurrently, and the first failure surfaces only after
@@ -392,7 +391,7 @@ public sealed partial class AnalyticsDataManager
         {
             var record = await GetRecordForUpdateAsync(AnalysisResults(), analysisResult => analysisResult.AnalysisId == item.Item.AnalysisId, ct);
 
-            await record.UpdateClientUpdatesAsync(history, ct);
+            await record.UpdateClientUpdatesAsync(history(item), ct);
 
             return 1;
         });
