@@ -30,7 +30,7 @@ using Microsoft.Extensions.DependencyInjection;
 #pragma warning disable CS0612
 
 [Obsolete( "Please use the IInstrumentationClientSdk interface instead of the InstrumentationClientSdk class")]
-public sealed class InstrumentationClientSdk
+public sealed partial class InstrumentationClientSdk
     : Sdk.BaseClientSdk.BaseClientSdk<IClientRequestHandler>, IInstrumentationClientSdk
 {
     /// <inheritdoc />
