@@ -99,8 +99,9 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         // The default alert parameters come from one instance built by the parameterless
         // constructor and are attached to every item this call yields.
-        var defaultParams =
-            ((IMetadataProvider<IAlertDatatypeMetadata>)Activator.CreateInstance(type!)!).Metadata
+        var defaultParams = type == null
+            ? default
+            : ((IMetadataProvider<IAlertDatatypeMetadata>)Activator.CreateInstance(type)!).Metadata
             .DefaultAlertParameters;
 
         foreach (var datatypeItem in await resultsTask)
