@@ -100,8 +100,8 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         // The request is passed as a factory that receives its own token rather than as an open
         // stream, so the helper decides when the call starts and which token cancels it. No
         // deadline is set, so a call with no results yet runs until the service ends the stream or
-        // ct is cancelled. Each item is cast to StampedAnalysisDatatypeItem, so an item of another
-        // runtime type fails with an InvalidCastException while the stream is being read.
+        // ct is cancelled. Each item is wrapped in a StampedAnalysisDatatypeItem while the stream
+        // is being read.
         await foreach (var v in AnalysisRetrievalHelperAsync<IAnalysisDatatypeItem, StampedAnalysisDatatypeItem>(
             token => Client!.GetAnalysisDatatypeAsync(new()
             {
@@ -110,7 +110,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
                 FromTime = fromTime,
                 ToTime = toTime
             }, deadline: null, cancellationToken: token).ResponseStream,
-            data => (StampedAnalysisDatatypeItem)data, ct
+            data => new StampedAnalysisDatatypeItem(data), ct
         )) 
             yield return v;
     }
