@@ -495,14 +495,14 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
         // object defers the conversion to run time. If the metadata's default parameters are not a
         // TParam, this throws InvalidCastException before the subscription is made.
         await RequestHandler.SubscribeForDefaultAlertsAsync(ClientAppId, id, itemId, new ActionObserver<T, TParam>(callback, (TParam)(object)new T().Metadata.DefaultAlertParameters, Log), ct);
-        // The unsubscribe closure captures the subscribe call's ct, which may be cancelled long
+        // The unsubscribe closure does not use the subscribe call's ct, which may be cancelled long
         // before the subscription is released. Any failure, cancellation included, is logged and
         // reported as false instead of thrown, so releasing a subscription never throws from here.
         return CreateSubscription(new CancelSubscription(async () =>
         {
             try
             {
-                await this.UnsubscribeFromAlertsAsync<T>(itemId, ct);
+                await this.UnsubscribeFromAlertsAsync<T>(itemId, CancellationToken.None);
                 return true;
             }
             catch (Exception e)
@@ -574,7 +574,7 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
         {
             try
             {
-                await this.UnsubscribeFromAlertsAsync<T>(itemId, ct);
+                await this.UnsubscribeFromAlertsAsync<T>(itemId, CancellationToken.None);
                 return true;
             }
             catch (Exception e)
