@@ -144,7 +144,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
             await RequestHandler.RunCustomDailyAlertAsync(ClientAppId,
                 id,
                 itemId,
-                alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()),
+                alertDate.ToLocalMidnight(new DateTimeOffset(alertDate.ToDateTime(TimeOnly.MinValue)).GetLocalUtcOffset()),
                 parameter,
                 cancellationToken);
 
