@@ -34,8 +34,8 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.DataMod
 
         /// <summary>
         /// Status is copied from notificationInfo, which clears _initialStatus in the Status
-        /// setter, yet the flag is set true before that and nothing here resets it afterwards, so
-        /// it stays true until Status is next assigned.
+        /// setter, so the flag is set true again right after that assignment, and it stays true
+        /// until Status is next assigned.
         /// </summary>
         public SoftwareEntitlement(ILog log, EntitlementInfo notificationInfo, ID3EntitlementViewModel iD3EntitlementViewModel)
         {
@@ -47,6 +47,7 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.DataMod
             AppTitle = notificationInfo.AppTitle;
             AppIconPath = notificationInfo.AppIconPath;
             Status = notificationInfo.Status;
+            _initialStatus = true;
             Progress = notificationInfo.Progress;
             PgButtonState = UXProgressButtonState.Normal;
             LinkUrl = notificationInfo.LinkUrl;
