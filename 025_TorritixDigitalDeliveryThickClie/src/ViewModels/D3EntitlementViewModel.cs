@@ -521,17 +521,14 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.ViewModels
             this._canceledDownloadList.Remove(id);
             this._log.Debug("D3EntitlementViewModel - Install Enter.");
             this._log.Debug($"{nameof(D3EntitlementViewModel)} - {nameof(this.Install)} Got Install command for Entitlement: {id}.");
-            // The agent call and the UI update run on a pool thread. The update therefore relies
-            // on the InUiThread helpers, and this method returns before the install has started.
+            // The agent call runs on a pool thread and the UI update is then applied on the UI
+            // thread. This method returns before the install has started.
             Task.Factory.StartNew(async () =>
             {
                 await this._d3AgentCommunicationService.StartInstall(id);
-                // Single needs exactly one entitlement with this id in the installable list. The
-                // update is skipped if a cancel for this id has been recorded since the call
-                // began.
-                this.UpdateUIForDownloadStartedStatus(this.Entitlements.Single(ent => ent.Id == id));
-                this.SetXYCompletedInUiThread(string.Format(Resources.XYCompletedText, this._installedEntitlements.Count, this.Entitlements.Count));
-                this.SendInstallButtonChangedInUiTread();
+                // The update is skipped if this id is not in the installable list, or if a cancel
+                // for this id has been recorded since the call began.
+                this.UpdateUIAfterInstallRequest(id);
             });
 
             this._log.Debug("D3EntitlementViewModel - Install Exit.");
@@ -551,12 +548,33 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.ViewModels
             Task.Factory.StartNew(async () =>
             {
                 await this._d3AgentCommunicationService.Reinstall(id);
-                this.UpdateUIForDownloadStartedStatus(this.Entitlements.Single(ent => ent.Id == id));
-                this.SetXYCompletedInUiThread(string.Format(Resources.XYCompletedText, this._installedEntitlements.Count, this.Entitlements.Count));
-                this.SendInstallButtonChangedInUiTread();
+                this.UpdateUIAfterInstallRequest(id);
             });
 
             this._log.Debug("D3EntitlementViewModel - Reinstall Exit.");
+        }
+
+        /// <summary>
+        /// Updates the UI on the UI thread after an install or reinstall request.
+        /// </summary>
+        /// <param name="param">The entitlement id.</param>
+        private void UpdateUIAfterInstallRequest(object param)
+        {
+            if (this._synchronizationContext != null && SynchronizationContext.Current != this._synchronizationContext)
+            {
+                this._synchronizationContext.Send(new SendOrPostCallback(this.UpdateUIAfterInstallRequest), param);
+                return;
+            }
+
+            Guid id = (Guid)param;
+            SoftwareEntitlement entitlement = this.Entitlements.FirstOrDefault(ent => ent.Id == id);
+            if (entitlement is not null)
+            {
+                this.UpdateUIForDownloadStartedStatus(entitlement);
+            }
+
+            this.SetXYCompletedInUiThread(string.Format(Resources.XYCompletedText, this._installedEntitlements.Count, this.Entitlements.Count));
+            this.SendInstallButtonChangedInUiTread();
         }
 
         /// <summary>
@@ -1106,9 +1124,9 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.ViewModels
                 return;
             }
 
-            // Single needs exactly one entitlement with the event's id. An event for an id that is
-            // not in the installable list, or one that matches twice, throws here.
-            SoftwareEntitlement entitlement = this.Entitlements?.Single(ent => ent.Id == eventStatus.Id);
+            // An event for an id that is not in the installable list finds no entitlement and
+            // changes no item.
+            SoftwareEntitlement entitlement = this.Entitlements?.FirstOrDefault(ent => ent.Id == eventStatus.Id);
             // Guidance-type items never take download or install transitions, even if an event
             // names them.
             if (entitlement is not null && !(entitlement.Status == EntitlementStatus.GuidanceInstalled || entitlement.Status == EntitlementStatus.GuidanceRedeemed || entitlement.Status == EntitlementStatus.GuidanceRefresh || entitlement.Status == EntitlementStatus.Guidance))
