@@ -54,11 +54,10 @@ namespace Torritix.D3.WinSvc.Plugins.NotificationPlugin
                 Log?.Info("NotificationPluginTask - ExecuteTask - Notification Plugin Starting ArchiveNotifications");
 
                 //Get all displayed notifications
-                var localNotificationsList = (await Repository.SelectAsync<Notification>()).Where(n => n.DisplayedOn != null).AsEnumerable();
+                var localNotificationsList = (await Repository.SelectAsync<Notification>()).Where(n => n.DisplayedOn != null && n.IsDeleted != true).AsEnumerable();
 
                 // Records with a null DisplayedOn are never touched here. Records already archived
-                // are selected again on every run, because the filter does not check IsDeleted,
-                // and each run gives them a new DeleteDate.
+                // are skipped, so their DeleteDate is kept.
                 foreach (var record in localNotificationsList)
                 {
                     //update notification so that it will be archived
