@@ -692,6 +692,15 @@ public class BsodRetriever : DebugExProperty, IBsodRetriever
         // The HRESULT from DebugCreate and from the calls below is not checked. If opening the
         // dump fails, the output stays null or partial and parsing reports it.
         debugCreate.Invoke(ref debugDocument, out var face);
+        // Declared after the FreeLibrary disposal, so the debugger objects are released before the
+        // library is unloaded.
+        using var releaseDebuggerDisposable = new Disposable(() =>
+        {
+            DebuggerEngineImportedMethods.DebuggerClient = null;
+            DebuggerEngineImportedMethods.DebuggerControl = null;
+            DebuggerEngineImportedMethods.DebuggerOutput = null;
+            if (face != null && Marshal.IsComObject(face)) Marshal.FinalReleaseComObject(face);
+        });
         DebuggerEngineImportedMethods.DebuggerClient = (IDebugClient)face;
         DebuggerEngineImportedMethods.DebuggerControl = (IDebugControl)face;
         // A new FileOut resets the shared static _debugData. Two dumps processed at the same time
