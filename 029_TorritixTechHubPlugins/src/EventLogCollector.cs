@@ -159,7 +159,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<ApplicationCrashEvent, ApplicationCrashHandler>(new ApplicationCrashHandler(_log, GetLastCollectingTimeByEvent("ApplicationCrashEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("ApplicationCrashEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("ApplicationCrashEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
