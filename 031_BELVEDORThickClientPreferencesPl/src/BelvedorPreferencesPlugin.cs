@@ -183,9 +183,9 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
         /// <inheritdoc/>
         public void OnActivated()
         {
-            if (_preferencesViewModel == null)
+            if (_preferencesViewModel == null && this._isConfigured)
             {
-                // GetService yields null until ConfigureServices has run, so activation before
+                // Resolved only once ConfigureServices has run, so activation before
                 // OnShown does nothing.
                 _preferencesViewModel = BelvedorPreferencesPlugin.PreferencesPluginIoc.GetService<IPreferencesViewModel>();
             }
@@ -202,6 +202,11 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
         /// <inheritdoc/>
         public void OnDeactivated()
         {
+            if (!this._isConfigured)
+            {
+                return;
+            }
+
             // Resolved from the container on each call rather than from the cached field, and cast
             // to the concrete type for its unload method.
             PreferencesViewModel preferencesViewModel = (BelvedorPreferencesPlugin.PreferencesPluginIoc.GetService<IPreferencesViewModel>() as PreferencesViewModel);
