@@ -88,7 +88,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
         {
             // Null until OnShown has built the container, so activating first skips loading
             // preferences.
-            ITelemetryConsentViewModel telemetryConsentViewModel = TelemetryConsentPagePluginIoc.GetService<ITelemetryConsentViewModel>();
+            ITelemetryConsentViewModel telemetryConsentViewModel = this._isConfigured ? TelemetryConsentPagePluginIoc.GetService<ITelemetryConsentViewModel>() : null;
             if (telemetryConsentViewModel == null)
             {
                 return;
@@ -103,7 +103,7 @@ namespace BELVEDOR.ThickClient.PreferencesPlugin
         {
             // Saving is skipped when the container was never configured, as no view model exists
             // to hold choices.
-            ITelemetryConsentViewModel telemetryConsentViewModel = TelemetryConsentPagePluginIoc.GetService<ITelemetryConsentViewModel>();
+            ITelemetryConsentViewModel telemetryConsentViewModel = this._isConfigured ? TelemetryConsentPagePluginIoc.GetService<ITelemetryConsentViewModel>() : null;
             if (telemetryConsentViewModel == null)
             {
                 return;
