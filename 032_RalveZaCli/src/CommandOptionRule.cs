@@ -60,8 +60,9 @@ namespace RalveZa.Cli
                 return false;
             }
 
-            //got less options than required
-            if (commandOptions.Count < CommandOptions.Count(option => option.Required))
+            //a required option is missing
+            if (CommandOptions.Any(option => option.Required &&
+                !commandOptions.Keys.Any(key => option.Name.Equals(key, System.StringComparison.OrdinalIgnoreCase))))
             {
                 return false;
             }
