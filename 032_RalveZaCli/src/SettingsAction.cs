@@ -338,9 +338,9 @@ namespace RalveZa.Cli
         {
             var adjustedName = AdjustSettingName(name);
             var existingSetting = GetItem(adjustedName);
-            // GetItem is not null-checked, so a setting that does not exist throws here rather
-            // than returning SettingNotFound.
-            if ((string)value == existingSetting.Value.Localized)
+            // A setting that does not exist falls through to SetItemValue, which returns
+            // SettingNotFound.
+            if (existingSetting != null && (string)value == existingSetting.Value.Localized)
             {
                 return SettingsChangeResult.Success();
             }
