@@ -288,18 +288,25 @@ namespace BELVEDOR.NotificationPlugin
 
                 if (_preferencesPlugin is not null)
                 {
-                    string? notificationConfigurationJsonString = await _preferencesPlugin.GetUserPreferenceAsync(sid, _preferencesDictionaryId).ConfigureAwait(false);
-                    // A null or malformed JSON string surfaces here and is rethrown below as
-                    // GetPreferenceException.
-                    MultiSystrayNotificationPreference? multiSystrayNotificationPreference = JsonConvert.DeserializeObject<MultiSystrayNotificationPreference?>(notificationConfigurationJsonString);
-
-                    if (multiSystrayNotificationPreference?.ReceiveNotificationsDictionary is not null
-                        && multiSystrayNotificationPreference.ReceiveNotificationsDictionary.TryGetValue(systrayId, out Dictionary<NotificationPriority, bool>? notificationTypeSettings)
-                        && notificationTypeSettings is not null
-                        && notificationTypeSettings.TryGetValue(priority, out bool isNotificationAllowedGotFromPreference))
+                    if (await _preferencesPlugin.UserPreferenceExistAsync(sid, _preferencesDictionaryId).ConfigureAwait(false))
                     {
-                        _log?.Info($"{nameof(GetPreferenceDataAsync)} preference value {isNotificationAllowedGotFromPreference}");
-                        isNotificationAllowed = isNotificationAllowedGotFromPreference;
+                        string? notificationConfigurationJsonString = await _preferencesPlugin.GetUserPreferenceAsync(sid, _preferencesDictionaryId).ConfigureAwait(false);
+                        // A null or malformed JSON string surfaces here and is rethrown below as
+                        // GetPreferenceException.
+                        MultiSystrayNotificationPreference? multiSystrayNotificationPreference = JsonConvert.DeserializeObject<MultiSystrayNotificationPreference?>(notificationConfigurationJsonString);
+
+                        if (multiSystrayNotificationPreference?.ReceiveNotificationsDictionary is not null
+                            && multiSystrayNotificationPreference.ReceiveNotificationsDictionary.TryGetValue(systrayId, out Dictionary<NotificationPriority, bool>? notificationTypeSettings)
+                            && notificationTypeSettings is not null
+                            && notificationTypeSettings.TryGetValue(priority, out bool isNotificationAllowedGotFromPreference))
+                        {
+                            _log?.Info($"{nameof(GetPreferenceDataAsync)} preference value {isNotificationAllowedGotFromPreference}");
+                            isNotificationAllowed = isNotificationAllowedGotFromPreference;
+                        }
+                    }
+                    else
+                    {
+                        _log?.Info($"{nameof(GetPreferenceDataAsync)} " + "User preference does not exist for sid " + sid);
                     }
                 }
                 else
