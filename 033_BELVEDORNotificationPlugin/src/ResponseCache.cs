@@ -52,9 +52,9 @@ namespace BELVEDOR.NotificationPlugin
         {
             Log.Info($"ResponseCache.{nameof(RunQueuesForAllPluginIdsAsync)} started");
 
-            // Enumerates the dictionary while awaiting. Adding an item for a new component during
-            // this loop changes the dictionary and makes the enumerator throw.
-            foreach (var (pluginId, queues) in QueuesByPluginId)
+            // Enumerates a copy of the dictionary while awaiting, so adding an item for a new
+            // component during this loop does not disturb the enumeration.
+            foreach (var (pluginId, queues) in new List<KeyValuePair<Guid, ResponseQueues>>(QueuesByPluginId))
             {
                 await RunQueuesForPluginIdAsync(pluginId, queues);
             }
