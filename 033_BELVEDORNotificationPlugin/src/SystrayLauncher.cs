@@ -19,7 +19,8 @@ namespace BELVEDOR.NotificationPlugin
         private bool _subAgentPluginConditionRegistered;
         private IFrameworkPluginConditionNotification? _subAgentPluginCondition;
         /// <summary>
-        /// Every helper id ever seen from restored notifications. Entries are never removed, so
+        /// Every helper id ever seen from restored notifications or from launches made while the
+        /// component was not running. Entries are never removed, so
         /// each restore and each change to the running condition relaunches all of them.
         /// </summary>
         private readonly HashSet<Guid> _systraySet = [];
@@ -157,6 +158,7 @@ namespace BELVEDOR.NotificationPlugin
                     else
                     {
                         _log.Trace("LaunchAsync failed: ISubAgentControl plugin not running");
+                        _systraySet.Add(sysTrayId);
                         // Waits for the component to start, and the condition handler relaunches
                         // the helpers then.
                         RegisterSubAgentPluginStateChange();
