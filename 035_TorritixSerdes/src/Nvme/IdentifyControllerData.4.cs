@@ -548,7 +548,7 @@ namespace Torritix.Serdes.Nvme {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
         public static pbr::MessageDescriptor Descriptor {
-          get { return global::Torritix.Serdes.Nvme.IdentifyControllerData.Descriptor.NestedTypes[ControllerTypeFieldNumber]; }
+          get { return global::Torritix.Serdes.Nvme.IdentifyControllerData.Descriptor.NestedTypes[20]; }
         }
 
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -754,7 +754,7 @@ namespace Torritix.Serdes.Nvme {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
         public static pbr::MessageDescriptor Descriptor {
-          get { return global::Torritix.Serdes.Nvme.IdentifyControllerData.Descriptor.NestedTypes[FruGloballyUniqueIdentifierFieldNumber]; }
+          get { return global::Torritix.Serdes.Nvme.IdentifyControllerData.Descriptor.NestedTypes[21]; }
         }
 
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
