@@ -396,6 +396,9 @@ namespace RalveZa.Plugin.BatteryExtender
             // Unregister system power event.
             UnregisterPowerEvent();
 
+            // Remove any pending battery life monitor event
+            TurnOffBatteryLifeMonitor();
+
             // Reset the notified user flag
             PersistentSettings.notifiedUserOfPowerChange = false;
 
