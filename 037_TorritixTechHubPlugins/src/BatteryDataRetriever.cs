@@ -593,9 +593,9 @@ namespace Torritix.TechHub.Plugins
 
             // Extract the data
             var finalData = new List<byte>();
-            // Extraction starts at offset 33, which is past the first 32-byte block. Each later
+            // Extraction starts at offset 3, just past the header of the first 32-byte block. Each later
             // chunk starts 32 bytes after the previous one.
-            int offset = 0 + 33;
+            int offset = 0 + 3;
             while (lengthLeftToExtract > 0)
             {
                 // Only the first 29 bytes of each block are taken, and the last block may give
@@ -639,7 +639,7 @@ namespace Torritix.TechHub.Plugins
 
                         var analyticalData = new BatteryAnalyticsDataEx
                         {
-                            ItemId = new ItemId($"Battery_{location}"),
+                            ItemId = this.GetBatteryItemId(cBattery),
                             CollectionTime = DateTimeOffset.UtcNow,
                             Info = new BatteryAnalyticsData
                             {
