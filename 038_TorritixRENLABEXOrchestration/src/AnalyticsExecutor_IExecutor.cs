@@ -46,8 +46,8 @@ public partial class AnalyticsExecutor
     /// <inheritdoc />
     public async Task<bool> RegisterAsync(ClientAppId clientAppId, CancellationToken ct)
     {
-        // The id is added before the handler call and is not removed if that call returns false or
-        // throws, so a retry returns false without calling the handler again.
+        // The id is added before the handler call and removed again if that call returns false or
+        // throws, so a retry calls the handler again.
         lock (this.RegisteredAppIds)
         {
             if (this.RegisteredAppIds.Contains(clientAppId))
@@ -58,8 +58,23 @@ public partial class AnalyticsExecutor
             this.RegisteredAppIds.Add(clientAppId);
         }
 
-        return await this.RequestHandler.RegisterAsync(clientAppId, ct)
-                         .ConfigureAwait(false);
+        bool registered = false;
+        try
+        {
+            registered = await this.RequestHandler.RegisterAsync(clientAppId, ct)
+                                   .ConfigureAwait(false);
+            return registered;
+        }
+        finally
+        {
+            if (!registered)
+            {
+                lock (this.RegisteredAppIds)
+                {
+                    this.RegisteredAppIds.Remove(clientAppId);
+                }
+            }
+        }
     }
 
     /// <inheritdoc />
