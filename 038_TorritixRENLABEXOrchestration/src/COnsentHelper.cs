@@ -66,6 +66,8 @@ namespace Torritix.RENLABEX.Orchestration {
             // running, later callers skip the wait entirely.
             if(_telemetryConsentCondition is PluginErrorCondition) {
                 await _telemetryConsentEvent.WaitAsync(ct).ConfigureAwait(false);
+                // Pass the signal on so that any other pending waiter is released as well.
+                _telemetryConsentEvent.Set();
             }
         }
         private void PluginManagerOnPluginsStarted(object sender, PluginsStartedEventArgs e)
