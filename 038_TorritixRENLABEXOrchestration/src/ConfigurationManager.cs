@@ -194,8 +194,17 @@ namespace Torritix.RENLABEX.Orchestration {
 
         private async Task InitializeAsync()
         {
-            var consentResponse = await _consentHelper.GetCurrentConsentAsync(CancellationToken.None).ConfigureAwait(false);
-            _isConsentGiven = consentResponse;
+            try
+            {
+                var consentResponse = await _consentHelper.GetCurrentConsentAsync(CancellationToken.None).ConfigureAwait(false);
+                _isConsentGiven = consentResponse;
+            }
+            catch (Exception ex)
+            {
+                // A failed lookup counts as refused until a consent change event reports otherwise.
+                _log?.Error(ex);
+                Interlocked.CompareExchange(ref _isConsentGivenValue, 0, -1);
+            }
 
             if (_notificationSupport.InitializationConditionsMet())
             {
