@@ -42,6 +42,7 @@ public partial class Executor
     /// </summary>
     private readonly string _productVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion!;
     private readonly object _dataPersistentStoreLock = new();
+    private bool _midnightTransmissionFailed;
 
     /// <summary>
     ///     Executes the custom actions when the Scheduler requests the plugin to start
@@ -376,6 +377,7 @@ public partial class Executor
         // The window runs from the stored last run, never earlier than one day back, to now.
         var toTime = DateTimeOffset.UtcNow;
         var fromTime = GetLastExecutionTime(key);
+        _midnightTransmissionFailed = false;
 
         await TransmitCollectionsAndAnalysesToAstraAsync(ActionTime.Midnight, schedulerInvocationDetails, fromTime, toTime, ct)
             .ConfigureAwait(false);
@@ -383,9 +385,12 @@ public partial class Executor
         await TransmitComputedAlertsToAstraAsync(ActionTime.Midnight, fromTime, toTime, ct)
             .ConfigureAwait(false);
 
-        // Saved after both transmit steps even if they logged failures, because each catches its
-        // own exceptions.
-        SetLastExecutionTime(key, toTime);
+        // Saved only when neither transmit step recorded a failure, so a failed window is sent
+        // again on the next run.
+        if (!_midnightTransmissionFailed)
+        {
+            SetLastExecutionTime(key, toTime);
+        }
     }
 
     private async Task TransmitCollectionsAndAnalysesToAstraAsync(ActionTime time,
@@ -404,6 +409,7 @@ public partial class Executor
             {
                 // A failed action-list read abandons the whole upload, including data already
                 // gathered.
+                _midnightTransmissionFailed = true;
                 return;
             }
             // Collections are fetched for the 24 hours before the intended time, not the
@@ -449,6 +455,7 @@ public partial class Executor
             {
                 _log?.Error($"{nameof(TransmitCollectionsAndAnalysesToAstraAsync)}" +
                             $"[{action}]({fromTime}, {toTime}): Occurring exception: {ex.Message}");
+                _midnightTransmissionFailed = true;
             }
         }
 
@@ -470,6 +477,7 @@ public partial class Executor
             _log?.Error($"{nameof(TransmitCollectionsAndAnalysesToAstraAsync)}" +
                         $" Retrieved for time ({schedulerInvocationDetails.IntendedExecutionTimeUTC}) then filtered for ({fromTime}, {toTime}):" +
                         $" An exception occurred while executing {nameof(UploadDataToAstraAsync)}: {ex.Message}");
+            _midnightTransmissionFailed = true;
         }
     }
 
@@ -482,6 +490,7 @@ public partial class Executor
         var actionList = await GetActionDataTypesAsync(ActionType.ComputedAlert, time, ct).ConfigureAwait(false);
         if (!actionList.Success)
         {
+            _midnightTransmissionFailed = true;
             return;
         }
 
@@ -507,6 +516,7 @@ public partial class Executor
         {
             _log?.Error($"{nameof(TransmitComputedAlertsToAstraAsync)}({fromTime}, {toTime}): " +
                         $"Occurring exception: {ex.Message}");
+            _midnightTransmissionFailed = true;
         }
     }
 
