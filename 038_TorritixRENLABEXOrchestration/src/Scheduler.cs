@@ -73,9 +73,10 @@ public class Scheduler: IDisposable
         // Aims one minute ahead so the start time is not already past; for example, called at
         // 23:59:30 it becomes 00:00, on the next day.
         var executeOn = DateTime.Now.AddMinutes(1);
-        // The repeat is per minute, so after the first run this job keeps running every minute and
-        // not just once.
+        // The repeat is per minute, so the job is stopped after its first run to keep it to a
+        // single run.
         var onStartupTask = CreateScheduledTask("RENLABEX-OnStartupEvent", action, executeOn.Hour, executeOn.Minute, RepeatUnit.Minute, 1);
+        onStartupTask.TaskCompleted += (sender, e) => { onStartupTask.Stop(); };
         _scheduledTasks.Add(onStartupTask);
         _scheduler.AddTask(onStartupTask); 
     }
