@@ -156,13 +156,25 @@ public class TransmissionExecutor : ITransmissionExecutor, IExecutor
 
     public async Task<bool> RegisterAsync(ClientAppId? clientAppId, CancellationToken ct)
     {
-        // Not under the lock that IsRegistered takes; the id is set before the awaits, so a
-        // failing observer or app registration leaves it set.
+        // Not under the lock that IsRegistered takes; the id is set before the awaits and cleared
+        // again if the observer or app registration fails.
         if (RegisteredAppId is null)
         {
             RegisteredAppId = clientAppId;
-            await RequestHandler.RegisterObserverAsync(clientAppId, new TransmissionStateObserver(this), ct).ConfigureAwait(false);
-            return await ((IAppRegistration)RequestHandler).RegisterAsync(clientAppId, ct).ConfigureAwait(false);
+            bool registered = false;
+            try
+            {
+                await RequestHandler.RegisterObserverAsync(clientAppId, new TransmissionStateObserver(this), ct).ConfigureAwait(false);
+                registered = await ((IAppRegistration)RequestHandler).RegisterAsync(clientAppId, ct).ConfigureAwait(false);
+                return registered;
+            }
+            finally
+            {
+                if (!registered)
+                {
+                    RegisteredAppId = null;
+                }
+            }
         }
 
         return false;
