@@ -556,8 +556,9 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
 
             // Set before SelectedMode changes so the ComboBox event raised by this change does not
             // reapply the mode.
-            _skipPresetSelectionChange = true;
-            SelectedMode = Modes.FirstOrDefault(m => m.Selected);
+            var selectedMode = Modes.FirstOrDefault(m => m.Selected);
+            _skipPresetSelectionChange = selectedMode != SelectedMode;
+            SelectedMode = selectedMode;
             // Reset flags exist only for internal panels, so they are cleared only there.
             if (IsInternalPanelSelected)
             {
@@ -718,7 +719,9 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
             _colorProfileService.CurrentMode = _colorProfileService.GetCurrentMode(true);
             _log.Info(@"ColorProfileViewModel Receive: current ColorMode is  " + _colorProfileService.CurrentMode.Name);
             UpdateModesAndFeatures(_colorProfileService.CurrentMode);
-            SelectedMode = Modes.FirstOrDefault(m => m.Selected);
+            var selectedMode = Modes.FirstOrDefault(m => m.Selected);
+            _skipPresetSelectionChange = selectedMode != SelectedMode;
+            SelectedMode = selectedMode;
             _log.Info(@"ColorProfileViewModel Receive: selected Color Mode is " + SelectedMode?.Name);
             //Update Colorprofile payload for Systray
             UpdateConnectedDisplayforSystray();
@@ -741,7 +744,7 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
 
         private void UpdateModesAndFeatures(ColorProfileMode newMode)
         {
-            _log.Info(@"ColorProfileViewModel UpdateModesAndFeatures: Color Mode is " + newMode.Name);
+            _log.Info(@"ColorProfileViewModel UpdateModesAndFeatures: Color Mode is " + newMode?.Name);
             // Marks only the preset whose id matches as Selected and gives it the new features.
             // Every other preset is cleared.
             foreach (ColorProfileModeViewModel preset in _modes)
@@ -756,7 +759,7 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
                     preset.Selected = false;
                 }
             }
-            Features = new ObservableCollection<ColorProfileFeature>(newMode?.Features);
+            Features = new ObservableCollection<ColorProfileFeature>(newMode?.Features ?? new List<ColorProfileFeature>());
         }
 
         [ExcludeFromCodeCoverage]
@@ -802,7 +805,7 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
                 if (isHDROn)
                 {
                     _configuration.ColorProfileEnabledForHdr = IsModeOn;
-                    IsModeOn = IsToggleOn = false;
+                    IsModeOn = false;
                 }
                 else
                 {
@@ -928,8 +931,9 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
                 SetDefaultModeOnFreshInstallation(modeName);
                 // Keeps the ComboBox from applying the mode a second time when SelectedMode
                 // changes.
-                _skipPresetSelectionChange = true;
-                SelectedMode = Modes.FirstOrDefault(m => m.Selected);
+                var selectedMode = Modes.FirstOrDefault(m => m.Selected);
+                _skipPresetSelectionChange = selectedMode != SelectedMode;
+                SelectedMode = selectedMode;
                 _log.Info(@"****** ColorProfileViewModel selected mode for first launch  " + SelectedMode?.Name);
             }
         }
