@@ -2,6 +2,7 @@ using Torritix.Enterprise.Client.Framework.Contract.PowerManager;
 using Torritix.Enterprise.Client.Framework.Contract.Settings;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace RalveZa.Plugin.DynamicCharge
@@ -432,9 +433,9 @@ namespace RalveZa.Plugin.DynamicCharge
                 }
 
                 float SumOfAvgDod = (SumOfAvgDod_end - sumOfAvgDod_start) * 100;
-                // Formatted with the current culture, so the decimal separator can differ between
-                // machines.
-                MlFileStream.Write(SumOfAvgDod.ToString());
+                // Formatted with the invariant culture, so the decimal separator is the same on
+                // every machine.
+                MlFileStream.Write(SumOfAvgDod.ToString(CultureInfo.InvariantCulture));
             }
             catch (Exception)
             {
