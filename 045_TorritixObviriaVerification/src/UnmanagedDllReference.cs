@@ -32,11 +32,13 @@ namespace Torritix.Obviria.Verification
 
             if (VerificationProvider.IsTorritixSigned(path) == false)
             {
+                _FileStream.Dispose();
                 throw new AuthenticationException($"No valid signature found for \"{path}\"");
             }
 
             // Checks handles at once, then every minute.
-            _HandlePollingTimer = new Timer(CheckHandles, new FileInfo(path), START_NOW, ONE_MINUTE);
+            _HandlePollingTimer = new Timer(CheckHandles, new FileInfo(path), Timeout.Infinite, ONE_MINUTE);
+            _HandlePollingTimer.Change(START_NOW, ONE_MINUTE);
         }
 
         private void CheckHandles(object stateInfo)
