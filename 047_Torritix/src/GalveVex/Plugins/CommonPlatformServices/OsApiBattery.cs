@@ -278,6 +278,7 @@ namespace Torritix.GalveVex.Plugins.CommonPlatformServices
                                     return name != null && string.Equals(battName, name, StringComparison.OrdinalIgnoreCase);
                                 })
                                 .Select(bat => (int)(ulong)bat["DesignVoltage"])
+                                .DefaultIfEmpty(-1)
                                 .FirstOrDefault();
 
                             _log?.Info($"OS API: {nameof(GetDesignVoltage)} : battery design voltage {designVoltage}");
@@ -391,10 +392,10 @@ namespace Torritix.GalveVex.Plugins.CommonPlatformServices
                 {
                     case CapacityUnits.mAh:
                         // GetVoltage returns -1 instead of throwing when it cannot read the value.
-                        // In that case volt is -0.001 rather than 0, so this check does not catch
-                        // it.
+                        // In that case volt is -0.001 rather than 0, so this check also rejects
+                        // negative values.
                         double volt = GetVoltage() * 0.001;
-                        if (volt == 0 && units!.Value == CapacityUnits.mAh)
+                        if (volt <= 0 && units!.Value == CapacityUnits.mAh)
                         {
                             throw new DtpException("OS API battery full charge capacity in mAh cannot be computed because its voltage is 0.");
                         }
@@ -536,7 +537,8 @@ namespace Torritix.GalveVex.Plugins.CommonPlatformServices
                                 string? name = bat["Name"] as string;
                                 return name != null && string.Equals(battName, name, StringComparison.OrdinalIgnoreCase);
                             })
-                            .Select(bat => (ushort)bat["EstimatedChargeRemaining"])
+                            .Select(bat => (int)(ushort)bat["EstimatedChargeRemaining"])
+                            .DefaultIfEmpty(-1)
                             .FirstOrDefault();
 
                         _log?.Info($"OS API: {nameof(GetRelativeStateOfCharge)} : battery estimated charge remaining {estimatedChargeRemaining}");
@@ -602,7 +604,7 @@ namespace Torritix.GalveVex.Plugins.CommonPlatformServices
                 {
                     case CapacityUnits.mAh:
                         double volt = GetVoltage() * 0.001;
-                        if (volt == 0 && units!.Value == CapacityUnits.mAh)
+                        if (volt <= 0 && units!.Value == CapacityUnits.mAh)
                         {
                             throw new DtpException("OS API battery remaining capacity in mAh cannot be computed because its voltage is 0");
                         }
