@@ -759,6 +759,7 @@ public class CommonPlatformServices : IAgentPlugin, IFrameworkPlugin, ICommonPla
         if (result != BiosIntfStatus.Success)
         {
             _log.Debug($"BIOSIntf DACI call failed: {result}");
+            throw new DtpException($"BIOSIntf DACI call failed: {result}");
         }
 
         // Check the result of the call
