@@ -307,15 +307,36 @@ namespace Torritix.Obviria.Configuration
                                 {
                                     if (recursively)
                                     {
-                                        // With recursively false, a nested scope's opening is
-                                        // skipped but its items are still read in this loop and
-                                        // applied to this handler's properties.
+                                        // With recursively false, the whole nested scope is
+                                        // skipped, including its items and nested scopes.
                                         if (NestedHandlerMap.TryGetValue(scopeItem.Name, out var handler))
                                         {
                                             handler.ImportTree(importItem: configImporter.Read(), configImporter, recursively: true);
                                         }
                                         else
                                             throw new InvalidFormatException($"Unable to find '{scopeItem.Name}' sub-handler in '{_UnabridgedBaseKey}' handler");
+                                    }
+                                    else
+                                    {
+                                        var depth = 1;
+
+                                        while (depth > 0)
+                                        {
+                                            var skippedItem = configImporter.Read();
+
+                                            if (skippedItem == null)
+                                            {
+                                                return;
+                                            }
+
+                                            if (skippedItem is ScopeItem skippedScope)
+                                            {
+                                                if (skippedScope.Occurence == ScopeOccurence.Beginning)
+                                                    depth++;
+                                                else if (skippedScope.Occurence == ScopeOccurence.Ending)
+                                                    depth--;
+                                            }
+                                        }
                                     }
 
                                     break;
