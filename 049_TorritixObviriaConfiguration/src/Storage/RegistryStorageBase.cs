@@ -227,13 +227,13 @@ namespace Torritix.Obviria.Configuration.Storage
                                     convertFunc = item => Double.Parse(item);
                                     break;
                                 case 12:
-                                    // IntPtr and UIntPtr array items are parsed as 32-bit values,
-                                    // even though DoSetValue writes them with Convert.ToString at
+                                    // IntPtr and UIntPtr array items are parsed as 64-bit values,
+                                    // since DoSetValue writes them with Convert.ToString at
                                     // the full pointer width.
-                                    convertFunc = item => new IntPtr(Int32.Parse(item));
+                                    convertFunc = item => new IntPtr(Int64.Parse(item));
                                     break;
                                 case 13:
-                                    convertFunc = item => new UIntPtr(UInt32.Parse(item));
+                                    convertFunc = item => new UIntPtr(UInt64.Parse(item));
                                     break;
                                 case 14:
                                     convertFunc = item => item != NULL_VALUE ? ConvertEx.ChangeType((Object)item, elementType) : null;
@@ -245,6 +245,11 @@ namespace Torritix.Obviria.Configuration.Storage
                                     convertFunc = item => TimeSpan.Parse(item);
                                     break;
                                 default:
+                                    if (elementType.GetTypeInfo().IsEnum)
+                                    {
+                                        convertFunc = item => Enum.Parse(elementType, item);
+                                        break;
+                                    }
                                     throw new ArgumentOutOfRangeException("elementType");
                             }
 
@@ -264,7 +269,8 @@ namespace Torritix.Obviria.Configuration.Storage
             else
             {
                 Object convertedValue;
-                switch (_SingleValueTypeCaseMap[requestedType])
+                Type underlyingType = Nullable.GetUnderlyingType(requestedType);
+                switch (underlyingType != null && registryValue.Equals(NULL_VALUE) ? -1 : _SingleValueTypeCaseMap[underlyingType ?? requestedType])
                 {
                     case 0:
                         // A DWord comes back as Int32, so the bits are reinterpreted. For example,
@@ -354,7 +360,7 @@ namespace Torritix.Obviria.Configuration.Storage
                         {
                             // A fixed round-trippable layout, for example 1 day and 2 hours gives
                             // "1.02:00:00.0000000".
-                            convertedValue[i] = ((TimeSpan)item).ToString("d\\.hh\\:mm\\:ss\\.fffffff");
+                            convertedValue[i] = ((TimeSpan)item).ToString((TimeSpan)item < TimeSpan.Zero ? "\\-d\\.hh\\:mm\\:ss\\.fffffff" : "d\\.hh\\:mm\\:ss\\.fffffff");
                         }
                         else if (item != null)
                         {
@@ -470,7 +476,7 @@ namespace Torritix.Obviria.Configuration.Storage
                         break;
                     case TimeSpan timeSpanValue:
                         valueKind = LocalRegistryValueKind.String;
-                        convertedValue = timeSpanValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff");
+                        convertedValue = timeSpanValue.ToString(timeSpanValue < TimeSpan.Zero ? "\\-d\\.hh\\:mm\\:ss\\.fffffff" : "d\\.hh\\:mm\\:ss\\.fffffff");
                         break;
                     // Enums are stored by name. On read, they rely on ConvertEx.ChangeType to turn
                     // the string back into the enum.
