@@ -257,9 +257,9 @@ namespace Torritix.Obviria.Configuration.Storage
                 switch (argValue)
                 {
                 case System.TimeSpan timeSpanValue:
-                    // The fixed format always writes the days and seven fraction digits, so the
-                    // value reads back exactly.
-                    return new XElement("Value", timeSpanValue.ToString("d\\.hh\\:mm\\:ss\\.fffffff"));
+                    // The fixed format always writes the sign of a negative value, the days and seven
+                    // fraction digits, so the value reads back exactly.
+                    return new XElement("Value", timeSpanValue.ToString(timeSpanValue < System.TimeSpan.Zero ? "\\-d\\.hh\\:mm\\:ss\\.fffffff" : "d\\.hh\\:mm\\:ss\\.fffffff"));
 
                 case System.IntPtr intPtrValue:
                     return new XElement("Value", intPtrValue);
