@@ -228,6 +228,7 @@ namespace Torritix.Obviria.Configuration.Transform
                     // Property throws, so any mixed content must be whitespace, which is ignored
                     // below.
                     case XmlNodeType.Text:
+                    case XmlNodeType.CDATA:
                     {
                         Element currentElement = _ElementStack.Peek();
 
@@ -270,9 +271,8 @@ namespace Torritix.Obviria.Configuration.Transform
                                     }
                                     break;
                                 case "Value":
-                                    // A CDATA section is ignored further down, so its content
-                                    // never reaches the value.
-                                    valueElement.Value = _Reader.Value;
+                                    // Text and CDATA sections are joined in document order.
+                                    valueElement.Value = (string)valueElement.Value + _Reader.Value;
                                     break;
 
                                 default:
@@ -380,7 +380,6 @@ namespace Torritix.Obviria.Configuration.Transform
                     }
                     case XmlNodeType.None:
                     case XmlNodeType.Attribute:
-                    case XmlNodeType.CDATA:
                     case XmlNodeType.EntityReference:
                     case XmlNodeType.Entity:
                     case XmlNodeType.ProcessingInstruction:
