@@ -50,12 +50,12 @@ public sealed class CommodityClientSdk : BaseClientSdk<IClientRequestHandler>, I
     where T : class, ICommodity
     {
     // Linked to the SDK's own source, so either the caller or the SDK can cancel the request.
-    using var cts = _cts.LinkToken( cancellationToken );
+    var cts = _cts.LinkToken( cancellationToken );
     var ct = cts.Token;
 
     await base.EnsureReadinessAsync( ct );
 
-    // The linked token is captured in the proxy, but its source is disposed when this method
+    // The linked token is captured in the proxy, so its source stays alive after this method
     // returns.
     return CommodityClientProxy<T>.Wrap( Log, RequestHandler, item, ClientAppId, ct );
   }
@@ -63,17 +63,17 @@ public sealed class CommodityClientSdk : BaseClientSdk<IClientRequestHandler>, I
     public async Task<IEnumerable<T>> GetCommodityAsync<T>(CancellationToken cancellationToken)
     where T : class, ICommodity
     {
-    using var cts = _cts.LinkToken( cancellationToken );
+    var cts = _cts.LinkToken( cancellationToken );
     var ct = cts.Token;
 
     await base.EnsureReadinessAsync( ct );
 
     // Asks for the items of every commodity interface at once and flattens the results. The items
-    // are not filtered by T, and Wrap runs lazily each time the result is enumerated.
+    // are not filtered by T, and the proxies are created once before this method returns.
     return (await Task.WhenAll( (await GetCommodityInterfaceIdsAsync( ct ))
       .Select( async c => await RequestHandler.GetItemsAsync( ClientAppId, c, ct ) )))
       .SelectMany( item => item )
-      .Select( item => CommodityClientProxy<T>.Wrap( Log, RequestHandler, item, ClientAppId, ct ) )!;
+      .Select( item => CommodityClientProxy<T>.Wrap( Log, RequestHandler, item, ClientAppId, ct ) ).ToList()!;
   }
 
   private async Task<IEnumerable<CommodityInterfaceId>> GetCommodityInterfaceIdsAsync(CancellationToken ct) =>
