@@ -493,7 +493,13 @@ namespace Torritix.TechHub.Plugins {
         private async Task SubscribeToDatatypesAsync() {
             try {
                 foreach (var datatypeId in _parserMap.Keys) {
+                    var subscribedItemIds = new List<ItemId>();
                     foreach ((GlobalProperty property, MethodInfo parser, ItemId itemId) in _parserMap[datatypeId]) {
+                        if (subscribedItemIds.Any(x => x == itemId)) {
+                            continue;
+                        }
+
+                        subscribedItemIds.Add(itemId);
                         try {
                             var observer = new SystemGlobalsObserver(this);
 
