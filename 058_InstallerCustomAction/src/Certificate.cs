@@ -50,6 +50,15 @@ namespace InstallerCustomAction
                 // Takes the signer certificate from the file's Authenticode signature; an unsigned
                 // file throws, which the catch turns into false.
                 var signerCert = new X509Certificate2(X509Certificate.CreateFromSignedFile(signedBinary));
+                var signerChain = new X509Chain();
+                // Offline installs and a signer certificate that has since expired still chain.
+                signerChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                signerChain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
+                if (!signerChain.Build(signerCert))
+                {
+                    _Logger.Error("The signer certificate of " + signedBinary + " does not chain to a trusted root.");
+                    return false;
+                }
                 var myStore = new X509Store("Torritix Trust", StoreLocation.LocalMachine);
                 myStore.Open(OpenFlags.ReadWrite);
                 // Only certificates valid now whose subject contains the given name are compared,
