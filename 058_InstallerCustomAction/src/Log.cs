@@ -17,7 +17,7 @@ namespace InstallerCustomAction
 
         /// <summary>
         /// Formats one line as "[time] {level @ logger} message". The exception text is gathered
-        /// but never included in the returned string.
+        /// and appended on a new line when present.
         /// </summary>
         private static readonly Func<LoggingEvent, string> _ProvidedExceptionsPattern = (LoggingEvent @event) =>
         {
@@ -35,7 +35,7 @@ namespace InstallerCustomAction
                 exceptions = string.Empty;
             }
 
-            return string.Format("[{0}] {{{1} @ {2}}} {3}", time, severity, name, message);
+            return string.Format("[{0}] {{{1} @ {2}}} {3}{4}", time, severity, name, message, exceptions);
         };
 
         #endregion
