@@ -153,6 +153,7 @@ namespace BELVEDOR.Systray.NotificationPlugin
                     bool isProtocolActivationType = activationType?.NodeValue.Equals(ActivationTypeProtocolText) ?? false;
                     if (!isProtocolActivationType)
                     {
+                        ValidateXmlPayload(op, node.Attributes.GetNamedItem(ArgumentAttributeName));
                         var args = node.Attributes.GetNamedItem(ArgumentAttributeName)?.NodeValue?.ToString();
                         // If an action has no arguments attribute, this dereference throws and the
                         // whole payload is rejected as an ArgumentException below.
