@@ -182,7 +182,8 @@ namespace BELVEDOR.Systray.NotificationPlugin
 
             // Drains acknowledgements before user actions. It stops as soon as the plugin becomes
             // unavailable, leaving the rest for the next running condition.
-            while (!_pendingOperationAcknowledges.IsEmpty)
+            var pendingAcknowledgeCount = _pendingOperationAcknowledges.Count;
+            while (pendingAcknowledgeCount-- > 0 && !_pendingOperationAcknowledges.IsEmpty)
             {
                 if (!_systrayNotificationPluginController.IsNotificationPluginAvailable())
                 {
@@ -191,8 +192,8 @@ namespace BELVEDOR.Systray.NotificationPlugin
 
                 if (_pendingOperationAcknowledges.TryDequeue(out OperationResult operationResult))
                 {
-                    // A failed resend can requeue the item, and if the plugin still reports
-                    // available this loop picks it up again right away.
+                    // A failed resend can requeue the item; it is retried on the next running
+                    // condition, as each pass handles only the items queued when it started.
                     await Task.Run(() =>
                     {
                         return SendNotificationOperationAcknowledgedAsync(operationResult);
