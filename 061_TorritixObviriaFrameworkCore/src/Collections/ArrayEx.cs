@@ -43,9 +43,9 @@ namespace Torritix.Obviria.FrameworkCore.Collections
                     iRemains -= 12;
                 }
 
-                // Adds the whole array length rather than uiLength, so hashing a sub-range still
-                // depends on the full array size.
-                c += (UInt32)btarrValue.Length;
+                // Adds the range length uiLength, so hashing a sub-range depends only on the
+                // bytes in that range.
+                c += uiLength;
                 // The tail bytes fall through from the highest case down; the lowest byte of c is
                 // left free because the length was added there.
                 switch (iRemains)
