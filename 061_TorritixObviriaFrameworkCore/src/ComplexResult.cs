@@ -35,9 +35,9 @@ namespace Torritix.Obviria.FrameworkCore
             {
                 // A success and a fail value with the same number are not equal, because the
                 // runtime types differ.
-                if (_Result.GetType() == cResult._Result.GetType())
+                if (_Result?.GetType() == cResult._Result?.GetType())
                 {
-                    return _Result.Equals(cResult._Result);
+                    return Equals(_Result, cResult._Result);
                 }
             }
 
