@@ -139,12 +139,12 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                     using (var bigQueryBuffer = new HGlobalBuffer(Math.Max(UnicodeStringSize, (Int32)length)))
                     {
                         status = Ntdll.NtQueryObject(Handle, OBJECT_INFORMATION_CLASS.NameInformation, bigQueryBuffer, (UInt32)bigQueryBuffer.Size, ref length);
-                        return ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, bigQueryBuffer);
+                        return ObjectInfoResult<OBJECT_NAME_INFORMATION?>(status, bigQueryBuffer);
                     }
                 }
                 else
                 {
-                    return ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, queryBuffer);
+                    return ObjectInfoResult<OBJECT_NAME_INFORMATION?>(status, queryBuffer);
                 }
             }
             finally
@@ -169,13 +169,13 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                     using (var bigQueryBuffer = new HGlobalBuffer(Math.Max(ObjectTypeInfoSize, (Int32)length)))
                     {
                         status = Ntdll.NtQueryObject(Handle, OBJECT_INFORMATION_CLASS.TypeInformation, bigQueryBuffer, (UInt32)bigQueryBuffer.Size, ref length);
-                        return ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, bigQueryBuffer);
+                        return ObjectInfoResult<OBJECT_TYPE_INFORMATION?>(status, bigQueryBuffer);
                     }
                 }
                 else
                 {
 
-                    return ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, queryBuffer);
+                    return ObjectInfoResult<OBJECT_TYPE_INFORMATION?>(status, queryBuffer);
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
 
             // The structure's string fields point into the unmanaged buffer, which is freed when
             // the caller returns.
-            return Marshal.PtrToStructure<T>(queryBuffer);
+            return (T)Marshal.PtrToStructure(queryBuffer, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
         }
 
     }
