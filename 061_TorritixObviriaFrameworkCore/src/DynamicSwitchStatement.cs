@@ -44,7 +44,7 @@ namespace Torritix.Obviria.FrameworkCore
             // on other objects are baked in as constants.
             if (!ReferenceEquals(execute.Target!, _ComposeTarget))
             {
-                body1_left = Expression.Constant(execute.Target);
+                body1_left = execute.Method.IsStatic ? null! : Expression.Constant(execute.Target);
             }
             else
             {
@@ -55,11 +55,10 @@ namespace Torritix.Obviria.FrameworkCore
 
             var arg0_1 = body1_left;
             var methodCall_1 = Expression.Call(arg0_1, execute.GetMethodInfo());
-            // Labels are object-typed constants, so the switch value must be of a type whose
-            // constants match them.
+            // Labels are typed constants, so they match the type of the switch value.
             var list_constExpr = _ConvertType != null 
-                               ? valueList.Select(item => Expression.Constant((Object?)_ConvertType(item)))
-                               : valueList.Select(item => Expression.Constant((Object?)item));
+                               ? valueList.Select(item => Expression.Constant(_ConvertType(item), typeof(TActualValue)))
+                               : valueList.Select(item => Expression.Constant(item, typeof(TValue)));
 
             _SwithCaseList.Add(Expression.SwitchCase(methodCall_1, list_constExpr));
 
@@ -76,7 +75,7 @@ namespace Torritix.Obviria.FrameworkCore
 
             if (!ReferenceEquals(execute.Target!, _ComposeTarget))
             {
-                body_left = Expression.Constant(execute.Target);
+                body_left = execute.Method.IsStatic ? null! : Expression.Constant(execute.Target);
             }
             else
             {
