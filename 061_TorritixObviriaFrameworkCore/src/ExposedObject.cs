@@ -151,7 +151,7 @@ namespace Torritix.Obviria.FrameworkCore
                     // The rule is tied to the exact runtime type of the wrapped value, so wrapping
                     // a different type forces a fresh bind. The member value is converted to the
                     // binder's return type, which boxes value types.
-                    return new DynamicMetaObject(objAccessExpression, BindingRestrictions.GetTypeRestriction(objValueExpression, objType));
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExpression, objType)));
                 }
 
                 // Thrown at bind time when neither a field nor a property of that name exists; it
@@ -213,14 +213,14 @@ namespace Torritix.Obviria.FrameworkCore
                 var objType = GetExposedObjectType();
                 var objValueExpression = GetValueExpression(Expression);
 
-                // The overload is chosen from the runtime types of the arguments at bind time, not
-                // from their static types. When nothing matches, the ArgumentException below is
-                // thrown.
+                // The overload is chosen from the runtime types of the arguments at bind time; a
+                // null argument uses its static type. When nothing matches, the ArgumentException
+                // below is thrown.
                 var objMethod = objType.GetMethod(
                     binder.Name,
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
                     null,
-                    args.Select(larg => larg.RuntimeType).ToArray(),
+                    args.Select(larg => larg.LimitType).ToArray(),
                     null);
 
                 Expression objAccessExpression;
@@ -263,7 +263,7 @@ namespace Torritix.Obviria.FrameworkCore
 
                 if (objAccessExpression != null)
                 {
-                    return new DynamicMetaObject(objAccessExpression, BindingRestrictions.GetTypeRestriction(objValueExpression, objType));
+                    return new DynamicMetaObject(objAccessExpression, BindingRestrictions.GetTypeRestriction(objValueExpression, objType).Merge(GetArgumentRestrictions(args)));
                 }
 
                 throw new ArgumentException("Unable to generate InvokeMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -275,6 +275,17 @@ namespace Torritix.Obviria.FrameworkCore
             private Type GetExposedObjectType()
             {
                 return ((ExposedObject)Value).Value.GetType();
+            }
+
+            /// <summary>
+            /// Ties a rule to the runtime type of each argument, or to null for a null argument.
+            /// </summary>
+            private static BindingRestrictions GetArgumentRestrictions(DynamicMetaObject[] args)
+            {
+                return args.Aggregate(BindingRestrictions.Empty, (lrestrictions, larg) => lrestrictions.Merge(
+                    larg.HasValue && larg.Value == null
+                        ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null)
+                        : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType)));
             }
         }
     }
@@ -389,7 +400,7 @@ namespace Torritix.Obviria.FrameworkCore
                                 GetTypeExpression(Expression),
                                 Expression.Constant(objType, typeof(Type))));
 
-                    return new DynamicMetaObject(objAccessExpression, objRestriction);
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(objRestriction));
                 }
 
                 throw new ArgumentException("Unable to generate GetMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -452,7 +463,7 @@ namespace Torritix.Obviria.FrameworkCore
                     binder.Name,
                     BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public,
                     null,
-                    args.Select(larg => larg.RuntimeType).ToArray(),
+                    args.Select(larg => larg.LimitType).ToArray(),
                     null);
 
                 Expression objAccessExpression;
@@ -496,7 +507,7 @@ namespace Torritix.Obviria.FrameworkCore
                                 GetTypeExpression(Expression),
                                 Expression.Constant(objType, typeof(Type))));
 
-                    return new DynamicMetaObject(objAccessExpression, objRestriction);
+                    return new DynamicMetaObject(objAccessExpression, objRestriction.Merge(GetArgumentRestrictions(args)));
                 }
 
                 throw new ArgumentException("Unable to generate InvokeMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -505,6 +516,17 @@ namespace Torritix.Obviria.FrameworkCore
             private Type GetExposedStaticType()
             {
                 return ((ExposedType)Value).Type;
+            }
+
+            /// <summary>
+            /// Ties a rule to the runtime type of each argument, or to null for a null argument.
+            /// </summary>
+            private static BindingRestrictions GetArgumentRestrictions(DynamicMetaObject[] args)
+            {
+                return args.Aggregate(BindingRestrictions.Empty, (lrestrictions, larg) => lrestrictions.Merge(
+                    larg.HasValue && larg.Value == null
+                        ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null)
+                        : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType)));
             }
         }
     }
