@@ -112,7 +112,7 @@ namespace Torritix.Obviria.FrameworkCore
         /// <returns><c>true</c> if are equal; otherwise, <c>false</c></returns>
         public bool Equals(FlagResult<T> other)
         {
-            return other._Value == _Value && other._IsSucceeded == _IsSucceeded;
+            return object.Equals(other._Value, _Value) && other._IsSucceeded == _IsSucceeded;
         }
 
         /// <summary>
