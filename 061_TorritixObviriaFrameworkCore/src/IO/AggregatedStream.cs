@@ -78,14 +78,17 @@ namespace Torritix.Obviria.FrameworkCore.IO
 				int cbRead = _StreamList[_StreamIndex].Stream.Read(buffer, offset, count);
 				_Position += cbRead;
 
-				// A short read is taken as the end of this part; on the last part the short count
-				// is returned as is.
+				// A short read reads this part again; only a zero-byte read is taken as the end of
+				// this part. On the last part the short count is returned as is.
 				if (cbRead < count && _StreamIndex < _StreamList.Count - 1)
 				{
 					total += cbRead;
 					offset += cbRead;
 					count -= cbRead;
-					_StreamIndex++;
+					if (cbRead == 0)
+					{
+						_StreamIndex++;
+					}
 					next = true;
 				}
 				else
@@ -155,7 +158,19 @@ namespace Torritix.Obviria.FrameworkCore.IO
 			// A target past the total length leaves position below the target and throws.
 			if (position >= lPosition)
 			{
-				_StreamList[index].Stream.Position = position > lPosition ? _StreamList[index].Stream.Length - (position - lPosition) : 0;
+				if (index < _StreamList.Count)
+				{
+					_StreamList[index].Stream.Position = position > lPosition ? _StreamList[index].Stream.Length - (position - lPosition) : 0;
+				}
+				else if (index > 0)
+				{
+					index--;
+					_StreamList[index].Stream.Position = _StreamList[index].Stream.Length;
+				}
+				for (int i = index + 1; i < _StreamList.Count; i++)
+				{
+					_StreamList[i].Stream.Position = 0;
+				}
 				_StreamIndex = index;
 				_Position = lPosition;
 			}
