@@ -33,9 +33,12 @@ namespace Torritix.Obviria.FrameworkCore.IO
 					_CharListIndex = 0;
 					break;
 				case '\n': // output a line break
-					// Only the first _CharListCount characters make up the line. The buffer and
-					// cursor are not reset.
-					_LineList.Add(new string(_CharList.ToArray(), 0, _CharListCount));
+					// The line runs to the further of _CharListCount and the cursor. The buffer and
+					// cursor are then reset for the next line.
+					_LineList.Add(new string(_CharList.ToArray(), 0, System.Math.Max(_CharListCount, _CharListIndex)));
+					_CharList.Clear();
+					_CharListIndex = 0;
+					_CharListCount = 0;
 					break;
 				default: // printable character
 					// Capacity grows in steps of 1024.
