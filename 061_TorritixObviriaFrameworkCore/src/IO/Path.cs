@@ -43,7 +43,7 @@ namespace Torritix.Obviria.FrameworkCore.IO
 		/// <summary>
 		/// Path is empty
 		/// </summary>
-		public bool IsEmpty => this.PartCount == 0;
+		public bool IsEmpty => this.Value.Length == 0;
 
 		/// <summary>
 		/// Get part of the path
