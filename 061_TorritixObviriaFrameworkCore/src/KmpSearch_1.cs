@@ -57,7 +57,10 @@ namespace Torritix.Obviria.FrameworkCore
             _Index++;
             // True only for the item that completes the pattern.
             if (_Index == _Value.Length)
+            {
+                _Index = _Borders[_Index];
                 return true;
+            }
             return false;
         }
     }
@@ -105,7 +108,10 @@ namespace Torritix.Obviria.FrameworkCore
                 _Index = _Borders[_Index];
             _Index++;
             if (_Index == _Value.Length)
+            {
+                _Index = _Borders[_Index];
                 return true;
+            }
             return false;
         }
     }
