@@ -47,7 +47,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                 // Based on Bresenham's circle drawing algorithm
                 var iItemCount = objValue.Count;
                 var iError = 0;
-                var iDeltaError = iGroupCount - 1;
+                var iDeltaError = iGroupCount;
                 var objResult = new List<T>();
 
                 for (int iI = 0; iI < iItemCount; iI++)
@@ -55,9 +55,9 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                     objResult.Add(objValue[iI]);
 
                     iError += iDeltaError;
-                    // Doubling the error compares it to half the item count without using
-                    // division, so a group closes once the accumulated error passes the midpoint.
-                    if ((iError << 1) >= iItemCount)
+                    // A group closes once the accumulated error reaches the item count, unless no
+                    // items remain, in which case the final yield below returns the group.
+                    if (iI + 1 < iItemCount && iError >= iItemCount)
                     {
                         yield return objResult;
                         iError -= iItemCount;
