@@ -20,9 +20,9 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         /// </summary>
         public static IEnumerable<TResult> ZipAll<TLeft, TRight, TResult>(this IEnumerable<TLeft> objLeft, IEnumerable<TRight> objRight, Func<TLeft, TRight, TResult> fnSelector)
         {
-            // These enumerators are never disposed.
-            IEnumerator<TLeft> objLeftEnum = objLeft.GetEnumerator();
-            IEnumerator<TRight> objRightEnum = objRight.GetEnumerator();
+            // Both enumerators are disposed once enumeration finishes or stops early.
+            using (IEnumerator<TLeft> objLeftEnum = objLeft.GetEnumerator())
+            using (IEnumerator<TRight> objRightEnum = objRight.GetEnumerator())
 
             while (true)
             {
