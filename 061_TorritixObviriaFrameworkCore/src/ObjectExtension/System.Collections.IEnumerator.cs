@@ -22,8 +22,8 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         {
             if (objEnum.MoveNext())
             {
-                // A null Current throws NullReferenceException here.
-                if (objEnum.Current.Equals(objCompareValue))
+                // A null Current is compared like any other value.
+                if (object.Equals(objEnum.Current, objCompareValue))
                 {
                     return objReplaceValue;
                 }
@@ -60,8 +60,8 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         {
             if (objEnum.MoveNext())
             {
-                // A null Current throws here for reference types.
-                if (objEnum.Current.Equals(varCompareValue))
+                // A null Current is compared like any other value for reference types.
+                if (object.Equals(objEnum.Current, varCompareValue))
                 {
                     return varReplaceValue;
                 }
