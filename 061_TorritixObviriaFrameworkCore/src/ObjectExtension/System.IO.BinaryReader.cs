@@ -15,16 +15,22 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
             StringBuilder sbBuffer = new StringBuilder();
 
             char cPrev;
+            bool bRead = false;
             do
             {
                 try
                 {
                     cPrev = reader.ReadChar();
+                    bRead = true;
                 }
                 catch (EndOfStreamException)
                 {
                     // End of stream is treated as a line break, so the last line comes back
-                    // without an error. At end of stream an empty string is returned every time.
+                    // without an error. At end of stream with nothing read, null is returned.
+                    if (!bRead)
+                    {
+                        return null;
+                    }
                     cPrev = '\n';
                 }
 
