@@ -47,7 +47,7 @@ namespace Torritix.Obviria.FrameworkCore
         /// Returns a <see cref="System.String"/> that represents this <see cref="Optional{T}"/> instance
         /// </summary>
         /// <returns>A <see cref="System.String"/> that represents this <see cref="Optional{T}"/> instance</returns>
-        public override string ToString() => !_HasValue ? "Undefined" : _Value.ToString();
+        public override string ToString() => !_HasValue ? "Undefined" : _Value?.ToString() ?? string.Empty;
 
         /// <summary>
         /// Implicit conversion of the <see cref="Optional{T}"/> instance to it's underlying value
