@@ -13,8 +13,8 @@ namespace Torritix.Obviria.FrameworkCore.Reflection
     public static class TypeEx
     {
         /// <summary>
-        /// A plain Dictionary with no lock is shared by every caller. The overload that takes
-        /// bThrowOnError writes to it without any synchronization.
+        /// A plain Dictionary is shared by every caller. The overload that takes
+        /// bThrowOnError locks it while reading and writing.
         /// </summary>
         private static readonly Dictionary<string, Type> _TypeNameToTypeMap = new();
 
@@ -45,16 +45,19 @@ namespace Torritix.Obviria.FrameworkCore.Reflection
         /// <exception cref="TypeLoadException">If assembly containing specified type could not be loaded</exception>
         public static Type GetType( string strTypeName, bool bThrowOnError )
         {
-            // A cached null is treated as a miss, so names that failed to resolve earlier are
-            // retried on every call and not remembered as failures.
-            if ( !_TypeNameToTypeMap.TryGetValue( strTypeName, out Type varType ) || varType is null )
+            lock ( _TypeNameToTypeMap )
             {
-                // A null result is stored when bThrowOnError is false and the type is not found.
-                // The check above makes the next call try again.
-                _TypeNameToTypeMap[ strTypeName ] = varType = Type.GetType( strTypeName, bThrowOnError );
-            }
+                // A cached null is treated as a miss, so names that failed to resolve earlier are
+                // retried on every call and not remembered as failures.
+                if ( !_TypeNameToTypeMap.TryGetValue( strTypeName, out Type varType ) || varType is null )
+                {
+                    // A null result is stored when bThrowOnError is false and the type is not found.
+                    // The check above makes the next call try again.
+                    _TypeNameToTypeMap[ strTypeName ] = varType = Type.GetType( strTypeName, bThrowOnError );
+                }
 
-            return varType;
+                return varType;
+            }
         }
 
         /// <summary>
