@@ -120,7 +120,7 @@ namespace Torritix.Obviria.FrameworkCore.RequestHandler
 
 				if (_MethodNameToExecutorMap.TryGetValue(strMethod, out var objExecutor))
 				{
-					return objExecutor.Invoke(this._Provider, strarrTemplate.Skip(2).ToArray());
+					return objExecutor.Invoke(this._Provider, strarrTemplate.Skip(2).Select(strArg => Uri.UnescapeDataString(strArg)).ToArray());
 				}
 
 				throw new FormatException($"Unable to find '{strMethod}' using '{strAbsolutePath}' absolute path in the provider '{typeof(TProvider).FullName}'");
