@@ -51,7 +51,7 @@ namespace Torritix.Obviria.FrameworkCore.Security
 		/// </returns>
 		public override string ToString()
 		{
-			return ConvertEx.HexStringEncode(_Value);
+			return nameof(PrivateKey);
 		}
 
 		#endregion
