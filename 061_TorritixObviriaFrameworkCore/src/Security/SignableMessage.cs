@@ -106,12 +106,22 @@ namespace Torritix.Obviria.FrameworkCore.Security
         /// </summary>
         private SignableMessage Sign( Func<byte[], Signature> fnSignHash )
         {
-            byte[] hash = ComputeHash();
+            Signature? previous = Signature;
+            byte[] hash;
+            try
+            {
+                Signature = null;
+                hash = ComputeHash();
+            }
+            finally
+            {
+                Signature = previous;
+            }
+
             if ( hash is not null )
             {
-                // The signature is taken over the serialized message while Signature still holds
-                // its previous value. For a fresh message that value is null, and IsAuthentic
-                // recreates that state before it hashes.
+                // The signature is taken over the serialized message while Signature is null,
+                // and IsAuthentic recreates that state before it hashes.
                 Signature = fnSignHash( hash );
             }
 
