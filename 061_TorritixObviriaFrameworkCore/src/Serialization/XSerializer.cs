@@ -62,7 +62,7 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
 		/// <see cref="ISelfSerializer.Write(System.String,System.Double)"/>
 		public void Write(String strName, Double dValue)
 		{
-			WritePrimitive(strName, dValue.ToString("G16"));
+			WritePrimitive(strName, dValue.ToString("G17"));
 		}
 
 		/// <see cref="ISelfSerializer.Write(System.String,System.Int16)"/>
