@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -47,6 +48,14 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
 			var interfaces = objType.GetInterfaces();
 			if (interfaces.Any(type => type == typeof(IConvertible)))
 			{
+				if (objType.IsEnum)
+				{
+					return Enum.Parse(objType, (String)objElement);
+				}
+				if (objType == typeof(DateTime))
+				{
+					return DateTime.Parse((String)objElement, null, DateTimeStyles.RoundtripKind);
+				}
 				return Convert.ChangeType((String)objElement, objType);
 			}
 
@@ -77,7 +86,7 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
 				return new XElement(strElementName
 					, new XAttribute("Name", strPropertyName)
 					, new XAttribute("Type", type.GetAssemblyQualifiedNameCached())
-					, Convert.ToString(objValue)
+					, objValue is DateTime dateTime ? dateTime.ToString("o") : Convert.ToString(objValue)
 				);
 			}
 
