@@ -113,7 +113,11 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                         {
                             // Drops the cancelled waiter so that a later Set releases one still
                             // waiting.
-                            _ = _CompletionQueue.Remove(objCompletion);
+                            if (!_CompletionQueue.Remove(objCompletion))
+                            {
+                                // Set already dequeued this waiter, so its signal is passed on.
+                                Set();
+                            }
                         }
 
                         return bSuccessfullyAlerted;
