@@ -119,7 +119,13 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                         Monitor.Enter(_SignalSync);
 
                         // False means the token fired before the barrier opened.
-                        return objFinishedTask != objCancelCompletion.Task;
+                        if (objFinishedTask == objCancelCompletion.Task && _WaiterStack.Remove(objCompletion))
+                        {
+                            ++_RemainingParticipantCount;
+                            return false;
+                        }
+
+                        return true;
                     }
                 }
             }
