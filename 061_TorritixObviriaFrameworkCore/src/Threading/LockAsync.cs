@@ -48,17 +48,14 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// </summary>
         public Task<IDisposable> TryEnterAsync()
         {
-            var wait = _Semaphore.EventAsync();
-
-            if (wait.IsCompleted)
+            using (var objCancellation = new System.Threading.CancellationTokenSource())
             {
-                return _Releaser;
+                // A waiter that was queued is withdrawn by cancelling it at once; if the lock was
+                // granted first, the result carries the releaser, else null.
+                var wait = TryEnterAsync(objCancellation.Token);
+                objCancellation.Cancel();
+                return wait;
             }
-
-            // The synchronous probe enqueued a waiter that will never be awaited, so one release
-            // is given back to hand that slot onward instead of leaving it held.
-            _Semaphore.Release();
-            return Task.FromResult((IDisposable)null);
         }
 
         /// <summary>
