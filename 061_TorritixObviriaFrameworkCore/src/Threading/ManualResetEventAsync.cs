@@ -30,9 +30,9 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         public void Set()
         {
             var objCompletion = _Completion;
-            // Completion is pushed to the thread pool so continuations of waiters never run inline
+            // Sources run continuations asynchronously so continuations of waiters never run inline
             // inside the caller of Set.
-            Task.Factory.StartNew(() => objCompletion.TrySetResult(true));
+            objCompletion.TrySetResult(true);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                 // Only a completed source is swapped; an unset event keeps its source so existing
                 // waiters stay attached. CompareExchange retries if another thread swapped first.
                 if (!objCompletion.Task.IsCompleted ||
-                    Interlocked.CompareExchange(ref _Completion, new TaskCompletionSource<bool>(), objCompletion) == objCompletion)
+                    Interlocked.CompareExchange(ref _Completion, new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously), objCompletion) == objCompletion)
                 {
                     return;
                 }
@@ -81,6 +81,6 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// Volatile so Set, Reset and EventAsync on different threads see the latest source without
         /// a lock.
         /// </summary>
-        private volatile TaskCompletionSource<bool> _Completion = new TaskCompletionSource<bool>();
+        private volatile TaskCompletionSource<bool> _Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
     }
 }
