@@ -48,6 +48,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                 }
 
                 ++_WaitingReaderCount;
+                _ReaderEventUsers[@event] = _WaitingReaderCount;
             }
 
             // The releaser's constructor blocks on the event outside the monitor, so the thread
@@ -107,9 +108,18 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                     }
                 }
 
-                // The event is disposed by each reader that waited on it, so readers sharing one
-                // event each dispose the same instance.
-                _ManualResetEvent?.Dispose();
+                // The event is shared by all readers that waited on it, so only the last of them
+                // to release disposes it.
+                if (_ManualResetEvent is not null)
+                {
+                    lock (_Lock._WaitingWriterQueue)
+                    {
+                        if (--_Lock._ReaderEventUsers[_ManualResetEvent] != 0)
+                            return;
+                        _Lock._ReaderEventUsers.Remove(_ManualResetEvent);
+                    }
+                    _ManualResetEvent.Dispose();
+                }
             }
 
             private readonly ReaderWriterLooseLock _Lock;
@@ -166,6 +176,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
 
         private readonly LinkedList<ManualResetEvent> _WaitingWriterQueue = new LinkedList<ManualResetEvent>();
         private ManualResetEvent _WaitingReader;
+        private readonly Dictionary<ManualResetEvent, int> _ReaderEventUsers = new Dictionary<ManualResetEvent, int>();
         private int _WaitingReaderCount;
         private int _Status;
     }
