@@ -138,9 +138,9 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                     if (objWhenAny == objCancelCompletion.Task)
                     {
                         // If Release already dequeued this waiter and completed it, Remove finds
-                        // nothing and the granted slot is not returned to the count.
-                        _WaiterQueue.Remove(objWaiter);
-                        return false;
+                        // nothing and the granted slot is kept, so the wait succeeds.
+                        if (_WaiterQueue.Remove(objWaiter))
+                            return false;
                     }
                     return true;
                 }
