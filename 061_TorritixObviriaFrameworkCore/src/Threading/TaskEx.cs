@@ -43,11 +43,9 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             {
                 if (_CancelledTask == null)
                 {
-                    // Throwing OperationCanceledException from a task created without a token
-                    // leaves it Faulted, not Canceled, so callers will observe a fault rather than
-                    // a cancellation.
-                    _CancelledTask = new Task(() => { throw new OperationCanceledException(); });
-                    _CancelledTask.RunSynchronously();
+                    // Built from an already cancelled token, so the task is in the Canceled state
+                    // and callers observe a cancellation rather than a fault.
+                    _CancelledTask = Task.FromCanceled(new CancellationToken(true));
                 }
 
                 return _CancelledTask;
@@ -315,6 +313,8 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                     throw new OperationCanceledException(sCancellationToken);
                 }
             }
+
+            await objTask;
         }
         /// <summary>
         /// Provides a Task that completes either after the input task completes or the given cancellation token 
@@ -365,7 +365,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// </summary>
         public static void WaitSimple(this Task objTask, int millisecondsTimeout)
         {
-            objTask.WaitSimple(task => task.Wait(millisecondsTimeout));
+            objTask.WaitSimple(task => { if (!task.Wait(millisecondsTimeout)) throw new TimeoutException(); });
         }
         /// <summary>
         /// Wait for a Task to finish with an infinite or a maximum time expressed in milliseconds value
@@ -423,8 +423,8 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             return result;
         }
         /// <summary>
-        /// The caller's wait runs on the continuation, which never faults, so a timeout or a token
-        /// makes fnWait end without error and no exception is thrown.
+        /// The caller's wait runs on the continuation, which never faults, so a timeout makes fnWait
+        /// end without error and no exception is thrown unless fnWait checks the wait's result.
         /// </summary>
         private static void WaitSimple(this Task objTask, Action<Task> fnWait)
         {
@@ -442,7 +442,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
             }, TaskContinuationOptions.ExecuteSynchronously);
 
             // A timed wait that runs out returns false without throwing, leaving exception null,
-            // so a timeout returns silently.
+            // so a timeout returns silently unless fnWait checks that result.
             fnWait(newTask);
             if (exception != null)
             {
