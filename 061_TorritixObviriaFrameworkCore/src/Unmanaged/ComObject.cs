@@ -20,15 +20,24 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
         #region Methods
 
+        private Boolean _Disposed;
+
         protected abstract Object GetInstance();
 
         public void Dispose()
         {
+            if (this._Disposed)
+            {
+                return;
+            }
+
+            this._Disposed = true;
+
             var objInstance = this.GetInstance();
 
             if (objInstance != null)
             {
-                // Calling Dispose twice releases the wrapper twice. A shared wrapper also becomes
+                // Later calls to Dispose do nothing. A shared wrapper also becomes
                 // unusable for other holders.
                 Marshal.ReleaseComObject(objInstance);
             }
@@ -115,17 +124,21 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
                 throw new ArgumentException(String.Format(ComObject.EXPECTED_COM_ERROR, typeof(U).Name));
             }
 
-            // Every returned pointer holds an added reference that is not released here.
+            // Every returned pointer holds an added reference that is released here.
             var pIUnknown = Marshal.GetIUnknownForObject(this.Use);
 
             var guidIID = objTypeInfo.GUID;
 
             IntPtr pIUnknownInterface;
 
+            var iResult = Marshal.QueryInterface(pIUnknown, in guidIID, out pIUnknownInterface);
+            Marshal.Release(pIUnknown);
+
             // A zero HRESULT means the component supports the interface identified by U's GUID.
-            if (Marshal.QueryInterface(pIUnknown, in guidIID, out pIUnknownInterface) == 0)
+            if (iResult == 0)
             {
                 var objNewInterface = (U)Marshal.GetObjectForIUnknown(pIUnknownInterface);
+                Marshal.Release(pIUnknownInterface);
 
                 return new ComObject<U>(objNewInterface);
             }
@@ -187,9 +200,13 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
             IntPtr pIUnknownInterface;
 
-            if (Marshal.QueryInterface(pIUnknown, in guidIID, out pIUnknownInterface) == 0)
+            var iResult = Marshal.QueryInterface(pIUnknown, in guidIID, out pIUnknownInterface);
+            Marshal.Release(pIUnknown);
+
+            if (iResult == 0)
             {
                 var objNewInterface = (V)Marshal.GetObjectForIUnknown(pIUnknownInterface);
+                Marshal.Release(pIUnknownInterface);
 
                 return new ComObject<V>(objNewInterface);
             }
@@ -265,7 +282,10 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public CoTaskMemBuffer(Byte[] btarrValue)
             : base(CoTaskMemBuffer.Allocate(btarrValue.Length), btarrValue.Length, true)
         {
-            Marshal.Copy(btarrValue, 0, this.Pointer, btarrValue.Length);
+            if (btarrValue.Length > 0)
+            {
+                Marshal.Copy(btarrValue, 0, this.Pointer, btarrValue.Length);
+            }
         }
 
         public CoTaskMemBuffer(IntPtr pointer, Int32 size, Boolean freeBuffer)
@@ -309,7 +329,10 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public HGlobalBuffer(Byte[] btarrValue)
             : base(HGlobalBuffer.Allocate(btarrValue.Length), btarrValue.Length, true)
         {
-            Marshal.Copy(btarrValue, 0, this.Pointer, btarrValue.Length);
+            if (btarrValue.Length > 0)
+            {
+                Marshal.Copy(btarrValue, 0, this.Pointer, btarrValue.Length);
+            }
         }
 
         public HGlobalBuffer(IntPtr pointer, Int32 size, Boolean freeBuffer)
