@@ -20,6 +20,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         private static readonly int _Size = Marshal.SizeOf(typeof(T));
         private static readonly object _SetSizeSync = new();
         private static SetSizeDelegate? _SetSize;
+        private readonly bool _DestroyOnDispose = true;
 
         #endregion
 
@@ -47,11 +48,12 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         }
 
         /// <summary>
-        /// The block keeps whatever contents AllocHGlobal returned.
+        /// The block is initialised with a default T.
         /// </summary>
         public HGlobalStructure()
             : base(Allocate(_Size), _Size, true)
         {
+            Marshal.StructureToPtr(default(T), Pointer, false);
         }
 
         public HGlobalStructure(ref T sValue)
@@ -65,6 +67,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public HGlobalStructure(IntPtr sPointer, bool freeBuffer)
             : base(sPointer, _Size, freeBuffer)
         {
+            _DestroyOnDispose = freeBuffer;
         }
 
         public HGlobalStructure(UnmanagedBuffer unmanagedBuffer)
@@ -78,7 +81,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
         protected override void Dispose(bool disposing)
         {
-            if (Pointer != IntPtr.Zero)
+            if (Pointer != IntPtr.Zero && _DestroyOnDispose)
             {
                 // Frees memory owned by marshalled fields of T. It must run before base.Dispose,
                 // which frees the block and zeroes Pointer.
