@@ -16,6 +16,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
         private static readonly int _MainSize = Marshal.SizeOf(typeof(TMain));
         private static readonly int _ItemSize = Marshal.SizeOf(typeof(TItem));
+        private readonly bool _ownsHeader;
 
         #endregion
 
@@ -35,6 +36,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
             : base(Allocate(_MainSize), _MainSize, true)
         {
             Marshal.StructureToPtr(sValue, Pointer, false);
+            _ownsHeader = true;
         }
 
         //--------------------------------------------------------------------------------
@@ -49,6 +51,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public HGlobalStructureBuffer(IntPtr sPointer, int size, bool freeBuffer)
             : base(sPointer, size, freeBuffer)
         {
+            _ownsHeader = freeBuffer;
         }
 
         //--------------------------------------------------------------------------------
@@ -56,6 +59,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public HGlobalStructureBuffer(UnmanagedBuffer unmanagedBuffer)
             : base(unmanagedBuffer)
         {
+            _ownsHeader = true;
         }
 
         #endregion
@@ -64,7 +68,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
         protected override void Dispose(bool disposing)
         {
-            if (Pointer != IntPtr.Zero)
+            if (_ownsHeader && Pointer != IntPtr.Zero)
             {
                 // Destroys fields owned by the TMain header before the base frees the block.
                 Marshal.DestroyStructure(Pointer, typeof(TMain));
