@@ -28,8 +28,8 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         {
             get
             {
-                // Fetched on first access, not at construction, so read it before any other native
-                // call on this thread. The cache lives in this copy only.
+                // Captured at construction, right after the native call. Only a default instance
+                // fetches it here on first access.
                 _ErrorCode ??= _Result ? 0 : Kernel.GetLastError();
 
                 return _ErrorCode.Value;
@@ -39,7 +39,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public NativeResult(bool result)
         {
             _Result = result;
-            _ErrorCode = null;
+            _ErrorCode = result ? 0 : Kernel.GetLastError();
         }
 
         public override int GetHashCode()
