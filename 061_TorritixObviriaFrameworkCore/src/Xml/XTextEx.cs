@@ -32,7 +32,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
 				for (Int32 iStartIndex = 0; ;)
 				{
 					// Matches C0 controls other than tab, line feed and carriage return, plus any
-					// surrogate code unit. Each match is emitted as "&#N;".
+					// surrogate code unit. Each match (a valid surrogate pair as one code point) is emitted as "&#N;".
 					var iMatchIndex = ObjectExtension.System_String.IndexOf(this.Value, iStartIndex, item => !((item < '\0' || item > '\x0008') && (item < '\x000B' || item > '\x000C') && (item < '\x000E' || item > '\x001F') && (item < '\xD800' || item > '\xDFFF')));
 
 					var iCount = iMatchIndex - iStartIndex;
@@ -40,7 +40,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
 					{
 						writer.WriteString(this.Value.Substring(iStartIndex, iCount));
 
-						writer.WriteRaw($"&#{(UInt16)this.Value[iMatchIndex]};");
+						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : (UInt16)this.Value[iMatchIndex])};");
 					}
 					else if (iCount < 0)
 					{
@@ -54,10 +54,10 @@ namespace Torritix.Obviria.FrameworkCore.Xml
 					}
 					else
 					{
-						writer.WriteRaw($"&#{(UInt16)this.Value[iMatchIndex]};");
+						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : (UInt16)this.Value[iMatchIndex])};");
 					}
 
-					iStartIndex = iMatchIndex + 1;
+					iStartIndex = iMatchIndex + (Char.IsSurrogatePair(this.Value, iMatchIndex) ? 2 : 1);
 				}
 			}
 		}
