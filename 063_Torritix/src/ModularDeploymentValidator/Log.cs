@@ -65,8 +65,8 @@ namespace ModularDeploymentValidator
         }
 
         /// <summary>
-        /// Produces one line per event as "[timestamp] {level @ logger} message"; the
-        /// seconds-resolution timestamp is formatted with the current culture.
+        /// Produces "[timestamp] {level @ logger} message" per event, followed on a new line by
+        /// any exception; the seconds-resolution timestamp is formatted with the current culture.
         /// </summary>
         private static readonly Func<LoggingEvent, string> _providedExceptionsPattern = @event =>
         {
@@ -77,7 +77,7 @@ namespace ModularDeploymentValidator
             var exception = @event.Exception;
             var exceptionInfo = !string.IsNullOrEmpty(exception) ? $"{Environment.NewLine}{exception}" : string.Empty;
 
-            return $"[{timestamp}] {{{level} @ {loggerName}}} {message}";
+            return $"[{timestamp}] {{{level} @ {loggerName}}} {message}{exceptionInfo}";
         };
 
         /// <summary>
