@@ -169,6 +169,8 @@ namespace ModularDeploymentValidator
                     throw new Exception($"{nameof(LoadAppConfig)}: Config {CAB_FILE_NAME} does not exist");
                 }
 
+                ValidateTorritixSigned(_ConfigPath);
+
                 // Creating the folder here is repeated by the extractor, which deletes and
                 // recreates it.
                 Directory.CreateDirectory(_TempConfigFolderPath);
