@@ -95,8 +95,8 @@ namespace ModularDeploymentValidator.SMBios
                 bytes = BitConverter.GetBytes(biosData.tokenData.cbRes3);
                 if (bytes.Length > 0)
                 {
-                    // Values above 8 are rejected before the cast into ThermalMode.
-                    if (bytes[0] <= 0x08)
+                    // Values with bits outside ALL_THERMAL_TABLES_SUPPORTED are rejected.
+                    if (((ThermalMode)bytes[0] & ~ALL_THERMAL_TABLES_SUPPORTED) == 0)
                     {
                         ThermalMode = (ThermalMode)bytes[0];
                     }
