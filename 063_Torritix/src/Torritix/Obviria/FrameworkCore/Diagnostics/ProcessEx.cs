@@ -19,7 +19,6 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
         /// <param name="sCancellationToken">Token used to terminate the console utility process</param>
         /// <returns>Object that contains all information regarding the execution of the console utility</returns>
         /// <exception cref="ApplicationException">Unable to start process with the <paramref name="strProcessPathName"/> file name</exception>
-        /// <exception cref="ApplicationException">Output/Error stream closed before the process ends</exception>
         public static async Task<ExecuteResult> StartConsoleAsync(String strProcessPathName, String strArguments, CancellationToken sCancellationToken)
         {
             var sProcessStartInfo = new ProcessStartInfo(strProcessPathName, strArguments)
@@ -71,8 +70,9 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                             }
                         } while ((!objOutputTask.IsCompleted || !objErrorTask.IsCompleted) || (objOutputTask.Result >= 0 || objErrorTask.Result >= 0));
 
-                        // Both streams may close before the exit is recorded; that case throws
-                        // instead of returning a partial result.
+                        // Both streams may close before the exit is recorded, so the exit is
+                        // awaited before the result is built.
+                        objProcess.WaitForExit();
                         if (objProcess.HasExited)
                         {
                             return new ExecuteResult { ExitCode = objProcess.ExitCode, Output = objOutputWriter.ToArray(), Error = objErrorWriter.ToArray() };
