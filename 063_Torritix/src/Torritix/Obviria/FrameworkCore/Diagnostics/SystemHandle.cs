@@ -175,11 +175,11 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                     {
                         status = Ntdll.NtQueryObject(Handle, OBJECT_INFORMATION_CLASS.ObjectNameInformation, queryBuffer2, (uint) queryBuffer2.Size, ref dwQuerySize);
 
-                        return ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, queryBuffer2);
+                        return status == NTSTATUS.STATUS_SUCCESS ? ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, queryBuffer2) : (OBJECT_NAME_INFORMATION?) null;
                     }
                 }
 
-                return ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, queryBuffer);
+                return status == NTSTATUS.STATUS_SUCCESS ? ObjectInfoResult<OBJECT_NAME_INFORMATION>(status, queryBuffer) : (OBJECT_NAME_INFORMATION?) null;
             }
         }
 
@@ -195,17 +195,17 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                     {
                         status = Ntdll.NtQueryObject(Handle, OBJECT_INFORMATION_CLASS.ObjectTypeInformation, queryBuffer2, (uint) queryBuffer2.Size, ref dwQuerySize);
 
-                        return ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, queryBuffer2);
+                        return status == NTSTATUS.STATUS_SUCCESS ? ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, queryBuffer2) : (OBJECT_TYPE_INFORMATION?) null;
                     }
                 }
 
-                return ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, queryBuffer);
+                return status == NTSTATUS.STATUS_SUCCESS ? ObjectInfoResult<OBJECT_TYPE_INFORMATION>(status, queryBuffer) : (OBJECT_TYPE_INFORMATION?) null;
             }
         }
 
         /// <summary>
-        /// Any status other than success gives default(T), which is null for the nullable return
-        /// types used here.
+        /// Any status other than success gives default(T); the callers return null themselves in
+        /// that case.
         /// </summary>
         private static T ObjectInfoResult<T>(NTSTATUS status, HGlobalBuffer queryBuffer)
         {
