@@ -165,7 +165,7 @@ namespace Torritix.Obviria.FrameworkCore
 
                 // The overload is chosen by the runtime types of the supplied arguments, so only
                 // an overload whose parameters accept those types is found.
-                MethodInfo miInfo = objExposedType.GetMethod(binder.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic, default(Binder), args.Select(larg => larg.RuntimeType).ToArray(), default(ParameterModifier[]));
+                MethodInfo miInfo = objExposedType.GetMethod(binder.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic, default(Binder), args.Select(larg => larg.LimitType).ToArray(), default(ParameterModifier[]));
                 Expression objInvokeExp;
 
                 if (miInfo != null)
@@ -190,7 +190,7 @@ namespace Torritix.Obviria.FrameworkCore
                     objInvokeExp = default(Expression);
 
                 return (objInvokeExp != null)
-                    ? new DynamicMetaObject(objInvokeExp, BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType))
+                    ? new DynamicMetaObject(objInvokeExp, args.Aggregate(BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType), (objRestr, larg) => objRestr.Merge((larg.Value == null) ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null) : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType))))
                     : throw new ArgumentException($"Unable to generate InvokeMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
