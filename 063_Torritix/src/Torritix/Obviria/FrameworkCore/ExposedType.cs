@@ -104,7 +104,7 @@ namespace Torritix.Obviria.FrameworkCore
                 // reuse this rule for a different wrapped type; the restriction compares the
                 // wrapped Type itself.
                 return (objAccessExp != null)
-                    ? new DynamicMetaObject(objAccessExp, BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type)))))
+                    ? new DynamicMetaObject(objAccessExp, Restrictions.Merge(BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type))))))
                     : throw new ArgumentException($"Unable to generate GetMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
@@ -131,7 +131,7 @@ namespace Torritix.Obviria.FrameworkCore
                 }
 
                 return (objAccessExp != null)
-                    ? new DynamicMetaObject(objAccessExp, BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type)))))
+                    ? new DynamicMetaObject(objAccessExp, Restrictions.Merge(BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type))))))
                     : throw new ArgumentException($"Unable to generate SetMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
@@ -139,9 +139,9 @@ namespace Torritix.Obviria.FrameworkCore
             {
                 Type objExposedType = GetExposedStaticType();
 
-                // The overload is chosen by the runtime types of the supplied arguments, searching
-                // static methods only.
-                MethodInfo miInfo = objExposedType.GetMethod(binder.Name, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic, default(Binder), args.Select(larg => larg.RuntimeType).ToArray(), default(ParameterModifier[]));
+                // The overload is chosen by the runtime types of the supplied arguments, a null
+                // argument by its static type, searching static methods only.
+                MethodInfo miInfo = objExposedType.GetMethod(binder.Name, BindingFlags.Public | BindingFlags.Static | BindingFlags.NonPublic, default(Binder), args.Select(larg => larg.LimitType).ToArray(), default(ParameterModifier[]));
                 Expression objInvokeExp;
 
                 if (miInfo != null)
@@ -164,7 +164,7 @@ namespace Torritix.Obviria.FrameworkCore
                     objInvokeExp = default(Expression);
 
                 return (objInvokeExp != null)
-                    ? new DynamicMetaObject(objInvokeExp, BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type)))))
+                    ? new DynamicMetaObject(objInvokeExp, Restrictions.Merge(BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type))))))
                     : throw new ArgumentException($"Unable to generate InvokeMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
