@@ -88,8 +88,8 @@ namespace Torritix.Obviria.FrameworkCore.IO
 
       do
       {
-        // Reading stops at the first stream whose Read comes back short, with no loop inside that
-        // stream. A stream returning a partial result before its end is therefore skipped past.
+        // A short read from a stream before the last one reads that stream again; only a read
+        // returning nothing moves on to the next stream.
         int bytesToRead = _StreamList[_StreamIndex].Stream.Read(buffer, offset, count);
         _Position += bytesToRead;
 
@@ -101,7 +101,8 @@ namespace Torritix.Obviria.FrameworkCore.IO
           offset += bytesToRead;
           count -= bytesToRead;
 
-          ++_StreamIndex;
+          if (bytesToRead == 0)
+            ++_StreamIndex;
           fMoveToNextStream = true;
         }
         else
@@ -181,8 +182,13 @@ namespace Torritix.Obviria.FrameworkCore.IO
         // The start offset of the chosen stream within the aggregate. For example, with lengths 10
         // and 5 and position 12, the sum is 15, the start is 15 − 5 = 10, and the inner position
         // is 2.
-        long lStreamStart = lStreamSeekPosition == lPosition ? lStreamSeekPosition : lStreamSeekPosition - _StreamList[nStreamIndex].Stream.Length;
+        bool fAtEnd = nStreamIndex == _StreamList.Count && nStreamIndex > 0;
+        if (fAtEnd)
+          --nStreamIndex;
+        long lStreamStart = lStreamSeekPosition == lPosition && !fAtEnd ? lStreamSeekPosition : lStreamSeekPosition - _StreamList[nStreamIndex].Stream.Length;
         _StreamList[nStreamIndex].Stream.Position = lPosition - lStreamStart;
+        for (int i = nStreamIndex + 1; i < _StreamList.Count; ++i)
+          _StreamList[i].Stream.Position = 0;
         _StreamIndex = nStreamIndex;
         _Position = lPosition;
       }
