@@ -35,9 +35,11 @@ namespace Torritix.Obviria.FrameworkCore.IO
                     break;
 
                 case '\n': // '\n' advance the line
-                    // The line is stored but neither the index nor the count is reset; a line
-                    // stored without a preceding carriage return uses the count from the last one.
-                    _LineList.Add(new String(_CharList.ToArray(), 0, _CharListCount));
+                    // The line is stored up to the furthest of the cursor and the frozen count,
+                    // then the index and the count are reset for the next line.
+                    _LineList.Add(new String(_CharList.ToArray(), 0, Math.Max(_CharListCount, _CharListIndex)));
+                    _CharListIndex = 0;
+                    _CharListCount = 0;
                     break;
 
                 default:
