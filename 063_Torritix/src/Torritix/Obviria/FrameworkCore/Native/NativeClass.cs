@@ -7,6 +7,8 @@ namespace Torritix.Obviria.FrameworkCore.Native
   {
     protected IntPtr ClassPointer { get; }
 
+    private bool _disposed;
+
     public NativeClass()
     {
       // Unmanaged memory sized to the struct is allocated; its contents are left uninitialised
@@ -22,13 +24,16 @@ namespace Torritix.Obviria.FrameworkCore.Native
 
     protected virtual void Dispose(bool disposing)
     {
-      // Memory is freed on both Dispose and finalization. Calling Dispose twice frees the same
-      // pointer twice, since nothing marks it as already released.
+      // Memory is freed on both Dispose and finalization. Calling Dispose twice frees the
+      // pointer only once, since the public Dispose marks it as already released.
       ReleaseUnmanagedResources();
     }
 
     public void Dispose()
     {
+      if (_disposed)
+        return;
+      _disposed = true;
       Dispose(true);
       GC.SuppressFinalize(this);
     }
