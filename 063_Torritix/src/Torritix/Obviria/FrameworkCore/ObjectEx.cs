@@ -48,7 +48,7 @@ namespace Torritix.Obviria.FrameworkCore
         {
             // With the class constraints this is a reference comparison, so two nulls or the same
             // instance are equal without calling fnEquals.
-            if (objValue1 == objValue2)
+            if (object.ReferenceEquals(objValue1, objValue2))
                 return true;
 
             if (objValue1 == default || objValue2 == default)
