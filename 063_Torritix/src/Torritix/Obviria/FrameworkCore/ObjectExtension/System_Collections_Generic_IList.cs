@@ -59,7 +59,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
             {
                 int iValueCount = objValue.Count;
                 int iPartialSumForEachValue = 0;
-                int iPartialSumTarget = iGroupCount - 1;
+                int iPartialSumTarget = iGroupCount;
 
                 List<T> lstValue = new List<T>();
 
@@ -67,12 +67,13 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                 {
                     lstValue.Add(objValue[iValueIndex]);
 
-                    // Each value adds groupCount-1 to the running sum, and a group closes once
-                    // twice the sum reaches the value count. With 10 values and 3 groups, the
+                    // Each value adds groupCount to the running sum, and a group closes once
+                    // twice the sum plus groupCount reaches twice the value count, while values
+                    // remain. With 10 values and 3 groups, the
                     // groups have 3, 4 and 3 values.
                     iPartialSumForEachValue += iPartialSumTarget;
 
-                    if (iPartialSumForEachValue * 2 >= iValueCount)
+                    if (iValueIndex < iValueCount - 1 && iPartialSumForEachValue * 2 + iGroupCount >= iValueCount * 2)
                     {
                         yield return lstValue;
 
