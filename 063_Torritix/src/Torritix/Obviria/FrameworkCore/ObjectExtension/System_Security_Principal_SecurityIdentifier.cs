@@ -171,7 +171,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                         return new LdapGroupInfo(DateTime.UtcNow + ABSOLUTE_EXPIRATION, new List<SecurityIdentifier>());
                     });
 
-            } while(groupInfo.ExpireAfter < DateTime.UtcNow && _SecurityIdentifierToPrincipalInfoMap.TryRemove(securityIdentifier, out groupInfo));
+            } while(groupInfo.ExpireAfter < DateTime.UtcNow && _SecurityIdentifierToPrincipalInfoMap.TryRemove(securityIdentifier, out LdapGroupInfo _));
             return groupInfo.GroupList;
         }
 
@@ -204,7 +204,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
                     }
                     return new WmiGroupInfo(DateTime.UtcNow + ABSOLUTE_EXPIRATION, groupList);
                 });
-            } while(groupInfo.ExpireAfter < DateTime.UtcNow && _AccountToGroupInfoMap.TryRemove(accountIdentifier, out groupInfo));
+            } while(groupInfo.ExpireAfter < DateTime.UtcNow && _AccountToGroupInfoMap.TryRemove(accountIdentifier, out WmiGroupInfo _));
             return groupInfo.GroupList;
         }
 
