@@ -492,7 +492,8 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         // The arity suffix is dropped: "List`1" becomes "List", and with arguments this gives
         // "System.Collections.Generic.List<int>". An open definition has no GenericTypeArguments,
         // so it prints without angle brackets.
-        builder.Append(type.Name.Substring(0, type.Name.LastIndexOf('`')));
+        int iTickIndex = type.Name.LastIndexOf('`');
+        builder.Append(iTickIndex < 0 ? type.Name : type.Name.Substring(0, iTickIndex));
 
         if (type.GenericTypeArguments.Length > 0)
         {
