@@ -46,7 +46,7 @@ namespace Torritix.Obviria.FrameworkCore
         public override string ToString()
         {
             return _HasValue
-                ? _Value.ToString()
+                ? _Value?.ToString() ?? string.Empty
                 : $"Undefined";
         }
 
