@@ -88,9 +88,8 @@ namespace Torritix.Obviria.FrameworkCore.Security
         /// <returns>A string that represents the current instance.</returns>
         public override string ToString()
         {
-            // Emits the full key material as hex; anything logging this object writes out the
-            // private key.
-            return ConvertEx.HexStringEncode(_Value);
+            // Emits only the type name so that logging this object never writes out key material.
+            return base.ToString();
         }
 
         /// <summary>
