@@ -33,9 +33,15 @@ namespace Torritix.Obviria.FrameworkCore.Security
 
         public T Decrypt<T>(Byte[] signature)
         {
-            // Only CSP-backed RSA keys qualify; CNG-backed keys return another RSA type, so the
-            // cast yields null and the else branch throws.
-            var provider = _Certificate.GetRSAPublicKey() as RSACryptoServiceProvider;
+            // Keys of another RSA type are copied into a CSP provider; the else branch throws only
+            // when the certificate has no RSA public key.
+            var rsa = _Certificate.GetRSAPublicKey();
+            var provider = rsa as RSACryptoServiceProvider;
+            if (provider == null && rsa != null)
+            {
+                provider = new RSACryptoServiceProvider();
+                provider.ImportParameters(rsa.ExportParameters(false));
+            }
             if (provider != null)
             {
                 // Recovers the content by applying the public key to the signature block; the
