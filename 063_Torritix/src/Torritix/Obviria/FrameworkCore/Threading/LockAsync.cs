@@ -57,21 +57,16 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// <returns>Task representing the asynchronous operation with a disposable result for service if lock is acquired</returns>
         public Task<IDisposable> TryEnterAsync()
         {
-            var Awaiter = this._Semaphore.EventAsync();
-
-            if (Awaiter.IsCompleted == false)
+            using (var Cancellation = new CancellationTokenSource())
             {
-                // The waiter was already queued, so Release hands the slot back; if the lock was
-                // freed meanwhile, that Release completes this queued waiter, which nothing
-                // awaits, and the slot goes to it.
-                this._Semaphore.Release();
-
+                // A waiter that was queued is withdrawn by cancelling it at once; if the lock was
+                // granted first, the result carries the releaser.
                 // A null result means the lock was not acquired; callers must check before
                 // disposing.
-                return Task.FromResult((IDisposable)null);
+                var Result = this.TryEnterAsync(Cancellation.Token);
+                Cancellation.Cancel();
+                return Result;
             }
-
-            return this._Releaser;
         }
 
         /// <summary>
