@@ -10,7 +10,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
     {
         //-------------------------------------------------------------------------
         
-        private volatile TaskCompletionSource<bool> _Completion = new TaskCompletionSource<bool>();
+        private volatile TaskCompletionSource<bool> _Completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         
         //-------------------------------------------------------------------------
 
@@ -29,8 +29,8 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         {
             if (bSignaled == true)
             {
-                // Set completes the current source on a pool thread, so a freshly constructed
-                // signaled event may report unsignaled for a short moment.
+                // Set completes the current source at once, so a freshly constructed signaled
+                // event reports signaled.
                 this.Set();
             }
         }
@@ -42,12 +42,12 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// </summary>
         public void Set()
         {
-            // The source is captured before queueing so a concurrent Reset that swaps it cannot
+            // The source is captured once so a concurrent Reset that swaps it cannot
             // redirect this Set to the new source.
             var objCompletion = this._Completion;
-            // Completion runs on the thread pool so awaiting continuations do not execute inline
-            // on the caller of Set.
-            Task.Factory.StartNew(() => { return objCompletion.TrySetResult(true); });
+            // Sources run continuations asynchronously so awaiting continuations do not execute
+            // inline on the caller of Set.
+            objCompletion.TrySetResult(true);
         }
 
 
@@ -64,7 +64,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                 
                 if (Completion.Task.IsCompleted == true)
                 {
-                    if (Interlocked.CompareExchange(ref this._Completion, new TaskCompletionSource<bool>(), Completion) == Completion)
+                    if (Interlocked.CompareExchange(ref this._Completion, new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously), Completion) == Completion)
                     {
                         break;
                     }
