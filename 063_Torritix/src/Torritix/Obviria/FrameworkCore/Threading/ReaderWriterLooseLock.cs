@@ -20,6 +20,10 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// Event shared by all blocked readers, created on demand and cleared when they are woken.
         /// </summary>
         private ManualResetEvent                        _WaitingReader;
+        /// <summary>
+        /// Number of woken readers of each released batch that have not yet left the lock.
+        /// </summary>
+        private readonly Dictionary<ManualResetEvent, int> _WokenReaderCounts = new Dictionary<ManualResetEvent, int>();
         private int                                     _WaitingReaderCount;
         private int                                     _Status;
         
@@ -119,8 +123,17 @@ namespace Torritix.Obviria.FrameworkCore.Threading
 
             public void Dispose()
             {
+                bool LastOfBatch = false;
+
                 lock (this._Lock._WaitingWriterQueue)
                 {
+                    if (this._ManualResetEvent != null
+                        && --this._Lock._WokenReaderCounts[this._ManualResetEvent] == 0)
+                    {
+                        this._Lock._WokenReaderCounts.Remove(this._ManualResetEvent);
+                        LastOfBatch = true;
+                    }
+
                     // The last reader out gives the lock to the first queued writer and marks it
                     // held before signalling.
                     this._Lock._Status--;
@@ -136,9 +149,10 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                     }
                 }
 
-                // Every reader woken together holds the same shared event, so each of them
+                // Every reader woken together holds the same shared event, so the last of them
                 // disposes it.
-                this._ManualResetEvent?.Dispose();
+                if (LastOfBatch)
+                    this._ManualResetEvent.Dispose();
             }
 
             //-------------------------------------------------------------------------
@@ -185,6 +199,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                         // All blocked readers become active at once; status equals how many were
                         // waiting.
                         this._Lock._Status              = this._Lock._WaitingReaderCount;
+                        this._Lock._WokenReaderCounts[Event] = this._Lock._WaitingReaderCount;
                         this._Lock._WaitingReaderCount  = 0;
                         // Cleared so the next blocked reader creates a new event rather than
                         // reusing a signaled one.
