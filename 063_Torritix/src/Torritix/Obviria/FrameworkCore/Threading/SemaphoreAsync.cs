@@ -147,8 +147,8 @@ namespace Torritix.Obviria.FrameworkCore.Threading
                         // slot is not removed and returns true.
                         if (sCompleteTask == objCancelCompletion.Task)
                         {
-                            this._WaiterQueue.Remove(objWaiter);
-                            return false;
+                            if (this._WaiterQueue.Remove(objWaiter))
+                                return false;
                         }
                     }
 
