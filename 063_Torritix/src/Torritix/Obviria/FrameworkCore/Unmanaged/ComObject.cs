@@ -91,7 +91,7 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
 
         /// <summary>
         /// Returns a new wrapper the caller must dispose separately; the IUnknown pointer from
-        /// GetIUnknownForObject and the pointer from QueryInterface are never released here.
+        /// GetIUnknownForObject and the pointer from QueryInterface are released here.
         /// </summary>
         public ComObject<U> QueryInterface<U>()
         {
@@ -105,10 +105,20 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
             Guid objRefIID = typeInfo.GUID;
             IntPtr pObject;
 
+            int hResult = Marshal.QueryInterface(pUnknown, ref objRefIID, out pObject);
+            Marshal.Release(pUnknown);
+
             // Zero is S_OK; any failure HRESULT ends in ArgumentException.
-            if (Marshal.QueryInterface(pUnknown, ref objRefIID, out pObject) == 0)
+            if (hResult == 0)
             {
-                return new ComObject<U>((U)Marshal.GetObjectForIUnknown(pObject));
+                try
+                {
+                    return new ComObject<U>((U)Marshal.GetObjectForIUnknown(pObject));
+                }
+                finally
+                {
+                    Marshal.Release(pObject);
+                }
             }
 
             throw new ArgumentException(string.Format(UNABLE_QUERY_INTERFACE, typeof(U).Name, typeof(T).Name));
@@ -158,9 +168,19 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
             Guid objRefIID = typeInfo.GUID;
             IntPtr pObject;
 
-            if (Marshal.QueryInterface(pUnknown, ref objRefIID, out pObject) == 0)
+            int hResult = Marshal.QueryInterface(pUnknown, ref objRefIID, out pObject);
+            Marshal.Release(pUnknown);
+
+            if (hResult == 0)
             {
-                return new ComObject<V>((V)Marshal.GetObjectForIUnknown(pObject));
+                try
+                {
+                    return new ComObject<V>((V)Marshal.GetObjectForIUnknown(pObject));
+                }
+                finally
+                {
+                    Marshal.Release(pObject);
+                }
             }
 
             throw new ArgumentException(string.Format(UNABLE_QUERY_INTERFACE, typeof(V).Name, typeof(U).Name));
