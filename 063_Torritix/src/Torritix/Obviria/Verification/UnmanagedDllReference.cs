@@ -31,7 +31,8 @@ namespace Torritix.Obviria.Verification
             }
 
             // The first check runs at once, then every minute.
-            _HandlePollingTimer = new Timer(CheckHandles, new FileInfo(path), START_NOW, ONE_MINUTE);
+            _HandlePollingTimer = new Timer(CheckHandles, new FileInfo(path), Timeout.Infinite, Timeout.Infinite);
+            _HandlePollingTimer.Change(START_NOW, ONE_MINUTE);
         }
 
         /// <summary>
