@@ -358,6 +358,8 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
             }
 
             StopMonitorSystemPowerEvent();
+            _DeviceChangeWatcher.EventArrived -= DeviceChange_EventArrived;
+            _DeviceChangeWatcher.Stop();
             Uninitialize();
             if (_VoipAppsInitialized)
             {
@@ -416,6 +418,9 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
             }
 
             PluginSettings.ValueChanged -= PluginSettings_ValueChanged;
+
+            _DeviceChangeWatcher.EventArrived -= DeviceChange_EventArrived;
+            _DeviceChangeWatcher.Stop();
 
             DisableNotifying();
             Uninitialize();
