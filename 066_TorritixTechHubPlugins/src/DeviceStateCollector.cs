@@ -206,11 +206,11 @@ namespace Torritix.TechHub.Plugins
                     CollectionTime = DateTimeOffset.UtcNow,
                     Data = new DeviceState() {
                         Type = eventType,
-                        DeviceID = propertyData["DeviceID"]?.Value.ToString(),
+                        DeviceID = propertyData["DeviceID"]?.Value?.ToString() ?? string.Empty,
                         Description = "DeviceState",
-                        Manufacturer = propertyData["Manufacturer"]?.Value.ToString(),
-                        Caption = propertyData["Caption"]?.Value.ToString(),
-                        PnPClass = propertyData["PnPClass"]?.Value.ToString(),
+                        Manufacturer = propertyData["Manufacturer"]?.Value?.ToString() ?? string.Empty,
+                        Caption = propertyData["Caption"]?.Value?.ToString() ?? string.Empty,
+                        PnPClass = propertyData["PnPClass"]?.Value?.ToString() ?? string.Empty,
                         IsPresent = Convert.ToBoolean(propertyData["Present"]?.Value),
                         FunctionType = functionType,
                         ConnectionType = connectionType
