@@ -63,8 +63,12 @@ namespace Torritix.TechHub.Plugins
             int i = 0;
             while (currPosition < postCompleteLogSize)
             {
-                // A record length of zero would never advance the position and loop forever.
+                // A record length of zero would never advance the position, so it ends the walk.
                 byte diagRecordSize = readBytes[currPosition];
+                if (diagRecordSize == 0)
+                {
+                    break;
+                }
                 EpsaLog epsaLog = CreateEpsaLog(readBytes, currPosition);
                 // Records that fail to parse are skipped but still advanced over, and do not
                 // consume an instance number.
