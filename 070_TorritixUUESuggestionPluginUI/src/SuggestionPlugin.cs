@@ -159,7 +159,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
                     powerAvailable &
                     (HasBattery() ?? false))
                 {
-                    bool isAdded = await AddPowerBatterySuggestion();
+                    bool isAdded = await await Application.Current.Dispatcher.InvokeAsync(AddPowerBatterySuggestion);
                     // The counter only goes up when the host plugin reports the tile was accepted.
                     // A refused tile leaves room for a later one.
                     if (isAdded)
@@ -174,7 +174,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
                 bool displayAvailable = await pluginFinder.IsDisplayPluginAvailableAsync();
                 if ((suggestionAdded < MaxSuggestionCount) && (displayAvailable))
                 {
-                    bool isAdded = await AddDisplaySuggestion();
+                    bool isAdded = await await Application.Current.Dispatcher.InvokeAsync(AddDisplaySuggestion);
                     if (isAdded)
                     {
                         suggestionAdded++;
@@ -186,7 +186,7 @@ namespace Torritix.UUE.SuggestionPlugin.UI
                 // add power thermal suggestion
                 if ((suggestionAdded < MaxSuggestionCount) && powerAvailable)
                 {
-                    bool isAdded = await AddPowerThermalSuggestion();
+                    bool isAdded = await await Application.Current.Dispatcher.InvokeAsync(AddPowerThermalSuggestion);
                     if (isAdded)
                     {
                         suggestionAdded++;
