@@ -86,12 +86,18 @@ internal sealed class InputMessageStream : MessageStream
         throw new NotSupportedException("The stream is input stream and cannot write");
 
     /// <summary>
-    /// A short read from the underlying stream throws rather than being retried.
+    /// A short read from the underlying stream is retried; reaching its end before the block is complete throws.
     /// </summary>
     private void ReadBlock(BinaryReader reader)
     {
         var blockHeader = BlockHeader.Read(reader, Block.Length);
-        var readCount = reader.Read(Block, 0, blockHeader.Length);
+        var readCount = 0;
+        int chunk;
+        while (readCount < blockHeader.Length &&
+               (chunk = reader.Read(Block, readCount, blockHeader.Length - readCount)) > 0)
+        {
+            readCount += chunk;
+        }
         if (readCount != blockHeader.Length)
         {
             throw new InvalidMessageException(
