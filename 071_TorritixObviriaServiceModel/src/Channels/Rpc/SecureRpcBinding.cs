@@ -22,8 +22,12 @@ public sealed class SecureRpcBinding : Binding
 
     public override string Scheme => _transportElement.Scheme;
     /// <summary>
-    /// These two settings are stored but not passed to either binding element.
+    /// TransferMode is stored but not passed to either binding element; MaxReceivedMessageSize is passed to the transport element.
     /// </summary>
     public TransferMode TransferMode { get; set; }
-    public long MaxReceivedMessageSize { get; set; }
+    public long MaxReceivedMessageSize
+    {
+        get => _transportElement.MaxReceivedMessageSize;
+        set => _transportElement.MaxReceivedMessageSize = value;
+    }
 }
