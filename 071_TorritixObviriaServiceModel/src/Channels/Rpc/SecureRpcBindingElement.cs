@@ -23,9 +23,10 @@ public sealed class SecureRpcBindingElement : TransportBindingElement
     }
 
     /// <summary>
-    /// Copies only CapabilityName; base transport settings are not passed on to the clone.
+    /// Copies CapabilityName and the base transport settings to the clone.
     /// </summary>
     public SecureRpcBindingElement(SecureRpcBindingElement other)
+        : base(other)
     {
         CapabilityName = other.CapabilityName;
     }
