@@ -122,16 +122,8 @@ public sealed class SecureRpcRequestChannel : ChannelBase, IRequestChannel
     /// <returns>A Message that is the reply to the message sent; or a null reference (Nothing in Visual Basic) if there is no reply.</returns>
     public Message? Request(Message message)
     {
-        // This overload swallows every failure and returns null, so callers cannot tell a timeout
-        // from a mismatch; use the timeout overload to see the exception.
-        try
-        {
-            return Request(message, DefaultReceiveTimeout);
-        }
-        catch
-        {
-            return null;
-        }
+        // This overload uses the default receive timeout; failures propagate to the caller.
+        return Request(message, DefaultReceiveTimeout);
     }
 
     /// <summary>
@@ -144,8 +136,7 @@ public sealed class SecureRpcRequestChannel : ChannelBase, IRequestChannel
     public IAsyncResult BeginRequest(Message message, AsyncCallback? callback, object? state)
     {
 #pragma warning disable CA2002 // Do not lock on objects with weak identity
-        // Runs the non-throwing overload, so EndRequest yields null instead of an exception on
-        // failure.
+        // Runs the default-timeout overload; errors surface when EndRequest is called.
         return TaskEx.Begin(delegate { return Request(message); }, callback, state);
 #pragma warning restore CA2002 // Do not lock on objects with weak identity
     }
