@@ -99,9 +99,16 @@ internal sealed class ValidatedNamedPipeChannel<TPipeStream> : IDisposable
                                         $"Message size {size} exceeds the maximum message size (MaxReceivedMessageSize: {_BindingElement.MaxReceivedMessageSize})"));
                                 }
                                 var bytes = _BufferManager.TakeBuffer(size);
-                                // A single Read may return fewer bytes than asked; a short read is
-                                // reported as an invalid message rather than retried.
-                                var readSize = binaryReader.Read(bytes, 0, size);
+                                // A single Read may return fewer bytes than asked, so reads repeat
+                                // until the full length arrives; a stream that ends early is
+                                // reported as an invalid message.
+                                var readSize = 0;
+                                int chunkSize;
+                                while (readSize < size &&
+                                       (chunkSize = binaryReader.Read(bytes, readSize, size - readSize)) > 0)
+                                {
+                                    readSize += chunkSize;
+                                }
                                 if (readSize != size)
                                 {
                                     return new FlagResult<Message>(
