@@ -201,8 +201,8 @@ namespace RalveZa.Plugin.VoipAppsPlugin
                             // RegistryTreeChangeEvent needs its root path to exist. This waits up
                             // to 12 × 5 s = 60 s for each key and creates the key if it is still
                             // missing.
-                            CheckRegistryPathExist("HKEY_USERS\\" + user.User.Value + "\\" + rootPath);
-                            CheckRegistryPathExist("HKEY_USERS\\" + user.User.Value + "\\" + packageNamePath);
+                            CheckRegistryPathExist("HKEY_USERS\\" + user.User.Value + "\\" + rootPath.Replace("\\\\", "\\"));
+                            CheckRegistryPathExist("HKEY_USERS\\" + user.User.Value + "\\" + packageNamePath.Replace("\\\\", "\\"));
 
                             WqlEventQuery wqlEventQuery2 = new WqlEventQuery(userQuery);
                             if (_UserModeInstallerWatcher == null)
