@@ -331,21 +331,21 @@ namespace RalveZa.Plugin.VoipAppsPlugin
                     }
 
                     // Guarding on the current state keeps the toast from popping again on every
-                    // event while already in multi-meeting. Once in InMutilMeeting this branch is
-                    // skipped and the count-based logic below decides whether to leave it.
-                    if ((MeetingState.InMutilMeeting != _MeetingState) &&
-                        (_VoipApplications.Any((v) => { return MeetingState.InMutilMeeting == v.MeetingState; })))
+                    // event while already in multi-meeting. While any app reports InMutilMeeting
+                    // the aggregate stays InMutilMeeting.
+                    if (_VoipApplications.Any((v) => { return MeetingState.InMutilMeeting == v.MeetingState; }))
                     {
-                        _MeetingState = MeetingState.InMutilMeeting;
-                        ClearActiveApplication();
-                        PopMultipleVoipSessionToast();
+                        if (MeetingState.InMutilMeeting != _MeetingState)
+                        {
+                            _MeetingState = MeetingState.InMutilMeeting;
+                            ClearActiveApplication();
+                            PopMultipleVoipSessionToast();
+                        }
                         return;
                     }
 
-                    // InMutilMeeting apps are not counted here. An app that still reports
-                    // InMutilMeeting while the aggregate is already InMutilMeeting lands in the
-                    // branches below, and with zero or one other app in a call the aggregate can
-                    // drop to NotInMeeting or to a single active app.
+                    // InMutilMeeting apps are not counted here. No app reports InMutilMeeting at
+                    // this point, so the count of apps in a call decides the aggregate.
                     List<IVoipApplication> activeVoipApps = _VoipApplications.Where((v) =>
                     {
                         return v.MeetingState == MeetingState.InMeetingAlone || v.MeetingState == MeetingState.InMeetingMain;
