@@ -40,6 +40,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Helpers
             var fileContent = string.Empty;
             using Semaphore readerSemaphore = new(1, 5, $"{SemaphoreGuid}.Reader");
             using Semaphore writerSemaphore = new(1, 1, $"{SemaphoreGuid}.Writer");
+            bool readerHeld = false, writerHeld = false;
             try
             {
                 if (!File.Exists(filePath))
@@ -54,9 +55,11 @@ namespace Torritix.UUE.VideoPlugin.Core.Helpers
                     _log.Info("FileAccessSynchronizer: Failed to get reader lock.");
                     return fileContent;
                 }
+                readerHeld = true;
                 // The counter and flag are per instance fields, so they only reflect calls made
                 // through this object, not other processes.
-                if (writerSemaphore.WaitOne(_timeout) && !_isWriteLocked)
+                writerHeld = writerSemaphore.WaitOne(_timeout);
+                if (writerHeld && !_isWriteLocked)
                 {
                     _readLockCount++;
                     fileContent = File.ReadAllText(filePath);
@@ -67,15 +70,23 @@ namespace Torritix.UUE.VideoPlugin.Core.Helpers
                     }
 
                     _readLockCount--;
-                    // The locks are released only on the success path; if reading throws, both
-                    // stay held by this process.
-                    readerSemaphore.Release();
-                    writerSemaphore.Release();
                 }
             }
             catch (Exception ex)
             {
                 _log.Error(ex, "FileAccessSynchronizer:Exception.");
+            }
+            finally
+            {
+                // The locks are released here, whether reading succeeds or throws.
+                if (writerHeld)
+                {
+                    writerSemaphore.Release();
+                }
+                if (readerHeld)
+                {
+                    readerSemaphore.Release();
+                }
             }
             return fileContent;
         }
@@ -92,6 +103,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Helpers
                 return;
             }
             using Semaphore writerSemaphore = new(1, 1, $"{SemaphoreGuid}.Writer");
+            bool writerHeld = false;
             try
             {
                 // The directory is created before waiting for the lock, so it may be created even
@@ -102,19 +114,26 @@ namespace Torritix.UUE.VideoPlugin.Core.Helpers
                     _log.Info("FileAccessSynchronizer: Failed to get writer lock.");
                     return;
                 }
+                writerHeld = true;
                 _isWriteLocked = true;
                 if (_isWriteLocked)
                 {
-                    // A failed write skips the release and leaves the writer lock held and the
-                    // flag set.
+                    // The writer lock is released and the flag cleared in the finally block, even
+                    // when the write fails.
                     File.WriteAllText(filePath, content);
-                    writerSemaphore.Release();
-                    _isWriteLocked = false;
                 }
             }
             catch (Exception ex)
             {
                 _log.Error(ex, "FileAccessSynchronizer:Exception.");
+            }
+            finally
+            {
+                if (writerHeld)
+                {
+                    writerSemaphore.Release();
+                    _isWriteLocked = false;
+                }
             }
         }
 
