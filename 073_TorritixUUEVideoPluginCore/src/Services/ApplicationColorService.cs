@@ -94,9 +94,8 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             // load the color modes supported by display.
             if(_colorProfileService.Modes?.Count == 0)
             {
-                // This call is not awaited, so the modes may still be loading while the code below
-                // reads them; in that case GetAppDefaultMode can return null.
-                _colorProfileService.GetColorModesAsync(true);
+                // Wait for the modes to load so the code below reads the full list.
+                Task.Run(() => _colorProfileService.GetColorModesAsync(true)).GetAwaiter().GetResult();
             }
 
             // If App profile list is empty, Add one default app (Microsoft edge).
