@@ -346,19 +346,22 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                 Console.WriteLine(ex.Message);
                 _log.Error(ex, "Error in DPCCEventTriggered.");
                 // Any failure while handling an event stops the native layer.
+                _started = false;
                 Stop();
             }
         }
 
         public bool CheckIfInternalPanel(int displayIndex)
         {
-            // Clears the modes of every display, not only this one, then rebuilds just this index.
-            // The indexer below throws if the build added nothing for displayIndex, which happens
-            // when caps or the current mode cannot be read.
-            _modeWithDisplayList.Clear();
+            // Drops the cached modes of this display only, then rebuilds them. If the build added
+            // nothing for displayIndex, which happens when caps or the current mode cannot be read,
+            // the display is treated as not internal.
+            _modeWithDisplayList.Remove(displayIndex);
             IsInternalPanel = false; //reset on new call
             BuildAvailableModes(displayIndex);
-            foreach (var mode in _modeWithDisplayList[displayIndex])
+            if (!_modeWithDisplayList.TryGetValue(displayIndex, out var displayModes))
+                return IsInternalPanel;
+            foreach (var mode in displayModes)
             {
                 // A single mode that is not an external-panel mode marks the display as internal;
                 // modes with a null name are ignored.
