@@ -76,7 +76,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             }
             // Any opened connection is enough to report running; it is not kept or reused, and
             // each later request opens a new one.
-            var serviceConnection = await GetServiceConnectionAsync();
+            using var serviceConnection = await GetServiceConnectionAsync();
             return serviceConnection != null;
         }
 
@@ -148,7 +148,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
 
         private async Task<AppServiceResponse> SendMessageAsync(ValueSet message)
         {
-            var serviceConnection = await GetServiceConnectionAsync();
+            using var serviceConnection = await GetServiceConnectionAsync();
             if (serviceConnection == null)
             {
                 return null;
