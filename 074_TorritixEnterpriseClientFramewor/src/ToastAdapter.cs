@@ -509,10 +509,12 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
             // Task #2: Invoke Protocol for UIPlugin
             if (toastUserActionMetadata.UIPlugin != Guid.Empty)
             {
-                // GetProtocolPlugin returns null when no protocol plugin is registered, and that
-                // null reaches BuildProtocolURI. Result blocks this callback until the URI is
+                // GetProtocolPlugin returns null when no protocol plugin is registered, and the
+                // launch is then skipped. Result blocks this callback until the URI is
                 // built.
-                var protocol = GetProtocolPlugin().BuildProtocolURI(new ProtocolParameters(toastUserActionMetadata.UIPlugin),
+                var protocolPlugin = GetProtocolPlugin();
+                if (protocolPlugin == null) { return new ValueTask(); }
+                var protocol = protocolPlugin.BuildProtocolURI(new ProtocolParameters(toastUserActionMetadata.UIPlugin),
                                                                     new ProtocolInformation() { ProtocolUri = ProtocolUri }).Result;
 
                 _Logger.Debug($"{nameof(NotificationActivated)}: protocol: " + protocol);
@@ -548,9 +550,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                     var removeNotificationList = new List<Tuple<string, string>>();
                     var isFound = false;
 
-                    // Items are examined in insertion order. Every entry before the matching id is
-                    // queued for removal along with the match, so an acknowledgement also drops
-                    // all older cached toasts. If no entry matches, nothing is removed.
+                    // Items are examined in insertion order. Only the matching entry is queued for
+                    // removal, so older cached toasts stay until their own acknowledgement.
+                    // If no entry matches, nothing is removed.
                     foreach (var noti in tempNotificationList)
                     {
                         if (Guid.Parse(noti.Item1) == operationResult.NotificationId)
@@ -562,8 +564,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                             removeNotificationList.Add(noti);
                             break;
                         }
-
-                        removeNotificationList.Add(noti);
                     }
 
                     if (isFound)
