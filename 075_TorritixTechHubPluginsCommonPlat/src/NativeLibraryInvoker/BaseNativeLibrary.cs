@@ -238,10 +238,14 @@ public static class DelegateHelper
         // signature for the same entry point therefore gets its own type.
         var key = (dllImportAttribute, typeof(T));
 
-        if (!_wrapperTypes.TryGetValue(key, out var generatedType))
+        Type generatedType;
+        lock (_wrapperTypes)
         {
-            generatedType = CreateWrapperType(typeof(T), dllImportAttribute, dllImportSearchPath);
-            _wrapperTypes.Add(key, generatedType);
+            if (!_wrapperTypes.TryGetValue(key, out generatedType!))
+            {
+                generatedType = CreateWrapperType(typeof(T), dllImportAttribute, dllImportSearchPath);
+                _wrapperTypes.Add(key, generatedType);
+            }
         }
 
         // Binds to the static P/Invoke method that CreateWrapperType named after the entry point,
@@ -269,14 +273,32 @@ public static class DelegateHelper
         Type[] parameterTypes = [.. parameters.Select((pInfo) => pInfo.ParameterType)];
         // The method is named after the entry point, which is how CreateDelegate finds it. It
         // imports from the DLL name held in Value.
-        var methodBuilder = dynamicType.DefinePInvokeMethod(dllImportAttribute.EntryPoint,
-                                                            dllImportAttribute.Value,
-                                                            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static | MethodAttributes.PinvokeImpl,
-                                                            CallingConventions.Standard,
-                                                            method.ReturnType,
-                                                            parameterTypes,
-                                                            dllImportAttribute.CallingConvention,
-                                                            dllImportAttribute.CharSet);
+        var methodBuilder = dynamicType.DefineMethod(dllImportAttribute.EntryPoint,
+                                                     MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static | MethodAttributes.PinvokeImpl,
+                                                     CallingConventions.Standard,
+                                                     method.ReturnType,
+                                                     parameterTypes);
+        var importType = typeof(DllImportAttribute);
+        FieldInfo[] importFields = [importType.GetField(nameof(DllImportAttribute.EntryPoint))!,
+                                    importType.GetField(nameof(DllImportAttribute.CallingConvention))!,
+                                    importType.GetField(nameof(DllImportAttribute.CharSet))!,
+                                    importType.GetField(nameof(DllImportAttribute.SetLastError))!,
+                                    importType.GetField(nameof(DllImportAttribute.ExactSpelling))!,
+                                    importType.GetField(nameof(DllImportAttribute.BestFitMapping))!,
+                                    importType.GetField(nameof(DllImportAttribute.ThrowOnUnmappableChar))!,
+                                    importType.GetField(nameof(DllImportAttribute.PreserveSig))!];
+        object[] importValues = [dllImportAttribute.EntryPoint,
+                                 dllImportAttribute.CallingConvention,
+                                 dllImportAttribute.CharSet,
+                                 dllImportAttribute.SetLastError,
+                                 dllImportAttribute.ExactSpelling,
+                                 dllImportAttribute.BestFitMapping,
+                                 dllImportAttribute.ThrowOnUnmappableChar,
+                                 dllImportAttribute.PreserveSig];
+        methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(importType.GetConstructor([typeof(string)])!,
+                                                                    [dllImportAttribute.Value],
+                                                                    importFields,
+                                                                    importValues));
         methodBuilder.SetCustomAttribute(new CustomAttributeBuilder(typeof(DefaultDllImportSearchPathsAttribute).GetConstructor([typeof(DllImportSearchPath)]),
                                                                     [dllImportSearchPath]));
 
