@@ -176,6 +176,8 @@ namespace Torritix.Client.Framework.Plugin.Update
 					{
 						Log.Error($"{nameof(BradburyAPIs_RaiseOperationProgressChangedAgentEvent)} ExtendedUpdatesApplyResult Exception occurred : {args.ErrorInfo.Code} :: {args.ErrorInfo.Message}");
 					}
+					// Any failed final response, with or without data, ends the wait for a request's result.
+					_AutoResetEvent.Set();
 					
 				}
 				else
@@ -203,9 +205,12 @@ namespace Torritix.Client.Framework.Plugin.Update
 						Log.Info("SelfUpdateNotificationEvent: GetApplicableUpdates for "+ selfUpdateNotification.CompomentID);
 						var isServiceAvailable = await WaitForBradburyServiceAvailability(bradburyAPIs, nameof(bradburyAPIs.GetApplicableUpdatesDataAsync));
 						if(isServiceAvailable) {
-							// Refreshes ApplicableUpdates through the progress event, so the value
-							// read next may still be the one from an earlier request.
+							// Refreshes ApplicableUpdates through the progress event, so the final
+							// event of this request is awaited before the value is read.
+							ApplicableUpdates = null;
+							_AutoResetEvent.Reset();
 							await bradburyAPIs.GetApplicableUpdatesDataAsync(ClientRequestID, bradburyAppInfo);	
+							await Task.Run(() => _AutoResetEvent.WaitOne());
 						
 							if(ApplicableUpdates != null){
 								// Only updates whose ReleaseId equals the notice's ReleaseID are
@@ -361,6 +366,7 @@ namespace Torritix.Client.Framework.Plugin.Update
 						// Self update specific Code
 						ApplicableUpdates = extendedApplicableUpdateData;
 					}
+					_AutoResetEvent.Set();
 				}
 				else if (e.ExtendedUpdatesApplyResult != null)
 				{
