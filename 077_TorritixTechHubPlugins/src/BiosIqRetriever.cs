@@ -79,7 +79,7 @@ public class BiosIqRetriever : DebugExProperty, IBiosIqRetriever {
 		{ ( typeof( BiosIqMmioEcKbBacklight ), 1 ), (0, 16) },
 		{ ( typeof( BiosIqMmioEcNonTorritixBattStatus ), 1 ), (0, 1) },
 		{ ( typeof( BiosIqMmioEcNonTorritixBattStatus ), 2 ), (1, 1) },
-		{ ( typeof( BiosIqMmioEcNonTorritixBattStatus ), 3 ), (8, 16) },
+		{ ( typeof( BiosIqMmioEcNonTorritixBattStatus ), 3 ), (8, 8) },
 		{ ( typeof( BiosIqMmioEcNonTorritixBattStatus ), 4 ), (16, 16) },
 		{ ( typeof( BiosIqMmioEcBootflags ), 1 ), (0, 1) },
 		{ ( typeof( BiosIqMmioEcBootflags ), 2 ), (1, 1) },
@@ -351,7 +351,9 @@ public class BiosIqRetriever : DebugExProperty, IBiosIqRetriever {
 
 				// The array is pinned so its address stays fixed while PtrToStructure reads from
 				// it. The finally block always releases the pin, even when reading or setting
-				// fails.
+				// fails. The buffer is zero-padded to the widest primitive so the read stays
+				// inside it.
+				Array.Resize( ref b, Math.Max( b.Length, sizeof( ulong ) ) );
 				GCHandle pinnedMemory = GCHandle.Alloc( b, GCHandleType.Pinned );
 				try {
 					// Nullable properties are filled through their underlying value type, because
