@@ -69,10 +69,9 @@ namespace RalveZa.Plugin.Monitor
 
 				// The whole list is read, extended and rewritten for each push, so the cost of a
 				// push grows with the file size.
-				IEnumerable<AppOpenData> list = GetAppOpenData_Internal().Append(data);
-
 				try
 				{
+					IEnumerable<AppOpenData> list = ReadAppOpenDataFromFile().Append(data);
 					WriteAppOpenDataListToFile(list);
 					return true;
 				}
