@@ -180,10 +180,9 @@ namespace RalveZa.Plugin.Monitor
 				}
 				else if (pluginErrorDataDictionary.ContainsKey(pluginKey))
 				{
-					// A single key returns its list in stored order, which is insertion order with
-					// merges in place, not sorted by time, so Take keeps the first stored, not the
-					// newest.
-					errorDataEnumerable = pluginErrorDataDictionary[pluginKey];
+					// A single key returns its list sorted by LastTime, newest first, like the
+					// all-keys branch, so Take keeps the newest.
+					errorDataEnumerable = pluginErrorDataDictionary[pluginKey].OrderByDescending(error => error.LastTime);
 				}
 
 				if (mostRecent > 0)
