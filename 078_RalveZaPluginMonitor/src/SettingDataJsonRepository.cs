@@ -66,7 +66,7 @@ namespace RalveZa.Plugin.Monitor
             {
                 try
                 {
-                    List<SettingData> settingDataList = GetSettingData_Internal().ToList();
+                    List<SettingData> settingDataList = GetSettingDataFromFile().ToList();
                     // The name is searched across the whole tree, so a match updates that node
                     // wherever it sits and parent is ignored.
                     SettingData tmp = FetchSettingData(ref settingDataList, settingData.Name);
@@ -161,7 +161,7 @@ namespace RalveZa.Plugin.Monitor
                     }
                     else
                     {
-                        List<SettingData> settingDataList = GetSettingData_Internal().ToList();
+                        List<SettingData> settingDataList = GetSettingDataFromFile().ToList();
                         SettingData parentSettingData = null;
                         bool found = DeleteSettingData(ref settingDataList, ref parentSettingData, name);
                         _Logger.Debug($"RemoveSettingData {name} has found: {found}");
