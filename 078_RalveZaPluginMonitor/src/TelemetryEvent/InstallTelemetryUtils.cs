@@ -56,7 +56,7 @@ namespace RalveZa.Plugin.Monitor.TelemetryEvent
 
             // SupportedFeatures drives the list, so a feature present only under Features or
             // PreviousFeatures is never reported.
-            foreach (var featureName in supportedFeatures?.GetValueNames())
+            foreach (var featureName in supportedFeatures?.GetValueNames() ?? Array.Empty<string>())
             {
                 // A value counts as true only when its text equals "true" ignoring case;
                 // PresentBefore stays null when there is no previous record, which also keeps it
@@ -65,7 +65,7 @@ namespace RalveZa.Plugin.Monitor.TelemetryEvent
                 {
                     Module = featureName,
                     PresentBefore = previousFeatures?.GetValue(featureName)?.ToString().Equals("true", StringComparison.OrdinalIgnoreCase),
-                    PresentAfter = (bool)currentFeatures?.GetValue(featureName)?.ToString().Equals("true", StringComparison.OrdinalIgnoreCase),
+                    PresentAfter = currentFeatures?.GetValue(featureName)?.ToString().Equals("true", StringComparison.OrdinalIgnoreCase) ?? false,
                     Supported = (bool)supportedFeatures?.GetValue(featureName)?.ToString().Equals("true", StringComparison.OrdinalIgnoreCase)
                 });
             }
@@ -140,7 +140,7 @@ namespace RalveZa.Plugin.Monitor.TelemetryEvent
             // LegacyApps is a comma-separated string; entries are not trimmed, so " my torritix"
             // with a leading space would not match.
             var legacyApps =
-                _RalveZaRegistryKey.GetValue("LegacyApps")?.ToString()?.Split(',');
+                _RalveZaRegistryKey?.GetValue("LegacyApps")?.ToString()?.Split(',');
 
             // No LegacyApps value gives an empty list, which InstallEvent then leaves out of its
             // JSON.
