@@ -94,9 +94,12 @@ namespace RalveZa.Plugin.Monitor.TelemetryEvent
                         }
                 }
 
-                // A null is added when the name is not recognised, so ModuleSettings can hold
-                // nulls and later lookups would call Name on them.
-                ModuleSettings.Add(moduleSetting);
+                // Nothing is added when the name is not recognised, so ModuleSettings holds
+                // no nulls for later lookups to call Name on.
+                if (moduleSetting != null)
+                {
+                    ModuleSettings.Add(moduleSetting);
+                }
             }
 
             return moduleSetting;
