@@ -223,7 +223,7 @@ public partial class BasicTilePlugin
                     _dispatcherWrapper.InvokeAsync(() =>
                     {
                         result = _basicTilePluginViewModel!.TileExists(basicTileModel);
-                    });
+                    }).GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {
