@@ -22,7 +22,12 @@ namespace BELVEDOR.ThickClient.CorePlugins
                 name: nameof(Message),
                 propertyType: typeof(FrameworkElement),
                 ownerType: typeof(InAppNotificationView),
-                typeMetadata: new PropertyMetadata(defaultValue: null));
+                typeMetadata: new PropertyMetadata(defaultValue: null, propertyChangedCallback: OnMessageChanged));
+
+        private static void OnMessageChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((InAppNotificationView)d).NotificationContentControl.Content = e.NewValue;
+        }
 
         /// <summary>
         /// Event raised when there is an error loading resources for the notification view.
@@ -42,13 +47,13 @@ namespace BELVEDOR.ThickClient.CorePlugins
             LoadNotificationThemesAsync();
         }
 
-        private void LoadNotificationThemesAsync()
+        private async void LoadNotificationThemesAsync()
         {
             try
             {
-                // The three loads run in parallel on the thread pool. The combined task is
-                // discarded, so the constructor never waits for it.
-                _ = Task.WhenAll(
+                // The three loads are queued on the UI dispatcher. The combined task is
+                // awaited here, but the constructor never waits for it.
+                await Task.WhenAll(
                     LoadDictionaryAsync("/Torritix.UCA.ThickClient.CorePlugins;component/Resources/NotificationThemeDarkUI.xaml", PreDefinedColorType.DarkUIColors),
                     LoadDictionaryAsync("/Torritix.UCA.ThickClient.CorePlugins;component/Resources/NotificationThemeLightUI.xaml", PreDefinedColorType.LightUIColors),
                     LoadDictionaryAsync("/Torritix.UCA.ThickClient.CorePlugins;component/Resources/NotificationThemeHighContrastUI.xaml", PreDefinedColorType.HighContrastUIColors)
@@ -63,8 +68,8 @@ namespace BELVEDOR.ThickClient.CorePlugins
 
         private Task LoadDictionaryAsync(string uri, PreDefinedColorType colorType)
         {
-            // The dictionary is built and committed on a thread-pool thread, not on the UI thread.
-            return Task.Run(() =>
+            // The dictionary is built and committed on the UI thread through the Dispatcher.
+            return Dispatcher.InvokeAsync(() =>
             {
                 var resourceDictionary = new ResourceDictionary
                 {
@@ -76,7 +81,7 @@ namespace BELVEDOR.ThickClient.CorePlugins
                 _resourceManager
                     .DeclareExtraPreDefinedColorUIResourceDictionaries(colorType, resourceDictionary)
                     .StageAndCommitResources();
-            });
+            }).Task;
         }
 
         public FrameworkElement Message
@@ -84,9 +89,9 @@ namespace BELVEDOR.ThickClient.CorePlugins
             get { return (FrameworkElement)GetValue(MessageProperty); }
             set
             {
-                // The content control is updated only when this property setter runs. A SetValue
-                // call on MessageProperty from elsewhere, such as a binding, changes the property
-                // but leaves the shown content unchanged.
+                // The content control is updated here and by the property-changed callback, so a
+                // SetValue call on MessageProperty from elsewhere, such as a binding, also updates
+                // the shown content.
                 SetValue(MessageProperty, value); NotificationContentControl.Content = value;
             }
         }
