@@ -65,6 +65,11 @@ namespace Torritix.UUE.CoreCommon.Annunciator
 
                 this._log?.Info("ClientAnnunciator: FOUND***");
 
+                if (this._clientAnnunciatorDispatcher is IFrameworkPluginConditionNotification conditionNotification)
+                {
+                    conditionNotification.PluginConditionChangeHandler += this.ClientAnnunciatorPluginCondition_PluginConditionChangeHandler;
+                }
+
                 // Runs once at start so an error condition present before any change notice still
                 // detaches the handlers.
                 this.Validate_ClientAnnunciatorDispatcher_NotificationCondition();
@@ -89,6 +94,7 @@ namespace Torritix.UUE.CoreCommon.Annunciator
                 if (plugin is IClientAnnunciatorDispatcher annunciatorDispatcher)
                 {
                     this._log?.Info("Found IClientAnnunciatorDispatcher");
+                    this._clientAnnunciatorDispatcher = annunciatorDispatcher;
 
                     // These handlers are not removed first here, so a dispatcher reported again in
                     // ChangedPlugins gets a second subscription and each notice is handled twice.
@@ -109,7 +115,7 @@ namespace Torritix.UUE.CoreCommon.Annunciator
         [ExcludeFromCodeCoverage]
         private void ClientAnnunciatorPluginCondition_PluginConditionChangeHandler(object? sender, EventArgs e)
         {
-            // Condition changes arriving before Initialize found the dispatcher are ignored.
+            // Condition changes arriving before the dispatcher was found are ignored.
             if (this._clientAnnunciatorDispatcher == null)
             {
                 return;
