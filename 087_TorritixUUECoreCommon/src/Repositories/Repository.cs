@@ -115,8 +115,8 @@ public class Repository : IRepository
         {
             var result = this.Settings.SetValue(new SettingsName(settingName), value);
 
-            // Any SuccessResult counts as success whatever its inner state, even Failed or
-            // Cancelled, which are only logged.
+            // A SuccessResult counts as success unless its inner state is Failed or Cancelled;
+            // the state is logged either way.
             if (result is SuccessResult successResult)
             {
                 var resultState = successResult.IsSucceeded() ? "Succeeded" :
@@ -124,7 +124,7 @@ public class Repository : IRepository
 
                 this._log?.Info($"Value changed with <{resultState}> state. [{settingName}]: {value}");
 
-                return true;
+                return !successResult.IsFailed() && !successResult.IsCancelled();
             }
 
             if (result is SuccessChangeResult successChangeResult)
@@ -221,17 +221,19 @@ public class Repository : IRepository
         try
         {
             // Creation failures are thrown from Lazy.Value, and Lazy caches the exception, so a
-            // failed type keeps throwing until ResetConfiguration clears the map.
+            // failed entry is removed from the map and the next call tries again.
             return (T)TypeToContractMaps.GetOrAdd(primaryComponentType, _ => new Lazy<IContract>(() => PluginSettings.GetClient<T>(PluginCommandRouterId.System)))
                 .Value;
         }
         catch (ServiceUnavailableException ex)
         {
+            TypeToContractMaps.TryRemove(primaryComponentType, out _);
             this._log?.Error(ex, $"{nameof(this.GetConfiguration)} for {primaryComponentType.Name} raised an exception. Underlying service is Unavailable. {ex.Message} ");
             throw new ServiceUnavailableException($"{nameof(this.GetConfiguration)} for {primaryComponentType.Name} raised an exception. Underlying service is Unavailable. {ex.Message} ", ex);
         }
         catch (Exception ex)
         {
+            TypeToContractMaps.TryRemove(primaryComponentType, out _);
             this._log?.Error(ex, $"{nameof(this.GetConfiguration)} for {primaryComponentType.Name} raised an exception. {ex.Message} ");
             throw new Exception($"{nameof(this.GetConfiguration)} for {primaryComponentType.Name} raised an exception. {ex.Message} ", ex);
         }
