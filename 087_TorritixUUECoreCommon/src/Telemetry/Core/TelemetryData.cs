@@ -29,15 +29,15 @@ namespace Torritix.UUE.CoreCommon.Telemetry.Core
         public string Result { get; }
 
         /// <summary>
-        /// The direct (string) casts throw InvalidCastException when ValueFrom or ValueTo holds a
-        /// non-string, such as a boxed bool; null passes through as null.
+        /// ValueFrom and ValueTo are converted with ToString(), so non-strings such as a boxed bool
+        /// are accepted; null passes through as null.
         /// </summary>
         public static implicit operator Dictionary<string, string>(TelemetryData data) => new Dictionary<string, string>()
         {
             {"PluginName", data.PluginName},
             {"PropertyName", data.PropertyName},
-            {"ValueFrom", (string)data.ValueFrom},
-            {"ValueTo", (string)data.ValueTo},
+            {"ValueFrom", data.ValueFrom?.ToString()},
+            {"ValueTo", data.ValueTo?.ToString()},
             {"ClientName", data.ClientName},
             {"ClientVersion", data.ClientVersion},
             {"Result", data.Result},
