@@ -24,9 +24,9 @@ namespace Torritix.UUE.CoreCommon.UnifiedAgent
     internal sealed class ServiceAgentContainer : IServiceAgentContainer
     {
         /// <summary>
-        /// Completed once, with the agent, only when initialization finishes within the timeout and
-        /// is not canceled; on timeout, cancel or failure it is never completed, so GetAgentAsync
-        /// waits indefinitely.
+        /// Completed once, with the agent, when initialization finishes and is not canceled, even
+        /// if it finishes after the timeout; on cancel or failure it is never completed, so
+        /// GetAgentAsync waits indefinitely.
         /// </summary>
         private readonly TaskCompletionSource<IAgent> _InitializeCompletion = new TaskCompletionSource<IAgent>();
         private readonly Agent _Agent;
@@ -142,7 +142,7 @@ namespace Torritix.UUE.CoreCommon.UnifiedAgent
                 if (await Task.WhenAny(initializeAllTask, timeoutTask) == timeoutTask)
                 {
                     _Log.Error("InitializeAsync: Timeout.");
-                    return;
+                    await Task.WhenAny(initializeAllTask);
                 }
                 // Checked after WhenAny because a canceled continuation also counts as finished
                 // and would otherwise mark the container ready.
