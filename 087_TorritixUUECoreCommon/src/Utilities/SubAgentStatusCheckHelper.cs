@@ -44,8 +44,8 @@ namespace Torritix.UUE.CoreCommon.Utilities
         public readonly TimeSpan INITIALIZATION_TIMEOUT = TimeSpan.FromMinutes(3);
 
         /// <summary>
-        /// TrySetResult makes a second InitializeAsync call harmless: IsReady would turn false, but
-        /// the event still fires.
+        /// TrySetResult makes a second InitializeAsync call harmless: IsReady stays true and the
+        /// event does not fire again.
         /// </summary>
         private readonly TaskCompletionSource<IConsole> _initializeCompletion = new TaskCompletionSource<IConsole>();
         private readonly object _SyncObj = new object();
@@ -72,27 +72,23 @@ namespace Torritix.UUE.CoreCommon.Utilities
 
         private void Initialize()
         {
-            // Checks the current state first; subscribing only when the plugin is not yet running
-            // leaves a gap where a change could be missed.
+            // Subscribes before checking the current state, so a change to Running is not missed.
             if (_subagentControl is IFrameworkPluginConditionNotification subAgentControlPluginCondition)
             {
+                subAgentControlPluginCondition.PluginConditionChangeHandler += SubAgentControlPluginCondition_PluginConditionChangeHandler;
                 Task.Run(async () =>
                 {
                     if (await IsPluginInRunningConditionAsync(subAgentControlPluginCondition)) //check for already Loaded
                     {
+                        subAgentControlPluginCondition.PluginConditionChangeHandler -= SubAgentControlPluginCondition_PluginConditionChangeHandler;
                         _initializeTask = InitializeAsync();
-                    }
-                    else
-                    {
-                        subAgentControlPluginCondition.PluginConditionChangeHandler += SubAgentControlPluginCondition_PluginConditionChangeHandler;
                     }
                 });
             }
         }
 
         /// <summary>
-        /// Each condition change starts another check. It is never unsubscribed, so several changes
-        /// to Running can start InitializeAsync more than once.
+        /// Each condition change starts another check. It is unsubscribed once the plugin is Running.
         /// </summary>
         private void SubAgentControlPluginCondition_PluginConditionChangeHandler(object sender, EventArgs e)
         {
@@ -103,6 +99,7 @@ namespace Torritix.UUE.CoreCommon.Utilities
                 {
                     if (await IsPluginInRunningConditionAsync(subAgentControlPluginCondition))
                     {
+                        subAgentControlPluginCondition.PluginConditionChangeHandler -= SubAgentControlPluginCondition_PluginConditionChangeHandler;
                         _log.Info("CheckSubAgentStatus Started");
                         _initializeTask = InitializeAsync();
                     }
@@ -161,7 +158,11 @@ namespace Torritix.UUE.CoreCommon.Utilities
                 lock (_SyncObj)
                 {
                     _log.Info("InitializeAsync: Completed.");
-                    IsReady = _initializeCompletion.TrySetResult(_console);
+                    if (!_initializeCompletion.TrySetResult(_console))
+                    {
+                        return;
+                    }
+                    IsReady = true;
                     _readyEvent?.Invoke(null, EventArgs.Empty);
                     _log.Info("InitializeAsync: Raised ready event.");
                 }
