@@ -21,7 +21,7 @@ namespace Torritix.Client.Framework.Plugin.Update.Contract.Configurations
         {
             try
             {
-                // Throws if ApplicationData is uninitialized; the catch below then swallows it.
+                // Throws if ApplicationData is uninitialized; the catch below then rethrows it.
                 var configFile = ApplicationData.GetConfigPathName(fileName);
                 var configDir = System.IO.Path.GetFullPath(ApplicationData.ConfigFolder);
                 if (!System.IO.Directory.Exists(configDir))
@@ -38,6 +38,7 @@ namespace Torritix.Client.Framework.Plugin.Update.Contract.Configurations
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
