@@ -427,7 +427,7 @@ namespace Torritix.TechHub.DataManager
         }
 
         /// <summary>
-        /// Copies a file. The targetPath must not exist yet.
+        /// Copies a file. An existing targetPath is overwritten.
         /// SourcePath will not be deleted, and both file will exist until deleted manualy.
         /// </summary>
         /// <param name="sourcePath">Absolute path to source file</param>
@@ -453,10 +453,9 @@ namespace Torritix.TechHub.DataManager
                 {
                     if (!Directory.Exists(targetDirectory)) Directory.CreateDirectory(targetDirectory!);
                     
-                    // FileMode.CreateNew throws if the target already exists, so a second retrieve
-                    // of the same file by the same app fails until the cleanup removes the earlier
-                    // copy.
-                    using (FileStream targetStream = new(targetPath, FileMode.CreateNew, FileAccess.Write, FileShare.Read, BufferSize, useAsync: true))
+                    // A move uses FileMode.CreateNew so an existing stored file is never overwritten;
+                    // a copy replaces an earlier copy, so the same app can retrieve the same file again.
+                    using (FileStream targetStream = new(targetPath, deleteSource ? FileMode.CreateNew : FileMode.Create, FileAccess.Write, FileShare.Read, BufferSize, useAsync: true))
                     {
                         await sourceStream.CopyToAsync(targetStream, ct);
                         // Flushes the source stream, which was only read from.
