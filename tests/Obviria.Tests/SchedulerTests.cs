@@ -49,5 +49,23 @@ namespace Obviria.Tests
             Assert.Equal((EventID)7, Assert.Single(expired).ScheduledEvent.EventID);
             Assert.NotNull(scheduler.GetEvents("app").Single().LastTriggeredTime);
         }
+
+        [Fact]
+        public void EveryNumberOfDaysEventFirstExpiresOnItsCreationDay()
+        {
+            // Registered earlier in the day than its time of day, so the creation day is the first slot.
+            var scheduler = Scheduler.GetScheduler(Path.Combine(Directory.CreateTempSubdirectory().FullName, "Scheduler.xml"));
+            var expired = new List<SchedulerEventArgs>();
+            scheduler.EventExpired += (_, e) => expired.Add(e);
+            var now = DateTime.Now;
+            var step = (TimeSpan.FromDays(1) - now.TimeOfDay) / 3;
+            var time = TimeSpan.FromSeconds(Math.Floor((now.TimeOfDay + step).TotalSeconds));
+            scheduler.RegisterEveryNumberOfDaysEvent("app", 9, 3, time);
+            MethodInfo check = scheduler.GetType().GetMethod("CheckEvents", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            check.Invoke(scheduler, new object[] { now.Date + time + step });
+            Assert.Equal((EventID)9, Assert.Single(expired).ScheduledEvent.EventID);
+        }
+
     }
 }
