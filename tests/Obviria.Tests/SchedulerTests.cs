@@ -67,5 +67,13 @@ namespace Obviria.Tests
             Assert.Equal((EventID)9, Assert.Single(expired).ScheduledEvent.EventID);
         }
 
+        [Fact]
+        public void GuidUInt32EventIDWithLargeSubIdRoundTrips()
+        {
+            IEventID id = new GuidUInt32EventID(new Guid("00000000-0000-0000-0000-0000000000ff"), uint.MaxValue);
+            IEventID read = new GuidUInt32EventID();
+            read.Translate(id.Translate());
+            Assert.Equal(id.Translate(), read.Translate());
+        }
     }
 }
