@@ -538,7 +538,7 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
         {
             try
             {
-                await UnsubscribeFromAlertsAsync(type, itemId, ct);
+                await UnsubscribeFromAlertsAsync(type, itemId, CancellationToken.None);
                 return true;
             }
             catch (Exception e)
@@ -601,13 +601,13 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
 
         Log.Trace($"{nameof(SubscribeForCustomAlertsAsync)}: subscribing for alert {id}.");
         await RequestHandler.SubscribeForCustomAlertsAsync(ClientAppId, id, itemId, parameters, new ActionObserver(type, callback, parameters, Log), ct);
-        // The captured ct and the exception-to-false handling follow the other subscription
+        // The unsubscribe token and the exception-to-false handling follow the other subscription
         // overloads.
         return CreateSubscription(new CancelSubscription(async () =>
         {
             try
             {
-                await UnsubscribeFromAlertsAsync(type, itemId, ct);
+                await UnsubscribeFromAlertsAsync(type, itemId, CancellationToken.None);
                 return true;
             }
             catch (Exception e)
