@@ -331,7 +331,7 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
         await EnsureReadinessAsync(ct);
         var (id, _) = GetIdAndParser<T>();
         Log.Debug(Invariant($"{nameof(RunCustomDailyAlertAsync)}()"));
-        foreach (var item in await RequestHandler.RunCustomDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()), parameter, ct))
+        foreach (var item in await RequestHandler.RunCustomDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(new DateTimeOffset(alertDate.ToDateTime(TimeOnly.MinValue)).GetLocalUtcOffset()), parameter, ct))
         {
             yield return new StampedAlertDatatypeItem<T, TParam>(item, parameter);
         }
