@@ -71,7 +71,7 @@ public sealed partial class AnalyticsClientSdk
                 ClientAppId,
                 dataTypeId,
                 itemId,
-                alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()),
+                alertDate.ToLocalMidnight(new DateTimeOffset(alertDate.ToDateTime(TimeOnly.MinValue)).GetLocalUtcOffset()),
                 parameter,
                 cancellationToken);
 
