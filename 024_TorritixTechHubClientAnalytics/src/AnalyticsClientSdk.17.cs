@@ -61,7 +61,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         var (id, _) = GetIdAndParser<T>();
         // Unlike the weekly analysis, the daily alert result arrives as one materialised
         // collection, so the whole result is awaited before the first item is yielded.
-        IEnumerable<IAlertDatatypeItem> filteredItems = await RequestHandler.RunDefaultDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()), ct);
+        IEnumerable<IAlertDatatypeItem> filteredItems = await RequestHandler.RunDefaultDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(new DateTimeOffset(alertDate.ToDateTime(TimeOnly.MinValue)).GetLocalUtcOffset()), ct);
         foreach (var item in filteredItems)
         {
             ct.ThrowIfCancellationRequested();
@@ -81,7 +81,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         // parameterless constructor and provide IMetadataProvider<IAlertDatatypeMetadata>,
         // otherwise creation or the cast throws.
         var alertDefaultParameters = ((IMetadataProvider<IAlertDatatypeMetadata>)Activator.CreateInstance(type)!).Metadata.DefaultAlertParameters;
-        IEnumerable<IAlertDatatypeItem> filteredItems = await RequestHandler.RunDefaultDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(DateTimeOffset.Now.GetLocalUtcOffset()), ct);
+        IEnumerable<IAlertDatatypeItem> filteredItems = await RequestHandler.RunDefaultDailyAlertAsync(ClientAppId, id, itemId, alertDate.ToLocalMidnight(new DateTimeOffset(alertDate.ToDateTime(TimeOnly.MinValue)).GetLocalUtcOffset()), ct);
         foreach (var item in filteredItems)
         {
             ct.ThrowIfCancellationRequested();
