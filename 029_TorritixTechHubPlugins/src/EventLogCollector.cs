@@ -177,7 +177,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<ApplicationHangEvent, ApplicationHangHandler>(new ApplicationHangHandler(_log, GetLastCollectingTimeByEvent("ApplicationHangEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("ApplicationHangEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("ApplicationHangEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -192,7 +195,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<BsodEventList, BsodEventListHandler>(new BsodEventListHandler(_log, GetLastCollectingTimeByEvent("BsodEventList")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("BsodEventList", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("BsodEventList", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -207,7 +213,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<DiagnosticPerformanceEvent, DiagnosticPerformanceHandler>(new DiagnosticPerformanceHandler(_log, GetLastCollectingTimeByEvent("DiagnosticPerformanceEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("DiagnosticPerformanceEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("DiagnosticPerformanceEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -222,7 +231,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<UnexpectedShutdownEvent, UnexpectedShutdownHandler>(new UnexpectedShutdownHandler(_log, GetLastCollectingTimeByEvent("UnexpectedShutdownEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("UnexpectedShutdownEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("UnexpectedShutdownEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -237,7 +249,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<WiFiConnectEvent, WiFiConnectHandler>(new WiFiConnectHandler(_log, GetLastCollectingTimeByEvent("WiFiConnectEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("WiFiConnectEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("WiFiConnectEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -252,7 +267,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<WirelessSecurityEvent, WirelessSecurityHandler>(new WirelessSecurityHandler(_log, GetLastCollectingTimeByEvent("WirelessSecurityEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("WirelessSecurityEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("WirelessSecurityEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -267,7 +285,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<OsBootInfo, OsBootInfoHandler>(new OsBootInfoHandler(_log, GetLastCollectingTimeByEvent("OsBootInfo"), _dateTimePersistentStore), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("OsBootInfo", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("OsBootInfo", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -285,7 +306,10 @@ namespace Torritix.TechHub.Plugins
                 cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("OsRestartShutdownInfo", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("OsRestartShutdownInfo", DateTime.UtcNow);
+            }
             return result;
         }
 
@@ -469,7 +493,10 @@ namespace Torritix.TechHub.Plugins
             }
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("BsodEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("BsodEvent", DateTime.UtcNow);
+            }
             return collectionResult;
 
         }
@@ -485,7 +512,10 @@ namespace Torritix.TechHub.Plugins
             var result = CollectDataHelper<WERBsodEvent, WERBsodEventHandler>(new WERBsodEventHandler(_log, GetLastCollectingTimeByEvent("WERBsodEvent")), itemId, cancellationToken);
 
             //save the current time in the persistent store for events collecting
-            SetLastCollectingTimeByEvent("WERBsodEvent", DateTime.UtcNow);
+            if (itemId.IsAll)
+            {
+                SetLastCollectingTimeByEvent("WERBsodEvent", DateTime.UtcNow);
+            }
             return result;
         }
 
