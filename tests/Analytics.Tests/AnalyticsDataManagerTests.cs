@@ -65,4 +65,38 @@ public class AnalyticsDataManagerTests
             agent.StopThread();
         }
     }
+
+    [Fact]
+    public async Task UpdatingClientLinksLinksEachAnalysisResultOnlyToItsOwnItemsClients()
+    {
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "Analytics", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.DataStore.dll", "Torritix.TechHub.DataManager.Analytics.dll"]
+        });
+        using var started = new ManualResetEventSlim();
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var dm = agent.PluginManager.FindPluginByType<AnalyticsDataManager>();
+            using var cts = new CancellationTokenSource(30000);
+            var analysis = DatatypeId.New();
+            var now = DateTimeOffset.UtcNow;
+            var first = new AnalysisDatatypeItem { AnalysisId = AnalysisId.New(), ItemId = new ItemId("SSD0"), Timestamp = now, InputQuality = 0.5 };
+            var second = new AnalysisDatatypeItem { AnalysisId = AnalysisId.New(), ItemId = new ItemId("SSD1"), Timestamp = now, InputQuality = 0.5 };
+            await dm.SaveAnalysisDatatypeAsync(analysis, [new ItemAndAppIds<IAnalysisDatatypeItem>(first, []), new ItemAndAppIds<IAnalysisDatatypeItem>(second, [])], cts.Token);
+
+            var client = ClientAppId.New();
+            await dm.UpdateAnalysisWithClientAppIdAsync([new ItemAndAppIds<IAnalysisDatatypeItem>(first, [client]), new ItemAndAppIds<IAnalysisDatatypeItem>(second, [ClientAppId.New()])], cts.Token);
+
+            var read = await dm.RetrieveSavedAnalysisDataForClientAsync(client, analysis, null, now.AddMinutes(-1), now.AddMinutes(1), cts.Token).ToListAsync(cts.Token);
+            Assert.Equal(first.AnalysisId, read.Single().AnalysisId);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
 }
