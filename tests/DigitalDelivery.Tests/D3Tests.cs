@@ -108,5 +108,19 @@ namespace DigitalDelivery.Tests
             Assert.True(notifications.Single(n => n.Title == "shown").IsDeleted);
             Assert.False(notifications.Single(n => n.Title == "waiting").IsDeleted);
         }
+
+        [Fact]
+        public async Task NotificationTaskKeepsTheDeleteDateOfArchivedNotifications()
+        {
+            var host = new D3Host();
+            var archived = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            await host.Repository.InsertAsync(new Notification { Title = "archived", DisplayedOn = archived, IsDeleted = true, DeleteDate = archived });
+            var plugin = host.Plugin<NotificationPlugin>();
+            await plugin.Register();
+
+            await plugin.Tasks.Single().Execute();
+
+            Assert.Equal(archived, host.Repository.Select<Notification>().Single().DeleteDate);
+        }
     }
 }
