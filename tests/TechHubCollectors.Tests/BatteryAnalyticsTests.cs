@@ -23,7 +23,7 @@ public class BatteryAnalyticsTests
     [Fact]
     public void AnalyticsAreThe29BytePayloadsOfThe32ByteBlocks()
     {
-        // Header: 60 payload bytes; blocks from offset 33 carry 29, 29 and 2 of them.
+        // Header: 60 payload bytes; the blocks from offset 3 carry 29, 29 and 2 of them.
         var raw = Enumerable.Range(0, 128).Select(i => (byte)i).ToArray();
         raw[1] = 60;
         raw[2] = 0;
@@ -33,7 +33,7 @@ public class BatteryAnalyticsTests
         var data = Assert.Single(new BatteryDataRetriever(DtpLog.Create("Test"), new Platform { Batteries = [battery] }).GetBatteryAnalytics());
 
         Assert.Equal("Battery_Primary", data.ItemId.Value);
-        Assert.Equal(raw[33..62].Concat(raw[65..94]).Concat(raw[97..99]), data.Info.Analytics.ToByteArray());
+        Assert.Equal(raw[3..32].Concat(raw[35..64]).Concat(raw[67..69]), data.Info.Analytics.ToByteArray());
         Assert.Equal(raw, data.Info.RawAnalytics.ToByteArray());
     }
 }
