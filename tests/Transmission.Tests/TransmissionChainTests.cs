@@ -230,8 +230,9 @@ public class OrchestratorTests
             Assert.Contains(analyses, a => ApplicationAnalysis.Parser.ParseFrom(a.SerializedBlob).Name == "Editor");
             var alerts = await crh.RetrieveClientAlertDataAsync(app, new CableStatusChangeAlert().Metadata.DatatypeId, ItemId.All, start, DateTimeOffset.UtcNow, default).ToListAsync();
             Assert.Equal(CableState.Disconnected, CableStatusChangeAlert.Parser.ParseFrom(alerts.Single().Item1.SerializedBlob).CurrentState);
-            // The midnight transmission ran (consent given, flag set); its upload stops at the signature check of the Orchestrator's assembly (WinVerifyTrust).
-            Assert.True(new PersistentStore(DtpLog.Create("Test")).ContainsKey("MidnightTransmissionLastExecutionTime"));
+            // The midnight transmission ran (consent given, flag set); its upload stops at the signature check of the Orchestrator's assembly (WinVerifyTrust),
+            // so its last-run time is not advanced and the window is sent again on the next run.
+            Assert.False(new PersistentStore(DtpLog.Create("Test")).ContainsKey("MidnightTransmissionLastExecutionTime"));
         }
         finally
         {
