@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -71,6 +72,29 @@ namespace RalveZaPower.Tests
             {
                 Assert.False(new ChargingModeProcessing().WriteChargingInformation(new List<string> { "1,2" }, file, "2"));
             }
+        }
+
+        [Fact]
+        public void TheAvgDodChangeIsWrittenWithADotUnderACommaCulture()
+        {
+            var tables = Enumerable.Range(0, 7).Select(_ => new List<ulong> { 0, 1, 2 }).ToList();
+            var stream = new MemoryStream();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var file = new StreamWriter(stream))
+                {
+                    // The slot 3 / slot 2 ratio goes from 1/8 to 2/8: a change of 12.5.
+                    new MLInputParameter().ProcessTable5Diff(file, tables, "0,0,8,1", "0,0,8,2");
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal("1,2,12.5", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
         }
     }
 }
