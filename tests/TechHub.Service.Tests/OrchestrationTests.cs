@@ -1,5 +1,6 @@
 using BELVEDOR.Common.Helpers;
 using BELVEDOR.Manager.Interfaces;
+using System.Reflection;
 using Torritix.Client.Framework.Agent;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.Annotations;
@@ -101,6 +102,25 @@ public class OrchestrationTests
             agent.StopThread();
             File.Delete(Path.Combine(TelemetryFileTracker.DefaultFolder, "TelemetryConsentPreference.json"));
         }
+    }
+
+    [Fact]
+    public async Task AnAnalyticsRegistrationTheHandlerRefusedIsTriedAgain()
+    {
+        var executor = new AnalyticsExecutor(DispatchProxy.Create<Torritix.TechHub.Analytics.IClientRequestHandler, RefusingOnceHandler>(), null);
+        var app = ApplicationContracts.ApplicationGuid("SupportAssist");
+
+        Assert.False(await executor.RegisterAsync(app, CancellationToken.None));
+        Assert.False(executor.IsRegistered(app));
+        Assert.True(await executor.RegisterAsync(app, CancellationToken.None));
+    }
+
+    /// <summary>An analytics request handler that refuses the first registration and takes the next.</summary>
+    public class RefusingOnceHandler : DispatchProxy
+    {
+        private int _registrations;
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+            => method!.Name == "RegisterAsync" ? Task.FromResult(++_registrations > 1) : throw new NotSupportedException();
     }
 }
 
