@@ -201,8 +201,9 @@ namespace BELVEDOR.Systray.NotificationPlugin
                 }
             }
 
-            // User actions are resent only after every pending acknowledgement has gone out.
-            while (!_pendingUserActions.IsEmpty)
+            // User actions are resent only after every pending acknowledgement has been tried.
+            var pendingUserActionCount = _pendingUserActions.Count;
+            while (pendingUserActionCount-- > 0 && !_pendingUserActions.IsEmpty)
             {
                 if (!_systrayNotificationPluginController.IsNotificationPluginAvailable())
                 {
