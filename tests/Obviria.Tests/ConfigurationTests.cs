@@ -15,6 +15,15 @@ namespace Obviria.Tests
         }
     }
 
+    internal sealed class OffsetSettings : Config<OffsetSettings>
+    {
+        public static ConfigValue<System.TimeSpan> Offset
+        {
+            get { return Get(System.TimeSpan.Zero, nameof(Offset)); }
+            set { Set(value, nameof(Offset)); }
+        }
+    }
+
     public class ConfigurationTests
     {
         private static void Configure(string file)
@@ -34,6 +43,19 @@ namespace Obviria.Tests
 
             Configure(file);
             Assert.Equal(42, (int)TestSettings.Count);
+        }
+
+        [Fact]
+        public void XmlFileStorageKeepsTheSignOfANegativeTimeSpan()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Configuration.cfg");
+            ConfigManager.Configure(typeof(OffsetSettings), new FirstReadLastWriteSelector(new XmlFileStorage(file)), true);
+            OffsetSettings.Offset = System.TimeSpan.FromMinutes(-90);
+            ConfigManager.Flush(typeof(OffsetSettings));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(file), 5000));
+
+            ConfigManager.Configure(typeof(OffsetSettings), new FirstReadLastWriteSelector(new XmlFileStorage(file)), true);
+            Assert.Equal(System.TimeSpan.FromMinutes(-90), (System.TimeSpan)OffsetSettings.Offset);
         }
     }
 }
