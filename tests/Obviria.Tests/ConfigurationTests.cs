@@ -2,6 +2,7 @@ using System.IO;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Selector;
 using Torritix.Obviria.Configuration.Storage;
+using Torritix.Obviria.Configuration.Transform;
 using Xunit;
 
 namespace Obviria.Tests
@@ -21,6 +22,24 @@ namespace Obviria.Tests
         {
             get { return Get(System.TimeSpan.Zero, nameof(Offset)); }
             set { Set(value, nameof(Offset)); }
+        }
+    }
+
+    internal sealed class TreeSettings : Config<TreeSettings>
+    {
+        public static ConfigValue<int> Top
+        {
+            get { return Get(1, nameof(Top)); }
+            set { Set(value, nameof(Top)); }
+        }
+
+        internal sealed class Inner : Config<Inner>
+        {
+            public static ConfigValue<int> Depth
+            {
+                get { return Get(2, nameof(Depth)); }
+                set { Set(value, nameof(Depth)); }
+            }
         }
     }
 
@@ -56,6 +75,28 @@ namespace Obviria.Tests
 
             ConfigManager.Configure(typeof(OffsetSettings), new FirstReadLastWriteSelector(new XmlFileStorage(file)), true);
             Assert.Equal(System.TimeSpan.FromMinutes(-90), (System.TimeSpan)OffsetSettings.Offset);
+        }
+
+        [Fact]
+        public void NonRecursiveImportSkipsTheNestedScopesOfARecursiveExport()
+        {
+            ConfigManager.Configure(typeof(TreeSettings), new FirstReadLastWriteSelector(new InMemoryStorage()), true);
+            TreeSettings.Top = 5;
+            TreeSettings.Inner.Depth = 6;
+            var stream = new MemoryStream();
+            var exporter = new XmlExporter(stream, leaveOpen: true);
+            ConfigManager.Export(typeof(TreeSettings), exporter, recursively: true);
+            exporter.Dispose();
+
+            TreeSettings.Top = 1;
+            TreeSettings.Inner.Depth = 2;
+            stream.Position = 0;
+            var importer = new XmlImporter(stream);
+            ConfigManager.Import(typeof(TreeSettings), importer, recursively: false);
+            importer.Dispose();
+
+            Assert.Equal(5, (int)TreeSettings.Top);
+            Assert.Equal(2, (int)TreeSettings.Inner.Depth);
         }
     }
 }
