@@ -38,6 +38,25 @@ public class EpsaLogTests
         Assert.Equal("Disk ok", log.Info.Description);
         Assert.Equal(new DateTime(2003, 1, 2, 3, 1, 2, DateTimeKind.Local).ToUniversalTime(), log.Info.Timestamp.ToDateTime());
     }
+
+    [Fact]
+    public async Task AZeroFilledTailWithinTheDeclaredLogSizeEndsTheWalk()
+    {
+        var strings = Encoding.ASCII.GetBytes("~ABC\0#x\0Disk ok\0");
+        var block = new byte[64];
+        // The declared size also covers eight zero bytes after the record.
+        BitConverter.GetBytes((ushort)(0x8000 | (4 + 15 + strings.Length + 8))).CopyTo(block, 0);
+        block[4] = (byte)(15 + strings.Length);
+        block[5] = 1;
+        BitConverter.GetBytes(0x0C443042u).CopyTo(block, 6);
+        BitConverter.GetBytes((ushort)5).CopyTo(block, 10);
+        BitConverter.GetBytes(0x20000123u).CopyTo(block, 12);
+        strings.CopyTo(block, 19);
+
+        var retriever = new EpsaLogInfoRetriever(DtpLog.Create("Test"), new Platform { SEepromInstance = new Seeprom(block) });
+        var infos = await Task.Run(retriever.GetAllEpsaLogInfo).WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Disk ok", Assert.Single(infos).Info.Description);
+    }
 }
 
 [Collection(nameof(Host))]
