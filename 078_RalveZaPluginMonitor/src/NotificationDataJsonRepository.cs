@@ -66,7 +66,7 @@ namespace RalveZa.Plugin.Monitor
                 try
                 {
                     // insert to head of List in desc order
-                    List<NotificationData> notificationDataList = GetNotificationData_Internal().ToList();
+                    List<NotificationData> notificationDataList = GetNotificationDataListFromFile();
                     notificationDataList.Insert(0, errorData);
 
                     WriteNotificationDataListToFile(notificationDataList);
