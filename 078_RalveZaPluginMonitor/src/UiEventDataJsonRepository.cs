@@ -60,7 +60,7 @@ namespace RalveZa.Plugin.Monitor
             {
                 try
                 {
-                    List<UiEventData> uiEventDataList = GetUiEventData_Internal().ToList();
+                    List<UiEventData> uiEventDataList = GetUiEventDataFromFile();
                     // An entry matching the pair gets its Count added to and LastTime replaced;
                     // for example a stored Count of 3 plus an incoming 2 gives 5.
                     UiEventData oldUiEventData = uiEventDataList.FirstOrDefault(x => UiEventDataEquals(x, uiEventData));
