@@ -44,6 +44,17 @@ namespace RalveZaPlugins.Tests
         }
 
         [Fact]
+        public void TheMostRecentErrorsOfOnePluginAreTheNewest()
+        {
+            var repository = new ErrorDataJsonRepository(Path.Combine(_Folder, "TelemetryErrorData.json"));
+            var time = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            Assert.True(repository.PushErrorData("Battery", new ErrorData { Type = "Plugin", Code = "E1", Count = 1, FirstTime = time, LastTime = time }));
+            Assert.True(repository.PushErrorData("Battery", new ErrorData { Type = "Plugin", Code = "E2", Count = 1, FirstTime = time, LastTime = time.AddHours(1) }));
+
+            Assert.Equal("E2", repository.GetErrorData("Battery", 1).Single().Code);
+        }
+
+        [Fact]
         public void PowerSettingsReportTheThermalModeUnderItsDisplayName()
         {
             var repository = new SettingsRepository(Path.Combine(_Folder, "TelemetrySettings.json"));
