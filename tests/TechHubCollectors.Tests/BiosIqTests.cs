@@ -24,4 +24,16 @@ public class BiosIqTests
         Assert.True(status.IpccTriggered);
         Assert.Equal(258, status.TotalTriggerCount);
     }
+
+    [Fact]
+    public void EachBatteryDetectionCountIsReadFromItsOwnBits()
+    {
+        // Bits 0-1: both batteries supported; byte 1: primary count 5; bytes 2-3: secondary count 7.
+        var ec = new Platform { Mmio = (_, _) => [0x03, 0x05, 0x07, 0x00] };
+        var reading = Assert.Single(new BiosIqRetriever(DtpLog.Create("Test"), ec).GetEcMmioBiosIq(typeof(BiosIqMmioEcNonTorritixBattStatus)));
+
+        var status = Assert.IsType<BiosIqMmioEcNonTorritixBattStatus>(reading.Data);
+        Assert.Equal(5, status.PrimaryBatteryDetectionCount);
+        Assert.Equal(7, status.SecondaryBatteryDetectionCount);
+    }
 }
