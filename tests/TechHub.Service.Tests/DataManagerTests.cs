@@ -131,4 +131,27 @@ public class DataManagerTests
             restarted.StopThread();
         }
     }
+
+    [Fact]
+    public async Task TheSameAppRetrievesTheSameSecureFileTwice()
+    {
+        var ct = CancellationToken.None;
+        var (file, app) = (SecureFileId.New(), ClientAppId.New());
+        string source = Path.Combine(Directory.CreateTempSubdirectory().FullName, "report.txt");
+        using var agent = await StartAsync();
+        try
+        {
+            var store = agent.PluginManager.FindPluginByType<ISecureFileStorePlugin>();
+            File.WriteAllText(source, "payload");
+            await store.StoreFileAsync(file, source, TimeSpan.FromDays(1), ct);
+
+            await store.RetrieveFileAsync(file, app, ct);
+            var (copy, _) = await store.RetrieveFileAsync(file, app, ct);
+            Assert.Equal("payload", File.ReadAllText(copy));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
 }
