@@ -27,6 +27,7 @@ namespace Torritix.Obviria.Verification
 
             if (!VerificationProvider.IsTorritixSigned(path))
             {
+                _FileStream.Dispose();
                 throw new AuthenticationException($"No valid signature found for \"{path}\"");
             }
 
