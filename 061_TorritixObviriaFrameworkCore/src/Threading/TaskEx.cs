@@ -373,7 +373,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// </summary>
         public static void WaitSimple(this Task objTask, int millisecondsTimeout, CancellationToken cancellationToken)
         {
-            objTask.WaitSimple(task => task.Wait(millisecondsTimeout, cancellationToken));
+            objTask.WaitSimple(task => { if (!task.Wait(millisecondsTimeout, cancellationToken)) throw new TimeoutException(); });
         }
         /// <summary>
         /// Wait for a Task to finish with a maximum time expressed as a TimeSpan value 
@@ -381,7 +381,7 @@ namespace Torritix.Obviria.FrameworkCore.Threading
         /// </summary>
         public static void WaitSimple(this Task objTask, TimeSpan timeout)
         {
-            objTask.WaitSimple(task => task.Wait(timeout));
+            objTask.WaitSimple(task => { if (!task.Wait(timeout)) throw new TimeoutException(); });
         }
 
         /// <summary>
