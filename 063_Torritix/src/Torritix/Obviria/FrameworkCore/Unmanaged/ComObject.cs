@@ -12,10 +12,19 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         protected const string EXPECTED_COM_ERROR = "Generic type '{0}' is supposed to be COM interop";
         protected const string UNABLE_QUERY_INTERFACE = "Requested type '{0}' cannot be retrieved via {1}";
 
+        private bool _Disposed;
+
         protected abstract object GetInstance();
 
         public void Dispose()
         {
+            if (_Disposed)
+            {
+                return;
+            }
+
+            _Disposed = true;
+
             var objInstance = GetInstance();
             if (objInstance != null)
             {
