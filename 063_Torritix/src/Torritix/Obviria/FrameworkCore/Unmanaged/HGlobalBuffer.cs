@@ -16,7 +16,10 @@ namespace Torritix.Obviria.FrameworkCore.Unmanaged
         public HGlobalBuffer(byte[] btarrValue)
             : base(Allocate(btarrValue.Length), btarrValue.Length, true)
         {
-            Marshal.Copy(btarrValue, 0, Pointer, btarrValue.Length);
+            if (btarrValue.Length > 0)
+            {
+                Marshal.Copy(btarrValue, 0, Pointer, btarrValue.Length);
+            }
         }
 
         /// <summary>
