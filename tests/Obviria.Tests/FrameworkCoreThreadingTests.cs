@@ -1,0 +1,26 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Torritix.Obviria.FrameworkCore.Threading;
+using Xunit;
+
+namespace Obviria.Tests
+{
+    public class FrameworkCoreThreadingTests
+    {
+        [Fact]
+        public async Task TryEnterWhileHeldLeavesQueuedWaiterOut()
+        {
+            var objLock = new LockAsync();
+            var held = await objLock.EnterAsync();
+            var queued = objLock.EnterAsync();
+
+            Assert.Null(await objLock.TryEnterAsync());
+            await Task.Delay(200);
+            Assert.False(queued.IsCompleted);
+
+            held.Dispose();
+            (await queued.WaitAsync(TimeSpan.FromSeconds(5))).Dispose();
+        }
+    }
+}
