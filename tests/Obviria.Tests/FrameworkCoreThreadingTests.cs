@@ -22,5 +22,16 @@ namespace Obviria.Tests
             held.Dispose();
             (await queued.WaitAsync(TimeSpan.FromSeconds(5))).Dispose();
         }
+
+        [Fact]
+        public async Task ResetRightAfterSetLeavesEventUnset()
+        {
+            var objEvent = new ManualResetEventAsync();
+            objEvent.Set();
+            objEvent.Reset();
+
+            await Task.Delay(200);
+            Assert.False(objEvent.EventAsync().IsCompleted);
+        }
     }
 }
