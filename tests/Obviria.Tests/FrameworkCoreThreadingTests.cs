@@ -33,5 +33,13 @@ namespace Obviria.Tests
             await Task.Delay(200);
             Assert.False(objEvent.EventAsync().IsCompleted);
         }
+
+        [Fact]
+        public async Task AsCancellablePassesOnFaultOfInputTask()
+        {
+            var failing = Task.FromException(new InvalidOperationException());
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => failing.AsCancellable(CancellationToken.None, TimeSpan.FromSeconds(1)));
+        }
     }
 }
