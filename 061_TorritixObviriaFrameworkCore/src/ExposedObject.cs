@@ -202,7 +202,7 @@ namespace Torritix.Obviria.FrameworkCore
 
                 if (objAccessExpression != null)
                 {
-                    return new DynamicMetaObject(objAccessExpression, BindingRestrictions.GetTypeRestriction(objValueExpression, objType));
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExpression, objType)));
                 }
 
                 throw new ArgumentException("Unable to generate SetMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -263,7 +263,7 @@ namespace Torritix.Obviria.FrameworkCore
 
                 if (objAccessExpression != null)
                 {
-                    return new DynamicMetaObject(objAccessExpression, BindingRestrictions.GetTypeRestriction(objValueExpression, objType).Merge(GetArgumentRestrictions(args)));
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExpression, objType)).Merge(GetArgumentRestrictions(args)));
                 }
 
                 throw new ArgumentException("Unable to generate InvokeMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -447,7 +447,7 @@ namespace Torritix.Obviria.FrameworkCore
                                 GetTypeExpression(Expression),
                                 Expression.Constant(objType, typeof(Type))));
 
-                    return new DynamicMetaObject(objAccessExpression, objRestriction);
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(objRestriction));
                 }
 
                 throw new ArgumentException("Unable to generate SetMember binding code for the " + objType.FullName + "." + binder.Name);
@@ -507,7 +507,7 @@ namespace Torritix.Obviria.FrameworkCore
                                 GetTypeExpression(Expression),
                                 Expression.Constant(objType, typeof(Type))));
 
-                    return new DynamicMetaObject(objAccessExpression, objRestriction.Merge(GetArgumentRestrictions(args)));
+                    return new DynamicMetaObject(objAccessExpression, Restrictions.Merge(objRestriction).Merge(GetArgumentRestrictions(args)));
                 }
 
                 throw new ArgumentException("Unable to generate InvokeMember binding code for the " + objType.FullName + "." + binder.Name);
