@@ -124,7 +124,7 @@ namespace Torritix.Obviria.FrameworkCore
                 // The rule is reused only while the wrapped value has exactly this runtime type;
                 // any other type triggers a new bind. An unknown member name throws at bind time.
                 return (objAccessExp != null)
-                    ? new DynamicMetaObject(objAccessExp, BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType))
+                    ? new DynamicMetaObject(objAccessExp, Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType)))
                     : throw new ArgumentException($"Unable to generate GetMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
@@ -154,7 +154,7 @@ namespace Torritix.Obviria.FrameworkCore
                 }
 
                 return (objAccessExp != null)
-                    ? new DynamicMetaObject(objAccessExp, BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType))
+                    ? new DynamicMetaObject(objAccessExp, Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType)))
                     : throw new ArgumentException($"Unable to generate SetMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
@@ -190,7 +190,7 @@ namespace Torritix.Obviria.FrameworkCore
                     objInvokeExp = default(Expression);
 
                 return (objInvokeExp != null)
-                    ? new DynamicMetaObject(objInvokeExp, args.Aggregate(BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType), (objRestr, larg) => objRestr.Merge((larg.Value == null) ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null) : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType))))
+                    ? new DynamicMetaObject(objInvokeExp, args.Aggregate(Restrictions.Merge(BindingRestrictions.GetTypeRestriction(objValueExp, objExposedType)), (objRestr, larg) => objRestr.Merge((larg.Value == null) ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null) : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType))))
                     : throw new ArgumentException($"Unable to generate InvokeMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
