@@ -164,7 +164,7 @@ namespace Torritix.Obviria.FrameworkCore
                     objInvokeExp = default(Expression);
 
                 return (objInvokeExp != null)
-                    ? new DynamicMetaObject(objInvokeExp, Restrictions.Merge(BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type))))))
+                    ? new DynamicMetaObject(objInvokeExp, args.Aggregate(Restrictions.Merge(BindingRestrictions.GetExpressionRestriction(Expression.Equal(GetTypeExpression(Expression), Expression.Constant(objExposedType, typeof(Type))))), (objRestr, larg) => objRestr.Merge((larg.Value == null) ? BindingRestrictions.GetInstanceRestriction(larg.Expression, null) : BindingRestrictions.GetTypeRestriction(larg.Expression, larg.LimitType))))
                     : throw new ArgumentException($"Unable to generate InvokeMember binding code for the {objExposedType.FullName}.{binder.Name}");
             }
 
