@@ -104,7 +104,20 @@ namespace Torritix.Obviria.FrameworkCore.Security
         /// </summary>
         private SignableMessage Sign(Func<Byte[], Signature> fnSignHash)
         {
-            Byte[] hash = ComputeHash();
+            // The hash is taken while Signature is null, the state IsAuthentic recreates, so a
+            // message signed again still verifies.
+            Signature? previous = Signature;
+            Byte[] hash;
+            Signature = null;
+            try
+            {
+                hash = ComputeHash();
+            }
+            finally
+            {
+                Signature = previous;
+            }
+
             if (hash != null)
             {
                 Signature = fnSignHash(hash);
