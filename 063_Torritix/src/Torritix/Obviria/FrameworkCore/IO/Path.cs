@@ -15,12 +15,12 @@ namespace Torritix.Obviria.FrameworkCore.IO
         private String[] _ValueArray;
         private String Value => _Value ?? (_Value = String.Join(_PathDelimiter.Delimiter, _ValueArray));
         /// <summary>
-        /// Splitting keeps empty parts, so "a//b" has three parts and an empty string has one, so
-        /// IsEmpty is never true for a path built from a string.
+        /// Splitting keeps empty parts, so "a//b" has three parts and an empty string has one;
+        /// IsEmpty therefore checks the string.
         /// </summary>
         private String[] ValueArray => _ValueArray ?? (_ValueArray = _Value.Split(new String[] { _PathDelimiter.Delimiter }, StringSplitOptions.None));
         public Int32 PartCount => ValueArray.Length;
-        public Boolean IsEmpty => PartCount == 0;
+        public Boolean IsEmpty => Value.Length == 0;
         public String this[Int32 index] => ValueArray[index];
 
         public Path (String path)
