@@ -38,9 +38,16 @@ namespace Torritix.Obviria.FrameworkCore.Security
         /// <returns>Decrypted object of type <typeparamref name="T"/></returns>
         public T Decrypt<T>(byte[] signature)
         {
-            // Only a public key of the RSACryptoServiceProvider type is accepted. Any other RSA
-            // implementation falls through to the exception below, even when the key is RSA.
-            if (_Certificate.GetRSAPublicKey() is RSACryptoServiceProvider csp)
+            // A public key of another RSA type is copied into an RSACryptoServiceProvider; only a
+            // certificate without an RSA public key falls through to the exception below.
+            var rsa = _Certificate.GetRSAPublicKey();
+            var csp = rsa as RSACryptoServiceProvider;
+            if (csp is null && rsa is not null)
+            {
+                csp = new RSACryptoServiceProvider();
+                csp.ImportParameters(rsa.ExportParameters(false));
+            }
+            if (csp is not null)
             {
                 // DecryptSignature is the provider's call for undoing a private-key operation with
                 // the public key. The signature bytes therefore have to come from the matching
