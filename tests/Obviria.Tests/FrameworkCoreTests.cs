@@ -1,5 +1,7 @@
+using System.IO;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
+using Torritix.Obviria.FrameworkCore.IO;
 using Torritix.Obviria.FrameworkCore.Security;
 using Xunit;
 
@@ -24,6 +26,44 @@ namespace Obviria.Tests
 
             command.Value = 4;
             Assert.False(command.IsAuthentic(rsa));
+        }
+
+        [Fact]
+        public void MessageSignedAgainIsAuthentic()
+        {
+            using var rsa = new RSACryptoServiceProvider(2048);
+            var command = (Command)new Command { Value = 3 }.Sign(rsa);
+
+            command.Value = 4;
+            command.Sign(rsa);
+            Assert.True(command.IsAuthentic(rsa));
+        }
+
+        [Fact]
+        public void AggregatedStreamReadsAllPartsAgainAfterSeekToStart()
+        {
+            using var stream = new AggregatedStream();
+            stream.Add(new MemoryStream(new byte[] { 1, 2 }));
+            stream.Add(new MemoryStream(new byte[] { 3 }));
+            var buffer = new byte[3];
+            stream.ReadExactly(buffer, 0, 3);
+
+            stream.Seek(0, SeekOrigin.Begin);
+            buffer = new byte[3];
+            Assert.Equal(3, stream.Read(buffer, 0, 3));
+            Assert.Equal(new byte[] { 1, 2, 3 }, buffer);
+        }
+
+        [Fact]
+        public void ConsoleWriterKeepsLinesEndedByLineFeedOnly()
+        {
+            var writer = new ConsoleWriter();
+            foreach (char c in "one\ntwo\n")
+            {
+                writer.Write(c);
+            }
+
+            Assert.Equal(new[] { "one", "two" }, writer.ToArray());
         }
     }
 }
