@@ -76,10 +76,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManager.SMBios
                 if (currentSettings.Length > 0)
                 {
                     // currentSettings[0] must also be a valid ThermalMode
-                    if (currentSettings[0] <= 8)
+                    if ((currentSettings[0] & ~(byte)ALL_THERMAL_TABLES_SUPPORTED) == 0)
                     {
-                        // Values above 8 are rejected, but values up to 8 are not checked against
-                        // the supported mask.
+                        // Values with bits outside the known mode union are rejected, but valid
+                        // values are not checked against the supported mask.
                         ThermalMode = (ThermalMode)(currentSettings[0]);
                     }
                     else
