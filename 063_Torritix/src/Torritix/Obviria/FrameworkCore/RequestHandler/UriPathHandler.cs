@@ -132,7 +132,7 @@ namespace Torritix.Obviria.FrameworkCore.RequestHandler
 
                 if (_MethodNameToExecutorMap.TryGetValue(strMethodName, out objExecutor))
                 {
-                    return objExecutor.Invoke(_Provider, strarrToken.Skip(2).ToArray());
+                    return objExecutor.Invoke(_Provider, strarrToken.Skip(2).Select(strArg => Uri.UnescapeDataString(strArg)).ToArray());
                 }
 
                 throw new FormatException("Unable to find '" + strMethodName + "' using '" + strAbsolutePath + "' absolute path in the provider '" + typeof(TProvider).FullName + "'");
