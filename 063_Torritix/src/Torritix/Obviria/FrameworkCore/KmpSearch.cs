@@ -58,7 +58,10 @@ namespace Torritix.Obviria.FrameworkCore
 
             // True only when the item just scanned completes the whole value.
             if (_Index == _Value.Length)
+            {
+                _Index = _Borders[_Index];
                 return true;
+            }
 
             return false;
         }
@@ -113,7 +116,10 @@ namespace Torritix.Obviria.FrameworkCore
             _Index++;
 
             if (_Index == _Value.Length)
+            {
+                _Index = _Borders[_Index];
                 return true;
+            }
 
             return false;
         }
