@@ -1,7 +1,9 @@
 using System.IO;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
+using System.Text;
 using Torritix.Obviria.FrameworkCore.IO;
+using Torritix.Obviria.FrameworkCore.ObjectExtension;
 using Torritix.Obviria.FrameworkCore.Security;
 using Xunit;
 
@@ -64,6 +66,15 @@ namespace Obviria.Tests
             }
 
             Assert.Equal(new[] { "one", "two" }, writer.ToArray());
+        }
+
+        [Fact]
+        public void BinaryReaderReadLineReturnsNullAtEndOfStream()
+        {
+            using var reader = new BinaryReader(new MemoryStream(Encoding.UTF8.GetBytes("first\nlast")));
+            Assert.Equal("first", reader.ReadLine());
+            Assert.Equal("last", reader.ReadLine());
+            Assert.Null(reader.ReadLine());
         }
     }
 }
