@@ -1,8 +1,10 @@
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using Torritix.Obviria.FrameworkCore.IO;
+using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.ObjectExtension;
 using Torritix.Obviria.FrameworkCore.Security;
 using Xunit;
@@ -75,6 +77,13 @@ namespace Obviria.Tests
             Assert.Equal("first", reader.ReadLine());
             Assert.Equal("last", reader.ReadLine());
             Assert.Null(reader.ReadLine());
+        }
+
+        [Fact]
+        public void KmpStringSearchFindsEachRepeatedMatch()
+        {
+            var search = new KmpStringSearch("ab");
+            Assert.Equal(new[] { false, true, false, true }, "abab".Select(search.IsMatch).ToArray());
         }
     }
 }
