@@ -1,12 +1,15 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
-using Torritix.Obviria.FrameworkCore.IO;
+using System.Xml.Linq;
 using Torritix.Obviria.FrameworkCore;
+using Torritix.Obviria.FrameworkCore.IO;
 using Torritix.Obviria.FrameworkCore.ObjectExtension;
 using Torritix.Obviria.FrameworkCore.Security;
+using Torritix.Obviria.FrameworkCore.Serialization;
 using Xunit;
 
 namespace Obviria.Tests
@@ -84,6 +87,13 @@ namespace Obviria.Tests
         {
             var search = new KmpStringSearch("ab");
             Assert.Equal(new[] { false, true, false, true }, "abab".Select(search.IsMatch).ToArray());
+        }
+
+        [Fact]
+        public void XTranslatorRoundTripsAnEnumValue()
+        {
+            XElement element = XTranslator.Serialize("Entry", "Day", DayOfWeek.Friday);
+            Assert.Equal(DayOfWeek.Friday, XTranslator.Deserialize(element));
         }
     }
 }
