@@ -93,8 +93,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
 
         if (newValue != oldValue)
         {
-            var info = _eventHandlers.Values.FirstOrDefault(v => v.Item == FakeItem && v.EventName == "VolumeChanged");
-            if (info is not null)
+            foreach (var info in _eventHandlers.Values.Where(v => v.Item == FakeItem && v.EventName == "VolumeChanged").ToList())
             {
                 await info.EventHandler.SafeInvokeAsync(this, new VolumeChangedArgs(Volume));
             }
