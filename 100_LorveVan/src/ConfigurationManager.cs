@@ -91,11 +91,11 @@ namespace LorveVan
                     FileInfo installedFile = new FileInfo(InstalledConfigPath);
                     long? installedTimestamp = installedFile.Exists ? installedFile.CreationTime.ToFileTime() : (long?)null;
                     // Current settings are reused only when Metadata.xml holds a checksum and a
-                    // timestamp, and that timestamp is newer than the installed archive's creation
+                    // timestamp, and that timestamp is not older than the installed archive's creation
                     // time. If the archive is missing, its timestamp is null, so saved settings
-                    // stay in use. Example: saved 133000 and installed 132000 keeps the saved
-                    // settings; saved 132000 and installed 132000 reloads the archive.
-                    if (currentMetadata != null && !string.IsNullOrEmpty(currentMetadata.Checksum) && currentMetadata.Timestamp != null && !(installedTimestamp != null && Convert.ToInt64(currentMetadata.Timestamp) <= installedTimestamp))
+                    // stay in use. Example: saved 132000 and installed 132000 keeps the saved
+                    // settings; saved 131000 and installed 132000 reloads the archive.
+                    if (currentMetadata != null && !string.IsNullOrEmpty(currentMetadata.Checksum) && currentMetadata.Timestamp != null && !(installedTimestamp != null && Convert.ToInt64(currentMetadata.Timestamp) < installedTimestamp))
                     {
                         _Metadata = currentMetadata;    // Update _Metadata by Metadata.xml in Current folder if metadata has been saved and installed config is not updated.
                     }
@@ -492,6 +492,11 @@ namespace LorveVan
                 if (existGroup.Properties == null)
                 {
                     existGroup.Properties = group.Properties == null ? null : new List<Property>(group.Properties);
+                    continue;
+                }
+
+                if (group.Properties == null)
+                {
                     continue;
                 }
 
