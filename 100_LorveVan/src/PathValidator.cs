@@ -93,6 +93,10 @@ namespace LorveVan
                     _Logger.Error($"ValidatePath: {filePath} doesn't under {_LocalFolder} or {_InstallFolder}. Access denied.");
                     return false;
                 }
+                if (string.IsNullOrEmpty(RemoveInvalidPathCharacters(fileName)))
+                {
+                    return false;
+                }
                 var parentDirectory = Path.GetDirectoryName(directoryName) ?? "";
                 // An empty parent means the directory is a drive root, so it is matched against
                 // the logical drives instead.
@@ -152,9 +156,15 @@ namespace LorveVan
 
         private static bool IsValidDirectory(string directory)
         {
-            // A plain string prefix test on the full directory path against the two permitted
-            // folders.
-            return directory.StartsWith(_LocalFolder) || directory.StartsWith(_InstallFolder);
+            // A prefix test on the full directory path against the two permitted folders,
+            // bounded at a directory separator.
+            return IsUnderFolder(directory, _LocalFolder) || IsUnderFolder(directory, _InstallFolder);
+        }
+
+        private static bool IsUnderFolder(string directory, string folder)
+        {
+            var root = folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return directory == folder || directory == root || directory.StartsWith(root + Path.DirectorySeparatorChar);
         }
     }
 }
