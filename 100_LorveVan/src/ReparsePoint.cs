@@ -163,7 +163,7 @@ namespace LorveVan
             bool result;
             REPARSE_DATA_BUFFER buffer;
             tag = 0;
-            using (SafeFileHandle fileHandle = new SafeFileHandle(CreateFile(_Path, EDesiredAccess.GenericWrite, EShareMode.FileShareRead | EShareMode.FileShareWrite | EShareMode.FileShareDelete, IntPtr.Zero, ECreationDisposition.OpenExisting, EFlagsAndAttributes.BackupSemantics | EFlagsAndAttributes.OpenReparsePoint, IntPtr.Zero), true))
+            using (SafeFileHandle fileHandle = new SafeFileHandle(CreateFile(_Path, EDesiredAccess.GenericRead, EShareMode.FileShareRead | EShareMode.FileShareWrite | EShareMode.FileShareDelete, IntPtr.Zero, ECreationDisposition.OpenExisting, EFlagsAndAttributes.BackupSemantics | EFlagsAndAttributes.OpenReparsePoint, IntPtr.Zero), true))
             {
                 buffer = new REPARSE_DATA_BUFFER();
                 using (HGlobalStructure<REPARSE_DATA_BUFFER> buf = new HGlobalStructure<REPARSE_DATA_BUFFER>(ref buffer))
