@@ -8,6 +8,7 @@ namespace Torritix.UUE.UICommon.Controls
     public class CustomUXToggleSwitch : UXToggleSwitch
     {
         private Rectangle _rectangle;
+        private System.ComponentModel.PropertyChangedEventHandler _highContrastHandler;
 
         static CustomUXToggleSwitch()
         {
@@ -23,17 +24,45 @@ namespace Torritix.UUE.UICommon.Controls
             if (_rectangle != null)
             {
                 // Detect any changes in the high-contrast theme
-                SystemParameters.StaticPropertyChanged += new System.ComponentModel.PropertyChangedEventHandler((_, _) =>
+                if (_highContrastHandler == null)
                 {
-                    // Invoke runs the update on this control's dispatcher thread, whichever thread
-                    // raises the static event.
-                    Dispatcher.Invoke(() =>
+                    _highContrastHandler = new System.ComponentModel.PropertyChangedEventHandler((_, _) =>
                     {
-                        UpdateHighContrastColors();
+                        // Invoke runs the update on this control's dispatcher thread, whichever thread
+                        // raises the static event.
+                        Dispatcher.Invoke(() =>
+                        {
+                            UpdateHighContrastColors();
+                        });
                     });
-                });
+                }
+
+                SystemParameters.StaticPropertyChanged -= _highContrastHandler;
+                SystemParameters.StaticPropertyChanged += _highContrastHandler;
+                Loaded -= OnLoadedSubscribe;
+                Loaded += OnLoadedSubscribe;
+                Unloaded -= OnUnloadedUnsubscribe;
+                Unloaded += OnUnloadedUnsubscribe;
 
                 UpdateHighContrastColors();
+            }
+        }
+
+        private void OnLoadedSubscribe(object sender, RoutedEventArgs e)
+        {
+            if (_highContrastHandler != null)
+            {
+                SystemParameters.StaticPropertyChanged -= _highContrastHandler;
+                SystemParameters.StaticPropertyChanged += _highContrastHandler;
+                UpdateHighContrastColors();
+            }
+        }
+
+        private void OnUnloadedUnsubscribe(object sender, RoutedEventArgs e)
+        {
+            if (_highContrastHandler != null)
+            {
+                SystemParameters.StaticPropertyChanged -= _highContrastHandler;
             }
         }
 
