@@ -71,8 +71,8 @@ namespace Torritix.UUE.UICommon.UserControls
             EventManager.RegisterRoutedEvent("ToggleLockedChanged", RoutingStrategy.Bubble, typeof(DependencyPropertyChangedEventHandler), typeof(CardControlNew));
 
         /// <summary>
-        /// Registered as Object while the IsLocked wrapper casts to bool, so the getter throws
-        /// while the value is still its default null; set it before reading it.
+        /// Registered as Object while the IsLocked wrapper casts to bool; the getter reads the
+        /// default null as false.
         /// </summary>
         public static readonly DependencyProperty IsLockedProperty =
           DependencyProperty.Register("IsLocked", typeof(Object), typeof(CardControlNew));
@@ -296,14 +296,14 @@ namespace Torritix.UUE.UICommon.UserControls
         }
 
         /// <summary>
-        /// Throws an InvalidCastException while the stored value is null or anything other than a
-        /// bool, because IsLockedProperty is typed as Object.
+        /// Returns false while the stored value is null, and throws an InvalidCastException for
+        /// anything other than a bool, because IsLockedProperty is typed as Object.
         /// </summary>
         public bool IsLocked
         {
             get
             {
-                return (bool)GetValue(IsLockedProperty);
+                return (bool?)GetValue(IsLockedProperty) ?? false;
             }
             set
             {
