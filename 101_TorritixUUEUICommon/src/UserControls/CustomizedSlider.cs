@@ -115,9 +115,9 @@ namespace Torritix.UUE.UICommon.UserControls
                 if ((xLeft + e.HorizontalChange < xRight) && (xLeft + e.HorizontalChange > 0))
                 {
                     // Snaps to TickFrequency and clamps between Minimum and Maximum minus
-                    // Deadband. With range 0..100, width 200, tick 5 and x 47, the value is
-                    // round(23.5 / 5) * 5 = 25.
-                    SelectionStart = Math.Min(Maximum - Deadband, Math.Max(Minimum, (Math.Round(((double)(xLeft + e.HorizontalChange) / ActualWidth * (Maximum - Minimum)) / TickFrequency)) * TickFrequency + Minimum));
+                    // Deadband. With range 0..100, width 200, tick 5 and a thumb center at x 47,
+                    // the value is round(23.5 / 5) * 5 = 25.
+                    SelectionStart = Math.Min(Maximum - Deadband, Math.Max(Minimum, (Math.Round(((double)(xLeft + e.HorizontalChange + 8) / ActualWidth * (Maximum - Minimum)) / TickFrequency)) * TickFrequency + Minimum));
                     if (SelectionEnd - SelectionStart < Deadband)
                     {
                         // Pushes the right end so the gap is never smaller than Deadband.
@@ -170,7 +170,7 @@ namespace Torritix.UUE.UICommon.UserControls
                 {
                     // Mirror of the left thumb: clamps between Minimum plus Deadband and Maximum,
                     // then pulls the start back to keep the Deadband gap.
-                    SelectionEnd = Math.Max(Minimum + Deadband, Math.Min(Maximum, (Math.Round(((double)(xRight + e.HorizontalChange) / ActualWidth * (Maximum - Minimum)) / TickFrequency)) * TickFrequency + Minimum));
+                    SelectionEnd = Math.Max(Minimum + Deadband, Math.Min(Maximum, (Math.Round(((double)(xRight + e.HorizontalChange + 8) / ActualWidth * (Maximum - Minimum)) / TickFrequency)) * TickFrequency + Minimum));
                     if (SelectionEnd - SelectionStart < Deadband)
                     {
                         SelectionStart = SelectionEnd - Deadband;
