@@ -110,9 +110,9 @@ namespace Torritix.UUE.UICommon.UserControls
 
         private void ProgressingTextBlock_Loaded(object sender, RoutedEventArgs e)
         {
-            // Requires ProgressingTextBlockLoadedCommand to be set before the text block loads;
-            // the default null throws here.
-            ProgressingTextBlockLoadedCommand.Execute(sender);
+            // Runs ProgressingTextBlockLoadedCommand when the text block loads; with the default
+            // null nothing is run.
+            ProgressingTextBlockLoadedCommand?.Execute(sender);
         }
 
         private void ProgressPage_Loaded(object sender, RoutedEventArgs e)
