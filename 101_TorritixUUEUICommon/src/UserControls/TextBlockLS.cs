@@ -356,6 +356,7 @@ public class TextBlockLS : FrameworkElement
     // Null or empty text takes no space, and no rows are built.
     if (string.IsNullOrEmpty(Text))
     {
+      _displayedLines = [];
       return new Size(0, 0);
     }
 
@@ -392,7 +393,7 @@ public class TextBlockLS : FrameworkElement
           tail = TextTrimming switch
           {
             TextTrimming.CharacterEllipsis => GetTrimmedTextByChar(availableSize.Width, line, index + 1),
-            TextTrimming.WordEllipsis => GetTrimmedTextByWord(availableSize.Width, line, index + 1),
+            TextTrimming.WordEllipsis => GetTrimmedTextByWord(availableSize.Width, line, index + 2),
             _ => line.Substring(0, index + 1),
           };
         }
@@ -403,11 +404,10 @@ public class TextBlockLS : FrameworkElement
           var currentLine = line;
           do
           {
-            var lastWordIndex = GetEndOfLastWord(availableSize.Width, currentLine, index + 1);
-            if (lastWordIndex >= 0)
-            {
-              index = lastWordIndex + 1;
-            }
+            // index is the last character that fits; index + 2 takes in the first one that
+            // overflows, so the search backs off to the end of a word.
+            var lastWordIndex = GetEndOfLastWord(availableSize.Width, currentLine, index + 2);
+            index = lastWordIndex >= 0 ? lastWordIndex + 1 : index + 1;
 
             tail = currentLine.Substring(0, index).TrimEnd();
             _displayedLines.Add(tail);
@@ -438,7 +438,7 @@ public class TextBlockLS : FrameworkElement
           var currentLine = line;
           do
           {
-            var lastWordIndex = GetEndOfLastWord(availableSize.Width, currentLine, index + 1);
+            var lastWordIndex = GetEndOfLastWord(availableSize.Width, currentLine, index + 2);
             if (lastWordIndex >= 0)
             {
               index = lastWordIndex + 1;
@@ -446,7 +446,7 @@ public class TextBlockLS : FrameworkElement
             }
             else
             {
-              lastWordIndex = GetEndOfFirstWord(currentLine, index);
+              lastWordIndex = GetEndOfFirstWord(currentLine, index + 1);
               // With no whitespace after the word, the whole remainder becomes this row.
               index = lastWordIndex >= 0 ? lastWordIndex : currentLine.Length;
 
@@ -701,7 +701,7 @@ public class TextBlockLS : FrameworkElement
   {
     // Binary search over prefix length: min is the longest prefix known to fit, max the shortest
     // known to overflow, or the full length. Example for length 10: 10 overflows, so try 5; 5
-    // fits, try 8; 8 overflows, try 7; 7 fits and the search stops at 7.
+    // fits, try 8; 8 overflows, try 7; 7 fits, so the last fitting index 6 is returned.
     var line = input.Substring(0, count);
     var measure = GetMeasureSize(line);
 
@@ -736,7 +736,7 @@ public class TextBlockLS : FrameworkElement
         return min - 1;
       }
 
-      return min;
+      return Math.Max(min - 1, 0);
     }
 
     return GetOverflowIndex(maxWidth, input, min, max, count);
