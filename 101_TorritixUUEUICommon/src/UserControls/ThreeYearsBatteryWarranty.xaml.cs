@@ -12,7 +12,7 @@ public partial class ThreeYearsBatteryWarranty : UserControl
     DependencyProperty.Register(
      "BatteryWarrantyDescription",
      typeof(string),
-     typeof(Controls.ToggleButtonSetting),
+     typeof(ThreeYearsBatteryWarranty),
      new PropertyMetadata(string.Empty)
     );
 
