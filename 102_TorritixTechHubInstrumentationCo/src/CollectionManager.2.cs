@@ -503,10 +503,13 @@ public sealed partial class CollectionManager :
 
             async Task WaitForExpiryAsync()
             {
-                // A deadline already in the past gives a negative wait, which Task.Delay rejects
-                // unless it is exactly minus one millisecond. That exception is not caught and
-                // fails the watcher before onExpiry runs.
+                // A deadline already in the past gives a negative wait, which is clamped to zero
+                // so that onExpiry runs at once.
                 var waitDuration = Expires - DateTimeOffset.Now;
+                if (waitDuration < TimeSpan.Zero)
+                {
+                    waitDuration = TimeSpan.Zero;
+                }
 
                 try
                 {
@@ -689,7 +692,7 @@ public sealed partial class CollectionManager :
                   (reason != CollectionReason.OnDemand))))
             {
                 var triggerString = Enum.GetName(typeof(CollectionTrigger), metadata.Trigger);
-                var reasonString = Enum.GetName(typeof(CollectionTrigger), reason);
+                var reasonString = Enum.GetName(typeof(CollectionReason), reason);
 
                 throw new DtpException(
                     $"The {triggerString} triggered \"{metadata.Name}\" datatype cannot be collected using a {reasonString} trigger."
