@@ -97,9 +97,9 @@ public partial class CollectionManager
 		/// <exception cref="DtpException">Thrown when fails to remove some items</exception>
 		private void HandleRemoveCollectionRequests(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId)
 		{
-			// An entry is selected if this client is one of its requesters, but the whole entry is
-			// then removed, stopping every client's request for that pair. All stops at the first
-			// failed removal, leaves the remaining keys in place and throws.
+			// An entry is selected if this client is one of its requesters, and only this client's
+			// request is removed from it, so other clients' requests for that pair continue. All
+			// stops at the first failed removal, leaves the remaining keys in place and throws.
 			if (!_collectionRequests
 				.Where(kvp => kvp.Key.DatatypeId == datatypeId && (itemId.IsAll || kvp.Key.ItemId == itemId) && kvp.Value.ContainsKey(clientAppId))
 				.Select(kvp => kvp.Key)
@@ -111,25 +111,22 @@ public partial class CollectionManager
 			// Local RemoveRequest
 			bool RemoveRequest(RequestKey k)
 			{
-				// Fails when a concurrent caller removed the same key first.
-				if (!_collectionRequests.TryRemove(k, out var info))
+				// Fails when a concurrent caller removed the same key or this client's request first.
+				if (!_collectionRequests.TryGetValue(k, out var info) || !info.Remove(clientAppId, out var req))
 				{
 					return false;
 				}
 
-				// The entry is already out of the map before its requests are stopped. A failing
-				// Stop is logged and does not prevent the other requests from stopping.
-				info.Values.ForEach(x =>
+				// The request is already out of the map before it is stopped. A failing Stop is
+				// logged.
+				try
 				{
-					try
-					{
-						x.Stop();
-					}
-					catch (Exception e)
-					{
-						_log.Warning($"Failed while disposing a collection request with id {x.RequestId}: {e}"); ;
-					}
-				});
+					req.Stop();
+				}
+				catch (Exception e)
+				{
+					_log.Warning($"Failed while disposing a collection request with id {req.RequestId}: {e}");
+				}
 				return true;
 			}
 		}
