@@ -150,7 +150,7 @@ public sealed partial class CollectionManager
         /// <returns>Task</returns>
         private async Task HandleRemoveActiveCollectionRequests(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, CancellationToken ct)
         {
-            using (await _activeCollectionOperationsAccess.AcquireAsync(datatypeId, ct))
+            using (await _activeCollectionOperationsAccess.AcquireAsync(datatypeId ?? AnyDatatype, ct))
             {
                 if (clientAppId != null && datatypeId != null)
                 {
@@ -350,7 +350,7 @@ public sealed partial class CollectionManager
                         .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
                     // The request with the shortest Interval becomes the candidate.
-                    activeRequestCandidate = collectionRequests.OrderBy(kvp => kvp.Value.Interval).FirstOrDefault().Value;
+                    activeRequestCandidate = _collectionRequests[requestKey].OrderBy(kvp => kvp.Value.Interval).FirstOrDefault().Value;
                 }
 
                 // Also reached when the key is absent or holds no requests.
