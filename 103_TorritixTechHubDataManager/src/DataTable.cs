@@ -112,6 +112,17 @@ namespace Torritix.TechHub.DataManager
 
                 using var connection = await GetConnectionAsync(ct);
 
+                // SQLite index names are database-wide: a name that another table's index already
+                // holds gets this table's name in front, so existing indexes keep their names.
+                using (var lookup = (SQLiteCommand)CreateCommand(connection, "select tbl_name from sqlite_master where type = 'index' and name = @indexName collate nocase"))
+                {
+                    lookup.Parameters.AddWithValue("@indexName", indexName);
+                    if (await lookup.ExecuteScalarAsync(ct) is string owner && !string.Equals(owner, TableName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        indexName = TableName + "_" + indexName;
+                    }
+                }
+
                 commandString = $"create {uniqueKeywordOrEmpty}INDEX if not exists {indexName} on {TableName} ({string.Join(",", fields)})";
 
                 using var command = (SQLiteCommand)CreateCommand(connection, commandString);
@@ -300,9 +311,9 @@ namespace Torritix.TechHub.DataManager
                 {
                     var p = command.Parameters.Add(name, dbType);
 
-                    if (value == DBNull.Value)
+                    if (value is null || value == DBNull.Value)
                     {
-                        p.Value = value;
+                        p.Value = DBNull.Value;
                         continue;
                     }
 
@@ -546,8 +557,10 @@ namespace Torritix.TechHub.DataManager
                 if (conditionParameters is not null && conditionOperation is not null)
                 {
                     var values = conditionParameters.FormatParametersAndValues(conjunctiveOperator);
-                    commandText = $"delete from \"{TableName}\" where {id.ParameterName} {operation} @idValue {conjunctiveOperator} {values}";
-                    idValue = id.Value?.ToString() ?? string.Empty;
+                    commandText = id is null
+                        ? $"delete from \"{TableName}\" where {values}"
+                        : $"delete from \"{TableName}\" where {id.ParameterName} {operation} @idValue {conjunctiveOperator} {values}";
+                    idValue = id is null ? null : id.Value?.ToString() ?? string.Empty;
                 }
                 else if (id is not null && operation is not null)
                 {
