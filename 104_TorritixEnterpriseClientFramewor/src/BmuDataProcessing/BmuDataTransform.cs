@@ -193,9 +193,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery.BmuDataProcessing
                 string rowDiff = String.Empty;
                 foreach (var currentTableByte in currentTableBytes)
                 {
-                    // uint subtraction wraps in the default unchecked context: a new 5 minus an
-                    // old 7 gives 4294967294. Extra old cells are ignored.
-                    rowDiff += (Convert.ToUInt32(currentTableByte) - Convert.ToUInt32(oldTableBytes[j++])) + ",";
+                    // The diffs are read back as unsigned numbers, so a cell that went down
+                    // (a new 5 against an old 7) gives 0, not a wrapped 4294967294.
+                    // Extra old cells are ignored.
+                    rowDiff += Math.Max(0L, (long)Convert.ToUInt32(currentTableByte) - (long)Convert.ToUInt32(oldTableBytes[j++])) + ",";
                 }
                 // Example: new "4210,3900" against old "4200,3900" gives "10,0".
                 tableDiffs.Add(rowDiff.TrimEnd(','));
