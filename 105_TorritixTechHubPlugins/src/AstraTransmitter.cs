@@ -119,7 +119,7 @@ namespace Torritix.TechHub.Plugins
             catch (Exception ex)
             {
                 _log?.Warning(ex, "TransmitDataAsync: An exception occurred while transiting the data.");
-                return new TransmissionAction.Ignore();
+                return new TransmissionAction.RetryLater();
             }
         }
 

@@ -94,7 +94,7 @@ namespace Torritix.TechHub.Plugins
 
         /// <summary>
         /// This method throws, not returns, when metadata is missing. The caller turns that
-        /// exception into Ignore.
+        /// exception into RetryLater.
         /// </summary>
         public async Task<UploadResult> UploadFileAsync(TransmissionDataUnit dataUnit, ProxySettings proxy, CancellationToken ct)
         {
