@@ -54,8 +54,8 @@ namespace Torritix.TechHub.Plugins
         /// </summary>
         public void Initialize(DeviceProfile deviceProfile, string logFilePath)
         {
-            // Failures are only logged, including an invalid configuration. The message
-            // transmitter can then stay null while the caller still keeps this client.
+            // Failures, including an invalid configuration, are logged and then passed on
+            // to the caller, so a client without a message transmitter is not kept silently.
             try
             {
                 _deviceProfile = deviceProfile;
@@ -71,6 +71,7 @@ namespace Torritix.TechHub.Plugins
             catch
             {
                 SDKLogger.Error("Failed to initialize transmitter client.");
+                throw;
             }
         }
 
