@@ -72,7 +72,7 @@ internal static class PayloadHelper
             return null;
         }
 
-        var osProfile = new OsProfile
+        var osProfile = systemEnvelope.OsInfo == null ? null : new OsProfile
         {
             OobeDate = systemEnvelope.OsInfo.OobeDate.ToDateTimeOffset().ToString(timeUtcFormat),
             OsLanguage = systemEnvelope.OsInfo.OSLanguage,
