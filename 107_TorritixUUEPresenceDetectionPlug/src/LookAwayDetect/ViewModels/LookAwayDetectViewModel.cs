@@ -367,13 +367,20 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.LookAwayDetect.ViewModels
                     isExceptionRaised = true;
 
                     // Only a firmware-password failure shows a dedicated pane. Other service
-                    // failures are logged nowhere and reported nowhere, but they still leave the
+                    // failures are logged and reported, and they still leave the
                     // toggle unchanged.
                     if (exc.FailureCode == FailCode.BiosPasswordSet)
                     {
                         _log?.Error($"PresenceDetectionPlugin - LookAwayDetectViewModel - Setting OdToggleOn raised an exception as BIOS Password is set. - {exc}");
 
                         _showPluginManager.ShowPluginById("{563E9739-EBD8-4806-BD4C-1E562D7C35B8}");
+                    }
+                    else
+                    {
+                        _log?.Error($"PresenceDetectionPlugin - LookAwayDetectViewModel - Error occured in LookAwayDetectToggleOn - {exc}");
+
+                        WeakReferenceMessenger.Default.Send(
+                            new ExceptionHandlingPayload(exc.Message));
                     }
                 }
                 catch (Exception exc)
@@ -448,9 +455,19 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.LookAwayDetect.ViewModels
             {
                 case "IProximitySensor.LookAwayDetect":
                     _log?.Info($"PresenceDetectionPlugin - LookAwayDetectViewModel - ReceiveMessage_RefreshSettings - Enter");
-                    // Unlike the startup refresh, this path does not force the toggle off when the
-                    // feature is unavailable.
-                    _lookAwayDetectToggleOn = _lookAwayDetectSettings.LookAwayDetect;
+                    // Like the startup refresh, this path forces the toggle off when the
+                    // feature is unavailable or an external sensor is attached.
+                    try
+                    {
+                        _lookAwayDetectToggleOn = IsLADEnabled && !LookAwayDetectToolTipEnabled && _lookAwayDetectSettings.LookAwayDetect;
+                    }
+                    catch (SettingsNotFoundException exc)
+                    {
+                        _log?.Error($"PresenceDetectionPlugin - LookAwayDetectViewModel - Error occured in RefreshSettings - {exc}");
+
+                        WeakReferenceMessenger.Default.Send(
+                            new ExceptionHandlingPayload(exc.Message));
+                    }
                     OnPropertyChanged(nameof(LookAwayDetectToggleOn));
                     _log?.Info($"PresenceDetectionPlugin - LookAwayDetectViewModel - ReceiveMessage_RefreshSettings - Exit- LookAwayDetectToggleOn - {LookAwayDetectToggleOn}");
                     break;
@@ -494,15 +511,25 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.LookAwayDetect.ViewModels
                     new ExceptionHandlingPayload(exc.Message));
             }
 
-            // If the read above failed, this uses the previous tooltip state, and reading
-            // LookAwayDetect below may still throw.
-            if (LookAwayDetectToolTipEnabled)
+            // If the read above failed, this uses the previous tooltip state, and a missing
+            // LookAwayDetect setting below is reported rather than thrown.
+            try
             {
-                _lookAwayDetectToggleOn = false;
+                if (LookAwayDetectToolTipEnabled || !IsLADEnabled)
+                {
+                    _lookAwayDetectToggleOn = false;
+                }
+                else
+                {
+                    _lookAwayDetectToggleOn = _lookAwayDetectSettings.LookAwayDetect;
+                }
             }
-            else
+            catch (SettingsNotFoundException exc)
             {
-                _lookAwayDetectToggleOn = _lookAwayDetectSettings.LookAwayDetect;
+                _log?.Error($"PresenceDetectionPlugin - LookAwayDetectViewModel - Error occured in RefreshTooltipOnExternalSensor - {exc}");
+
+                WeakReferenceMessenger.Default.Send(
+                    new ExceptionHandlingPayload(exc.Message));
             }
 
             OnPropertyChanged(nameof(LookAwayDetectToggleOn));
