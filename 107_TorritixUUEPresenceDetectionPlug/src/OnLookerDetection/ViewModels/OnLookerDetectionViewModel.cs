@@ -374,11 +374,14 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.OnLookerDetection.ViewModels
                     _log?.Info($"{nameof(PresenceDetectionPlugin)} - {nameof(OnLookerDetectionViewModel)} - Setting OdToggleOn to - {toggleValue} ");
                     Messenger.Send(new ICSTServiceLoadingPayload(true));
                     // While an external sensor is connected the toggle is forced off and the
-                    // setting is not written, yet the continuation below still stores toggleValue
-                    // in the view.
+                    // setting is not written, so the continuation below keeps the view off too.
                     if (!OnLookerToolTipEnabled)
                     {
                         _onLookerDetectionSettings.OnlookerDetect = toggleValue;
+                    }
+                    else
+                    {
+                        toggleValue = false;
                     }
                 }
                 catch (ServiceUnavailableException ex)
