@@ -338,14 +338,22 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WakeOnApproach.ViewModels
         /// </summary>
         private void RefreshTooltipOnExternalSensor()
         {
-            var isExternalSensorConnected = _presenceDetectionSettings.IsExternalSensorConnected;
-            WakeOnApproachToolTipEnabled = isExternalSensorConnected;
-            // With an external sensor attached the toggle always shows off, whatever the stored
-            // setting is.
-            _wakeOnApproachToggleOn = !isExternalSensorConnected && _wakeOnApproachSettings.WakeOnApproach;
-            OnPropertyChanged("WakeOnApproachToggleOn");
-            OnPropertyChanged("WakeOnApproachToolTipEnabled");
-            _log?.Info($"{nameof(WakeOnApproachViewModel)} - {nameof(RefreshTooltipOnExternalSensor)} - IsExternalSensorConnected : {isExternalSensorConnected}");
+            try
+            {
+                var isExternalSensorConnected = _presenceDetectionSettings.IsExternalSensorConnected;
+                WakeOnApproachToolTipEnabled = isExternalSensorConnected;
+                // With an external sensor attached the toggle always shows off, whatever the stored
+                // setting is.
+                _wakeOnApproachToggleOn = !isExternalSensorConnected && _wakeOnApproachSettings.WakeOnApproach;
+                OnPropertyChanged("WakeOnApproachToggleOn");
+                OnPropertyChanged("WakeOnApproachToolTipEnabled");
+                _log?.Info($"{nameof(WakeOnApproachViewModel)} - {nameof(RefreshTooltipOnExternalSensor)} - IsExternalSensorConnected : {isExternalSensorConnected}");
+            }
+            catch (SettingsNotFoundException ex)
+            {
+                _log?.Error($"PluginName - {nameof(PresenceDetectionPlugin)} - {nameof(WakeOnApproachViewModel)} - Error occurred in {nameof(RefreshTooltipOnExternalSensor)} function - {ex}");
+                WeakReferenceMessenger.Default.Send(new ExceptionHandlingPayload(ex.Message));
+            }
         }
 
         /// <summary>
