@@ -478,6 +478,7 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WalkAwayLock.ViewModels
         {
             // The settings write runs off the UI thread. The loading payload is sent before it,
             // and the finally block always clears it, even when the write throws.
+            var settingSaved = false;
             Task.Run(() =>
             {
                 try
@@ -490,6 +491,7 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WalkAwayLock.ViewModels
                     {
                         _walkAwayLockSettings.WalkAwayLock = toggleValue;
                     }
+                    settingSaved = true;
                 }
                 catch (SettingsNotFoundException ex)
                 {
@@ -507,7 +509,7 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WalkAwayLock.ViewModels
                 }
             }).ContinueWith((result) =>
             {
-                if (result.IsCompletedSuccessfully)
+                if (result.IsCompletedSuccessfully && settingSaved)
                 {
                     // The property name passed here is the method's name, so this call raises no
                     // change for WalkAwayLockToggleOn. The explicit notification on the next line
