@@ -100,6 +100,8 @@ public partial class AlertManager : BaseAnalyticsManager<IAlerter, IAlertDatatyp
                         _customAlertRequests[sk]
                             .RemoveAll(r => r.RequestId == request.RequestId);
                     }
+
+                    request.Stop();
                 }
                 catch (Exception ex2)
                 {
@@ -175,6 +177,7 @@ public partial class AlertManager : BaseAnalyticsManager<IAlerter, IAlertDatatyp
                     out var requests) &&
                 requests.FirstOrDefault(x => x.ClientAppId == request.ClientAppId) is not null)
             {
+                request.Stop();
                 throw new DuplicateRequestException(
                     $"Client {request.ClientAppId} already has custom parameters for {metadata.Name}");
             }
