@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Datatypes;
@@ -84,6 +85,8 @@ public class DockDataRetriever : DebugExProperty, IDockDataRetriever
 
 
     private readonly DiagWrapper _dockDiagWrapper = new();
+
+    private CancellationTokenSource? _reportCts;
 
     #region Event
 
@@ -256,10 +259,11 @@ public class DockDataRetriever : DebugExProperty, IDockDataRetriever
     /// <seealso cref="_reportInterval" />
     private async Task PeriodicReportStateAsync()
     {
+        var token = _reportCts?.Token ?? CancellationToken.None;
         // Short initial delay before the first report; after that the connected set is resent
         // every _reportInterval, one hour.
-        await Task.Delay(TimeSpan.FromSeconds(10));
-        while (true)
+        await Task.Delay(TimeSpan.FromSeconds(10), token).ContinueWith(_ => { });
+        while (!token.IsCancellationRequested)
         {
             // Events are raised while the lock is held so the set cannot change during
             // enumeration; a handler that calls back into this class from another thread would
@@ -283,7 +287,7 @@ public class DockDataRetriever : DebugExProperty, IDockDataRetriever
                 }
             }
 
-            await Task.Delay(_reportInterval);
+            await Task.Delay(_reportInterval, token).ContinueWith(_ => { });
         }
     }
 
@@ -354,8 +358,10 @@ public class DockDataRetriever : DebugExProperty, IDockDataRetriever
         _dockEventListener?.RunAsync();
         _resumeEventListener?.RunAsync();
 
-        // The periodic report starts even when subscription failed, and it is not stopped by
+        // The periodic report starts even when subscription failed, and it is stopped by
         // CloseDown.
+        _reportCts?.Cancel();
+        _reportCts = new CancellationTokenSource();
         _ = PeriodicReportStateAsync();
         return;
 
@@ -426,6 +432,9 @@ public class DockDataRetriever : DebugExProperty, IDockDataRetriever
 
         _dockEventListener = null;
         _resumeEventListener = null;
+
+        _reportCts?.Cancel();
+        _reportCts = null;
     }
 
     #endregion
