@@ -34,7 +34,6 @@ internal class FileUploadApi(ITransmissionManager transmissionManager, FileSyste
         ".drm",
         ".drv",
         ".exe",
-        ".gz",
         ".inf",
         ".ini",
         ".jar",
