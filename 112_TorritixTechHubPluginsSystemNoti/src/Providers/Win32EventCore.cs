@@ -172,7 +172,14 @@ public class Win32EventCore
                             break;
                     }
 
-                    action.Invoke();
+                    try
+                    {
+                        action.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        _log.Error($"{GetType().Name}: batch action failed ({e})");
+                    }
                 }
             }
             else
