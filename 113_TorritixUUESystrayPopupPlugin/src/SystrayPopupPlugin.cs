@@ -687,17 +687,18 @@ namespace Torritix.UUE.SystrayPopupPlugin
         public async void CloseNoiseForm(bool IsClosePopup)
         {
             _log.Info($"SystrayPopupPlugin - CloseNoiseForm - Enter");
-            if (_NoiseForm != null)
+            var noiseForm = _NoiseForm;
+            if (noiseForm != null)
             {
-                if (IsClosePopup)
-                {
-                    await _NoiseForm.ClosePopupAsync();
-                }
-                _NoiseForm.IsEnableButtonClicked = false;
-                _NoiseForm.Close();
                 // Nulling the field lets ShowNoiseForm create a new form next time, instead of
                 // touching a closed one.
                 _NoiseForm = null;
+                if (IsClosePopup)
+                {
+                    await noiseForm.ClosePopupAsync();
+                }
+                noiseForm.IsEnableButtonClicked = false;
+                noiseForm.Close();
             }
             _log.Info($"SystrayPopupPlugin - CloseNoiseForm - Exit");
         }
