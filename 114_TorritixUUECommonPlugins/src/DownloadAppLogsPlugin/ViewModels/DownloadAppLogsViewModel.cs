@@ -94,12 +94,10 @@ namespace Torritix.UUE.CommonPlugins.DownloadAppLogsPlugin.ViewModels
                 if (!string.IsNullOrEmpty(text))
                 {
                     SetDownloadInProgress();
-                    // If the download returns false, the UI stays in the in-progress state; only
-                    // success or an exception restores it.
-                    if (await _fileSystemHelper.DownloadFileAsync(text))
-                    {
-                        SetDownloadReady();
-                    }
+                    // Success, a false result or an exception all restore the UI from the
+                    // in-progress state.
+                    await _fileSystemHelper.DownloadFileAsync(text);
+                    SetDownloadReady();
                 }
 
             }
