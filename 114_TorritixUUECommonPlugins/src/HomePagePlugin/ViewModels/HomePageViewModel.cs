@@ -201,11 +201,11 @@ namespace Torritix.UUE.CommonPlugins.HomePagePlugin.ViewModels
                     FirstTime = now,
                     LastTime = now
                 });
-                _log.Info($"SendUiEvent [{UiEventAction.Click} {clickOn}]: {success}");
+                _log?.Info($"SendUiEvent [{UiEventAction.Click} {clickOn}]: {success}");
             }
             catch (Exception e)
             {
-                _log.Error(e, $"SendUiEvent [{UiEventAction.Click} {clickOn}]: failed");
+                _log?.Error(e, $"SendUiEvent [{UiEventAction.Click} {clickOn}]: failed");
             }
         }
         /// <summary>
@@ -215,7 +215,7 @@ namespace Torritix.UUE.CommonPlugins.HomePagePlugin.ViewModels
         /// </summary>
         private async Task LaunchSupportAssistApp()
         {
-            var supportAssistInApp = await _pluginManager.FindPluginByTypeAsync<IInAppNotificationPlugin>();
+            var supportAssistInApp = _pluginManager != null ? await _pluginManager.FindPluginByTypeAsync<IInAppNotificationPlugin>() : null;
             if (supportAssistInApp != null)
             {
                 _log?.Info("Showing Support Assist In Notification Popup");
