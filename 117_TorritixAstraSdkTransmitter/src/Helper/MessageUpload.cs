@@ -300,7 +300,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Helper
             }
 
             var fileMetadataJson = GetFileMetadata(fileUploadMessage, message.Payload, configuration.DeviceProfile,
-                appProfile, eventProfile, res.TimeTakenForUpload, data.Length, uploadResult);
+                appProfile, eventProfile, res.TimeTakenForUpload, (int)new FileInfo(data).Length, uploadResult);
 
             await EventIntakeUploadAsync(message, configuration, endPointInfo.DEventIntakePolicy, fileMetadataJson, uploadResult, token, appProfile, eventProfile, correlationId);
             // The metadata is sent even when the file upload failed, so the server also learns of
@@ -629,12 +629,14 @@ namespace Torritix.Astra.Sdk.Transmitter.Helper
                 // as a possible network disconnect.
                 string exReason = ex.Message.Contains("No such host is known") ? "Network disconnected or No such host is known." : ex.Message;
                 SDKLogger.Error($"Failed to upload {payloadType} {schemaIdDetails} with TID:{eventProfile.TelemetryID}. Error:{exReason}");
+                uploadResult.Success = false;
+                uploadResult.TransmissionAction = TransmissionActionResult.StopAndRetry;
 
                 InternetProxyExceptionHandler.CheckForAndThrowProxySettingsException(configuration?.UserProxy, ex, uploadResult);
             }
 
-            // This point is reached only after a swallowed error, and the result keeps whatever
-            // state earlier steps gave it.
+            // This point is reached only after a swallowed error, with the result marked for
+            // retry.
             return uploadResult;
         }
 
@@ -693,12 +695,14 @@ namespace Torritix.Astra.Sdk.Transmitter.Helper
                 string exReason = ex.Message.Contains("No such host is known") ? "Network disconnected or No such host is known." : ex.Message;
 
                 SDKLogger.Error($"Failed to upload {payloadType} {schemaIdDetails} with TID:{eventProfile.TelemetryID}.Errors: {exReason}");
+                uploadResult.Success = false;
+                uploadResult.TransmissionAction = TransmissionActionResult.StopAndRetry;
 
                 InternetProxyExceptionHandler.CheckForAndThrowProxySettingsException(configuration?.UserProxy, ex, uploadResult);
             }
 
-            // This is reached only after a swallowed error, with the result unchanged apart from
-            // any proxy handling.
+            // This is reached only after a swallowed error, with the result marked for retry
+            // apart from any proxy handling.
             return uploadResult;
         }
 
@@ -810,7 +814,7 @@ namespace Torritix.Astra.Sdk.Transmitter.Helper
             }
 
             var fileMetadataJson = GetFileMetadata(fileUploadMessage, message.Payload, configuration.DeviceProfile,
-                appProfile, eventProfile, res.TimeTakenForUpload, data.Length, uploadResult);
+                appProfile, eventProfile, res.TimeTakenForUpload, (int)new FileInfo(data).Length, uploadResult);
 
             await EventHubUploadAsync(message, configuration, endPointInfo.SmallPayloadUploadPolicies.FirstOrDefault(), fileMetadataJson, configuration.DeviceProfile.ServiceTag,
                 uploadResult, eventProfile, token);
