@@ -291,7 +291,7 @@ namespace Torritix.D3.WinSvc.Plugins
 
             List<Core.Models.PluginTask> tasks = new List<Core.Models.PluginTask>();
             // build tasks by hand
-            foreach (var t in Tasks)
+            foreach (var t in Tasks ?? Enumerable.Empty<PluginTask>())
             {
                 // get the existing task for registered plugin
                 var existingTask = (await Repository.WhereAsync<Core.Models.PluginTask>(pt =>
@@ -319,11 +319,10 @@ namespace Torritix.D3.WinSvc.Plugins
                             ptc.Id == existingTask.ConfigurationId).ConfigureAwait(false)).SingleOrDefault();
                     if (existingConfiguration != null)
                     {
-                        // task.Configuration is the same object as DefaultConfiguration, so this
-                        // throws if a task that is already stored has a null default
-                        // configuration.
-                        task.Configuration.Id = existingConfiguration.Id;
-                        if (t.DefaultConfiguration.PluginTaskConfigurationMetadata != null)
+                        // task.Configuration is the same object as DefaultConfiguration, so a
+                        // null default configuration leaves nothing to update.
+                        if (task.Configuration != null) task.Configuration.Id = existingConfiguration.Id;
+                        if (t.DefaultConfiguration?.PluginTaskConfigurationMetadata != null)
                         {
                             var existingConfigMetadata = (await Repository
                                 .WhereAsync<Core.Models.NeonField>(nf =>
