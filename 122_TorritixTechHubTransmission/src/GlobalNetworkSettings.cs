@@ -146,7 +146,13 @@ namespace Torritix.TechHub.Transmission
         public void SaveAndUpdateProxySettings(Common.PluginInterfaces.Transmission.NetworkProxySettings proxySettings)
         {
             // Persisting and assigning the settings before RefreshProxy is what makes the refresh
-            // take the user-defined branch.
+            // take the user-defined branch. The host and port are checked first so invalid
+            // settings are never stored.
+            if (proxySettings != null)
+            {
+                ConstructProxyUri(proxySettings.Host, proxySettings.Port);
+            }
+
             SaveUserDefinedProxyData(proxySettings);
             RefreshProxy();
         }
