@@ -505,15 +505,19 @@ namespace Torritix.TechHub.Transmission
         {
             await _notificationSupport.WaitForStartAsync(ct).ConfigureAwait(false);
 
-            return _currentTransmissionState
-                .Where(kvp => kvp.Key.Item1 == clientAppId)
-                .Select(kvp =>
-                {
-                    var transmitter = _transmissionSettings.TransmitterRoutingConfiguration.TryGetValue(clientAppId, out Transmitter configuredTransmitter)
-                                      ? configuredTransmitter
-                                      : Transmitter.Astra;
-                    return new TransmissionStatus(kvp.Key.Item2, transmitter, kvp.Value);
-                });
+            lock (_currentTransmissionState)
+            {
+                return _currentTransmissionState
+                    .Where(kvp => kvp.Key.Item1 == clientAppId)
+                    .Select(kvp =>
+                    {
+                        var transmitter = _transmissionSettings.TransmitterRoutingConfiguration.TryGetValue(clientAppId, out Transmitter configuredTransmitter)
+                                          ? configuredTransmitter
+                                          : Transmitter.Astra;
+                        return new TransmissionStatus(kvp.Key.Item2, transmitter, kvp.Value);
+                    })
+                    .ToList();
+            }
         }
 
         public async Task<TransmissionStatus> QueryCurrentTransmissionStatusAsync(ClientAppId clientAppId, TransmissionId transmissionId, CancellationToken ct)
@@ -521,7 +525,13 @@ namespace Torritix.TechHub.Transmission
             await _notificationSupport.WaitForStartAsync(ct);
 
             var message = string.Empty;
-            if (!_currentTransmissionState.TryGetValue((clientAppId, transmissionId), out var state))
+            TransmissionState state;
+            bool found;
+            lock (_currentTransmissionState)
+            {
+                found = _currentTransmissionState.TryGetValue((clientAppId, transmissionId), out state);
+            }
+            if (!found)
             {
                 var (newState, newMessage) = await _dataManager.GetCurrentNotificationStateAsync(clientAppId, transmissionId, ct).ConfigureAwait(false);
                 if (!newState.HasValue)
@@ -873,7 +883,10 @@ namespace Torritix.TechHub.Transmission
             ct.ThrowIfCancellationRequested();
 
             // Remember the current state. Replace if existed
-            _currentTransmissionState[(clientId, transmissionStatus.Id)] = transmissionStatus.State;
+            lock (_currentTransmissionState)
+            {
+                _currentTransmissionState[(clientId, transmissionStatus.Id)] = transmissionStatus.State;
+            }
 
             if (!_observers.TryGetValue(clientId, out var observer))
             {
@@ -941,7 +954,7 @@ namespace Torritix.TechHub.Transmission
                 current = availableHoursToday.Min();
                 current = current.AddDays(1); // essentially polling next day's first hour
             }
-            var currentIdx = availableHoursToday.IndexOf(current);
+            var currentIdx = availableHoursToday.FindIndex(d => d.Hour == current.Hour);
             while (true)
             {
                 yield return current;
@@ -952,10 +965,11 @@ namespace Torritix.TechHub.Transmission
                     current = current.Add(_transmissionSettings.TimeSpanBucketSize); // +15mins
                     continue;
                 }
-                // Steps by the gap in hours between this allowed entry and the next one. The
-                // modulo makes the last entry wrap around to the first.
+                // Steps from the start of the current allowed hour by the gap in hours to the next
+                // allowed entry. The modulo makes the last entry wrap around to the first.
+                currentIdx = availableHoursToday.FindIndex(d => d.Hour == current.Hour);
                 var diff = availableHoursToday.ElementAt((currentIdx + 1) % hoursCount).Hour - availableHoursToday.ElementAt(currentIdx).Hour;
-                current = current.AddHours(diff); // +2 hours or +3 hours, or +1 day if the last bucket is passed
+                current = current.AddTicks(-(current.Ticks % TimeSpan.TicksPerHour)).AddHours(diff > 0 ? diff : diff + 24); // +2 hours or +3 hours, or +1 day if the last bucket is passed
             }
         }
 
