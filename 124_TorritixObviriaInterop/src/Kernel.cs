@@ -166,7 +166,8 @@ public static class Kernel {
     [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern b DeviceIoControl(h hDevice, dw dwIoControlCode, h InBuffer, i nInBufferSize, h OutBuffer, i nOutBufferSize, out i pBytesReturned, IntPtr lpOverlapped);
 
-    [DllImport("kernel32.dll")]
+    [DllImport("kernel32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.I1)]
     public static extern bool CreateSymbolicLink(string lpSymlinkFileName, string lpTargetFileName, SymbolicLink dwFlags);
 
     /// <summary>
