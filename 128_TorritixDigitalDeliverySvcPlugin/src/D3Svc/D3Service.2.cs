@@ -74,7 +74,7 @@ public partial class D3Service : ID3Service, IFrameworkPlugin
             IEnumerable<Notification> notificationModels = await clientDataRepository.SelectAsync<Notification>();
             // Only notifications with a NextDisplayTime at or before now are counted. An empty
             // table or a failed query gives 0.
-            count = notificationModels.Count(n => n.NextDisplayTime.HasValue && n.NextDisplayTime <= DateTime.Now);
+            count = notificationModels.Count(n => n.NextDisplayTime.HasValue && n.NextDisplayTime <= DateTime.UtcNow);
         }
         catch (OperationCanceledException e)
         {
