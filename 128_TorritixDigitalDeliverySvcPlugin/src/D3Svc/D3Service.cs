@@ -125,6 +125,10 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 // These calls block until audit mode and OOBE are over. Both must finish before
                 // any database, metadata or scheduler work starts.
                 DoAuditModeAndOobeChecks();
+                if (StopEventReceived)
+                {
+                    return;
+                }
 
                 FileUtils.CreateTranslatedTextFile(_log);
                 // The database must be created and seeded before RecordCurrentVersionInRegistry
@@ -508,8 +512,8 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         {
                             EventLogHelper.WriteEvent($"Stop event received while waiting for system to complete Audit.");
                             _log?.Debug($"{nameof(D3Service)} - {nameof(AuditModeMonitorAsync)} - Stop event received while waiting for system to complete Audit.");
-                            // Returning here ends the wait without an exception, so initialization
-                            // continues after a stop request.
+                            // Returning here ends the wait without an exception; InitializeService
+                            // then sees the stop flag and ends before startup goes on.
                             return;
                         }
                         isInAuditMode = await IsSystemInAuditModeAsync();
@@ -585,7 +589,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         result = await new SystemOobeInProgress().Execute(context);
                     }
                     //make sure OOBE really is done and Windows has actually switched back to the newly created user before continuing
-                    _TimeExitedOobe = System.DateTime.Now; 
+                    _TimeExitedOobe = System.DateTime.UtcNow; 
                     EventLogHelper.WriteEvent($"System OOBE is no longer in progress.  Waiting 1 minute...");
                     _log?.Debug($"{nameof(D3Service)} - {nameof(OobeRunningAsync)} - System OOBE is no longer in progress.  Waiting 1 minute...");
                     System.Threading.Thread.Sleep(60000);
