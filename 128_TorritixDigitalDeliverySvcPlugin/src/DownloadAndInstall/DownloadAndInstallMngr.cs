@@ -411,14 +411,17 @@ namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
 
         private void AddEntitlementIdToInstallManagerQueue(Guid id)
         {
-            if (!_installProcessingQueue.Any(x => x.Id == id))
+            lock (_installProcessingQueue)
             {
-                _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(AddEntitlementIdToDownloadQueue)} Adding Entitlement ID:{id} to Install Queue.");
-                _installProcessingQueue.Add(new InstallProcessingContext() { Id = id, downloadAndInstallStatusArgs = new DownloadAndInstallStatusArgs() { Id = id } });
-            }
-            else
-            {
-                _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(AddEntitlementIdToDownloadQueue)} Already in Install Queue. Not adding Entitlement ID:{id} to Install Queue.");
+                if (!_installProcessingQueue.Any(x => x.Id == id))
+                {
+                    _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(AddEntitlementIdToDownloadQueue)} Adding Entitlement ID:{id} to Install Queue.");
+                    _installProcessingQueue.Add(new InstallProcessingContext() { Id = id, downloadAndInstallStatusArgs = new DownloadAndInstallStatusArgs() { Id = id } });
+                }
+                else
+                {
+                    _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(AddEntitlementIdToDownloadQueue)} Already in Install Queue. Not adding Entitlement ID:{id} to Install Queue.");
+                }
             }
         }
 
@@ -656,7 +659,12 @@ namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
 
         private void ReportNonActiveInstallStatus(Guid ignoreEntitlement)
         {
-            foreach (var installerQueueItem in _installProcessingQueue.Where(installerQueueItem => ignoreEntitlement != installerQueueItem.Id && !_downloadAndInstallCancellationTokens.ContainsKey(installerQueueItem.Id)))
+            List<InstallProcessingContext> installSnapshot;
+            lock (_installProcessingQueue)
+            {
+                installSnapshot = _installProcessingQueue.ToList();
+            }
+            foreach (var installerQueueItem in installSnapshot.Where(installerQueueItem => ignoreEntitlement != installerQueueItem.Id && !_downloadAndInstallCancellationTokens.ContainsKey(installerQueueItem.Id)))
             {
                 // The Progress value passed here is not used. ReportInstallStatus maps Pending to
                 // Installing at 90.
@@ -684,11 +692,18 @@ namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
                         // report sent.
                         var nextToBeInstalled = GetNextEntitlementToInstall();
                         var entitlementToInstall = nextToBeInstalled.Id;
-                        await StartInstallAsync(entitlementToInstall);
+                        try
+                        {
+                            await StartInstallAsync(entitlementToInstall);
 
-                        DownloadAndInstallStatusArgs continuityStatusArgs = new DownloadAndInstallStatusArgs() { Id = entitlementToInstall };
-                        await WaitForInstallToFinishAsync(entitlementToInstall, continuityStatusArgs);
-                        await EnsureFinalStatusIsReportedToUIAsync(entitlementToInstall, continuityStatusArgs);
+                            DownloadAndInstallStatusArgs continuityStatusArgs = new DownloadAndInstallStatusArgs() { Id = entitlementToInstall };
+                            await WaitForInstallToFinishAsync(entitlementToInstall, continuityStatusArgs);
+                            await EnsureFinalStatusIsReportedToUIAsync(entitlementToInstall, continuityStatusArgs);
+                        }
+                        catch (Exception ex) when (!(ex is OperationCanceledException))
+                        {
+                            _log?.Error(ex, $"{nameof(DownloadAndInstallMngr)} - {nameof(InstallQueueManagerThreadAsync)} - Install failed for Entitlement ID:{entitlementToInstall}.");
+                        }
                     }
                 }
                 catch (OperationCanceledException)
@@ -735,10 +750,10 @@ namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
                         var currentStatus = EntitlementHelper.GetAutoDownloadStatusFromRegistry("SOFTWARE\\Torritix\\Torritix Digital Delivery", RegistrySettings.D3AutoDownloadStatus);
                         // The overall auto-download outcome is decided only when all of the
                         // following hold: both work queues are empty, every auto entry has
-                        // received at least one status, and the registry does not already hold
-                        // Finished or Error. This prevents a second notification for the same
-                        // batch.
-                        if (!_installProcessingQueue.Any() && !_downloadProcessingQueue.Any() && !_autoDownloadProcessingQueue.Any(x => x.Value == DownloadAndInstallStatus.Unknown) && currentStatus != ApplicationConstants.AutoDownloadStatus.Finished && currentStatus != ApplicationConstants.AutoDownloadStatus.Error)
+                        // received at least one status, no auto entry has a download task still
+                        // running, and the registry does not already hold Finished or Error. This
+                        // prevents a second notification for the same batch.
+                        if (!_installProcessingQueue.Any() && !_downloadProcessingQueue.Any() && !_autoDownloadProcessingQueue.Any(x => x.Value == DownloadAndInstallStatus.Unknown) && !_autoDownloadProcessingQueue.Any(x => _downloadAndInstallCancellationTokens.ContainsKey(x.Key)) && currentStatus != ApplicationConstants.AutoDownloadStatus.Finished && currentStatus != ApplicationConstants.AutoDownloadStatus.Error)
                         {
                             // All() returns true on an empty dictionary. However, the enclosing
                             // branch only runs when this id is present, so the dictionary is not
@@ -832,11 +847,15 @@ namespace Torritix.Digital.Delivery.SvcPlugin.DownloadAndInstall
         {
             // Installs are handled strictly in insertion order, one at a time. This method is only
             // called after the loop has seen a non-empty list.
-            var nextToBeInstalled = _installProcessingQueue[0];
-
-            if (_installProcessingQueue.Remove(nextToBeInstalled))
+            InstallProcessingContext nextToBeInstalled;
+            lock (_installProcessingQueue)
             {
-                _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(InstallQueueManagerThreadAsync)} - Removed EntitlementID: {nextToBeInstalled} from Install Queue.");
+                nextToBeInstalled = _installProcessingQueue[0];
+
+                if (_installProcessingQueue.Remove(nextToBeInstalled))
+                {
+                    _log?.Debug($"{nameof(DownloadAndInstallMngr)} - {nameof(InstallQueueManagerThreadAsync)} - Removed EntitlementID: {nextToBeInstalled} from Install Queue.");
+                }
             }
 
             return nextToBeInstalled;
