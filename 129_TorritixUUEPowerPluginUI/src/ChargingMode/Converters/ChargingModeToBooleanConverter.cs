@@ -24,6 +24,10 @@ public class ChargingModeToBooleanConverter : IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
+        if (value is false)
+        {
+            return Binding.DoNothing;
+        }
         if (parameter != null)
         {
             // The parameter, not the incoming value, picks the mode, so each bound control has to
