@@ -306,7 +306,7 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
             // mode.
             CardEnabled = (message.IsPowerToggleUpdated && !IsBatteryLongLifeWarranty);
             IsDynamicChargeCanEnabled = CardEnabled && ChargingMode != BatteryChargeModeModel.Custom;
-            ChargingModeCardEnabled = message.IsPowerToggleUpdated;
+            ChargingModeCardEnabled = ChargingMode == BatteryChargeModeModel.Custom || (message.IsPowerToggleUpdated && !_powerConfiguration.DynamicChargeEnabled);
             if (message.IsPowerToggleUpdated)
             {
                 UpdateDynamicCharge(_powerConfiguration.DynamicChargeEnabled);
