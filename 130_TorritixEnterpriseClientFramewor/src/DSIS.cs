@@ -444,8 +444,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 }
                 else
                 {
-                    // This advanced battery request does not preset cbRes1, so cbRes1 keeps the
-                    // default value of the struct rather than Err_NoResult.
+                    // The request presets cbRes1 to Err_NoResult, so an untouched cbRes1 lets the
+                    // transport status decide the error.
                     batteryHealthInformation.Error = MappingBiosIntfStatus((ErrorEnum)daciInput.tokenData.cbRes1, daciResult);
                     _Logger.Error(string.Format("Error getting health for battery #{0} via bios intf ({1})",
                         batteryNumber, daciResult));
@@ -480,6 +480,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 MarshalBiosData daciInput = new MarshalBiosData
                 {
                     biosDataType = BiosDataType.BATTERY_CONFIGURATION_DATA,
+                    tokenData = new TokenData { cbRes1 = (int)ErrorEnum.Err_NoResult },
                     advanceBatteryConfig = new AdvanceBatteryConfig { m_nBatteryCommand = 0x03, m_nBatteryNumber = (byte)batteryNumber }
                 };
 
@@ -503,8 +504,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 }
                 else
                 {
-                    // The request at 433 sets no tokenData, so cbRes1 here is whatever default the
-                    // struct holds.
+                    // The request presets cbRes1 to Err_NoResult, so an untouched cbRes1 lets the
+                    // transport status decide the error.
                     batteryInformation.Error = MappingBiosIntfStatus((ErrorEnum)daciInput.tokenData.cbRes1, daciResult);
                     _Logger.Error(string.Format("Error getting properties for battery #{0} via bios intf ({1})",
                         batteryNumber, daciResult));
@@ -811,6 +812,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 MarshalBiosData daciInput = new MarshalBiosData
                 {
                     biosDataType = BiosDataType.PEAK_SHIFT_CONFIGURATION_DATA,
+                    tokenData = new TokenData { cbRes1 = (int)ErrorEnum.Err_NoResult },
                     peakShiftConfig = new PeakShiftConfig { m_nBatteryCommand = 0x04, m_nBatteryNumber = 1 }
                 };
 
@@ -829,7 +831,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                 }
                 else
                 {
-                    // As with the battery property read, the request at 746 sets no tokenData.
+                    // As with the battery property read, the request presets cbRes1 to Err_NoResult.
                     peakShift.Error = MappingBiosIntfStatus((ErrorEnum)daciInput.tokenData.cbRes1, daciResult);
                     _Logger.Error(string.Format("Error getting Peak Shift information via bios intf ({0})", daciResult));
                 }
