@@ -445,7 +445,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
                     else if (batteries.Count == 1 && systemSerialNumbers.Count == 1)
                     {
                         // No dock or 2nd battery installed. The only battery is mapped directly.
-                        _dsisToSystemMap[1] = 0;
+                        _dsisToSystemMap[batteries[0].BatteryNumber] = 0;
                         _Logger.Info($"{nameof(RefreshBatteryIndexMapping)}: BatteryNumber: {batteries.FirstOrDefault()?.BatteryNumber}, SysIndex: 0.  1-1 mapping");
                     }
                     else
