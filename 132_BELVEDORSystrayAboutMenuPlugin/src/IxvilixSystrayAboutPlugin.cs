@@ -287,8 +287,15 @@ namespace BELVEDOR.Systray.AboutMenuPlugin
         // Handler for the About menu item click
         private async void OnOpenAboutMenuItemClick(object sender, EventArgs e)
         {
-            var launchString = await BuildProtocolString();
-            OpenThickClient(launchString);
+            try
+            {
+                var launchString = await BuildProtocolString();
+                OpenThickClient(launchString);
+            }
+            catch (Exception ex)
+            {
+                _log?.Error(ex, $"{nameof(OnOpenAboutMenuItemClick)} failed: {ex.Message}");
+            }
         }
 
         /// <summary>
