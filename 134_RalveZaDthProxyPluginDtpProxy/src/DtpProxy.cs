@@ -266,8 +266,11 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
                 return;
             }
 
+            string persisted = null;
+            var restored = true;
             try
             {
+                persisted = File.ReadAllText(persistPath);
                 //reload all persisted records
                 lock (subscriptionInfos)
                 {
@@ -281,7 +284,7 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
                 // the remaining restores and is logged by the catch below. Descendants returns
                 // every element under the root, which matches what SaveSubscriptionsRecords
                 // writes: one flat level of subscription elements.
-                var subscriptions = ParseXML(File.ReadAllText(persistPath)).Descendants().Select(x =>
+                var subscriptions = ParseXML(persisted).Descendants().Select(x =>
                 {
                     var mappingInfo = dataConverter.FindDataTypeMappingInfo(x.Attribute("dataType").Value, true);
                     return (mappingInfo.ProxyType, x.Attribute("itemId").Value);
@@ -290,12 +293,29 @@ namespace RalveZa.DthProxy.Plugin.DtpProxy
                 //subscribe all
                 foreach (var (type, itemId) in subscriptions)
                 {
-                    await SubscribeAsync(type, itemId, cts.Token);
+                    restored &= await SubscribeAsync(type, itemId, cts.Token);
                 }
             }
             catch (Exception ex)
             {
                 Log.Error("error on restoring subscriptions", ex);
+                restored = false;
+            }
+
+            if (!restored)
+            {
+                // Entries that were not restored are kept by writing the file back as it was read.
+                if (persisted != null)
+                {
+                    try
+                    {
+                        File.WriteAllText(persistPath, persisted);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error("error on keeping persisted subscriptions", ex);
+                    }
+                }
                 return;
             }
 
