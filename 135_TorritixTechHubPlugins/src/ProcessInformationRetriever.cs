@@ -433,6 +433,8 @@ namespace Torritix.TechHub.Plugins
 
          using (_sem.DisposableWait())
          {
+            _pidQuery ??= OpenQuery();
+
             var instanceNames = GetAllInstanceNames();
 
             // refresh process id counter list
@@ -580,7 +582,11 @@ namespace Torritix.TechHub.Plugins
                {
                   try
                   {
-                     return procEx.PerfCounters[pcName].ReadValue<float>();
+                     if (!procEx.PerfCounters.TryGetValue(pcName, out var counter))
+                     {
+                        return null;
+                     }
+                     return counter.ReadValue<float>();
                   }
                   catch (Win32Exception e)
                   {
@@ -711,8 +717,8 @@ namespace Torritix.TechHub.Plugins
             }
          }
 
-         // A counter that cannot be created is just left out; ReadFromCounter then gets a missing
-         // key, which is not a Win32Exception and so escapes that handler.
+         // A counter that cannot be created is just left out; ReadFromCounter then returns null
+         // for the missing key.
          void CreatePerfCounter(string pcName)
          {
             try
