@@ -84,9 +84,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions
         {
             try
             {
-                // The key is opened writable even though it is only read. Without write access to
-                // HKLM the open throws, and the caller gets null.
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_DPemRegistryLocation, true))
+                // The key is opened read-only, as it is only read.
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_DPemRegistryLocation, false))
                 {
                     if (key == null)
                     {
