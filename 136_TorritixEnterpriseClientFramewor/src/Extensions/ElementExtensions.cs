@@ -28,7 +28,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions
                     string temp = arrayToAdd[positionIndex];
                     tempArray[positionIndex] = valueToEnter;
                     // This writes index positionIndex+1, which equals position. A position greater
-                    // than the old length never matches, so valueToEnter is not placed.
+                    // than the old length never matches here; appending is handled after the loop.
                     tempArray[position] = temp;
                 }
                 else if (i > positionIndex)
@@ -39,6 +39,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions
                 {
                     tempArray[i] = arrayToAdd[i];
                 }
+            }
+            if (positionIndex == length - 1)
+            {
+                tempArray[positionIndex] = valueToEnter;
             }
             arrayToAdd = (string[])tempArray.Clone();
         }
