@@ -28,6 +28,7 @@ public static class MonitorEventsListener
     private static bool _isStarted = false;
     private static object _Lock = new object();
     private static ApplicationContext _Context;
+    private static Thread _PumpThread;
 
     #endregion
 
@@ -42,13 +43,19 @@ public static class MonitorEventsListener
         try
         {
             using (var monitorListener = new MonitorListener())
-            using (_Context = new ApplicationContext(monitorListener))
+            using (var context = new ApplicationContext(monitorListener))
             {
+                lock(_Lock)
+                {
+                    if (_PumpThread != Thread.CurrentThread)
+                        return;
+                    _Context = context;
+                }
                 //*************************************************
                 // Creating a new Application Context
                 // Starting the Windows Message Loop
                 //*************************************************
-                Application.Run(_Context);
+                Application.Run(context);
             }
         }
         catch (Exception ex)
@@ -73,6 +80,7 @@ public static class MonitorEventsListener
                 // The thread is created as a foreground thread, so it keeps the process alive
                 // until CloseEventListener ends the loop.
                 Thread monitorEventListener = new Thread(RunMessagePump);
+                _PumpThread = monitorEventListener;
                 monitorEventListener.Start();
 
                 _Logger.Info($"start monitor display");
@@ -88,12 +96,14 @@ public static class MonitorEventsListener
     public static void CloseEventListener()
     {
         // Closing is queued to the thread pool, so the call returns before the loop has exited.
-        // _Context still refers to the disposed context afterwards.
+        // _Context is cleared once the loop has been told to exit.
         Task.Run(() => { lock(_Lock)
             {
                 try
                 {
                     _Context?.ExitThread();
+                    _Context = null;
+                    _PumpThread = null;
                     _Logger.Info("Form thread exit.");
                     _isStarted = false;
                 }
