@@ -135,9 +135,16 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 !value,
                 SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
 
-            // Only an already faulted or canceled task is treated as failure here; a task that
-            // fails later surfaces from Wait and is caught in SetPrivacyEnabled, without the BIOS
-            // rollback below.
+            // The task is waited on first, so a task that faults or is canceled at any point is
+            // treated as failure here and the BIOS attribute is rolled back below.
+            try
+            {
+                task.Wait();
+            }
+            catch (AggregateException e)
+            {
+                _Logger.Error(Plugin<ProximitySensor>.Instance.PluginIdentity + " - " + logStatus + " PrivacyEnabled failed.", e);
+            }
             if (task.Status == TaskStatus.Faulted || task.Status == TaskStatus.Canceled)
             {
                 //Reset BiosAttribute plugin, if Privacy API fails 
