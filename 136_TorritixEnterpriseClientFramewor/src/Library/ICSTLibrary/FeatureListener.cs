@@ -101,7 +101,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                 PersistentSettings.WALEventCount = PersistentSettings.WALEventCount + 1;                
                 _Logger.Info(string.Format("{0} - WAL Event Count: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, PersistentSettings.WALEventCount));
                 Notifications.TelemetryNotifications.TelemetryNotifier.SendWALTelemetryData(Convert.ToUInt32((int)PersistentSettings.WALEventCount));
-                if ((SensorType)PersistentSettings.InternalSensorType == SensorType.WLTR && (SensorType)PersistentSettings.InternalSensorType == SensorType.MMWAVE_WLTR)
+                if ((SensorType)PersistentSettings.InternalSensorType == SensorType.WLTR || (SensorType)PersistentSettings.InternalSensorType == SensorType.MMWAVE_WLTR)
                 {
                     Notifications.LookAwayDetection.LADDimmedRecorder.StopRecording();
                 }
