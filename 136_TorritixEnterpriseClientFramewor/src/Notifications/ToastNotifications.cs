@@ -608,12 +608,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                 //Detect if safescreen already has been applied by OD
                 if (ValidateIfSafeScreenIsActive())
                 {
-                    // Returns true with no toast. IsSafeScreenEnabledPreviously is not updated on
-                    // this path or the one below, so it keeps whatever an earlier event stored.
+                    // Returns true with no toast and records that SafeScreen was already on; the
+                    // path below records that it was off.
+                    PersistentSettings.IsSafeScreenEnabledPreviously = true;
                     _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - No toast with be triggered and the {ODScreenEffect.Privacy} remains active.");
                     return true;
                 }
 
+                PersistentSettings.IsSafeScreenEnabledPreviously = false;
                 _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - No toast with be triggered and the {ODScreenEffect.Privacy} will be applied.");
                 // SetSafeScreen reads the setting again and, if it is off, writes true. Once it
                 // succeeds, IsODNotificationThroughPlugin is set.
@@ -760,10 +762,12 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                 //Detect if safescreen already has been applied by OD
                 if (ValidateIfSafeScreenIsActive())
                 {
+                    PersistentSettings.IsSafeScreenEnabledPreviously = true;
                     _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - No toast with be triggered and the {ODScreenEffect.Privacy} remains active.");
                     return true;
                 }
 
+                PersistentSettings.IsSafeScreenEnabledPreviously = false;
                 _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - No toast with be triggered and the {ODScreenEffect.Privacy} will be applied.");
                 if (SetSafeScreen(true))
                 {
