@@ -69,18 +69,18 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                             } 
                             else
                             {
-                                // On unlock, dependents are released only when the platform blocks
-                                // the camera and the user had enabled them. When the camera is not
-                                // blocked, their lock state is left as it is.
-                                if (isBlockedByPlatform)
+                                // On unlock, dependents are released under the same conditions
+                                // that locked them: the camera is not blocked by the platform and
+                                // the user has not turned the feature on themselves.
+                                if (!isBlockedByPlatform)
                                 {
-                                    if (PersistentSettings.IsAdaptiveDimmingEnabledByUser)
+                                    if (!PersistentSettings.IsAdaptiveDimmingEnabledByUser)
                                     {
                                         PluginSettings.SetMetadata(SettingsName.LookAwayDetect, new SettingsBaseItemMetadata(isLocked: false));
                                     }
                                     if (
                                         PersistentSettings.PlatformType == PlatformType.IntelOnlookerCapable 
-                                        && PersistentSettings.IsOnlookerEnabledByUser
+                                        && !PersistentSettings.IsOnlookerEnabledByUser
                                         )
                                     {
                                         PluginSettings.SetMetadata(SettingsName.OnlookerDetection, new SettingsBaseItemMetadata(isLocked: false));
