@@ -69,10 +69,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 case "CameraBasedDetection":
 
                     bool settingValue = Convert.ToBoolean(e.ValueTo);
-                    // The disable-state lock is awaited before anything else. Since this handler
-                    // is async void, the event source does not wait for this await, so a cancel
-                    // set after it may come too late to take effect.
-                    await ProxySettings.DisableStateLock.EventAsync();
+                    // The disable-state lock is waited on synchronously before anything else, so
+                    // that a cancel set below is seen by the event source before it proceeds.
+                    ProxySettings.DisableStateLock.EventAsync().GetAwaiter().GetResult();
 
                     if (!settingValue)
                     {
