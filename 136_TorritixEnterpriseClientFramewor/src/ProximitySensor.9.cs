@@ -63,16 +63,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 
             try
             {
-                _Logger.Info($"Starting the ADL validation as no device id matching ADL is found.");
-
-                // When IPF is installed the result is ADL and the PnP device scan is skipped, so
-                // this check takes priority over every device ID below.
-                if (IPFExtensions.IsIPFInstalled())
-                {
-                    _Logger.Info($"IPF is installed on the device. Hence the platform is ADL.");
-                    return PlatformType.ADL;
-                }
-
                 ManagementObjectSearcher searcher;
 
                 // If management class attempted to search is invalid, It will throw exception. 
@@ -111,6 +101,15 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                             return PlatformType.WHL;
                         }
                     }
+                }
+
+                _Logger.Info($"Starting the ADL validation as no device id matching ADL is found.");
+
+                // When IPF is installed and no device ID above matched, the result is ADL.
+                if (IPFExtensions.IsIPFInstalled())
+                {
+                    _Logger.Info($"IPF is installed on the device. Hence the platform is ADL.");
+                    return PlatformType.ADL;
                 }
             }
             catch (Exception ex)
@@ -404,6 +403,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 
         private async void Scheduler_EventExpiredAsync(object sender, PluginSchedulerEventArgs e)
         {
+            try
+            {
             await Task.Run(() =>
             {
                 _Logger.Info($"Event - {e.ScheduledEvent.EventID}");
@@ -469,6 +470,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                         break;
                 }
             });
+            }
+            catch (Exception ex)
+            {
+                _Logger.Error($"Exception occurred in Scheduler_EventExpiredAsync() method.", ex);
+            }
         }
 
         #endregion
