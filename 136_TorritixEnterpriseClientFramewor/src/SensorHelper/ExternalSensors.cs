@@ -157,10 +157,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
                         PersistentSettings.PreviousStateValue = Settings.Settings.State.Value;
                         Settings.Settings.State.Value = false;
 
-                        // Runs with State already false, so this always takes the disable branch
-                        // and the following check on State is false on this path.
+                        // Runs with State already false, so this always takes the disable branch;
+                        // the following check uses the State saved above.
                         SetHIDCommandsOnStart();
-                        if (Settings.Settings.State.Value == true && IsCameraFeaturePlatformSupported)
+                        if (PersistentSettings.PreviousStateValue == true && IsCameraFeaturePlatformSupported)
                         {
                             DisableCameraBasedFeatures();
                         }
