@@ -218,9 +218,10 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
 
         await InternalSetAppIdAsync(appId: appId, timeout: timeout, cancellationToken: ct);
 
+        bool registered = true;
         try
         {
-            await InternalRegisterAsync(timeout, ct);
+            registered = await InternalRegisterAsync(timeout, ct);
         }
         catch (ClientAlreadyRegisteredException)
         {
@@ -228,8 +229,8 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
         }
 
         // Raised only after a successful or already-existing registration. A RegisterAsync result
-        // of false still reaches this point, because the return value is ignored.
-        if (ClientRegistrationChange != null)
+        // of false does not raise it.
+        if (registered && ClientRegistrationChange != null)
         {
             await ClientRegistrationChange.SafeInvoke<Task>(ClientRegistrationState.Registered);
         }
@@ -767,16 +768,15 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
     }
 
     /// <summary>
-    /// The cancellation token is captured when the subscription is created and reused when it is
-    /// later cancelled, so an already-cancelled subscribe token will also fail a later cancel on
-    /// the lock.
+    /// The cancellation token applies only to creating the subscription; a later cancel takes the
+    /// lock without it.
     /// </summary>
     private CancelSubscription GenerateCancelMethod(DatatypeId datatypeId, ItemId itemId, IDisposable subscription, CancellationToken ct)
     {
         return new CancelSubscription(
             async () =>
             {
-                using var _ = await LockSubscriptionAccessAsync(ct);
+                using var _ = await LockSubscriptionAccessAsync(CancellationToken.None);
                 // Cancelling twice, or after the map was cleared, throws rather than returning
                 // false.
                 if (!this._subscriptions.ContainsKey((datatypeId, itemId)))
