@@ -160,9 +160,9 @@ namespace Torritix.D3.WinSvc.Plugins.SAPlugin.GuidanceAPI
                                 "get-requested-guidance";
             string message = string.Empty;
 
-            // A new client is made on each call, without the proxy handler used by
+            // The shared client is used, with the same proxy handler as
             // RequestGuidance.
-            var client = new HttpClient();
+            var client = _client;
             var requestMessage = new HttpRequestMessage()
             {
                 Method = HttpMethod.Get,
