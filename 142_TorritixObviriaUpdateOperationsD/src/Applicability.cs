@@ -757,9 +757,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
         /// <summary>
         /// Plugin offers are kept only when their plugin's recorded request info still holds a
-        /// group with the same identifier. Among those, only offers whose version beats an already
-        /// kept offer replace it. Test mode skips the identifier check but still flattens by
-        /// version.
+        /// group with the same identifier. Among those, an offer whose version beats a kept offer
+        /// with the same identifier replaces it. Test mode skips the identifier check but still
+        /// flattens by identifier and version.
         /// </summary>
         public static List<TorritixUpdatePackageInfo> RemovePluginDuplicates(List<TorritixUpdatePackageInfo> pluginList, Dictionary<Guid, ComponentRequestInfo> pluginDictionary)
         {
@@ -801,10 +801,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
             if (temp.Count > 1)
             {
                 // The first offer seeds the result. Each later offer is compared against every
-                // kept offer. Equal or uncomparable versions leave the kept offer alone. A greater
+                // kept offer with the same identifier, and is appended when there is none.
+                // Equal or uncomparable versions leave the kept offer alone. A greater
                 // version removes that kept offer and appends the new one. A lower version adds
-                // nothing. For example, offers at 1.0, 2.0 and 1.5 leave only 2.0: 2.0 replaces
-                // 1.0, and 1.5 is not greater than 2.0.
+                // nothing. For example, offers for one component at 1.0, 2.0 and 1.5 leave only
+                // 2.0: 2.0 replaces 1.0, and 1.5 is not greater than 2.0.
                 foreach (var item in temp)
                 {
                     if (webUpdates.Count == 0)
@@ -813,8 +814,14 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         continue;
                     }
 
+                    bool sameIdentity = false;
                     for (int i = 0; i < webUpdates.Count; i++)
                     {
+                        if (webUpdates[i].Identifier != item.Identifier)
+                        {
+                            continue;
+                        }
+                        sameIdentity = true;
                         var result = Common.Versioning.VersionCompare(item.VendorVersion, webUpdates[i].VendorVersion);
                         if (result == Common.VersionCompareResult.VersionEqual || result == Common.VersionCompareResult.VersionError)
                         {
@@ -832,6 +839,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                             Size:{item.FileSize}, ReleaseDate:{item.ReleaseDate} , Category: {item.Category.Name ?? string.Empty}, ComponentType: {item.ComponentType.Name ?? string.Empty}, Criticality:{item.Criticality}");
                             webUpdates.Add(item);
                         }
+                    }
+
+                    if (!sameIdentity)
+                    {
+                        webUpdates.Add(item);
                     }
                 }
             }
