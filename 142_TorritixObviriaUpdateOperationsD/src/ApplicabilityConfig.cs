@@ -232,7 +232,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 installDelay = AssignInstallDelay(defaultDelay);
             }
 
-            var returnValue = (installDelay == 0) ? defaultDelay : 0;
+            var returnValue = (installDelay == 0) ? 0 : defaultDelay;
 
             return returnValue;
         }
