@@ -722,8 +722,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 switch (releaseType)
                 {
-                    // For Metadata, the whole installed directory is removed after the per-file
-                    // deletes. The copy below then recreates only NewlyAdded and Modified files,
+                    // For Metadata, the installed directory is removed after the per-file
+                    // deletes only when nothing is left in it. The copy below then recreates only NewlyAdded and Modified files,
                     // so files with NoChange are not rewritten, and RestoreFiles puts back only
                     // what was backed up.
                     case ReleaseType.Metadata:
@@ -757,7 +757,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                 }
                             }
 
-                            if (Directory.Exists(destinationDirectory))
+                            if (Directory.Exists(destinationDirectory) && !Directory.EnumerateFileSystemEntries(destinationDirectory).Any())
                             {
                                 _ICLogger.Info($"Deleted the directory {destinationDirectory}");
                                 Directory.Delete(destinationDirectory, true);
