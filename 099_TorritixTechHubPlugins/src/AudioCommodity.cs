@@ -123,8 +123,7 @@ public class AudioCommodity : BaseCommoditySupportPlugin
 
         if (newValue != oldValue)
         {
-            var info = _eventHandlers.Values.FirstOrDefault(v => v.Item == FakeItem && v.EventName == "MutedChanged");
-            if (info is not null)
+            foreach (var info in _eventHandlers.Values.Where(v => v.Item == FakeItem && v.EventName == "MutedChanged").ToList())
             {
                 await info.EventHandler.SafeInvokeAsync(this, new MutedChangedArgs(Muted));
             }
