@@ -413,7 +413,7 @@ namespace ModularDeploymentValidator
                     {
                         groupInTarget.Properties = group.Properties == null ? null : new List<Property>(group.Properties);
                     }
-                    else
+                    else if (group.Properties != null)
                     {
                         //merge properties into the existing group
 
