@@ -212,7 +212,7 @@ namespace ModularDeploymentValidator.Symlink
             using (var reparsePointHandle = new SafeFileHandle(
                 CreateFile(
                     _Path,
-                    EDesiredAccess.GenericWrite,
+                    EDesiredAccess.GenericRead,
                     EShareMode.FileShareRead | EShareMode.FileShareWrite | EShareMode.FileShareDelete,
                     IntPtr.Zero,
                     ECreationDisposition.OpenExisting,
