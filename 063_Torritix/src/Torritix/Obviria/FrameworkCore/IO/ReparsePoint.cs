@@ -32,8 +32,8 @@ namespace Torritix.Obviria.FrameworkCore.IO
     {
       get
       {
-        // Opening the file needs write access; a tag of 0 means the reparse point could not be
-        // read.
+        // Opening the file needs read access only; a tag of 0 means the reparse point could not
+        // be read.
         uint reparseTag = GetReparsePointTag(_FileInfo);
 
         // Mount-point junctions are counted as symbolic links too.
@@ -95,7 +95,7 @@ namespace Torritix.Obviria.FrameworkCore.IO
 
     private static uint GetReparsePointTag(FileSystemInfo fileSystemObject)
     {
-      using (var hHandle = GetSafeFileHandle(fileSystemObject))
+      using (var hHandle = GetSafeFileHandle(fileSystemObject, EDesiredAccess.GenericRead))
       {
         Interop.Global.REPARSE_DATA_BUFFER objBuffer = new Interop.Global.REPARSE_DATA_BUFFER();
         using (HGlobalStructure<Interop.Global.REPARSE_DATA_BUFFER> objAccessor = new HGlobalStructure<Interop.Global.REPARSE_DATA_BUFFER>(ref objBuffer))
@@ -108,12 +108,12 @@ namespace Torritix.Obviria.FrameworkCore.IO
       }
     }
 
-    private static SafeHandle GetSafeFileHandle(FileSystemInfo fileSystemObject)
+    private static SafeHandle GetSafeFileHandle(FileSystemInfo fileSystemObject, EDesiredAccess desiredAccess = EDesiredAccess.GenericWrite)
     {
       // BackupSemantics lets directories be opened, and OpenReparsePoint opens the link itself
       // rather than its target.
       return new SafeFileHandle(Interop.Kernel.CreateFile(fileSystemObject.FullName, // File name
-                     EDesiredAccess.GenericWrite, // Desired access
+                     desiredAccess, // Desired access
                      EShareMode.FileShareRead | EShareMode.FileShareWrite | EShareMode.FileShareDelete, // Share mode
                      IntPtr.Zero, // Security attributes
                      ECreationDisposition.OpenExisting, // Creation disposition
