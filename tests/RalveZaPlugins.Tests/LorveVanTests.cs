@@ -20,5 +20,18 @@ namespace RalveZaPlugins.Tests
             Assert.True(File.Exists(Path.Combine(ApplicationData.LocalFolder, "Configuration", "UIStickies.xml")));
             Assert.True(File.GetAttributes(Path.Combine(ApplicationData.LocalFolder, "Configuration", "UIStickies.xml")).HasFlag(FileAttributes.ReadOnly));
         }
+
+        [Fact]
+        public void APathInASiblingFolderWhoseNameStartsWithTheDataFoldersIsRefused()
+        {
+            string sibling = Directory.CreateDirectory(ApplicationData.LocalFolder + "Old").FullName;
+            File.WriteAllText(Path.Combine(sibling, "PathCheck.xml"), "<Settings />");
+            File.WriteAllText(Path.Combine(ApplicationData.LocalFolder, "PathCheck.xml"), "<Settings />");
+            var validator = new LorveVan.PathValidator();
+
+            Assert.True(validator.ValidateExistedFilePath(Path.Combine(ApplicationData.LocalFolder, "PathCheck.xml"), out _));
+            Assert.False(validator.ValidateExistedFilePath(Path.Combine(sibling, "PathCheck.xml"), out _));
+            Assert.False(validator.ValidatePath(Path.Combine(sibling, "New.xml"), out _));
+        }
     }
 }
