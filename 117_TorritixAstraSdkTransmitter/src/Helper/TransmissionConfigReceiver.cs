@@ -44,7 +44,7 @@ public class TransmissionConfigReceiver : ITransmissionConfigReceiver
     }
     /// <summary>
     /// Builds a request of type SerializationConfig and asks the proxy for it. Device fields are
-    /// read from configuration.DeviceProfile and its OsProfile, so both must be set. App fields
+    /// read from configuration.DeviceProfile, which must be set, and its OsProfile, whose GeoId is -1 when absent. App fields
     /// come from eventProfile.
     /// </summary>
     public async Task<SerializationConfigInfoResult> LoadSerializationConfigAsync(
@@ -63,7 +63,7 @@ public class TransmissionConfigReceiver : ITransmissionConfigReceiver
         {
             ConfigType = (int)ConfigType.SerializationConfig,
             ServiceTag = configuration.DeviceProfile.ServiceTag,
-            GeoId = configuration.DeviceProfile.OsProfile.GeoId,
+            GeoId = configuration.DeviceProfile.OsProfile?.GeoId ?? -1,
             SourceAppName = _transmissionConfigSourceAppName,
             DeviceActiveID = configuration.DeviceProfile.DeviceActiveID,
             SourceAppVersion = _transmissionConfigSourceAppVersion,
@@ -111,7 +111,7 @@ public class TransmissionConfigReceiver : ITransmissionConfigReceiver
         {
             ConfigType = (int)ConfigType.OrchestrationConfig,
             ServiceTag = configuration.DeviceProfile.ServiceTag,
-            GeoId = configuration.DeviceProfile.OsProfile.GeoId,
+            GeoId = configuration.DeviceProfile.OsProfile?.GeoId ?? -1,
             SourceAppName = _transmissionConfigSourceAppName,
             DeviceActiveID = configuration.DeviceProfile.DeviceActiveID,
             SourceAppVersion = _transmissionConfigSourceAppVersion,
@@ -158,7 +158,7 @@ public class TransmissionConfigReceiver : ITransmissionConfigReceiver
             ConfigType = (int)ConfigType.EndpointConfig,
             ServiceTag = configuration.DeviceProfile.ServiceTag,
             DeviceActiveID = configuration.DeviceProfile.DeviceActiveID,
-            GeoId = configuration.DeviceProfile.OsProfile.GeoId,
+            GeoId = configuration.DeviceProfile.OsProfile?.GeoId ?? -1,
             SourceAppName = _transmissionConfigSourceAppName,
             SourceAppVersion = _transmissionConfigSourceAppVersion,
             ApplicationId = _transmissionConfigAppId,
