@@ -81,6 +81,30 @@ public class DataManagerTests
     }
 
     [Fact]
+    public async Task TwoTablesEachKeepAUniqueIndexOnTheSameColumn()
+    {
+        var ct = CancellationToken.None;
+        ColumnInfo[] columns = [new ColumnInfo("Serial", typeof(string), ColumnConstraint.None)];
+        using var agent = await StartAsync();
+        try
+        {
+            var ds = agent.PluginManager.FindPluginByType<IDataStorePlugin>();
+            async Task<IDbDataParameter> P(string name, object value) => await ds.CreateParameterAsync(name, value, DbType.String, ct);
+            foreach (var name in new[] { "A" + Guid.NewGuid().ToString("N"), "B" + Guid.NewGuid().ToString("N") })
+            {
+                var table = await ds.CreateTableReferenceAsync(name, new VersionInfo(0, 0, 0, 1), columns, CreationDisposition.CreateNewTableOrFail, ct);
+                await ds.AddIndexByReferenceAsync(table, [await P("Serial", null)], UniqueIndexBehavior.Throw, ct);
+                Assert.Equal(1, await ds.CreateRecordByReferenceAsync(table, [await P("Serial", "x")], ct));
+                await Assert.ThrowsAnyAsync<Exception>(async () => await ds.CreateRecordByReferenceAsync(table, [await P("Serial", "x")], ct));
+            }
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
     public async Task SecureFileStoreKeepsRetrievesAndRemovesFilesAndCleansUpExpiredOnes()
     {
         var ct = CancellationToken.None;
