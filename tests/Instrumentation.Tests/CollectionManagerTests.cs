@@ -109,6 +109,35 @@ public class CollectionManagerTests
     }
 
     [Fact]
+    public async Task OneClientCancellingItsPeriodicRequestLeavesAnotherClientsRequestForTheSameDatatype()
+    {
+        var other = new ClientAppId("{0d215ac8-a3ed-4c31-8084-eb541d929f55}"); // TransmissionSampleSubAgent, a known app
+        using var agent = await StartAsync();
+        try
+        {
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var ct = CancellationToken.None;
+            foreach (var app in new[] { App, other })
+            {
+                await handler.RegisterAsync(app, ct);
+                await handler.StartPeriodicCollectionRequestAsync(app, SensorInfo, ItemId.All, TimeSpan.FromSeconds(15), TimeSpan.FromMinutes(1), ct);
+            }
+
+            await handler.CancelPeriodicCollectionRequestAsync(App, SensorInfo, ItemId.All, ct);
+            Assert.Empty(await handler.RetrievePeriodicCollectionRequestsAsync(App, SensorInfo, ItemId.All, ct).ToListAsync());
+            Assert.Single(await handler.RetrievePeriodicCollectionRequestsAsync(other, SensorInfo, ItemId.All, ct).ToListAsync());
+
+            // The other client's request is still scheduled, so cancelling all of its requests (as unregistering does) finds and removes it.
+            await agent.PluginManager.FindPluginByType<ICollectionManager>().CancelAllClientRequestsAsync(other, ct);
+            Assert.Empty(await handler.RetrievePeriodicCollectionRequestsAsync(other, SensorInfo, ItemId.All, ct).ToListAsync());
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
     public async Task RequestsShorterThanTheDatatypesShortestIntervalAndNonAdminDisablingAreRefused()
     {
         using var agent = await StartAsync();
