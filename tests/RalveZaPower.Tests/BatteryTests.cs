@@ -45,5 +45,17 @@ namespace RalveZaPower.Tests
             Assert.All(diffs[2].Split(','), diff => Assert.Equal("257", diff));
             Assert.Equal("2", (string)PersistentSettings.Batman3Version);
         }
+
+        [Fact]
+        public void ACellLowerThanInTheLastTablesGivesNoWrappedDiff()
+        {
+            ApplicationData.Initialize(Directory.CreateTempSubdirectory().FullName);
+            typeof(Battery).GetMethod("ConfigurePersistentSettingsFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+            Assert.True(BmuDataTransform.GetTableDiffs(BmuDump(0x02), Enumerable.Repeat(string.Empty, 8).ToList(), out List<string> first, out _));
+            Assert.True(BmuDataTransform.GetTableDiffs(BmuDump(0x01), first, out _, out List<string> diffs));
+            // The diffs are read back as unsigned numbers (the dynamic charge plugin's ML row).
+            Assert.Equal("0,0,0,0", diffs[6]);
+        }
     }
 }
