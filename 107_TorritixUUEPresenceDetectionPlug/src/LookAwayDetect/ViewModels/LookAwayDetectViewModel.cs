@@ -347,11 +347,15 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.LookAwayDetect.ViewModels
                     WeakReferenceMessenger.Default.Send(
                 new ICSTServiceLoadingPayload(true));
 
-                    // While an external sensor is attached the write is skipped, but the
-                    // continuation still sets the displayed value as if it had succeeded.
+                    // While an external sensor is attached the write is skipped, and the
+                    // continuation keeps the displayed value off.
                     if (!LookAwayDetectToolTipEnabled)
                     {
                         _lookAwayDetectSettings.LookAwayDetect = toggleValue;
+                    }
+                    else
+                    {
+                        toggleValue = false;
                     }
                 }
                 catch (SettingsNotFoundException exc)
