@@ -397,9 +397,13 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.OnLookerDetection.ViewModels
                     {
                         _log?.Error($"{nameof(PresenceDetectionPlugin)} - {nameof(OnLookerDetectionViewModel)} - Setting OdToggleOn raised an exception as BIOS Password is set. - {ex}");
                         // A BIOS password blocks the change; a dedicated plugin is shown instead
-                        // of the generic error message, and no exception payload is sent for this
-                        // or any other failure code of this type.
+                        // of the generic error message. Other failure codes are logged and reported.
                         _showPluginManager.ShowPluginById("{563E9739-EBD8-4806-BD4C-1E562D7C35B8}");
+                    }
+                    else
+                    {
+                        _log?.Error($"{nameof(PresenceDetectionPlugin)} - {nameof(OnLookerDetectionViewModel)} - Setting OdToggleOn raised an exception. - {ex}");
+                        Messenger.Send(new ExceptionHandlingPayload(ex.Message));
                     }
                 }
                 catch (Exception ex)
