@@ -203,12 +203,17 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.Preferences.ViewModels
                 {
                     isExceptionRaised = true;
                     // A firmware password blocks the change. Instead of the generic error message,
-                    // the password prompt plugin is shown. Any other service failure is only
-                    // marked as failed and is not reported.
+                    // the password prompt plugin is shown. Any other service failure is logged
+                    // and reported.
                     if (sre.FailureCode == FailCode.BIOSPassword)
                     {
                         _log?.Error($"{Constants.ApplicationNameForLog} - {Constants.LookAwayDetectViewModel} - Setting OdToggleOn raised an exception as BIOS Password is set. - {sre}");
                         _showPluginManager.ShowPluginById("{563E9739-EBD8-4806-BD4C-1E562D7C35B8}");
+                    }
+                    else
+                    {
+                        _log?.Error($" {Constants.ApplicationNameForLog} - {Constants.PreferencesViewModel} - Error occurred in {nameof(IsEnableWithCameraBasedDetection)} - {sre}");
+                        Messenger.Send(new ExceptionHandlingPayload(sre.Message));
                     }
                 }
                 catch (Exception ex)
