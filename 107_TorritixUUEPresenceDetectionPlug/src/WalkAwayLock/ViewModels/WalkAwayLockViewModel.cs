@@ -485,11 +485,15 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WalkAwayLock.ViewModels
                 {
                     WeakReferenceMessenger.Default.Send(new ICSTServiceLoadingPayload(true));
                     // While an external sensor is connected, WalkAwayLockToolTipEnabled is true
-                    // and the setting is not written. The continuation still sets the local toggle
-                    // to the requested value.
+                    // and the setting is not written. The continuation then keeps the local toggle
+                    // off.
                     if (!WalkAwayLockToolTipEnabled)
                     {
                         _walkAwayLockSettings.WalkAwayLock = toggleValue;
+                    }
+                    else
+                    {
+                        toggleValue = false;
                     }
                     settingSaved = true;
                 }
