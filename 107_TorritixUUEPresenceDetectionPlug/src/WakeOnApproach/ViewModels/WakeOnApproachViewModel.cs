@@ -234,6 +234,7 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WakeOnApproach.ViewModels
         {
             // The settings write runs off the UI thread, with a loading indicator sent for its
             // duration.
+            var settingSaved = false;
             Task.Run(() =>
             {
                 try
@@ -245,7 +246,7 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WakeOnApproach.ViewModels
                     if (!WakeOnApproachToolTipEnabled) {
                         _wakeOnApproachSettings.WakeOnApproach = toggleValue;
                     }
-                    
+                    settingSaved = true;
                 }
                 catch (SettingsNotFoundException ex)
                 {
@@ -263,9 +264,9 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WakeOnApproach.ViewModels
                 }
             }).ContinueWith((result) =>
             {
-                // Both catch blocks swallow failures, so this check is true even when the write
-                // threw; the toggle then shows the requested value despite the failure.
-                if (result.IsCompletedSuccessfully)
+                // Both catch blocks swallow failures, so the task completes successfully even when
+                // the write threw; the flag keeps the toggle from showing the requested value then.
+                if (result.IsCompletedSuccessfully && settingSaved)
                 {
                     // The name passed here is the method name, so the change notification for the
                     // bound property is raised separately on the next line.
