@@ -241,10 +241,12 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.WakeOnApproach.ViewModels
                 {
                     WeakReferenceMessenger.Default.Send(new ICSTServiceLoadingPayload(true));
                     // While an external sensor is attached the tooltip is enabled and the write is
-                    // skipped, yet the continuation still sets the local toggle to the requested
-                    // value.
+                    // skipped, and the continuation keeps the local toggle off.
                     if (!WakeOnApproachToolTipEnabled) {
                         _wakeOnApproachSettings.WakeOnApproach = toggleValue;
+                    }
+                    else {
+                        toggleValue = false;
                     }
                     settingSaved = true;
                 }
