@@ -317,6 +317,9 @@ public partial class AlertManager : BaseAnalyticsManager<IAlerter, IAlertDatatyp
                 throw new AggregateException(message, ex);
             }
 
+            // The removed request's expiry watcher must not later cancel a new request for this key.
+            request.Stop();
+
             // If we did not have any subscriptions left for this datatype, set the datatype state back to ready to collect
             try
             {
