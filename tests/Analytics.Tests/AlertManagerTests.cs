@@ -68,6 +68,43 @@ public class AlertManagerTests
         }
     }
 
+    [Fact]
+    public async Task ARejectedOrCancelledRequestsExpiryLeavesTheClientsNextRequestForTheKey()
+    {
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "Analytics", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.Plugins.CableAlerter.dll", "Torritix.TechHub.Analytics.AlertManager.dll", "Analytics.Tests.dll"]
+        });
+        using var started = new ManualResetEventSlim();
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var manager = agent.PluginManager.FindPluginByType<IAlertManager>();
+            var dm = agent.PluginManager.FindPluginByType<DataManagerStandIn>();
+            var client = ClientAppId.New();
+            var alert = new CableStatusChangeAlert().Metadata.DatatypeId;
+            CustomAlertRequestData Request(int ms) => new(client, alert, ItemId.All, new CableStatusChangeAlertParameters(), TimeSpan.FromMilliseconds(ms));
+            using var cts = new CancellationTokenSource(10000);
+
+            // A cancelled short request, then a duplicate short one that is rejected: neither may end the long request.
+            await manager.RegisterCustomRealtimeAlertRequestAsync(Request(300), cts.Token);
+            await manager.CancelCustomAlertRequestAsync(client, alert, ItemId.All, cts.Token);
+            var id = await manager.RegisterCustomRealtimeAlertRequestAsync(Request(300000), cts.Token);
+            await Assert.ThrowsAsync<DuplicateRequestException>(() => manager.RegisterCustomRealtimeAlertRequestAsync(Request(300), cts.Token));
+            await Task.Delay(1000, cts.Token);
+
+            Assert.Equal([id], dm.Requests.Keys);
+            await manager.CancelAllClientRequestsAsync(client, cts.Token);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
     private sealed class Observer : IObserver<IAlertDatatypeItem>
     {
         public void OnCompleted() { }
