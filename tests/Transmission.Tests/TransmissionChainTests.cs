@@ -96,6 +96,29 @@ public class TransmissionChainTests
         }
     }
 
+    [Fact]
+    public async Task AnOrdinaryGzipLogFileIsUploaded()
+    {
+        using var agent = Start(null);
+        try
+        {
+            using var cts = new CancellationTokenSource(30000);
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "plain.log.gz");
+            using (var gz = new System.IO.Compression.GZipStream(File.Create(path), System.IO.Compression.CompressionMode.Compress))
+            {
+                gz.Write("line 1\n"u8);
+            }
+
+            await handler.FileUploadAsync(path, new ClientInformation(ClientAppId.New(), "app", "1.0"), new TransmissionConfiguration(1, 1, default, Priority.Realtime, null), [], null, cts.Token);
+            Assert.Contains(Server.Events, e => e.Contains("plain.log.gz"));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
     private sealed class Observer : IObserver<TransmissionStatus>
     {
         public readonly ConcurrentDictionary<TransmissionId, TransmissionState> States = new();
