@@ -100,6 +100,24 @@ public sealed class AstraTransmitterTests(AstraTransmitterFixture fixture) : ICl
         Assert.Contains(_server.Events, e => e.Contains(upload.Checksum));
     }
 
+    [Fact]
+    public async Task AFilesMetadataGivesTheFilesByteSizeNotItsPathLength()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "size.log");
+        await File.WriteAllTextAsync(path, "0123456789");
+        var upload = new FileUpload
+        {
+            Value = "size", FileType = "LOG", CompressionType = "GZIP", UFileSize = 10, FileSizeInBytes = 10,
+            Checksum = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(path))).ToLowerInvariant()
+        };
+        var item = new CollectionDatatypeItem { SerializedBlob = upload.ToByteArray(), ItemId = FileUpload.ItemId, CollectionId = FileUpload.CollectionId, Timestamp = DateTimeOffset.UtcNow };
+
+        await _transmitter.TransmitDataAsync(DataUnit(new PayloadUnit(upload.Metadata.DatatypeId, new[] { item }), new Dictionary<string, string> { ["cachedfile_path_1"] = path }), default);
+
+        var metadata = _server.Events.Single(e => e.Contains(upload.Checksum));
+        Assert.Contains("\"Size\":10,", metadata);
+    }
+
     private static TransmissionDataUnit DataUnit(PayloadUnit unit, Dictionary<string, string> metadata) =>
         new(new TransmissionData(new ClientInformation(ClientAppId.New(), "app", "1.0"),
             new TransmissionConfiguration(1, 1, default, Priority.Normal, null), new[] { unit }, metadata), TransmissionId.New(), DateTimeOffset.UtcNow);
