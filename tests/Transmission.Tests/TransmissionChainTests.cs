@@ -119,6 +119,25 @@ public class TransmissionChainTests
         }
     }
 
+    [Fact]
+    public async Task AProxyHostWithoutSchemeIsRefusedAndNotStored()
+    {
+        using var agent = Start(null);
+        try
+        {
+            var handler = agent.PluginManager.FindPluginByType<Torritix.TechHub.Transmission.IConfigurationRequestHandler>();
+
+            await Assert.ThrowsAsync<ArgumentException>(() => handler.ApplyProxySettingsAsync(new NetworkProxySettings { Host = "proxy", Port = 8080 }, default));
+
+            // A stored one would be restored, and throw, at every later start.
+            Assert.False(new PersistentStore(DtpLog.Create("Test")).ContainsKey("UserDefinedProxySettings"));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
     private sealed class Observer : IObserver<TransmissionStatus>
     {
         public readonly ConcurrentDictionary<TransmissionId, TransmissionState> States = new();
