@@ -43,7 +43,7 @@ public partial class D3Service : ID3Service, IFrameworkPlugin
 
         // Sixty minutes after leaving first-time setup.
         TimeSpan quietTimeout = new(0, 60, 0);
-        TimeSpan now = DateTime.Now - _TimeExitedOobe;
+        TimeSpan now = DateTime.UtcNow - _TimeExitedOobe;
         // Returns true unless less than the full hour has passed since _TimeExitedOobe.
         if (now < quietTimeout)
         {
