@@ -24,11 +24,15 @@ namespace Torritix.UUE.PresenceDetectionPlugin.UI.OnLookerDetection.Converters
         }
 
         /// <summary>
-        /// Gives back the parameter text whatever the incoming bool is, so unchecking a radio-style
-        /// tile still reports that tile's effect.
+        /// Gives back the parameter text when the tile is checked; unchecking a radio-style tile
+        /// leaves the source as it is.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            if (value is false)
+            {
+                return Binding.DoNothing;
+            }
             if (parameter != null)
             {
                 return parameter.ToString();
