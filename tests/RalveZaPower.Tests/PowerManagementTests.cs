@@ -118,6 +118,20 @@ namespace RalveZaPower.Tests
             Assert.Equal(0u, sent.SunPeakShiftHours);
         }
 
+        private static BiosIntfStatus FailingDaci(ushort cbClass, ushort cbSelect, ref MarshalBiosData biosData, string pwd, PwdType pwdType)
+            => BiosIntfStatus.Failure_SmiTransportFailure;
+
+        [Fact]
+        public void BatteryPropertyAndPeakShiftReadsThatFailInTheTransportReportAnError()
+        {
+            DSIS dsis = NewDsis();
+            FieldInfo daci = typeof(DSIS).GetField("_BiosIntfExecuteDACI", BindingFlags.NonPublic | BindingFlags.Static);
+            daci.SetValue(null, Delegate.CreateDelegate(daci.FieldType, typeof(PowerManagementTests).GetMethod(nameof(FailingDaci), BindingFlags.NonPublic | BindingFlags.Static)));
+
+            Assert.Equal(ErrorEnum.Err_Unknown, dsis.GetBatteryProperty(1).Error);
+            Assert.Equal(ErrorEnum.Err_Unknown, dsis.GetPeakShiftInformation().Error);
+        }
+
         [Fact]
         public void AgentLoadsThePluginAndAnUnmappedBatteryIndexIsAnInternalErrorThroughTheRouter()
         {
