@@ -100,10 +100,11 @@ namespace Update.Tests
             var groups = new[] { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
             var offered = new ComponentRequestInfo { RequestGroupList = groups.Take(2).Select(id => new ComponentRequestGroupInfo { UniqueID = id }).ToList() };
             var updates = groups.Select((id, i) => new TorritixUpdatePackageInfo { Identifier = id, ReleaseId = "P" + i, VendorVersion = (i + 1) + ".0", PluginId = plugin, Category = new Category(), ComponentType = new ComponentType() }).ToList();
+            updates.Add(new TorritixUpdatePackageInfo { Identifier = groups[1], ReleaseId = "P1old", VendorVersion = "1.5", PluginId = plugin, Category = new Category(), ComponentType = new ComponentType() });
 
             var kept = Applicability.RemovePluginDuplicates(updates, new Dictionary<Guid, ComponentRequestInfo> { [plugin] = offered });
 
-            Assert.Equal("P1", Assert.Single(kept).ReleaseId);
+            Assert.Equal(new[] { "P0", "P1" }, kept.Select(update => update.ReleaseId));
         }
 
         public void Dispose()
