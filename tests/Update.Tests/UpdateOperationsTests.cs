@@ -35,6 +35,23 @@ namespace Update.Tests
         }
 
         [Fact]
+        public void InstallDelayIsGivenOnlyToClientsAssignedOne()
+        {
+            var stored = (int)ServiceCfg.Settings.InstallDelayInDays;
+            try
+            {
+                ServiceCfg.Settings.InstallDelayInDays = 0;
+                Assert.Equal(0, ApplicabilityConfig.GetCachingRelatedPdkUpdateConfig("Torritix Update", null, new LegacyDcuConfigParameters()).InstallDelayInDays);
+                ServiceCfg.Settings.InstallDelayInDays = 20;
+                Assert.Equal(20, ApplicabilityConfig.GetCachingRelatedPdkUpdateConfig("Torritix Update", null, new LegacyDcuConfigParameters()).InstallDelayInDays);
+            }
+            finally
+            {
+                ServiceCfg.Settings.InstallDelayInDays = stored;
+            }
+        }
+
+        [Fact]
         public void SelfUpdatePackagesAreKeptUntilTheLastIsDeleted()
         {
             SelfUpdateDataOperations.Clear();
