@@ -91,7 +91,7 @@ namespace Torritix.Enterprise.Client.Framework.Settings
             object valueFrom = handler.GetValue(relative);
             try
             {
-                var changing = new ValueChangingEventArgs(Full(relative), valueFrom, value);
+                var changing = new ValueChangingEventArgs(Full(relative), new DisplayableValue<object>(valueFrom), value);
                 ValueChanging?.Invoke(this, changing);
                 if (changing.Cancel)
                 {
