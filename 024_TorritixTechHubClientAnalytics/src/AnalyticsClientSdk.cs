@@ -49,7 +49,7 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
 
     #region Request methods
 
-#if ANALYTICS_SDK_REPEATED_MEMBERS // a second version of RunCustomAnalysisAsync<T>; the one in AnalyticsClientSdk.14.cs is built
+#if ANALYTICS_SDK_REPEATED_MEMBERS // a second version of RunCustomAnalysisAsync<T>; the one in AnalyticsClientSdk.CustomRuns.cs is built
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the default parameters for custom analysis.
     /// The user must subscribe for custom analysis prior to calling this method, based on the itemId
@@ -110,7 +110,7 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
         }
     }
 
-#if ANALYTICS_SDK_REPEATED_MEMBERS // the daily and weekly runs by date string; the per-window ones in AnalyticsClientSdk.15.cs, .17.cs and .18.cs are built
+#if ANALYTICS_SDK_REPEATED_MEMBERS // the daily and weekly runs by date string; the per-window ones in AnalyticsClientSdk.DailyRuns.cs, .WeeklyAnalysisAndDailyAlerts.cs and .TypedWeeklyAnalysis.cs are built
     /// <summary>
     /// Retrieve an asynchronous stream containing the processed run using the default parameters for daily analysis for a given date.
     /// The user must subscribe for daily analysis prior to calling this method, based on the itemId
