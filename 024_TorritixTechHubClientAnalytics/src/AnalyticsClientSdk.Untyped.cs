@@ -93,7 +93,7 @@ public sealed partial class AnalyticsClientSdk
         // Every retrieved item is wrapped as-is, so no item is ever dropped in this untyped path.
         await foreach (var item in AnalysisRetrievalHelperAsync(
                            token => RequestHandler.GetAnalysisDatatypesAsync(id, analysisDate, itemId, token),
-                           _ => new StampedAnalysisDatatypeItem(_), ct))
+                           item => new StampedAnalysisDatatypeItem(item), ct))
         {
             yield return item;
         }

@@ -437,16 +437,16 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
     {
         await EnsureReadinessAsync(ct);
         var id = GetIdAndParser<T>().Id;
-        await foreach (var i in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, ConvertStringToParams<TParam>, ct))
+        await foreach (var request in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, ConvertStringToParams<TParam>, ct))
         {
             // The timestamp is taken when each item is yielded, not when the request was first
             // registered. Each retrieved request therefore reports retrieval time as its creation
-            // time, with i.Duration counted from then.
+            // time, with request.Duration counted from then.
             var now = DateTimeOffset.UtcNow;
             // The cast assumes the handler returns parameters produced by
             // ConvertStringToParams<TParam>, which is passed in above. Any other object here would
             // throw InvalidCastException in the middle of the enumeration.
-            var data = CustomAlertRequestData.Create(ClientAppId, id, itemId, (TParam)i.Parameters, i.Id, now, i.Duration);
+            var data = CustomAlertRequestData.Create(ClientAppId, id, itemId, (TParam)request.Parameters, request.Id, now, request.Duration);
             yield return new(data, CreateCancelRequestDelegate(id, itemId, ct));
         }
     }
@@ -462,10 +462,10 @@ public sealed partial class AnalyticsClientSdk(Torritix.Client.Framework.Interfa
     {
         await EnsureReadinessAsync(ct);
         var id = GetIdAndParser(datatypeType).Id;
-        await foreach (var i in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, paramString => ConvertStringToParams(AlertParametersType(datatypeType), paramString), ct))
+        await foreach (var request in RequestHandler.RetrieveCustomAlertRequestAsync(ClientAppId, id, itemId, paramString => ConvertStringToParams(AlertParametersType(datatypeType), paramString), ct))
         {
             var now = DateTimeOffset.UtcNow;
-            var data = CustomAlertRequestData.Create(ClientAppId, id, itemId, i.Parameters, i.Id, now, i.Duration);
+            var data = CustomAlertRequestData.Create(ClientAppId, id, itemId, request.Parameters, request.Id, now, request.Duration);
             yield return new(data, CreateCancelRequestDelegate(id, itemId, ct));
         }
     }

@@ -97,11 +97,11 @@ public class CustomAlertRequest : ICustomAlertRequest, IEquatable<CustomAlertReq
                Equals(customAlertRequest);
     }
 
-    public bool Equals(CustomAlertRequest? periodicCollectionRequest)
+    public bool Equals(CustomAlertRequest? other)
     {
         // Equality depends only on RequestId, and GetHashCode below uses the same field so that
         // hash-based collections stay consistent.
-        return periodicCollectionRequest is not null && RequestId == periodicCollectionRequest.RequestId;
+        return other is not null && RequestId == other.RequestId;
     }
 
     public override int GetHashCode()

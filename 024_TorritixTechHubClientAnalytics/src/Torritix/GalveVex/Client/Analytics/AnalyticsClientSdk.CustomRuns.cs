@@ -43,7 +43,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         // The token goes to the request handler as well as being checked here, so cancellation can
         // stop the remote stream and not only this loop.
-        IAsyncEnumerable<IAnalysisDatatypeItem> theAsync = RequestHandler.RunCustomAnalysisAsync(ClientAppId,
+        IAsyncEnumerable<IAnalysisDatatypeItem> analysisItems = RequestHandler.RunCustomAnalysisAsync(ClientAppId,
             id,
             itemId,
             fromTime,
@@ -52,7 +52,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         // No using() because until IAsyncDisposable
 #pragma warning disable IDISP007
-        IAsyncEnumerator<IAnalysisDatatypeItem> enumerator = theAsync.GetAsyncEnumerator();
+        IAsyncEnumerator<IAnalysisDatatypeItem> enumerator = analysisItems.GetAsyncEnumerator();
 #pragma warning restore IDISP007
         try
         {
@@ -90,7 +90,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         Log.Trace($"{ nameof(RunCustomAnalysisAsync) }: running analysis {id}.");
 
-        IAsyncEnumerable<IAnalysisDatatypeItem> theAsync = RequestHandler.RunCustomAnalysisAsync(ClientAppId,
+        IAsyncEnumerable<IAnalysisDatatypeItem> analysisItems = RequestHandler.RunCustomAnalysisAsync(ClientAppId,
             id,
             itemId,
             fromTime,
@@ -99,7 +99,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         // No using() because until IAsyncDisposable
 #pragma warning disable IDISP007
-        IAsyncEnumerator<IAnalysisDatatypeItem> enumerator = theAsync.GetAsyncEnumerator();
+        IAsyncEnumerator<IAnalysisDatatypeItem> enumerator = analysisItems.GetAsyncEnumerator();
 #pragma warning restore IDISP007
         try
         {
@@ -140,7 +140,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
 
         // Unlike the analysis calls, the whole alert result is awaited first as one collection and
         // only then yielded item by item.
-        IEnumerable<IAlertDatatypeItem> runCustomDailyAlertAsync =
+        IEnumerable<IAlertDatatypeItem> alertItems =
             await RequestHandler.RunCustomDailyAlertAsync(ClientAppId,
                 id,
                 itemId,
@@ -148,7 +148,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
                 parameter,
                 cancellationToken);
 
-        using IEnumerator<IAlertDatatypeItem> alertDatatypeItemEnumerator = runCustomDailyAlertAsync.GetEnumerator();
+        using IEnumerator<IAlertDatatypeItem> alertDatatypeItemEnumerator = alertItems.GetEnumerator();
 
         // An empty result yields nothing and completes without error.
         while(alertDatatypeItemEnumerator.MoveNext())
