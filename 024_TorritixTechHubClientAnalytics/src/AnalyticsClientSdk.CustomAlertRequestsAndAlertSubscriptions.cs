@@ -133,9 +133,7 @@ namespace Torritix.TechHub.Client.Analytics
 
                     // alertParams were converted with the requested datatype's parameter type even
                     // when the item type differs.
-                    var stampedItem = new Torritix.TechHub.Common.StampedAlertDatatypeItem(alertItem, alertParams, alert.MessageId, alert.ItemId, alert.Timestamp);
-
-                    yield return stampedItem;
+                    yield return new Torritix.TechHub.Common.StampedAlertDatatypeItem(alertItem, alertParams, alert.MessageId, alert.ItemId, alert.Timestamp);
                 }
             }
         }

@@ -61,9 +61,7 @@ public sealed partial class AnalyticsClientSdk : BaseClientSdk<IClientRequestHan
         Func<TDatatype, TStamped> converter,
         [EnumeratorCancellationAttribute] CancellationToken ct = default)
     {
-        var cts = ct;
-
-        IAsyncEnumerator<TDatatype> retrieveEnumerator = retrieve(cts).GetAsyncEnumerator();
+        IAsyncEnumerator<TDatatype> retrieveEnumerator = retrieve(ct).GetAsyncEnumerator();
 
         try
         {
