@@ -2,7 +2,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 {
     public partial class D3Service
     {
-        // The name D3Service.3.cs's log lines start with.
+        // The name D3Service.Downloads.cs's log lines start with.
         private const string ClassName = nameof(D3Service);
     }
 }

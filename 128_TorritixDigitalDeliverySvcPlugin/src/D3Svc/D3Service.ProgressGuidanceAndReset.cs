@@ -203,7 +203,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
         }
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of StartInstallAsync; the fuller one in D3Service.5.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of StartInstallAsync; the fuller one in D3Service.ResumeCancelAndInstall.cs is built
         /// <summary>
         /// trigger an installation of a downloaded file.
         /// </summary>
@@ -260,7 +260,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         }
 #endif
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetInstallStatusToPendingAsync; the fuller one in D3Service.6.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetInstallStatusToPendingAsync; the fuller one in D3Service.InstallStatusResets.cs is built
         /// <summary>
         /// trigger a reset of the install status to Pending so the install can be re-run 
         /// if it is currently stuck in progress
@@ -288,7 +288,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         }
 #endif
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetDownloadAndInstallStatusToPendingAsync; the fuller one in D3Service.6.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResetDownloadAndInstallStatusToPendingAsync; the fuller one in D3Service.InstallStatusResets.cs is built
         /// <summary>
         /// A method to trigger a reset of  the Download and Install Status records to pending 
         /// if ReinstallApp was triggered in the UI.
@@ -352,7 +352,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             return id;
         }
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync; the fuller one in D3Service.6.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync; the fuller one in D3Service.InstallStatusResets.cs is built
         /// <summary>
         /// Sets the install status to pending if an install is detected and the status was set to complete.
         /// Allows the install to be triggered.
@@ -404,7 +404,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         }
 #endif
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of GetInstallProgressAsync; the fuller one in D3Service.7.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of GetInstallProgressAsync; the fuller one in D3Service.InstallProgressAndTelemetry.cs is built
         /// <summary>
         /// A method retrieving the install progress at a given moment in time. 
         /// </summary>
@@ -814,7 +814,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             return Task.FromResult<bool>(_serviceInitialized);
         }
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of SetInstallStatusToInstallPausedAsync; the fuller one in D3Service.7.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of SetInstallStatusToInstallPausedAsync; the fuller one in D3Service.InstallProgressAndTelemetry.cs is built
         /// <summary>
         /// Sets the install status to install paused
         /// </summary>
@@ -841,7 +841,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         }
 #endif
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of SendNotificationETelemetryventAsync; the fuller one in D3Service.7.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of SendNotificationETelemetryventAsync; the fuller one in D3Service.InstallProgressAndTelemetry.cs is built
         /// <summary>
         /// Sends notification e-telemetry
         /// </summary>

@@ -351,7 +351,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
             }, _cancellationToken);
         }
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of ResumeDownloadAsync; the fuller one in D3Service.5.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of ResumeDownloadAsync; the fuller one in D3Service.ResumeCancelAndInstall.cs is built
         public async Task ResumeDownloadAsync(Guid id)
         {
             _log?.Debug($"{ClassName} - {nameof(ResumeDownloadAsync)} - Entitlement ID: {id} Enter");
@@ -410,7 +410,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         }
 #endif
 
-#if D3SERVICE_REPEATED_MEMBERS // a second version of CancelDownloadAsync; the fuller one in D3Service.5.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of CancelDownloadAsync; the fuller one in D3Service.ResumeCancelAndInstall.cs is built
         public async Task CancelDownloadAsync(Guid id)
         {
             _log?.Debug($"{ClassName} - {nameof(CancelDownloadAsync)} - Entitlement ID: {id} Enter");

@@ -23,7 +23,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
 {
     public partial class D3Service : ID3Service, IFrameworkPlugin
     {
-#if D3SERVICE_REPEATED_MEMBERS // a second version of WaitForDownloadRecordReadyAsync; the fuller one in D3Service.4.cs is built
+#if D3SERVICE_REPEATED_MEMBERS // a second version of WaitForDownloadRecordReadyAsync; the fuller one in D3Service.ProgressGuidanceAndReset.cs is built
         /// <summary>
         /// Polls the repository for the download record whose MessageId matches the id, until it
         /// carries a transfer job id. Returns null if none appears within the attempt limit.
