@@ -51,7 +51,7 @@ namespace Torritix.TechHub.Client.Instrumentation
         {
         }
 
-#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // CollectDatatypeHelperAsync and GetMetadataByCommodityAsync stand in InstrumentationClientSdk.3.cs and .4.cs (this helper calls CollectDatatypeAsync, which calls it back)
+#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // CollectDatatypeHelperAsync and GetMetadataByCommodityAsync stand in InstrumentationClientSdk.CollectionHelpers.cs and .MetadataAndRestrictions.cs (this helper calls CollectDatatypeAsync, which calls it back)
         /// <summary>
         /// This method is used in the CollectDatatypeAsync method to collect data from the DTP server. 
         /// Can not be a typed method due to limitations with generics, casting and eventual type checking.
@@ -242,7 +242,7 @@ namespace Torritix.TechHub.Client.Instrumentation
             return new PeriodicCollectionRequest(requestData, cancelRequest);
         }
 
-#if INSTRUMENTATION_SDK_DATASET_VERSION // the other version: periodic requests and stored data read as data sets through handler calls (RetrieveIdentifiableDataAsync, typed data sets, delta models) that the handler in the tree (021) does not have; the built forms follow and stand in InstrumentationClientSdk.5.cs and .7.cs
+#if INSTRUMENTATION_SDK_DATASET_VERSION // the other version: periodic requests and stored data read as data sets through handler calls (RetrieveIdentifiableDataAsync, typed data sets, delta models) that the handler in the tree (021) does not have; the built forms follow and stand in InstrumentationClientSdk.DataRetrieval.cs and .PeriodicCollectionRequests.cs
         /// <inheritdoc />
         public async IAsyncEnumerable<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync<T>(ItemId itemId,
             [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
@@ -848,7 +848,7 @@ namespace Torritix.TechHub.Client.Instrumentation
             return await base.RetrieveFileAsync(fileId, ct);
         }
 
-#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // RemoveFileAsync and FileExistsAsync stand in InstrumentationClientSdk.4.cs and .3.cs
+#if INSTRUMENTATION_SDK_REPEATED_MEMBERS // RemoveFileAsync and FileExistsAsync stand in InstrumentationClientSdk.MetadataAndRestrictions.cs and .CollectionHelpers.cs
         /// <inheritdoc />
         public async Task RemoveFileAsync(SecureFileId fileId, CancellationToken ct)
         {
