@@ -43,18 +43,18 @@ public partial class D3Service : ID3Service, IFrameworkPlugin
 
         // Sixty minutes after leaving first-time setup.
         TimeSpan quietTimeout = new(0, 60, 0);
-        TimeSpan now = DateTime.UtcNow - _TimeExitedOobe;
+        TimeSpan timeDelta = DateTime.UtcNow - _TimeExitedOobe;
         // Returns true unless less than the full hour has passed since _TimeExitedOobe.
-        if (now < quietTimeout)
+        if (timeDelta < quietTimeout)
         {
-            _log?.Debug($"D3Service - hasOobeQuietPeriodExpired - System OOBE Finished. The Windows one hour quiet period has not expired. Exited OOBE at {_TimeExitedOobe}. Time delta is {now}.");
-            EventLogHelper.WriteEvent($"System OOBE Finished. The Windows one hour quiet period has not expired. Exited OOBE at {_TimeExitedOobe}. Time delta is {now}.");
+            _log?.Debug($"D3Service - hasOobeQuietPeriodExpired - System OOBE Finished. The Windows one hour quiet period has not expired. Exited OOBE at {_TimeExitedOobe}. Time delta is {timeDelta}.");
+            EventLogHelper.WriteEvent($"System OOBE Finished. The Windows one hour quiet period has not expired. Exited OOBE at {_TimeExitedOobe}. Time delta is {timeDelta}.");
             retVal = false;
         }
         else
         {
-            _log?.Debug($"D3Service - hasOobeQuietPeriodExpired - System OOBE Finished. Windows quiet period has expired. Time delta was {now}");
-            EventLogHelper.WriteEvent($"System OOBE Finished. Windows quiet period has expired. Time delta was {now}");
+            _log?.Debug($"D3Service - hasOobeQuietPeriodExpired - System OOBE Finished. Windows quiet period has expired. Time delta was {timeDelta}");
+            EventLogHelper.WriteEvent($"System OOBE Finished. Windows quiet period has expired. Time delta was {timeDelta}");
             // Once the hour has passed, _RanOobe is cleared. Only the expired branch changes
             // state, and the not-expired branch only logs.
             _RanOobe = false;

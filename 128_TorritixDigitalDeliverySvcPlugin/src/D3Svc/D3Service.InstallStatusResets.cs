@@ -209,13 +209,13 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                     _cancellationToken.ThrowIfCancellationRequested();
 
                     // check for existing Install record associated with the client id
-                    Expression<Func<Torritix.D3.Core.Models.Install, bool>> predicate2 = t =>
+                    Expression<Func<Torritix.D3.Core.Models.Install, bool>> predicate = t =>
                         t.MessageId == id.ToString();
 
-                    var records2 = _repository.Where(predicate2);
+                    var records = _repository.Where(predicate);
 
-                    var install2 = records2.FirstOrDefault();
-                    if (install2 == null)
+                    var install = records.FirstOrDefault();
+                    if (install == null)
                     {
                         _log?.Debug($"{nameof(D3Service)} - {nameof(DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync)} - No Install record found for Entitlement ID: {id}");
                         return false;
@@ -235,9 +235,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         return false;
                     }
 
-                    install2.Status = Torritix.D3.Core.InstallStatus.Installed;
-                    _log?.Debug($"{nameof(D3Service)} - {nameof(DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync)} - Updating Install record Status for Entitlement ID: {id} to {install2.Status}");
-                    await _repository.UpdateAsync(install2);
+                    install.Status = Torritix.D3.Core.InstallStatus.Installed;
+                    _log?.Debug($"{nameof(D3Service)} - {nameof(DetectPrexistingInstallAndResetStatusForInstallToStartReinstallAsync)} - Updating Install record Status for Entitlement ID: {id} to {install.Status}");
+                    await _repository.UpdateAsync(install);
 
                     return true;
                 }

@@ -680,9 +680,9 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
         {
             var ttlTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(10));
             var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(ttlTokenSource.Token, cancellationToken);
-            var _token = linkedToken.Token;
+            var token = linkedToken.Token;
             
-            while (!_token.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 var status = (await _repository.SelectAsync<D3.Core.Models.ClientApplication>().ConfigureAwait(false)).FirstOrDefault(r => r.MessageId == id);
                 if (status != null)

@@ -231,13 +231,13 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 // Ordering by Id makes the newest Application row the one that gets updated. Last
                 // throws if the table is empty, and InitializeDatabase prevents that by seeding a
                 // row on first run.
-                var L_Current = _repository.Select<Application>().OrderBy(x => x.Id).Last();
+                var currentApplication = _repository.Select<Application>().OrderBy(x => x.Id).Last();
                 currentApplicationVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-                if (L_Current.Version != currentApplicationVersion)
+                if (currentApplication.Version != currentApplicationVersion)
                 {
-                    L_Current.Version = currentApplicationVersion;
-                    EntityUpdateHelper.UpdateApplicationEntity(_repository, L_Current);
+                    currentApplication.Version = currentApplicationVersion;
+                    EntityUpdateHelper.UpdateApplicationEntity(_repository, currentApplication);
                     // A version change marks the matching update message as COMPLETE. The call is
                     // blocked on synchronously because this method runs on the initialization
                     // thread.
@@ -717,13 +717,13 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                 return;
             }
 
-            var UpdateMessage = (await _repository.WhereAsync<Message>(m => m.Id == versionField.MessageRefId)
+            var updateMessage = (await _repository.WhereAsync<Message>(m => m.Id == versionField.MessageRefId)
                                                     .ConfigureAwait(false)
                                                     ).FirstOrDefault();
-            if (UpdateMessage != null)
+            if (updateMessage != null)
             {
-                UpdateMessage.MessageStatus = ServerMessageStatus.COMPLETE;
-                await EntityUpdateHelper.UpdateMessageEntityAsync(_repository, UpdateMessage).ConfigureAwait(false);
+                updateMessage.MessageStatus = ServerMessageStatus.COMPLETE;
+                await EntityUpdateHelper.UpdateMessageEntityAsync(_repository, updateMessage).ConfigureAwait(false);
             }
         }
 
@@ -807,7 +807,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
            return await Task.Run(() =>
             {
                 _log?.Debug($"{nameof(D3Service)} - {nameof(DoesItMeetOobeCriteriaAsync)} - Notification message received");
-                bool flag = false;
+                bool meetsCriteria = false;
 
                 try
                 {
@@ -821,13 +821,13 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         (!isWin11 && _TimeExitedOobe > DateTime.MinValue)) 
                     {
                         _log?.Debug($"{nameof(D3Service)} - {nameof(DoesItMeetOobeCriteriaAsync)} - System meets the OOBE conditions for entitlement notification");
-                        flag = true;
+                        meetsCriteria = true;
                     }
                     else
                     {
                         _log?.Debug($"{nameof(D3Service)} - {nameof(DoesItMeetOobeCriteriaAsync)} - System does not meet the conditions for entitlement notification");
                         EventLogHelper.WriteEvent($"System does not meet the conditions for entitlement notification.");
-                        flag = false;
+                        meetsCriteria = false;
                     }
                 }
                 catch (OperationCanceledException)
@@ -848,7 +848,7 @@ namespace Torritix.Digital.Delivery.SvcPlugin.D3Svc
                         Exception = e.ToString()
                     });
                 }
-                return flag;
+                return meetsCriteria;
             }, _cancellationToken);
         }
 
