@@ -39,8 +39,7 @@ public sealed partial class InstrumentationClientSdk
             // Every yielded request gets its own callback, built from this call's datatype id,
             // item id and token.
             var cancelCallback = CreateCancelRequestDelegate(datatypeId, itemId, ct);
-            var pcr = new PeriodicCollectionRequest(requestData, cancelCallback);
-            yield return pcr;
+            yield return new PeriodicCollectionRequest(requestData, cancelCallback);
         }
     }
 
