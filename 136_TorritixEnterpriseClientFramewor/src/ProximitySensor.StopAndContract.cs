@@ -123,9 +123,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
         /// <returns>Sensor Type</returns>
         public Contract.ProximitySensor.SensorType GetSensorType()
         {
-            // The stored number is cast straight to the enum; a value with no matching member
+            // The stored value is returned as it is; a value with no matching member
             // passes through unchecked.
-            return (Contract.ProximitySensor.SensorType)PersistentSettings.InternalSensorType.Value;
+            return PersistentSettings.InternalSensorType.Value;
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
         /// <returns>Platform Type</returns>
         public Contract.ProximitySensor.PlatformType GetPlatform()
         {
-            return (Contract.ProximitySensor.PlatformType)PersistentSettings.PlatformType.Value;
+            return PersistentSettings.PlatformType.Value;
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
         /// <returns>Service Type</returns>
         public Contract.ProximitySensor.ServiceType GetService()
         {
-            return (Contract.ProximitySensor.ServiceType)PersistentSettings.ServiceType.Value;
+            return PersistentSettings.ServiceType.Value;
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
         /// <returns>Sensor Category</returns>
         public Contract.ProximitySensor.SensorCategory GetSensorCategory()
         {
-            return (Contract.ProximitySensor.SensorCategory)PersistentSettings.SensoryCategory.Value;
+            return PersistentSettings.SensoryCategory.Value;
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ public static class ProximitySensorConfiguration
             // HumanPresenceClient is not cleared, so it still refers to the disposed client until
             // Configure runs again.
             _Logger.Info("Disposing HumanPresenceClient object.");
-            ((dynamic)HumanPresenceClient).DisposeCallback();
+            HumanPresenceClient.DisposeCallback();
         }
         catch (Exception ex)
         {

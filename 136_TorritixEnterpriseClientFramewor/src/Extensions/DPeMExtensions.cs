@@ -131,12 +131,12 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Extensions
                 {
                     // There is no check that the character is a digit. A character such as 'b'
                     // adds (c - '0') into the number, and a very long part overflows int silently.
-                    currNum = currNum * 10 + (int)(currentVersion[i] - '0');
+                    currNum = currNum * 10 + (currentVersion[i] - '0');
                     i++;
                 }
                 while (j < newVersion.Length && newVersion[j] != '.')
                 {
-                    newNum = newNum * 10 + (int)(newVersion[j] - '0');
+                    newNum = newNum * 10 + (newVersion[j] - '0');
                     j++;
                 }
                 if (currNum > newNum)

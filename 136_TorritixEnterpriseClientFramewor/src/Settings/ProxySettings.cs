@@ -195,7 +195,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
             };
 
             // The external monitor option is only offered when some sensor type is present.
-            if ((SensorType)Plugin<ProximitySensor>.Instance.SensorType != SensorType.Disabled)
+            if (Plugin<ProximitySensor>.Instance.SensorType != SensorType.Disabled)
             {
                 candidates.Add(new ProxySettingsItem(new SettingsName(EnableWithExternalMonitor), delegate (object value)
                 {
@@ -219,7 +219,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
             new[] { bool.TrueString, bool.FalseString }, true, false)));
             }
 
-            if ((SensorType)Plugin<ProximitySensor>.Instance.SensorType == SensorType.Camera)
+            if (Plugin<ProximitySensor>.Instance.SensorType == SensorType.Camera)
             {
                 candidates.Add(
                     new ProxySettingsItem(new SettingsName("CameraBasedDetection"), delegate (object value)
@@ -252,8 +252,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
 
             // Look-away dimming is offered for camera and digital mic sensors. The internal sensor
             // type, not this one, decides whether the privacy setting must be turned on.
-            if ((SensorType)Plugin<ProximitySensor>.Instance.SensorType == SensorType.Camera
-                || (SensorType)Plugin<ProximitySensor>.Instance.SensorType == SensorType.DigitalMic)
+            if (Plugin<ProximitySensor>.Instance.SensorType == SensorType.Camera
+                || Plugin<ProximitySensor>.Instance.SensorType == SensorType.DigitalMic)
             {
                 candidates.Add(new ProxySettingsItem(new SettingsName(LookAwayDetect), StateFunctionWapper(delegate (object value)
                 {
@@ -305,14 +305,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
             }
 
 
-            if ((SensorType)Plugin<ProximitySensor>.Instance.SensorType ==
+            if (Plugin<ProximitySensor>.Instance.SensorType ==
                     SensorType.Camera ||
-                (SensorType)Plugin<ProximitySensor>.Instance.SensorType ==
+                Plugin<ProximitySensor>.Instance.SensorType ==
                         SensorType.DigitalMic)
             {
                 // Onlooker protection also requires the Tiger platform on top of a camera or
                 // digital mic sensor.
-                if ((PlatformType)ProximitySensor.Platform == PlatformType.Tiger)
+                if (ProximitySensor.Platform == PlatformType.Tiger)
                 {
                     candidates.Add(new ProxySettingsItem(new SettingsName(OnlookerDetection), StateFunctionWapper(delegate(object value)
                     {

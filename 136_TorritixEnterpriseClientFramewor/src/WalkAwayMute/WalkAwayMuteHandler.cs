@@ -192,8 +192,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.WalkAwayMu
                 // access. The Wait calls block the caller until the sensing service answers.
                 var hasAppOptions = client.ClientCallBack.GetOptionsByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.APPLICATION), SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.LOCAL));
                 hasAppOptions.Wait();
-                bool isExisted = ((dynamic)hasAppOptions).Result.EnabledEvents.Contains("HumanPresenceChanged");
-                var appOptions = ((dynamic)hasAppOptions).Result;
+                bool isExisted = hasAppOptions.Result.EnabledEvents.Contains("HumanPresenceChanged");
+                var appOptions = hasAppOptions.Result;
                 // If EnabledEvents is not a List<string>, the cast yields null and the
                 // registration is left unchanged.
                 var events = appOptions.EnabledEvents as List<string>;

@@ -38,11 +38,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
         {
             // The record date is the key and the minutes are the value, e.g. ("2023-04-05", "42"),
             // unlike the other reports, which use fixed key names.
-            var complexEvent = new ComplexEvent(
+            return new ComplexEvent(
                 new EventTag(@event.Tag),
                 new List<KeyValuePair<string, string>>
                     {new KeyValuePair<string, string>(@event.RecordTime, @event.Value.ToString())});
-            return complexEvent;
         }
     }
 }

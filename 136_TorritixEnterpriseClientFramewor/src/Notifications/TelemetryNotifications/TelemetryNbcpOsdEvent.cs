@@ -61,7 +61,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
             const string action = "Action";
 
             // The payload holds three pairs in this order: FriendlyName, State and Action.
-            var complexEvent = new ComplexEvent(
+            return new ComplexEvent(
                new EventTag(@event.Tag),
                new List<KeyValuePair<string, string>>
                {
@@ -71,7 +71,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                }
            );
 
-            return complexEvent;
         }
     }
 }

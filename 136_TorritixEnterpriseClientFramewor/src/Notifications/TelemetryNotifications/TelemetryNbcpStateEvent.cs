@@ -63,7 +63,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
             // The boolean is sent as a word, true as "Active" and false as "Paused", not as "True"
             // or "False".
             var defaultState = @event.DefaultState ? "Active" : "Paused";
-            var complexEvent = new ComplexEvent(
+            return new ComplexEvent(
                  new EventTag(@event.Tag),
                  new List<KeyValuePair<string, string>>
                      {
@@ -71,7 +71,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                          new KeyValuePair<string, string>("ClientName", @event.ClientName)
                      }
              );
-            return complexEvent;
 
         }
     }

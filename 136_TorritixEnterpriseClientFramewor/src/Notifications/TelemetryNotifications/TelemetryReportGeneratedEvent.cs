@@ -48,12 +48,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
             // "3".
             const string numberOfTimesTagText = "NumberOfTimes";
 
-            var complexEvent = new ComplexEvent(
+            return new ComplexEvent(
                 new EventTag(@event.Tag),
                 new List<KeyValuePair<string, string>>
                     {new KeyValuePair<string, string>(numberOfTimesTagText, @event.Count.ToString())}
             );
-            return complexEvent;
         }
     }
 }

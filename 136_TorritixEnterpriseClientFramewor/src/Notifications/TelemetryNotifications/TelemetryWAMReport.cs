@@ -57,7 +57,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
 
 
             // The payload holds two pairs: NumberOfTimes and VOIP, in that order.
-            var complexEvent = new ComplexEvent(
+            return new ComplexEvent(
                 new EventTag(@event.Tag),
                 new List<KeyValuePair<string, string>>
                     {
@@ -65,7 +65,6 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Notificati
                         new KeyValuePair<string, string>(voipTagText, @event.VoipProvider)
                     }
             );
-            return complexEvent;
         }
     }
 }
