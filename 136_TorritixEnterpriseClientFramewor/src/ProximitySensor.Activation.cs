@@ -53,7 +53,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 // only once. Scheduler id 3 is the slot checked here to avoid a duplicate entry.
                 if ((SensorType)PersistentSettings.InternalSensorType == SensorType.TorritixSensor || (SensorType)PersistentSettings.InternalSensorType == SensorType.HPDApi)
                 {
-                    if (!IsSchedulerEventRegistered(3))
+                    if (!IsSchedulerEventRegistered((int)SchedulerEventType.LADDimmedTimer))
                     {
                         LADDimmedRecorder.ScheduleLADevent();
                     }

@@ -237,7 +237,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
 
                         // The scheduled snooze event is removed before lock is turned back on, so
                         // the timer callback does not fire afterwards.
-                        Plugin<ProximitySensor>.Instance.Scheduler.UnregisterEvent(1);
+                        Plugin<ProximitySensor>.Instance.Scheduler.UnregisterEvent((int)SchedulerEventType.WALSnoozeTimer);
 
                         _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - Lock Timer Value changing to {value}");
 
