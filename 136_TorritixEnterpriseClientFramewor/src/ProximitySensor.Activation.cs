@@ -254,19 +254,19 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                                 {
                                     if (PersistentSettings.PlatformType == PlatformType.PO)
                                     {
-                                        Task TaskEnableWkforExternalMonitor = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.APPLICATION),
+                                        Task TaskSetEnabledEvents = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.APPLICATION),
                                             SettingsWrapper.GetIntelFeatureProperty(SettingsWrapper.IntelFeatureProperty.EnabledEvents),
                                             new string[] { "ExternalMonitor", "WalkAwayLock", "WakeOnApproach", "OnlookerDetected", "AdaptiveDimming" },
                                             SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
-                                        TaskEnableWkforExternalMonitor.Wait();
+                                        TaskSetEnabledEvents.Wait();
                                     }
                                     else if (PersistentSettings.PlatformType == PlatformType.PCAI)
                                     {
-                                        Task TaskEnableWkforExternalMonitor = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.APPLICATION),
+                                        Task TaskSetEnabledEvents = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.APPLICATION),
                                             SettingsWrapper.GetIntelFeatureProperty(SettingsWrapper.IntelFeatureProperty.EnabledEvents),
                                             new string[] { "ExternalMonitor", "WalkAwayLock", "WakeOnApproach", "AdaptiveDimming" },
                                             SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
-                                        TaskEnableWkforExternalMonitor.Wait();
+                                        TaskSetEnabledEvents.Wait();
                                     }
                                 }
                                 ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.GetOptions(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.LOCK));
@@ -279,11 +279,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                                     var TaskData = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.GetOptionsByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.LOCK), SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
                                     TaskData.Wait();
                                     _Logger.Info(TaskData.Status == TaskStatus.RanToCompletion ? "Setting default values for Adaptive dimming when upgraded from 2.0 to 3.0" : "failed to set default values for Adaptive dimming when upgraded from 2.0 to 3.0");
-                                    bool tempValueExternalMonitor = false;
+                                    bool lockWithExternalMonitor = false;
                                     // The existing lock-with-external-monitor value is carried
                                     // over to DimOnExternalMonitor. If the result is not
                                     // LockFeatures, false is used instead.
-                                    if (TaskData.Result is ContextSensingClient.LockFeatures) tempValueExternalMonitor = TaskData.Result.EnableLockWithExternalMonitor;
+                                    if (TaskData.Result is ContextSensingClient.LockFeatures) lockWithExternalMonitor = TaskData.Result.EnableLockWithExternalMonitor;
                                     Task TaskEnableWkforExternalMonitor = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.NOLOCKONPRESENCE),
                                         SettingsWrapper.GetIntelFeatureProperty(SettingsWrapper.IntelFeatureProperty.EnableWithExtMonitor), true, SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
                                     TaskEnableWkforExternalMonitor.Wait();
@@ -297,7 +297,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                                     TaskDisableAdaptiveDimming.Wait();
 
                                     Task TaskSetDimOnExternalMonitor = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.ADAPTIVEDIMMING),
-                                        SettingsWrapper.GetIntelFeatureProperty(SettingsWrapper.IntelFeatureProperty.ExternalMonitor), tempValueExternalMonitor, SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
+                                        SettingsWrapper.GetIntelFeatureProperty(SettingsWrapper.IntelFeatureProperty.ExternalMonitor), lockWithExternalMonitor, SettingsWrapper.GetIntelSettingAccessType(SettingsWrapper.IntelSettingsAccessType.GLOBAL));
                                     TaskSetDimOnExternalMonitor.Wait();
 
                                     Task TaskSetNotPresentDimming = ProximitySensorConfiguration.HumanPresenceClient.ClientCallBack.SetOptionByFeature(SettingsWrapper.GetIntelFeatureType(SettingsWrapper.IntelFeatureType.ADAPTIVEDIMMING),

@@ -134,9 +134,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
 
                 if (PersistentSettings.IsODSnoozeActive)
                 {
-                    bool onLooker = OnLookerToastActions.StopSnooze();
+                    bool isSnoozeStopped = OnLookerToastActions.StopSnooze();
                     _Logger.Info($"{Instance.PluginIdentity} - ODSnooze: On Looker Detection Snooze is stopped " +
-                                 $"{(onLooker ? "successfully" : "unsuccessful")}.");
+                                 $"{(isSnoozeStopped ? "successfully" : "unsuccessful")}.");
                 }
             }
             catch (Exception ex)

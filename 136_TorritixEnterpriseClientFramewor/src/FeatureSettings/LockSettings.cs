@@ -127,8 +127,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
         private Result SetLockTimerInternal(int value)
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(Convert.ToDouble(value));
-            int lockAfterDimInterval = (int)timeSpan.TotalMilliseconds;
-            int preDimInterval;
+            int lockTimerMilliseconds = (int)timeSpan.TotalMilliseconds;
+            int lockAfterDimInterval;
 
             // This is the first of the two intervals whose sum, plus 5000 ms, is the timer. Only
             // 20 and 30 seconds have their own split. Every other timer uses 25000 ms here, and
@@ -136,13 +136,13 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             switch (value)
             {
                 case 30:
-                    preDimInterval = 10000;
+                    lockAfterDimInterval = 10000;
                     break;
                 case 20:
-                    preDimInterval = 5000;
+                    lockAfterDimInterval = 5000;
                     break;
                 default:
-                    preDimInterval = 25000;
+                    lockAfterDimInterval = 25000;
                     break;
             }
 
@@ -151,16 +151,16 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             // The value from the first switch is written to LockAfterDimInterval, and the
             // remainder goes to PreDimInterval below. Only their sum matters to GetLockTimer, so
             // both writes must change together with the fixed 5000 ms.
-            dynamic featureManager = _ClientCallBackLinkManager.SetOptionByFeature(
+            dynamic setOptionTask = _ClientCallBackLinkManager.SetOptionByFeature(
                 GetIntelFeatureType(IntelFeatureType.LOCK),
                 GetIntelFeatureProperty(IntelFeatureProperty.LockAfterDimInterval),
-                preDimInterval,
+                lockAfterDimInterval,
                 GetIntelSettingAccessType(IntelSettingsAccessType.GLOBAL)
                 );
 
             // Unlike SetIsEnabled, this method has no try/catch. A task that faults during Wait
             // raises an exception to the caller, and any writes made before it stay applied.
-            if (featureManager.Status == TaskStatus.Faulted || featureManager.Status == TaskStatus.Canceled)
+            if (setOptionTask.Status == TaskStatus.Faulted || setOptionTask.Status == TaskStatus.Canceled)
             {
                 const ChangeResultFailReason errorType = ChangeResultFailReason.ServiceFail;
                 // The error details come from the feature listener, not from the task. They
@@ -170,20 +170,20 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 return FailCodeMapper.ServiceFailResult(PersistentSettings.ServiceType, errorType, new DisplayableValue<string>(exceptionDes));
             }
 
-            featureManager.Wait();
+            setOptionTask.Wait();
 
             // The pair must add back up when read. GetLockTimer sums both stored intervals plus
             // 5000. For 60 s: the first write is 25000 and this one is 60000 - (5000 + 25000) =
             // 30000, so the read gives 25000 + 30000 + 5000 = 60000 ms, which is 60 s. For 30 s:
             // 10000 + 15000 + 5000. For 20 s: 5000 + 10000 + 5000.
-            featureManager = _ClientCallBackLinkManager.SetOptionByFeature(
+            setOptionTask = _ClientCallBackLinkManager.SetOptionByFeature(
                 GetIntelFeatureType(IntelFeatureType.LOCK),
                 GetIntelFeatureProperty(IntelFeatureProperty.PreDimInterval),
-                lockAfterDimInterval - (5000 + preDimInterval), // consider latency between dim and lock
+                lockTimerMilliseconds - (5000 + lockAfterDimInterval), // consider latency between dim and lock
                 GetIntelSettingAccessType(IntelSettingsAccessType.GLOBAL)
                 );
 
-            if (featureManager.Status == TaskStatus.Faulted || featureManager.Status == TaskStatus.Canceled)
+            if (setOptionTask.Status == TaskStatus.Faulted || setOptionTask.Status == TaskStatus.Canceled)
             {
                 const ChangeResultFailReason errorType = ChangeResultFailReason.ServiceFail;
                 string exceptionDes = string.Format("Failed to set the value for PreDimInterval. {0} {1}", _FeatureListener.ErrorType, _FeatureListener.ErrorDescription);
@@ -191,17 +191,17 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 return FailCodeMapper.ServiceFailResult(PersistentSettings.ServiceType, errorType, new DisplayableValue<string>(exceptionDes));
             }
 
-            featureManager.Wait();
+            setOptionTask.Wait();
 
             // A dim target of 0 is always written, whatever timer is chosen.
-            featureManager = _ClientCallBackLinkManager.SetOptionByFeature(
+            setOptionTask = _ClientCallBackLinkManager.SetOptionByFeature(
                 GetIntelFeatureType(IntelFeatureType.LOCK),
                 GetIntelFeatureProperty(IntelFeatureProperty.NotPresentDimTarget),
                 notPresentDimTarget,
                 GetIntelSettingAccessType(IntelSettingsAccessType.GLOBAL)
                 );
 
-            if (featureManager.Status == TaskStatus.Faulted || featureManager.Status == TaskStatus.Canceled)
+            if (setOptionTask.Status == TaskStatus.Faulted || setOptionTask.Status == TaskStatus.Canceled)
             {
                 const ChangeResultFailReason errorType = ChangeResultFailReason.ServiceFail;
                 string exceptionDes = string.Format("Failed to set the value for NotPresentDimTarget. {0} {1}", _FeatureListener.ErrorType, _FeatureListener.ErrorDescription);
@@ -209,7 +209,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 return FailCodeMapper.ServiceFailResult(PersistentSettings.ServiceType, errorType, new DisplayableValue<string>(exceptionDes));
             }
 
-            featureManager.Wait();
+            setOptionTask.Wait();
 
             return SettingsChangeResult.Success();
         }
@@ -364,21 +364,21 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
             // which features are combined.
             if (PersistentSettings.InternalSensorType == SensorType.Cst || PersistentSettings.InternalSensorType == SensorType.ContextSensing)
             {
-                dynamic task1 = _ClientCallBackLinkManager?.SetOptionByFeature(
+                dynamic adaptiveDimmingTask = _ClientCallBackLinkManager?.SetOptionByFeature(
                     GetIntelFeatureType(IntelFeatureType.ADAPTIVEDIMMING),
                     GetIntelFeatureProperty(IntelFeatureProperty.EnableAdaptiveDimmingWithExternalMonitor),
                     value,
                     GetIntelSettingAccessType(IntelSettingsAccessType.GLOBAL)
                 );
 
-                if (task1?.Status == TaskStatus.Faulted || task1?.Status == TaskStatus.Canceled)
+                if (adaptiveDimmingTask?.Status == TaskStatus.Faulted || adaptiveDimmingTask?.Status == TaskStatus.Canceled)
                 {
                     return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable AdaptiveDimming with External Monitor."));
                 }
 
-                task1?.Wait();
+                adaptiveDimmingTask?.Wait();
 
-                if (task1?.Status == TaskStatus.RanToCompletion)
+                if (adaptiveDimmingTask?.Status == TaskStatus.RanToCompletion)
                 {
                     _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for AdaptiveDimming with external monitor succeeded.");
                 }
@@ -393,21 +393,21 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.FeatureSet
                 // GetIsExternalMonitorEnabled.
                 if (PersistentSettings.PlatformType == PlatformType.Client)
                 {
-                    dynamic task2 = _ClientCallBackLinkManager.SetOptionByFeature(
+                    dynamic onlookerDetectionTask = _ClientCallBackLinkManager.SetOptionByFeature(
                         GetIntelFeatureType(IntelFeatureType.ONLOOKERDETECTION),
                         GetIntelFeatureProperty(IntelFeatureProperty.EnableOnlookerDetectionWithExternalMonitor),
                         value,
                         GetIntelSettingAccessType(IntelSettingsAccessType.GLOBAL)
                     );
 
-                    if (task2?.Status == TaskStatus.Faulted || task2?.Status == TaskStatus.Canceled)
+                    if (onlookerDetectionTask?.Status == TaskStatus.Faulted || onlookerDetectionTask?.Status == TaskStatus.Canceled)
                     {
                         return SettingsChangeResult.Fail(FailCode.ServiceFail, new DisplayableValue<string>("Failed to set the value for Enable AdaptiveDimming with External Monitor."));
                     }
 
-                    task2?.Wait();
+                    onlookerDetectionTask?.Wait();
 
-                    if (task2?.Status == TaskStatus.RanToCompletion)
+                    if (onlookerDetectionTask?.Status == TaskStatus.RanToCompletion)
                     {
                         _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - Value change for OnLooker with external monitor succeeded.");
                     }

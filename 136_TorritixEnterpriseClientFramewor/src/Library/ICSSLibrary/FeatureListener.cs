@@ -128,8 +128,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
 
                 // Snapshot taken before the checks; the stored count is later set from this value
                 // plus one, not re-read.
-                ConfigValue<int> temp = PersistentSettings.WOAEventCount;
-                _Logger.Info(string.Format("{0} - WOA Event Count: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, temp));
+                ConfigValue<int> woaEventCount = PersistentSettings.WOAEventCount;
+                _Logger.Info(string.Format("{0} - WOA Event Count: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, woaEventCount));
                 // With the count starting at zero and raised only on a shown toast, at most three
                 // toasts are shown (counts 0, 1 and 2).
                 if (PersistentSettings.WOAEventCount > 2)
@@ -158,7 +158,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                         _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - WOA Event - Toast triggered successfully.");
                         // The count and first-toast flag advance only on success, so a failed
                         // toast is retried on the next wake event.
-                        PersistentSettings.WOAEventCount = temp + 1;
+                        PersistentSettings.WOAEventCount = woaEventCount + 1;
                         _Logger.Info(string.Format("{0} - WOA Event Count is incremented: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, PersistentSettings.WOAEventCount));
                         PersistentSettings.IsFirstToast = false;
                         _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - WOA Event - First Toast is set to false.");
@@ -182,7 +182,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Library.IC
                         if (SendWOAEventToast())
                         {
                             _Logger.Info(Plugin<ProximitySensor>.Instance.PluginIdentity + " - WOA Event Toast triggered successfully.");
-                            PersistentSettings.WOAEventCount = temp + 1;
+                            PersistentSettings.WOAEventCount = woaEventCount + 1;
                             _Logger.Info(string.Format("{0} - WOA Event Count is incremented: {1}", Plugin<ProximitySensor>.Instance.PluginIdentity, PersistentSettings.WOAEventCount));
                         }
                         else
