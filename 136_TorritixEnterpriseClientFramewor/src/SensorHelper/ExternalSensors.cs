@@ -453,7 +453,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
 
                 // Only sensors with connection type 2 are considered; the HID usage string picks
                 // the vision entry.
-                Sensor customVisionSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == 2).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "551");
+                Sensor customVisionSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == SensorSpec.ConnectionType.External).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "551");
                 if (customVisionSensor != null)
                 {
                     _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - External Sensor with vision capability was found.");
@@ -465,7 +465,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
                 }
 
                 // Same connection-type filter; this HID usage string picks the ToF entry.
-                Sensor customTofSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == 2).FirstOrDefault(y => y.HIDUsage.ToString() == "17");
+                Sensor customTofSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == SensorSpec.ConnectionType.External).FirstOrDefault(y => y.HIDUsage.ToString() == "17");
                 if (customTofSensor != null)
                 {
                     _Logger.Info($"{Plugin<ProximitySensor>.Instance.PluginIdentity} - External Sensor with ToF capability was found.");
@@ -695,7 +695,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
             {
                 // Besides the connection type and HID usage, the device path must contain this
                 // text, compared in upper case so letter case in the path does not matter.
-                Sensor customTofSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == 2).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "17" && customSensor.SensorDevicePath.ToUpperInvariant().Contains("413C"));
+                Sensor customTofSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == SensorSpec.ConnectionType.External).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "17" && customSensor.SensorDevicePath.ToUpperInvariant().Contains("413C"));
                 if (customTofSensor != null)
                 {
                     return SensorInfoEx.CreateExternalToFSensor(customTofSensor);
@@ -714,7 +714,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.SensorHelp
             try
             {
                 // Unlike the ToF lookup, no device path filter is applied here.
-                Sensor customVisionSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == 2).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "551");
+                Sensor customVisionSensor = sensors.Where(sensorProp => sensorProp.SensorConnectionType == SensorSpec.ConnectionType.External).FirstOrDefault(customSensor => customSensor.HIDUsage.ToString() == "551");
                 if (customVisionSensor != null)
                 {
                     return SensorInfoEx.CreateExternalVisionSensor(customVisionSensor);
