@@ -482,7 +482,7 @@ public sealed partial class CollectionManager :
             }
         }
 
-#if COLLECTIONMANAGER_REPEATED_MEMBERS // a second version of WatchExpiry; the fuller one in CollectionManager.3.cs (a stopped request skips the handler, a past deadline runs it at once) is built
+#if COLLECTIONMANAGER_REPEATED_MEMBERS // a second version of WatchExpiry; the fuller one in CollectionManager.RequestKeysAndExpiry.cs (a stopped request skips the handler, a past deadline runs it at once) is built
         /// <summary>
         /// Invokes the expiration handler.
         /// </summary>

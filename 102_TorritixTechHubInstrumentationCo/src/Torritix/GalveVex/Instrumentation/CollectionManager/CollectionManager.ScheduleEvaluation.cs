@@ -111,7 +111,7 @@ public sealed partial class CollectionManager
             _cancellationEvent.Set();
         }
 
-#if COLLECTIONMANAGER_REPEATED_MEMBERS // older versions of the removal handlers; Scheduler.cs and CollectionManager__Scheduler_API_.cs hold the ones built
+#if COLLECTIONMANAGER_REPEATED_MEMBERS // older versions of the removal handlers; Scheduler.cs and CollectionManager.SchedulerActiveRequests.cs hold the ones built
         /// <summary>
         ///   <para>Handles the <see cref="IScheduler.RemoveCollectionRequests"/> event.</para>
         /// </summary>
