@@ -125,7 +125,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
             {
                 try
                 {
-                    // The unknown-ID check must run before applicable(), which reads
+                    // The unknown-ID check must run before NotApplicable(), which reads
                     // ShortestCollectionInterval from the metadata lookup and assumes a match was
                     // found.
                     if (InvalidRequest(request))
@@ -135,7 +135,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
 
                     // Requests whose interval is now shorter than the allowed minimum are skipped
                     // but not deleted. Only requests with unknown IDs are queued for removal.
-                    if (applicable(request))
+                    if (NotApplicable(request))
                     {
                         continue;
                     }
@@ -173,7 +173,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                 return true;
             }
 
-            bool applicable(CollectionRequestData request)
+            bool NotApplicable(CollectionRequestData request)
             {
                 var meta = AvailableDatatypeMetadata.FirstOrDefault(m => m.DatatypeId == request.DatatypeId);
                 

@@ -56,7 +56,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                     // processed.
                     try
                     {
-                        var profileRequestDetails = new ClientAppId(profile.ProfileId.ToString());
+                        var profileAppId = new ClientAppId(profile.ProfileId.ToString());
                         // Only datatypes already Processing are left alone. Any other id, known or
                         // not, is reset to Initializing. If several enabled profiles list the same
                         // id, the last profile processed owns the entry.
@@ -68,7 +68,7 @@ namespace Torritix.TechHub.Instrumentation.CollectionManager
                             // stored, with null metadata.
                             var metadata = AvailableDatatypeMetadata.FirstOrDefault(m => m.DatatypeId == datatypeId);
 
-                            datatypeToStateCollection[datatypeId] = new StateAndInfo(DatatypeState.Initializing, profileRequestDetails, metadata);
+                            datatypeToStateCollection[datatypeId] = new StateAndInfo(DatatypeState.Initializing, profileAppId, metadata);
                         }
                     }
                     catch (Exception ex)

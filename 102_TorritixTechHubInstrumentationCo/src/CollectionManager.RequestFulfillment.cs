@@ -174,7 +174,7 @@ public sealed partial class CollectionManager :
                             await Task.Delay(Request.Interval, _tokenSource.Token);
                         }
                     }
-                    catch (OperationCanceledException ct) when (ct.CancellationToken == _tokenSource.Token)
+                    catch (OperationCanceledException oce) when (oce.CancellationToken == _tokenSource.Token)
                     {
                         _log.Warning("FulfillRequest: Periodic collection task was canceled.");
                     }

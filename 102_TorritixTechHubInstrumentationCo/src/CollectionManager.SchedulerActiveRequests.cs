@@ -479,26 +479,26 @@ public sealed partial class CollectionManager
             List<ICollectionDatatypeItem>> updateDatatypeCache,
             CancellationToken cancellationToken)
         {
-            string format;
+            string message;
             if (log is null)
             {
-                format = "The log object can't be null.";
-                throw new ArgumentException(format, nameof(log));
+                message = "The log object can't be null.";
+                throw new ArgumentException(message, nameof(log));
             }
 
             if (updateDatatypeCache is null)
             {
-                format = "The method to update the cache should not be null.";
-                throw new ArgumentException(format, nameof(updateDatatypeCache));
+                message = "The method to update the cache should not be null.";
+                throw new ArgumentException(message, nameof(updateDatatypeCache));
             }
 
             // The default token is rejected because it can never be cancelled, so the scheduler
             // could not be stopped through it.
             if (cancellationToken == default)
             {
-                format = $"Must not use a default cancellation token.";
-                _log.Error("ValidateSchedulerParams: " + format);
-                throw new ArgumentException(format, nameof(cancellationToken));
+                message = $"Must not use a default cancellation token.";
+                _log.Error("ValidateSchedulerParams: " + message);
+                throw new ArgumentException(message, nameof(cancellationToken));
             }
         }
         #endregion IDisposable support

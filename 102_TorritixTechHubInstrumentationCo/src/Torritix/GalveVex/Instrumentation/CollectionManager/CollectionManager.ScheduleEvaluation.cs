@@ -65,9 +65,9 @@ public sealed partial class CollectionManager
                     // so a datatype with three item keys gets three calls below.
                     var expiredKeys = (from kvp in _collectionRequests
                                         where _datatypeStates[kvp.Key.DatatypeId] == DatatypeState.Active
-                                        let d = new { kvp, y = kvp.Key }
-                                        where _collectionRequests.Where(x => x.Key.DatatypeId.Equals(d.y.DatatypeId)).All(k => k.Value.Count == 0)
-                                        select d.y).ToList();
+                                        let d = new { kvp, key = kvp.Key }
+                                        where _collectionRequests.Where(x => x.Key.DatatypeId.Equals(d.key.DatatypeId)).All(k => k.Value.Count == 0)
+                                        select d.key).ToList();
 
                     foreach (RequestKey r in expiredKeys)
                     {
@@ -75,8 +75,8 @@ public sealed partial class CollectionManager
                     }
 
                     stopwatch.Stop();
-                    int t = (int)stopwatch.ElapsedMilliseconds;
-                    metrics.Register(t);
+                    int elapsedMs = (int)stopwatch.ElapsedMilliseconds;
+                    metrics.Register(elapsedMs);
 
                     // Logs timing stats once every 50 passes.
                     if (metrics.EvalCount % 50 == 0)
@@ -86,7 +86,7 @@ public sealed partial class CollectionManager
 
                     // Aims for about one pass per second with at least 500 ms between passes. A
                     // 200 ms pass waits 800 ms, and a 1200 ms pass still waits 500 ms.
-                    await Task.Delay(Math.Max(500, 1000 - t), _tokenSource.Token);
+                    await Task.Delay(Math.Max(500, 1000 - elapsedMs), _tokenSource.Token);
                     stopwatch.Reset();
 
                     // Listeners hear about a pass only after the delay, together with the keys
