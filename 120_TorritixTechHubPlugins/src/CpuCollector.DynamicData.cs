@@ -103,30 +103,30 @@ namespace Torritix.TechHub.Plugins
                 // Instance names look like "group,processor" (e.g. "1,3"), "group,_Total" or
                 // "_Total".
                 string[] parts = instName.Split(',');
-                string val = parts.FirstOrDefault();
+                string groupPart = parts.FirstOrDefault();
                 // Keeps only a numeric first part or a bare "_Total".
-                if (val is null || !IsInt(val) && val != "_Total")
+                if (groupPart is null || !IsInt(groupPart) && groupPart != "_Total")
                 {
                     continue;
                 }
 
-                string val1 = parts.ElementAtOrDefault(1);
+                string processorPart = parts.ElementAtOrDefault(1);
                 // Per-group totals such as "0,_Total" are dropped; only the overall "_Total" entry
                 // is kept as an aggregate.
-                if (IsInt(val) && val1 == "_Total")
+                if (IsInt(groupPart) && processorPart == "_Total")
                 {
                     continue;
                 }
 
-                // "0" gives "Cpu_0" and "_Total" gives "Cpu_total". For "_Total" val1 is null, so
+                // "0" gives "Cpu_0" and "_Total" gives "Cpu_total". For "_Total" processorPart is null, so
                 // the name is just "Processor" with index -1.
-                string cpuName = "Cpu_" + val.ToLower().TrimStart('_');
-                string processorName = "Processor" + val1;
-                int processorIndex = int.TryParse(val1, out int x) ? x : -1;
+                string cpuName = "Cpu_" + groupPart.ToLower().TrimStart('_');
+                string processorName = "Processor" + processorPart;
+                int processorIndex = int.TryParse(processorPart, out int parsedIndex) ? parsedIndex : -1;
                 if (!_cpuMiscDataMap.TryGetValue(cpuName, out var cpu))
                 {
                     _cpuMiscDataMap[cpuName] = cpu = new CpuMisc(
-                        int.TryParse(val, out int y) ? y : -1,
+                        int.TryParse(groupPart, out int groupIndex) ? groupIndex : -1,
                         _GetCurrentClockSpeed(cpuName),
                         new List<ProcessorMisc>());
                 }

@@ -35,14 +35,14 @@ namespace Torritix.TechHub.Plugins
                 set
                 {
                     var now = DateTime.Now;
-                    var t = (float?)(now - _timestamp)?.TotalSeconds;
-                    if (t is > 0)
+                    var elapsedSeconds = (float?)(now - _timestamp)?.TotalSeconds;
+                    if (elapsedSeconds is > 0)
                     {
                         // A drop (counter wrap or reset) or a null reading gives a null Rate
                         // instead of a negative one. For example, 100 J then 130 J three seconds
                         // later gives 10 W.
                         var inc = value - _value;
-                        Rate = inc >= 0 ? inc / t : null;
+                        Rate = inc >= 0 ? inc / elapsedSeconds : null;
                     }
 
                     _value = value;

@@ -139,7 +139,7 @@ namespace Torritix.TechHub.Plugins
 
         #endregion
 
-        public CpuCollector(IAgent a)
+        public CpuCollector(IAgent agent)
             : base(LogId)
         {
             // Nothing to do
