@@ -333,9 +333,9 @@ public partial class AnalyticsExecutor : IAnalyticsExecutor
 
             if (datatypeItem.IsEmpty())
             {
-                var all = datatypeItem.ItemId.IsAll ? "" : $", item \"{datatypeItem.ItemId}\"";
+                var itemSuffix = datatypeItem.ItemId.IsAll ? "" : $", item \"{datatypeItem.ItemId}\"";
 
-                this._log?.Verbose($"{nameof(this.FilterOutEmptyAsync)}: empty Alert datatype{all}. PluginId is {datatypeItem.PluginId}");
+                this._log?.Verbose($"{nameof(this.FilterOutEmptyAsync)}: empty Alert datatype{itemSuffix}. PluginId is {datatypeItem.PluginId}");
 
                 continue;
             }

@@ -256,9 +256,9 @@ public partial class AnalyticsExecutor
             {
                 // Item id left out of the log when it is the all-items id, e.g. "empty Analysis
                 // datatype, item "x"" versus "empty Analysis datatype".
-                var all = x.ItemId.IsAll ? "" : $", item \"{x.ItemId}\"";
+                var itemSuffix = x.ItemId.IsAll ? "" : $", item \"{x.ItemId}\"";
 
-                this._log?.Verbose($"{nameof(this.FilterOutEmptyAsync)}: empty Analysis datatype{all}. PluginId is {x.PluginId}. Called by {callerMemberName}");
+                this._log?.Verbose($"{nameof(this.FilterOutEmptyAsync)}: empty Analysis datatype{itemSuffix}. PluginId is {x.PluginId}. Called by {callerMemberName}");
 
                 continue;
             }

@@ -429,15 +429,15 @@ public partial class Executor
                     collectionResult = fetchResult.GroupBy(x => x.Type)
                         .SelectMany(collections =>
                         {
-                            var orology =
+                            var newestFirst =
                                 from m in collections
                                 orderby m.DatatypeItem.Timestamp descending
                                 select m;
 
                             // First() is safe because GroupBy never yields an empty group.
-                            var id = orology.First().DatatypeItem.CollectionId;
+                            var id = newestFirst.First().DatatypeItem.CollectionId;
 
-                            return orology.Where(x => x.DatatypeItem.CollectionId == id);
+                            return newestFirst.Where(x => x.DatatypeItem.CollectionId == id);
                         });
                     // The query is lazy; Count() runs it here and again at each later enumeration.
                     resultSize += collectionResult?.Count() ?? 0;

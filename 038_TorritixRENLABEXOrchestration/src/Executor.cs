@@ -191,12 +191,12 @@ public partial class Executor : DebugExProperty
         {
             // Picks the first stopped plugin that implements the instrumentation handler; if none
             // is in the event, the executor is dropped without uninitializing.
-            var agent = (Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
+            var handler = (Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
                 o => o is Torritix.TechHub.Instrumentation.Interfaces.IClientRequestHandler);
 
-            if (agent != null)
+            if (handler != null)
             {
-                var info = agent.GetCurrentInitializationStateAsync();
+                var info = handler.GetCurrentInitializationStateAsync();
                 // Reading Result blocks this synchronous method until the state query completes.
                 if (info.Result == InitializationState.Initialized)
                 {
@@ -218,13 +218,13 @@ public partial class Executor : DebugExProperty
         else
         {
             // Same handling as the collection executor, matched on the analytics handler type.
-            var agent =
+            var handler =
                 (Torritix.TechHub.Analytics.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(o =>
                     o is Torritix.TechHub.Analytics.IClientRequestHandler);
 
-            if (agent != null)
+            if (handler != null)
             {
-                var info = agent.GetCurrentInitializationStateAsync();
+                var info = handler.GetCurrentInitializationStateAsync();
                 if (info.Result == InitializationState.Initialized)
                 {
                     // Not awaited; the field is nulled straight after.
@@ -242,12 +242,12 @@ public partial class Executor : DebugExProperty
         else
         {
             // Same handling as the collection executor, matched on the transmission handler type.
-            var agent = (Torritix.TechHub.Transmission.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
+            var handler = (Torritix.TechHub.Transmission.IClientRequestHandler?)e.ChangedPlugins.FirstOrDefault(
                 o => o is Torritix.TechHub.Transmission.IClientRequestHandler);
 
-            if (agent != null)
+            if (handler != null)
             {
-                var info = agent.GetCurrentInitializationStateAsync();
+                var info = handler.GetCurrentInitializationStateAsync();
                 if (info.Result == InitializationState.Initialized)
                 {
                     // Not awaited; the field is nulled straight after.

@@ -285,9 +285,9 @@ public partial class Executor
     /// <return>returns true if registered to analyticsExecutor</return>
     public bool IsClientAppIdRegisteredWithAnalytics(ClientAppId clientAppId)
     {
-        var task = _analyticsExecutor;
+        var executor = _analyticsExecutor;
         // Throws rather than returning false when analytics is missing, so callers must catch it.
-        return task?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
+        return executor?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
             $"{nameof(IsClientAppIdRegisteredWithAnalytics)}: {nameof(AnalyticsExecutor)} is not initialized");
     }
 
@@ -474,10 +474,10 @@ public partial class Executor
     /// <returns>true if corresponding client id is registered with collection executor; otherwise, false.</returns>
     public bool IsClientAppIdRegisteredWithCollection(ClientAppId clientAppId)
     {
-        var task = _collectionExecutor;
+        var executor = _collectionExecutor;
         // Throws, not false, when collection is missing; SubAgentsRegisterAsync catches and logs
         // it.
-        return task?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
+        return executor?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
             $"{nameof(IsClientAppIdRegisteredWithCollection)}: {nameof(CollectionExecutor)} is not initialized");
     }
 
@@ -599,9 +599,9 @@ public partial class Executor
     /// <returns>True if the client is registered, and false otherwise.</returns>
     public bool IsClientAppIdRegisteredWithTransmission(ClientAppId clientAppId)
     {
-        var task = _transmissionExecutor;
+        var executor = _transmissionExecutor;
         // Throws when transmission is missing; the registration step catches this and logs it.
-        return task?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
+        return executor?.IsRegistered(clientAppId) ?? throw new ExecutorNotInitializedException(
             $"{nameof(IsClientAppIdRegisteredWithTransmission)}: {nameof(TransmissionExecutor)} is not initialized");
     }
 
