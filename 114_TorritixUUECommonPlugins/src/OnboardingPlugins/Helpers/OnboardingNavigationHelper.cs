@@ -58,8 +58,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "LegacyApps";
         try
         {
-            var names = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
-            return names;
+            return RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
         }
         catch (Exception e)
         {
@@ -77,8 +76,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "InstallDateTime";
         try
         {
-            var name = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
-            return name;
+            return RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
         }
         catch (Exception e)
         {
@@ -95,8 +93,7 @@ public class OnboardingNavigationHelper : IOnboardingNavigationHelper
         var regKey = "UpdateDateTime";
         try
         {
-            var name = RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
-            return name;
+            return RegistryWrapper.LocalMachine.GetRegKeyString(REG_INSTALL_FOLDER, regKey);
         }
         catch (Exception e)
         {
