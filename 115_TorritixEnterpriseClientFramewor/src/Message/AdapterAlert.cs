@@ -23,7 +23,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
             AttachCorrectWattageAdapter = 1 << 0,
         }
 
-        public override Enum Cause { get { return (AdapterCause)Data[(int)UserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (AdapterCause)Data[UserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// When the remedy bit is set, word 4 goes into the remedy format string as its first
@@ -32,10 +32,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         protected string ProcessAdapterRemedy()
         {
             string result = string.Empty; ;
-            AdapterRemedy originalCauses = (AdapterRemedy)Data[(int)UserMessageDataLayout.Remedy];
+            AdapterRemedy originalCauses = (AdapterRemedy)Data[UserMessageDataLayout.Remedy];
             if (originalCauses.HasFlag(AdapterRemedy.AttachCorrectWattageAdapter))
             {
-                result = string.Format(StringFinder.FindStringResource(AdapterRemedy.AttachCorrectWattageAdapter), Data[(int)UserMessageDataLayout.Info2]);
+                result = string.Format(StringFinder.FindStringResource(AdapterRemedy.AttachCorrectWattageAdapter), Data[UserMessageDataLayout.Info2]);
             }
             return result;
         }

@@ -34,7 +34,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// Gets a reason that the battery cannot be used, and an action to take to repair
         /// it.
         /// </summary>
-        public override Enum Cause { get { return (BatteryCause)Data[(int)UserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (BatteryCause)Data[UserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// Resolves to empty when the cause is BatteryUnknown but the category is not one of the

@@ -41,7 +41,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// <summary>
         /// Describes the cause of the message to be reported
         /// </summary>
-        public override Enum Cause { get { return (CameraShutterCause)Data[(int)CameraShutterUserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (CameraShutterCause)Data[CameraShutterUserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// Contains the full message to display

@@ -42,7 +42,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// <summary>
         /// Gets the cause of the problem that occurred in the dock
         /// </summary>
-        public override Enum Cause { get { return (DockCause)Data[(int)UserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (DockCause)Data[UserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// Gets a string describing the problem, and the action needed to resolve it.
@@ -72,7 +72,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         private string ProcessDockRemedy(ushort[] data)
         {
             string result = string.Empty;
-            DockRemedy originalRemedy = (DockRemedy)data[(int)UserMessageDataLayout.Remedy];
+            DockRemedy originalRemedy = (DockRemedy)data[UserMessageDataLayout.Remedy];
             if (originalRemedy.HasFlag(DockRemedy.AttachPowerAdapterToDockingStation))
             {
                 result = StringFinder.FindStringResource(DockRemedy.AttachPowerAdapterToDockingStation);

@@ -43,10 +43,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         private string ProcessDockPowerRemedy(ushort[] data)
         {
             string result = string.Empty;
-            AdapterRemedy originalCauses = (AdapterRemedy)data[(int)UserMessageDataLayout.Remedy];
+            AdapterRemedy originalCauses = (AdapterRemedy)data[UserMessageDataLayout.Remedy];
             if (originalCauses.HasFlag(AdapterRemedy.AttachCorrectWattageAdapter))
             {
-                result = string.Format(StringFinder.FindStringResource("AttachAdditionalPowerAdapterToSystem"), data[(int)UserMessageDataLayout.Info2]);
+                result = string.Format(StringFinder.FindStringResource("AttachAdditionalPowerAdapterToSystem"), data[UserMessageDataLayout.Info2]);
             }
             return result;
         }

@@ -24,7 +24,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
             NotebookAdapterUnknown = 1 << 7
         }
 
-        public override Enum Cause { get { return (DualAdapterCause)Data[(int)UserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (DualAdapterCause)Data[UserMessageDataLayout.Cause]; } }
 
         public override string Message
         {

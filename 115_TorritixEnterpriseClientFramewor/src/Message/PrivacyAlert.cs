@@ -59,7 +59,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         {
             get
             {
-                return (PrivacyAlertChangeCode)Data[(int)PrivacyAlertDataLayout.ChangeCode];
+                return (PrivacyAlertChangeCode)Data[PrivacyAlertDataLayout.ChangeCode];
             }
         }
         /// <summary>
@@ -72,7 +72,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
                 // For example ChangeCode Camera (2) shifts by 1, so status 0b010 reports true; a
                 // ChangeCode of 0 gives a shift of -1.
                 int shiftAmount = ((ushort)ChangeCode) - 1;
-                ushort status = Data[(int)PrivacyAlertDataLayout.Status];
+                ushort status = Data[PrivacyAlertDataLayout.Status];
                 // A set bit means unlocked for mic and camera, and on for the safe screen.
                 return (status & (1 << shiftAmount)) > 0;
             }

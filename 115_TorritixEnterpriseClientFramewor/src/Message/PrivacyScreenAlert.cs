@@ -39,7 +39,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// <summary>
         /// Describes the cause of the message to be reported
         /// </summary>
-        public override Enum Cause { get { return (PrivacyScreenCause)Data[(int)PrivacyScreenUserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (PrivacyScreenCause)Data[PrivacyScreenUserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// Contains the full message to display

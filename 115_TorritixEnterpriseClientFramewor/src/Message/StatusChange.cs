@@ -49,7 +49,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// A code outside the enum still casts, and then prints as its number in FriendlyName and
         /// the resource lookup.
         /// </summary>
-        public override Enum Cause { get { return (StatusChangeEventCode)Data[(int)StatusChangeDataLayout.EventCode]; } }
+        public override Enum Cause { get { return (StatusChangeEventCode)Data[StatusChangeDataLayout.EventCode]; } }
 
         public override string Message { get { return StringFinder.FindStringResource(Cause); } }
     }

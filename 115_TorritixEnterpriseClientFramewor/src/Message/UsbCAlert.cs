@@ -77,17 +77,17 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
             {
                 // Billboard causes win when several words are non-zero; the other words are
                 // ignored.
-                if (Data[(int)UsbCUserMessageDataLayout.BillboardError] > 0)
+                if (Data[UsbCUserMessageDataLayout.BillboardError] > 0)
                 {
-                    return (UsbCtypeBillboardCause)Data[(int)UsbCUserMessageDataLayout.BillboardError];
+                    return (UsbCtypeBillboardCause)Data[UsbCUserMessageDataLayout.BillboardError];
                 }
-                else if (Data[(int)UsbCUserMessageDataLayout.TorritixPowerError] > 0)
+                else if (Data[UsbCUserMessageDataLayout.TorritixPowerError] > 0)
                 {
-                    return (UsbCtypePowerCause)Data[(int)UsbCUserMessageDataLayout.TorritixPowerError];
+                    return (UsbCtypePowerCause)Data[UsbCUserMessageDataLayout.TorritixPowerError];
                 }
-                else if (Data[(int)UsbCUserMessageDataLayout.TorritixDockError] > 0)
+                else if (Data[UsbCUserMessageDataLayout.TorritixDockError] > 0)
                 {
-                    return (UsbCtypeDockCause)Data[(int)UsbCUserMessageDataLayout.TorritixDockError];
+                    return (UsbCtypeDockCause)Data[UsbCUserMessageDataLayout.TorritixDockError];
                 }
                 else
                 {

@@ -38,7 +38,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// <summary>
         /// Describes the cause of the message to be reported
         /// </summary>
-        public override Enum Cause { get { return (UsttModeCause)Data[(int)UsttModeChangeUserMessageDataLayout.Cause]; } }
+        public override Enum Cause { get { return (UsttModeCause)Data[UsttModeChangeUserMessageDataLayout.Cause]; } }
 
         /// <summary>
         /// Contains the full message to display

@@ -34,7 +34,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert.Message
         /// <summary>
         /// Describes the cause of the message to be reported
         /// </summary>
-        public override Enum Cause { get { return (WirelessChargingCause)Data[(int)WirelessChargingUserMessageDataLayout.Cause]; }}
+        public override Enum Cause { get { return (WirelessChargingCause)Data[WirelessChargingUserMessageDataLayout.Cause]; }}
 
         /// <summary>
         /// Contains the full message to display
