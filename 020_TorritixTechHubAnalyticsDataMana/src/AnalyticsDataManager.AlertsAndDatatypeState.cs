@@ -262,7 +262,7 @@ public sealed partial class AnalyticsDataManager
     {
         // The projection is lazy; the descriptors are built only when the data store enumerates
         // it. An empty items sequence inserts nothing and returns 0.
-        var del = items.Select(x =>
+        var createRequests = items.Select(x =>
         {
             var paramModifiedTime = DbParameterDescriptor.Create("ModifiedTime", x.Item.Timestamp.ToUniversalTime());
             var paramAlertId = DbParameterDescriptor.Create("AlertId", x.Item.AlertId);
@@ -285,7 +285,7 @@ public sealed partial class AnalyticsDataManager
 
         try
         {
-            var createdRecords = await _dataStore.CreateMultipleRecordsByReferenceAsync(AlertResults(), del, ct);
+            var createdRecords = await _dataStore.CreateMultipleRecordsByReferenceAsync(AlertResults(), createRequests, ct);
 
             return createdRecords.Count();
         }
