@@ -60,18 +60,18 @@ public partial class AlertManager : BaseAnalyticsManager<IAlerter, IAlertDatatyp
         try
         {
             Dictionary<DatatypeId, StateAndInfo> datatypeToStateCollection = new();
-            DefaultConfigurationProfile p = new(_log);
+            DefaultConfigurationProfile defaultProfile = new(_log);
             // Each enumerated datatype replaces any earlier entry with the same id, so the last
             // state reported for a datatype is kept, tied to the default app id.
-            Func<IDatatypeMetadata, DatatypeState, CancellationToken, Task> f = async (metadata, state, _) =>
+            Func<IDatatypeMetadata, DatatypeState, CancellationToken, Task> storeState = async (metadata, state, _) =>
                 {
                     datatypeToStateCollection[metadata.DatatypeId] = new StateAndInfo(state, _defaultAppId, (IAlertDatatypeMetadata) metadata);
                     await Task.CompletedTask;
                 };
             // Enumeration uses the manager-wide token, not the ct parameter, so cancelling ct does
             // not stop it.
-            await p.EnumerateDatatypesStateAsync(AvailableDatatypeMetadata, "Alert",
-                    f, _tokenSource.Token)
+            await defaultProfile.EnumerateDatatypesStateAsync(AvailableDatatypeMetadata, "Alert",
+                    storeState, _tokenSource.Token)
                 .ConfigureAwait(false);
 
             return datatypeToStateCollection;
