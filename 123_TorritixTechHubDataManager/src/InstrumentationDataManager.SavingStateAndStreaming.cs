@@ -243,15 +243,15 @@ namespace Torritix.TechHub.DataManager
             var paramsArray = new[] { paramState };
             // The returned count is the number of rows changed. Zero means the datatype id was
             // never saved, and the method then returns false.
-            int value = await _datatypes.UpdateRecordAsync(paramDatatypeId, paramsArray, ct);
+            int updatedRows = await _datatypes.UpdateRecordAsync(paramDatatypeId, paramsArray, ct);
 
             // More than one changed row is logged but still yields false, because only a count of
             // exactly one returns true.
-            if (value > 1)
+            if (updatedRows > 1)
             {
                 _log.Warning($"Updated more than one datatype with id {datatypeId}");
             }
-            return (value == 1);
+            return (updatedRows == 1);
         }
         public async Task<ProfileState> GetProfileStateAsync(ProfileId profileId, CancellationToken cancellationToken)
         {
@@ -287,8 +287,8 @@ namespace Torritix.TechHub.DataManager
                     // Version.Parse throws on a malformed or null bios version string. That
                     // exception is caught below, so such a model reports no restriction instead of
                     // failing.
-                    var v = Version.Parse(biosVersion);
-                    result = await GetSmiActionAsync(modelName, v, ct);
+                    var version = Version.Parse(biosVersion);
+                    result = await GetSmiActionAsync(modelName, version, ct);
                 }
             }
             catch (Exception ex)
@@ -330,14 +330,14 @@ namespace Torritix.TechHub.DataManager
         {
             // Unsubscribing an unknown or already-removed id throws, so a second unsubscribe for
             // the same id fails.
-            if (!_privateStreamingSubscriptions.TryGetValue(subscriptionId, out var ds))
+            if (!_privateStreamingSubscriptions.TryGetValue(subscriptionId, out var subscription))
             {
                 throw new InvalidOperationException($"No subscription found for {subscriptionId}");
             }
-            var (dtId, oberver) = ds;
+            var (dtId, observer) = subscription;
             // List.Remove drops only the first matching observer. If the observer was subscribed
             // twice, one entry stays.
-            _privateStreaming[dtId].Remove(oberver);
+            _privateStreaming[dtId].Remove(observer);
             // The datatype's list is kept even when it becomes empty.
             _privateStreamingSubscriptions.Remove(subscriptionId);
             return Task.CompletedTask;
@@ -412,12 +412,12 @@ namespace Torritix.TechHub.DataManager
             var paramExpires = await CreateParameterAsync("Expires", request.Expires, ct);
             var paramInterval = await CreateParameterAsync("Interval", request.Interval, ct);
             var paramDuration = await CreateParameterAsync("Duration", request.Duration, ct);
-            var p = new IDbDataParameter[] { paramClientAppId, paramDatatypeId, paramItemId, paramRequestId, paramReceived, paramExpires, paramInterval, paramDuration };
+            var paramsArray = new IDbDataParameter[] { paramClientAppId, paramDatatypeId, paramItemId, paramRequestId, paramReceived, paramExpires, paramInterval, paramDuration };
             try
             {
                 // The count returned by CreateRecordAsync is passed back as is. Failures are
                 // wrapped in DtpException so callers see a single exception type.
-                return await _scheduleRequests.CreateRecordAsync(p, ct);
+                return await _scheduleRequests.CreateRecordAsync(paramsArray, ct);
             }
             catch (Exception e)
             {
