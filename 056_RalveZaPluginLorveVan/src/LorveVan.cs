@@ -228,7 +228,7 @@ namespace RalveZa.Plugin.LorveVan
 
         protected override void OnActivate()
         {
-            //Bug 7605950 plugin considerations during quiet period
+            //plugin considerations during quiet period
             //Suppress any Toast requests until the QuietPeriodCompleteDateTime has occured
             PluginStateInfo = PluginStateInfo.Busy;
         }
@@ -364,7 +364,7 @@ namespace RalveZa.Plugin.LorveVan
 
         public bool IsInQuietPeriod()
         {
-            //Bug 7605950 plugin considerations during quiet period
+            //plugin considerations during quiet period
             //"do not trigger Toast popups during the 'Quiet' period" In this function
             return (((PersistentSettings.IsGUIFirstLaunched == false)) && (OobeCheck.IsValidOOBECompleteDateTime) && (DateTime.Now < OobeCheck.QuietPeriodCompleteDateTime)) ? true : false;
         }

@@ -451,7 +451,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                 return new ValueTask();
             }
 
-            // Task #1: Invoke Toast contract
+            // Invoke Toast contract
             Task.Run(() =>
             {
                 try
@@ -506,7 +506,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                 }
             });
 
-            // Task #2: Invoke Protocol for UIPlugin
+            // Invoke Protocol for UIPlugin
             if (toastUserActionMetadata.UIPlugin != Guid.Empty)
             {
                 // GetProtocolPlugin returns null when no protocol plugin is registered, and the
