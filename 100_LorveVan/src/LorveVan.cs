@@ -738,7 +738,7 @@ namespace LorveVan
                 uint sessionId = Kernel.WTSGetActiveConsoleSessionId();
                 // Stops before WTSQueryUserToken is called when no session is attached to the
                 // console.
-                if (sessionId == 0xFFFFFFFF)
+                if (sessionId == INVALID_SESSION_ID)
                     throw new Win32Exception("No session attached to the physical console.");
                 Trace.WriteLine("WTSGetActiveConsoleSessionId: " + sessionId);
 

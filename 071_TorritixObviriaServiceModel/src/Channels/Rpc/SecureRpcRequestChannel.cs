@@ -69,8 +69,8 @@ public sealed class SecureRpcRequestChannel : ChannelBase, IRequestChannel
         {
 #pragma warning disable CS0618 // Type or member is obsolete
             // Encoding happens inside the timed delegate, so slow serialization also counts
-            // against the timeout; 0x10000 caps the encoded request at 64 KB.
-            var encodedMessage = encoder.WriteMessage(message, 0x10000, _bufferManager);
+            // against the timeout; Rpc.MAX_BUFFER_SIZE (0x10000) caps the encoded request at 64 KB.
+            var encodedMessage = encoder.WriteMessage(message, Rpc.MAX_BUFFER_SIZE, _bufferManager);
 #pragma warning restore CS0618 // Type or member is obsolete
 
             // The message id goes with the payload so the reply can be tied back to this request;
