@@ -142,7 +142,7 @@ namespace LorveVan
         private static string RemoveInvalidPathCharacters(string fileName)
         {
             var invalidPathCharMap = Array.ConvertAll(Path.GetInvalidPathChars(), c => (int)c).ToList();
-            var validCharMap = Enumerable.Range(32, 127 - 32).Except(invalidPathCharMap).ToDictionary(x => (int)x, x => x);
+            var validCharMap = Enumerable.Range(32, 127 - 32).Except(invalidPathCharMap).ToDictionary(x => x, x => x);
             var validName = new StringBuilder();
             foreach (var c in fileName)
             {
