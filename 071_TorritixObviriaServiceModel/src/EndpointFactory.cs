@@ -49,16 +49,12 @@ namespace Torritix.Obviria.ServiceModel
 
         private static NetTcpBinding CreateNetTcp()
         {
-            var objBinding = new NetTcpBinding(SecurityMode.None);
-
-            return objBinding;
+            return new NetTcpBinding(SecurityMode.None);
         }
 
         private static Binding CreateValidatedNamedPipe()
         {
-            var objBinding = new ValidatedNamedPipeBinding();
-
-            return objBinding;
+            return new ValidatedNamedPipeBinding();
         }
     }
 }

@@ -415,8 +415,7 @@ public class BiosIqRetriever : DebugExProperty, IBiosIqRetriever {
                 sb[iEnd + 1] = '}';
             }
         }
-        testString = sb.ToString();
-        return testString;
+        return sb.ToString();
     }
 
     /// <summary>

@@ -481,19 +481,15 @@ namespace BELVEDOR.InitializePreferencePlugin
 
         private static NotificationPriority? GetPriorityFromKey(string priorityValue)
         {
-            NotificationPriority? priority = null;
             // Any parsed integer is cast, even one that is not a defined priority.
-            priority = int.TryParse(priorityValue, out int priorityInt) ? (NotificationPriority)priorityInt : priority;
-            return priority;
+            return int.TryParse(priorityValue, out int priorityInt) ? (NotificationPriority)priorityInt : null;
         }
 
         private static bool IsValidValue(int? inputValue)
         {
-            bool isValid = false;
             // Only 1 and 2 count as set; null or any other number falls through to the
             // per-priority keys.
-            isValid = inputValue is 1 or 2 ? true : false;
-            return isValid;
+            return inputValue is 1 or 2 ? true : false;
         }
 
         #endregion

@@ -106,8 +106,7 @@ namespace LorveVan
             bool returnValue = OOBEComplete(ref isOobeComplete);
             // Index 0 is whether the native call succeeded, and index 1 is whether OOBE is
             // complete.
-            bool[] returnValues = { returnValue, isOobeComplete };
-            return returnValues;
+            return new bool[] { returnValue, isOobeComplete };
         }
 
         private static bool IsOobeInProgress
