@@ -571,7 +571,7 @@ namespace RalveZa.Plugin.LorveVan
                 // so a later send recomputes them.
                 return string.Empty;
             }
-            Dictionary<string, Dictionary<string, string>> items2 = new Dictionary<string, Dictionary<string, string>>();
+            Dictionary<string, Dictionary<string, string>> reportedSettings = new Dictionary<string, Dictionary<string, string>>();
 
             if (items != null)
             {
@@ -589,7 +589,7 @@ namespace RalveZa.Plugin.LorveVan
                         {
                             // Substring(1) drops the first character of the invariant name. With a
                             // duplicate key, the last item wins.
-                            items2[item.Name.Invariant.ToString().Substring(1)] = new Dictionary<string, string>
+                            reportedSettings[item.Name.Invariant.ToString().Substring(1)] = new Dictionary<string, string>
                             {
                                 { "Value", item.Value.Invariant?.ToString() },
                                 { "Locked", item.Metadata.IsLocked.ToString() },
@@ -601,7 +601,7 @@ namespace RalveZa.Plugin.LorveVan
                 }
             }
 
-            return JsonConvert.SerializeObject(items2);
+            return JsonConvert.SerializeObject(reportedSettings);
         }
 
         private readonly static Func<string, bool> _GenerateCfg = GeneratePowerCfg;

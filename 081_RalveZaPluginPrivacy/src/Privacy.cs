@@ -182,8 +182,8 @@ namespace RalveZa.Plugin.Privacy
                 {
                     // Only vision or camera sensors qualify for the press-again hint; a failed
                     // lookup counts as not qualifying.
-                    var obj = CommandRouter.Get<IProximitySensor>().GetSensorType();
-                    return (obj == SensorType.Vision || obj == SensorType.Camera);
+                    var sensorType = CommandRouter.Get<IProximitySensor>().GetSensorType();
+                    return (sensorType == SensorType.Vision || sensorType == SensorType.Camera);
                 }
                 catch (Exception e)
                 {

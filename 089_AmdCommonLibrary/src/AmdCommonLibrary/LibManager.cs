@@ -32,47 +32,47 @@ internal static class LibManager
 
         void InitAmd()
         {
-            var x = new AMDDeviceLibraryExtra.Library();
-            if (x.Initialize() == true && x.GetGPUs(out var xl) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
+            var adlxLibrary = new AMDDeviceLibraryExtra.Library();
+            if (adlxLibrary.Initialize() == true && adlxLibrary.GetGPUs(out var gpuList) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
             {
-                for (uint xx = xl.Begin(); xx < xl.End(); xx++)
+                for (uint gpuIndex = gpuList.Begin(); gpuIndex < gpuList.End(); gpuIndex++)
                 {
-                    if (xl.At(xx, out var xg) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
+                    if (gpuList.At(gpuIndex, out var gpu) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
                     {
                         // The bus number is the identity used for de-duplication; a GPU without a
                         // location or type is released right away because nothing keeps it.
-                        if (xg.PhysicalLocation(out var busNumber, out _, out _) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK && !_gpuTuners.Exists(g => g.Info.BusNumber == busNumber) && xg.Type(out var gpuType) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
+                        if (gpu.PhysicalLocation(out var busNumber, out _, out _) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK && !_gpuTuners.Exists(g => g.Info.BusNumber == busNumber) && gpu.Type(out var gpuType) == AMDDeviceLibraryExtra.ADLXResults.ADLX_OK)
                         {
                             // The current count becomes the new entry's index, so indexes run from
                             // zero in insertion order.
-                            _gpuTuners.Add(new AmdGpuTunerX(x, xg, _gpuTuners.Count, _log));
+                            _gpuTuners.Add(new AmdGpuTunerX(adlxLibrary, gpu, _gpuTuners.Count, _log));
                         }
                         else
                         {
-                            xg.Dispose();
-                            xg = null;
+                            gpu.Dispose();
+                            gpu = null;
                         }
                     }
                 }
-                xl.Dispose();
-                xl = null;
+                gpuList.Dispose();
+                gpuList = null;
             }
 
             // With this flag set, only cards ADLX can see are reported.
             if (_onlyInitGpuWithADLX) { return; }
 
-            var y = new AMDDisplayLibrary.Library();
-            if (y.Initialize() == true && y.Adapter_AdapterInfo_Get(out var yl) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS)
+            var adlLibrary = new AMDDisplayLibrary.Library();
+            if (adlLibrary.Initialize() == true && adlLibrary.Adapter_AdapterInfo_Get(out var adapterInfos) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS)
             {
-                foreach (var adapter in yl)
+                foreach (var adapter in adapterInfos)
                 {
                     // ADL can list several adapter entries per card; the bus check keeps only the
                     // first for each bus.
                     if (adapter.exist == true && adapter.vendorId == 1002 && _gpuTuners.Exists(g => g.Info.BusNumber == adapter.busNumber) == false)
                     {
-                        if (y.Adapter_ASICFamilyType_Get(adapter.adapterIndex, out var supports, out _) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS && supports.HasFlag(AMDDisplayLibrary.ASICType.ASIC_DISCRETE))
+                        if (adlLibrary.Adapter_ASICFamilyType_Get(adapter.adapterIndex, out var supports, out _) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS && supports.HasFlag(AMDDisplayLibrary.ASICType.ASIC_DISCRETE))
                         {
-                            if (y.Overdrive_Caps(adapter.adapterIndex, out _, out _, out var adlOdLevel) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS)
+                            if (adlLibrary.Overdrive_Caps(adapter.adapterIndex, out _, out _, out var adlOdLevel) == AMDDisplayLibrary.ADLResults.ADL_SUCCESS)
                             {
                                 // Only Overdrive levels 7 and 8 have info classes; adapters at any
                                 // other level are skipped.
@@ -80,12 +80,12 @@ internal static class LibManager
                                 {
                                     case 7:
                                         {
-                                            _gpuTuners.Add(new AmdGpuTuner7(y, adapter, _gpuTuners.Count, _log));
+                                            _gpuTuners.Add(new AmdGpuTuner7(adlLibrary, adapter, _gpuTuners.Count, _log));
                                             break;
                                         }
                                     case 8:
                                         {
-                                            _gpuTuners.Add(new AmdGpuTuner8(y, adapter, _gpuTuners.Count, _log));
+                                            _gpuTuners.Add(new AmdGpuTuner8(adlLibrary, adapter, _gpuTuners.Count, _log));
                                             break;
                                         }
                                 }

@@ -227,12 +227,12 @@ public class PresenceDetectionRepository : IPresenceDetectionRepository
                 // the call.
                 var userSidHandle = GCHandle.Alloc(userSidBinary, GCHandleType.Pinned);
                 var biometricType = WinBioBiometricType.NotAvailable;
-                var num = WinBioGetEnrolledFactors(userSidHandle.AddrOfPinnedObject(), out biometricType);
+                var status = WinBioGetEnrolledFactors(userSidHandle.AddrOfPinnedObject(), out biometricType);
                 userSidHandle.Free();
 
                 // Zero is the success status; only then is the facial flag in the enrolled factors
                 // trusted.
-                if (num == 0 && biometricType.HasFlag(WinBioBiometricType.FacialFeatures))
+                if (status == 0 && biometricType.HasFlag(WinBioBiometricType.FacialFeatures))
                 {
                     return true;
                 }
