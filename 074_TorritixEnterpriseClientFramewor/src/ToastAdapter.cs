@@ -497,8 +497,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
 
                     _Logger.Info($"{nameof(NotificationActivated)}: {nameof(IToast.ActionTriggered)} return {retValue}");
 
-                    var telmetryResult = PushNotificationTelemetry(toastUserActionMetadata);
-                    _Logger.Info($"{nameof(NotificationActivated)}: PushNotificationTelemetry return {telmetryResult}");
+                    var telemetryResult = PushNotificationTelemetry(toastUserActionMetadata);
+                    _Logger.Info($"{nameof(NotificationActivated)}: PushNotificationTelemetry return {telemetryResult}");
                 }
                 catch (Exception error)
                 {

@@ -838,7 +838,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                 string uiValue = "";
                 // Feature values that cannot be read are left out. DefaultValue takes the value
                 // read now, so "default" means the value when the mode was loaded.
-                var reslut_get = GetVCPValue(displayIndex, (int)vcp, ref min, ref max, ref value);
+                var isValueRead = GetVCPValue(displayIndex, (int)vcp, ref min, ref max, ref value);
 
                 if (vcp.ToString().Equals(BlackLevel_Feature))
                 {
@@ -866,7 +866,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                 }
 
 
-                if (reslut_get)
+                if (isValueRead)
                 {
                     colorModeFeatures.Add(new ColorProfileFeature
                     {
