@@ -246,10 +246,10 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                             curSvr._NotificationIdDic.Remove(toastName);
                         }
 
-                        ToastAddRemoveResult toastAddR4Result = toast.Add(f4Model.ToToast());
-                        if (toastAddR4Result != ToastAddRemoveResult.Success)
+                        ToastAddRemoveResult toastAddF4Result = toast.Add(f4Model.ToToast());
+                        if (toastAddF4Result != ToastAddRemoveResult.Success)
                         {
-                            _Logger.Error($"sent f4 umnute microphone notification failed with code {toastAddR4Result}");
+                            _Logger.Error($"sent f4 umnute microphone notification failed with code {toastAddF4Result}");
                         }
                         else
                         {
@@ -287,10 +287,10 @@ namespace RalveZa.Plugin.CollaborationTouchpadPlugin
                             _NotificationIdDic.Remove(toastName);
                         }
 
-                        ToastAddRemoveResult toastAddR9Result = toast.Add(f9Model.ToToast());
-                        if (toastAddR9Result != ToastAddRemoveResult.Success)
+                        ToastAddRemoveResult toastAddF9Result = toast.Add(f9Model.ToToast());
+                        if (toastAddF9Result != ToastAddRemoveResult.Success)
                         {
-                            _Logger.Error($"sent f9 unlock camera notification failed with code {toastAddR9Result}");
+                            _Logger.Error($"sent f9 unlock camera notification failed with code {toastAddF9Result}");
                         }
                         else
                         {
