@@ -96,13 +96,13 @@ namespace BELVEDOR.SystrayCore
             // Number of separators to pass, scanning from the bottom, before inserting: BaseSection
             // skips one, CloseSection none, other sections two. The item goes right after the
             // separator that ends the scan.
-            var SeperatorCount = menuSection is ConsoleTrayMenuSection.BaseSection ? 1 :
+            var separatorCount = menuSection is ConsoleTrayMenuSection.BaseSection ? 1 :
                 menuSection is ConsoleTrayMenuSection.CloseSection ? 0 : 2;
-            var currSepCount = SeperatorCount;
-            var ilastSelectedSepCount = ContextMenuStripControl.Items.Count - 1;
-            for (; ilastSelectedSepCount >= 0; ilastSelectedSepCount--)
+            var currSepCount = separatorCount;
+            var separatorIndex = ContextMenuStripControl.Items.Count - 1;
+            for (; separatorIndex >= 0; separatorIndex--)
             {
-                if (ContextMenuStripControl.Items[ilastSelectedSepCount] is ToolStripSeparator)
+                if (ContextMenuStripControl.Items[separatorIndex] is ToolStripSeparator)
                 {
                     if (--currSepCount < 0)
                     {
@@ -113,9 +113,9 @@ namespace BELVEDOR.SystrayCore
 
             // If too few separators exist the scan runs off the top, so the item is put first with
             // a separator below it, which starts a new section.
-            if (ilastSelectedSepCount >= 0)
+            if (separatorIndex >= 0)
             {
-                ContextMenuStripControl.Items.Insert(ilastSelectedSepCount + 1, newMenuItem);
+                ContextMenuStripControl.Items.Insert(separatorIndex + 1, newMenuItem);
             }
             else
             {

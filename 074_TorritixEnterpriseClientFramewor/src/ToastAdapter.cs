@@ -50,7 +50,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
         private bool _Retry = false;
         private Guid _SysTrayNotificationPluginId = new Guid("4B49FF29-219B-4453-90AA-6C285EA83A30");
         private Guid _SysTrayPopupPluginId = new Guid("E0982478-D657-45C5-9E8B-20FAFB2D9BDB");
-        private Guid _SystrayApplicaionId = new Guid("827D5FED-4299-4FF0-859B-FB624A41180E");
+        private Guid _SystrayApplicationId = new Guid("827D5FED-4299-4FF0-859B-FB624A41180E");
 
         private Guid _PluginGuid = new Guid(PluginId);
 
@@ -359,7 +359,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                         // The expiry is local now plus the toast's own Expiry. For example, an
                         // Expiry of 30 minutes shown at 10:00 expires at 10:30.
                         var notificationDuration = new NotificationDuration(new DateTimeOffset(DateTime.Now + notification.Expiry), (DateTimeOffset?)null);
-                        var notificationTask = notificationPlugin?.NewCustomNotificationAsync(_PluginGuid, _SystrayApplicaionId, _SysTrayNotificationPluginId, xml, notificationDuration, ssid);
+                        var notificationTask = notificationPlugin?.NewCustomNotificationAsync(_PluginGuid, _SystrayApplicationId, _SysTrayNotificationPluginId, xml, notificationDuration, ssid);
                         // First throws when no plugin implements the contract. The outer catch
                         // then logs it, after the toast has already been requested, and the id is
                         // not cached.
@@ -379,7 +379,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                     case ActionCenterRemoveNotificationModel notification:
                         _Logger.Debug($"Awake: Got: {notification.GetType()}");
                         notificationPlugin?.RemoveNotificationAsync(_PluginGuid,
-                                                                    _SystrayApplicaionId,
+                                                                    _SystrayApplicationId,
                                                                     Guid.Parse(toastNotification.NotificationId),
                                                                     ssid);
                         break;
@@ -391,7 +391,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                         // Popups ignore any expiry carried by the model and always last
                         // _OverlayExpiryInSeconds, which is 5 seconds from now.
                         var dialogNotificationDuration = new NotificationDuration(new DateTimeOffset(DateTime.Now + TimeSpan.FromSeconds(_OverlayExpiryInSeconds)), (DateTimeOffset?)null);
-                        var dialogNotificationTask = notificationPlugin?.NewCustomPopupAsync(_PluginGuid, _SystrayApplicaionId, _SysTrayPopupPluginId, overlayXml, dialogNotificationDuration, ssid);
+                        var dialogNotificationTask = notificationPlugin?.NewCustomPopupAsync(_PluginGuid, _SystrayApplicationId, _SysTrayPopupPluginId, overlayXml, dialogNotificationDuration, ssid);
                         var dialogResponderPlugin = _Agent.PluginManager.FindPluginsByType(ContractManager.GetContract(toastNotification.Contract), PluginResolution.Combine)
                                                           .First() as IToastResponse;
                         var dialogToastId = dialogNotificationTask.Result.ToString();
@@ -403,7 +403,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ToastAdapter
                     case DialogRemoveNotificationModel notification:
                         _Logger.Debug($"Awake: Got: {notification.GetType()}");
                         notificationPlugin?.RemoveCustomPopupAsync(_PluginGuid,
-                                                                   _SystrayApplicaionId,
+                                                                   _SystrayApplicationId,
                                                                    Guid.Parse(toastNotification.NotificationId),
                                                                    ssid);
                         break;

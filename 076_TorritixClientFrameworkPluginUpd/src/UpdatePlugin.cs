@@ -405,16 +405,16 @@ namespace Torritix.Client.Framework.Plugin.Update
 			int RetryServiceBusyCounter = 0;
 			int delayCounter = 1000;
 			
-			var currentProgess = await bradburyAPIs.CheckServiceStateAsync();
-			while(currentProgess.ServiceState == UAPIEnums.ServiceStates.Busy && RetryServiceBusyCounter < ServiceBusyRetrycount){
+			var currentProgress = await bradburyAPIs.CheckServiceStateAsync();
+			while(currentProgress.ServiceState == UAPIEnums.ServiceStates.Busy && RetryServiceBusyCounter < ServiceBusyRetrycount){
 				await Task.Delay(delayCounter);
-				currentProgess = await bradburyAPIs.CheckServiceStateAsync();
+				currentProgress = await bradburyAPIs.CheckServiceStateAsync();
 				RetryServiceBusyCounter++;
 				delayCounter += DelayCounterIncrement;
 			}
-			Log.Info($"{operationName} Number of retries to check if Bradbury API Service is busy due to operation in progress {RetryServiceBusyCounter} current service state {currentProgess.ServiceState}");
+			Log.Info($"{operationName} Number of retries to check if Bradbury API Service is busy due to operation in progress {RetryServiceBusyCounter} current service state {currentProgress.ServiceState}");
 			// Still Busy after every retry means the caller must skip the operation.
-			if(currentProgess.ServiceState == UAPIEnums.ServiceStates.Busy){
+			if(currentProgress.ServiceState == UAPIEnums.ServiceStates.Busy){
 				return false;
 			}
 			return true;

@@ -116,7 +116,7 @@ namespace LorveVan
 
         [DllImport("Powrprof.dll", SetLastError = true)]
         private static extern UInt32 PowerRegisterSuspendResumeNotification(UInt32 flags,
-            ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS receipient, ref IntPtr registrationHandle);
+            ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS recipient, ref IntPtr registrationHandle);
 
         [DllImport("Powrprof.dll", SetLastError = true)]
         private static extern UInt32 PowerUnregisterSuspendResumeNotification(IntPtr registrationHandle);

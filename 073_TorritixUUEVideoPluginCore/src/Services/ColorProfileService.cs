@@ -59,7 +59,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
         private const string UP3216Q_DISPLAY = "UP3216Q";
         private const string UP2720Q_DISPLAY = "UP2720Q";
 
-        private DpccEvtHandler keepalive_myfunc;
+        private DpccEvtHandler _dpccEventHandler;
 
         #endregion Constants
 
@@ -288,8 +288,8 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
         {
             // The delegate is kept in a field so the garbage collector cannot reclaim it while
             // native code still holds the callback pointer passed to SetEventHandler.
-            keepalive_myfunc = DPCCEventTriggered;
-            SetEventHandler(keepalive_myfunc); //if there is any event, it will get handled in "DPCCEventTriggered"
+            _dpccEventHandler = DPCCEventTriggered;
+            SetEventHandler(_dpccEventHandler); //if there is any event, it will get handled in "DPCCEventTriggered"
         }
 
         public void DPCCEventTriggered(int evt)
@@ -708,7 +708,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
 
             if (ColorProfileWin32.GetVCPValue(displayIndex, (int)VCP.MODE, ref currentValue, ref maxValue, ref modeId))
             {
-                var monitoramCV2Modes = new List<ColorProfileMode>();
+                var displayModes = new List<ColorProfileMode>();
                 // Distinct removes duplicate ids reported by the monitor. Any UNACTIVATED entry is
                 // dropped and switches the service out of advanced mode.
                 foreach (var id in modes.Distinct())
@@ -740,13 +740,13 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
                                 DisplayIndex_CurrentMode[displayIndex] = mode;
                             }
                         }
-                        monitoramCV2Modes.Add(mode);
+                        displayModes.Add(mode);
                     }
                     else
                         IsAdvanceMode = false;
                 }
 
-                _modeWithDisplayList[displayIndex] = monitoramCV2Modes;
+                _modeWithDisplayList[displayIndex] = displayModes;
             }
         }
 
@@ -825,7 +825,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             var colorModeFeatures = new List<ColorProfileFeature>();
 
             var features = GetFeatures(displayIndex);
-            var availableVCPs = GetAvilableVCPs(features);
+            var availableVCPs = GetAvailableVCPs(features);
             // Builds a TextInfo and discards it; the name below is capitalized by hand. An empty
             // uiValue would make uiValue[0] throw, but every path sets a non-empty value.
             _ = new CultureInfo("en-US", true).TextInfo;
@@ -883,7 +883,7 @@ namespace Torritix.UUE.VideoPlugin.Core.Services
             return colorModeFeatures;
         }
 
-        private IEnumerable<VCP> GetAvilableVCPs(uint features)
+        private IEnumerable<VCP> GetAvailableVCPs(uint features)
         {
             var availableVCPs = new List<VCP>();
 

@@ -152,9 +152,9 @@ namespace AudioHelper.SytaNix {
                 }
 
                 return AudioPluginResult.Failure;
-            } catch (QuavaviaAudioException experrr) {
-                AudioErrorCode = experrr.ErrorCode;
-                Logger.Instance.Log($"** {nameof(AudioPlugin)}: Failed to initialize WavesController with error code '{experrr.ErrorCode}' and with message '{experrr.ErrorMessage}'");
+            } catch (QuavaviaAudioException audioException) {
+                AudioErrorCode = audioException.ErrorCode;
+                Logger.Instance.Log($"** {nameof(AudioPlugin)}: Failed to initialize WavesController with error code '{audioException.ErrorCode}' and with message '{audioException.ErrorMessage}'");
                 return AudioPluginResult.Error;
             } catch (Exception exp) {
                 Logger.Instance.Log("** AudioPlugin: Error while loading Waves instance - " + exp.Message);

@@ -63,9 +63,9 @@ public sealed class SecureRpcRequestChannel : ChannelBase, IRequestChannel
 
         var rpc = new RpcClientWrapper();
         // The controller owns the RPC wrapper and cancels the call when the timeout elapses.
-        var mthread = new DisposableTimeoutController(rpc, timeout);
+        var timeoutController = new DisposableTimeoutController(rpc, timeout);
 
-        var result = mthread.Execute(delegate (System.Threading.CancellationToken token)
+        var result = timeoutController.Execute(delegate (System.Threading.CancellationToken token)
         {
 #pragma warning disable CS0618 // Type or member is obsolete
             // Encoding happens inside the timed delegate, so slow serialization also counts

@@ -28,20 +28,20 @@ public class PeakShiftRepository : IPeakShiftRepository
     /// </summary>
     public PeakShiftModel GetPeakShift()
     {
-        var peakShit = _systemPowerConfiguration.GetPeakShiftInformation();
+        var peakShift = _systemPowerConfiguration.GetPeakShiftInformation();
 
-        if (peakShit == null)
+        if (peakShift == null)
         {
             _log.Warning($"PeakShift: GetPeakShift returned a null value.");
             throw new SettingsNotFoundException($"PeakShift: GetPeakShift returned a null value.");
         }
 
-        if (peakShit.Error != ErrorEnum.Success)
+        if (peakShift.Error != ErrorEnum.Success)
         {
-            _log.Warning($"PeakShift: GetPeakShift returned an error: {peakShit.Error}");
+            _log.Warning($"PeakShift: GetPeakShift returned an error: {peakShift.Error}");
         }
 
-        return new PeakShiftModel(peakShit);
+        return new PeakShiftModel(peakShift);
     }
 
     public Error SetPeakShift(PeakShiftModel peakshiftModel)
@@ -53,20 +53,20 @@ public class PeakShiftRepository : IPeakShiftRepository
 
         // Writes the schedule, then maps the framework error onto this library's Error enum by
         // name.
-        var peakShit = _systemPowerConfiguration.SetPeakShiftInformation(peakshiftModel.PeakShift);
+        var result = _systemPowerConfiguration.SetPeakShiftInformation(peakshiftModel.PeakShift);
 
-        if (peakShit != ErrorEnum.Success)
+        if (result != ErrorEnum.Success)
         {
-            _log.Warning($"PeakShift: {nameof(SetPeakShift)} returned an error: {peakShit}");
+            _log.Warning($"PeakShift: {nameof(SetPeakShift)} returned an error: {result}");
         }
 
         // The mapping matches by member name, so an ErrorEnum value with no same-named Error
         // member throws below rather than returning a wrong code.
-        var error = Enum.TryParse(peakShit.ToString(), out Error peakShiftError);
+        var error = Enum.TryParse(result.ToString(), out Error peakShiftError);
 
         if (!error)
         {
-            throw new SettingsNotFoundException($"PeakShift: {nameof(SetPeakShift)} peakshift value {peakShit} cannot be parsed.");
+            throw new SettingsNotFoundException($"PeakShift: {nameof(SetPeakShift)} peakshift value {result} cannot be parsed.");
         }
 
         return peakShiftError;
