@@ -419,7 +419,7 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
             if (IsPSDictDailySettingsEqual(current, peakshift) && current.BatteryThreshold == peakshift.BatteryThreshold)
             {
                 _Logger.Info("Current peakshift setting is the same with new peakshift setting");
-                return (ErrorEnum)(ErrorEnum.Success);
+                return ErrorEnum.Success;
             }
 
             var result = ErrorEnum.Success;
@@ -553,7 +553,7 @@ namespace RalveZa.Plugin.SystemPowerConfiguration
             if (!updateSettings.Any())
             {
                 _Logger.Info($"{nameof(this.SetAdvancedChargeInformation)}: current AdvancedCharge setting is the same as new one.");
-                return (ErrorEnum)(ErrorEnum.Success);
+                return ErrorEnum.Success;
             }
             var result = ErrorEnum.Success;
 

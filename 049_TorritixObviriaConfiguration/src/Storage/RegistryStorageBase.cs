@@ -327,7 +327,7 @@ namespace Torritix.Obviria.Configuration.Storage
                         break;
                 }
 
-                value = (T)(Object)ConvertEx.ChangeType(convertedValue, typeof(T));
+                value = (T)ConvertEx.ChangeType(convertedValue, typeof(T));
             }
 
             return true;

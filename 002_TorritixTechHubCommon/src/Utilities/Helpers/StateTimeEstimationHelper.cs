@@ -122,7 +122,7 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
             var stateAbsentContext = new StateContext();
             // Time is collected here until the first state is known, and the context is later
             // assigned to that state.
-            var currentContext = stateAbsentContext as StateContext;
+            var currentContext = stateAbsentContext;
 
             var inPoweredUp = false;
             State currentState = State.None;
