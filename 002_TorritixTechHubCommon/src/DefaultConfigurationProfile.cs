@@ -42,8 +42,7 @@ public class DefaultConfigurationProfile : DebugExProperty
         {
             var builder = new ConfigurationBuilder();
             builder.AddJsonStream(stream);
-            var result = builder.Build().GetSection(key);
-            return result;
+            return builder.Build().GetSection(key);
         }
         catch (Exception e)
         {

@@ -292,8 +292,7 @@ namespace RalveZa.Plugin.DynamicCharge
         private string[] GetBMUDataTableDiffs()
         {
             ISettings settings = Plugin<DynamicCharge>.Instance.CommandRouter.Get<ISettings>();
-            string[] bmuDataTableDiffs = (string[]) settings.GetValue((SettingsName)"IBattery.BMUDataTableDiffs");
-            return bmuDataTableDiffs;
+            return (string[]) settings.GetValue((SettingsName)"IBattery.BMUDataTableDiffs");
         }
 
         /// <summary>
