@@ -138,8 +138,8 @@ namespace RalveZa.Environment
                     // "Timestamp" is a DateTime later than DateTime.MinValue. If there is none,
                     // the event's own time is used. ReceivedTime always holds the event time, so
                     // the two differ only when a caller supplied its own time.
-                    if (loggingEvent.Properties[item.Key] is ILogPropertyDictionary item1 &&
-                        item1.TryGetValue(_TimestampName, out var currentTimeStamp) && currentTimeStamp is DateTime)
+                    if (loggingEvent.Properties[item.Key] is ILogPropertyDictionary propertyDictionary &&
+                        propertyDictionary.TryGetValue(_TimestampName, out var currentTimeStamp) && currentTimeStamp is DateTime)
                     {
                         var currentTime = (DateTime)currentTimeStamp;
                         if (currentTime > DateTime.MinValue)
