@@ -101,11 +101,11 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
             if (!events.Any())
                 throw new ArgumentException("'events' should not be empty");
 
-            var events1 = events
+            var orderedEvents = events
                 .OrderBy(x => x.time)
                 .ToArray();
 
-            var firstSetInterval = events1.Where(i => i.interval != null).Select(i => i.interval).FirstOrDefault();
+            var firstSetInterval = orderedEvents.Where(i => i.interval != null).Select(i => i.interval).FirstOrDefault();
             // The first interval set anywhere in the log is also used for events that come before
             // it, so defaultInterval applies only when no event sets one.
             TimeSpan halfInterval = firstSetInterval ?? defaultInterval;
@@ -128,14 +128,14 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
             State currentState = State.None;
             DateTimeOffset? lastEventTime = null;
 
-            for (var i = 0; i < events1.Length; i++)
+            for (var i = 0; i < orderedEvents.Length; i++)
             {
-                var evt = events1[i].evt;
+                var evt = orderedEvents[i].evt;
                 var calculatedEvent = evt;
 
-                var time = events1[i].time;
+                var time = orderedEvents[i].time;
 
-                var eventInterval = events1[i].interval;
+                var eventInterval = orderedEvents[i].interval;
                 if (eventInterval != null)
                 {
                     halfInterval = eventInterval.Value;
