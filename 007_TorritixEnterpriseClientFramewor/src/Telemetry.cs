@@ -453,14 +453,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Telemetry
                     Logger.Info($"{nameof(PluginSettings_ValueChanging)}: BELVEDOR Telemetry Consent is updated to {updatedState}.");
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
                 string errorMessage = "Failed to update BELVEDOR Telemetry Consent.";
 
-                Logger.Error($"{nameof(PluginSettings_ValueChanging)}: {errorMessage}", e1);
+                Logger.Error($"{nameof(PluginSettings_ValueChanging)}: {errorMessage}", ex);
                 // Throwing from ValueChanging lets the settings layer reject the change, so local
                 // state stays aligned with the companion consent.
-                throw new InvalidOperationException(errorMessage, e1);
+                throw new InvalidOperationException(errorMessage, ex);
             }
         }
 
