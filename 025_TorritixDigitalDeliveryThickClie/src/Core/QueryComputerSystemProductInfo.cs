@@ -13,11 +13,11 @@ namespace Torritix.Digital.Delivery.ThickClient.Plugin.Core
         {
             string platformName = string.Empty;
 
-            ManagementObjectSearcher searcher3 = new ("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+            ManagementObjectSearcher searcher = new ("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
 
-            foreach (ManagementObject queryObj1 in searcher3.Get())
+            foreach (ManagementObject queryObj in searcher.Get())
             {
-                object platformValue = queryObj1.GetPropertyValue("Name");
+                object platformValue = queryObj.GetPropertyValue("Name");
 
                 if (platformValue != null)
                 {
