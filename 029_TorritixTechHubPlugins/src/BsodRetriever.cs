@@ -239,13 +239,13 @@ public class BsodRetriever : DebugExProperty, IBsodRetriever
                 }
 
                 // Arguments + 1 for error code
-                var index2 = data.IndexOf("Arguments ");
-                if (index2 != -1)
+                var argumentsIndex = data.IndexOf("Arguments ");
+                if (argumentsIndex != -1)
                 {
-                    index2 += 10;
-                    if (index2 <= data.Length)
+                    argumentsIndex += 10;
+                    if (argumentsIndex <= data.Length)
                     {
-                        var args = data[index2..]; // Bug Check Arguments
+                        var args = data[argumentsIndex..]; // Bug Check Arguments
                         if (args != null)
                         {
                             var argsArray = args.Split(' ');
