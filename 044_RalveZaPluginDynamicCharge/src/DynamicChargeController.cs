@@ -324,10 +324,10 @@ namespace RalveZa.Plugin.DynamicCharge
         private void PromptUserForApproval()
         {
             var toast = new GenericActionCenterTemplate(friendlyName, contract, toastTitle, toastDescription);
-            var button1 = ToastAction.ChargeModeYes.ToString();
-            toast.AddButton(yesButtonText, button1);
-            var button2 = ToastAction.ChargeModeNo.ToString();
-            toast.AddButton(noButtonText, button2);
+            var yesAction = ToastAction.ChargeModeYes.ToString();
+            toast.AddButton(yesButtonText, yesAction);
+            var noAction = ToastAction.ChargeModeNo.ToString();
+            toast.AddButton(noButtonText, noAction);
 
             IToast toastService = Plugin<DynamicCharge>.Instance.CommandRouter.Get<IToast>();
             ToastNotificationModel notification = toast.ToToast();
