@@ -672,11 +672,11 @@ namespace Torritix.TechHub.Transmission
             {
                 // Only rows flagged with the SQLite true value are returned, so removed
                 // subscribers, which are flagged false, are left out.
-                var subscriptioNotofications = await CreateParameterAsync("Subscribed", (int)SqliteExtensions.SqliteType.True, DbType.Int32, cancellationToken).ConfigureAwait(false);
+                var subscribedParameter = await CreateParameterAsync("Subscribed", (int)SqliteExtensions.SqliteType.True, DbType.Int32, cancellationToken).ConfigureAwait(false);
 
                 var whereParams = new[]
                 {
-                        (subscriptioNotofications, "=")
+                        (subscribedParameter, "=")
                     };
 
                 var subscribers = await _dataStore.ReadRecordByReferenceAsync(SubscriberNotifications(), whereParams, "AND", cancellationToken).ConfigureAwait(false);
