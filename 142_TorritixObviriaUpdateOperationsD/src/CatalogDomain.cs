@@ -1175,7 +1175,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
                 bool needCatalogDownload = true;
 
-                // Check if C:\Program Files\Torritix\UpdateService\Service\Temp\?.xml exists. This is the extraction file path computed for the platform catalog. Issue #86
+                // Check if C:\Program Files\Torritix\UpdateService\Service\Temp\?.xml exists. This is the extraction file path computed for the platform catalog.
                 // remove if previous system catalog had same file name i.e. the same model. different models, different ways of GetCatalogInformationFromIndexCatalog will return, same catalog name not feasible
                 if (CompareCurrentCatalogFileNameToPlatformCatalogFromIndex((string)ServiceCfg.PreviousCatalogPath, systemCatalogLocation, catalogExtractPath))
                 {
