@@ -26,7 +26,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     /// three-argument overload lets callers supply their own controller and system info.
     /// </summary>
     public Battery(IAgent agent)
-      : this(agent, BatteryController.Instance, (ISystemInfo) new SystemInfo())
+      : this(agent, BatteryController.Instance, new SystemInfo())
     {
     }
 
@@ -67,14 +67,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
 
     protected override IConfigurationHandler CreateConfigurationHandler()
     {
-      return (IConfigurationHandler) new ConfigurationHandler<BatteryConfig>();
+      return new ConfigurationHandler<BatteryConfig>();
     }
 
     protected override SettingsRequestHandler[] CreateSettingsHandler()
     {
       return new SettingsRequestHandler[1]
       {
-        (SettingsRequestHandler) new ProxySettingsHandler(ProxySettings.ItemArray, (string) null)
+        new ProxySettingsHandler(ProxySettings.ItemArray, null)
       };
     }
 
@@ -100,19 +100,19 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       errorData.LastTime = utcNow;
       if (!this._SystemInfo.CanContainBattery())
       {
-        Battery._Logger.Info((object) "Battery: Unsupported chassis type");
+        Battery._Logger.Info("Battery: Unsupported chassis type");
         this.PluginStateInfo = PluginStateInfo.HardDependencyFailure(DependencyFailCode.UnsupportedBios);
         return false;
       }
       if (!this._BatteryController.BatteryExisted())
       {
-        Battery._Logger.Info((object) "Battery: Unable to find battery");
+        Battery._Logger.Info("Battery: Unable to find battery");
         this.PluginStateInfo = PluginStateInfo.SoftDependencyFailure(DependencyFailCode.Unsupported);
         return false;
       }
       if (!this._BatteryController.BmuSupported())
       {
-        Battery._Logger.Info((object) "Battery: BMU diags interface not supported.");
+        Battery._Logger.Info("Battery: BMU diags interface not supported.");
         this.PluginStateInfo = PluginStateInfo.SoftDependencyFailure(DependencyFailCode.Unsupported);
         return false;
       }
@@ -124,7 +124,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       // one created by the diff pass above.
       if (this._BatteryController.Initialize())
         return true;
-      Battery._Logger.Info((object) "Battery: Unable to initialize battery BIOS interface");
+      Battery._Logger.Info("Battery: Unable to initialize battery BIOS interface");
       this.PluginStateInfo = PluginStateInfo.HardDependencyFailure(DependencyFailCode.InvalidData);
       return false;
     }
@@ -141,7 +141,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       }
       catch (Exception ex)
       {
-        Battery._Logger.Error((object) "ConfigurePersistentSettingsFile: Exception: ", ex);
+        Battery._Logger.Error("ConfigurePersistentSettingsFile: Exception: ", ex);
         Battery.ConfigureFile(true);
       }
     }
@@ -154,11 +154,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       if (deleteFile)
         System.IO.File.Delete(localPathName);
       Torritix.Obviria.Configuration.Storage.XmlFileStorage storage = new Torritix.Obviria.Configuration.Storage.XmlFileStorage(localPathName);
-      Torritix.Obviria.Configuration.ConfigManager.Configure(typeof (PersistentSettings), (Torritix.Obviria.Configuration.Selector.ConfigSelector) new Torritix.Obviria.Configuration.Selector.FirstReadLastWriteSelector(new Torritix.Obviria.Configuration.Storage.ConfigStorage[1]
+      Torritix.Obviria.Configuration.ConfigManager.Configure(typeof (PersistentSettings), new Torritix.Obviria.Configuration.Selector.FirstReadLastWriteSelector(new Torritix.Obviria.Configuration.Storage.ConfigStorage[1]
       {
-        (Torritix.Obviria.Configuration.Storage.ConfigStorage) storage
+        storage
       }), true);
-      Battery._Logger.Info((object) "Persistent settings file configured.");
+      Battery._Logger.Info("Persistent settings file configured.");
     }
   }
 }

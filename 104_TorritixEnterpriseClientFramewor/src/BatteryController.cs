@@ -42,8 +42,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       {
         // Clearing the field lets the next call build a fresh interface instead of reusing one
         // that failed part way.
-        this._Battery = (IBiosInterface) null;
-        BatteryController._Logger.Error((object) "Initialize: Failed to initialize Battery IO commands", ex);
+        this._Battery = null;
+        BatteryController._Logger.Error("Initialize: Failed to initialize Battery IO commands", ex);
       }
       return false;
     }
@@ -58,7 +58,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       }
       catch (Exception ex)
       {
-        BatteryController._Logger.Error((object) "Uninitialize: Failed to Uninitialize Battery IO commands", ex);
+        BatteryController._Logger.Error("Uninitialize: Failed to Uninitialize Battery IO commands", ex);
       }
     }
 
@@ -71,20 +71,20 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         BatteryChargeStatus batteryChargeStatus = SystemInformation.PowerStatus.BatteryChargeStatus;
         if (batteryChargeStatus == BatteryChargeStatus.NoSystemBattery)
         {
-          BatteryController._Logger.Warn((object) "No system battery exists on current machine");
+          BatteryController._Logger.Warn("No system battery exists on current machine");
           return false;
         }
         if (batteryChargeStatus == BatteryChargeStatus.Unknown)
         {
-          BatteryController._Logger.Warn((object) "Unknown battery status");
+          BatteryController._Logger.Warn("Unknown battery status");
           return false;
         }
-        BatteryController._Logger.Info((object) string.Format("Battery is currently in charging status: {0}", (object) batteryChargeStatus));
+        BatteryController._Logger.Info(string.Format("Battery is currently in charging status: {0}", (object) batteryChargeStatus));
         return true;
       }
       catch (Exception ex)
       {
-        BatteryController._Logger.Error((object) "BatteryController BatteryExisted: Exception: ", ex);
+        BatteryController._Logger.Error("BatteryController BatteryExisted: Exception: ", ex);
         return false;
       }
     }
@@ -97,7 +97,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         // call.
         ObjectGetOptions options = new ObjectGetOptions()
         {
-          Context = (ManagementNamedValueCollection) null,
+          Context = null,
           Timeout = TimeSpan.MaxValue,
           UseAmendedQualifiers = false
         };
@@ -116,7 +116,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       }
       catch (Exception ex)
       {
-        BatteryController._Logger.Debug((object) "BmuSupported: Failed to check for diagnostic namespace in WMI provider.", ex);
+        BatteryController._Logger.Debug("BmuSupported: Failed to check for diagnostic namespace in WMI provider.", ex);
         return false;
       }
     }
@@ -128,13 +128,13 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
 
     public bool SetLatestDiffTables(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetLatestDiffTables not implemented");
+      BatteryController._Logger.Info("BatteryController.SetLatestDiffTables not implemented");
       return false;
     }
 
     public bool SetOldTable5Data(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetOldTable5Data not implemented");
+      BatteryController._Logger.Info("BatteryController.SetOldTable5Data not implemented");
       return false;
     }
 
@@ -145,7 +145,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
 
     public bool SetTable5Data(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetOldTable5Data not implemented");
+      BatteryController._Logger.Info("BatteryController.SetOldTable5Data not implemented");
       return false;
     }
 
@@ -156,7 +156,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
 
     public bool SetBMUData(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetBMUData not implemented");
+      BatteryController._Logger.Info("BatteryController.SetBMUData not implemented");
       return false;
     }
 
@@ -172,7 +172,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
 
     public bool SetBatteryFailure()
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetBatteryFailure not implemented");
+      BatteryController._Logger.Info("BatteryController.SetBatteryFailure not implemented");
       return false;
     }
 
@@ -185,20 +185,20 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
       }
       catch (Exception ex)
       {
-        BatteryController._Logger.Error((object) "BatteryController GetEPPID: Exception: ", ex);
+        BatteryController._Logger.Error("BatteryController GetEPPID: Exception: ", ex);
       }
       return string.Empty;
     }
 
     public bool SetEPPID(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.SetEPPID not implemented");
+      BatteryController._Logger.Info("BatteryController.SetEPPID not implemented");
       return false;
     }
 
     public bool SetBMUDataTableDiffs(object value)
     {
-      BatteryController._Logger.Info((object) "BatteryController.GetBMUDataTableDiffs not implemented");
+      BatteryController._Logger.Info("BatteryController.GetBMUDataTableDiffs not implemented");
       return false;
     }
 
@@ -208,7 +208,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     /// </summary>
     public string[] GetBMUDataTableDiffs()
     {
-      string[] strArray = (string[]) null;
+      string[] strArray = null;
       // A non-empty table 1 diff is taken as proof that all eight stored diffs are valid.
       if ((string) PersistentSettings.BMUTable1Diffs != "")
         strArray = new string[8]
@@ -224,7 +224,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         };
       lock (BatteryController._Locker)
       {
-        List<string> stringList2 = (List<string>) null;
+        List<string> stringList2 = null;
         // Order is fixed: 1, 2, 3a, 3b, 4a, 4b, 5, 6. The transform output and both write-backs
         // below use the same indices.
         string[] strArray1 = new string[8]
@@ -249,7 +249,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         // retried.
         PersistentSettings.LastBMUDataProcessed = (Torritix.Obviria.Configuration.ConfigValue<string>) bmuData;
         List<string> strings = new List<string>();
-        BmuDataTransform.GetTableDiffs(bmuData, ((IEnumerable<string>) strArray1).ToList<string>(), out stringList2, out strings);
+        BmuDataTransform.GetTableDiffs(bmuData, strArray1.ToList<string>(), out stringList2, out strings);
         if (strings != null)
           strArray = strings.ToArray();
         if (stringList2 != null)
@@ -320,14 +320,14 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
               PersistentSettings.LastRawBMUData = (Torritix.Obviria.Configuration.ConfigValue<string>) str1;
             }
             else
-              BatteryController._Logger.Info((object) ("BatteryController: Battery: " + this._Battery.Location() + " Has no BMU data to dump"));
+              BatteryController._Logger.Info("BatteryController: Battery: " + this._Battery.Location() + " Has no BMU data to dump");
           }
           else
-            BatteryController._Logger.Info((object) ("BatteryController: Battery: " + this._Battery.Location() + "has no analytics"));
+            BatteryController._Logger.Info("BatteryController: Battery: " + this._Battery.Location() + "has no analytics");
         }
         catch (Exception ex)
         {
-          BatteryController._Logger.Error((object) "BatteryController GetRawBmuData: Exception: ", ex);
+          BatteryController._Logger.Error("BatteryController GetRawBmuData: Exception: ", ex);
         }
       }
       return str1;
@@ -367,7 +367,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         }
         catch (Exception ex)
         {
-          BatteryController._Logger.Error((object) "BatteryController: CheckForTestMode exception: ", ex);
+          BatteryController._Logger.Error("BatteryController: CheckForTestMode exception: ", ex);
         }
       }
       return path;
@@ -381,7 +381,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     {
       if (this._Battery != null)
         return true;
-      this._Battery = (IBiosInterface) new Torritix.Enterprise.Client.Framework.Plugin.Battery.BiosInterface.BiosInterface();
+      this._Battery = new Torritix.Enterprise.Client.Framework.Plugin.Battery.BiosInterface.BiosInterface();
       return this._Battery.Initialize();
     }
   }
