@@ -350,7 +350,7 @@ namespace Torritix.UUE.UICommon.UserControls
         {
             get
             {
-                return (object)GetValue(AlertContentProperty);
+                return GetValue(AlertContentProperty);
             }
             set
             {
@@ -386,7 +386,7 @@ namespace Torritix.UUE.UICommon.UserControls
         {
             get
             {
-                return (object)GetValue(CardInfoTipContentProperty);
+                return GetValue(CardInfoTipContentProperty);
             }
             set
             {

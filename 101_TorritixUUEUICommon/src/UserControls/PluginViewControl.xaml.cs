@@ -111,7 +111,7 @@ namespace Torritix.UUE.UICommon.UserControls
         {
             get
             {
-                return (object)GetValue(FeatureContentProperty);
+                return GetValue(FeatureContentProperty);
             }
             set
             {

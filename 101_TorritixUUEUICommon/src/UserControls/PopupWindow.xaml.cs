@@ -54,7 +54,7 @@ namespace Torritix.UUE.UICommon.UserControls
 
         public object PopupContent
         {
-            get => (object)GetValue(PopupContentProperty);
+            get => GetValue(PopupContentProperty);
             set => SetValue(PopupContentProperty, value);
         }
     }

@@ -80,7 +80,7 @@ namespace Torritix.UUE.UICommon.UserControls
             // With no logical parent the walk is skipped and null is returned.
             if (Parent != null)
             {
-                DependencyObject? parent = (DependencyObject)Parent;
+                DependencyObject? parent = Parent;
                 while (parent != null)
                 {
                     // The walk starts above Parent, so Parent itself is never tested. It ends with
