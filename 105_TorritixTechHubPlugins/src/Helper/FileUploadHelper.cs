@@ -35,12 +35,12 @@ internal static class FileUploadHelper
         Message message = await PayloadHelper.GetMessageAsync(transmissionDataUnit, false, proxy, ct).ConfigureAwait(false);
         // Only the first payload unit and its first content item are read; an empty list or
         // content throws here.
-        PayloadUnit payloadUnit = ((TransmissionData)transmissionDataUnit).PayloadUnits.First();
+        PayloadUnit payloadUnit = transmissionDataUnit.PayloadUnits.First();
         TransmissionDatatypes.FileUpload fileUpload = TransmissionDatatypes.FileUpload.Parser.ParseFrom(payloadUnit.Content.First().SerializedBlob);
         const string CachedFilePathKey = "cachedfile_path_1";
 
         // The indexer throws if the cached file path was never recorded in the metadata.
-        string filePath = ((TransmissionData)transmissionDataUnit).CustomPayloadMetadata[CachedFilePathKey];
+        string filePath = transmissionDataUnit.CustomPayloadMetadata[CachedFilePathKey];
 
         string calcChecksum;
         using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, bufferSize: 4096, useAsync: true))
