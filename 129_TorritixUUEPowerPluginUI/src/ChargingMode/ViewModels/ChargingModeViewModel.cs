@@ -73,11 +73,11 @@ namespace Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels
         /// <summary>
         /// Missing settings give 0 instead of throwing.
         /// </summary>
-        public int CustomChargingDeadband => batteryProperty?.CustomChargeModeSettings.DeadBand == null ? 0 : (int)batteryProperty.CustomChargeModeSettings.DeadBand;
+        public int CustomChargingDeadband => batteryProperty?.CustomChargeModeSettings.DeadBand == null ? 0 : batteryProperty.CustomChargeModeSettings.DeadBand;
 
-        public int CustomChargingMinimumLimitInt => batteryProperty?.CustomChargeModeSettings.Minimum == null ? 0 : (int)batteryProperty.CustomChargeModeSettings.Minimum;
+        public int CustomChargingMinimumLimitInt => batteryProperty?.CustomChargeModeSettings.Minimum == null ? 0 : batteryProperty.CustomChargeModeSettings.Minimum;
 
-        public int CustomChargingMaximumLimitInt => batteryProperty?.CustomChargeModeSettings.Maximum == null ? 0 : (int)batteryProperty.CustomChargeModeSettings.Maximum;
+        public int CustomChargingMaximumLimitInt => batteryProperty?.CustomChargeModeSettings.Maximum == null ? 0 : batteryProperty.CustomChargeModeSettings.Maximum;
 
         public string CustomChargingMinimumLimit => CustomChargingMinimumLimitInt.ToString() + "%";
 
