@@ -346,7 +346,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement
 
             // Err_NoResult means the firmware left cbRes1 untouched, so the BiosIntfStatus decides
             // the error. Any other value is a result the firmware wrote, and it is returned as is.
-            if (error == (ErrorEnum)ErrorEnum.Err_NoResult)
+            if (error == ErrorEnum.Err_NoResult)
             {
                 switch (result)
                 {

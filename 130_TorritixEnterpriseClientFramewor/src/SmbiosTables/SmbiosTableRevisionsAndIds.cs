@@ -108,7 +108,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement.SmbiosTabl
             //Per the SMBIOS specification, the length of the RevisionsAndIds structure was modified in revision 2.6.
             //So we should check to see if a System ID that can't be contained by a BYTE was defined in the structure.
             //If so, we'll use that instead.
-            if ((int)this.TorritixSystemId == 0xFE)
+            if (this.TorritixSystemId == 0xFE)
             {
                 // Without this guard, a marker byte with a zero extension would turn the id into
                 // 0. For example, 0xFE with extension 0x0123 gives 0x0123, while 0xFE with
