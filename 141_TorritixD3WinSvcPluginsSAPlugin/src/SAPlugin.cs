@@ -146,8 +146,8 @@ namespace Torritix.D3.WinSvc.Plugins.SAPlugin
             }
             // A registry value of 1 forces a run and skips all the checks below. Any other value
             // counts as false.
-            bool forceEntitlementCheck = (_registryHelper.GetSetting(RegistrySettings.SWAForceEntitlementCheck, (int)0) == 1 ? true : false);
-            bool guidanceCheckComplete = (_registryHelper.GetSetting(RegistrySettings.SWAGuidanceCheckComplete, (int)0) == 1 ? true : false);
+            bool forceEntitlementCheck = (_registryHelper.GetSetting(RegistrySettings.SWAForceEntitlementCheck, 0) == 1 ? true : false);
+            bool guidanceCheckComplete = (_registryHelper.GetSetting(RegistrySettings.SWAGuidanceCheckComplete, 0) == 1 ? true : false);
             bool shouldRun = forceEntitlementCheck;
 
             // Once a check has completed and nothing is forcing one, the task never runs again.
@@ -267,7 +267,7 @@ namespace Torritix.D3.WinSvc.Plugins.SAPlugin
                         result = await guidanceManager.PollForGuidance();
                         // consider D3 guidance download completed after the first poll.
                         _registryHelper.SaveSetting(RegistrySettings.SWAGuidanceCheckComplete, 1);
-                        if (_registryHelper.GetSetting(RegistrySettings.SWAForceEntitlementCheck, (int)0) == 1)
+                        if (_registryHelper.GetSetting(RegistrySettings.SWAForceEntitlementCheck, 0) == 1)
                         {
                             // The force flag is cleared only after a poll completes without an
                             // exception. A failed forced run stays forced.
