@@ -450,12 +450,11 @@ public sealed partial class DataStorePlugin
                             new(RefTableNameColumn, typeof(string), ColumnConstraint.PrimaryKey),
                             new(RefTableVersionColumn, typeof(string), ColumnConstraint.NotNull)
                         };
-                var result = await CreateTableAsync(RefTableName,
-                                                     new(0, 0, 0, 2),
-                                                     refTableColumns,
-                                                     CreationDisposition.DropExistingAndCreateNewTable,
-                                                     ct);
-                return result;
+                return await CreateTableAsync(RefTableName,
+                                               new(0, 0, 0, 2),
+                                               refTableColumns,
+                                               CreationDisposition.DropExistingAndCreateNewTable,
+                                               ct);
             }
 
             private async Task UpdateReferenceTableAsync(string tableName,
