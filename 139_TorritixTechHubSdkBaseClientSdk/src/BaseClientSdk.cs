@@ -740,8 +740,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
         where TDatatype : IDatatypeItem
         where T : class, IMessage<T>, IMetadataProvider<IDatatypeMetadata>, new()
     {
-        SubscriptionObserver<TStamped, TDatatype, T> observer = new (ClientAppId, consumerCallback, createStampedDelegate, Log);
-        return observer;
+        return new (ClientAppId, consumerCallback, createStampedDelegate, Log);
     }
 
     private SubscriptionObserver<TStamped, TDatatype> CreateObserver<TStamped, TDatatype>(
@@ -752,8 +751,7 @@ public abstract class BaseClientSdk<TRequestHandler> : IAgentPlugin, IBaseClient
         where TStamped : StampedDatatypeItem
         where TDatatype : IDatatypeItem
     {
-        SubscriptionObserver<TStamped, TDatatype> observer = new(ClientAppId, consumerCallback, createStampedDelegate, Log);
-        return observer;
+        return new(ClientAppId, consumerCallback, createStampedDelegate, Log);
     }
 
     protected static string GetItemIdText(ItemId itemId)
