@@ -232,9 +232,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 installDelay = AssignInstallDelay(defaultDelay);
             }
 
-            var returnValue = (installDelay == 0) ? 0 : defaultDelay;
-
-            return returnValue;
+            return (installDelay == 0) ? 0 : defaultDelay;
         }
 
         /// <summary>
