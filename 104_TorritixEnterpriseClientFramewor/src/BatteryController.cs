@@ -208,10 +208,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     /// </summary>
     public string[] GetBMUDataTableDiffs()
     {
-      string[] strArray = null;
+      string[] tableDiffs = null;
       // A non-empty table 1 diff is taken as proof that all eight stored diffs are valid.
       if ((string) PersistentSettings.BMUTable1Diffs != "")
-        strArray = new string[8]
+        tableDiffs = new string[8]
         {
           (string) PersistentSettings.BMUTable1Diffs,
           (string) PersistentSettings.BMUTable2Diffs,
@@ -224,10 +224,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
         };
       lock (BatteryController._Locker)
       {
-        List<string> stringList2 = null;
+        List<string> tableData = null;
         // Order is fixed: 1, 2, 3a, 3b, 4a, 4b, 5, 6. The transform output and both write-backs
         // below use the same indices.
-        string[] strArray1 = new string[8]
+        string[] lastTableData = new string[8]
         {
           (string) PersistentSettings.LastBMUTable1Data,
           (string) PersistentSettings.LastBMUTable2Data,
@@ -244,43 +244,43 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
           bmuData = this.GetRawBmuData();
         // Identical or empty data is skipped, so each distinct dump is diffed at most once.
         if (bmuData == (string) PersistentSettings.LastBMUDataProcessed || bmuData == string.Empty)
-          return strArray;
+          return tableDiffs;
         // Marked processed before the diff runs, so if the transform throws, the same dump is not
         // retried.
         PersistentSettings.LastBMUDataProcessed = (Torritix.Obviria.Configuration.ConfigValue<string>) bmuData;
-        List<string> strings = new List<string>();
-        BmuDataTransform.GetTableDiffs(bmuData, strArray1.ToList<string>(), out stringList2, out strings);
-        if (strings != null)
-          strArray = strings.ToArray();
-        if (stringList2 != null)
+        List<string> newTableDiffs = new List<string>();
+        BmuDataTransform.GetTableDiffs(bmuData, lastTableData.ToList<string>(), out tableData, out newTableDiffs);
+        if (newTableDiffs != null)
+          tableDiffs = newTableDiffs.ToArray();
+        if (tableData != null)
         {
           // Current table 5 is moved to OldTable5Data before being overwritten, keeping one
           // previous generation.
           PersistentSettings.OldTable5Data = PersistentSettings.LastBMUTable5Data;
           // Assumes the transform returns at least eight entries in the same order as the input
           // list.
-          PersistentSettings.LastBMUTable1Data = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[0];
-          PersistentSettings.LastBMUTable2Data = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[1];
-          PersistentSettings.LastBMUTable3aData = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[2];
-          PersistentSettings.LastBMUTable3bData = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[3];
-          PersistentSettings.LastBMUTable4aData = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[4];
-          PersistentSettings.LastBMUTable4bData = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[5];
-          PersistentSettings.LastBMUTable5Data = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[6];
-          PersistentSettings.LastBMUTable6Data = (Torritix.Obviria.Configuration.ConfigValue<string>) stringList2[7];
+          PersistentSettings.LastBMUTable1Data = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[0];
+          PersistentSettings.LastBMUTable2Data = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[1];
+          PersistentSettings.LastBMUTable3aData = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[2];
+          PersistentSettings.LastBMUTable3bData = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[3];
+          PersistentSettings.LastBMUTable4aData = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[4];
+          PersistentSettings.LastBMUTable4bData = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[5];
+          PersistentSettings.LastBMUTable5Data = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[6];
+          PersistentSettings.LastBMUTable6Data = (Torritix.Obviria.Configuration.ConfigValue<string>) tableData[7];
         }
-        if (strArray != null)
+        if (tableDiffs != null)
         {
-          PersistentSettings.BMUTable1Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[0];
-          PersistentSettings.BMUTable2Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[1];
-          PersistentSettings.BMUTable3aDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[2];
-          PersistentSettings.BMUTable3bDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[3];
-          PersistentSettings.BMUTable4aDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[4];
-          PersistentSettings.BMUTable4bDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[5];
-          PersistentSettings.BMUTable5Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[6];
-          PersistentSettings.BMUTable6Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) strArray[7];
+          PersistentSettings.BMUTable1Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[0];
+          PersistentSettings.BMUTable2Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[1];
+          PersistentSettings.BMUTable3aDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[2];
+          PersistentSettings.BMUTable3bDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[3];
+          PersistentSettings.BMUTable4aDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[4];
+          PersistentSettings.BMUTable4bDiffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[5];
+          PersistentSettings.BMUTable5Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[6];
+          PersistentSettings.BMUTable6Diffs = (Torritix.Obviria.Configuration.ConfigValue<string>) tableDiffs[7];
         }
       }
-      return strArray;
+      return tableDiffs;
     }
 
     /// <summary>
@@ -289,7 +289,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
     /// </summary>
     public string GetRawBmuData()
     {
-      string str1 = string.Empty;
+      string rawBmuData = string.Empty;
       lock (BatteryController._BMULocker)
       {
         try
@@ -316,8 +316,8 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
                 stringBuilder.Append(analyticsInfo[index].ToString("X2"));
                 stringBuilder.Append(" ");
               }
-              str1 = stringBuilder.ToString();
-              PersistentSettings.LastRawBMUData = (Torritix.Obviria.Configuration.ConfigValue<string>) str1;
+              rawBmuData = stringBuilder.ToString();
+              PersistentSettings.LastRawBMUData = (Torritix.Obviria.Configuration.ConfigValue<string>) rawBmuData;
             }
             else
               BatteryController._Logger.Info("BatteryController: Battery: " + this._Battery.Location() + " Has no BMU data to dump");
@@ -330,7 +330,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.Battery
           BatteryController._Logger.Error("BatteryController GetRawBmuData: Exception: ", ex);
         }
       }
-      return str1;
+      return rawBmuData;
     }
 
     /// <summary>
