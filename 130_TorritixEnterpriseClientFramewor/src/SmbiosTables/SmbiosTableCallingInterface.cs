@@ -136,11 +136,11 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement.SmbiosTabl
             while (((tmpOffset + SIZE_OF_SMBIOS_TOKEN_STRUCT) < endingOffset) && (foundEndOfTokenList == false))
             {
                 // Get the singular token
-                SMBIOS_TOKEN tmpBimapleToken = ByteMapper.BytesToStruct<SMBIOS_TOKEN>(smbiosData, tmpOffset);
+                SMBIOS_TOKEN tmpRawToken = ByteMapper.BytesToStruct<SMBIOS_TOKEN>(smbiosData, tmpOffset);
                 tmpOffset += SIZE_OF_SMBIOS_TOKEN_STRUCT;
 
                 // Id of 0xFFFF marks the end of the list
-                if (tmpBimapleToken.Id == 0xFFFF)
+                if (tmpRawToken.Id == 0xFFFF)
                 {
                     foundEndOfTokenList =  true;
                 }
@@ -149,9 +149,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.PowerManagement.SmbiosTabl
                     // Tokens keep table order, and duplicate IDs are all kept.
                     tmpToken = new SmbiosToken();
 
-                    tmpToken.ID = tmpBimapleToken.Id;
-                    tmpToken.Location = tmpBimapleToken.Location;
-                    tmpToken.Value = tmpBimapleToken.Value;
+                    tmpToken.ID = tmpRawToken.Id;
+                    tmpToken.Location = tmpRawToken.Location;
+                    tmpToken.Value = tmpRawToken.Value;
 
                     this.TokenList.Add(tmpToken);
                 }
