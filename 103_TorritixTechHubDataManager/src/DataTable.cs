@@ -212,9 +212,9 @@ namespace Torritix.TechHub.DataManager
                     throw;
                 }
 
-                string mcgMsg = $"Failed to insert the data into {TableName}";
-                Log.Warning(mcgMsg)
-                    .Debug(ex, mcgMsg);
+                string insertFailureMsg = $"Failed to insert the data into {TableName}";
+                Log.Warning(insertFailureMsg)
+                    .Debug(ex, insertFailureMsg);
                 throw;
             }
         }
