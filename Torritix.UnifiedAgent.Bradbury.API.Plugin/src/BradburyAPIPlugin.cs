@@ -173,7 +173,7 @@ namespace Torritix.DCF.UA.Bradbury.API.Plugin
                 if (_platinumClientRequestHandler == null)
                 {
                     condNotifier.PluginConditionChangeHandler += PlatinumCRHPluginConditionChangeHandler;
-                    _platinumClientRequestHandler = (IPlatinumClientRequestHandler)context;
+                    _platinumClientRequestHandler = context;
                 }
 
                 PluginCondition condition = await condNotifier.CurrentConditionAsync().ConfigureAwait(false);
