@@ -30,11 +30,9 @@ public class BatteryRepository : IBatteryRepository
     {
         try
         {
-            var batteryInfoList = _systemPowerConfiguration.GetAllBatteryInfo()
+            return _systemPowerConfiguration.GetAllBatteryInfo()
                 .Select(b => new BatteryInfoModel(b, _log))
                 .ToArray();
-
-            return batteryInfoList;
         }
         catch (Exception ex)
         {
