@@ -66,11 +66,11 @@ namespace Torritix.Obviria.FrameworkCore
                 throw new ArgumentNullException(nameof(objType));
             }
 
-            return (Func<object>)(
+            return
                 Expression.Lambda<Func<object>>(
                     Expression.Convert(
                         Expression.New(objType),
-                        typeof(object))).Compile());
+                        typeof(object))).Compile();
         }
 
         /// <summary>
@@ -90,12 +90,12 @@ namespace Torritix.Obviria.FrameworkCore
 
             var arg1 = Expression.Parameter(typeof(T1));
 
-            return (Func<T1, TResult>)(
+            return
                 Expression.Lambda<Func<T1, TResult>>(
                     Expression.Convert(
                         Expression.New(objConstructor, arg1),
                         typeof(object)),
-                    arg1).Compile());
+                    arg1).Compile();
         }
 
         public static Func<T1, T2, TResult> CompileCreateInstance<T1, T2, TResult>(Type objType)
@@ -110,12 +110,12 @@ namespace Torritix.Obviria.FrameworkCore
             var arg1 = Expression.Parameter(typeof(T1));
             var arg2 = Expression.Parameter(typeof(T2));
 
-            return (Func<T1, T2, TResult>)(
+            return
                 Expression.Lambda<Func<T1, T2, TResult>>(
                     Expression.Convert(
                         Expression.New(objConstructor, arg1, arg2),
                         typeof(object)),
-                    arg1, arg2).Compile());
+                    arg1, arg2).Compile();
         }
 
         public static Func<T1, T2, T3, TResult> CompileCreateInstance<T1, T2, T3, TResult>(Type objType)
@@ -131,12 +131,12 @@ namespace Torritix.Obviria.FrameworkCore
             var arg2 = Expression.Parameter(typeof(T2));
             var arg3 = Expression.Parameter(typeof(T3));
 
-            return (Func<T1, T2, T3, TResult>)(
+            return
                 Expression.Lambda<Func<T1, T2, T3, TResult>>(
                     Expression.Convert(
                         Expression.New(objConstructor, arg1, arg2, arg3),
                         typeof(object)),
-                    arg1, arg2, arg3).Compile());
+                    arg1, arg2, arg3).Compile();
         }
 
         public static Func<T1, T2, T3, T4, TResult> CompileCreateInstance<T1, T2, T3, T4, TResult>(Type objType)
@@ -153,12 +153,12 @@ namespace Torritix.Obviria.FrameworkCore
             var arg3 = Expression.Parameter(typeof(T3));
             var arg4 = Expression.Parameter(typeof(T4));
 
-            return (Func<T1, T2, T3, T4, TResult>)(
+            return
                 Expression.Lambda<Func<T1, T2, T3, T4, TResult>>(
                     Expression.Convert(
                         Expression.New(objConstructor, arg1, arg2, arg3, arg4),
                         typeof(object)),
-                    arg1, arg2, arg3, arg4).Compile());
+                    arg1, arg2, arg3, arg4).Compile();
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace Torritix.Obviria.FrameworkCore.Serialization
         public void Write<T>(string strName, string strItemName, ICollection<T> objSerializableList)
             where T : ISelfSerializable
         {
-            Write(strName, strItemName, objSerializableList, (serializer, name, value) => Entry.Write(serializer, name, (ISelfSerializable)value));
+            Write(strName, strItemName, objSerializableList, (serializer, name, value) => Entry.Write(serializer, name, value));
         }
 
         public void Write<T>(string strName, ICollection<T> objSerializableList, WriteEntry<T> fnWriteEntry)

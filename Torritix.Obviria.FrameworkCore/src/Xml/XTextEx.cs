@@ -40,7 +40,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
 					{
 						writer.WriteString(this.Value.Substring(iStartIndex, iCount));
 
-						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : (UInt16)this.Value[iMatchIndex])};");
+						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : this.Value[iMatchIndex])};");
 					}
 					else if (iCount < 0)
 					{
@@ -54,7 +54,7 @@ namespace Torritix.Obviria.FrameworkCore.Xml
 					}
 					else
 					{
-						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : (UInt16)this.Value[iMatchIndex])};");
+						writer.WriteRaw($"&#{(Char.IsSurrogatePair(this.Value, iMatchIndex) ? Char.ConvertToUtf32(this.Value, iMatchIndex) : this.Value[iMatchIndex])};");
 					}
 
 					iStartIndex = iMatchIndex + (Char.IsSurrogatePair(this.Value, iMatchIndex) ? 2 : 1);

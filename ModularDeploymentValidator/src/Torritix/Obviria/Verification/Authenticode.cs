@@ -175,7 +175,7 @@ namespace Torritix.Obviria.Verification
                                         {
                                             // Reloaded because WinVerifyTrust wrote hWVTStateData
                                             // into the unmanaged copy.
-                                            verifyTrustData = (WINTRUST_DATA)pVerifyTrustData.AsStructure();
+                                            verifyTrustData = pVerifyTrustData.AsStructure();
                                             var ptr = WinTrust.WTHelperProvDataFromStateData(verifyTrustData.hWVTStateData);
                                             var structProvData = (CRYPT_PROVIDER_DATA)Marshal.PtrToStructure(
                                                 ptr,

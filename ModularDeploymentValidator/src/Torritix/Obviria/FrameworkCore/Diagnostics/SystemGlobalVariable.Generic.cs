@@ -55,7 +55,7 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
                         using (var objStream = File.Open(_VariablePathName, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             var objSerializer = new DataContractSerializer(typeof(TValue));
-                            objSerializer.WriteObject(objStream, (Object)value);
+                            objSerializer.WriteObject(objStream, value);
                         }
                         break;
                     }

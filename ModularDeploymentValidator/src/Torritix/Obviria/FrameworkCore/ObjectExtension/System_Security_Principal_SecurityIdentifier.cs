@@ -49,7 +49,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         {
             return Translate(
                 IdentityGetGroups(securityIdentifier),
-                (item) => ((SecurityIdentifier)item).Value
+                (item) => item.Value
                 );
         }
 
@@ -77,7 +77,7 @@ namespace Torritix.Obviria.FrameworkCore.ObjectExtension
         {
             return Translate(
                 LdapGetGroups(securityIdentifier, domainSecurityIdentifier, invalidateCache),
-                (item) => ((SecurityIdentifier)item).Value
+                (item) => item.Value
                 );
         }
 
