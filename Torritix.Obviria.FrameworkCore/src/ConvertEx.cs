@@ -225,8 +225,7 @@ namespace Torritix.Obviria.FrameworkCore
             // case returns INVALID.
             try
             {
-                var value = new DateTime(year, month, day, hour, minute, second);
-                return value;
+                return new DateTime(year, month, day, hour, minute, second);
             }
             catch (ArgumentOutOfRangeException)
             {
