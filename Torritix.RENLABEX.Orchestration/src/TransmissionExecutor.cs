@@ -165,7 +165,7 @@ public class TransmissionExecutor : ITransmissionExecutor, IExecutor
             try
             {
                 await RequestHandler.RegisterObserverAsync(clientAppId, new TransmissionStateObserver(this), ct).ConfigureAwait(false);
-                registered = await ((IAppRegistration)RequestHandler).RegisterAsync(clientAppId, ct).ConfigureAwait(false);
+                registered = await RequestHandler.RegisterAsync(clientAppId, ct).ConfigureAwait(false);
                 return registered;
             }
             finally
@@ -188,7 +188,7 @@ public class TransmissionExecutor : ITransmissionExecutor, IExecutor
             try
             {
                 await RequestHandler.UnregisterObserverAsync(RegisteredAppId, ct).ConfigureAwait(false);
-                await ((IAppRegistration)RequestHandler).UnregisterAsync(RegisteredAppId, ct).ConfigureAwait(false);
+                await RequestHandler.UnregisterAsync(RegisteredAppId, ct).ConfigureAwait(false);
             }
             catch (Exception exp)
             {
@@ -206,7 +206,7 @@ public class TransmissionExecutor : ITransmissionExecutor, IExecutor
     {
         try
         {
-            var state = await ((IInitializationNotificationSupport)RequestHandler).GetCurrentInitializationStateAsync().ConfigureAwait(false);
+            var state = await RequestHandler.GetCurrentInitializationStateAsync().ConfigureAwait(false);
             _log?.Trace($"{nameof(TransmissionExecutor)}.{nameof(GetStatusAsync)}: the state is {state}");
 
             // Any state other than Initialized counts as unavailable.
@@ -237,15 +237,13 @@ public class TransmissionExecutor : ITransmissionExecutor, IExecutor
         try
         {
             var cond = await notification.CurrentConditionAsync().ConfigureAwait(false);
-            IExecutor.ExecutorStatus ret = cond switch
+            return cond switch
             {
                 PluginRunningCondition _ => await GetCurrentInitializationStateAsync(),
 
                 PluginErrorCondition _ => IExecutor.ExecutorStatus.Unavailable,
                 _ => IExecutor.ExecutorStatus.Unknown,
             };
-
-            return ret;
         }
         catch (InvalidOperationException exp)
         {
