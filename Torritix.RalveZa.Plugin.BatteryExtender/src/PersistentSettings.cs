@@ -19,21 +19,21 @@ namespace RalveZa.Plugin.BatteryExtender
         /// </summary>
         public static ConfigValue<uint> batterySaverState { get { return Get((uint)20); } set { Set(value); } }
         public static ConfigValue<string> usttMode { get { return Get(""); } set { Set(value); } }
-        public static ConfigValue<bool> locationState { get { return Get((bool)true); } set { Set(value); } }
+        public static ConfigValue<bool> locationState { get { return Get(true); } set { Set(value); } }
         /// <summary>
         /// The string properties from here down are written by reflection in
         /// SetPersonaState.SetStateCommon, so renaming one breaks that save silently at runtime.
         /// </summary>
         public static ConfigValue<string> videoPlaybackState { get { return Get(""); } set { Set(value); } }
         public static ConfigValue<string> playingVideoState { get { return Get(""); } set { Set(value); } }
-        public static ConfigValue<bool> blueToothState { get { return Get((bool)false); } set { Set(value); } }
+        public static ConfigValue<bool> blueToothState { get { return Get(false); } set { Set(value); } }
         public static ConfigValue<string> intelGfxPowerPlanState { get { return Get(""); } set { Set(value); } }
         public static ConfigValue<string> amdPowerPlayPowerPlanState { get { return Get(""); } set { Set(value); } }
         /// <summary>
         /// Once true, the battery-saving toast is never shown again by PersonaSettings; nothing
         /// shown here resets it.
         /// </summary>
-        public static ConfigValue<bool> notifiedUserOfPowerChange { get { return Get((bool)false); } set { Set(value); } }
+        public static ConfigValue<bool> notifiedUserOfPowerChange { get { return Get(false); } set { Set(value); } }
         /// <summary>
         /// When not None, this wins over personaDetected in the CurrentPersona proxy setting.
         /// </summary>
