@@ -641,7 +641,7 @@ public sealed partial class InstrumentationDataManager
         {
             // The row id is returned alongside each item so callers can refer to individual stored
             // readings.
-            var id = (long)response.GetIntegerField(InstrumentationConstants.Collection.Id);
+            var id = response.GetIntegerField(InstrumentationConstants.Collection.Id);
 
             var value = new CollectionDatatypeItem
             {
@@ -737,7 +737,7 @@ public sealed partial class InstrumentationDataManager
                 _log.Trace((string) $"dataRow start");
                 // One item can yield several ids if more than one stored row matches all three
                 // fields.
-                yield return (long) value.GetIntegerField(InstrumentationConstants.Collection.Id);
+                yield return value.GetIntegerField(InstrumentationConstants.Collection.Id);
                 _log.Trace((string) $"dataRow end");
             }
         }
