@@ -459,9 +459,7 @@ public sealed partial class AnalyticsDataManager
             _log.Warning($"Updated more than one datatype with id {datatypeId}");
         }
 
-        var datatypeUpdated = nRows == 1;
-
-        return datatypeUpdated;
+        return nRows == 1;
     }
 
     /// <inheritdoc/>

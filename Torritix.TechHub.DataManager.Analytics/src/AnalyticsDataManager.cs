@@ -167,7 +167,7 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
     /// <returns>Agent Plugin Info</returns>
     public AgentPluginInfo GetAgentPluginInfo()
     {
-        AgentPluginInfo pluginInfo = new()
+        return new AgentPluginInfo
         {
             PluginName = Name,
             PluginGuid = PluginInformation.Analytics.DataManager.Guid,
@@ -176,7 +176,6 @@ public sealed partial class AnalyticsDataManager : BaseDataManager, IDataManager
             PluginEnabled = true,
             PluginApiVersion = "3.1.3.8174"
         };
-        return pluginInfo;
     }
 
     /// <summary>
