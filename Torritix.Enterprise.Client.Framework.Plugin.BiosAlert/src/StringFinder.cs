@@ -150,11 +150,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.BiosAlert
             {
                 using (ImpersonationContext.FromCurrentSession(string.Empty).Impersonate())
                 {
-                    Language userLanguage = new Language(
+                    return new Language(
                         Windows.System.UserProfile.GlobalizationPreferences.Languages.FirstOrDefault()
                     );
-
-                    return userLanguage;
                 }
             }
             catch (Exception ex)
