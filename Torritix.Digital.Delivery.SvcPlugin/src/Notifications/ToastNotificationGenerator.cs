@@ -123,15 +123,13 @@ namespace Torritix.Digital.Delivery.SvcPlugin.Notifications
             // empty list yields an empty subgroup instead.
             var appTextElements = entitlements?.Select(entitlement => CreateTextElement(entitlement.AppTitle, "captionSubtle"));
             var actionElement = await GetNotificationActionAsync(culture, notificationType, protocolUri, protocolInfo, remindMeLaterArguments);
-            var xmlDoc = new XDocument(
+            return new XDocument(
                 new XElement("toast",
                     new XAttribute("launch", $"notificationType={notificationType}"),
                     CreateVisualElement(titleText, bodyText, appTextElements),
                     new XElement("actions", actionElement)
                 )
             );
-
-            return xmlDoc;
         }
 
         private async Task<IEnumerable<XElement>> GetNotificationActionAsync(CultureInfo culture, ApplicationConstants.NotificationType notificationType, INotificationProtocolURI protocolPlugin, ProtocolInformation info, string remindMeLaterArguments)
