@@ -25,6 +25,16 @@ namespace Obviria.Tests
         }
     }
 
+    // A handler keeps the selector it was made with, so this class has its own.
+    internal sealed class EmptySettings : Config<EmptySettings>
+    {
+        public static ConfigValue<int> Count
+        {
+            get { return Get(7, nameof(Count)); }
+            set { Set(value, nameof(Count)); }
+        }
+    }
+
     internal sealed class TreeSettings : Config<TreeSettings>
     {
         public static ConfigValue<int> Top
@@ -62,6 +72,14 @@ namespace Obviria.Tests
 
             Configure(file);
             Assert.Equal(42, (int)TestSettings.Count);
+        }
+
+        [Fact]
+        public void EmptySelectorReturnsTheDefaultAndDropsWrites()
+        {
+            ConfigManager.Configure(typeof(EmptySettings), new EmptySelector(), true);
+            EmptySettings.Count = 42;
+            Assert.Equal(7, (int)EmptySettings.Count);
         }
 
         [Fact]

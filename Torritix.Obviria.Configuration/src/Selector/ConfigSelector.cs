@@ -4,7 +4,8 @@ using System;
 namespace Torritix.Obviria.Configuration.Selector
 {
     /// <summary>
-    /// Decides which of its storages serve each read and write; at least one storage is required.
+    /// Decides which of its storages serve each read and write; at least one storage is required,
+    /// except by a selector that stores nothing.
     /// </summary>
     public abstract class ConfigSelector
     {
@@ -21,6 +22,11 @@ namespace Torritix.Obviria.Configuration.Selector
             {
                 throw new ArgumentException("At least one ConfigStorage must be specified");
             }
+        }
+
+        internal ConfigSelector()
+        {
+            ConfigStorageArray = Array.Empty<Storage.ConfigStorage>();
         }
 
         internal abstract ConfigValue<T> Get<T>(string fullKey, Func<T> getDefaultValue);

@@ -9,7 +9,7 @@ namespace Torritix.Obviria.Configuration.Selector
     public sealed class EmptySelector : ConfigSelector
     {
         public EmptySelector()
-            : base(Array.Empty<Storage.ConfigStorage>())
+            : base()
         {
         }
 
