@@ -353,9 +353,8 @@ namespace Torritix.Obviria.FrameworkCore.Net
       }
 
       // Layout matches SOCKADDR_IN / SOCKADDR_IN6: a 2-byte family, a 2-byte port of zero, then
-      // for IPv4 four zero bytes followed by the address (4 bytes from GetAddressBytes, written
-      // after the zero field). For IPv6 the layout is flowinfo of zero, the 16-byte address, then
-      // the scope id.
+      // for IPv4 the address (4 bytes from GetAddressBytes), its zero padding left as the buffer
+      // holds it. For IPv6 the layout is flowinfo of zero, the 16-byte address, then the scope id.
       var sockAddr = new NLM_SOCKADDR { data = new byte[NLM_SOCKADDR_DATA_SIZE] };
       using (var writer = new BinaryWriter(new MemoryStream(sockAddr.data)))
       {
@@ -363,7 +362,6 @@ namespace Torritix.Obviria.FrameworkCore.Net
         {
           writer.Write((ushort)NLM_AF_INET);
           writer.Write((ushort)0);
-          writer.Write(0U);
           writer.Write(address.GetAddressBytes());
         }
         else if (address.AddressFamily == AddressFamily.InterNetworkV6)
