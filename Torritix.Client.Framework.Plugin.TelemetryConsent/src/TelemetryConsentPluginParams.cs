@@ -1,5 +1,6 @@
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
+using Torritix.Client.Framework.Security;
 using BELVEDOR.Manager.Interfaces;
 using System;
 
@@ -24,6 +25,8 @@ namespace BELVEDOR.TelemetryConsentPlugin
             Log = agent.CreateLog(TelemetryConsentPlugin.LogId, typeof(TelemetryConsentPlugin));
             RegistryHelper = new TelemetryConsentPluginRegistryHelper(Log);
             FileSystemWatcherWrapper = new FileSystemWatcherWrapper(Log);
+            FileSystem = Filesystem.Instance;
+            GetSidForSessionIdFunc = LogonUtil.GetSidForSessionId;
             // Lookup is deferred until first use, so the preference plugin does not have to be
             // loaded when this object is constructed.
             GetPreferencePluginFunc = () =>

@@ -105,6 +105,23 @@ public class OrchestrationTests
     }
 
     [Fact]
+    public void ConsentPluginParametersFromTheAgentGiveTheFileSystemAndTheSessionUserLookup()
+    {
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid()) { ProductName = "DTP Tests", AgentDataDirectory = Directory.CreateTempSubdirectory().FullName });
+        var parameters = new BELVEDOR.TelemetryConsentPlugin.TelemetryConsentPluginParams(agent);
+        try
+        {
+            Assert.True(parameters.FileSystem.DirectoryExists(Path.GetTempPath()));
+            Assert.NotNull(parameters.GetSidForSessionIdFunc);
+        }
+        finally
+        {
+            parameters.FileSystemWatcherWrapper.Dispose();
+            parameters.RegistryHelper.Dispose();
+        }
+    }
+
+    [Fact]
     public async Task AnAnalyticsRegistrationTheHandlerRefusedIsTriedAgain()
     {
         var executor = new AnalyticsExecutor(DispatchProxy.Create<Torritix.TechHub.Analytics.IClientRequestHandler, RefusingOnceHandler>(), null);
