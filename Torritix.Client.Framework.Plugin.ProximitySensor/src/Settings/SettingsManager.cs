@@ -20,10 +20,10 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         #region Enums/Constants
 
         /// <summary>
-        /// Shared by every method in this class and never reset to 10; any success sets it to zero,
-        /// and an exhausted loop leaves it at -1, so later calls get no retries.
+        /// The retry budget of one call; each call counts down its own copy, so an earlier
+        /// success or exhausted loop leaves later calls their full budget.
         /// </summary>
-        private static int _RetryCount = 10;
+        private const int RetryCount = 10;
 
         #endregion
 
@@ -32,6 +32,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// </summary>
         internal static T GetSettingValue<T> (string settingName)
         {
+            int retryCount = RetryCount;
             do
             {
                 try
@@ -39,16 +40,16 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                     // The string is cast to SettingsName; a failed lookup or a failed ChangeType
                     // both land in the retry path.
                     object value = Plugin<ProximitySensor>.Instance.PluginSettings.GetValue((SettingsName)settingName);
-                    _RetryCount = 0;
+                    retryCount = 0;
                     return (T)Convert.ChangeType(value, typeof(T));
                 }
                 catch (Exception ex)
                 {
-                    if ( _RetryCount > 0)
+                    if ( retryCount > 0)
                     {
                         // With a fresh budget of 10, the second attempt logs "1 Retry" and the
                         // eleventh logs "10 Retry", about ten seconds in all.
-                        _Logger.Debug($@"{10 - _RetryCount} Retry to GetSettingValue {settingName}");
+                        _Logger.Debug($@"{10 - retryCount} Retry to GetSettingValue {settingName}");
                         Thread.Sleep(1000);
                         // Goes to the while test, which is what decrements the count.
                         continue;
@@ -58,7 +59,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                     _Logger.Error(("Some error occurred while attempting to get a setting value.", ex));
                 }
             }
-            while (_RetryCount-- > 0);
+            while (retryCount-- > 0);
 
             return default(T);
         }
@@ -69,19 +70,20 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// </summary>
         internal static bool Exists(string settingName, bool retry = true)
         {
+            int retryCount = RetryCount;
             do
             {
                 try
                 {
                     object value = Plugin<ProximitySensor>.Instance.PluginSettings.GetValue((SettingsName)settingName);
-                    _RetryCount = 0;
+                    retryCount = 0;
                     return true;
                 }
                 catch
                 {
-                    if (retry && (_RetryCount > 0))
+                    if (retry && (retryCount > 0))
                     {
-                        _Logger.Debug($@"{10 - _RetryCount} Retry to get {settingName} exists");
+                        _Logger.Debug($@"{10 - retryCount} Retry to get {settingName} exists");
                         Thread.Sleep(1000);
                         continue;
                     }
@@ -91,7 +93,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                 if (retry == false)
                     break;
             }
-            while (_RetryCount-- > 0);
+            while (retryCount-- > 0);
 
             return false;
         }
@@ -102,12 +104,13 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// </summary>
         internal static bool SetSetting<T>(string settingName, T value)
         {
+            int retryCount = RetryCount;
             do
             {
                 try
                 {
                     var output = Plugin<ProximitySensor>.Instance.PluginSettings.SetValue((SettingsName)settingName, value);
-                    _RetryCount = 0;
+                    retryCount = 0;
 
                     if (SettingsChangeResultEx.IsSucceeded(output))
                     {
@@ -124,16 +127,16 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                 }
                 catch (Exception ex)
                 {
-                    if (_RetryCount > 0)
+                    if (retryCount > 0)
                     {
-                        _Logger.Debug($@"{10 - _RetryCount} Retry to SetValue {settingName}");
+                        _Logger.Debug($@"{10 - retryCount} Retry to SetValue {settingName}");
                         Thread.Sleep(1000);
                         continue;
                     }
                     _Logger.Error(("Some error occurred while attempting to set a setting value.", ex));
                 }
             }
-            while (_RetryCount-- > 0);
+            while (retryCount-- > 0);
 
             return false;
         }
@@ -143,32 +146,34 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
         /// </summary>
         internal static SettingsBaseItemMetadata GetSettingsMetaData(string settingName)
         {
+            int retryCount = RetryCount;
             do
             {
                 try
                 {
                     SettingsBaseItemMetadata value = Plugin<ProximitySensor>.Instance.PluginSettings.GetItem((SettingsName)settingName)?.Metadata;
-                    _RetryCount = 0;
+                    retryCount = 0;
                     return value;
                 }
                 catch (Exception ex)
                 {
-                    if (_RetryCount > 0)
+                    if (retryCount > 0)
                     {
-                        _Logger.Debug($@"{10 - _RetryCount} Retry to GetSettingsMetaData {settingName}");
+                        _Logger.Debug($@"{10 - retryCount} Retry to GetSettingsMetaData {settingName}");
                         Thread.Sleep(1000);
                         continue;
                     }
                     _Logger.Error(("Some error occurred while attempting to get meta data for a setting value.", ex));
                 }
             }
-            while (_RetryCount-- > 0);
+            while (retryCount-- > 0);
 
             return null;
         }
 
         internal static bool SetMetaData<T>(string settingName, T value)
         {
+            int retryCount = RetryCount;
             do
             {
                 try
@@ -176,7 +181,7 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                     // The value must convert to SettingsBaseItemMetadata; a failed conversion
                     // throws and is retried like a store error.
                     var output = Plugin<ProximitySensor>.Instance.PluginSettings.SetMetadata((SettingsName)settingName, (SettingsBaseItemMetadata)Convert.ChangeType(value, typeof(SettingsBaseItemMetadata)));
-                    _RetryCount = 0;
+                    retryCount = 0;
 
                     if (SettingsChangeResultEx.IsSucceeded(output))
                     {
@@ -191,16 +196,16 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor.Settings
                 }
                 catch (Exception ex)
                 {
-                    if (_RetryCount > 0)
+                    if (retryCount > 0)
                     {
-                        _Logger.Debug($@"{10 - _RetryCount} Retry to SetMetaData {settingName}");
+                        _Logger.Debug($@"{10 - retryCount} Retry to SetMetaData {settingName}");
                         Thread.Sleep(1000);
                         continue;
                     }
                     _Logger.Error(("Some error occurred while attempting to set meta data for a setting value.", ex));
                 }
             }
-            while (_RetryCount-- > 0);
+            while (retryCount-- > 0);
 
             return false;
         }
