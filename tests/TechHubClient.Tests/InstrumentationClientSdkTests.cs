@@ -58,6 +58,45 @@ public class InstrumentationClientSdkTests
             agent.StopThread();
         }
     }
+
+    [Fact]
+    public async Task CancellingOneOfTheRequestsRetrievedForAllItemsCancelsOnlyItsOwnItem()
+    {
+        var (agent, sdk) = await StartAgentAsync();
+        using var _ = agent;
+        try
+        {
+            var requests = await sdk.RetrievePeriodicCollectionRequestAsync<OperatingSystemInfo>(ItemId.All, CancellationToken.None).ToListAsync();
+            Assert.Equal(["OS", "Other"], requests.Select(r => r.ItemId.Value));
+
+            await requests[0].CancelAsync();
+            Assert.Equal(new ItemId("OS"), Assert.Single(agent.PluginManager.FindPluginByType<CollectionManager>().Cancelled));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    private static async Task<(Agent Agent, IInstrumentationClientSdk Sdk)> StartAgentAsync()
+    {
+        using var started = new ManualResetEventSlim();
+        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
+        var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.*.ClientRequestHandler.dll", "Torritix.TechHub.Client.Instrumentation.dll", "TechHubClient.Tests.dll"],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
+        IInstrumentationClientSdk sdk = agent.PluginManager.FindPluginByType<InstrumentationClientSdk>();
+#pragma warning restore CS0618
+        await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), CancellationToken.None);
+        return (agent, sdk);
+    }
 }
 
 /// <summary>
@@ -111,7 +150,14 @@ public class CollectionManager : ICollectionManager, IDataManager
 
     public Task<CollectionRequestId> RegisterCollectionRequestAsync(CollectionRequestData requestData, CancellationToken ct) => throw new NotSupportedException();
     public Task SubmitCollectionRequestAsync(CollectionRequestData requestData, CancellationToken ct) => throw new NotSupportedException();
-    public Task CancelClientRequestAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, CancellationToken ct) => throw new NotSupportedException();
+    /// <summary>The items whose periodic requests were cancelled.</summary>
+    public List<ItemId> Cancelled { get; } = [];
+
+    public Task CancelClientRequestAsync(ClientAppId clientAppId, DatatypeId datatypeId, ItemId itemId, CancellationToken ct)
+    {
+        Cancelled.Add(itemId);
+        return Task.CompletedTask;
+    }
     public Task CancelAllClientRequestsAsync(ClientAppId clientAppId, CancellationToken ct) => throw new NotSupportedException();
     public Task RemoveProfileRequestsAsync(IEnumerable<DatatypeId> datatypeIds, ProfileId profileId, CancellationToken ct) => throw new NotSupportedException();
     public Task SetDatatypeStateAsync(DatatypeId datatypeId, DatatypeState state, UserRole role, CancellationToken ct) => throw new NotSupportedException();
@@ -131,7 +177,9 @@ public class CollectionManager : ICollectionManager, IDataManager
     public Task<bool> UpdateConfigurationProfileStateAsync(ProfileId id, ProfileState state, CancellationToken ct) => throw new NotSupportedException();
     public Task<ProfileState> GetProfileStateAsync(ProfileId id, CancellationToken ct) => throw new NotSupportedException();
     public IAsyncEnumerable<ICollectionDatatypeItem> RetrieveSavedCollectionDataAsync(DatatypeId d, ItemId i, DateTimeOffset from, DateTimeOffset to, CancellationToken ct) => throw new NotSupportedException();
-    public IAsyncEnumerable<CollectionRequestData> RetrieveCollectionRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) => throw new NotSupportedException();
+    /// <summary>Two periodic requests of the client, one per item.</summary>
+    public IAsyncEnumerable<CollectionRequestData> RetrieveCollectionRequestAsync(ClientAppId c, DatatypeId d, ItemId i, CancellationToken ct) =>
+        new[] { "OS", "Other" }.Select(item => new CollectionRequestData(c, d, new ItemId(item), TimeSpan.FromMinutes(5), TimeSpan.FromHours(1))).ToAsyncEnumerable();
     public IAsyncEnumerable<CollectionRequestData> LoadCollectionRequestsAsync(CancellationToken ct) => throw new NotSupportedException();
     public Task SaveCollectionRequestAsync(CollectionRequestData request, CancellationToken ct) => throw new NotSupportedException();
     public Task RemoveCollectionRequestsAsync(DatatypeId d, ClientAppId c, ItemId i, CancellationToken ct) => throw new NotSupportedException();

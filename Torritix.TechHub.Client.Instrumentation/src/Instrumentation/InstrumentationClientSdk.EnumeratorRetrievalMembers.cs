@@ -59,9 +59,9 @@ public sealed partial class InstrumentationClientSdk
             await foreach (var collectionRequest in this.RequestHandler.RetrievePeriodicCollectionRequestsAsync(this.ClientAppId, id, itemId, ct))
             {
                 // A canceller is built for each received request. It captures this datatype id,
-                // item id and iteration token, so cancelling one request targets the same datatype
-                // and item selection it was received for.
-                var canceller = this.CreateCancelRequestDelegate(id, itemId, ct);
+                // the request's own item id and the iteration token, so cancelling one request
+                // targets only that request's item.
+                var canceller = this.CreateCancelRequestDelegate(id, collectionRequest.ItemId, ct);
                 yield return new PeriodicCollectionRequest(collectionRequest, canceller);
             }
         }

@@ -37,8 +37,8 @@ public sealed partial class InstrumentationClientSdk
         await foreach(var requestData in collectionRequestDatas)
         {
             // Every yielded request gets its own callback, built from this call's datatype id,
-            // item id and token.
-            var cancelCallback = CreateCancelRequestDelegate(datatypeId, itemId, ct);
+            // the request's own item id and this call's token.
+            var cancelCallback = CreateCancelRequestDelegate(datatypeId, requestData.ItemId, ct);
             yield return new PeriodicCollectionRequest(requestData, cancelCallback);
         }
     }
