@@ -159,8 +159,9 @@ namespace Torritix.TechHub.Instrumentation
 
 			using (new Disposable(() => _log.Trace("Stopped ClientRequestHandler."), _log))
 			{
-				// The token source is set to null after disposal; the handlers and methods that
-				// use it dereference it afterwards.
+				// The token source is set to null after disposal; the app registration handlers
+				// then pass an uncancelled token, and the methods that link to it dereference it
+				// afterwards.
 				_tokenSource?.Cancel();
 				_tokenSource?.Dispose();
 				_tokenSource = null;
@@ -538,7 +539,7 @@ namespace Torritix.TechHub.Instrumentation
 
 			// Profile activation runs without being awaited so the registration event is not held
 			// up; its failures are logged inside the task.
-			_ = ActivateConfigurationProfileAsync(e.ClientAppId, _tokenSource.Token);
+			_ = ActivateConfigurationProfileAsync(e.ClientAppId, _tokenSource?.Token ?? CancellationToken.None);
 		}
 
 		private void OnAppUnregistered(object sender, AppRegistrationStateEventArgs e)
@@ -546,7 +547,7 @@ namespace Torritix.TechHub.Instrumentation
 			_log.Trace("Entering OnAppUnregistered");
 
 			// Unregistration cleanup also runs without being awaited; it logs its own errors.
-			_ = DisableConfigurationProfileAsync(e.ClientAppId, _tokenSource.Token);
+			_ = DisableConfigurationProfileAsync(e.ClientAppId, _tokenSource?.Token ?? CancellationToken.None);
 		}
 
 		private async Task ActivateConfigurationProfileAsync(ClientAppId appId, CancellationToken cancellationToken)

@@ -78,6 +78,26 @@ public class InstrumentationClientSdkTests
         }
     }
 
+    [Fact]
+    public async Task AnAppUnregisteredWhileTheRequestHandlerStopsHasItsRequestsCancelled()
+    {
+        var (agent, sdk) = await StartAgentAsync();
+        using var _ = agent;
+        try
+        {
+            var standIn = agent.PluginManager.FindPluginByType<CollectionManager>();
+            // The agent stops the request handler while the registration is being removed.
+            standIn.RemovingRegistration = () => agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.ClientRequestHandler>().OnStopPlugin();
+
+            Assert.True(await sdk.UnregisterAsync(CancellationToken.None));
+            Assert.Equal(ApplicationContracts.ApplicationGuid("SupportAssist"), await standIn.AllRequestsCancelled.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
     private static async Task<(Agent Agent, IInstrumentationClientSdk Sdk)> StartAgentAsync()
     {
         using var started = new ManualResetEventSlim();
@@ -158,7 +178,14 @@ public class CollectionManager : ICollectionManager, IDataManager
         Cancelled.Add(itemId);
         return Task.CompletedTask;
     }
-    public Task CancelAllClientRequestsAsync(ClientAppId clientAppId, CancellationToken ct) => throw new NotSupportedException();
+    /// <summary>Set to the client whose requests were all cancelled.</summary>
+    public TaskCompletionSource<ClientAppId> AllRequestsCancelled { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    public Task CancelAllClientRequestsAsync(ClientAppId clientAppId, CancellationToken ct)
+    {
+        AllRequestsCancelled.TrySetResult(clientAppId);
+        return Task.CompletedTask;
+    }
     public Task RemoveProfileRequestsAsync(IEnumerable<DatatypeId> datatypeIds, ProfileId profileId, CancellationToken ct) => throw new NotSupportedException();
     public Task SetDatatypeStateAsync(DatatypeId datatypeId, DatatypeState state, UserRole role, CancellationToken ct) => throw new NotSupportedException();
     public ValueTask<IEnumerable<ICollectionDatatypeMetadata>> GetAllDatatypeMetadataAsync(CancellationToken ct) => throw new NotSupportedException();
@@ -172,7 +199,14 @@ public class CollectionManager : ICollectionManager, IDataManager
         Subscriber = observer;
         return Task.FromResult<IMarshalableDisposable>(null);
     }
-    public Task<bool> RemoveClientRegistrationAsync(ClientAppId clientAppId, CancellationToken ct) => throw new NotSupportedException();
+    /// <summary>Runs while a registration is being removed.</summary>
+    public Action RemovingRegistration { get; set; }
+
+    public Task<bool> RemoveClientRegistrationAsync(ClientAppId clientAppId, CancellationToken ct)
+    {
+        RemovingRegistration?.Invoke();
+        return Task.FromResult(true);
+    }
     public Task<List<ClientAppId>> GetRegisteredAppsAsync(CancellationToken ct) => throw new NotSupportedException();
     public Task<bool> UpdateConfigurationProfileStateAsync(ProfileId id, ProfileState state, CancellationToken ct) => throw new NotSupportedException();
     public Task<ProfileState> GetProfileStateAsync(ProfileId id, CancellationToken ct) => throw new NotSupportedException();
