@@ -363,9 +363,9 @@ namespace RalveZa.Plugin.DtpAdapter
                         // it is cancelled and replaced by one covering the merged needs. Example:
                         // apps need data until 10:30 at 30s, service has until 10:20 at 60s, so
                         // the old one is cancelled and a 30s request to 10:30 is started.
-                        if (maxToTime - request.Expires > TimeSpan.FromSeconds(1) && request.Interval >= actualInterval)
+                        if (maxToTime - request.Expires > TimeSpan.FromSeconds(1) || request.Interval > actualInterval)
                         {
-                            // The previous request is shorter and less frequent, that previous request must to be canceled
+                            // The previous request is shorter or less frequent, that previous request must to be canceled
                             _Logger.Info($"Cancel previous shorter/less frequent request for {dataType}");
                             try
                             {

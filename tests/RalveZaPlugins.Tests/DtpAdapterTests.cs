@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using RalveZa.DthProxy.Interfaces.DtpProxy;
@@ -45,6 +46,25 @@ namespace RalveZaPlugins.Tests
         }
 
         [Fact]
+        public void AServiceRequestEndingTooEarlyIsReplacedEvenWhenItSamplesFaster()
+        {
+            var proxyType = typeof(RalveZa.DthProxy.Interfaces.DtpProxy.MemoryDynamicInfo);
+            int before = FakeDtpProxy.Started.Count;
+            FakeDtpProxy.Existing[proxyType] = new PeriodicCollectionRequest { Interval = TimeSpan.FromSeconds(5), Expires = DateTimeOffset.Now.AddMinutes(5) };
+            try
+            {
+                var types = new List<Type> { typeof(Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.MemoryDynamicInfo) };
+                Assert.True(_Fixture.Get<IDtpAdapter>().RequestPeriodicCollections(Guid.NewGuid(), types, TimeSpan.FromMinutes(30), 30));
+
+                Assert.Contains(FakeDtpProxy.Started.Skip(before), s => s.Item1 == proxyType && s.Item2 == TimeSpan.FromSeconds(30));
+            }
+            finally
+            {
+                FakeDtpProxy.Existing.Remove(proxyType);
+            }
+        }
+
+        [Fact]
         public void CollectedProxyDataIsConvertedToTheContractTypes()
         {
             var items = _Fixture.Get<IDtpAdapter>().RetrievePeriodicCollectionData(typeof(Torritix.Enterprise.Client.Framework.Contract.DtpAdapter.ThermalInfo), DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now);
@@ -63,6 +83,7 @@ namespace RalveZaPlugins.Tests
     public class FakeDtpProxy : BaseAgentPlugin, IDtpProxy
     {
         public static readonly List<(Type, TimeSpan, TimeSpan)> Started = new();
+        public static readonly Dictionary<Type, PeriodicCollectionRequest> Existing = new();
 
         public FakeDtpProxy(IAgent agent) : base(agent, "FakeDtpProxy")
         {
@@ -75,7 +96,7 @@ namespace RalveZaPlugins.Tests
         }
 
         public Task<TimeSpan> GetMinDataCollectionInterval(Type datatypeType) => Task.FromResult(TimeSpan.FromSeconds(5));
-        public Task<List<PeriodicCollectionRequest>> RetrievePeriodicCollectionRequestAsync(Type datatypeType, string itemId, CancellationToken cancellationToken) => Task.FromResult(new List<PeriodicCollectionRequest>());
+        public Task<List<PeriodicCollectionRequest>> RetrievePeriodicCollectionRequestAsync(Type datatypeType, string itemId, CancellationToken cancellationToken) => Task.FromResult(Existing.TryGetValue(datatypeType, out var request) ? new List<PeriodicCollectionRequest> { request } : new List<PeriodicCollectionRequest>());
         public Task CancelPeriodicCollectionRequestAsync(Type datatypeType, string itemId, CancellationToken cancellationToken) => Task.CompletedTask;
         public Task<bool> IsDtpAvailable() => Task.FromResult(true);
         public Task<bool> IsDtpInitializedAsync() => Task.FromResult(true);
