@@ -34,12 +34,11 @@ namespace Torritix.D3.WinSvc.Plugins.NotificationPlugin
 
         protected override async Task<RulesetResult> ExecuteTask(PluginContext context = null)
         {
-            // This is always Pass because the result of ArchiveNotifications is ignored. That
-            // result is also always Pass.
+            // The outcome is that of ArchiveNotifications: Fail when the archive run failed.
             var result = new RulesetResult { Outcome = RuleOutcomes.Pass };
 
             //Perform Notification Archive
-            await ArchiveNotifications();
+            result = await ArchiveNotifications();
 
             return result;
         }
@@ -47,8 +46,8 @@ namespace Torritix.D3.WinSvc.Plugins.NotificationPlugin
         public async Task<RulesetResult> ArchiveNotifications()
         {
             var result = new RulesetResult { Outcome = RuleOutcomes.Pass };
-            // The empty catch swallows any failure, so one failed update stops the remaining
-            // records and the method still returns Pass.
+            // A failure is logged and returned as Fail; one failed update stops the remaining
+            // records, which stay unarchived for the next run.
             try
             {
                 Log?.Info("NotificationPluginTask - ExecuteTask - Notification Plugin Starting ArchiveNotifications");
@@ -68,9 +67,10 @@ namespace Torritix.D3.WinSvc.Plugins.NotificationPlugin
                     await Repository.UpdateAsync<Notification>(record).ConfigureAwait(false);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Log?.Error(e, "NotificationPluginTask - ArchiveNotifications - Notification archive failed");
+                result.Outcome = RuleOutcomes.Fail;
             }
             return result;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GuidanceService;
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Torritix.D3.Core;
 using Torritix.D3.Core.Common;
@@ -121,6 +122,25 @@ namespace DigitalDelivery.Tests
             await plugin.Tasks.Single().Execute();
 
             Assert.Equal(archived, host.Repository.Select<Notification>().Single().DeleteDate);
+        }
+
+        [Fact]
+        public async Task NotificationTaskReportsFailWhenTheArchiveRunFails()
+        {
+            var host = new D3Host();
+            var plugin = host.Plugin<NotificationPlugin>();
+            await plugin.Register();
+            using (var connection = new SqliteConnection($"Data Source={host.Repository.DbName}"))
+            using (var drop = connection.CreateCommand())
+            {
+                connection.Open();
+                drop.CommandText = "DROP TABLE \"Notification\"";
+                drop.ExecuteNonQuery();
+            }
+
+            var result = await plugin.Tasks.Single().Execute();
+
+            Assert.Equal(RuleOutcomes.Fail, result.Outcome);
         }
     }
 }
