@@ -153,6 +153,7 @@ public sealed partial class DataStorePlugin : DebugExProperty, IDataStoreProvide
 		createdRowIds.Clear();
 		
 		await connection.RollbackAsync();
+		throw;
 	    }
 
 	    return createdRowIds;

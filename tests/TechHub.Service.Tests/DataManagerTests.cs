@@ -105,6 +105,26 @@ public class DataManagerTests
     }
 
     [Fact]
+    public async Task ABatchCreateWhoseRecordFailsThrowsAndWritesNone()
+    {
+        var ct = CancellationToken.None;
+        using var agent = await StartAsync();
+        try
+        {
+            var ds = agent.PluginManager.FindPluginByType<IDataStorePlugin>();
+            var table = await ds.CreateTableReferenceAsync("C" + Guid.NewGuid().ToString("N"), new VersionInfo(0, 0, 0, 1), [new ColumnInfo("Serial", typeof(string), ColumnConstraint.None)], CreationDisposition.CreateNewTableOrFail, ct);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => ds.CreateMultipleRecordsByReferenceAsync(table,
+                [new DbRequestCreateRecord(DbParameterDescriptor.Create("Serial", "x")), new DbRequestCreateRecord(DbParameterDescriptor.Create("Amount", 1))], ct));
+            Assert.Empty((await ds.ReadRecordByReferenceAsync(table, null, null, ct)).Tables[0].Rows.Cast<DataRow>());
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
     public async Task SecureFileStoreKeepsRetrievesAndRemovesFilesAndCleansUpExpiredOnes()
     {
         var ct = CancellationToken.None;

@@ -19,7 +19,7 @@ public interface IDataStorePlugin : IAgentPlugin, IInitializationNotificationSup
 
     Task<int> CreateRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<IDbDataParameter> parameters, CancellationToken ct);
 
-    /// <summary>Creates the records in one transaction; the new rows' ids, or none when any failed.</summary>
+    /// <summary>Creates the records in one transaction; the new rows' ids. When any fails, none is kept and the failure is thrown.</summary>
     Task<IEnumerable<long>> CreateMultipleRecordsByReferenceAsync(RegisteredObject tableRef, IEnumerable<DbRequestCreateRecord> requests, CancellationToken ct);
 
     Task<DataSet> ReadRecordByReferenceAsync(RegisteredObject tableRef, IEnumerable<(IDbDataParameter Param, string Op)> conditionParameters = null, string conjunctionParameter = null, CancellationToken cancellationToken = default);
