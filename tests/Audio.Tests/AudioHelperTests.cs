@@ -74,6 +74,39 @@ namespace Audio.Tests
             Assert.Contains("ShellCommunication.LoadDll", ex.GetBaseException().StackTrace);
         }
 
+        /// <summary>A driver that takes every write and keeps the last value per parameter id.</summary>
+        private sealed class RecordingController : IController
+        {
+            public System.Collections.Generic.Dictionary<uint, double> Written { get; } = new();
+            public event ChangeNotificationCallback ValueChangeCallback { add { } remove { } }
+            public event MeterNotificationCallback MeterChangeCallback { add { } remove { } }
+            public bool Initialize(string strConnection = "", int nFlags = 0, string strPath = "") => true;
+            public bool Uninitialize() => true;
+            public bool GetParameter(uint nParameter, out double pdValue) { pdValue = 0; return false; }
+            public bool SetParameter(uint nParameter, double pdValue) { Written[nParameter] = pdValue; return true; }
+            public bool GetChunk(uint nChunk, IntPtr pBuffer, ref ulong nSize) => false;
+            public bool SetChunk(uint nChunk, IntPtr pBuffer, ulong nSize) => false;
+            public bool RegisterMeters(System.Collections.Generic.List<object> listMeterValueType) => false;
+            public Version GetMAVersion() => new Version(1, 0);
+        }
+
+        private sealed class DoPluginOnRecorder : AudioHelper.DO.AudioPlugin
+        {
+            public RecordingController Controller { get; } = new();
+            protected override IController GetController() => Controller;
+        }
+
+        [Fact]
+        public void DoTurnOffWritesTheNoiseRiderOff()
+        {
+            var plugin = new DoPluginOnRecorder();
+
+            Assert.Equal(AudioPluginResult.Success, plugin.Start());
+
+            Assert.Equal(0, plugin.Controller.Written[(uint)AudioHelper.DO.AudioFeatureType.AudioNoiseRider]);
+            Assert.Equal(1, plugin.Controller.Written[(uint)AudioHelper.DO.AudioFeatureType.DoNotShowJackSenseDialog]);
+        }
+
         [Fact]
         public void FactoryRejectsUnknownName()
         {

@@ -190,9 +190,9 @@ namespace AudioHelper.DO {
                 Set(AudioFeatureType.RecordingNotificationPreference, false);
                 Set(AudioFeatureType.SoloModePower, false);
                 Set(AudioFeatureType.VoiceQualityMonitorActive, false);
-                // These two flags are written as true. Every other feature is written as false.
+                // This is the one flag written as true. Every other feature is written as false.
                 Set(AudioFeatureType.DoNotShowJackSenseDialog, true);
-                Set(AudioFeatureType.AudioNoiseRider, true);
+                Set(AudioFeatureType.AudioNoiseRider, false);
 
                 // GlobalPower is written last, after the individual features.
                 var result = Set(AudioFeatureType.GlobalPower, false);
