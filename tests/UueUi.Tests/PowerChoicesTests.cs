@@ -1,10 +1,13 @@
 using CommunityToolkit.Mvvm.Messaging;
+using Torritix.UUE.CoreCommon.Power.Interfaces;
 using Torritix.UUE.CoreCommon.Power.Models;
+using Torritix.UUE.CoreCommon.Repositories.Models;
 using Torritix.UUE.PowerPlugin.Core.Interfaces;
 using Torritix.UUE.PowerPlugin.Core.Models;
 using Torritix.UUE.PowerPlugin.UI.ChargingMode.ViewModels;
 using Torritix.UUE.PowerPlugin.UI.Configurations;
 using Torritix.UUE.PowerPlugin.UI.Events;
+using Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel;
 
 namespace UueUi.Tests;
 
@@ -65,6 +68,24 @@ public class PowerChoicesTests
         public bool IsAdvanceChargeLockStickyBannerAlreadyClosed { get; set; }
     }
 
+    private sealed class NoFanFailure : IThermalManagementRepository
+    {
+        public bool IsFanFailure() => false;
+        public void ResetConfiguration(Torritix.UUE.CoreCommon.Repositories.IRepository repository) { }
+    }
+
+    /// <summary>Banners enabled; only the advance charge lock banner is on.</summary>
+    private sealed class Banners : IBatteryStickBannerSettings
+    {
+        public bool IsBatteryInfoPoorHealthStickyBannerOn => false;
+        public bool IsBatteryInfoUnknownHealthStickyBannerOn => false;
+        public bool IsStickyBannerEnabled => true;
+        public bool IsThreeYearsLockOnDynamicChargeStickyBannerOn { get; set; }
+        public bool IsAdvanceChargeLockOnDynamicChargeStickyBannerOn { get; set; } = true;
+        public void UpdateBatteryStickyBanners(int batterySelectedIndex) { }
+        public void UpdateStickyBannerStatus(StickyBannerId bannerId, bool rule, bool close = false) { }
+    }
+
     private static (ChargingModeViewModel, Settings) Page(BatteryChargeModeModel mode, bool dynamicCharge, bool moduleEnabled = true)
     {
         var settings = new Settings { DynamicChargeEnabled = dynamicCharge };
@@ -117,5 +138,18 @@ public class PowerChoicesTests
 
         settings.DynamicChargePluginStatus = DynamicChargeStatus.DependencyFailure;
         Assert.False(page.DynamicChargeVisibility);
+    }
+
+    [Fact]
+    public void ClosingTheLastStickyBanner_ReNotifiesTheStripVisibility()
+    {
+        var banners = new StickyBannerViewModel(new NoFanFailure(), new Banners(), new Config(), new ListLog());
+        var changed = new List<string>();
+        banners.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        banners.AdvanceChargeLockOnDynamicChargeStickyBannerCloseCommand.Execute(null);
+
+        Assert.False(banners.IsAdvanceChargeLockOnDynamicChargeStickyBannerOn);
+        Assert.Contains("StickyBannerVisibility", changed);
     }
 }

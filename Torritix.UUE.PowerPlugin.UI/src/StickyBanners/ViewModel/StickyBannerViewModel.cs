@@ -83,6 +83,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
                 // notification is raised, so bindings re-read the final state.
                 _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.BatteryHealthPoorReminder, true, true);
                 OnPropertyChanged("IsBatteryInfoPoorHealthStickyBannerOn");
+                OnPropertyChanged("StickyBannerVisibility");
             });
         }
 
@@ -100,6 +101,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
                 }
                 _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.BatteryHealthUnknownReminder, true, true);
                 OnPropertyChanged("IsBatteryInfoUnknownHealthStickyBannerOn");
+                OnPropertyChanged("StickyBannerVisibility");
             });
         }
 
@@ -109,6 +111,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
             {
                 _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.ThermalManagementFanFailure, true, true);
                 OnPropertyChanged("IsFanFailureStickyBannerOn");
+                OnPropertyChanged("StickyBannerVisibility");
             });
         }
         /// <summary>
@@ -229,12 +232,14 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
             _powerConfiguration.IsThreeYearsLockStickyBannerAlreadyClosed = true;
             _batteryStickyBannerSettings.IsThreeYearsLockOnDynamicChargeStickyBannerOn = false;
             OnPropertyChanged("IsThreeYearsLockOnDynamicChargeStickyBannerOn");
+            OnPropertyChanged("StickyBannerVisibility");
         }
         private void AdvanceChargeLockOnDynamicChargeStickyBannerClose()
         {
             _powerConfiguration.IsAdvanceChargeLockStickyBannerAlreadyClosed = true;
             _batteryStickyBannerSettings.IsAdvanceChargeLockOnDynamicChargeStickyBannerOn = false;
             OnPropertyChanged("IsAdvanceChargeLockOnDynamicChargeStickyBannerOn");
+            OnPropertyChanged("StickyBannerVisibility");
         }
 
 
