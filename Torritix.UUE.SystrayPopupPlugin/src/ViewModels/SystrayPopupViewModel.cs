@@ -404,9 +404,10 @@ namespace Torritix.UUE.SystrayPopupPlugin.ViewModels
                     this._log?.Error(
                         $"{LoggerConstants.SystrayPopupPluginName} - {LoggerConstants.SystrayPopupViewModelName} - : Error occurred in  - OnSnoozeButtonClick",
                         ex.ToString());
-
-                    // This snooze interaction is raised only from the catch block, so the host
-                    // hears of a snooze click only when one of the snooze steps throws.
+                }
+                finally
+                {
+                    // The host hears of the snooze click whether the snooze steps succeed or throw.
                     var snoozeButtonClickData = new PopupInteractionData(this.NotificationId)
                     {
                         ActivationData = new Dictionary<string, string>(),
