@@ -509,20 +509,20 @@ namespace Torritix.UUE.VideoPlugin.UI.ColorProfiles.ViewModels
 
             if (SelectedMode is not null && !string.IsNullOrEmpty(SelectedMode.Name))
             {
-                // Uses the preset id, for example id 1 gives "internal.mode" or "mode", and id 3
-                // gives "external3.mode". The value is the lowercase MODE name.
-                var name = SelectedMode.Id == 1 ? IsAdvanceMode ? "internal.mode" : "mode" : $"external{SelectedMode.Id}.mode";
+                // Uses the selected display id, for example display 1 gives "internal.mode" or
+                // "mode", and display 3 gives "external3.mode". The value is the lowercase MODE name.
+                var name = SelectedDisplayName.Id == 1 ? IsAdvanceMode ? "internal.mode" : "mode" : $"external{SelectedDisplayName.Id}.mode";
                 var modestatus = _monitorRepository.PushSettingData(
                 new SettingData()
                 {
                     Name = name,
-                    Value = mode.ToString().ToLowerInvariant(),
+                    Value = ((MODE)mode).ToString().ToLowerInvariant(),
                     Source = SettingSource.System,
                     Locked = false,
                     Visible = true,
                 }, IsAdvanceMode ? "advancedColorModes" : "basicColorModes"
                 );
-                _log.Info($"ColorProfilesViewModel [{name}] [{mode.ToString().ToLowerInvariant()}] [{modestatus}]");
+                _log.Info($"ColorProfilesViewModel [{name}] [{((MODE)mode).ToString().ToLowerInvariant()}] [{modestatus}]");
             }
         }
         /// <summary>
