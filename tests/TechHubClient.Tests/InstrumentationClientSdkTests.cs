@@ -24,25 +24,11 @@ public class InstrumentationClientSdkTests
     [Fact]
     public async Task ClientRegistersCollectsADatatypeRetrievesItFromStorageAndGetsItsMetadata()
     {
-        using var started = new ManualResetEventSlim();
-        // The data store keeps its database between starts: each run starts on an empty one.
-        foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
-        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
-        {
-            ProductName = "DTP Tests",
-            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
-            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.*.ClientRequestHandler.dll", "Torritix.TechHub.Client.Instrumentation.dll", "TechHubClient.Tests.dll"],
-        });
-        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
-        agent.StartThread();
-        Assert.True(started.Wait(10000));
+        var (agent, sdk) = await StartAgentAsync();
+        using var _ = agent;
         try
         {
             var ct = CancellationToken.None;
-#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
-            IInstrumentationClientSdk sdk = agent.PluginManager.FindPluginByType<InstrumentationClientSdk>();
-#pragma warning restore CS0618
-            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
             var from = DateTimeOffset.UtcNow.AddMinutes(-1);
 
             var collected = Assert.Single(await sdk.CollectDatatypeAsync<OperatingSystemInfo>(new ItemId("OS"), ct).ToListAsync(ct));
@@ -101,6 +87,7 @@ public class InstrumentationClientSdkTests
     private static async Task<(Agent Agent, IInstrumentationClientSdk Sdk)> StartAgentAsync()
     {
         using var started = new ManualResetEventSlim();
+        // The data store keeps its database between starts: each run starts on an empty one.
         foreach (var file in Directory.Exists(Torritix.TechHub.Common.KnownFolders.Database) ? Directory.GetFiles(Torritix.TechHub.Common.KnownFolders.Database, "DTPDB.DB*") : []) File.Delete(file);
         var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
         {
