@@ -8,6 +8,8 @@ namespace Torritix.TechHub.Common
     /// </summary>
     internal class AlertDatatypeCollection : DatatypeMetadataCollectionHelper<IAlertDatatypeMetadata>
     {
+        public override DatatypeFlavor Flavor { get; } = DatatypeFlavor.Alert;
+
         /// <summary>
         /// BatteryLargeDropCapacityAlert only marks which assembly supplies alert datatypes, so any
         /// alert type living there would serve.

@@ -8,6 +8,8 @@ namespace Torritix.TechHub.Common
     /// </summary>
     internal class AnalysisDatatypeCollection : DatatypeMetadataCollectionHelper<IAnalysisDatatypeMetadata>
     {
+        public override DatatypeFlavor Flavor { get; } = DatatypeFlavor.Analysis;
+
         /// <summary>
         /// BatteryAnalysis anchors the assembly scanned for analysis datatypes, so it must stay
         /// alongside the other analysis types.

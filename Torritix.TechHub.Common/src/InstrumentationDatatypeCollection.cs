@@ -8,6 +8,8 @@ namespace Torritix.TechHub.Common
     /// </summary>
     internal class InstrumentationDatatypeCollection : DatatypeMetadataCollectionHelper<ICollectionDatatypeMetadata>
     {
+        public override DatatypeFlavor Flavor { get; } = DatatypeFlavor.Collection;
+
         /// <summary>
         /// BatteryStaticData anchors the registry to the assembly that holds it, so moving that
         /// type to another assembly changes which instrumentation datatypes are found.
