@@ -28,10 +28,10 @@ internal class CommodityClientProxy<T> : DispatchProxy,
   private readonly Dictionary<string, CommodityMember> MethodNameToCommodityMember = new();
   private readonly SemaphoreSlim _observersAccess = new(1, 1);
   /// <summary>
-  /// Maps each subscription id returned by the service to the event name and observer, so a remove
-  /// can find what to unsubscribe.
+  /// Maps each subscription id returned by the service to the event name, observer and caller's
+  /// handler, so a remove can find what to unsubscribe.
   /// </summary>
-  private readonly Dictionary<CommodityEventSubscriptionId, (string, CommodityObserver)> _observers = new();
+  private readonly Dictionary<CommodityEventSubscriptionId, (string, CommodityObserver, Delegate)> _observers = new();
   private readonly string                                                               InterfaceName = typeof(T).Name;
   private          DebugEx                                                              DebugEx;
   private          IDtpLog                                                              Log { get; set; }
@@ -377,7 +377,8 @@ internal class CommodityClientProxy<T> : DispatchProxy,
       using var disposable = _observersAccess.DisposableWait();
       _ = _observers.TryAdd(id,
       (member.Name,
-        observer));
+        observer,
+        eventHandler));
   }
 
     private void InvokeRemove(CommodityMember member, object?[]? args)
@@ -389,10 +390,9 @@ internal class CommodityClientProxy<T> : DispatchProxy,
 
     try
     {
-        // Matches by event name only, so the first subscription found for that event is removed,
-        // whichever handler was passed in. First throws when there is none, and that is reported
-        // as DtpException.
-        var key = _observers.First(o => o.Value.Item1 == member.Name).Key;
+        // Matches by event name and by the handler passed in, so that handler's subscription is
+        // removed. First throws when there is none, and that is reported as DtpException.
+        var key = _observers.First(o => o.Value.Item1 == member.Name && Equals(o.Value.Item3, args[0])).Key;
       
         this.RequestHandler.UnsubscribeAsync(this.ClientAppId,
           this.CommodityInterfaceId,

@@ -99,4 +99,44 @@ public class CommodityTests
             agent.StopThread();
         }
     }
+
+    [Fact]
+    public async Task ClientSdkRemovesTheHandlerItIsGivenAndKeepsTheOtherOne()
+    {
+        using var started = new ManualResetEventSlim();
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll"],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var ct = CancellationToken.None;
+#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
+            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
+#pragma warning restore CS0618
+            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
+
+            var audio = Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
+            var kept = new TaskCompletionSource<int>();
+            var removed = new TaskCompletionSource<int>();
+            EventHandler<VolumeChangedArgs> keptHandler = (_, e) => kept.TrySetResult(e.Volume);
+            EventHandler<VolumeChangedArgs> removedHandler = (_, e) => removed.TrySetResult(e.Volume);
+            audio.VolumeChanged += keptHandler;
+            audio.VolumeChanged += removedHandler;
+            audio.VolumeChanged -= removedHandler;
+            audio.Volume = 9;
+
+            Assert.Equal(9, await kept.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.False(removed.Task.IsCompleted);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
 }
