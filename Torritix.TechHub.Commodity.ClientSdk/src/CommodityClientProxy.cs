@@ -141,7 +141,7 @@ internal class CommodityClientProxy<T> : DispatchProxy,
       new(GetMemberName(memberInfo), GetMemberKind(memberInfo), interfaceType, GetArgumentOrReturnType((MethodInfo)memberInfo));
   }
 
-  private static CommodityInterfaceAttribute RetrieveCommodityId(Type type)
+  internal static CommodityInterfaceAttribute RetrieveCommodityId(Type type)
   {
     var requiredAttribute = type.GetCustomAttribute(typeof(CommodityInterfaceAttribute)) as CommodityInterfaceAttribute;
 

@@ -68,9 +68,10 @@ public sealed class CommodityClientSdk : BaseClientSdk<IClientRequestHandler>, I
 
     await base.EnsureReadinessAsync( ct );
 
-    // Asks for the items of every commodity interface at once and flattens the results. The items
-    // are not filtered by T, and the proxies are created once before this method returns.
+    // Asks for the items of T's commodity interface, if the service lists it, and flattens the
+    // results. The proxies are created once before this method returns.
     return (await Task.WhenAll( (await GetCommodityInterfaceIdsAsync( ct ))
+      .Where( c => c == CommodityClientProxy<T>.RetrieveCommodityId( typeof( T ) ).InterfaceId )
       .Select( async c => await RequestHandler.GetItemsAsync( ClientAppId, c, ct ) )))
       .SelectMany( item => item )
       .Select( item => CommodityClientProxy<T>.Wrap( Log, RequestHandler, item, ClientAppId, ct ) ).ToList()!;

@@ -1,8 +1,11 @@
 using Torritix.Client.Framework.Agent;
 using Torritix.TechHub.Commodity;
 using Torritix.TechHub.Commodity.Test;
+using Torritix.TechHub.Common.Attributes;
 using Torritix.TechHub.Common.PluginInterfaces.Commodity;
+using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Sdk.Common;
+using Torritix.TechHub.Sdk.Common.Identifiers;
 using Torritix.UnifiedAgent.Common;
 using Xunit;
 
@@ -139,4 +142,57 @@ public class CommodityTests
             agent.StopThread();
         }
     }
+
+    [Fact]
+    public async Task ClientSdkGivesTheItemsOfTheRequestedCommodityInterfaceOnly()
+    {
+        using var started = new ManualResetEventSlim();
+        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll", "TechHub.Service.Tests.dll"],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+        try
+        {
+            var ct = CancellationToken.None;
+#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
+            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
+#pragma warning restore CS0618
+            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
+
+            Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
+            Assert.True(Assert.Single(await sdk.GetCommodityAsync<ILampCommodity>(ct)).Lit);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+}
+
+/// <summary>A second commodity interface, served beside the audio one.</summary>
+[CommodityInterface("{9f3b6c21-4e7d-4a85-b0c2-7d1e5a9f3c48}")]
+public interface ILampCommodity : ICommodity
+{
+    bool Lit { get; }
+}
+
+/// <summary>Serves one lamp item through <see cref="ILampCommodity"/>.</summary>
+[AllevexPlugin("{4c8e2a17-6b3d-4f90-9a5e-1d7c3b8f2e64}", "Lamp Commodity", "Serves one lamp item.")]
+public class LampCommodity() : BaseCommoditySupportPlugin(nameof(LampCommodity))
+{
+    public static readonly ItemId Lamp = new("Lamp.0");
+
+    [ItemEnumerator(typeof(ILampCommodity))]
+    public Task<IEnumerable<ItemId>> ItemEnumeratorAsync(CancellationToken ct) => Task.FromResult<IEnumerable<ItemId>>([Lamp]);
+
+    [OperationSupportChecker(typeof(ILampCommodity))]
+    public ValueTask<bool> SupportCheckerAsync(ItemId item, string memberName, CommodityOperation operation, CancellationToken ct) => ValueTask.FromResult(item == Lamp);
+
+    [CommoditySupport(typeof(ILampCommodity), CommodityOperation.GetProperty, nameof(ILampCommodity.Lit))]
+    public Task<bool> GetLitAsync(ItemId item, CancellationToken ct) => Task.FromResult(true);
 }
