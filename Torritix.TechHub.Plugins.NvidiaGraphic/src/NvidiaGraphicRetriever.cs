@@ -254,7 +254,7 @@ namespace Torritix.TechHub.Plugins
                     var name = _cachedGpuName[gpuIndex];
                     result.Add(new NvidiaGraphicDynamicInfoEx
                     {
-                        InstanceId = "DiscreteGraphics_" + GetNvidiaPnPDeviceIdOrDefault(name, $"GPU{gpuIndex}"),
+                        InstanceId = "DiscreteGraphics_" + GetNvidiaPnPDeviceIdOrDefault(name, _cachedGpuName.Count(g => g.Key < gpuIndex && g.Value == name), $"GPU{gpuIndex}"),
                         CollectionTime = DateTimeOffset.UtcNow,
                         DynamicInfo = dynamicInfo
                     });
@@ -363,7 +363,7 @@ namespace Torritix.TechHub.Plugins
 
                     result.Add(new NvidiaGraphicStaticInfoEx
                     {
-                        InstanceId = "DiscreteGraphics_" + GetNvidiaPnPDeviceIdOrDefault(staticInfo.Name, $"GPU{gpuIndex}"), // NVIDIA PNPDeviceID as instanceId for static-section, if exist by WMI query
+                        InstanceId = "DiscreteGraphics_" + GetNvidiaPnPDeviceIdOrDefault(staticInfo.Name, _cachedGpuName.Count(g => g.Key < gpuIndex && g.Value == staticInfo.Name), $"GPU{gpuIndex}"), // NVIDIA PNPDeviceID as instanceId for static-section, if exist by WMI query
                         CollectionTime = DateTimeOffset.UtcNow,
                         StaticInfo = staticInfo
                     });
@@ -373,10 +373,11 @@ namespace Torritix.TechHub.Plugins
         }
 
         /// <summary>
-        /// Returns defaultDeviceId when the name is empty, when no NVIDIA device of the display
-        /// class matches, or when the WMI query throws.
+        /// Returns the PnP ID of the sameNameIndex-th matching device, so GPUs of one name get one
+        /// device each. Returns defaultDeviceId when the name is empty, when no such NVIDIA device
+        /// of the display class matches, or when the WMI query throws.
         /// </summary>
-        private string GetNvidiaPnPDeviceIdOrDefault(string productName, string defaultDeviceId)
+        private string GetNvidiaPnPDeviceIdOrDefault(string productName, int sameNameIndex, string defaultDeviceId)
         {
             if (string.IsNullOrEmpty(productName))
             {
@@ -392,7 +393,7 @@ namespace Torritix.TechHub.Plugins
             try
             {
                 using var managementObjects = new SmarterWmiHelper2(query).Get();
-                return managementObjects?.ToList()?.FirstOrDefault()?.GetValueOrDefault<string>("PNPDeviceID", null) ?? defaultDeviceId;
+                return managementObjects?.ToList()?.Skip(sameNameIndex).FirstOrDefault()?.GetValueOrDefault<string>("PNPDeviceID", null) ?? defaultDeviceId;
             }
             catch (Exception ex)
             {
