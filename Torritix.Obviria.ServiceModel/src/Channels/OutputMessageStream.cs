@@ -8,6 +8,8 @@ internal sealed class OutputMessageStream : MessageStream
 {
     private readonly BinaryWriter _Writer;
 
+    private bool _EndBlockWritten;
+
     public override bool CanRead => false;
 
     public override bool CanWrite => _Writer.BaseStream.CanWrite;
@@ -34,7 +36,7 @@ internal sealed class OutputMessageStream : MessageStream
 
     /// <summary>
     /// Writes any pending partial block as a specified-length block, which the reader treats as the
-    /// end of the message.
+    /// end of the message; when the last block sent was full, that block is empty.
     /// </summary>
     public override void Flush() => WriteBlock(_Writer);
 
@@ -65,9 +67,9 @@ internal sealed class OutputMessageStream : MessageStream
 
     private void WriteBlock(BinaryWriter writer)
     {
-        // Nothing is written when no bytes are pending, so repeated Flush calls add no empty
-        // blocks.
-        if (BlockIndex > 0)
+        // Nothing is written when no bytes are pending and the end block is already out, so
+        // repeated Flush calls add no empty blocks.
+        if (BlockIndex > 0 || !_EndBlockWritten)
         {
             var blockHeader = new BlockHeader(BlockIndex, Block.Length);
             blockHeader.Write(writer);
@@ -76,6 +78,7 @@ internal sealed class OutputMessageStream : MessageStream
             InnerPosition += BlockIndex;
 
             BlockIndex = 0;
+            _EndBlockWritten = blockHeader.Type == BlockType.SpecifiedLength;
         }
     }
 }
