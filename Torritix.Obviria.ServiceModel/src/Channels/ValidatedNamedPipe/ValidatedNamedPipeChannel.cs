@@ -127,17 +127,26 @@ internal sealed class ValidatedNamedPipeChannel<TPipeStream> : IDisposable
                     case TransferType.Streamed:
 
                         // Each loop pass builds a new input stream over the same pipe, so a
-                        // rejected message is consumed before the next one is read.
+                        // rejected message is consumed before the next one is read. Its stream is
+                        // read to the end block but not closed: closing would dispose the shared
+                        // releaser before the accepted message is read.
+                        bool rejected;
                         do
                         {
+                            var inputMessageStream = new InputMessageStream(
+                                synchronizationReleaser,
+                                _PipeStream,
+                                true,
+                                4096);
                             message = _MessageEncoder.ReadMessage(
-                                new InputMessageStream(
-                                    synchronizationReleaser,
-                                    _PipeStream,
-                                    true,
-                                    4096),
+                                inputMessageStream,
                                 MAX_HEADER_SIZE);
-                        } while (isValid is not null && !isValid(message));
+                            rejected = isValid is not null && !isValid(message);
+                            if (rejected)
+                            {
+                                inputMessageStream.CopyTo(Stream.Null);
+                            }
+                        } while (rejected);
                         return new FlagResult<Message>(true, message);
 
                     default:
