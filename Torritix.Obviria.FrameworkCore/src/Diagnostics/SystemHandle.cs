@@ -2,6 +2,7 @@ using Torritix.Obviria.FrameworkCore.Unmanaged;
 using Torritix.Obviria.Interop;
 using static Torritix.Obviria.Interop.Global;
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Torritix.Obviria.FrameworkCore.Diagnostics
@@ -80,6 +81,12 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
         /// filter in the name query then never matches.
         /// </summary>
         private readonly ACCESS_MASK _access;
+
+        /// <summary>
+        /// The query buffers the cached name and type structures point into; they live as long as
+        /// this handle.
+        /// </summary>
+        private readonly List<HGlobalBuffer> _resultBuffers = new List<HGlobalBuffer>();
 
         protected SystemHandle(IntPtr handle)
         {
@@ -184,16 +191,18 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
         /// A failed status gives default(T), which is null for the nullable return types used by
         /// the callers.
         /// </summary>
-        private static T ObjectInfoResult<T>(NTSTATUS status, HGlobalBuffer queryBuffer)
+        private T ObjectInfoResult<T>(NTSTATUS status, HGlobalBuffer queryBuffer)
         {
             if (status != NTSTATUS.SUCCESS)
             {
                 return default(T);
             }
 
-            // The structure's string fields point into the unmanaged buffer, which is freed when
-            // the caller returns.
-            return (T)Marshal.PtrToStructure(queryBuffer, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+            // The structure's string fields point into the unmanaged buffer, so its memory is
+            // moved into a buffer this handle keeps; the caller's Dispose then frees nothing.
+            var result = (T)Marshal.PtrToStructure(queryBuffer, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+            _resultBuffers.Add(new HGlobalBuffer(queryBuffer));
+            return result;
         }
 
     }

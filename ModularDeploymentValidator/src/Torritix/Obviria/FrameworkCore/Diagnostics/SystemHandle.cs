@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Torritix.Obviria.FrameworkCore.Unmanaged;
 using Torritix.Obviria.Interop;
@@ -26,6 +27,12 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
         private OBJECT_TYPE_INFORMATION? _typeInfo;
 
         private readonly ACCESS_MASK _access;
+
+        /// <summary>
+        /// The query buffers the cached name and type structures point into; they live as long as
+        /// this handle.
+        /// </summary>
+        private readonly List<HGlobalBuffer> _resultBuffers = new List<HGlobalBuffer>();
 
         /// <summary>
         /// Header size plus 520 bytes of string data plus 2 bytes for a terminating null: 520 bytes
@@ -207,14 +214,18 @@ namespace Torritix.Obviria.FrameworkCore.Diagnostics
         /// Any status other than success gives default(T); the callers return null themselves in
         /// that case.
         /// </summary>
-        private static T ObjectInfoResult<T>(NTSTATUS status, HGlobalBuffer queryBuffer)
+        private T ObjectInfoResult<T>(NTSTATUS status, HGlobalBuffer queryBuffer)
         {
             if (status != NTSTATUS.STATUS_SUCCESS)
             {
                 return default(T);
             }
 
-            return Marshal.PtrToStructure<T>(queryBuffer);
+            // The structure's string fields point into the unmanaged buffer, so its memory is
+            // moved into a buffer this handle keeps; the caller's Dispose then frees nothing.
+            var result = Marshal.PtrToStructure<T>(queryBuffer);
+            _resultBuffers.Add(new HGlobalBuffer(queryBuffer));
+            return result;
         }
     }
 }
