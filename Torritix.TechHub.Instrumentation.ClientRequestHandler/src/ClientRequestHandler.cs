@@ -479,7 +479,7 @@ namespace Torritix.TechHub.Instrumentation
 		{
 			// The day boundaries are taken from the date part of the value, and the range covers
 			// exactly 24 hours from that start.
-			var dayStart = new DateTimeOffset(date.Date);
+			var dayStart = new DateTimeOffset(date.Date, date.Offset);
 			var dayEnd = dayStart + TimeSpan.FromDays(1);
 
 			return RetrieveClientDataAsync(clientAppId, datatypeId, itemId, dayStart, dayEnd, ct);

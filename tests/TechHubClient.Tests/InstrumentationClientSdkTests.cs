@@ -46,6 +46,28 @@ public class InstrumentationClientSdkTests
     }
 
     [Fact]
+    public async Task DailyRetrievalReadsTheDayOfTheDatesOwnOffset()
+    {
+        var (agent, sdk) = await StartAgentAsync();
+        using var _ = agent;
+        try
+        {
+            var ct = CancellationToken.None;
+            var collected = Assert.Single(await sdk.CollectDatatypeAsync<OperatingSystemInfo>(new ItemId("OS"), ct).ToListAsync(ct));
+
+            // The collection time seen from an offset whose calendar day is not the UTC one.
+            var date = collected.Timestamp.ToOffset(TimeSpan.FromHours(collected.Timestamp.UtcDateTime.Hour < 12 ? -12 : 12));
+
+            var stored = Assert.Single(await sdk.RetrieveDailyClientDataAsync<OperatingSystemInfo>(new ItemId("OS"), date, ct).ToListAsync(ct));
+            Assert.Equal("10.0.22631", stored.Value.Version);
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
     public async Task CancellingOneOfTheRequestsRetrievedForAllItemsCancelsOnlyItsOwnItem()
     {
         var (agent, sdk) = await StartAgentAsync();
