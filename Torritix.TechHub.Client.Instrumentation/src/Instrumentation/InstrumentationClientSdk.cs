@@ -573,9 +573,9 @@ namespace Torritix.TechHub.Client.Instrumentation
                     var collectedTime = container.Header.CollectedAt.ToDateTimeOffset();
                     // The requested range is date to date+1 day, but the daily set can hold items
                     // from other days. Only items whose CollectedAt calendar date matches are
-                    // kept. Items without a header or timestamp always pass. The
-                    // DateTimeOffset.Date comparison uses each value's own offset.
-                    if (collectedTime.Date != targetDate)
+                    // kept. Items without a header or timestamp always pass. CollectedAt is
+                    // taken to date's offset first, so both are calendar dates in that offset.
+                    if (collectedTime.ToOffset(date.Offset).Date != targetDate)
                         continue;
                 }
 
