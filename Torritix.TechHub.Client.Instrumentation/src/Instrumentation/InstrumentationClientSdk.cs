@@ -745,7 +745,7 @@ namespace Torritix.TechHub.Client.Instrumentation
                     var collectedTime = upgradedItem.Header.CollectedAt.ToDateTimeOffset();
                     // Same day filter as the generic overload. An item with no CollectedAt is kept
                     // because there is nothing to compare.
-                    if (collectedTime.Date != targetDate)
+                    if (collectedTime.ToOffset(date.Offset).Date != targetDate)
                         continue;
                 }
 
