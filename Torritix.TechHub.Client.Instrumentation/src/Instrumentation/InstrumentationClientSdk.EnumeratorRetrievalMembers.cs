@@ -45,8 +45,10 @@ public sealed partial class InstrumentationClientSdk
     public IAsyncEnumerator<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync<T>(ItemId itemId, CancellationToken cancellationToken = default)
         where T : class, IMessage<T>, IMetadataProvider<ICollectionDatatypeMetadata>, new()
     {
-        async IAsyncEnumerable<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync(ItemId itemId, [EnumeratorCancellation] CancellationToken ct)
+        async IAsyncEnumerable<PeriodicCollectionRequest> RetrievePeriodicCollectionRequestAsync(ItemId itemId, CancellationTokenSource? linkedSource, [EnumeratorCancellation] CancellationToken ct)
         {
+            // The linked source, if one was made, is released when the iteration ends.
+            using var _ = linkedSource;
             // Readiness is awaited inside the iterator, so nothing waits or runs until the first
             // MoveNextAsync. Calling the outer method only builds the enumerator.
             await this.EnsureReadinessAsync(ct);
@@ -79,7 +81,7 @@ public sealed partial class InstrumentationClientSdk
         CancellationToken ct = linkedCancellationTokenSource?.Token ?? cancellationToken;
 
         // This is an enumerator that supports multiple concurrent iterations, so it is paramount that the enumerators are the only shared resources
-        var enumerator = new AsyncEnumerable<PeriodicCollectionRequest>(async _ => RetrievePeriodicCollectionRequestAsync(itemId, ct));
+        var enumerator = new AsyncEnumerable<PeriodicCollectionRequest>(async _ => RetrievePeriodicCollectionRequestAsync(itemId, linkedCancellationTokenSource, ct));
 
         // The same token goes to both the enumerator and the local iterator. Cancelling it ends
         // iteration at the next await in the iterator or the handler stream.
@@ -90,8 +92,9 @@ public sealed partial class InstrumentationClientSdk
     public IAsyncEnumerator<StampedCollectionDatatypeItem<T>> RetrieveStampedCollectionDatatypeItemAsync<T>(ItemId itemId, DateTimeOffset from, DateTimeOffset to, CancellationToken cancellationToken = default) 
         where T : class, IMessage<T>, IMetadataProvider<ICollectionDatatypeMetadata>, new()
     {
-        async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveAsync(ItemId itemId, DateTimeOffset from, DateTimeOffset to, [EnumeratorCancellation] CancellationToken ct)
+        async IAsyncEnumerable<StampedCollectionDatatypeItem<T>> RetrieveAsync(ItemId itemId, DateTimeOffset from, DateTimeOffset to, CancellationTokenSource? linkedSource, [EnumeratorCancellation] CancellationToken ct)
         {
+            using var _ = linkedSource;
             await this.EnsureReadinessAsync(ct);
             var (id, _) = this.GetIdAndParser<T>();
             
@@ -118,7 +121,7 @@ public sealed partial class InstrumentationClientSdk
         CancellationToken ct = linkedCancellationTokenSource?.Token ?? cancellationToken;
 
         // This is an enumerator that supports multiple concurrent iterations, so it is paramount that the enumerators are the only shared resources
-        var enumerator = new AsyncEnumerable<StampedCollectionDatatypeItem<T>>(async _ => RetrieveAsync(itemId, from, to, ct));
+        var enumerator = new AsyncEnumerable<StampedCollectionDatatypeItem<T>>(async _ => RetrieveAsync(itemId, from, to, linkedCancellationTokenSource, ct));
 
         return enumerator.GetAsyncEnumerator(ct);
     }
@@ -128,8 +131,9 @@ public sealed partial class InstrumentationClientSdk
         CancellationToken cancellationToken = default)
     {
         async IAsyncEnumerable<StampedCollectionDatatypeItem> RetrieveAsync(Type datatypeType, ItemId itemId, DateTimeOffset from, DateTimeOffset to,
-            [EnumeratorCancellation] CancellationToken ct)
+            CancellationTokenSource? linkedSource, [EnumeratorCancellation] CancellationToken ct)
         {
+            using var _ = linkedSource;
             await this.EnsureReadinessAsync(ct);
             // The id is resolved from the runtime Type after readiness. Any failure resolving
             // datatypeType therefore surfaces on the first MoveNextAsync, not when this method is
@@ -156,7 +160,7 @@ public sealed partial class InstrumentationClientSdk
         CancellationToken ct = linkedCancellationTokenSource?.Token ?? cancellationToken;
         
         // This is an enumerator that supports multiple concurrent iterations, so it is paramount that the enumerators are the only shared resources
-        var enumerator = new AsyncEnumerable<StampedCollectionDatatypeItem>(async _ => RetrieveAsync(datatypeType, itemId, from, to, ct));
+        var enumerator = new AsyncEnumerable<StampedCollectionDatatypeItem>(async _ => RetrieveAsync(datatypeType, itemId, from, to, linkedCancellationTokenSource, ct));
         
         return enumerator.GetAsyncEnumerator(ct);
     }
