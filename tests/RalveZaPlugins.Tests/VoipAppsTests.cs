@@ -1,4 +1,8 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using RalveZa.Plugin.VoipAppsPlugin;
+using Torritix.Enterprise.Client.Framework.Contract.VoipApps;
 using Xunit;
 
 namespace RalveZaPlugins.Tests
@@ -28,6 +32,23 @@ namespace RalveZaPlugins.Tests
             Assert.True(voipApps.UnInitialize());
             Assert.False(voipApps.UnInitialize());
             Assert.False(voipApps.IsVoipAppsAvailable());
+        }
+
+        /// <summary>
+        /// Zoom's constructor starts its install watcher, which needs COM+ here, so the app is taken without it;
+        /// the agent's chat callback then raises the event as on Windows.
+        /// </summary>
+        [Fact]
+        public void ZoomEventsNameZoomAsTheirProvider()
+        {
+            var type = typeof(VoipApps).Assembly.GetType("RalveZa.Plugin.VoipAppsPlugin.Zoom.ZoomApplication", true);
+            var zoom = RuntimeHelpers.GetUninitializedObject(type);
+            ChatMessageEventArgs raised = null;
+            type.GetEvent("ChatMessageChanged").AddEventHandler(zoom, new EventHandler<ChatMessageEventArgs>((_, e) => raised = e));
+
+            type.GetMethod("ChatMessageChangeCallbackHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(zoom, new object[] { true });
+
+            Assert.Equal(VoipAppProvider.Zoom, raised.Provider);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace RalveZa.Plugin.VoipAppsPlugin.Zoom
         /// </summary>
         private IZoomAgentWrapper _ZoomAgentWrapper => _ZoomAgentWrapperInstance ?? (_ZoomAgentWrapperInstance = new ZoomAgentWrapper());
 
-        public VoipAppProvider Provider { get; }
+        public VoipAppProvider Provider => VoipAppProvider.Zoom;
 
         public VoipAppState State { get; private set; }
 
