@@ -265,8 +265,8 @@ namespace RalveZa.Plugin.VoipAppsPlugin
 
         /// <summary>
         /// Probes in a fixed order: current-user product key, then machine MSI via upgrade code,
-        /// then packaged app for the user. Each later probe runs only if the earlier ones found
-        /// nothing. The version comes from whichever probe succeeds.
+        /// then machine product key, then packaged app for the user. Each later probe runs only if
+        /// the earlier ones found nothing. The version comes from whichever probe succeeds.
         /// </summary>
         public InstallInformation GetCurrentState()
         {
@@ -288,6 +288,7 @@ namespace RalveZa.Plugin.VoipAppsPlugin
             }
 
             string productUpgradeCodeKeyValue;
+            string localMachineKeyValue;
             string packageFullName;
 
             // An empty product code from the upgrade-code lookup leaves the machine state as not
@@ -302,6 +303,15 @@ namespace RalveZa.Plugin.VoipAppsPlugin
                     {
                         state.version = ProductInfo.GetDisplayVersion("HKEY_LOCAL_MACHINE", productCode);
                     }
+                }
+            }
+
+            if (_KeyDictionary.TryGetValue(WatcherKeyType.LocalMachineProductKey, out localMachineKeyValue) && !state.currentUserInstalled && !state.localMachineInstalled)
+            {
+                state.localMachineInstalled = ProductInfo.IsInstalled("HKEY_LOCAL_MACHINE", localMachineKeyValue);
+                if (state.localMachineInstalled)
+                {
+                    state.version = ProductInfo.GetDisplayVersion("HKEY_LOCAL_MACHINE", localMachineKeyValue);
                 }
             }
 
