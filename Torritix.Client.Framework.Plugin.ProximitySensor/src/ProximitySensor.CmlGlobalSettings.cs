@@ -54,15 +54,15 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 if (lockProperties.PreDimInterval == 30000 && lockProperties.LockAfterDimInterval == 5000)
                 {
                     lockAfterDimTime = 25000;
-                    // Worked example: 60000 - (5000 + 25000) gives a pre-dim time of 30000 ms. The
-                    // local pair 30000/5000 therefore becomes 30000/25000.
-                    preDimTime = 60000 - (5000 + lockAfterDimTime);
+                    // Worked example: 40000 - (5000 + 25000) gives a pre-dim time of 10000 ms. The
+                    // local pair 30000/5000 therefore becomes 10000/25000.
+                    preDimTime = 40000 - (5000 + lockAfterDimTime);
                 }
                 else if (lockProperties.PreDimInterval == 50000 && lockProperties.LockAfterDimInterval == 5000)
                 {
                     lockAfterDimTime = 25000;
-                    // This gives the same 30000/25000 result as the branch above. A local pre-dim
-                    // time of 50000 ms is shortened to 30000 ms here.
+                    // This gives 30000/25000. A local pre-dim time of 50000 ms is shortened to
+                    // 30000 ms here.
                     preDimTime = 60000 - (5000 + lockAfterDimTime);
                 }
                 else if (lockProperties.PreDimInterval == 110000 && lockProperties.LockAfterDimInterval == 5000)
