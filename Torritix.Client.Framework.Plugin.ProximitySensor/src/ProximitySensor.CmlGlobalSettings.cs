@@ -75,9 +75,9 @@ namespace Torritix.Enterprise.Client.Framework.Plugin.ProximitySensor
                 else if (lockProperties.PreDimInterval == 170000 && lockProperties.LockAfterDimInterval == 5000)
                 {
                     lockAfterDimTime = 55000;
-                    // This gives the same 60000/55000 result as the branch above. A local pre-dim
-                    // time of 170000 ms is shortened to 60000 ms here.
-                    preDimTime = 120000 - (5000 + lockAfterDimTime);
+                    // Worked example: 180000 - (5000 + 55000) gives a pre-dim time of 120000 ms.
+                    // The local pair 170000/5000 therefore becomes 120000/55000.
+                    preDimTime = 180000 - (5000 + lockAfterDimTime);
                 }
 
                 // These two writes must use the adjusted locals, not the lockProperties fields.

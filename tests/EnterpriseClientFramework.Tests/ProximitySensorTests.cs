@@ -59,6 +59,7 @@ namespace EnterpriseClientFramework.Tests
         /// </summary>
         [Theory]
         [InlineData(30000, 40000)]
+        [InlineData(170000, 180000)]
         public void TheCmlGlobalCopyKeepsTheUsersLockTime(int localPreDimInterval, int lockTime)
         {
             using var agent = new Torritix.Client.Framework.Agent.Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
