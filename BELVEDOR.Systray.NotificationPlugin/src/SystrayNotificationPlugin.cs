@@ -362,8 +362,9 @@ namespace BELVEDOR.Systray.NotificationPlugin
         /// <summary>
         /// The query runs on a thread-pool task, and _lock makes concurrent calls finish in turn.
         /// Callers are the condition event, manager start, plugin discovery and unlock. A null
-        /// service or an error condition queues GoToError only when shouldTransitionToErrorState is
-        /// true. A running condition always queues GoToRunning. Any other condition queues nothing.
+        /// service, an error condition or a failed query queues GoToError only when
+        /// shouldTransitionToErrorState is true. A running condition always queues GoToRunning.
+        /// Any other condition queues nothing.
         /// </summary>
         private void GetNotificationPluginCondition(bool shouldTransitionToErrorState = true)
         {
@@ -410,6 +411,15 @@ namespace BELVEDOR.Systray.NotificationPlugin
 
                                 break;
                             }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _log.Error(ex, $"{nameof(GetNotificationPluginCondition)} failed: " + ex.Message);
+
+                    if (shouldTransitionToErrorState)
+                    {
+                        QueueTrigger(StateMachineDefinitions.Triggers.GoToError);
                     }
                 }
                 finally
