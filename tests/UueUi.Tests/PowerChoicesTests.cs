@@ -74,6 +74,12 @@ public class PowerChoicesTests
         public void ResetConfiguration(Torritix.UUE.CoreCommon.Repositories.IRepository repository) { }
     }
 
+    private sealed class FanFailure : IThermalManagementRepository
+    {
+        public bool IsFanFailure() => true;
+        public void ResetConfiguration(Torritix.UUE.CoreCommon.Repositories.IRepository repository) { }
+    }
+
     /// <summary>Banners enabled; only the advance charge lock banner is on.</summary>
     private sealed class Banners : IBatteryStickBannerSettings
     {
@@ -151,5 +157,19 @@ public class PowerChoicesTests
 
         Assert.False(banners.IsAdvanceChargeLockOnDynamicChargeStickyBannerOn);
         Assert.Contains("StickyBannerVisibility", changed);
+    }
+
+    [Fact]
+    public void ClosingTheFanFailureBanner_TurnsItOff()
+    {
+        var banners = new StickyBannerViewModel(new FanFailure(), new Banners(), new Config(), new ListLog());
+        using var notified = new ManualResetEventSlim();
+        banners.PropertyChanged += (_, e) => { if (e.PropertyName == "IsFanFailureStickyBannerOn") notified.Set(); };
+        Assert.True(banners.IsFanFailureStickyBannerOn);
+
+        banners.ThermalManagementFanFailureStickyBannerCloseCommand.Execute(null);
+
+        Assert.True(notified.Wait(5000));
+        Assert.False(banners.IsFanFailureStickyBannerOn);
     }
 }

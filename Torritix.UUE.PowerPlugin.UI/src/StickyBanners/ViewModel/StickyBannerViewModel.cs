@@ -37,6 +37,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
         private bool _battery2PoorHealthStickyBannerAlreadyClosed = false;
         private bool _battery1UnknownOrErrorStickyBannerAlreadyClosed = false;
         private bool _battery2UnknownOrErrorStickyBannerAlreadyClosed = false;
+        private bool _fanFailureStickyBannerAlreadyClosed = false;
         public StickyBannerViewModel(IThermalManagementRepository thermalManagementRepository,
                                     IBatteryStickBannerSettings batteryStickyBannerSettings,
                                     IPowerConfiguration powerConfiguration,
@@ -109,14 +110,15 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
         {
             Task.Run(() =>
             {
+                _fanFailureStickyBannerAlreadyClosed = true;
                 _batteryStickyBannerSettings.UpdateStickyBannerStatus(StickyBannerId.ThermalManagementFanFailure, true, true);
                 OnPropertyChanged("IsFanFailureStickyBannerOn");
                 OnPropertyChanged("StickyBannerVisibility");
             });
         }
         /// <summary>
-        /// Bound to the fan failure banner, but a close only notifies and does not change this
-        /// value, so the banner stays on while the repository still reports a failure.
+        /// Bound to the fan failure banner. Like the battery health banners, a close is kept in
+        /// memory only, so the banner comes back on the next instance of this view model.
         /// </summary>
         public bool IsFanFailureStickyBannerOn
         {
@@ -124,7 +126,7 @@ namespace Torritix.UUE.PowerPlugin.UI.StickyBanners.ViewModel
             {
                 try
                 {
-                    return _thermalManagementRepository.IsFanFailure();
+                    return !_fanFailureStickyBannerAlreadyClosed && _thermalManagementRepository.IsFanFailure();
                 }
                 catch (Exception ex)
                 {
