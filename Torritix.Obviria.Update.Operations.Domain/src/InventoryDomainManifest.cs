@@ -542,7 +542,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
         {
             string errorDetail = string.Empty;
             _ICLogger.Info($"RootICSource is missing, downloading the original InvColPC.exe");
-            // The installer lands in TempPath and is not extracted here.
+            // The installer lands in TempPath and is extracted into the IC root folder there,
+            // which SafeCopy copies from, as the RootIC cab is.
             var newDownloadPath = Path.Combine(FilePathUtility.TempPath, SanitizeRelativePaths("InvColPC.exe"));
             var didDownloadSucceed = InventoryDomain.DownloadLatestIC(appName, proxyInfo, cancellationToken, inventoryComponent, newDownloadPath, _ICLogger);
             if (!didDownloadSucceed)
@@ -551,6 +552,14 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 _ICLogger.Info(errorDetail);
 
                 return GetICOperationInfo(ReturnCode.DownloadFailed, errorDetail);
+            }
+            var extractPath = Path.Combine(FilePathUtility.TempPath, SanitizeRelativePaths(ServiceCfg.ICRootDir));
+            if (!RemoteFile.ExtractAllFilesFromCab(newDownloadPath, extractPath, null, _ICLogger))
+            {
+                errorDetail = "Failed to extract " + newDownloadPath;
+                _ICLogger.Error(errorDetail);
+
+                return GetICOperationInfo(ReturnCode.ExtractionFailed, errorDetail);
             }
             errorDetail = "Download Extract Verify operation successful";
 
