@@ -671,7 +671,7 @@ public sealed partial class DataStorePlugin
                     }
 
                     // ensure unique columns match
-                    var uniqueColumns = tableSchema.Where(c => c.Constraint == ColumnConstraint.Unique)
+                    var uniqueColumns = tableSchema.Where(c => c.Constraint is ColumnConstraint.Unique or ColumnConstraint.NotNullUnique)
                                                    .Select(c => c.Name);
                     if (uniqueColumns.Any())
                     {

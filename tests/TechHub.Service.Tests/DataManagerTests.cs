@@ -105,6 +105,27 @@ public class DataManagerTests
     }
 
     [Fact]
+    public async Task ATableWithAUniqueAndANotNullUniqueColumnOpensWithTheSameSchema()
+    {
+        var ct = CancellationToken.None;
+        var (name, version) = ("U" + Guid.NewGuid().ToString("N"), new VersionInfo(0, 0, 0, 1));
+        ColumnInfo[] columns = [new ColumnInfo("Serial", typeof(string), ColumnConstraint.Unique), new ColumnInfo("Tag", typeof(string), ColumnConstraint.NotNullUnique)];
+        using var agent = await StartAsync();
+        try
+        {
+            var ds = agent.PluginManager.FindPluginByType<IDataStorePlugin>();
+            await ds.CreateTableReferenceAsync(name, version, columns, CreationDisposition.CreateNewTableOrFail, ct);
+
+            var table = await ds.CreateTableReferenceAsync(name, version, columns, CreationDisposition.OpenExistingTableOrFail, ct);
+            Assert.Equal(1, await ds.CreateRecordByReferenceAsync(table, [await ds.CreateParameterAsync("Serial", "a", DbType.String, ct), await ds.CreateParameterAsync("Tag", "t", DbType.String, ct)], ct));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    [Fact]
     public async Task ABatchCreateWhoseRecordFailsThrowsAndWritesNone()
     {
         var ct = CancellationToken.None;
