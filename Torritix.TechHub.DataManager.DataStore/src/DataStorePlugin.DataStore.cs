@@ -689,7 +689,8 @@ public sealed partial class DataStorePlugin
                 }
                 catch (Exception e) {
                     _log.Error(e);
-                    return false;
+                    // NOTE: an error is no schema mismatch, the exception needs to propagate!
+                    throw;
                 }
                 finally {
                     connection?.Dispose();
