@@ -107,6 +107,20 @@ namespace DigitalDelivery.Tests
             _d3.Plugin.DownloadAndInstallStatusChangeEvent -= onStatus;
         }
 
+        [Fact]
+        public async Task PendingAndPausedDownloadsIncludeAPausedDownload()
+        {
+            // An entitlement whose download is paused, as the entitlement check and the download plugin leave it.
+            var id = Guid.NewGuid();
+            await _d3.Repository.InsertAsync(new ClientApplication { MessageId = id, Name = "App " + id, ApplicationStatus = Torritix.D3.Core.ClientApplicationStatus.DownloadPaused });
+            await _d3.Repository.InsertAsync(new Notification { MessageId = id, AppTitle = "App " + id, NextDisplayTime = DateTime.UtcNow, CreateDate = DateTime.Now });
+            await _d3.Repository.InsertAsync(new Download { MessageId = id.ToString(), Status = Torritix.D3.Core.DownloadStatus.Paused, DownloadProgress = 50 });
+
+            var entitlements = await _d3.Plugin.GetEntitlementsAsync(WhichEntitlements.OnlyPendingAndPausedDownloads);
+
+            Assert.Contains(entitlements, e => e.Id == id && e.Status == EntitlementStatus.Paused);
+        }
+
         static void Next(BlockingCollection<DownloadAndInstallStatus> statuses, DownloadAndInstallStatus expected)
         {
             while (statuses.TryTake(out var status, 10000))

@@ -204,9 +204,9 @@ public partial class D3Service : ID3Service, IFrameworkPlugin
     {
         _log?.Debug($"D3Service - GetEntitlementsForAutoDownloadAsync - GetEntitlementsForAutoDownloadAsync enter");
         List<EntitlementInfo> entitlementInfos = new List<EntitlementInfo>();
-        // Only these mapped states count as pending auto-download work. Anything else, including
-        // failures and paused downloads, is left out of the result.
-        HashSet<EntitlementStatus> validAutoDownloadStates = new HashSet<EntitlementStatus> { EntitlementStatus.DetailResend, EntitlementStatus.DownloadQueued, EntitlementStatus.DownloadStarted, EntitlementStatus.DownloadCompleted, EntitlementStatus.InstallStarted, EntitlementStatus.AwaitingInstall };
+        // Only these mapped states count as pending or paused auto-download work. Anything else,
+        // including failures, is left out of the result.
+        HashSet<EntitlementStatus> validAutoDownloadStates = new HashSet<EntitlementStatus> { EntitlementStatus.DetailResend, EntitlementStatus.DownloadQueued, EntitlementStatus.DownloadStarted, EntitlementStatus.UserInteractionDownloadPaused, EntitlementStatus.DownloadCompleted, EntitlementStatus.InstallStarted, EntitlementStatus.AwaitingInstall };
         try
         {
             IEnumerable<Notification> notifications = await _repository.SelectAsync<Notification>();
