@@ -832,9 +832,9 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
 
             return new MarshalableDisposable(() =>
             {
-                // This runs synchronously when disposed, but it still captures the subscribe-time
-                // token. If that token is already cancelled, the lock acquisition may fail.
-                using var l = SubscriptionsAccess.Spin(TimeSpan.FromSeconds(30), cancellationToken);
+                // This runs synchronously when disposed; the subscribe-time token may be cancelled
+                // by then, so the lock is taken without it.
+                using var l = SubscriptionsAccess.Spin(TimeSpan.FromSeconds(30), CancellationToken.None);
                 SubscriptionsKey subscriptionsKey = new(datatypeId, itemId);
                 // The whole key is removed, which drops every client subscribed to that datatype
                 // and item, not just this one. A second dispose throws NotSubscribedException.
