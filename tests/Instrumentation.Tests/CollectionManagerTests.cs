@@ -138,6 +138,41 @@ public class CollectionManagerTests
     }
 
     [Fact]
+    public async Task OneClientEndingItsStreamingSubscriptionLeavesAnotherClientsSubscriptionToTheSameDatatype()
+    {
+        using var agent = await StartAsync();
+        try
+        {
+            var handler = agent.PluginManager.FindPluginByType<IClientRequestHandler>();
+            var dataManager = agent.PluginManager.FindPluginByType<Torritix.TechHub.Instrumentation.Interfaces.IDataManager>();
+            var ct = CancellationToken.None;
+            await handler.RegisterAsync(App, ct);
+            // The datatype's start-up collection is stored at start, before the subscriptions.
+            await Task.Delay(1100);
+
+            var streamed = new Observer();
+            using var ended = await dataManager.SubscribeToDatatypeAsync(ClientAppId.New(), SensorInfo, ItemId.All, new Observer(), ct);
+            using var kept = await dataManager.SubscribeToDatatypeAsync(ClientAppId.New(), SensorInfo, ItemId.All, streamed, ct);
+            ended.Dispose();
+
+            await handler.CollectDatatypeAsync(App, SensorInfo, ItemId.All, TimeSpan.Zero, ct).ToListAsync();
+            Assert.True(streamed.Received.Wait(10000));
+        }
+        finally
+        {
+            agent.StopThread();
+        }
+    }
+
+    private sealed class Observer : IObserver<DatatypeStreamingArg>
+    {
+        public ManualResetEventSlim Received { get; } = new();
+        public void OnNext(DatatypeStreamingArg value) => Received.Set();
+        public void OnError(Exception error) { }
+        public void OnCompleted() { }
+    }
+
+    [Fact]
     public async Task RequestsShorterThanTheDatatypesShortestIntervalAndNonAdminDisablingAreRefused()
     {
         using var agent = await StartAsync();

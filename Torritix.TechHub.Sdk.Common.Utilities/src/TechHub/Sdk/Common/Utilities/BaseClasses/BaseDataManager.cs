@@ -836,9 +836,9 @@ public abstract class BaseDataManager : IStreamingSupport, IRegistrationSupport,
                 // by then, so the lock is taken without it.
                 using var l = SubscriptionsAccess.Spin(TimeSpan.FromSeconds(30), CancellationToken.None);
                 SubscriptionsKey subscriptionsKey = new(datatypeId, itemId);
-                // The whole key is removed, which drops every client subscribed to that datatype
-                // and item, not just this one. A second dispose throws NotSubscribedException.
-                if (!Subscriptions.ContainsKey(subscriptionsKey) || !Subscriptions.Remove(subscriptionsKey))
+                // Only this client is removed; other clients subscribed to that datatype and item
+                // stay. A second dispose throws NotSubscribedException.
+                if (!Subscriptions.TryGetValue(subscriptionsKey, out var clients) || !clients.Remove(clientAppId))
                 {
                     throw new NotSubscribedException(subscriptionsKey.ToString());
                 }
