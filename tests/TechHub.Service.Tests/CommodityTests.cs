@@ -63,29 +63,11 @@ public class CommodityTests
     [Fact]
     public async Task ClientSdkListsAudioCommodityGetsAndSetsVolumeAndMutedAndReceivesVolumeChanged()
     {
-        // The commodity data manager checks its sub-agent registration key (HKLM) before it is ready: Windows only.
-        if (!OperatingSystem.IsWindows())
-        {
-            return;
-        }
-
-        using var started = new ManualResetEventSlim();
-        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
-        {
-            ProductName = "DTP Tests",
-            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
-            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll"],
-        });
-        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
-        agent.StartThread();
-        Assert.True(started.Wait(10000));
+        var (agent, sdk) = await StartSdkAgentAsync();
+        using var _ = agent;
         try
         {
             var ct = CancellationToken.None;
-#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
-            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
-#pragma warning restore CS0618
-            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
 
             var audio = Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
             var changed = new TaskCompletionSource<int>();
@@ -106,23 +88,11 @@ public class CommodityTests
     [Fact]
     public async Task ClientSdkRemovesTheHandlerItIsGivenAndKeepsTheOtherOne()
     {
-        using var started = new ManualResetEventSlim();
-        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
-        {
-            ProductName = "DTP Tests",
-            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
-            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll"],
-        });
-        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
-        agent.StartThread();
-        Assert.True(started.Wait(10000));
+        var (agent, sdk) = await StartSdkAgentAsync();
+        using var _ = agent;
         try
         {
             var ct = CancellationToken.None;
-#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
-            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
-#pragma warning restore CS0618
-            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
 
             var audio = Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
             var kept = new TaskCompletionSource<int>();
@@ -146,23 +116,11 @@ public class CommodityTests
     [Fact]
     public async Task ClientSdkGivesTheItemsOfTheRequestedCommodityInterfaceOnly()
     {
-        using var started = new ManualResetEventSlim();
-        using var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
-        {
-            ProductName = "DTP Tests",
-            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
-            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll", "TechHub.Service.Tests.dll"],
-        });
-        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
-        agent.StartThread();
-        Assert.True(started.Wait(10000));
+        var (agent, sdk) = await StartSdkAgentAsync("TechHub.Service.Tests.dll");
+        using var _ = agent;
         try
         {
             var ct = CancellationToken.None;
-#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
-            var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
-#pragma warning restore CS0618
-            await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), ct);
 
             Assert.Single(await sdk.GetCommodityAsync<IAudioCommodity>(ct));
             Assert.True(Assert.Single(await sdk.GetCommodityAsync<ILampCommodity>(ct)).Lit);
@@ -171,6 +129,25 @@ public class CommodityTests
         {
             agent.StopThread();
         }
+    }
+
+    private static async Task<(Agent Agent, CommodityClientSdk Sdk)> StartSdkAgentAsync(params string[] moreWildcards)
+    {
+        using var started = new ManualResetEventSlim();
+        var agent = new Agent(new UnifiedAgentConfigWindows(Guid.NewGuid(), Guid.NewGuid())
+        {
+            ProductName = "DTP Tests",
+            AgentDataDirectory = Directory.CreateTempSubdirectory().FullName,
+            PluginWildcards = ["Torritix.TechHub.DataManager.*.dll", "Torritix.TechHub.Commodity.*.dll", "Torritix.TechHub.Plugins.AudioCommodity.dll", .. moreWildcards],
+        });
+        agent.PluginManager.PluginsStarted += (_, _) => started.Set();
+        agent.StartThread();
+        Assert.True(started.Wait(10000));
+#pragma warning disable CS0618 // the SDK class is the plugin the agent hosts
+        var sdk = agent.PluginManager.FindPluginByType<CommodityClientSdk>();
+#pragma warning restore CS0618
+        await sdk.InitializeAsync(ApplicationContracts.ApplicationGuid("SupportAssist"), TimeSpan.FromSeconds(20), CancellationToken.None);
+        return (agent, sdk);
     }
 }
 
