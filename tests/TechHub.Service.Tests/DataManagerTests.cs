@@ -32,6 +32,9 @@ public class DataManagerTests
             await Task.Delay(100);
         }
 
+        // The store's start-up cleanup deletes files it has no record of; a file moved in before its
+        // record is written would go too, so the tests store after that cleanup.
+        await Task.Delay(1000);
         return agent;
     }
 
@@ -156,9 +159,6 @@ public class DataManagerTests
             try
             {
                 var store = agent.PluginManager.FindPluginByType<ISecureFileStorePlugin>();
-                // The store's start-up cleanup deletes files it has no record of; a file moved in before its
-                // record is written would go too, so the test stores after that cleanup.
-                await Task.Delay(1000);
                 File.WriteAllText(source, "payload");
                 await store.StoreFileAsync(kept, source, TimeSpan.FromDays(1), ct);
                 Assert.False(File.Exists(source));
